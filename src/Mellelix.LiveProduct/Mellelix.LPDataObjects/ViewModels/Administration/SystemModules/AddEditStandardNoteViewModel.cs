@@ -1,0 +1,84 @@
+using System;
+using System.ComponentModel;
+using System.ComponentModel.Composition;
+using Cinch;
+using Mellelix.CommonUtilities;
+using Mellelix.CommonUtilities.Exceptions;
+using Mellelix.CommonUtilities.Helpers;
+using Mellelix.DataObjects;
+using Mellelix.DataObjects.Helpers;
+using Mellelix.DataObjects.LPConstants;
+using Mellelix.LPDataObjects;
+using Mellelix.LPDataObjects.TransferObjects;
+using MEFedMVVM.ViewModelLocator;
+using Telerik.Windows.Controls;
+using Mellelix.CommonUtilities.Logs.Event.Generic;
+using Mellelix.CommonUtilities.Logs.Event;
+using System.Windows.Threading;
+using System.Windows;
+using Mellelix.CommonUtilities.WPF.Services;
+
+namespace Mellelix.ViewModels
+{
+    [ExportViewModel("AddEditStandardNoteViewModel", true)]
+    [PartCreationPolicy(CreationPolicy.NonShared)]
+    public class AddEditStandardNoteViewModel : InfEditableValidatingViewModelBase
+    {
+        #region Fields
+        private DONoteValue _note;
+        public static readonly PropertyChangedEventArgs _noteEventArgs = ObservableHelper.CreateArgs<AddEditStandardNoteViewModel>(x => x.Note);
+        #endregion
+
+        public AddEditStandardNoteViewModel()
+            : base()
+        {
+            OKCommand = new SimpleCommand<object, object>(x => CanExecuteOKCommand, ExecuteOKCommand);
+        }
+
+        #region Commands
+        private bool CanExecuteOKCommand
+        {
+            get
+            {
+                return true;
+            }
+        }
+
+        /// <summary>
+        /// Overrides the default save command to remove the validation checking since some of the fields may be empty.
+        /// </summary>
+        public SimpleCommand<object, object> OKCommand { get; private set; }
+
+        private void ExecuteOKCommand(object args)
+        {
+            try
+            {
+                // Close the add/edit window
+                CloseActivePopUpCommand.Execute(true);
+
+            }
+            catch (Exception ex)
+            {
+                // Need this different type of exception not to be handled here.
+                ExceptionHelper.CheckExceptionType(ex, typeof(GlobalException));
+
+                CurrentClientHelper.ClientAudit.LogException(ex, EventCategory.DataAccess);
+                _messageBoxService.ShowError("OKCommand Error:" + ex.Message);
+            }
+        }
+        #endregion
+
+        #region Properties
+        public DONoteValue Note
+        {
+            get { return _note; }
+            set
+            {
+                if (_note == value) return;
+                _note = value;
+                NotifyPropertyChanged(_noteEventArgs);
+            }
+        }
+        #endregion 
+    }
+}
