@@ -13,9 +13,7 @@ using Infusion.CommonUtilities;
 using Infusion.DataObjects;
 using Infusion.DataObjects.Helpers;
 using Infusion.DataObjects.Transient;
-using Infusion.Models;
 using MEFedMVVM.ViewModelLocator;
-using Telerik.Windows.Controls;
 #endregion
 
 namespace Infusion.ViewModels

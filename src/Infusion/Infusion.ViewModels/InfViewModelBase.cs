@@ -9,7 +9,6 @@ using System.Windows.Documents;
 using System.Windows.Ink;
 using System.Windows.Media.Animation;
 using Cinch;
-using Infusion.CommonUtilities.Classes;
 using Infusion.CommonUtilities.Helpers;
 using Infusion.BFProxy;
 using Infusion.BusinessUtilities;
@@ -18,8 +17,6 @@ using Infusion.DataObjects;
 using Infusion.DataObjects.Transient;
 using Infusion.DataObjects.Helpers;
 using Infusion.BFClient;
-using MEFedMVVM.LifecycleManager;
-using Telerik.Windows.DragDrop;
 using System.Windows.Threading;
 
 namespace Infusion.ViewModels

@@ -1,6 +1,6 @@
 using MEFedMVVM.ViewModelLocator;
 
-namespace Mellelix.ViewModels
+namespace Infusion.ViewModels
 {
     [ExportViewModel("ManageTaxRulesViewModel", true)]
     public class ManageTaxRulesViewModel : InfEditableValidatingViewModelBase

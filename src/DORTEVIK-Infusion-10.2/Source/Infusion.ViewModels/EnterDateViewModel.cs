@@ -5,11 +5,8 @@ using System.Diagnostics.CodeAnalysis;
 using Cinch;
 using Infusion.CommonUtilities;
 using Infusion.CommonUtilities.Exceptions;
-using Infusion.CommonUtilities.UI;
-using Infusion.CommonUtilities.UI.ViewModel;
 using Infusion.DataObjects;
 using Infusion.DataObjects.Helpers;
-using Infusion.DataObjects.ValidationRules.Simple;
 using MEFedMVVM.ViewModelLocator;
 
 namespace Infusion.ViewModels

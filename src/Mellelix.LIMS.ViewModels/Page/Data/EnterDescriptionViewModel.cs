@@ -4,14 +4,14 @@ using System;
 using System.ComponentModel;
 using System.ComponentModel.Composition;
 using Cinch;
-using Mellelix.DataObjects.Helpers;
-using Mellelix.CommonUtilities.Exceptions;
-using Mellelix.CommonUtilities.Helpers;
+using Infusion.DataObjects.Helpers;
+using Infusion.CommonUtilities.Exceptions;
+using Infusion.CommonUtilities.Helpers;
 using MEFedMVVM.ViewModelLocator;
 
 #endregion
 
-namespace Mellelix.ViewModels
+namespace Infusion.ViewModels
 {
     [PartCreationPolicy(CreationPolicy.NonShared)]
     [ExportViewModel("EnterDescriptionViewModel", true)]
@@ -162,7 +162,7 @@ namespace Mellelix.ViewModels
             catch (Exception ex)
             {
                 ExceptionHelper.CheckExceptionType(ex, typeof(GlobalException));
-                CurrentClientHelper.ClientAudit.LogException(ex, Mellelix.CommonUtilities.EventCategory.Handled);
+                CurrentClientHelper.ClientAudit.LogException(ex, Infusion.CommonUtilities.EventCategory.Handled);
                 _messageBoxService.ShowError(ex.Message);
                 return;
             }

@@ -1,0 +1,16 @@
+using System;
+using System.IO;
+using Infusion.BFProxy;
+
+namespace Infusion.BFClient
+{
+    public class ClientAdmin : ClientBase<IBFAdmin>, IBFAdmin
+    {
+        public ClientAdmin(IServiceProvider server) : base(server) { }
+
+        public MemoryStream GetFileFromStream(string folder, string fileName, int length, long offset)
+        {
+            return Channel.GetFileFromStream(folder, fileName, length, offset);
+        }
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+using Infusion.BFProxy;
+
+namespace Infusion.BFClient
+{
+    public class ClientCallBack : ClientBase<IBFCallBack>, IBFCallBack
+    {
+        public ClientCallBack(IServiceProvider server) : base(server) { }
+    }
+}

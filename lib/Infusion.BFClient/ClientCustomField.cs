@@ -1,0 +1,10 @@
+using System;
+using Infusion.BFProxy;
+
+namespace Infusion.BFClient
+{
+    public class ClientCustomField : ClientBase<IBFCustomField>, IBFCustomField
+    {
+        public ClientCustomField(IServiceProvider server) : base(server) { }
+    }
+}

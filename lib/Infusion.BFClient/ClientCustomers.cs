@@ -1,0 +1,15 @@
+using System;
+using Infusion.BFProxy;
+
+namespace Infusion.BFClient
+{
+    public class ClientCustomers : ClientBase<IBFCustomers>, IBFCustomers
+    {
+        public ClientCustomers(IServiceProvider server) : base(server) { }
+
+        public int DeleteExpiredCustomerQuotes(DateTime expiryDate)
+        {
+            return Channel.DeleteExpiredCustomerQuotes(expiryDate);
+        }
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+using Infusion.BFProxy;
+
+namespace Infusion.BFClient
+{
+    public class ClientFinancial : ClientBase<IBFFinancial>, IBFFinancial
+    {
+        public ClientFinancial(IServiceProvider server) : base(server) { }
+    }
+}

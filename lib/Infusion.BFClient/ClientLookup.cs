@@ -1,0 +1,10 @@
+using System;
+using Infusion.BFProxy;
+
+namespace Infusion.BFClient
+{
+    public class ClientLookup : ClientBase<IBFLookup>, IBFLookup
+    {
+        public ClientLookup(IServiceProvider server) : base(server) { }
+    }
+}

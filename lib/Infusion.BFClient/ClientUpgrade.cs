@@ -1,0 +1,10 @@
+using System;
+using Infusion.BFProxy;
+
+namespace Infusion.BFClient
+{
+    public class ClientUpgrade : ClientBase<IBFUpgrade>, IBFUpgrade
+    {
+        public ClientUpgrade(IServiceProvider server) : base(server) { }
+    }
+}

@@ -1,0 +1,10 @@
+using System.IO;
+
+namespace Infusion.BFProxy
+{
+    public interface IBFAdmin
+    {
+        /// <summary>Reads length bytes of the server file from the offset.</summary>
+        MemoryStream GetFileFromStream(string folder, string fileName, int length, long offset);
+    }
+}

@@ -1,0 +1,6 @@
+namespace Infusion.BFProxy
+{
+    public interface IBFStaff
+    {
+    }
+}

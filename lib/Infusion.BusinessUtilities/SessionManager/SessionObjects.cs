@@ -1,0 +1,18 @@
+using Infusion.BFClient;
+using Infusion.DataObjects.Transient;
+
+namespace Infusion.BusinessUtilities.SessionManager
+{
+    /// <summary>The client's session: its connection to the server and, once logged in, the user's session.</summary>
+    public class SessionObjects : ISessionObjects
+    {
+        public SessionObjects(IClientHelper clientHelper)
+        {
+            CurrentClientHelper = clientHelper;
+        }
+
+        public IClientHelper CurrentClientHelper { get; private set; }
+        public DOUserSession CurrentUserSession { get; set; }
+        public DOApplicationSettingContext CurrentApplicationSettingContext { get; set; }
+    }
+}

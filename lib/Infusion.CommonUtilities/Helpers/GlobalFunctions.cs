@@ -1,0 +1,40 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+
+namespace Infusion.CommonUtilities.Helpers
+{
+    public static class GlobalFunctions
+    {
+        public static DateTime FirstOfMonth(DateTime date)
+        {
+            return new DateTime(date.Year, date.Month, 1);
+        }
+
+        public static DateTime LastOfMonth(DateTime date)
+        {
+            return FirstOfMonth(date).AddMonths(1).AddDays(-1);
+        }
+    }
+
+    /// <summary>Writes to the machine's log when the server can't be told.</summary>
+    public static class WindowsLogHelper
+    {
+        public static void LogEvent(Exception ex, EventCategory category)
+        {
+            Trace.TraceError("{0}: {1}", category, ex);
+        }
+    }
+
+    public static class ResourceManagementHelper
+    {
+        /// <summary>Appends the stream's bytes to the file in the folder; returns how many were written.</summary>
+        public static int SaveFileFromStreamAppend(MemoryStream stream, string folder, string fileName)
+        {
+            byte[] bytes = stream.ToArray();
+            using (var file = new FileStream(Path.Combine(folder, fileName), FileMode.Append, FileAccess.Write))
+                file.Write(bytes, 0, bytes.Length);
+            return bytes.Length;
+        }
+    }
+}

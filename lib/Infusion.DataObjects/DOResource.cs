@@ -1,0 +1,22 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace Infusion.DataObjects
+{
+    /// <summary>A file kept by the server for an entity.</summary>
+    [DataContract]
+    public class DOResource
+    {
+        [DataMember] public int ResourceID { get; set; }
+        [DataMember] public int EntityID { get; set; }
+    }
+
+    /// <summary>An event or exception logged on the server.</summary>
+    [DataContract]
+    public class DOEventLog
+    {
+        [DataMember] public DateTime EventDate { get; set; }
+        [DataMember] public string Category { get; set; }
+        [DataMember] public string Message { get; set; }
+    }
+}

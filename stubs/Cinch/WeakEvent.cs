@@ -1,0 +1,34 @@
+// Stand-in for the Cinch MVVM library (not served by any registry), written from this project's callers.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+
+namespace Cinch
+{
+    /// <summary>An event whose subscribers are held weakly: a subscriber that is collected is dropped.</summary>
+    public class WeakEvent<TDelegate> where TDelegate : class
+    {
+        private readonly List<Tuple<WeakReference, MethodInfo>> _handlers = new List<Tuple<WeakReference, MethodInfo>>();
+        private readonly List<Delegate> _staticHandlers = new List<Delegate>();
+
+        public void Add(TDelegate handler)
+        {
+            var d = (Delegate)(object)handler;
+            if (d == null)
+                return;
+            if (d.Target == null)
+                _staticHandlers.Add(d);
+            else
+                _handlers.Add(Tuple.Create(new WeakReference(d.Target), d.Method));
+        }
+
+        public void Remove(TDelegate handler)
+        {
+            var d = (Delegate)(object)handler;
+            if (d == null)
+                return;
+            _staticHandlers.Remove(d);
+            _handlers.RemoveAll(h => !h.Item1.IsAlive || (ReferenceEquals(h.Item1.Target, d.Target) && h.Item2 == d.Method));
+        }
+    }
+}

@@ -1,0 +1,27 @@
+// Stand-in for the Infusion business-facade server (not available here): in-process, in-memory.
+using System.IO;
+using Infusion.BFProxy;
+
+namespace InfusionServer
+{
+    public class BFAdmin : IBFAdmin
+    {
+        private readonly Server _server;
+
+        public BFAdmin(Server server)
+        {
+            _server = server;
+        }
+
+        public MemoryStream GetFileFromStream(string folder, string fileName, int length, long offset)
+        {
+            using (var file = File.OpenRead(Path.Combine(folder, fileName)))
+            {
+                var buffer = new byte[length];
+                file.Position = offset;
+                int read = file.Read(buffer, 0, length);
+                return new MemoryStream(buffer, 0, read);
+            }
+        }
+    }
+}

@@ -1,0 +1,111 @@
+using System;
+using System.Collections.Generic;
+using Cinch;
+using Infusion.BFClient;
+using Infusion.BusinessUtilities;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Infusion.Tests
+{
+    /// <summary>
+    /// Composes the container the way the program's start does, over a new server stand-in, with test UI services.
+    /// The view-model bases keep the UI services once found, so the same test services serve every test.
+    /// </summary>
+    public abstract class TestSession
+    {
+        protected static readonly TestMessageBox MessageBox = new TestMessageBox();
+        protected static readonly TestVisualizer Visualizer = new TestVisualizer();
+
+        protected TestSession()
+        {
+            MessageBox.Reset();
+            Visualizer.Reset();
+            Server = new InfusionServer.Server();
+            ClientComposition.Compose(new ClientHelper(Server), MessageBox, Visualizer, new TestViewAware(), new TestFiles(), new TestFiles());
+        }
+
+        protected InfusionServer.Server Server { get; private set; }
+
+        /// <summary>Runs a command as a button would and returns the dialog result the view model asked to close with, if any.</summary>
+        protected static bool? Run(ViewModelBase viewModel, SimpleCommand<object, object> command, object parameter = null)
+        {
+            bool? closedWith = null;
+            EventHandler<CloseRequestEventArgs> onClose = (s, e) => closedWith = e.Result;
+            viewModel.CloseRequest += onClose;
+            try
+            {
+                command.Execute(parameter);
+            }
+            finally
+            {
+                viewModel.CloseRequest -= onClose;
+            }
+            return closedWith;
+        }
+    }
+
+    /// <summary>Records what it shows; answers questions from a queue (Yes when it is empty).</summary>
+    public class TestMessageBox : IMessageBoxService
+    {
+        public readonly List<string> Shown = new List<string>();
+        public readonly Queue<CustomDialogResults> Answers = new Queue<CustomDialogResults>();
+
+        public void Reset()
+        {
+            Shown.Clear();
+            Answers.Clear();
+        }
+
+        public void ShowError(string message) { Shown.Add(message); }
+        public void ShowInformation(string message) { Shown.Add(message); }
+        public void ShowWarning(string message) { Shown.Add(message); }
+        public CustomDialogResults ShowYesNo(string message, CustomDialogIcons icon) { return Answer(message, CustomDialogResults.Yes); }
+        public CustomDialogResults ShowYesNoCancel(string message, CustomDialogIcons icon) { return Answer(message, CustomDialogResults.Yes); }
+        public CustomDialogResults ShowOkCancel(string message, CustomDialogIcons icon) { return Answer(message, CustomDialogResults.OK); }
+
+        private CustomDialogResults Answer(string message, CustomDialogResults yes)
+        {
+            Shown.Add(message);
+            return Answers.Count > 0 ? Answers.Dequeue() : yes;
+        }
+    }
+
+    /// <summary>Records the popups opened (key and view model); returns queued results (true when it is empty).</summary>
+    public class TestVisualizer : IUIVisualizerService
+    {
+        public readonly List<KeyValuePair<string, object>> Opened = new List<KeyValuePair<string, object>>();
+        public readonly Queue<bool?> Results = new Queue<bool?>();
+        public readonly Dictionary<string, Type> Registered = new Dictionary<string, Type>();
+
+        public void Reset()
+        {
+            Opened.Clear();
+            Results.Clear();
+        }
+
+        public void Register(string key, Type winType) { Registered[key] = winType; }
+
+        public bool? ShowDialog(string key, object state)
+        {
+            Opened.Add(new KeyValuePair<string, object>(key, state));
+            return Results.Count > 0 ? Results.Dequeue() : true;
+        }
+    }
+
+    public class TestViewAware : IViewAwareStatus
+    {
+        public event Action ViewLoaded = delegate { };
+        public event Action ViewUnloaded = delegate { };
+        public event Action ViewActivated = delegate { };
+        public event Action ViewDeactivated = delegate { };
+    }
+
+    public class TestFiles : IOpenFileService, ISaveFileService
+    {
+        public string FileName { get; set; }
+        public string Filter { get; set; }
+        public bool? ShowDialog(object owner) { return FileName != null; }
+    }
+}
