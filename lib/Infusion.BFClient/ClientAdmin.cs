@@ -4,7 +4,7 @@ using Infusion.BFProxy;
 
 namespace Infusion.BFClient
 {
-    public class ClientAdmin : ClientBase<IBFAdmin>, IBFAdmin
+    public partial class ClientAdmin : ClientBase<IBFAdmin>, IBFAdmin
     {
         public ClientAdmin(IServiceProvider server) : base(server) { }
 

@@ -4,7 +4,7 @@ using Infusion.CommonUtilities;
 
 namespace Infusion.BFClient
 {
-    public class ClientAudit : ClientBase<IBFAudit>, IBFAudit
+    public partial class ClientAudit : ClientBase<IBFAudit>, IBFAudit
     {
         public ClientAudit(IServiceProvider server) : base(server) { }
 

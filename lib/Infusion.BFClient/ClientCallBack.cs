@@ -3,7 +3,7 @@ using Infusion.BFProxy;
 
 namespace Infusion.BFClient
 {
-    public class ClientCallBack : ClientBase<IBFCallBack>, IBFCallBack
+    public partial class ClientCallBack : ClientBase<IBFCallBack>, IBFCallBack
     {
         public ClientCallBack(IServiceProvider server) : base(server) { }
     }

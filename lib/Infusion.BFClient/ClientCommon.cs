@@ -4,7 +4,7 @@ using Infusion.BFProxy;
 
 namespace Infusion.BFClient
 {
-    public class ClientCommon : ClientBase<IBFCommon>, IBFCommon
+    public partial class ClientCommon : ClientBase<IBFCommon>, IBFCommon
     {
         public ClientCommon(IServiceProvider server) : base(server) { }
 

@@ -3,7 +3,7 @@ using Infusion.BFProxy;
 
 namespace Infusion.BFClient
 {
-    public class ClientCustomField : ClientBase<IBFCustomField>, IBFCustomField
+    public partial class ClientCustomField : ClientBase<IBFCustomField>, IBFCustomField
     {
         public ClientCustomField(IServiceProvider server) : base(server) { }
     }

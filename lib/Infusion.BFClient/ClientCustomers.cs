@@ -3,7 +3,7 @@ using Infusion.BFProxy;
 
 namespace Infusion.BFClient
 {
-    public class ClientCustomers : ClientBase<IBFCustomers>, IBFCustomers
+    public partial class ClientCustomers : ClientBase<IBFCustomers>, IBFCustomers
     {
         public ClientCustomers(IServiceProvider server) : base(server) { }
 

@@ -3,7 +3,7 @@ using Infusion.BFProxy;
 
 namespace Infusion.BFClient
 {
-    public class ClientFinancial : ClientBase<IBFFinancial>, IBFFinancial
+    public partial class ClientFinancial : ClientBase<IBFFinancial>, IBFFinancial
     {
         public ClientFinancial(IServiceProvider server) : base(server) { }
     }

@@ -3,7 +3,7 @@ using Infusion.BFProxy;
 
 namespace Infusion.BFClient
 {
-    public class ClientFixedAsset : ClientBase<IBFFixedAsset>, IBFFixedAsset
+    public partial class ClientFixedAsset : ClientBase<IBFFixedAsset>, IBFFixedAsset
     {
         public ClientFixedAsset(IServiceProvider server) : base(server) { }
     }

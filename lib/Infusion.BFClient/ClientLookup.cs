@@ -3,7 +3,7 @@ using Infusion.BFProxy;
 
 namespace Infusion.BFClient
 {
-    public class ClientLookup : ClientBase<IBFLookup>, IBFLookup
+    public partial class ClientLookup : ClientBase<IBFLookup>, IBFLookup
     {
         public ClientLookup(IServiceProvider server) : base(server) { }
     }

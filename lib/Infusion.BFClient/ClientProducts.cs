@@ -3,7 +3,7 @@ using Infusion.BFProxy;
 
 namespace Infusion.BFClient
 {
-    public class ClientProducts : ClientBase<IBFProduct>, IBFProduct
+    public partial class ClientProducts : ClientBase<IBFProduct>, IBFProduct
     {
         public ClientProducts(IServiceProvider server) : base(server) { }
     }

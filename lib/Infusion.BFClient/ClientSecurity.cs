@@ -4,7 +4,7 @@ using Infusion.DataObjects.Transient;
 
 namespace Infusion.BFClient
 {
-    public class ClientSecurity : ClientBase<IBFSecurity>, IBFSecurity
+    public partial class ClientSecurity : ClientBase<IBFSecurity>, IBFSecurity
     {
         public ClientSecurity(IServiceProvider server) : base(server) { }
 

@@ -3,7 +3,7 @@ using Infusion.BFProxy;
 
 namespace Infusion.BFClient
 {
-    public class ClientStaff : ClientBase<IBFStaff>, IBFStaff
+    public partial class ClientStaff : ClientBase<IBFStaff>, IBFStaff
     {
         public ClientStaff(IServiceProvider server) : base(server) { }
     }

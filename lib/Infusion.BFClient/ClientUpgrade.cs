@@ -3,7 +3,7 @@ using Infusion.BFProxy;
 
 namespace Infusion.BFClient
 {
-    public class ClientUpgrade : ClientBase<IBFUpgrade>, IBFUpgrade
+    public partial class ClientUpgrade : ClientBase<IBFUpgrade>, IBFUpgrade
     {
         public ClientUpgrade(IServiceProvider server) : base(server) { }
     }

@@ -2,7 +2,7 @@ using System.IO;
 
 namespace Infusion.BFProxy
 {
-    public interface IBFAdmin
+    public partial interface IBFAdmin
     {
         /// <summary>Reads length bytes of the server file from the offset.</summary>
         MemoryStream GetFileFromStream(string folder, string fileName, int length, long offset);

@@ -5,7 +5,7 @@ namespace Infusion.BFProxy
 {
     // The contracts of the Infusion business-facade server, one per area. The client (Infusion.BFClient)
     // implements each by calling the server's implementation.
-    public interface IBFAudit
+    public partial interface IBFAudit
     {
         void LogException(Exception ex, EventCategory category);
 

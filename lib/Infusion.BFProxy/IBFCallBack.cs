@@ -1,6 +1,6 @@
 namespace Infusion.BFProxy
 {
-    public interface IBFCallBack
+    public partial interface IBFCallBack
     {
     }
 }

@@ -2,7 +2,7 @@ using System.IO;
 
 namespace Infusion.BFProxy
 {
-    public interface IBFCommon
+    public partial interface IBFCommon
     {
         /// <summary>Creates an empty temporary file on the server and returns its name.</summary>
         string CreateTemporaryFile();

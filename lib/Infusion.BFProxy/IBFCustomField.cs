@@ -1,6 +1,6 @@
 namespace Infusion.BFProxy
 {
-    public interface IBFCustomField
+    public partial interface IBFCustomField
     {
     }
 }

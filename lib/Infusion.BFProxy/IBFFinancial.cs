@@ -1,6 +1,6 @@
 namespace Infusion.BFProxy
 {
-    public interface IBFFinancial
+    public partial interface IBFFinancial
     {
     }
 }

@@ -1,6 +1,6 @@
 namespace Infusion.BFProxy
 {
-    public interface IBFFixedAsset
+    public partial interface IBFFixedAsset
     {
     }
 }

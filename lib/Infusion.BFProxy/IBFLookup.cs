@@ -1,6 +1,6 @@
 namespace Infusion.BFProxy
 {
-    public interface IBFLookup
+    public partial interface IBFLookup
     {
     }
 }

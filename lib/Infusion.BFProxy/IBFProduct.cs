@@ -1,6 +1,6 @@
 namespace Infusion.BFProxy
 {
-    public interface IBFProduct
+    public partial interface IBFProduct
     {
     }
 }

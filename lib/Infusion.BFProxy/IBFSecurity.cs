@@ -2,7 +2,7 @@ using Infusion.DataObjects.Transient;
 
 namespace Infusion.BFProxy
 {
-    public interface IBFSecurity
+    public partial interface IBFSecurity
     {
         DOApplicationSettingContext GetApplicationSettingsContext();
     }

@@ -1,6 +1,6 @@
 namespace Infusion.BFProxy
 {
-    public interface IBFStaff
+    public partial interface IBFStaff
     {
     }
 }

@@ -1,6 +1,6 @@
 namespace Infusion.BFProxy
 {
-    public interface IBFUpgrade
+    public partial interface IBFUpgrade
     {
     }
 }

@@ -7,7 +7,53 @@ namespace Cinch
 
     public enum CustomDialogResults { None, OK, Cancel, Yes, No }
 
-    public enum ViewMode { ViewOnlyMode, AddMode, EditMode }
+    /// <summary>The modes a screen is in; the project's screens name many.</summary>
+    public enum ViewMode
+    {
+        ViewOnlyMode,
+        AddMode,
+        EditMode,
+        Add,
+        AddEdit,
+        AddNew,
+        AddNewItem,
+        AddNewMode,
+        AddNewRecord,
+        AddNewView,
+        AddRecord,
+        AddView,
+        AddingNew,
+        AddingNewObject,
+        AddingNewRecord,
+        AddingNewRow,
+        Delete,
+        Duplicate,
+        Edit,
+        EditExistingItem,
+        EditRecord,
+        EditRow,
+        EditView,
+        Editing,
+        EditingExistingRow,
+        EditingObject,
+        Enquire,
+        EnquireView,
+        Enquiry,
+        ItemView,
+        Lookup,
+        Modify,
+        New,
+        Normal,
+        Other,
+        Read,
+        ReadOnly,
+        ReadOnlyMode,
+        Select,
+        View,
+        ViewOnly,
+        ViewingExistingRow,
+        ViewingMode
+    }
 
     public interface IMessageBoxService
     {
@@ -24,6 +70,37 @@ namespace Cinch
     {
         void Register(string key, Type winType);
         bool? ShowDialog(string key, object state);
+
+        /// <summary>Shows the window without waiting; completedProc hears when it closes.</summary>
+        bool Show(string key, object state, bool setOwner = true, EventHandler<UICompletedEventArgs> completedProc = null);
+
+        /// <summary>Makes the progress window registered under the key for a job that the caller starts.</summary>
+        IProgressContext CreateProgressWindow(string key, object owner);
+    }
+
+    public class UICompletedEventArgs : EventArgs
+    {
+        public UICompletedEventArgs(object state, bool? result)
+        {
+            State = state;
+            Result = result;
+        }
+
+        public object State { get; private set; }
+        public bool? Result { get; private set; }
+    }
+
+    /// <summary>A progress window: StartJob names the work, ShowDialog runs it while the window shows, Error holds what it threw.</summary>
+    public interface IProgressContext
+    {
+        Exception Error { get; }
+        void StartJob(Action job, bool closeWhenDone = true);
+        bool? ShowDialog();
+        void UpdateStatus(string status);
+        void UpdateProgress(int progress);
+        void UpdateIndeterminate(bool isIndeterminate);
+        void UpdateMinimum(int minimum);
+        void UpdateMaximum(int maximum);
     }
 
     /// <summary>Tells a view model when its view is loaded, unloaded, activated or deactivated.</summary>

@@ -65,13 +65,7 @@ namespace Cinch
 
         public bool? ShowDialog(string key, object state)
         {
-            Type winType;
-            if (!_windows.TryGetValue(key, out winType))
-                throw new ArgumentException("No window is registered under the key " + key, "key");
-            var window = (Window)Activator.CreateInstance(winType);
-            window.DataContext = state;
-            window.Owner = Application.Current == null ? null
-                : Application.Current.Windows.OfType<Window>().FirstOrDefault(w => w.IsActive && w != window);
+            Window window = CreateWindow(key, state, true);
             var viewModel = state as ViewModelBase;
             EventHandler<CloseRequestEventArgs> close = (s, e) =>
             {
@@ -90,6 +84,76 @@ namespace Cinch
                     viewModel.CloseRequest -= close;
             }
         }
+
+        public bool Show(string key, object state, bool setOwner = true, EventHandler<UICompletedEventArgs> completedProc = null)
+        {
+            Window window = CreateWindow(key, state, setOwner);
+            var viewModel = state as ViewModelBase;
+            if (viewModel != null)
+                viewModel.CloseRequest += (s, e) => window.Close();
+            if (completedProc != null)
+                window.Closed += (s, e) => completedProc(this, new UICompletedEventArgs(state, null));
+            window.Show();
+            return true;
+        }
+
+        public IProgressContext CreateProgressWindow(string key, object owner)
+        {
+            var context = new ProgressContext();
+            context.Window = CreateWindow(key, context, owner != null);
+            return context;
+        }
+
+        private Window CreateWindow(string key, object state, bool setOwner)
+        {
+            Type winType;
+            if (!_windows.TryGetValue(key, out winType))
+                throw new ArgumentException("No window is registered under the key " + key, "key");
+            var window = (Window)Activator.CreateInstance(winType);
+            window.DataContext = state;
+            if (setOwner && Application.Current != null)
+                window.Owner = Application.Current.Windows.OfType<Window>().FirstOrDefault(w => w.IsActive && w != window);
+            return window;
+        }
+    }
+
+    /// <summary>Runs a job on a background thread while its progress window shows; the window binds to this object.</summary>
+    public class ProgressContext : ViewModelBase, IProgressContext
+    {
+        private Action _job;
+        private bool _closeWhenDone;
+
+        public Window Window { get; set; }
+        public Exception Error { get; private set; }
+        public string Status { get; private set; }
+        public int Progress { get; private set; }
+        public int Minimum { get; private set; }
+        public int Maximum { get; private set; }
+        public bool IsIndeterminate { get; private set; }
+
+        public void StartJob(Action job, bool closeWhenDone = true)
+        {
+            _job = job;
+            _closeWhenDone = closeWhenDone;
+        }
+
+        public bool? ShowDialog()
+        {
+            Window.Loaded += (s, e) => System.Threading.Tasks.Task.Factory.StartNew(() =>
+            {
+                try { _job(); }
+                catch (Exception ex) { Error = ex; }
+                if (_closeWhenDone || Error != null)
+                    Window.Dispatcher.BeginInvoke(new Action(Window.Close));
+            });
+            return Window.ShowDialog();
+        }
+
+        public void UpdateStatus(string status) { Status = status; NotifyPropertyChanged("Status"); }
+        public void UpdateProgress(int progress) { Progress = progress; NotifyPropertyChanged("Progress"); }
+        public void UpdateIndeterminate(bool isIndeterminate) { IsIndeterminate = isIndeterminate; NotifyPropertyChanged("IsIndeterminate"); }
+        public void UpdateMinimum(int minimum) { Minimum = minimum; NotifyPropertyChanged("Minimum"); }
+        public void UpdateMaximum(int maximum) { Maximum = maximum; NotifyPropertyChanged("Maximum"); }
     }
 
     /// <summary>Follows the view it is handed: its Loaded and Unloaded, and its window's Activated and Deactivated.</summary>

@@ -4,7 +4,7 @@ using Infusion.BFProxy;
 
 namespace InfusionServer
 {
-    public class BFAdmin : IBFAdmin
+    public partial class BFAdmin : IBFAdmin
     {
         private readonly Server _server;
 

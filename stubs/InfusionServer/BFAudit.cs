@@ -8,7 +8,7 @@ using Infusion.DataObjects;
 
 namespace InfusionServer
 {
-    public class BFAudit : IBFAudit
+    public partial class BFAudit : IBFAudit
     {
         private readonly Server _server;
         private readonly Dictionary<string, int> _locks = new Dictionary<string, int>();

@@ -3,7 +3,13 @@ using Infusion.BFProxy;
 
 namespace InfusionServer
 {
-    public class BFCallBack : IBFCallBack
+    public partial class BFCallBack : IBFCallBack
     {
+        private readonly Server _server;
+
+        public BFCallBack(Server server)
+        {
+            _server = server;
+        }
     }
 }

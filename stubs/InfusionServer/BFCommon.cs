@@ -8,7 +8,7 @@ using Infusion.DataObjects;
 
 namespace InfusionServer
 {
-    public class BFCommon : IBFCommon
+    public partial class BFCommon : IBFCommon
     {
         private readonly Server _server;
 

@@ -3,7 +3,13 @@ using Infusion.BFProxy;
 
 namespace InfusionServer
 {
-    public class BFCustomField : IBFCustomField
+    public partial class BFCustomField : IBFCustomField
     {
+        private readonly Server _server;
+
+        public BFCustomField(Server server)
+        {
+            _server = server;
+        }
     }
 }

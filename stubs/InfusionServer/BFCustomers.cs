@@ -5,7 +5,7 @@ using Infusion.DataObjects.Customers;
 
 namespace InfusionServer
 {
-    public class BFCustomers : IBFCustomers
+    public partial class BFCustomers : IBFCustomers
     {
         private readonly Server _server;
 

@@ -3,7 +3,13 @@ using Infusion.BFProxy;
 
 namespace InfusionServer
 {
-    public class BFFinancial : IBFFinancial
+    public partial class BFFinancial : IBFFinancial
     {
+        private readonly Server _server;
+
+        public BFFinancial(Server server)
+        {
+            _server = server;
+        }
     }
 }

@@ -3,7 +3,13 @@ using Infusion.BFProxy;
 
 namespace InfusionServer
 {
-    public class BFFixedAsset : IBFFixedAsset
+    public partial class BFFixedAsset : IBFFixedAsset
     {
+        private readonly Server _server;
+
+        public BFFixedAsset(Server server)
+        {
+            _server = server;
+        }
     }
 }

@@ -3,7 +3,13 @@ using Infusion.BFProxy;
 
 namespace InfusionServer
 {
-    public class BFLookup : IBFLookup
+    public partial class BFLookup : IBFLookup
     {
+        private readonly Server _server;
+
+        public BFLookup(Server server)
+        {
+            _server = server;
+        }
     }
 }

@@ -3,7 +3,13 @@ using Infusion.BFProxy;
 
 namespace InfusionServer
 {
-    public class BFProduct : IBFProduct
+    public partial class BFProduct : IBFProduct
     {
+        private readonly Server _server;
+
+        public BFProduct(Server server)
+        {
+            _server = server;
+        }
     }
 }

@@ -5,7 +5,7 @@ using Infusion.DataObjects.Transient;
 
 namespace InfusionServer
 {
-    public class BFSecurity : IBFSecurity
+    public partial class BFSecurity : IBFSecurity
     {
         private readonly Server _server;
 

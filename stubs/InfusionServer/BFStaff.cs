@@ -3,7 +3,13 @@ using Infusion.BFProxy;
 
 namespace InfusionServer
 {
-    public class BFStaff : IBFStaff
+    public partial class BFStaff : IBFStaff
     {
+        private readonly Server _server;
+
+        public BFStaff(Server server)
+        {
+            _server = server;
+        }
     }
 }

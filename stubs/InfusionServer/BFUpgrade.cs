@@ -3,7 +3,13 @@ using Infusion.BFProxy;
 
 namespace InfusionServer
 {
-    public class BFUpgrade : IBFUpgrade
+    public partial class BFUpgrade : IBFUpgrade
     {
+        private readonly Server _server;
+
+        public BFUpgrade(Server server)
+        {
+            _server = server;
+        }
     }
 }

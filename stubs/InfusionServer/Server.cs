@@ -19,8 +19,8 @@ namespace InfusionServer
             foreach (object service in new object[]
             {
                 new BFAudit(this), new BFCommon(this), new BFAdmin(this), new BFCustomers(this), new BFSecurity(this),
-                new BFProduct(), new BFFinancial(), new BFFixedAsset(), new BFLookup(), new BFStaff(),
-                new BFCustomField(), new BFUpgrade(), new BFCallBack()
+                new BFProduct(this), new BFFinancial(this), new BFFixedAsset(this), new BFLookup(this), new BFStaff(this),
+                new BFCustomField(this), new BFUpgrade(this), new BFCallBack(this)
             })
             {
                 foreach (Type contract in service.GetType().GetInterfaces())

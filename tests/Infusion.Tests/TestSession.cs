@@ -1,8 +1,11 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Threading;
 using Cinch;
 using Infusion.BFClient;
 using Infusion.BusinessUtilities;
+using Infusion.DataObjects.Transient;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -23,10 +26,58 @@ namespace Infusion.Tests
             MessageBox.Reset();
             Visualizer.Reset();
             Server = new InfusionServer.Server();
-            ClientComposition.Compose(new ClientHelper(Server), MessageBox, Visualizer, new TestViewAware(), new TestFiles(), new TestFiles());
+            var container = ClientComposition.Compose(new ClientHelper(Server), MessageBox, Visualizer, new TestViewAware(), new TestFiles(), new TestFiles());
+            Session = container.GetExportedValue<ISessionObjects>();
+            Session.CurrentUserSession = Server.CurrentSession = new DOUserSession
+            {
+                User = new DOUser { UserID = 1 },
+                UserPreferenceContext = new DOUserPreferenceContext()
+            };
         }
 
         protected InfusionServer.Server Server { get; private set; }
+
+        /// <summary>The client's session, logged in as user 1 (the tests begin behind the start's licence check).</summary>
+        protected ISessionObjects Session { get; private set; }
+
+        /// <summary>
+        /// Runs start on a thread that, like the UI thread, takes back the results of background tasks; waits for
+        /// the given number of tasks to hand theirs back and runs their completions here.
+        /// </summary>
+        protected static void AwaitBackground(Action start, int tasks = 1)
+        {
+            var previous = SynchronizationContext.Current;
+            var context = new PumpContext();
+            SynchronizationContext.SetSynchronizationContext(context);
+            try
+            {
+                start();
+                for (int i = 0; i < tasks; i++)
+                    context.RunNext();
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(previous);
+            }
+        }
+
+        private class PumpContext : SynchronizationContext
+        {
+            private readonly BlockingCollection<Action> _posted = new BlockingCollection<Action>();
+
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                _posted.Add(() => d(state));
+            }
+
+            public void RunNext()
+            {
+                Action next;
+                if (!_posted.TryTake(out next, TimeSpan.FromSeconds(20)))
+                    throw new TimeoutException("No background task finished.");
+                next();
+            }
+        }
 
         /// <summary>Runs a command as a button would and returns the dialog result the view model asked to close with, if any.</summary>
         protected static bool? Run(ViewModelBase viewModel, SimpleCommand<object, object> command, object parameter = null)
@@ -92,6 +143,41 @@ namespace Infusion.Tests
             Opened.Add(new KeyValuePair<string, object>(key, state));
             return Results.Count > 0 ? Results.Dequeue() : true;
         }
+
+        public bool Show(string key, object state, bool setOwner = true, EventHandler<UICompletedEventArgs> completedProc = null)
+        {
+            Opened.Add(new KeyValuePair<string, object>(key, state));
+            return true;
+        }
+
+        public IProgressContext CreateProgressWindow(string key, object owner)
+        {
+            Opened.Add(new KeyValuePair<string, object>(key, owner));
+            return new TestProgress();
+        }
+    }
+
+    /// <summary>Runs the job at once, on the test's thread, when the progress window would show.</summary>
+    public class TestProgress : IProgressContext
+    {
+        private Action _job;
+
+        public Exception Error { get; private set; }
+        public string Status { get; private set; }
+        public void StartJob(Action job, bool closeWhenDone = true) { _job = job; }
+
+        public bool? ShowDialog()
+        {
+            try { _job(); }
+            catch (Exception ex) { Error = ex; }
+            return true;
+        }
+
+        public void UpdateStatus(string status) { Status = status; }
+        public void UpdateProgress(int progress) { }
+        public void UpdateIndeterminate(bool isIndeterminate) { }
+        public void UpdateMinimum(int minimum) { }
+        public void UpdateMaximum(int maximum) { }
     }
 
     public class TestViewAware : IViewAwareStatus

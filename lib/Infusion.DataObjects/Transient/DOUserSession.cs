@@ -5,28 +5,28 @@ namespace Infusion.DataObjects.Transient
 {
     /// <summary>The session the server opened for a logged-in user.</summary>
     [DataContract]
-    public class DOUserSession
+    public partial class DOUserSession
     {
         [DataMember] public DOUser User { get; set; }
         [DataMember] public DOUserPreferenceContext UserPreferenceContext { get; set; }
     }
 
     [DataContract]
-    public class DOUser
+    public partial class DOUser
     {
         [DataMember] public int UserID { get; set; }
     }
 
     /// <summary>The logged-in user's preferences.</summary>
     [DataContract]
-    public class DOUserPreferenceContext
+    public partial class DOUserPreferenceContext
     {
         [DataMember] public int Financials_DefaultBankAccount { get; set; }
     }
 
     /// <summary>The company's application settings.</summary>
     [DataContract]
-    public class DOApplicationSettingContext
+    public partial class DOApplicationSettingContext
     {
         [DataMember] public DateTime System_FinancialYear { get; set; }
     }
