@@ -12,5 +12,25 @@ namespace Infusion.BFClient
         {
             return Channel.GetFileFromStream(folder, fileName, length, offset);
         }
+
+        public Version GetServiceVersion()
+        {
+            return Channel.GetServiceVersion();
+        }
+
+        public string GetCurrentDatabaseName()
+        {
+            return Channel.GetCurrentDatabaseName();
+        }
+
+        public string GetServerMachineName()
+        {
+            return Channel.GetServerMachineName();
+        }
+
+        public string GetServerInstallPath()
+        {
+            return Channel.GetServerInstallPath();
+        }
     }
 }

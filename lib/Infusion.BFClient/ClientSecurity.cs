@@ -1,6 +1,9 @@
 using System;
 using Infusion.BFProxy;
 using Infusion.DataObjects.Transient;
+using System.Collections.Generic;
+using Infusion.CommonUtilities;
+using Infusion.DataObjects;
 
 namespace Infusion.BFClient
 {
@@ -11,6 +14,61 @@ namespace Infusion.BFClient
         public DOApplicationSettingContext GetApplicationSettingsContext()
         {
             return Channel.GetApplicationSettingsContext();
+        }
+
+        public List<DODatabase> GetDatabases()
+        {
+            return Channel.GetDatabases();
+        }
+
+        public DOUserSession Login(DOEnvironment environment, ApplicationType applicationType, int databaseKey, string username, string password)
+        {
+            return Channel.Login(environment, applicationType, databaseKey, username, password);
+        }
+
+        public DOUser ChangePassword(DOUser user)
+        {
+            return Channel.ChangePassword(user);
+        }
+
+        public Version GetDatabaseVersion()
+        {
+            return Channel.GetDatabaseVersion();
+        }
+
+        public object GetApplicationSetting(string name)
+        {
+            return Channel.GetApplicationSetting(name);
+        }
+
+        public DOSecurityRightContext RefreshSecurityRightContext()
+        {
+            return Channel.RefreshSecurityRightContext();
+        }
+
+        public DOCountry GetDefaultCountry()
+        {
+            return Channel.GetDefaultCountry();
+        }
+
+        public DOLicence GetLicence()
+        {
+            return Channel.GetLicence();
+        }
+
+        public void RegisterProduct(string registrationCode)
+        {
+            Channel.RegisterProduct(registrationCode);
+        }
+
+        public void RegisterProduct2(string registrationCode, string licenceKey)
+        {
+            Channel.RegisterProduct2(registrationCode, licenceKey);
+        }
+
+        public void RenewProduct()
+        {
+            Channel.RenewProduct();
         }
     }
 }

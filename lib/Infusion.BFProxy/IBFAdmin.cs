@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 
 namespace Infusion.BFProxy
@@ -6,5 +7,13 @@ namespace Infusion.BFProxy
     {
         /// <summary>Reads length bytes of the server file from the offset.</summary>
         MemoryStream GetFileFromStream(string folder, string fileName, int length, long offset);
+
+        Version GetServiceVersion();
+
+        string GetCurrentDatabaseName();
+
+        string GetServerMachineName();
+
+        string GetServerInstallPath();
     }
 }

@@ -150,3 +150,12 @@ namespace Infusion.CommonUtilities
         Last
     }
 }
+
+namespace Infusion.CommonUtilities
+{
+    /// <summary>The kind of program that logs in to the server.</summary>
+    public enum ApplicationType
+    {
+        BFInfusion
+    }
+}

@@ -1,10 +1,10 @@
 using System.Reflection;
-using Mellelix.CommonUtilities;
+using Infusion.CommonUtilities;
 using Cinch;
 
 using System.ComponentModel;
 
-namespace Mellelix.ViewModels
+namespace Infusion.ViewModels
 {
     /// <summary>
     /// View model for the about screen

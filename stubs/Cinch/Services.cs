@@ -112,6 +112,12 @@ namespace Cinch
         event Action ViewDeactivated;
     }
 
+    /// <summary>A view model that its view hands the view-aware service to.</summary>
+    public interface IViewStatusAwareInjectionAware
+    {
+        void InitialiseViewAwareService(IViewAwareStatus viewAwareStatusService);
+    }
+
     /// <summary>The view-aware status of a window.</summary>
     public interface IViewAwareStatusWindow
     {

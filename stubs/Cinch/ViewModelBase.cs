@@ -21,6 +21,7 @@ namespace Cinch
         protected ViewModelBase()
         {
             CloseActivePopUpCommand = new SimpleCommand<object, object>(x => OnCloseActivePopUp(x));
+            CloseWorkSpaceCommand = new SimpleCommand<object, object>(x => OnCloseWorkSpace());
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
@@ -31,7 +32,12 @@ namespace Cinch
         /// <summary>Raised when the view model asks its view to focus the named property.</summary>
         public event EventHandler<FocusRequestedEventArgs> FocusRequested;
 
+        /// <summary>Raised when the view model asks to leave the workspace (tab) it is shown in.</summary>
+        public event EventHandler<EventArgs> CloseWorkSpace;
+
         public SimpleCommand<object, object> CloseActivePopUpCommand { get; private set; }
+
+        public SimpleCommand<object, object> CloseWorkSpaceCommand { get; private set; }
 
         public string DisplayName
         {
@@ -74,6 +80,18 @@ namespace Cinch
             bool? dialogResult = result as bool?;
             if (result is string)
                 dialogResult = bool.Parse((string)result);
+            RaiseCloseRequest(dialogResult);
+        }
+
+        private void OnCloseWorkSpace()
+        {
+            var handler = CloseWorkSpace;
+            if (handler != null)
+                handler(this, EventArgs.Empty);
+        }
+
+        protected void RaiseCloseRequest(bool? dialogResult)
+        {
             var handler = CloseRequest;
             if (handler != null)
                 handler(this, new CloseRequestEventArgs(dialogResult));

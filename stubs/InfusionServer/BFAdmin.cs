@@ -1,4 +1,5 @@
 // Stand-in for the Infusion business-facade server (not available here): in-process, in-memory.
+using System;
 using System.IO;
 using Infusion.BFProxy;
 
@@ -22,6 +23,26 @@ namespace InfusionServer
                 int read = file.Read(buffer, 0, length);
                 return new MemoryStream(buffer, 0, read);
             }
+        }
+
+        public Version GetServiceVersion()
+        {
+            return _server.Version;
+        }
+
+        public string GetCurrentDatabaseName()
+        {
+            return _server.CurrentSession.CurrentDatabase.PhysicalDatabaseName;
+        }
+
+        public string GetServerMachineName()
+        {
+            return Environment.MachineName;
+        }
+
+        public string GetServerInstallPath()
+        {
+            return AppDomain.CurrentDomain.BaseDirectory;
         }
     }
 }

@@ -1,6 +1,8 @@
 // Stand-in for the Infusion business-facade server (not available here): in-process, in-memory.
 using System;
 using System.Collections.Generic;
+using System.Xml.Linq;
+using Infusion.DataObjects;
 using Infusion.DataObjects.Transient;
 
 namespace InfusionServer
@@ -16,6 +18,7 @@ namespace InfusionServer
         public Server()
         {
             Store = new InfusionStore();
+            LoadStartData();
             foreach (object service in new object[]
             {
                 new BFAudit(this), new BFCommon(this), new BFAdmin(this), new BFCustomers(this), new BFSecurity(this),
@@ -30,12 +33,37 @@ namespace InfusionServer
 
         public InfusionStore Store { get; private set; }
 
+        /// <summary>The version of this server; a client accepts it by its VersionRanges.</summary>
+        public Version Version { get; private set; }
+
         /// <summary>The session of the user logged in through this server, if any.</summary>
         public DOUserSession CurrentSession { get; set; }
 
         public int CurrentUserID
         {
             get { return CurrentSession == null || CurrentSession.User == null ? 0 : CurrentSession.User.UserID; }
+        }
+
+        /// <summary>Reads the company database, user and settings the server starts with from ServerData.xml.</summary>
+        private void LoadStartData()
+        {
+            XElement data;
+            using (var stream = typeof(Server).Assembly.GetManifestResourceStream("InfusionServer.ServerData.xml"))
+                data = XElement.Load(stream);
+            Version = new Version((string)data.Attribute("version"));
+            foreach (XElement database in data.Elements("database"))
+            {
+                Store.Table<DODatabase>().Add(new DODatabase((string)database.Attribute("name"), (int)database.Attribute("key"), (string)database.Attribute("physicalName")));
+                Store.Table<DOApplicationSettingContext>().Add(new DOApplicationSettingContext
+                {
+                    System_DatabaseVersion = (string)database.Attribute("version"),
+                    System_FinancialYear = (DateTime)database.Attribute("financialYear")
+                });
+            }
+            foreach (XElement user in data.Elements("user"))
+                Store.Table<DOUser>().Add(new DOUser { UserID = (int)user.Attribute("id"), Username = (string)user.Attribute("username"), Password = (string)user.Attribute("password") });
+            foreach (XElement setting in data.Elements("setting"))
+                Store.Table<DOPreference>().Add(new DOPreference { Name = (string)setting.Attribute("name"), Value = (string)setting.Attribute("value") });
         }
 
         public object GetService(Type serviceType)

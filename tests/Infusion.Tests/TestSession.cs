@@ -1,7 +1,13 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Configuration;
+using System.IO;
+using Infusion.CommonUtilities.ConfigSections;
+using Infusion.CommonUtilities.Helpers;
 using System.Threading;
+using Infusion.CommonUtilities;
+using Infusion.DataObjects;
 using Cinch;
 using Infusion.BFClient;
 using Infusion.BusinessUtilities;
@@ -25,24 +31,28 @@ namespace Infusion.Tests
         {
             MessageBox.Reset();
             Visualizer.Reset();
+            // View models of earlier tests stop hearing Mediator messages once collected.
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            // Server definitions the user saved in an earlier test go: each test starts from the program's own.
+            File.Delete(ResourceManagementHelper.OpenClientConfig().FilePath);
+            ConfigurationManager.RefreshSection(ClientConfigSection.SectionName);
             Server = new InfusionServer.Server();
-            var container = ClientComposition.Compose(new ClientHelper(Server), MessageBox, Visualizer, new TestViewAware(), new TestFiles(), new TestFiles());
+            var client = new ClientHelper(Server);
+            var container = ClientComposition.Compose(client, MessageBox, Visualizer, new TestViewAware(), new TestFiles(), new TestFiles());
             Session = container.GetExportedValue<ISessionObjects>();
-            Session.CurrentUserSession = Server.CurrentSession = new DOUserSession
-            {
-                User = new DOUser { UserID = 1 },
-                UserPreferenceContext = new DOUserPreferenceContext()
-            };
+            Session.CurrentUserSession = client.ClientSecurity.Login(new DOEnvironment(), ApplicationType.BFInfusion, 1, "STAFF", "infusion");
         }
 
         protected InfusionServer.Server Server { get; private set; }
 
-        /// <summary>The client's session, logged in as user 1 (the tests begin behind the start's licence check).</summary>
+        /// <summary>The client's session, logged in as the server's user (the tests begin behind the start's licence check).</summary>
         protected ISessionObjects Session { get; private set; }
 
         /// <summary>
         /// Runs start on a thread that, like the UI thread, takes back the results of background tasks; waits for
-        /// the given number of tasks to hand theirs back and runs their completions here.
+        /// the given number of tasks to hand theirs back and runs their completions here. (Mono's Dispatcher cannot
+        /// take invokes from other threads, so a task that invokes on the dispatcher is followed through the code.)
         /// </summary>
         protected static void AwaitBackground(Action start, int tasks = 1)
         {

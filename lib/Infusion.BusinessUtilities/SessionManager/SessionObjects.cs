@@ -1,3 +1,4 @@
+using System;
 using Infusion.BFClient;
 using Infusion.DataObjects.Transient;
 
@@ -14,5 +15,13 @@ namespace Infusion.BusinessUtilities.SessionManager
         public IClientHelper CurrentClientHelper { get; private set; }
         public DOUserSession CurrentUserSession { get; set; }
         public DOApplicationSettingContext CurrentApplicationSettingContext { get; set; }
+        public Guid AuthToken { get; set; }
+
+        /// <summary>The server definition logged in through: the client helper keeps it.</summary>
+        public int ServiceKey
+        {
+            get { return CurrentClientHelper.ServiceKey; }
+            set { CurrentClientHelper.ServiceKey = value; }
+        }
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.ExceptionServices;
 
 namespace Infusion.CommonUtilities.Exceptions
 {
@@ -17,15 +16,5 @@ namespace Infusion.CommonUtilities.Exceptions
     public class RecordLockException : Exception
     {
         public RecordLockException(string message) : base(message) { }
-    }
-
-    public static class ExceptionHelper
-    {
-        /// <summary>Throws the exception on when it is of the given type, so that it reaches the handler meant for it.</summary>
-        public static void CheckExceptionType(Exception ex, Type exceptionType)
-        {
-            if (exceptionType.IsInstanceOfType(ex))
-                ExceptionDispatchInfo.Capture(ex).Throw();
-        }
     }
 }

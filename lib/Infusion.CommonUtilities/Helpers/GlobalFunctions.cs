@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
+using System.Configuration;
 using System.IO;
+using Infusion.CommonUtilities.ConfigSections;
 
 namespace Infusion.CommonUtilities.Helpers
 {
@@ -14,6 +16,24 @@ namespace Infusion.CommonUtilities.Helpers
         public static DateTime LastOfMonth(DateTime date)
         {
             return FirstOfMonth(date).AddMonths(1).AddDays(-1);
+        }
+
+        /// <summary>The path of the named updater program, installed beside this one.</summary>
+        public static string GetUpdaterPath(string updaterName)
+        {
+            return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, updaterName + ".exe");
+        }
+
+        /// <summary>The path of the named troubleshooting program, installed beside this one.</summary>
+        public static string GetTroubleshooterPath(string troubleshooterName)
+        {
+            return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, troubleshooterName + ".exe");
+        }
+
+        public static string ReadXMLDoc(Stream stream)
+        {
+            using (var reader = new StreamReader(stream))
+                return reader.ReadToEnd();
         }
     }
 
@@ -29,6 +49,41 @@ namespace Infusion.CommonUtilities.Helpers
     public static class ResourceManagementHelper
     {
         /// <summary>Appends the stream's bytes to the file in the folder; returns how many were written.</summary>
+        /// <summary>Adds a server definition to the client's settings (user level), or replaces the one of that name.</summary>
+        public static void AddServiceToClientConfig(string name, string server, int port, string protocol)
+        {
+            Configuration config = OpenClientConfig();
+            ClientConfigSection section = ClientSection(config);
+            section.Services.Add(new ConfigService { Name = name, Server = server, Port = port.ToString(), Protocol = protocol });
+            SaveClientConfig(config, section);
+        }
+
+        public static void DeleteAllFromClientConfig()
+        {
+            Configuration config = OpenClientConfig();
+            ClientConfigSection section = ClientSection(config);
+            section.Services.Clear();
+            SaveClientConfig(config, section);
+        }
+
+        public static Configuration OpenClientConfig()
+        {
+            return ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.PerUserRoamingAndLocal);
+        }
+
+        /// <summary>Writes the section to the user's settings, even where it still equals the program's defaults.</summary>
+        private static void SaveClientConfig(Configuration config, ClientConfigSection section)
+        {
+            section.SectionInformation.ForceSave = true;
+            config.Save(ConfigurationSaveMode.Modified);
+            ConfigurationManager.RefreshSection(ClientConfigSection.SectionName);
+        }
+
+        public static ClientConfigSection ClientSection(Configuration config)
+        {
+            return (ClientConfigSection)config.GetSection(ClientConfigSection.SectionName);
+        }
+
         public static int SaveFileFromStreamAppend(MemoryStream stream, string folder, string fileName)
         {
             byte[] bytes = stream.ToArray();

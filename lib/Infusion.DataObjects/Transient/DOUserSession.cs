@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.Serialization;
+using Infusion.DataObjects.Staff;
 
 namespace Infusion.DataObjects.Transient
 {
@@ -7,14 +8,13 @@ namespace Infusion.DataObjects.Transient
     [DataContract]
     public partial class DOUserSession
     {
+        [DataMember] public Guid SessionID { get; set; }
         [DataMember] public DOUser User { get; set; }
+        [DataMember] public DOStaffMember StaffMember { get; set; }
+        [DataMember] public DODatabase CurrentDatabase { get; set; }
         [DataMember] public DOUserPreferenceContext UserPreferenceContext { get; set; }
-    }
-
-    [DataContract]
-    public partial class DOUser
-    {
-        [DataMember] public int UserID { get; set; }
+        [DataMember] public DOLicence Licence { get; set; }
+        [DataMember] public DOSecurityRightContext SecurityRightContext { get; set; }
     }
 
     /// <summary>The logged-in user's preferences.</summary>
@@ -29,6 +29,7 @@ namespace Infusion.DataObjects.Transient
     public partial class DOApplicationSettingContext
     {
         [DataMember] public DateTime System_FinancialYear { get; set; }
+        [DataMember] public string System_DatabaseVersion { get; set; }
     }
 
     /// <summary>Tells the screens that a record is locked.</summary>

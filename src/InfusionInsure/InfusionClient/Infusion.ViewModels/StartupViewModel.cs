@@ -6,7 +6,6 @@ using System.ComponentModel;
 using System.Windows.Threading;
 using Infusion.CommonUtilities;
 using Infusion.CommonUtilities.Helpers;
-using Infusion.ViewModels.Services;
 using MEFedMVVM.ViewModelLocator;
 using System.ComponentModel.Composition;
 using Infusion.ViewModels.Helpers;

@@ -103,7 +103,7 @@ namespace Infusion.ViewModels
                 backgroundWorker.RunBackgroundTask();
 
                 //Just hooking into this property so we can cache it.
-                IViewAwareStatusService hookPlease = _viewAwareStatusService;
+                IViewAwareStatus hookPlease = _viewAwareStatusService;
             }
 
             SetupLoginBgWorker();

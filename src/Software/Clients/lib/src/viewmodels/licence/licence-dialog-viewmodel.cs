@@ -5,15 +5,12 @@ using System.ComponentModel;
 using System.Windows;
 using System.Collections.Generic;
 using System.Linq;
-using Mellelix.ViewModels.Helpers;
-using Mellelix.ViewModels.Sales;
-using Mellelix.CommonUtilities;
-using Mellelix.ViewModels.Views;
-using Mellelix.CommonUtilities.Helpers;
-using Mellelix.DataObjects;
-using Mellelix.DataObjects.Licences;
+using Infusion.ViewModels.Helpers;
+using Infusion.CommonUtilities;
+using Infusion.CommonUtilities.Helpers;
+using Infusion.DataObjects;
 
-namespace Mellelix.ViewModels
+namespace Infusion.ViewModels
 {
     /// <summary>
     /// Contains the terms and conditions text for the Licence Agreement

@@ -1,0 +1,10 @@
+using System.Runtime.Serialization;
+
+namespace Infusion.DataObjects
+{
+    [DataContract]
+    public class DOCountry
+    {
+        [DataMember] public string CountryName { get; set; }
+    }
+}

@@ -1,0 +1,20 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace Infusion.DataObjects
+{
+    /// <summary>The company's licence to use Infusion, as the licensing server issued it.</summary>
+    [DataContract]
+    public class DOLicence
+    {
+        [DataMember] public string RegistrationCode { get; set; }
+        [DataMember] public string CompanyName { get; set; }
+        [DataMember] public string PartnerName { get; set; }
+        [DataMember] public bool IsDemo { get; set; }
+        [DataMember] public bool IsRegisteredReadOnly { get; set; }
+        [DataMember] public DateTime ExpiryDate { get; set; }
+        [DataMember] public DateTime LastRenewalDate { get; set; }
+        [DataMember] public int GraceDays { get; set; }
+        [DataMember] public int JobManUsers { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+using System.Runtime.Serialization;
+
+namespace Infusion.DataObjects
+{
+    /// <summary>A user who logs in to Infusion.</summary>
+    [DataContract]
+    public partial class DOUser
+    {
+        [DataMember] public int UserID { get; set; }
+        [DataMember] public string Username { get; set; }
+        [DataMember] public string Password { get; set; }
+        [DataMember] public string ClearPassword { get; set; }
+    }
+}
