@@ -149,4 +149,78 @@ namespace Infusion.CommonUtilities
         Next,
         Last
     }
+
+    /// <summary>The kind of record that notes, documents, custom fields and the like belong to.</summary>
+    public enum InfusionEntity
+    {
+        None,
+        Staff,
+        FixedAsset,
+        FA,
+        Product,
+        Dispensary,
+        Store,
+        Payroll,
+        Accounting,
+        Sales,
+        Customer,
+        Employer
+    }
+
+    /// <summary>The kind of a file kept by the server for an entity.</summary>
+    public enum ResourceType
+    {
+        Image,
+        Signature,
+        ResourceDocument
+    }
+
+    /// <summary>The kind of an event written to the server's event log.</summary>
+    public enum EventLogEntryTypeInfusion
+    {
+        Information
+    }
+
+    /// <summary>A collection of the lookups kept by the program itself.</summary>
+    public enum LookupInternal
+    {
+        ModuleRelatedInternalLookups,
+        CustomerEmailContactTypes
+    }
+
+    /// <summary>A collection of the lookups that users maintain.</summary>
+    public enum LookupExternal
+    {
+        CustomerEmailLinks
+    }
+
+    /// <summary>The kind of an SMS message template.</summary>
+    public enum TemplateTypes
+    {
+    }
+
+    /// <summary>The kind of document an e-mail is sent for.</summary>
+    public enum EmailLinkTypes
+    {
+    }
+
+    /// <summary>Which of a contact's e-mail addresses is used.</summary>
+    public enum EmailToUse
+    {
+        Personal,
+        Business
+    }
+
+    /// <summary>The kind of record that an associated contact belongs to.</summary>
+    public enum AssociatedContactType
+    {
+        Customer
+    }
+
+    /// <summary>The kind of value a custom field holds.</summary>
+    public enum CustomFieldType
+    {
+        Text,
+        Lookup
+    }
 }

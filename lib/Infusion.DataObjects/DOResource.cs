@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.Serialization;
+using Infusion.CommonUtilities;
 
 namespace Infusion.DataObjects
 {
@@ -9,6 +10,13 @@ namespace Infusion.DataObjects
     {
         [DataMember] public int ResourceID { get; set; }
         [DataMember] public int EntityID { get; set; }
+        [DataMember] public InfusionEntity Entity { get; set; }
+        [DataMember] public ResourceType ResourceType { get; set; }
+        [DataMember] public string Description { get; set; }
+        [DataMember] public string FileName { get; set; }
+        [DataMember] public string FileLocation { get; set; }
+        [DataMember] public byte[] OriginalData { get; set; }
+        [DataMember] public byte[] ThumbnailData { get; set; }
     }
 
     /// <summary>An event or exception logged on the server.</summary>

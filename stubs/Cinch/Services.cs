@@ -52,7 +52,8 @@ namespace Cinch
         View,
         ViewOnly,
         ViewingExistingRow,
-        ViewingMode
+        ViewingMode,
+        ViewMode
     }
 
     public interface IMessageBoxService
@@ -110,6 +111,12 @@ namespace Cinch
         event Action ViewUnloaded;
         event Action ViewActivated;
         event Action ViewDeactivated;
+    }
+
+    /// <summary>A view model that wants the view-aware service of its view handed to it.</summary>
+    public interface IViewStatusAwareInjectionAware
+    {
+        void InitialiseViewAwareService(IViewAwareStatus viewAwareStatusService);
     }
 
     /// <summary>The view-aware status of a window.</summary>

@@ -30,5 +30,31 @@ namespace Cinch
             _staticHandlers.Remove(d);
             _handlers.RemoveAll(h => !h.Item1.IsAlive || (ReferenceEquals(h.Item1.Target, d.Target) && h.Item2 == d.Method));
         }
+
+        /// <summary>Calls each subscriber that is still alive with the sender and the event's arguments.</summary>
+        public void Raise(object sender, EventArgs e)
+        {
+            _handlers.RemoveAll(h => !h.Item1.IsAlive);
+            foreach (var handler in _handlers.ToArray())
+            {
+                object target = handler.Item1.Target;
+                if (target != null)
+                    Invoke(handler.Item2, target, sender, e);
+            }
+            foreach (var handler in _staticHandlers.ToArray())
+                Invoke(handler.Method, handler.Target, sender, e);
+        }
+
+        private static void Invoke(MethodInfo method, object target, object sender, EventArgs e)
+        {
+            try
+            {
+                method.Invoke(target, new[] { sender, e });
+            }
+            catch (TargetInvocationException ex)
+            {
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(ex.InnerException).Throw();
+            }
+        }
     }
 }

@@ -22,6 +22,11 @@ namespace MEFedMVVM.ViewModelLocator
             IsDataContextAware = isDataContextAware;
         }
 
+        public ExportViewModelAttribute(string name, bool isDataContextAware = false, bool isSingleton = false)
+            : this(name, isDataContextAware)
+        {
+        }
+
         public string Name { get; private set; }
         public bool IsDataContextAware { get; private set; }
     }

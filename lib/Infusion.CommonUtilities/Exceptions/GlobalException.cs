@@ -19,6 +19,23 @@ namespace Infusion.CommonUtilities.Exceptions
         public RecordLockException(string message) : base(message) { }
     }
 
+    /// <summary>Raised by the server when a request breaks one of its business rules.</summary>
+    [Serializable]
+    public class InfusionException : Exception
+    {
+        public InfusionException(string message) : base(message) { }
+    }
+
+    /// <summary>Raised when what the user asked for is not allowed; the screens show its message as a warning.</summary>
+    [Serializable]
+    public class ValidationException : Exception
+    {
+        public ValidationException(string message) : base(message) { }
+    }
+}
+
+namespace Infusion.CommonUtilities.Helpers
+{
     public static class ExceptionHelper
     {
         /// <summary>Throws the exception on when it is of the given type, so that it reaches the handler meant for it.</summary>

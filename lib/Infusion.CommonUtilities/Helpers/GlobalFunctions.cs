@@ -1,6 +1,11 @@
 using System;
 using System.Diagnostics;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
+using System.Runtime.InteropServices;
+using System.Runtime.Serialization;
+using System.Text;
 
 namespace Infusion.CommonUtilities.Helpers
 {
@@ -14,6 +19,18 @@ namespace Infusion.CommonUtilities.Helpers
         public static DateTime LastOfMonth(DateTime date)
         {
             return FirstOfMonth(date).AddMonths(1).AddDays(-1);
+        }
+
+        /// <summary>A copy of a data object and all it holds, made by serializing it.</summary>
+        public static T DeepClone<T>(T source)
+        {
+            var serializer = new DataContractSerializer(typeof(T));
+            using (var stream = new MemoryStream())
+            {
+                serializer.WriteObject(stream, source);
+                stream.Position = 0;
+                return (T)serializer.ReadObject(stream);
+            }
         }
     }
 
@@ -35,6 +52,42 @@ namespace Infusion.CommonUtilities.Helpers
             using (var file = new FileStream(Path.Combine(folder, fileName), FileMode.Append, FileAccess.Write))
                 file.Write(bytes, 0, bytes.Length);
             return bytes.Length;
+        }
+
+        public static byte[] ReadFileToBinaryData(string fileName)
+        {
+            return File.ReadAllBytes(fileName);
+        }
+
+        /// <summary>The path with a mapped network drive replaced by the share it is mapped to, so other machines can reach it.</summary>
+        public static string GetUNCPath(string path)
+        {
+            string root = Path.GetPathRoot(path);
+            if (string.IsNullOrEmpty(root) || root.StartsWith(@"\\") || new DriveInfo(root).DriveType != DriveType.Network)
+                return path;
+            var share = new StringBuilder(512);
+            int length = share.Capacity;
+            if (WNetGetConnection(root.TrimEnd('\\'), share, ref length) != 0)
+                return path;
+            return Path.Combine(share.ToString(), path.Substring(root.Length));
+        }
+
+        [DllImport("mpr.dll", CharSet = CharSet.Unicode)]
+        private static extern int WNetGetConnection(string localName, StringBuilder remoteName, ref int length);
+
+        /// <summary>The image scaled down to fit the size given, in the format of the extension given.</summary>
+        public static byte[] CreateThumbnail(string extension, byte[] imageData, int width, int height)
+        {
+            using (var image = Image.FromStream(new MemoryStream(imageData)))
+            {
+                double scale = Math.Min((double)width / image.Width, (double)height / image.Height);
+                using (var thumbnail = new Bitmap(image, Math.Max(1, (int)(image.Width * scale)), Math.Max(1, (int)(image.Height * scale))))
+                using (var stream = new MemoryStream())
+                {
+                    thumbnail.Save(stream, extension == ".png" ? ImageFormat.Png : ImageFormat.Jpeg);
+                    return stream.ToArray();
+                }
+            }
         }
     }
 }

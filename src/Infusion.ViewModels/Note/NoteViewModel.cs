@@ -10,7 +10,6 @@ using Cinch;
 using Infusion.BFProxy;
 using Infusion.CommonUtilities;
 using Infusion.CommonUtilities.Helpers;
-using Infusion.CommonUtilities.UserSettings;
 using Infusion.BusinessUtilities.Events;
 
 

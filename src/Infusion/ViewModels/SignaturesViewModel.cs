@@ -5,7 +5,6 @@ using System.ComponentModel;
 using System.Windows.Data;
 using Cinch;
 
-using Infusion.Constants.InfusionResources;
 using Infusion.DataObjects;
 using Infusion.CommonUtilities;
 using Infusion.CommonUtilities.Helpers;

@@ -6,7 +6,6 @@ using Infusion.DataObjects.Helpers;
 using Infusion.BFProxy;
 using Infusion.DataObjects;
 using Infusion.CommonUtilities;
-using Infusion.Constants.InfusionTableValues;
 using Infusion.ViewModels.Helpers;
 using Cinch;
 

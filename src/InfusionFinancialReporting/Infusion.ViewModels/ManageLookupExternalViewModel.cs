@@ -12,7 +12,6 @@ using Infusion.CommonUtilities;
 using System.ComponentModel.Composition;
 using Infusion.CommonUtilities.Exceptions;
 using Infusion.CommonUtilities.Helpers;
-using Telerik.Windows.Controls;
 
 namespace Infusion.ViewModels
 {

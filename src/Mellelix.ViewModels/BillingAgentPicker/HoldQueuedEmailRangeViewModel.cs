@@ -2,14 +2,14 @@ using System;
 using System.ComponentModel;
 using System.ComponentModel.Composition;
 using MEFedMVVM.ViewModelLocator;
-using Mellelix.CommonUtilities.Exceptions;
-using Mellelix.CommonUtilities.Helpers;
-using Mellelix.DataObjects;
-using Mellelix.DataObjects.Helpers;
-using Mellelix.CommonUtilities;
+using Infusion.CommonUtilities.Exceptions;
+using Infusion.CommonUtilities.Helpers;
+using Infusion.DataObjects;
+using Infusion.DataObjects.Helpers;
+using Infusion.CommonUtilities;
 using Cinch;
 
-namespace Mellelix.ViewModels
+namespace Infusion.ViewModels
 {
     [ExportViewModel("HoldQueuedEmailRangeViewModel", true)]
     [PartCreationPolicy(CreationPolicy.NonShared)]

@@ -1,23 +1,23 @@
 using System;
 using System.ComponentModel;
 using System.ComponentModel.Composition;
-using Mellelix.CommonUtilities.Exceptions;
-using Mellelix.CommonUtilities.Helpers;
-using Mellelix.DataObjects;
-using Mellelix.DataObjects.Helpers;
-using Mellelix.DataObjects.ValidationRules;
+using Infusion.CommonUtilities;
+using Infusion.CommonUtilities.Exceptions;
+using Infusion.CommonUtilities.Helpers;
+using Infusion.DataObjects;
+using Infusion.DataObjects.Helpers;
 using MEFedMVVM.ViewModelLocator;
 using Cinch;
 
 
-namespace Mellelix.ViewModels
+namespace Infusion.ViewModels
 {
     public class EmailEditDetailViewModel : InfViewModelBase
     {
         private static RegexRule emailValidRule = new RegexRule("DataValue", "The entered email address is invalid.",
             "^([0-9a-zA-Z]([-.\\w]*[0-9a-zA-Z])*@([0-9a-zA-Z][-\\w]*[0-9a-zA-Z]\\.)+[a-zA-Z]{2,3})$");
         private DOEmail _selectedEmail;
-        public static readonly PropertyChangedEventArgs _selectedEmailEventArgs = ObservableHelper.CreateArgs<EmailQueueViewModel>(x => x.SelectedEmail);
+        public static readonly PropertyChangedEventArgs _selectedEmailEventArgs = ObservableHelper.CreateArgs<EmailEditDetailViewModel>(x => x.SelectedEmail);
         private static readonly PropertyChangedEventArgs _recipientEmailChangeArgs = ObservableHelper.CreateArgs<EmailEditDetailViewModel>(x => x.RecipientEmail);
         private DataWrapper<string> _recipientEmail;
 
@@ -56,6 +56,7 @@ namespace Mellelix.ViewModels
         {
             try
             {
+                SelectedEmail.RecipientEmail = RecipientEmail.DataValue;
                 CloseActivePopUpCommand.Execute(true);
             }
             catch (Exception ex)

@@ -10,8 +10,6 @@ using Infusion.CommonUtilities.Exceptions;
 using Infusion.CommonUtilities.Helpers;
 using Infusion.DataObjects;
 using Infusion.DataObjects.Helpers;
-using Infusion.DataObjects.ValidationRules.Simple;
-using Telerik.Windows.Controls;
 using Infusion.BFProxy;
 using System.Collections.ObjectModel;
 using System.Linq;

@@ -5,6 +5,7 @@ using System.Diagnostics.CodeAnalysis;
 using Cinch;
 using Infusion.CommonUtilities;
 using Infusion.CommonUtilities.Exceptions;
+using Infusion.CommonUtilities.Helpers;
 using Infusion.DataObjects;
 using Infusion.DataObjects.Helpers;
 using MEFedMVVM.ViewModelLocator;

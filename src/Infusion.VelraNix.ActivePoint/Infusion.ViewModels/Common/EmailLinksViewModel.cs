@@ -9,7 +9,6 @@ using Infusion.CommonUtilities;
 using Infusion.CommonUtilities.Exceptions;
 using Infusion.CommonUtilities.Helpers;
 using Infusion.DataObjects;
-using Infusion.DataObjects.Common;
 using Infusion.DataObjects.Customers;
 using Infusion.DataObjects.Helpers;
 

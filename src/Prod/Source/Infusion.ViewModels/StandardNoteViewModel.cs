@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using Infusion.BFProxy;
 using Infusion.CommonUtilities;
-using Infusion.CommonUtilities.Events;
 using Infusion.DataObjects.Helpers;
 using Infusion.ViewModels.Helpers;
 using Infusion.BusinessUtilities.Events;

@@ -6,13 +6,10 @@ using System.Windows;
 using Cinch;
 
 using Infusion.BFProxy;
-using Infusion.CommonUtilities.Constants;
 using Infusion.DataObjects;
-using Infusion.DataObjects.Collections;
 using Infusion.CommonUtilities;
 using Infusion.CommonUtilities.Helpers;
 using MEFedMVVM.ViewModelLocator;
-using Infusion.DataObjects.Clinical;
 
 namespace Infusion.ViewModels
 {
@@ -71,7 +68,7 @@ namespace Infusion.ViewModels
             }
             catch (Exception ex)
             {
-                ExceptionHelper.CheckExceptionType(ex, typeof(Exceptions.GlobalException));
+                ExceptionHelper.CheckExceptionType(ex, typeof(CommonUtilities.Exceptions.GlobalException));
                 CurrentClientHelper.ClientAudit.LogException(ex, Infusion.CommonUtilities.EventCategory.Unexpected);
                 _messageBoxService.ShowError("OKCommand Error:" + ex.Message);
             }

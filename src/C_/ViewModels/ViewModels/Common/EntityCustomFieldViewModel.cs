@@ -10,12 +10,10 @@ using Infusion.CommonUtilities.Exceptions;
 using Infusion.CommonUtilities.Helpers;
 using Infusion.DataObjects;
 using Infusion.DataObjects.Helpers;
-using Infusion.UtilityType;
 using Infusion.ViewModels.Helpers;
 using JetBrains.Annotations;
 using MEFedMVVM.ViewModelLocator;
 
-using Infusion.ViewModels.Common;
 using Cinch;
 
 #endregion

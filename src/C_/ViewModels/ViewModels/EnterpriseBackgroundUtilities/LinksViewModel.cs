@@ -6,11 +6,7 @@ using Infusion.CommonUtilities;
 using Infusion.CommonUtilities.Exceptions;
 using Infusion.CommonUtilities.Helpers;
 using Infusion.DataObjects;
-using Infusion.DataObjects.Events;
 using Infusion.DataObjects.Helpers;
-using Infusion.Utilities.ConfigFileUtilities;
-using Infusion.ViewModels.Common.Events;
-using Infusion.ViewModels.Common.Messages;
 using Infusion.ViewModels.Helpers;
 using Infusion.ViewModels.Interfaces;
 using JetBrains.Annotations;
@@ -19,7 +15,6 @@ using System.ComponentModel.Composition;
 
 using Cinch;
 
-using Infusion.ViewModels.Common;
 #endregion
 
 namespace Infusion.ViewModels

@@ -2,23 +2,16 @@ using System;
 using System.ComponentModel;
 using System.ComponentModel.Composition;
 using Cinch;
-using Mellelix.CommonUtilities;
-using Mellelix.CommonUtilities.Exceptions;
-using Mellelix.CommonUtilities.Helpers;
-using Mellelix.DataObjects;
-using Mellelix.DataObjects.Helpers;
-using Mellelix.DataObjects.LPConstants;
-using Mellelix.LPDataObjects;
-using Mellelix.LPDataObjects.TransferObjects;
+using Infusion.CommonUtilities;
+using Infusion.CommonUtilities.Exceptions;
+using Infusion.CommonUtilities.Helpers;
+using Infusion.DataObjects;
+using Infusion.DataObjects.Helpers;
 using MEFedMVVM.ViewModelLocator;
-using Telerik.Windows.Controls;
-using Mellelix.CommonUtilities.Logs.Event.Generic;
-using Mellelix.CommonUtilities.Logs.Event;
 using System.Windows.Threading;
 using System.Windows;
-using Mellelix.CommonUtilities.WPF.Services;
 
-namespace Mellelix.ViewModels
+namespace Infusion.ViewModels
 {
     [ExportViewModel("AddEditStandardNoteViewModel", true)]
     [PartCreationPolicy(CreationPolicy.NonShared)]

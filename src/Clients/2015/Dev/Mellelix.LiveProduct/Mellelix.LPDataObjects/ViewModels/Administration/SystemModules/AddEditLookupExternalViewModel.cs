@@ -10,18 +10,15 @@ using System.Windows.Ink;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using Cinch;
-using Mellelix.BFProxy;
-using Mellelix.CommonUtilities;
-using Mellelix.CommonUtilities.Exceptions;
-using Mellelix.CommonUtilities.Helpers;
-using Mellelix.DataObjects;
-using Mellelix.DataObjects.Helpers;
-using Mellelix.LPDataObjects.Helpers;
+using Infusion.BFProxy;
+using Infusion.CommonUtilities;
+using Infusion.CommonUtilities.Exceptions;
+using Infusion.CommonUtilities.Helpers;
+using Infusion.DataObjects;
+using Infusion.DataObjects.Helpers;
 using MEFedMVVM.ViewModelLocator;
-using Mellelix.CommonUtilities.WPF.Services;
-using Mellelix.DataObjects.LPConstants;
 
-namespace Mellelix.ViewModels
+namespace Infusion.ViewModels
 {
     [ExportViewModel("AddEditLookupExternalViewModel ", true)]
     [PartCreationPolicy(CreationPolicy.NonShared)]

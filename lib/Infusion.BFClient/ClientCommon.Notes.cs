@@ -1,0 +1,55 @@
+using System.Collections.Generic;
+using Infusion.BFProxy;
+using Infusion.CommonUtilities;
+using Infusion.DataObjects;
+
+namespace Infusion.BFClient
+{
+    public partial class ClientCommon
+    {
+        public DONoteValue CreateNoteValue(int entityID, InfusionEntity entity)
+        {
+            return Channel.CreateNoteValue(entityID, entity);
+        }
+
+        public string GetResourceAsTempFileName(DOResource resource)
+        {
+            return Channel.GetResourceAsTempFileName(resource);
+        }
+
+        public DOEmailMessage GetEmailMessage(EmailLinkTypes emailLinkType)
+        {
+            return Channel.GetEmailMessage(emailLinkType);
+        }
+
+        public void SaveEmailMessage(DOEmailMessage message)
+        {
+            Channel.SaveEmailMessage(message);
+        }
+
+        public List<DOTemplateField> GetTemplateFieldsByTemplateType(TemplateTypes templateType)
+        {
+            return Channel.GetTemplateFieldsByTemplateType(templateType);
+        }
+
+        public List<DOEmailLink> GetEmailLinksByEntityID(int entityID, AssociatedContactType type)
+        {
+            return Channel.GetEmailLinksByEntityID(entityID, type);
+        }
+
+        public List<DOAssociatedContact> GetAssociatedContactsByTypeAndEntityID(AssociatedContactType type, int entityID, bool includeDeleted)
+        {
+            return Channel.GetAssociatedContactsByTypeAndEntityID(type, entityID, includeDeleted);
+        }
+
+        public DOAssociatedContact CreateAssociatedContact(AssociatedContactType type)
+        {
+            return Channel.CreateAssociatedContact(type);
+        }
+
+        public void SaveAssociatedContact(DOAssociatedContact contact, bool saveContactDetail)
+        {
+            Channel.SaveAssociatedContact(contact, saveContactDetail);
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using System.Runtime.Serialization;
+using Infusion.CommonUtilities;
+
+namespace Infusion.DataObjects
+{
+    /// <summary>A choice of a list that users maintain (regions, groups, e-mail links, templates...).</summary>
+    [DataContract]
+    public class DOLookupExternal
+    {
+        [DataMember] public int LookupID { get; set; }
+        [DataMember] public LookupExternal Collection { get; set; }
+        [DataMember] public string Code { get; set; }
+        [DataMember] public string Description { get; set; }
+        [DataMember] public string CustomField1 { get; set; }
+        [DataMember] public string CustomField2 { get; set; }
+    }
+}

@@ -1,0 +1,90 @@
+// Stand-in for the Infusion business-facade server (not available here): in-process, in-memory.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Infusion.CommonUtilities;
+using Infusion.DataObjects;
+
+namespace InfusionServer
+{
+    public partial class BFLookup
+    {
+        /// <summary>The EntityID of a standard note: it belongs to no record.</summary>
+        private const int StandardNoteEntityID = -1;
+
+        public List<DONoteValue> GetStandardNotes(InfusionEntity entity)
+        {
+            return Records.CopyAll(_server.Store.Table<DONoteValue>().Where(n => n.EntityID == StandardNoteEntityID && n.Entity == entity));
+        }
+
+        public DONoteValue GetStandardNote(int noteValueID)
+        {
+            return Records.Copy(_server.Store.Table<DONoteValue>().FirstOrDefault(n => n.NoteValueID == noteValueID));
+        }
+
+        public DONoteValue CreateStandardNote(InfusionEntity entity)
+        {
+            return new DONoteValue
+            {
+                EntityID = StandardNoteEntityID,
+                Entity = entity,
+                CreatedBy = _server.CurrentUserID,
+                CreatedByName = _server.CurrentSession == null ? null : _server.CurrentSession.User.Username,
+                CreatedDate = DateTime.Now
+            };
+        }
+
+        public void SaveStandardNote(DONoteValue note)
+        {
+            Records.Save(_server.Store.Table<DONoteValue>(), note, n => n.NoteValueID, (n, id) => n.NoteValueID = id);
+        }
+
+        public void DeleteStandardNote(DONoteValue note)
+        {
+            _server.Store.Table<DONoteValue>().RemoveAll(n => n.NoteValueID == note.NoteValueID);
+        }
+
+        public List<DOLookupInternal> GetLookupInternals(LookupInternal collection)
+        {
+            return Records.CopyAll(_server.Store.Table<DOLookupInternal>().Where(l => l.Collection == collection));
+        }
+
+        public DOLookupExternal CreateLookupExternal(LookupExternal collection)
+        {
+            return new DOLookupExternal { Collection = collection };
+        }
+
+        public DOLookupExternal CreateLookupExternal(TemplateTypes templateType)
+        {
+            return new DOLookupExternal();
+        }
+
+        public DOLookupExternal SaveLookupExternal(DOLookupExternal lookup, LookupExternal collection)
+        {
+            lookup.Collection = collection;
+            return SaveLookupExternal(lookup);
+        }
+
+        public DOLookupExternal SaveLookupExternal(DOLookupExternal lookup, TemplateTypes templateType)
+        {
+            return SaveLookupExternal(lookup);
+        }
+
+        private DOLookupExternal SaveLookupExternal(DOLookupExternal lookup)
+        {
+            Records.Save(_server.Store.Table<DOLookupExternal>(), lookup, l => l.LookupID, (l, id) => l.LookupID = id);
+            return Records.Copy(lookup);
+        }
+
+        public bool IsLookupExternalCodeUnique(LookupExternal collection, string code, int lookupID)
+        {
+            return !_server.Store.Table<DOLookupExternal>().Any(l => l.Collection == collection && l.LookupID != lookupID
+                && string.Equals(l.Code, code, StringComparison.OrdinalIgnoreCase));
+        }
+
+        public void DeleteLookupExternalByLookupID(int lookupID)
+        {
+            _server.Store.Table<DOLookupExternal>().RemoveAll(l => l.LookupID == lookupID);
+        }
+    }
+}

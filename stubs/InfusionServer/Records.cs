@@ -1,0 +1,35 @@
+// Stand-in for the Infusion business-facade server (not available here): in-process, in-memory.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Infusion.CommonUtilities.Helpers;
+
+namespace InfusionServer
+{
+    /// <summary>
+    /// Hands records between the store and the client as the real server's wire does: as copies, so that what a
+    /// client changes reaches the store only when it saves.
+    /// </summary>
+    internal static class Records
+    {
+        public static T Copy<T>(T record) where T : class
+        {
+            return record == null ? null : GlobalFunctions.DeepClone(record);
+        }
+
+        public static List<T> CopyAll<T>(IEnumerable<T> records) where T : class
+        {
+            return records.Select(Copy).ToList();
+        }
+
+        /// <summary>Keeps a copy of the record in place of the one with its ID; a record without an ID gets the next one.</summary>
+        public static void Save<T>(List<T> table, T record, Func<T, int> getID, Action<T, int> setID) where T : class
+        {
+            if (getID(record) == 0)
+                setID(record, table.Select(getID).DefaultIfEmpty().Max() + 1);
+            int id = getID(record);
+            table.RemoveAll(r => getID(r) == id);
+            table.Add(Copy(record));
+        }
+    }
+}
