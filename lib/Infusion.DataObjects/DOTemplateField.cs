@@ -1,12 +1,11 @@
 using System.Runtime.Serialization;
-using Infusion.CommonUtilities;
 
 namespace Infusion.DataObjects
 {
-    /// <summary>A field that a message template of a kind can hold.</summary>
+    /// <summary>A field that a message template of a kind (a TemplateTypes value) can hold.</summary>
     [DataContract]
     public class DOTemplateField
     {
-        [DataMember] public TemplateTypes TemplateType { get; set; }
+        [DataMember] public int TemplateType { get; set; }
     }
 }

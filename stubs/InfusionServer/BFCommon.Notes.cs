@@ -48,7 +48,7 @@ namespace InfusionServer
 
         public List<DOTemplateField> GetTemplateFieldsByTemplateType(TemplateTypes templateType)
         {
-            return Records.CopyAll(_server.Store.Table<DOTemplateField>().Where(f => f.TemplateType == templateType));
+            return Records.CopyAll(_server.Store.Table<DOTemplateField>().Where(f => f.TemplateType == (int)templateType));
         }
 
         public List<DOEmailLink> GetEmailLinksByEntityID(int entityID, AssociatedContactType type)

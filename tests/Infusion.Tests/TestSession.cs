@@ -123,17 +123,21 @@ namespace Infusion.Tests
         }
     }
 
-    /// <summary>Records the popups opened (key and view model); returns queued results (true when it is empty).</summary>
+    /// <summary>Records the popups opened (key and view model); runs the queued user actions; returns queued results (true when it is empty).</summary>
     public class TestVisualizer : IUIVisualizerService
     {
         public readonly List<KeyValuePair<string, object>> Opened = new List<KeyValuePair<string, object>>();
         public readonly Queue<bool?> Results = new Queue<bool?>();
         public readonly Dictionary<string, Type> Registered = new Dictionary<string, Type>();
 
+        /// <summary>What the user does in each next dialog before it closes, in turn (nothing when it is empty).</summary>
+        public readonly Queue<Action<object>> Actions = new Queue<Action<object>>();
+
         public void Reset()
         {
             Opened.Clear();
             Results.Clear();
+            Actions.Clear();
         }
 
         public void Register(string key, Type winType) { Registered[key] = winType; }
@@ -141,6 +145,8 @@ namespace Infusion.Tests
         public bool? ShowDialog(string key, object state)
         {
             Opened.Add(new KeyValuePair<string, object>(key, state));
+            if (Actions.Count > 0)
+                Actions.Dequeue()(state);
             return Results.Count > 0 ? Results.Dequeue() : true;
         }
 
