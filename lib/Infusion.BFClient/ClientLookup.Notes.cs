@@ -66,5 +66,10 @@ namespace Infusion.BFClient
         {
             Channel.DeleteLookupExternalByLookupID(lookupID);
         }
+
+        public void CanDeleteLookupExternal(LookupExternal collection, DOLookupExternal lookup)
+        {
+            Channel.CanDeleteLookupExternal(collection, lookup);
+        }
     }
 }

@@ -33,5 +33,8 @@ namespace Infusion.BFProxy
         bool IsLookupExternalCodeUnique(LookupExternal collection, string code, int lookupID);
 
         void DeleteLookupExternalByLookupID(int lookupID);
+
+        /// <summary>Throws ValidationException when the lookup may not be removed.</summary>
+        void CanDeleteLookupExternal(LookupExternal collection, DOLookupExternal lookup);
     }
 }

@@ -164,7 +164,8 @@ namespace Infusion.CommonUtilities
         Accounting,
         Sales,
         Customer,
-        Employer
+        Employer,
+        UnitInfusionType
     }
 
     /// <summary>The kind of a file kept by the server for an entity.</summary>
@@ -191,7 +192,9 @@ namespace Infusion.CommonUtilities
     /// <summary>A collection of the lookups that users maintain.</summary>
     public enum LookupExternal
     {
-        CustomerEmailLinks
+        CustomerEmailLinks,
+        BudgetLookupType,
+        SourceLookupType
     }
 
     /// <summary>The kind of an SMS message template.</summary>

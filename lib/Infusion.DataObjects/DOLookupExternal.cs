@@ -13,5 +13,8 @@ namespace Infusion.DataObjects
         [DataMember] public string Description { get; set; }
         [DataMember] public string CustomField1 { get; set; }
         [DataMember] public string CustomField2 { get; set; }
+        [DataMember] public int Sequence { get; set; }
+        [DataMember] public bool IsSystem { get; set; }
+        [DataMember] public bool IsDeleted { get; set; }
     }
 }

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Infusion.CommonUtilities;
+using Infusion.CommonUtilities.Exceptions;
 using Infusion.DataObjects;
 
 namespace InfusionServer
@@ -49,14 +50,15 @@ namespace InfusionServer
             return Records.CopyAll(_server.Store.Table<DOLookupInternal>().Where(l => l.Collection == collection));
         }
 
+        /// <summary>A new lookup has its code and description empty rather than missing, as the database keeps them.</summary>
         public DOLookupExternal CreateLookupExternal(LookupExternal collection)
         {
-            return new DOLookupExternal { Collection = collection };
+            return new DOLookupExternal { Collection = collection, Code = string.Empty, Description = string.Empty };
         }
 
         public DOLookupExternal CreateLookupExternal(TemplateTypes templateType)
         {
-            return new DOLookupExternal();
+            return new DOLookupExternal { Code = string.Empty, Description = string.Empty };
         }
 
         public DOLookupExternal SaveLookupExternal(DOLookupExternal lookup, LookupExternal collection)
@@ -85,6 +87,13 @@ namespace InfusionServer
         public void DeleteLookupExternalByLookupID(int lookupID)
         {
             _server.Store.Table<DOLookupExternal>().RemoveAll(l => l.LookupID == lookupID);
+        }
+
+        /// <summary>A lookup that the program itself keeps (a system lookup) may not be removed.</summary>
+        public void CanDeleteLookupExternal(LookupExternal collection, DOLookupExternal lookup)
+        {
+            if (lookup.IsSystem)
+                throw new ValidationException("'" + lookup.Description + "' is kept by the system and cannot be removed.");
         }
     }
 }

@@ -30,7 +30,7 @@ namespace Infusion.ViewModels
         private ObservableCollectionWrapper<DOLookupExternal> _lookups;
         public static readonly PropertyChangedEventArgs _lookupsEventArgs = ObservableHelper.CreateArgs<ManageLookupExternalViewModel>(x => x.Lookups);
 
-        private static PropertyChangedEventArgs currentViewModeChangeArgs = ObservableHelper.CreateArgs<AddEditStaffViewModel>(x => x.CurrentViewMode);
+        private static PropertyChangedEventArgs currentViewModeChangeArgs = ObservableHelper.CreateArgs<ManageLookupExternalViewModel>(x => x.CurrentViewMode);
         private ViewMode _currentViewMode = ViewMode.EditMode;
 
         private AddEditLookupExternalViewModel _addEditLookupExternalViewModel = new AddEditLookupExternalViewModel();
