@@ -52,7 +52,8 @@ namespace Cinch
         View,
         ViewOnly,
         ViewingExistingRow,
-        ViewingMode
+        ViewingMode,
+        ViewMode
     }
 
     public interface IMessageBoxService

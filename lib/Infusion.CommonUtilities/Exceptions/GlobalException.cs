@@ -17,4 +17,11 @@ namespace Infusion.CommonUtilities.Exceptions
     {
         public RecordLockException(string message) : base(message) { }
     }
+
+    /// <summary>Raised by the server when a request breaks one of its business rules.</summary>
+    [Serializable]
+    public class InfusionException : Exception
+    {
+        public InfusionException(string message) : base(message) { }
+    }
 }
