@@ -149,4 +149,15 @@ namespace Infusion.CommonUtilities
         Next,
         Last
     }
+
+    /// <summary>The lookups whose choices the program defines (DOLookupInternal).</summary>
+    public enum LookupInternal
+    {
+        Financials_TaxBasisType
+    }
+
+    /// <summary>The basis tax is accounted on; its values are the Members of the Financials_TaxBasisType lookup.</summary>
+    public enum TaxBasisType
+    {
+    }
 }

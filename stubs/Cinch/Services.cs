@@ -75,7 +75,7 @@ namespace Cinch
         bool Show(string key, object state, bool setOwner = true, EventHandler<UICompletedEventArgs> completedProc = null);
 
         /// <summary>Makes the progress window registered under the key for a job that the caller starts.</summary>
-        IProgressContext CreateProgressWindow(string key, object owner);
+        IProgressContext CreateProgressWindow(string key, object owner = null);
     }
 
     public class UICompletedEventArgs : EventArgs
@@ -101,6 +101,9 @@ namespace Cinch
         void UpdateIndeterminate(bool isIndeterminate);
         void UpdateMinimum(int minimum);
         void UpdateMaximum(int maximum);
+
+        /// <summary>The least time the window shows, however soon the job ends.</summary>
+        TimeSpan MinDisplayTime { get; set; }
     }
 
     /// <summary>Tells a view model when its view is loaded, unloaded, activated or deactivated.</summary>

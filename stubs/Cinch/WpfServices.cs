@@ -141,8 +141,12 @@ namespace Cinch
         {
             Window.Loaded += (s, e) => System.Threading.Tasks.Task.Factory.StartNew(() =>
             {
+                DateTime shownUntil = DateTime.Now + MinDisplayTime;
                 try { _job(); }
                 catch (Exception ex) { Error = ex; }
+                TimeSpan left = shownUntil - DateTime.Now;
+                if (left > TimeSpan.Zero)
+                    System.Threading.Thread.Sleep(left);
                 if (_closeWhenDone || Error != null)
                     Window.Dispatcher.BeginInvoke(new Action(Window.Close));
             });
@@ -154,6 +158,7 @@ namespace Cinch
         public void UpdateIndeterminate(bool isIndeterminate) { IsIndeterminate = isIndeterminate; NotifyPropertyChanged("IsIndeterminate"); }
         public void UpdateMinimum(int minimum) { Minimum = minimum; NotifyPropertyChanged("Minimum"); }
         public void UpdateMaximum(int maximum) { Maximum = maximum; NotifyPropertyChanged("Maximum"); }
+        public TimeSpan MinDisplayTime { get; set; }
     }
 
     /// <summary>Follows the view it is handed: its Loaded and Unloaded, and its window's Activated and Deactivated.</summary>

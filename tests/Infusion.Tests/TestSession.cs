@@ -178,6 +178,7 @@ namespace Infusion.Tests
         public void UpdateIndeterminate(bool isIndeterminate) { }
         public void UpdateMinimum(int minimum) { }
         public void UpdateMaximum(int maximum) { }
+        public TimeSpan MinDisplayTime { get; set; }
     }
 
     public class TestViewAware : IViewAwareStatus

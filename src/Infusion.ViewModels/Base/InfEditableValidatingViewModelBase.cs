@@ -405,6 +405,8 @@ namespace Infusion.ViewModels
         }
         #endregion
 
+        protected static readonly IDictionary<string, string> _globalEnglishDictionary = Infusion.CommonUtilities.Globalisation.GlobalisationHelper.EnglishDictionary;
+
         #region CanClose
         public virtual bool CanClose()
         {

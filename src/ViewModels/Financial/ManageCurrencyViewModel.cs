@@ -4,7 +4,6 @@ namespace Infusion.ViewModels
   using System.Windows;
   using System.Collections.ObjectModel;
   using System.ComponentModel;
-  using System.ServiceProcess;
   using MEFedMVVM.ViewModelLocator;
   using System.ComponentModel.Composition;
   using Cinch;
@@ -14,14 +13,11 @@ namespace Infusion.ViewModels
   using Infusion.CommonUtilities;
   using Infusion.CommonUtilities.Exceptions;
   using Infusion.CommonUtilities.Helpers;
-  using CommonUtilitiesResource = Infusion.CommonUtilities.Resources;
-  using Infusion.CommonUtilities.TraceHelper;
   using Infusion.DataObjects;
   using Infusion.DataObjects.Helpers;
   using Infusion.DataObjects.Common;
   using Infusion.ViewModels.Helpers;
   using Infusion.ViewModels;
-  using Infusion.ViewModels.Financial;
   using Infusion.BusinessUtilities;
   
   

@@ -5,14 +5,13 @@ using System.ComponentModel;
 using System.ComponentModel.Composition;
 using System.Linq;
 using Cinch;
-using Mellelix.BFProxy;
-using Mellelix.CommonUtilities;
-using Mellelix.CommonUtilities.Helpers;
-using Mellelix.DataObjects.Financials;
-using Mellelix.DataObjects.Helpers;
+using Infusion.CommonUtilities;
+using Infusion.CommonUtilities.Exceptions;
+using Infusion.DataObjects.Financials;
+using Infusion.DataObjects.Helpers;
 using MEFedMVVM.ViewModelLocator;
 
-namespace Mellelix.ViewModels
+namespace Infusion.ViewModels
 {
     [ExportViewModel("ManageTaxRegionsViewModel", true)]
     public class ManageTaxRegionsViewModel : InfEditableValidatingViewModelBase
@@ -156,7 +155,7 @@ namespace Mellelix.ViewModels
             }
             catch (Exception ex)
             {
-                ExceptionHelper.CheckExceptionType(ex, typeof(Mellelix.CommonUtilities.Exceptions.GlobalException));
+                ExceptionHelper.CheckExceptionType(ex, typeof(Infusion.CommonUtilities.Exceptions.GlobalException));
                 _messageBoxService.ShowError("NewCommand Error:" + ex.Message);
                 CurrentClientHelper.ClientAudit.LogException(ex, EventCategory.Technical);
             }
@@ -176,7 +175,7 @@ namespace Mellelix.ViewModels
             }
             catch (Exception ex)
             {
-                ExceptionHelper.CheckExceptionType(ex, typeof(Mellelix.CommonUtilities.Exceptions.GlobalException));
+                ExceptionHelper.CheckExceptionType(ex, typeof(Infusion.CommonUtilities.Exceptions.GlobalException));
                 _messageBoxService.ShowError(ex.Message);
                 CurrentClientHelper.ClientAudit.LogException(ex, EventCategory.Technical);
             }
@@ -201,7 +200,7 @@ namespace Mellelix.ViewModels
             }
             catch (Exception ex)
             {
-                ExceptionHelper.CheckExceptionType(ex, typeof(Mellelix.CommonUtilities.Exceptions.GlobalException));
+                ExceptionHelper.CheckExceptionType(ex, typeof(Infusion.CommonUtilities.Exceptions.GlobalException));
                 _messageBoxService.ShowError("EditCommand Error:" + ex.Message);
                 CurrentClientHelper.ClientAudit.LogException(ex, EventCategory.Technical);
             }
@@ -244,7 +243,7 @@ namespace Mellelix.ViewModels
             }
             catch (Exception ex)
             {
-                ExceptionHelper.CheckExceptionType(ex, typeof(Mellelix.CommonUtilities.Exceptions.GlobalException));
+                ExceptionHelper.CheckExceptionType(ex, typeof(Infusion.CommonUtilities.Exceptions.GlobalException));
                 _messageBoxService.ShowError("DeleteCommand Error:" + ex.Message);
                 CurrentClientHelper.ClientAudit.LogException(ex, EventCategory.Technical);
             }
@@ -269,7 +268,7 @@ namespace Mellelix.ViewModels
             }
             catch (Exception ex)
             {
-                ExceptionHelper.CheckExceptionType(ex, typeof(Mellelix.CommonUtilities.Exceptions.GlobalException));
+                ExceptionHelper.CheckExceptionType(ex, typeof(Infusion.CommonUtilities.Exceptions.GlobalException));
                 _messageBoxService.ShowError(ex.Message);
                 CurrentClientHelper.ClientAudit.LogException(ex, EventCategory.Technical);
             }

@@ -7,10 +7,8 @@ using System.Net.Mail;
 using Infusion.CommonUtilities;
 using Infusion.BFProxy;
 using Infusion.CommonUtilities.Exceptions;
-using Infusion.CommonUtilities.UI;
 using Infusion.DataObjects;
 using Infusion.DataObjects.Helpers;
-using Infusion.DataObjects.ValidationRules.Simple;
 using MEFedMVVM.ViewModelLocator;
 
 namespace Infusion.ViewModels

@@ -108,7 +108,7 @@ namespace Infusion.ViewModels
                     if (_messageBoxService.ShowYesNo("Are you sure you want to change the Conversion Date?" + Environment.NewLine + "This cannot be undone without a backup.", CustomDialogIcons.Exclamation) == CustomDialogResults.Yes)
                     {
                         SetConversionDate();
-                        this._messageBoxService.ShowInformation("The Conversion Date has been updated.");
+                        _messageBoxService.ShowInformation("The Conversion Date has been updated.");
                         this.CloseActivePopUpCommand.Execute(true);
                     }
                 }
@@ -145,7 +145,7 @@ namespace Infusion.ViewModels
                     {
                         if (SetFinDate())
                         {
-                            this._messageBoxService.ShowInformation("Financial year has been updated.");
+                            _messageBoxService.ShowInformation("Financial year has been updated.");
                         }
                         this.CloseActivePopUpCommand.Execute(true);
                     }

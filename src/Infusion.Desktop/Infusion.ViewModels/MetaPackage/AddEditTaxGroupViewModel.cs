@@ -273,7 +273,7 @@ namespace Infusion.ViewModels
             set
             {
                 base.CurrentViewMode = value;
-                DisplayName = CurrentViewMode == ViewMode.AddNewMode ?
+                DisplayName = CurrentViewMode == ViewMode.Add ?
                     GlobalisationHelper.GetResourceStringById(_globalEnglishDictionary, "LocalText.AddTaxGroup") :
                     GlobalisationHelper.GetResourceStringById(_globalEnglishDictionary, "LocalText.EditTaxGroup");
             }

@@ -89,7 +89,7 @@ namespace Infusion.ViewModels
             set
             {
                 base.CurrentViewMode = value;
-                DisplayName = CurrentViewMode == ViewMode.AddNewMode ?
+                DisplayName = CurrentViewMode == ViewMode.AddNew ?
                     GlobalisationHelper.GetResourceStringById(_globalEnglishDictionary, "LocalText.AddTaxRegion") :
                     GlobalisationHelper.GetResourceStringById(_globalEnglishDictionary, "LocalText.EditTaxRegion");
             }

@@ -373,7 +373,7 @@ namespace Infusion.ViewModels.Helpers
         } 
         #endregion
 
-        public static void UpdateListsLive<T>(IList<T> target, IList<T> source)
+        public static void UpdateListsLive<T>(this IList<T> target, IList<T> source)
         {
             try
             {

@@ -1,0 +1,15 @@
+// Stand-in for the Infusion business-facade server (not available here): in-process, in-memory.
+using Infusion.DataObjects.Transient;
+
+namespace InfusionServer
+{
+    public partial class BFSecurity
+    {
+        public void SaveApplicationSettings(DOApplicationSettingContext applicationSettings)
+        {
+            var settings = _server.Store.Table<DOApplicationSettingContext>();
+            settings.Clear();
+            settings.Add(applicationSettings);
+        }
+    }
+}
