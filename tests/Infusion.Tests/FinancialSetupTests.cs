@@ -350,6 +350,20 @@ namespace Infusion.Tests
         }
 
         [Fact]
+        public void FinancialYear_ChangeConversionDate_TakesTheDateOnceConfirmed()
+        {
+            var vm = new FinancialYearViewModel { ApplicationSettingContext = Session.CurrentClientHelper.ClientSecurity.GetApplicationSettingsContext() };
+            vm.ConversionDate = new DateTime(2024, 4, 1);
+            MessageBox.Answers.Enqueue(CustomDialogResults.No);
+            Assert.Null(Run(vm, vm.ChangeConversionDateCommand));
+            Assert.NotEqual(vm.ConversionDate, Settings.System_ConversionDate);
+
+            Assert.Equal(true, Run(vm, vm.ChangeConversionDateCommand));
+            Assert.Equal(vm.ConversionDate, Settings.System_ConversionDate);
+            Assert.Equal("The Conversion Date has been updated.", MessageBox.Shown.Last());
+        }
+
+        [Fact]
         public void FinancialYear_InInitialSetup_SetsTheYearOnTheServer_AndTheConversionDate()
         {
             var context = new DOApplicationSettingContext();
