@@ -186,7 +186,8 @@ namespace Infusion.CommonUtilities
     public enum LookupInternal
     {
         ModuleRelatedInternalLookups,
-        CustomerEmailContactTypes
+        CustomerEmailContactTypes,
+        Financials_TaxBasisType
     }
 
     /// <summary>A collection of the lookups that users maintain.</summary>
@@ -234,5 +235,10 @@ namespace Infusion.CommonUtilities
     public enum ApplicationType
     {
         BFInfusion
+    }
+
+    /// <summary>The basis tax is accounted on; its values are the Members of the Financials_TaxBasisType lookup.</summary>
+    public enum TaxBasisType
+    {
     }
 }

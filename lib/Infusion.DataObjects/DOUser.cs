@@ -10,5 +10,7 @@ namespace Infusion.DataObjects
         [DataMember] public string Username { get; set; }
         [DataMember] public string Password { get; set; }
         [DataMember] public string ClearPassword { get; set; }
+        [DataMember] public bool IsSuperUser { get; set; }
+        [DataMember] public bool IsSysAdmin { get; set; }
     }
 }

@@ -11,7 +11,7 @@ using System.Text;
 
 namespace Infusion.CommonUtilities.Helpers
 {
-    public static class GlobalFunctions
+    public static partial class GlobalFunctions
     {
         public static DateTime FirstOfMonth(DateTime date)
         {

@@ -1,3 +1,4 @@
+using Infusion.CommonUtilities;
 using System;
 using System.Runtime.Serialization;
 using Infusion.DataObjects.Staff;
@@ -15,6 +16,10 @@ namespace Infusion.DataObjects.Transient
         [DataMember] public DOUserPreferenceContext UserPreferenceContext { get; set; }
         [DataMember] public DOLicence Licence { get; set; }
         [DataMember] public DOSecurityRightContext SecurityRightContext { get; set; }
+        [DataMember] public bool HasModuleFixedAssets { get; set; }
+
+        /// <summary>The company has the products module.</summary>
+        [DataMember] public bool HasModuleProducts { get; set; }
     }
 
     /// <summary>The logged-in user's preferences.</summary>
@@ -30,6 +35,15 @@ namespace Infusion.DataObjects.Transient
     {
         [DataMember] public DateTime System_FinancialYear { get; set; }
         [DataMember] public string System_DatabaseVersion { get; set; }
+        [DataMember] public int System_BaseCurrency { get; set; }
+        [DataMember] public bool System_MultiCurrencyActive { get; set; }
+        [DataMember] public DateTime System_ConversionDate { get; set; }
+        [DataMember] public int Financials_TaxRegion { get; set; }
+        [DataMember] public string Financials_TaxName { get; set; }
+        [DataMember] public TaxBasisType Financials_TaxBasis { get; set; }
+        [DataMember] public int Financials_YearsToKeepData { get; set; }
+        [DataMember] public int Financials_CtlLnkBankRevaluation { get; set; }
+        [DataMember] public DateTime FixedAsset_DepreciationLastProcessed { get; set; }
     }
 
     /// <summary>Tells the screens that a record is locked.</summary>
