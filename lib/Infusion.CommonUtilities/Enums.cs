@@ -149,4 +149,104 @@ namespace Infusion.CommonUtilities
         Next,
         Last
     }
+
+    /// <summary>The kind of a report: which list of reports it is shown in.</summary>
+    public enum ReportType
+    {
+        Custom,
+        Company,
+        StaffGeneral,
+        Asset,
+        AssetLabel,
+        FixedAssetLabel,
+        FixedAssetLabels,
+        FinancialAdvance,
+        FinancialStandard,
+        FinancialNormal,
+        FinancialSimple,
+        MoneyCashBook,
+        DailyBankingReport,
+        Money,
+        AdminAudit,
+        ProductStocktake,
+        ProductStandard,
+        ProductAudit,
+        ProductLabel,
+        ProductLabels,
+        InventoryLabels,
+        CustomerStandard,
+        CustomerSalesAnalysis,
+        CustomerAudit,
+        CustomerLabel,
+        CustomerLabels,
+        AddressLabels
+    }
+
+    /// <summary>Which of a report's parameters its parameter panel shows.</summary>
+    public enum ReportParameterDisplayType
+    {
+        Default,
+        Full,
+        Condensed,
+        Label,
+        LabelCustomer
+    }
+
+    /// <summary>How a report parameter is given.</summary>
+    public enum ReportParameterType
+    {
+        Input,
+        ReportInput,
+        From,
+        System
+    }
+
+    /// <summary>The kind of value a report parameter holds.</summary>
+    public enum ReportDataType
+    {
+        String,
+        TextValue,
+        LookupString,
+        Int,
+        Integer,
+        NumericValue,
+        System
+    }
+
+    /// <summary>Where a report is exported to.</summary>
+    public enum ReportExportType
+    {
+        Email,
+        Email_All
+    }
+
+    /// <summary>The lists of lookups that the company keeps.</summary>
+    public enum LookupExternal
+    {
+        CaptureById,
+        CustomerAddress,
+        CustomerAddressType,
+        CustomerCustomerType,
+        CustomerMarketingType,
+        CustomerPrintOrder,
+        LabelLayout
+    }
+
+    /// <summary>The lists of lookups that the program itself defines.</summary>
+    public enum LookupInternal
+    {
+        Modules
+    }
+
+    /// <summary>The entity a lookup parameter looks up.</summary>
+    public enum LookupType
+    {
+        Product
+    }
+
+    /// <summary>The kind of entity a contact is associated with.</summary>
+    public enum AssociatedContactType
+    {
+        Customer
+    }
 }

@@ -1,10 +1,8 @@
 using System;
 using System.Linq;
-using System.ServiceModel;
 using System.Windows.Data;
 using System.ComponentModel;
 using System.Collections.ObjectModel;
-using Telerik.Windows.Controls;
 using Microsoft.Win32;
 using MEFedMVVM.ViewModelLocator;
 using Cinch;
@@ -17,12 +15,7 @@ using Infusion.CommonUtilities.Helpers;
 using Infusion.CommonUtilities.Exceptions;
 using Infusion.DataObjects;
 using Infusion.DataObjects.Reporting;
-using Infusion.DataObjects.UserControl;
 using Infusion.DataObjects.FixedAsset;
-using Infusion.DataObjects.General;
-using Infusion.DataObjects.Collections;
-using Infusion.DataObjects.Settings;
-using Infusion.CommonUtilities.WPF.UserControlHelpers;
 
 namespace Infusion.ViewModels
 {

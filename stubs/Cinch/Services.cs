@@ -101,6 +101,9 @@ namespace Cinch
         void UpdateIndeterminate(bool isIndeterminate);
         void UpdateMinimum(int minimum);
         void UpdateMaximum(int maximum);
+
+        /// <summary>Closes the window of a job that the caller ran itself rather than through StartJob.</summary>
+        void Finish();
     }
 
     /// <summary>Tells a view model when its view is loaded, unloaded, activated or deactivated.</summary>

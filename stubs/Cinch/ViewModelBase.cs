@@ -89,6 +89,21 @@ namespace Cinch
         {
             Mediator.Instance.Unregister(this);
         }
+
+        private bool _isCloseable;
+
+        /// <summary>Whether the workspace showing this view model lets the user close it.</summary>
+        public bool IsCloseable
+        {
+            get { return _isCloseable; }
+            set
+            {
+                if (_isCloseable == value)
+                    return;
+                _isCloseable = value;
+                NotifyPropertyChanged("IsCloseable");
+            }
+        }
     }
 
     public class FocusRequestedEventArgs : EventArgs

@@ -154,6 +154,11 @@ namespace Cinch
         public void UpdateIndeterminate(bool isIndeterminate) { IsIndeterminate = isIndeterminate; NotifyPropertyChanged("IsIndeterminate"); }
         public void UpdateMinimum(int minimum) { Minimum = minimum; NotifyPropertyChanged("Minimum"); }
         public void UpdateMaximum(int maximum) { Maximum = maximum; NotifyPropertyChanged("Maximum"); }
+
+        public void Finish()
+        {
+            Window.Dispatcher.BeginInvoke(new Action(Window.Close));
+        }
     }
 
     /// <summary>Follows the view it is handed: its Loaded and Unloaded, and its window's Activated and Deactivated.</summary>

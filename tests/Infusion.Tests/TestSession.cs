@@ -178,6 +178,7 @@ namespace Infusion.Tests
         public void UpdateIndeterminate(bool isIndeterminate) { }
         public void UpdateMinimum(int minimum) { }
         public void UpdateMaximum(int maximum) { }
+        public void Finish() { }
     }
 
     public class TestViewAware : IViewAwareStatus

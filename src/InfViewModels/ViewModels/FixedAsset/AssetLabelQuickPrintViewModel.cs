@@ -10,6 +10,7 @@ using Infusion.DataObjects.FixedAsset;
 using Infusion.DataObjects.Helpers;
 using Infusion.DataObjects.Reporting;
 using Infusion.ViewModels.Bases;
+using Infusion.ViewModels.Helpers;
 
 namespace Infusion.ViewModels
 {

@@ -9,6 +9,7 @@ using Infusion.DataObjects.Helpers;
 using Infusion.ViewModels.Helpers;
 using Infusion.DataObjects;
 using Infusion.CommonUtilities.Helpers;
+using Infusion.CommonUtilities.Exceptions;
 
 namespace Infusion.ViewModels
 {

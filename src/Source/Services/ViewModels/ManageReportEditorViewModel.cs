@@ -11,6 +11,7 @@ using System.Linq;
 using System.Runtime.Serialization;
 using Infusion.ViewModels.Helpers;
 using Infusion.CommonUtilities.Helpers;
+using Infusion.CommonUtilities.Exceptions;
 using System.Windows;
 
 namespace Infusion.ViewModels

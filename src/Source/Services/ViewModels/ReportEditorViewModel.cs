@@ -8,6 +8,7 @@ using Infusion.DataObjects.Reporting;
 using Infusion.CommonUtilities;
 using Infusion.ViewModels.Helpers;
 using Infusion.CommonUtilities.Helpers;
+using Infusion.CommonUtilities.Exceptions;
 
 namespace Infusion.ViewModels
 {

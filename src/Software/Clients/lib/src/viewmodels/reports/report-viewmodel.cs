@@ -2,19 +2,16 @@ using System;
 using System.ComponentModel;
 using System.ComponentModel.Composition;
 using System.Windows.Data;
-using Mellelix.DataObjects;
-using Mellelix.DataObjects.Reporting;
-using Mellelix.CommonUtilities.Helpers;
+using Infusion.DataObjects;
+using Infusion.DataObjects.Reporting;
+using Infusion.CommonUtilities.Helpers;
 using Cinch;
 using MEFedMVVM.ViewModelLocator;
-using Mellelix.ViewModels.Helpers;
-using Mellelix.ViewModels.Navigation;
-using Mellelix.ViewModels.Views;
-using Telerik.Windows.Controls;
-using Mellelix.CommonUtilities;
-using Mellelix.BFProxy;
+using Infusion.ViewModels.Helpers;
+using Infusion.CommonUtilities;
+using Infusion.BFProxy;
 
-namespace Mellelix.ViewModels
+namespace Infusion.ViewModels
 {
     /// <summary>
     /// ViewModel for the Reports Tabitem

@@ -1,0 +1,11 @@
+using System.Runtime.Serialization;
+
+namespace Infusion.DataObjects.FixedAsset
+{
+    /// <summary>A fixed asset as a search lists it.</summary>
+    [DataContract]
+    public class DOFixedAssetResult
+    {
+        [DataMember] public string AssetCode { get; set; }
+    }
+}

@@ -1,0 +1,12 @@
+using System.Runtime.Serialization;
+
+namespace Infusion.DataObjects.Products
+{
+    /// <summary>A place stock is kept.</summary>
+    [DataContract]
+    public class DOProductLocation
+    {
+        [DataMember] public int ProductLocationID { get; set; }
+        [DataMember] public string Description { get; set; }
+    }
+}

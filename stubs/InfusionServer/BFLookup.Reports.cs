@@ -1,0 +1,21 @@
+// Stand-in for the Infusion business-facade server (not available here): in-process, in-memory.
+using System.Collections.Generic;
+using System.Linq;
+using Infusion.CommonUtilities;
+using Infusion.DataObjects;
+
+namespace InfusionServer
+{
+    public partial class BFLookup
+    {
+        public List<DOLookupExternal> GetLookupExternalsCached(LookupExternal lookupExternal, bool option)
+        {
+            return _server.Store.Table<DOLookupExternal>().Where(l => l.ExternalType == lookupExternal).ToList();
+        }
+
+        public List<DOLookupInternal> GetLookupInternals(LookupInternal lookupInternal)
+        {
+            return _server.Store.Table<DOLookupInternal>().Where(l => l.InternalType == lookupInternal).ToList();
+        }
+    }
+}
