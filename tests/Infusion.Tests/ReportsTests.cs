@@ -1,0 +1,377 @@
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Text;
+using Cinch;
+using Infusion.BFClient;
+using Infusion.CommonUtilities;
+using Infusion.DataObjects;
+using Infusion.DataObjects.Financials;
+using Infusion.DataObjects.FixedAsset;
+using Infusion.DataObjects.Reporting;
+using Infusion.ViewModels;
+using Infusion.ViewModels.Helpers;
+using Xunit;
+
+namespace Infusion.Tests
+{
+    public class ReportsTests : TestSession
+    {
+        private ClientCommon Common
+        {
+            get { return Session.CurrentClientHelper.ClientCommon; }
+        }
+
+        private DOReport StoreReport(int id, string fileName, string title, params DOReportParameter[] parameters)
+        {
+            var report = new DOReport
+            {
+                ReportID = id,
+                FileName = fileName,
+                DefaultTitle = title,
+                Parameters = parameters.ToList(),
+                ParameterSets = new List<DOParameterSet> { new DOParameterSet { ParameterSetID = 1 } }
+            };
+            Server.Store.Table<DOReport>().Add(report);
+            return report;
+        }
+
+        private static DOReportParameter Parameter(string code, object value)
+        {
+            return new DOReportParameter { Code = code, Value = value, IsValid = true };
+        }
+
+        /// <summary>The report viewer the last preview opened.</summary>
+        private ReportViewerViewModel LastViewer()
+        {
+            var opened = Visualizer.Opened.Last(o => o.Key == "Common.ReportViewerView");
+            return (ReportViewerViewModel)opened.Value;
+        }
+
+        private DOCustomReport StoreCustomReport(DOReport report, string layout)
+        {
+            string serverFile = Common.CreateTemporaryFile();
+            Common.SaveFileFromStreamAppend(new MemoryStream(Encoding.UTF8.GetBytes(layout)), string.Empty, serverFile);
+            Common.SaveReportEditableCopyWithFile(report, false, serverFile, null);
+            return Server.Store.Table<DOCustomReport>().Last();
+        }
+
+        private string Layout(DOCustomReport customReport)
+        {
+            var length = (int)Common.GetReportToEditFileSize(customReport);
+            return Encoding.UTF8.GetString(Common.GetReportToEditFromStream(customReport, length, 0).ToArray());
+        }
+
+        [Fact]
+        public void TransactionHistory_PreviewsTheHistoryOfTheAuditNumber()
+        {
+            StoreReport(7, "Admin.TransactionHistory", "Transaction History");
+            var vm = new TransactionHistoryViewModel { AuditNum = 42 };
+
+            Run(vm, vm.RunReportCommand);
+
+            var viewer = LastViewer();
+            Assert.Equal("Transaction History", viewer.DisplayName);
+            Assert.Contains("AuditNum: 42", viewer.ReportDocument.Pages.Single());
+            Assert.Empty(MessageBox.Shown);
+        }
+
+        [Fact]
+        public void TransactionHistory_EachRunShowsOnlyItsOwnAuditNumber_TheCachedReportStaysClean()
+        {
+            StoreReport(7, "Admin.TransactionHistory", "Transaction History");
+            var vm = new TransactionHistoryViewModel { AuditNum = 42 };
+            Run(vm, vm.RunReportCommand);
+
+            vm.AuditNum = 43;
+            Run(vm, vm.RunReportCommand);
+
+            string page = LastViewer().ReportDocument.Pages.Single();
+            Assert.Contains("AuditNum: 43", page);
+            Assert.DoesNotContain("AuditNum: 42", page);
+        }
+
+        [Fact]
+        public void ReportParameters_PreviewRefusesAnInvalidParameter()
+        {
+            var report = StoreReport(3, "Customer.Statement", "Statement", new DOReportParameter { Code = "Branch" });
+            var vm = new ReportParameterViewModel { CurrentReport = report };
+
+            Run(vm, vm.PreviewReportCommand);
+
+            Assert.Equal("Please check all parameters are valid.", MessageBox.Shown.Single());
+            Assert.Empty(Visualizer.Opened);
+        }
+
+        [Fact]
+        public void ReportParameters_PreviewOverNoRows_MarksTheReportAsHavingNoData()
+        {
+            var report = StoreReport(3, "Customer.Statement", "Statement");
+            var rows = new DataTable();
+            rows.Columns.Add("Customer");
+            var vm = new ReportParameterViewModel { CurrentReport = report, SelectedDataSource = rows };
+
+            Run(vm, vm.PreviewReportCommand);
+            Assert.True(report.NoData);
+
+            rows.Rows.Add("Acme Ltd");
+            Run(vm, vm.PreviewReportCommand);
+            Assert.False(report.NoData);
+            Assert.Contains("Acme Ltd", LastViewer().ReportDocument.Pages.Single());
+        }
+
+        [Fact]
+        public void ReportParameters_Print_RunsTheReportAndTellsItWasProcessed()
+        {
+            var report = StoreReport(3, "Customer.Statement", "Statement");
+            var processed = new ProcessedSink();
+            var vm = new ReportParameterViewModel { CurrentReport = report };
+
+            Run(vm, vm.PrintCommand);
+
+            Assert.Same(report, processed.Report);
+            Assert.Empty(MessageBox.Shown);
+        }
+
+        [Fact]
+        public void ReportParameters_Save_KeepsTheValuesUnderTheParameterSet()
+        {
+            var stored = StoreReport(3, "Customer.Statement", "Statement", Parameter("Branch", "All"));
+            var vm = new ReportParameterViewModel
+            {
+                ParameterSets = new ObservableCollectionWrapper<DOParameterSet>(stored.ParameterSets),
+                CurrentReport = Common.GetReport("Customer.Statement", 1, 1, ReportParameterDisplayType.Default)
+            };
+            vm.Parameters.Single().Value = "North";
+
+            Run(vm, vm.SaveParametersCommand);
+
+            Assert.Equal("Report parameters saved.", MessageBox.Shown.Single());
+            var reopened = Common.GetReport("Customer.Statement", 1, 1, ReportParameterDisplayType.Default);
+            Assert.Equal("North", reopened.Parameters.Single().Value);
+            Assert.Equal("All", stored.Parameters.Single().Value);
+        }
+
+        [Fact]
+        public void ReportParameters_Delete_ResetsTheValuesToTheReportsDefaults()
+        {
+            var stored = StoreReport(3, "Customer.Statement", "Statement", Parameter("Branch", "All"));
+            var vm = new ReportParameterViewModel
+            {
+                ParameterSets = new ObservableCollectionWrapper<DOParameterSet>(stored.ParameterSets),
+                CurrentReport = Common.GetReport("Customer.Statement", 1, 1, ReportParameterDisplayType.Default)
+            };
+            vm.Parameters.Single().Value = "North";
+            Run(vm, vm.SaveParametersCommand);
+
+            Run(vm, vm.DeleteParametersCommand);
+
+            Assert.Equal("Report parameters reset.", MessageBox.Shown.Last());
+            Assert.Equal("All", vm.Parameters.Single().Value);
+            Assert.Equal("All", Common.GetReport("Customer.Statement", 1, 1, ReportParameterDisplayType.Default).Parameters.Single().Value);
+        }
+
+        [Fact]
+        public void ManageReportEditor_CopyToCompany_MakesAnEditableCopyOfTheSelectedReport()
+        {
+            var report = StoreReport(5, "Customer.Statement", "Statement");
+            var vm = new ManageReportEditorViewModel();
+            Assert.False(vm.CopyToCompanyCommand.CanExecute(null));
+            vm.SelectedStandardReport = vm.StandardReports.Single();
+
+            Run(vm, vm.CopyToCompanyCommand);
+
+            var copy = Server.Store.Table<DOCustomReport>().Single();
+            Assert.Same(report, copy.ParentReport);
+            Assert.False(copy.IsCommon);
+            Assert.Equal("Statement", copy.DisplayName);
+            Assert.Same(copy, vm.EditedReports.Single());
+        }
+
+        [Fact]
+        public void ManageReportEditor_AddExisting_StoresTheLayoutFileAgainstItsStandardReport()
+        {
+            StoreReport(5, "Customer.Statement", "Statement");
+            string file = Path.Combine(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName, "Customer.Statement.rpx");
+            File.WriteAllText(file, "<layout/>");
+            var vm = new ManageReportEditorViewModel { _openFileService = new ChosenFile(file) };
+
+            Run(vm, vm.AddExistingCommand);
+
+            var copy = vm.EditedReports.Single();
+            Assert.Equal(5, copy.ParentReport.ReportID);
+            Assert.Equal("<layout/>", Layout(copy));
+        }
+
+        [Fact]
+        public void ManageReportEditor_AddExisting_NeedsAStandardReportOfTheFilesName()
+        {
+            StoreReport(5, "Customer.Statement", "Statement");
+            string file = Path.Combine(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName, "Customer.Invoice.rpx");
+            File.WriteAllText(file, "<layout/>");
+            var vm = new ManageReportEditorViewModel { _openFileService = new ChosenFile(file) };
+
+            Run(vm, vm.AddExistingCommand);
+
+            Assert.Equal("Could not find a standard report to match with.", MessageBox.Shown.Single());
+            Assert.Empty(Server.Store.Table<DOCustomReport>());
+        }
+
+        [Fact]
+        public void ManageReportEditor_Edit_OpensTheEditorOnTheReportsLayout()
+        {
+            StoreCustomReport(StoreReport(5, "Customer.Statement", "Statement"), "<layout/>");
+            var vm = new ManageReportEditorViewModel();
+            vm.SelectedEditedReport = vm.EditedReports.Single();
+
+            Run(vm, vm.EditReportCommand);
+
+            var opened = Visualizer.Opened.Single();
+            Assert.Equal("Common.ReportEditorView", opened.Key);
+            var editor = (ReportEditorViewModel)opened.Value;
+            Assert.Equal("Infusion 10 - Report Editor - Statement", editor.DisplayName);
+            Assert.Equal("<layout/>", Encoding.UTF8.GetString(editor.ReportMS.ToArray()));
+        }
+
+        [Fact]
+        public void ManageReportEditor_Delete_RemovesTheCustomReport()
+        {
+            StoreCustomReport(StoreReport(5, "Customer.Statement", "Statement"), "<layout/>");
+            var vm = new ManageReportEditorViewModel();
+            vm.SelectedEditedReport = vm.EditedReports.Single();
+
+            Run(vm, vm.DeleteReportCommand);
+
+            Assert.Equal("Are you sure you wish to delete this custom report?", MessageBox.Shown.Single());
+            Assert.Empty(Server.Store.Table<DOCustomReport>());
+            Assert.Empty(vm.EditedReports);
+        }
+
+        [Fact]
+        public void ReportEditor_Save_StoresTheEditedLayout()
+        {
+            var customReport = StoreCustomReport(StoreReport(5, "Customer.Statement", "Statement"), "<layout/>");
+            var vm = new ReportEditorViewModel
+            {
+                SelectedReport = customReport,
+                ReportMS = new MemoryStream(Encoding.UTF8.GetBytes("<layout edited=\"true\"/>"))
+            };
+
+            Run(vm, vm.SaveReportCommand);
+
+            Assert.Equal("<layout edited=\"true\"/>", Layout(customReport));
+            Assert.Single(Server.Store.Table<DOCustomReport>());
+        }
+
+        [Fact]
+        public void CbReprintReport_SendsTheSelectedReportToBeReprinted()
+        {
+            Server.Store.Table<DOFinReprintReport>().Add(new DOFinReprintReport());
+            Server.Store.Table<DOFinReprintReport>().Add(new DOFinReprintReport());
+            var reprinted = new ReprintSink();
+            var vm = new CbReprintReportViewModel();
+            Assert.False(vm.ReprintCommand.CanExecute(null));
+            vm.SelectedReport = vm.Reports[1];
+
+            Run(vm, vm.ReprintCommand);
+
+            Assert.Same(Server.Store.Table<DOFinReprintReport>()[1], reprinted.Report);
+            Assert.True(reprinted.Report.IsReprint);
+        }
+
+        [Fact]
+        public void AssetLabelQuickPrint_NeedsAQuantity_AndAsksBeforeMoreThan25Labels()
+        {
+            var vm = new AssetLabelQuickPrintViewModel(new DOFixedAssetResult { AssetCode = "A100" });
+            vm.LabelQuantity.DataValue = 0;
+            Assert.False(vm.PrintLabelCommand.CanExecute(null));
+
+            vm.LabelQuantity.DataValue = 30;
+            MessageBox.Answers.Enqueue(CustomDialogResults.No);
+            Assert.Null(Run(vm, vm.PrintLabelCommand));
+
+            Assert.Equal("Are you sure you want to print 30 labels?", MessageBox.Shown.Single());
+        }
+
+        [Fact]
+        public void FixedAssetLabels_SetQuantity_SaysNoAssetsAreLoaded()
+        {
+            var vm = new FixedAssetLabelViewModel();
+
+            Run(vm, vm.SetQuantityCommand, 2);
+
+            Assert.Equal("Unable to apply quantity as no Fixed Assets were loaded under the specified parameters.", MessageBox.Shown.Last());
+            vm.Dispose();
+        }
+
+        [Fact]
+        public void CustomerLabels_PrintNeedsALabelLayout()
+        {
+            Server.Store.Table<DOLookupExternal>().Add(new DOLookupExternal
+            {
+                ExternalType = LookupExternal.LabelLayout, LookupID = 4, Code = "L7160", CustomField1 = "Customer.Label"
+            });
+            var vm = new CustomerLabelViewModel();
+            Assert.Equal("L7160", vm.SelectedLabelLayout.Code);
+            Assert.True(vm.PrintCommand.CanExecute(null));
+
+            vm.SelectedLabelLayout = null;
+            Assert.False(vm.PrintCommand.CanExecute(null));
+        }
+    }
+
+    /// <summary>A file dialog on which the user picks the file given.</summary>
+    public class ChosenFile : IOpenFileService
+    {
+        private readonly string _chosen;
+
+        public ChosenFile(string chosen)
+        {
+            _chosen = chosen;
+        }
+
+        public string FileName { get; set; }
+        public string Filter { get; set; }
+
+        public bool? ShowDialog(object owner)
+        {
+            FileName = _chosen;
+            return true;
+        }
+    }
+
+    /// <summary>Stands where the label screens listen for a printed report.</summary>
+    public class ProcessedSink
+    {
+        public DOReport Report;
+
+        public ProcessedSink()
+        {
+            Mediator.Instance.Register(this);
+        }
+
+        [MediatorMessageSink("Report.Processed")]
+        private void Processed(DOReport report)
+        {
+            Report = report;
+        }
+    }
+
+    /// <summary>Stands where the main window listens for a report to reprint.</summary>
+    public class ReprintSink
+    {
+        public DOFinReprintReport Report;
+
+        public ReprintSink()
+        {
+            Mediator.Instance.Register(this);
+        }
+
+        [MediatorMessageSink("Report.ReprintReportMessage")]
+        private void Reprint(DOFinReprintReport report)
+        {
+            Report = report;
+        }
+    }
+}
