@@ -187,7 +187,8 @@ namespace Infusion.CommonUtilities
     {
         ModuleRelatedInternalLookups,
         CustomerEmailContactTypes,
-        Financials_TaxBasisType
+        Financials_TaxBasisType,
+        Modules
     }
 
     /// <summary>A collection of the lookups that users maintain.</summary>
@@ -195,7 +196,14 @@ namespace Infusion.CommonUtilities
     {
         CustomerEmailLinks,
         BudgetLookupType,
-        SourceLookupType
+        SourceLookupType,
+        CaptureById,
+        CustomerAddress,
+        CustomerAddressType,
+        CustomerCustomerType,
+        CustomerMarketingType,
+        CustomerPrintOrder,
+        LabelLayout
     }
 
     /// <summary>The kind of an SMS message template.</summary>
@@ -241,4 +249,85 @@ namespace Infusion.CommonUtilities
     public enum TaxBasisType
     {
     }
+}
+
+namespace Infusion.CommonUtilities
+{
+
+    /// <summary>The kind of a report: which list of reports it is shown in.</summary>
+    public enum ReportType
+    {
+        Custom,
+        Company,
+        StaffGeneral,
+        Asset,
+        AssetLabel,
+        FixedAssetLabel,
+        FixedAssetLabels,
+        FinancialAdvance,
+        FinancialStandard,
+        FinancialNormal,
+        FinancialSimple,
+        MoneyCashBook,
+        DailyBankingReport,
+        Money,
+        AdminAudit,
+        ProductStocktake,
+        ProductStandard,
+        ProductAudit,
+        ProductLabel,
+        ProductLabels,
+        InventoryLabels,
+        CustomerStandard,
+        CustomerSalesAnalysis,
+        CustomerAudit,
+        CustomerLabel,
+        CustomerLabels,
+        AddressLabels
+    }
+
+    /// <summary>Which of a report's parameters its parameter panel shows.</summary>
+    public enum ReportParameterDisplayType
+    {
+        Default,
+        Full,
+        Condensed,
+        Label,
+        LabelCustomer
+    }
+
+    /// <summary>How a report parameter is given.</summary>
+    public enum ReportParameterType
+    {
+        Input,
+        ReportInput,
+        From,
+        System
+    }
+
+    /// <summary>The kind of value a report parameter holds.</summary>
+    public enum ReportDataType
+    {
+        String,
+        TextValue,
+        LookupString,
+        Int,
+        Integer,
+        NumericValue,
+        System
+    }
+
+    /// <summary>Where a report is exported to.</summary>
+    public enum ReportExportType
+    {
+        Email,
+        Email_All
+    }
+
+    /// <summary>The entity a lookup parameter looks up.</summary>
+    public enum LookupType
+    {
+        Product
+    }
+
 }

@@ -1,3 +1,4 @@
+using Infusion.CommonUtilities;
 using System;
 using System.Runtime.Serialization;
 
@@ -16,5 +17,18 @@ namespace Infusion.DataObjects
         [DataMember] public DateTime LastRenewalDate { get; set; }
         [DataMember] public int GraceDays { get; set; }
         [DataMember] public int JobManUsers { get; set; }
+        [DataMember] public string CompanyEmail { get; set; }
+        [DataMember] public string CompanyPhone { get; set; }
+        [DataMember] public string CompanyFax { get; set; }
+        [DataMember] public string AddressLine1 { get; set; }
+        [DataMember] public string AddressLine2 { get; set; }
+        [DataMember] public string AddressSuburb { get; set; }
+        [DataMember] public string AddressCity { get; set; }
+        [DataMember] public string ContactName { get; set; }
+        [DataMember] public string ContactEmail { get; set; }
+        [DataMember] public string ContactPosition { get; set; }
+        [DataMember] public int ConcurrentUsers { get; set; }
+        [DataMember] public int POSTerminals { get; set; }
+        [DataMember] public InfusionModules[] Modules { get; set; }
     }
 }

@@ -105,6 +105,8 @@ namespace Cinch
 
         /// <summary>The least time the window shows, however soon the job ends.</summary>
         TimeSpan MinDisplayTime { get; set; }
+        /// <summary>Closes the window of a job that the caller ran itself rather than through StartJob.</summary>
+        void Finish();
     }
 
     /// <summary>Tells a view model when its view is loaded, unloaded, activated or deactivated.</summary>

@@ -195,6 +195,7 @@ namespace Infusion.Tests
         public void UpdateMinimum(int minimum) { }
         public void UpdateMaximum(int maximum) { }
         public TimeSpan MinDisplayTime { get; set; }
+        public void Finish() { }
     }
 
     public class TestViewAware : IViewAwareStatus

@@ -1,3 +1,4 @@
+using Infusion.DataObjects.Reporting;
 using System.Runtime.Serialization;
 
 namespace Infusion.DataObjects.Customers
@@ -7,5 +8,9 @@ namespace Infusion.DataObjects.Customers
     {
         [DataMember] public int CustomerID { get; set; }
         [DataMember] public DOContactDetail ContactDetail { get; set; }
+        [DataMember] public string CustomerIDNatural { get; set; }
+        [DataMember] public string CustomerCode { get; set; }
+        [DataMember] public DOLabelQuantity LabelQuantity { get; set; }
+        [DataMember] public int LabelQuantityToAdd { get; set; }
     }
 }

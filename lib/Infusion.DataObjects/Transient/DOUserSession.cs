@@ -27,6 +27,7 @@ namespace Infusion.DataObjects.Transient
     public partial class DOUserPreferenceContext
     {
         [DataMember] public int Financials_DefaultBankAccount { get; set; }
+        [DataMember] public bool System_PrintReportsShowPrintDialog { get; set; }
     }
 
     /// <summary>The company's application settings.</summary>
