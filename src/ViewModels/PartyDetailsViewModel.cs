@@ -5,7 +5,7 @@ using Cinch;
 using Infusion.BFProxy;
 using Infusion.CommonUtilities;
 using Infusion.DataObjects;
-using Infusion.CommonUtilities.WPF;
+using Infusion.CommonUtilities.Helpers;
 using MEFedMVVM.ViewModelLocator;
 
 namespace Infusion.ViewModels

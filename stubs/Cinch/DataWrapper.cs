@@ -158,5 +158,19 @@ namespace Cinch
             foreach (var wrapper in wrapperProperties)
                 wrapper.CancelEdit();
         }
+
+        public static IEnumerable<DataWrapperBase> GetWrapperProperties<T>(T parentObject)
+        {
+            return GetWrapperProperties((object)parentObject);
+        }
+
+        /// <summary>Makes the wrappers editable in an adding or editing mode and read-only in any other.</summary>
+        public static void SetMode(IEnumerable<DataWrapperBase> wrapperProperties, ViewMode viewMode)
+        {
+            string mode = viewMode.ToString();
+            bool editable = mode.StartsWith("Add") || mode.StartsWith("Edit") || viewMode == ViewMode.Modify || viewMode == ViewMode.New;
+            foreach (var wrapper in wrapperProperties)
+                wrapper.IsEditable = editable;
+        }
     }
 }

@@ -7,8 +7,8 @@ namespace Cinch
     /// <summary>An ICommand over two delegates: whether it can run (given T1) and what it does (given T2).</summary>
     public class SimpleCommand<T1, T2> : ICommand
     {
-        private readonly Func<T1, bool> _canExecuteMethod;
-        private readonly Action<T2> _executeMethod;
+        private Func<T1, bool> _canExecuteMethod;
+        private Action<T2> _executeMethod;
 
         public SimpleCommand(Action<T2> executeMethod)
             : this(null, executeMethod)
@@ -47,6 +47,22 @@ namespace Cinch
         void ICommand.Execute(object parameter)
         {
             Execute((T2)parameter);
+        }
+
+        public SimpleCommand()
+        {
+        }
+
+        public Func<T1, bool> CanExecuteDelegate
+        {
+            get { return _canExecuteMethod; }
+            set { _canExecuteMethod = value; }
+        }
+
+        public Action<T2> ExecuteDelegate
+        {
+            get { return _executeMethod; }
+            set { _executeMethod = value; }
         }
     }
 

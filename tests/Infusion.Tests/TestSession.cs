@@ -5,6 +5,7 @@ using System.Threading;
 using Cinch;
 using Infusion.BFClient;
 using Infusion.BusinessUtilities;
+using Infusion.DataObjects;
 using Infusion.DataObjects.Transient;
 using Xunit;
 

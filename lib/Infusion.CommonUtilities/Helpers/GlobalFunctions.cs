@@ -4,7 +4,7 @@ using System.IO;
 
 namespace Infusion.CommonUtilities.Helpers
 {
-    public static class GlobalFunctions
+    public static partial class GlobalFunctions
     {
         public static DateTime FirstOfMonth(DateTime date)
         {

@@ -10,13 +10,19 @@ namespace Infusion.DataObjects.Transient
         [DataMember] public DOUser User { get; set; }
         [DataMember] public DOUserPreferenceContext UserPreferenceContext { get; set; }
     }
+}
 
+namespace Infusion.DataObjects
+{
     [DataContract]
     public partial class DOUser
     {
         [DataMember] public int UserID { get; set; }
     }
+}
 
+namespace Infusion.DataObjects.Transient
+{
     /// <summary>The logged-in user's preferences.</summary>
     [DataContract]
     public partial class DOUserPreferenceContext

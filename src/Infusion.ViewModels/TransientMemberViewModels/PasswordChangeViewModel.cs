@@ -7,8 +7,6 @@ using Infusion.CommonUtilities.Exceptions;
 using Infusion.CommonUtilities.Helpers;
 using Infusion.DataObjects;
 using Infusion.ViewModels.Helpers;
-using Infusion.ViewModels.SDMTypes;
-using Infusion.ViewModels.WCFProxies;
 using MEFedMVVM.ViewModelLocator;
 using System;
 using System.Collections;

@@ -6,12 +6,12 @@ using System.ComponentModel.Composition;
 using Cinch;
 using MEFedMVVM.ViewModelLocator;
 
-using Infusion.CommonUtilities.Constants;
 using Infusion.BFProxy;
 using Infusion.DataObjects;
-using Infusion.DataObjects.Security;
 using Infusion.CommonUtilities;
 using Infusion.CommonUtilities.Helpers;
+using Infusion.CommonUtilities.Exceptions;
+using Exceptions = Infusion.CommonUtilities.Exceptions;
 
 namespace Infusion.ViewModels
 {

@@ -1,0 +1,32 @@
+using System.Runtime.Serialization;
+using Infusion.CommonUtilities;
+
+namespace Infusion.DataObjects
+{
+    /// <summary>A party's name, address, phones and e-mails.</summary>
+    [DataContract]
+    public class DOContactDetail
+    {
+        [DataMember] public PartyTitle Title { get; set; }
+        [DataMember] public string FirstName { get; set; }
+        [DataMember] public string LastName { get; set; }
+        [DataMember] public string StreetNumber { get; set; }
+        [DataMember] public string Address1 { get; set; }
+        [DataMember] public string Address2 { get; set; }
+        [DataMember] public string Suburb { get; set; }
+        [DataMember] public string City { get; set; }
+        [DataMember] public string PostCode { get; set; }
+        [DataMember] public int CountryID { get; set; }
+        [DataMember] public DOCountry Country { get; set; }
+        [DataMember] public string PhoneHome { get; set; }
+        [DataMember] public string PhoneHomeMobile { get; set; }
+        [DataMember] public string PhoneBusiness { get; set; }
+        [DataMember] public string PhoneBusinessExt { get; set; }
+        [DataMember] public string PhoneBusinessMobile { get; set; }
+        [DataMember] public string EmailPersonal { get; set; }
+        [DataMember] public string EmailBusiness { get; set; }
+        [DataMember] public string Fax { get; set; }
+        [DataMember] public string VoIP { get; set; }
+        [DataMember] public string Relationship { get; set; }
+    }
+}

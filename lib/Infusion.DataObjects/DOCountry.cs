@@ -1,0 +1,11 @@
+using System.Runtime.Serialization;
+
+namespace Infusion.DataObjects
+{
+    [DataContract]
+    public class DOCountry
+    {
+        [DataMember] public int CountryID { get; set; }
+        [DataMember] public string Name { get; set; }
+    }
+}
