@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using System.Globalization;
 using System.Linq;
 using Cinch;
-using Infusion.CommonUtilities;
 using Infusion.DataObjects;
 using Infusion.DataObjects.Staff;
 using Infusion.DataObjects.Transient;
@@ -109,6 +108,21 @@ namespace Infusion.Tests
             vm.UsersToAdd = new ObservableCollection<object> { vm.SelectedUser };
             Assert.Equal(true, Run(vm, vm.OKCommand));
             Assert.Equal(new[] { "ANN", "BOB" }, vm.GroupsUsers.Select(s => s.StaffCode));
+        }
+
+        [Fact]
+        public void EditPassword_SavesTheUsersNewPassword_ButNotABlankOne()
+        {
+            Server.Store.Table<DOUser>().Add(new DOUser { UserID = 5, Username = "ANN", Password = "old" });
+            var vm = new PasswordChangeViewModel { User = Client.ClientSecurity.GetUser(5) };
+
+            Assert.Null(Run(vm, vm.ChangePasswordCommand));
+            Assert.Equal("Blank passwords are NOT allowed", MessageBox.Shown.Last());
+
+            vm.Password = "new";
+            vm.PasswordConfirm.DataValue = "new";
+            Assert.Equal(true, Run(vm, vm.ChangePasswordCommand));
+            Assert.Equal("new", Server.Store.Table<DOUser>().Single().Password);
         }
     }
 
