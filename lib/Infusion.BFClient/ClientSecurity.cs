@@ -26,11 +26,6 @@ namespace Infusion.BFClient
             return Channel.Login(environment, applicationType, databaseKey, username, password);
         }
 
-        public DOUser ChangePassword(DOUser user)
-        {
-            return Channel.ChangePassword(user);
-        }
-
         public Version GetDatabaseVersion()
         {
             return Channel.GetDatabaseVersion();
@@ -39,11 +34,6 @@ namespace Infusion.BFClient
         public object GetApplicationSetting(string name)
         {
             return Channel.GetApplicationSetting(name);
-        }
-
-        public DOSecurityRightContext RefreshSecurityRightContext()
-        {
-            return Channel.RefreshSecurityRightContext();
         }
 
         public DOCountry GetDefaultCountry()

@@ -16,13 +16,9 @@ namespace Infusion.BFProxy
         /// <summary>Opens a session for the user on the company database; SecurityException when refused.</summary>
         DOUserSession Login(DOEnvironment environment, ApplicationType applicationType, int databaseKey, string username, string password);
 
-        DOUser ChangePassword(DOUser user);
-
         Version GetDatabaseVersion();
 
         object GetApplicationSetting(string name);
-
-        DOSecurityRightContext RefreshSecurityRightContext();
 
         // The licence calls: each refuses (LicenceNotFoundException) while no licence has been bought.
         DOCountry GetDefaultCountry();

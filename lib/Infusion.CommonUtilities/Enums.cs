@@ -331,3 +331,27 @@ namespace Infusion.CommonUtilities
     }
 
 }
+
+namespace Infusion.CommonUtilities
+{
+    /// <summary>The title of a person.</summary>
+    public enum PartyTitle
+    {
+        None,
+        Mr,
+        Mrs,
+        Miss,
+        Ms,
+        Dr
+    }
+
+    /// <summary>The kind of a phone number, which decides its input mask.</summary>
+    public enum PhoneType
+    {
+        Home,
+        Mobile,
+        BusinessLand,
+        Fax
+    }
+
+}

@@ -6,5 +6,7 @@ namespace Infusion.DataObjects
     public class DOCountry
     {
         [DataMember] public string CountryName { get; set; }
+        [DataMember] public int CountryID { get; set; }
+        [DataMember] public string Name { get; set; }
     }
 }

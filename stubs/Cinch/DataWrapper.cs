@@ -163,5 +163,14 @@ namespace Cinch
         {
             return GetWrapperProperties((object)parentObject);
         }
+
+        /// <summary>Makes the wrappers editable in an adding or editing mode and read-only in any other.</summary>
+        public static void SetMode(IEnumerable<DataWrapperBase> wrapperProperties, ViewMode viewMode)
+        {
+            string mode = viewMode.ToString();
+            bool editable = mode.StartsWith("Add") || mode.StartsWith("Edit") || viewMode == ViewMode.Modify || viewMode == ViewMode.New;
+            foreach (var wrapper in wrapperProperties)
+                wrapper.IsEditable = editable;
+        }
     }
 }

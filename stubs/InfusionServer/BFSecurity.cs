@@ -56,13 +56,6 @@ namespace InfusionServer
             return _server.CurrentSession;
         }
 
-        public DOUser ChangePassword(DOUser user)
-        {
-            DOUser stored = _server.Store.Table<DOUser>().Single(u => u.UserID == user.UserID);
-            stored.Password = user.Password;
-            return new DOUser { UserID = stored.UserID, Username = stored.Username };
-        }
-
         public Version GetDatabaseVersion()
         {
             return new Version(GetApplicationSettingsContext().System_DatabaseVersion);
@@ -71,11 +64,6 @@ namespace InfusionServer
         public object GetApplicationSetting(string name)
         {
             return _server.Store.Table<DOPreference>().FirstOrDefault(p => p.Name == name);
-        }
-
-        public DOSecurityRightContext RefreshSecurityRightContext()
-        {
-            return new DOSecurityRightContext();
         }
 
         public DOCountry GetDefaultCountry()

@@ -11,6 +11,7 @@ using Infusion.DataObjects;
 using Cinch;
 using Infusion.BFClient;
 using Infusion.BusinessUtilities;
+using Infusion.DataObjects;
 using Infusion.DataObjects.Transient;
 using Xunit;
 

@@ -7,5 +7,9 @@ namespace Infusion.DataObjects.Staff
     public class DOStaffMember
     {
         [DataMember] public bool IsReadOnly { get; set; }
+        [DataMember] public int StaffMemberID { get; set; }
+        [DataMember] public string StaffCode { get; set; }
+        [DataMember] public bool IsActive { get; set; }
+        [DataMember] public DOUser User { get; set; }
     }
 }

@@ -61,10 +61,4 @@ namespace Infusion.DataObjects.Transient
         [DataMember] public string Text3 { get; set; }
         [DataMember] public string Text4 { get; set; }
     }
-
-    /// <summary>The security rights of the logged-in user.</summary>
-    [DataContract]
-    public class DOSecurityRightContext
-    {
-    }
 }

@@ -21,7 +21,10 @@ namespace Infusion.DataObjects.Transient
         /// <summary>The company has the products module.</summary>
         [DataMember] public bool HasModuleProducts { get; set; }
     }
+}
 
+namespace Infusion.DataObjects.Transient
+{
     /// <summary>The logged-in user's preferences.</summary>
     [DataContract]
     public partial class DOUserPreferenceContext
@@ -45,6 +48,9 @@ namespace Infusion.DataObjects.Transient
         [DataMember] public int Financials_YearsToKeepData { get; set; }
         [DataMember] public int Financials_CtlLnkBankRevaluation { get; set; }
         [DataMember] public DateTime FixedAsset_DepreciationLastProcessed { get; set; }
+        [DataMember] public bool Financials_BudgetsNoDecimals { get; set; }
+        [DataMember] public string NumericMask { get; set; }
+        [DataMember] public int System_DecimalPlaces { get; set; }
     }
 
     /// <summary>Tells the screens that a record is locked.</summary>
