@@ -149,4 +149,55 @@ namespace Infusion.CommonUtilities
         Next,
         Last
     }
+
+    /// <summary>The user-kept lookup lists (DOLookupExternal.Collection).</summary>
+    public enum LookupExternal
+    {
+        CustomerGroup,
+        CustomerRegion,
+        ProductPricingTableMember
+    }
+
+    /// <summary>The system-kept lookup lists (DOLookupInternal.Collection).</summary>
+    public enum LookupInternal
+    {
+        BuilderCustomerDisplayType,
+        BuilderOurDisplayType,
+        CustomerContractRateType,
+        CustomerContractRateTypeLookup,
+        CustomerFinanceCharges,
+        CustomerInvoiceEmailLayout,
+        CustomerInvoiceLayout,
+        CustomerPackingSlipLayout,
+        CustomerPaymentTypes,
+        CustomerQuoteEmailLayout,
+        CustomerQuoteLayout,
+        CustomerStatementEmailLayout
+    }
+
+    /// <summary>The kinds of record that custom fields and other shared records belong to.</summary>
+    public enum InfusionEntity
+    {
+        Customer
+    }
+
+    /// <summary>The lookup grid a screen shows for picking an entity.</summary>
+    public enum LookupGridType
+    {
+        ProductLookup,
+        ProductTypeLookup,
+        ProductGroupLookup,
+        ProductSubGroupLookup
+    }
+
+    /// <summary>The level of the product catalogue that a price or contract rate applies to.</summary>
+    public enum ProductPricingLevelType
+    {
+        None,
+        GS1Lookup,
+        Product,
+        ProductType,
+        ProductGroup,
+        ProductSubGroup
+    }
 }

@@ -5,7 +5,6 @@ using System.ComponentModel.Composition;
 using Cinch;
 using Infusion.CommonUtilities;
 using Infusion.CommonUtilities.Exceptions;
-using Infusion.CommonUtilities.Extensions;
 using Infusion.CommonUtilities.Helpers;
 using Infusion.DataObjects;
 using Infusion.DataObjects.Helpers;
@@ -72,7 +71,7 @@ namespace Infusion.ViewModels
             try
             {
                 ConvertViewModelToDataModel();
-                CurrentClientHelper.ClientLookup.SaveLookupExternal(CurrentCustomerGroup, LookupExternal.CustomerGroups);
+                CurrentClientHelper.ClientLookup.SaveLookupExternal(CurrentCustomerGroup, LookupExternal.CustomerGroup);
 
                 CloseActivePopUpCommand.Execute(true);
 
@@ -94,7 +93,7 @@ namespace Infusion.ViewModels
             {
                 if (_currentCustomerGroup == null)
                 {
-                    _currentCustomerGroup = CurrentClientHelper.ClientLookup.CreateLookupExternal(LookupExternal.CustomerGroups);
+                    _currentCustomerGroup = CurrentClientHelper.ClientLookup.CreateLookupExternal(LookupExternal.CustomerGroup);
                 }
 
                 return _currentCustomerGroup;
@@ -195,7 +194,7 @@ namespace Infusion.ViewModels
                                          if (!_emptyCodeRule.ValidateRule(_dataWrapper))
                                          {
                                              AddEditCustomerGroupViewModel _ViewModel = _dataWrapper.ParentViewModel as AddEditCustomerGroupViewModel;
-                                             _result = !_ViewModel.CurrentClientHelper.ClientLookup.IsLookupExternalCodeUnique(LookupExternal.CustomerGroups, _dataWrapper.DataValue, _ViewModel.CurrentCustomerGroup.LookupID);
+                                             _result = !_ViewModel.CurrentClientHelper.ClientLookup.IsLookupExternalCodeUnique(LookupExternal.CustomerGroup, _dataWrapper.DataValue, _ViewModel.CurrentCustomerGroup.LookupID);
                                          }
 
                                          return _result;

@@ -5,7 +5,6 @@ using System.ComponentModel.Composition;
 using Cinch;
 using Infusion.CommonUtilities;
 using Infusion.CommonUtilities.Exceptions;
-using Infusion.CommonUtilities.Extensions;
 using Infusion.CommonUtilities.Helpers;
 using Infusion.DataObjects;
 using Infusion.DataObjects.Helpers;
@@ -63,7 +62,7 @@ namespace Infusion.ViewModels
             try
             {
                 ConvertViewModelToDataModel();
-                CurrentClientHelper.ClientLookup.SaveLookupExternal(CurrentCustomerRegion, LookupExternal.CustomerRegions);
+                CurrentClientHelper.ClientLookup.SaveLookupExternal(CurrentCustomerRegion, LookupExternal.CustomerRegion);
 
                 CloseActivePopUpCommand.Execute(true);
 
@@ -85,7 +84,7 @@ namespace Infusion.ViewModels
             {
                 if (_currentCustomerRegion == null)
                 {
-                    _currentCustomerRegion = CurrentClientHelper.ClientLookup.CreateLookupExternal(LookupExternal.CustomerRegions);
+                    _currentCustomerRegion = CurrentClientHelper.ClientLookup.CreateLookupExternal(LookupExternal.CustomerRegion);
                 }
 
                 return _currentCustomerRegion;
@@ -171,7 +170,7 @@ namespace Infusion.ViewModels
                                          if (!_emptyCodeRule.ValidateRule(_dataWrapper))
                                          {
                                              AddEditCustomerRegionViewModel _ViewModel = _dataWrapper.ParentViewModel as AddEditCustomerRegionViewModel;
-                                             _result = !_ViewModel.CurrentClientHelper.ClientLookup.IsLookupExternalCodeUnique(LookupExternal.CustomerRegions, _dataWrapper.DataValue, _ViewModel.CurrentCustomerRegion.LookupID);
+                                             _result = !_ViewModel.CurrentClientHelper.ClientLookup.IsLookupExternalCodeUnique(LookupExternal.CustomerRegion, _dataWrapper.DataValue, _ViewModel.CurrentCustomerRegion.LookupID);
                                          }
 
                                          return _result;

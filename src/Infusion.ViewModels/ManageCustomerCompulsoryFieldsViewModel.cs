@@ -5,14 +5,11 @@ using Infusion.CommonUtilities.Exceptions;
 using Infusion.CommonUtilities.Helpers;
 using Infusion.DataObjects;
 using Infusion.DataObjects.Helpers;
-using Infusion.DataObjects.Templates;
 using Infusion.DataObjects.Transient;
 using MEFedMVVM.ViewModelLocator;
 using System.ComponentModel;
-using Infusion.CommonUtilities.Extensions;
 using System.Windows.Markup;
 using System.Xml.Serialization;
-using Infusion.DataObjects.Transient.Globalisation;
 
 namespace Infusion.ViewModels
 {

@@ -89,6 +89,24 @@ namespace Cinch
         {
             Mediator.Instance.Unregister(this);
         }
+
+        /// <summary>Raised when a workspace view model asks its host to close it.</summary>
+        public event EventHandler<EventArgs> CloseWorkSpace;
+
+        private SimpleCommand<object, object> _closeWorkSpaceCommand;
+
+        public SimpleCommand<object, object> CloseWorkSpaceCommand
+        {
+            get
+            {
+                return _closeWorkSpaceCommand ?? (_closeWorkSpaceCommand = new SimpleCommand<object, object>(x =>
+                {
+                    var handler = CloseWorkSpace;
+                    if (handler != null)
+                        handler(this, EventArgs.Empty);
+                }));
+            }
+        }
     }
 
     public class FocusRequestedEventArgs : EventArgs

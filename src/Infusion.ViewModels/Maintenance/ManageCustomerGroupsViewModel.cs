@@ -1,9 +1,7 @@
 using Cinch;
-using Infusion.BFProxy.ServiceAgents;
 using Infusion.CommonUtilities;
 using Infusion.CommonUtilities.Exceptions;
 using Infusion.CommonUtilities.Helpers;
-using Infusion.CommonUtilities.Log;
 using Infusion.DataObjects;
 using Infusion.DataObjects.Helpers;
 using MEFedMVVM.ViewModelLocator;
@@ -35,7 +33,7 @@ namespace Infusion.ViewModels
 
         private bool _isLookupMode;
         public static readonly PropertyChangedEventArgs _isLookupModeEventArgs =
-            ObservableHelper.CreateArgs<ManageProductTypesViewModel>(x => x.IsLookupMode);
+            ObservableHelper.CreateArgs<ManageCustomerGroupsViewModel>(x => x.IsLookupMode);
 
         #endregion
 

@@ -9,8 +9,6 @@ using System.ComponentModel.Composition;
 using System.Linq;
 using Infusion.CommonUtilities.Exceptions;
 using Infusion.CommonUtilities.Helpers;
-using Infusion.CommonUtilities.Log;
-using Infusion.BFProxy.ServiceAgents;
 using Infusion.CommonUtilities;
 
 namespace Infusion.ViewModels
@@ -39,7 +37,7 @@ namespace Infusion.ViewModels
 
         private bool _isLookupMode;
         public static readonly PropertyChangedEventArgs _isLookupModeEventArgs =
-            ObservableHelper.CreateArgs<ManageProductTypesViewModel>(x => x.IsLookupMode);
+            ObservableHelper.CreateArgs<ManageCustomerRegionsViewModel>(x => x.IsLookupMode);
 
         #endregion
 

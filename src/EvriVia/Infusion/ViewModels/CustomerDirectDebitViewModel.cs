@@ -10,10 +10,8 @@ using Infusion.DataObjects;
 using Infusion.CommonUtilities.Helpers;
 using Infusion.CommonUtilities.Exceptions;
 using Infusion.BFClient;
-using Infusion.CommonUtilities.WPF.Helpers;
 using Cinch;
 using System.Collections.ObjectModel;
-using Telerik.Windows.Controls;
 using Infusion.DataObjects.Products;
 
 namespace Infusion.ViewModels

@@ -9,13 +9,9 @@ using Infusion.CommonUtilities.Helpers;
 using Infusion.CommonUtilities.Exceptions;
 using Infusion.DataObjects;
 using Infusion.BFProxy;
-using Infusion.DataObjects.Common;
 using Infusion.DataObjects.Helpers;
 using Infusion.DataObjects.Products;
 using Infusion.DataObjects.Customers;
-using Infusion.DataObjects.Suppliers;
-using Infusion.DataObjects.Actions;
-using Infusion.DataObjects.Reports;
 using System.Collections.ObjectModel;
 
 namespace Infusion.ViewModels

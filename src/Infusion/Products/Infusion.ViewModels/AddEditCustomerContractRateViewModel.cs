@@ -21,7 +21,6 @@ namespace Infusion.ViewModels
 
     using MEFedMVVM.ViewModelLocator;
 
-    using Telerik.Windows.Controls;
 
     #endregion
 

@@ -98,7 +98,7 @@ namespace Infusion.ViewModels
             {
                 if (InfViewModelBase._messageBoxService.ShowYesNo("Are you sure you want to deleted the Customer Contract Rate?", CustomDialogIcons.Question) == CustomDialogResults.Yes)
                 {
-                    CurrentClientHelper.ClientCustomers.DeletePeriodicCharge(SelectedContractRate.CustomerContractRateID);
+                    CurrentClientHelper.ClientCustomers.DeleteCustomerContractRate(SelectedContractRate.CustomerContractRateID);
                     ContractRates = null;
                 }
             }

@@ -5,13 +5,8 @@ using Infusion.CommonUtilities;
 using Infusion.CommonUtilities.Exceptions;
 using Infusion.CommonUtilities.Helpers;
 using Infusion.DataObjects;
-using Infusion.DataObjects.Companies;
 using Infusion.DataObjects.Helpers;
-using Infusion.DataObjects.Locations;
-using Infusion.DataObjects.Printing;
 using Infusion.DataObjects.Products;
-using Infusion.DataObjects.Sales;
-using Infusion.DataObjects.Security;
 
 namespace Infusion.ViewModels
 {

@@ -10,7 +10,6 @@ using Infusion.DataObjects.Customers;
 using Infusion.DataObjects.Helpers;
 using Infusion.DataObjects;
 using System.ComponentModel;
-using Infusion.DataObjects.Printing;
 using Infusion.BFProxy;
 
 namespace Infusion.ViewModels

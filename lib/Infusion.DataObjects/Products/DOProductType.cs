@@ -1,0 +1,11 @@
+using System.Runtime.Serialization;
+
+namespace Infusion.DataObjects.Products
+{
+    /// <summary>A type of product.</summary>
+    [DataContract]
+    public class DOProductType
+    {
+        [DataMember] public int ProductTypeID { get; set; }
+    }
+}

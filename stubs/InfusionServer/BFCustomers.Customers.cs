@@ -1,0 +1,136 @@
+// Stand-in for the Infusion business-facade server (not available here): in-process, in-memory.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Infusion.CommonUtilities;
+using Infusion.DataObjects;
+using Infusion.DataObjects.Customers;
+using Infusion.DataObjects.Products;
+
+namespace InfusionServer
+{
+    public partial class BFCustomers
+    {
+        public List<DOCustomerResult> GetCustomersPaged(bool searchCode, bool searchNumber, string filterText, int pageIndex, int pageSize, out long totalRowCount)
+        {
+            var matches = _server.Store.Table<DOCustomer>().Where(c => string.IsNullOrEmpty(filterText)
+                || (searchCode && Holds(c.CustomerCode, filterText)) || (searchNumber && Holds(c.CustomerIDNatural, filterText))).ToList();
+            totalRowCount = matches.Count;
+            return matches.Skip(pageIndex * pageSize).Take(pageSize).Select(c => new DOCustomerResult
+            {
+                CustomerID = c.CustomerID,
+                CustomerIDNatural = c.CustomerIDNatural,
+                CustomerCode = c.CustomerCode,
+                CustomerAccountType = c.CustomerAccountType,
+                ContactDetailID = c.ContactDetailID,
+                ContactDetail = DataCopy.Of(c.ContactDetail),
+                CreatedBy = c.CreatedBy,
+                CreatedByName = c.CreatedByName,
+                CreatedDate = c.CreatedDate,
+                Version = c.Version
+            }).ToList();
+        }
+
+        private static bool Holds(string value, string text)
+        {
+            return value != null && value.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0;
+        }
+
+        public DOCustomer GetCustomerByCustomerIDFull(int customerID)
+        {
+            return DataCopy.Of(_server.Store.Table<DOCustomer>().FirstOrDefault(c => c.CustomerID == customerID));
+        }
+
+        public DOPeriodicCharge CreatePeriodicCharge(PeriodicChargeEntityType entityType, int entityID)
+        {
+            return new DOPeriodicCharge { EntityType = entityType, EntityID = entityID, NextDueDate = GlobalConstants.MinimumDate };
+        }
+
+        public DOPeriodicCharge GetPeriodicChargeByPeriodicChargeID(int periodicChargeID)
+        {
+            return DataCopy.Of(_server.Store.Table<DOPeriodicCharge>().FirstOrDefault(c => c.PeriodicChargeID == periodicChargeID));
+        }
+
+        public List<DOPeriodicCharge> GetPeriodicChargesByEntity(PeriodicChargeEntityType entityType, int entityID)
+        {
+            return _server.Store.Table<DOPeriodicCharge>().Where(c => c.EntityType == entityType && c.EntityID == entityID).Select(DataCopy.Of).ToList();
+        }
+
+        public DOPeriodicCharge SavePeriodicCharge(DOPeriodicCharge periodicCharge)
+        {
+            var charges = _server.Store.Table<DOPeriodicCharge>();
+            var saved = DataCopy.Of(periodicCharge);
+            if (saved.PeriodicChargeID == 0)
+                saved.PeriodicChargeID = charges.Select(c => c.PeriodicChargeID).DefaultIfEmpty().Max() + 1;
+            charges.RemoveAll(c => c.PeriodicChargeID == saved.PeriodicChargeID);
+            charges.Add(saved);
+            return DataCopy.Of(saved);
+        }
+
+        public void DeletePeriodicCharge(int periodicChargeID)
+        {
+            _server.Store.Table<DOPeriodicCharge>().RemoveAll(c => c.PeriodicChargeID == periodicChargeID);
+        }
+
+        public DOCustomerContractRate CreateCustomerContractRate(int customerID)
+        {
+            return new DOCustomerContractRate { CustomerID = customerID };
+        }
+
+        public DOCustomerContractRate GetCustomerContractRateByContractRateID(int customerContractRateID)
+        {
+            return WithEntity(_server.Store.Table<DOCustomerContractRate>().FirstOrDefault(r => r.CustomerContractRateID == customerContractRateID));
+        }
+
+        public List<DOCustomerContractRate> GetCustomerContractRates(int customerID)
+        {
+            return _server.Store.Table<DOCustomerContractRate>().Where(r => r.CustomerID == customerID).Select(WithEntity).ToList();
+        }
+
+        public DOCustomerContractRate GetCustomerContractRate(int entityID, ProductPricingLevelType entityType, int customerID)
+        {
+            return WithEntity(_server.Store.Table<DOCustomerContractRate>()
+                .FirstOrDefault(r => r.EntityID == entityID && r.ContractRateEntityType == entityType && r.CustomerID == customerID));
+        }
+
+        public DOCustomerContractRate SaveCustomerContractRate(DOCustomerContractRate contractRate)
+        {
+            var rates = _server.Store.Table<DOCustomerContractRate>();
+            var saved = DataCopy.Of(contractRate);
+            if (saved.CustomerContractRateID == 0)
+                saved.CustomerContractRateID = rates.Select(r => r.CustomerContractRateID).DefaultIfEmpty().Max() + 1;
+            rates.RemoveAll(r => r.CustomerContractRateID == saved.CustomerContractRateID);
+            rates.Add(saved);
+            return WithEntity(saved);
+        }
+
+        public void DeleteCustomerContractRate(int customerContractRateID)
+        {
+            _server.Store.Table<DOCustomerContractRate>().RemoveAll(r => r.CustomerContractRateID == customerContractRateID);
+        }
+
+        /// <summary>A copy of the rate that carries the product, type, group or sub-group it is for.</summary>
+        private DOCustomerContractRate WithEntity(DOCustomerContractRate stored)
+        {
+            var rate = DataCopy.Of(stored);
+            if (rate == null)
+                return null;
+            switch (rate.ContractRateEntityType)
+            {
+                case ProductPricingLevelType.Product:
+                    rate.ProductObject = DataCopy.Of(_server.Store.Table<DOProduct>().FirstOrDefault(p => p.ProductID == rate.EntityID));
+                    break;
+                case ProductPricingLevelType.ProductType:
+                    rate.ProductTypeObject = DataCopy.Of(_server.Store.Table<DOProductType>().FirstOrDefault(p => p.ProductTypeID == rate.EntityID));
+                    break;
+                case ProductPricingLevelType.ProductGroup:
+                    rate.ProductGroupObject = DataCopy.Of(_server.Store.Table<DOProductGroup>().FirstOrDefault(p => p.ProductGroupID == rate.EntityID));
+                    break;
+                case ProductPricingLevelType.ProductSubGroup:
+                    rate.ProductSubGroupObject = DataCopy.Of(_server.Store.Table<DOProductSubGroup>().FirstOrDefault(p => p.ProductSubGroupID == rate.EntityID));
+                    break;
+            }
+            return rate;
+        }
+    }
+}

@@ -1,0 +1,15 @@
+// Stand-in for the Infusion business-facade server (not available here): in-process, in-memory.
+using System.Collections.Generic;
+using System.Linq;
+using Infusion.DataObjects.Financials;
+
+namespace InfusionServer
+{
+    public partial class BFFinancial
+    {
+        public List<DOFinTaxGroup> GetTaxGroups(bool includeDeleted)
+        {
+            return _server.Store.Table<DOFinTaxGroup>().Where(g => includeDeleted || !g.IsDeleted).Select(DataCopy.Of).ToList();
+        }
+    }
+}
