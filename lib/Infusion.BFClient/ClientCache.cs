@@ -28,6 +28,17 @@ namespace Infusion.BFClient
             return Copy((T)answer);
         }
 
+        /// <summary>Forgets the answers whose keys start with the prefix.</summary>
+        public static void Remove(string keyPrefix)
+        {
+            lock (_answers)
+            {
+                foreach (string key in new List<string>(_answers.Keys))
+                    if (key.StartsWith(keyPrefix))
+                        _answers.Remove(key);
+            }
+        }
+
         public static void Clear()
         {
             lock (_answers)

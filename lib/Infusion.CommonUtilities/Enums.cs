@@ -188,7 +188,19 @@ namespace Infusion.CommonUtilities
         ModuleRelatedInternalLookups,
         CustomerEmailContactTypes,
         Financials_TaxBasisType,
-        Modules
+        Modules,
+        BuilderCustomerDisplayType,
+        BuilderOurDisplayType,
+        CustomerContractRateType,
+        CustomerContractRateTypeLookup,
+        CustomerFinanceCharges,
+        CustomerInvoiceEmailLayout,
+        CustomerInvoiceLayout,
+        CustomerPackingSlipLayout,
+        CustomerPaymentTypes,
+        CustomerQuoteEmailLayout,
+        CustomerQuoteLayout,
+        CustomerStatementEmailLayout
     }
 
     /// <summary>A collection of the lookups that users maintain.</summary>
@@ -203,7 +215,10 @@ namespace Infusion.CommonUtilities
         CustomerCustomerType,
         CustomerMarketingType,
         CustomerPrintOrder,
-        LabelLayout
+        LabelLayout,
+        CustomerGroup,
+        CustomerRegion,
+        ProductPricingTableMember
     }
 
     /// <summary>The kind of an SMS message template.</summary>
@@ -354,4 +369,78 @@ namespace Infusion.CommonUtilities
         Fax
     }
 
+}
+
+namespace Infusion.CommonUtilities
+{
+
+    /// <summary>The lookup grid a screen shows for picking an entity.</summary>
+    public enum LookupGridType
+    {
+        ProductLookup,
+        ProductTypeLookup,
+        ProductGroupLookup,
+        ProductSubGroupLookup
+    }
+
+    /// <summary>The level of the product catalogue that a price or contract rate applies to.</summary>
+    public enum ProductPricingLevelType
+    {
+        None,
+        GS1Lookup,
+        Product,
+        ProductType,
+        ProductGroup,
+        ProductSubGroup
+    }
+}
+
+namespace Infusion.CommonUtilities
+{
+    /// <summary>How a customer pays: the member of DOCustomer.PaymentTermsEnum.</summary>
+    public enum CustomerPaymentTypes
+    {
+        Prepaid
+    }
+
+    /// <summary>Whether finance charges are made on a customer's overdue balance.</summary>
+    public enum CustomerFinanceCharges
+    {
+        Yes
+    }
+
+    // The report layouts a customer's documents print or e-mail with: members of the internal lookup of each.
+    public enum CustomerInvoiceLayoutTypes { }
+
+    public enum CustomerQuoteLayoutTypes { }
+
+    public enum CustomerPackingSlipLayoutTypes { }
+
+    public enum CustomerInvoiceEmailLayoutTypes { }
+
+    public enum CustomerQuoteEmailLayoutTypes { }
+
+    public enum CustomerStatementEmailLayoutTypes { }
+
+    /// <summary>The kind of customer account.</summary>
+    public enum CustomerAccountType { }
+
+    /// <summary>The kind of record a periodic charge is made to.</summary>
+    public enum PeriodicChargeEntityType
+    {
+        Customer
+    }
+
+    /// <summary>The unit of a periodic charge's frequency.</summary>
+    public enum PeriodicChargeFrequencyType
+    {
+        Days,
+        Months
+    }
+
+    /// <summary>How a contract rate's percentage applies.</summary>
+    public enum CustomerContractRatePercentType
+    {
+        Percent
+    }
 }

@@ -122,6 +122,7 @@ namespace Cinch
                 NotifyPropertyChanged("IsCloseable");
             }
         }
+        private SimpleCommand<object, object> _closeWorkSpaceCommand;
     }
 
     public class FocusRequestedEventArgs : EventArgs

@@ -8,9 +8,5 @@ namespace InfusionServer
 {
     public partial class BFLookup
     {
-        public List<DOLookupExternal> GetLookupExternalsCached(LookupExternal lookupExternal, bool option)
-        {
-            return _server.Store.Table<DOLookupExternal>().Where(l => l.Collection == lookupExternal).ToList();
-        }
     }
 }

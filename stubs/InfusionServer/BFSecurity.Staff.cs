@@ -26,17 +26,17 @@ namespace InfusionServer
         public DOSecurityGroup SaveSecurityGroup(DOSecurityGroup securityGroup)
         {
             var groups = _server.Store.Table<DOSecurityGroup>();
-            var saved = DataCopy.Of(securityGroup);
+            var saved = Records.Copy(securityGroup);
             if (saved.SecurityGroupID == 0)
                 saved.SecurityGroupID = groups.Select(g => g.SecurityGroupID).DefaultIfEmpty().Max() + 1;
             groups.RemoveAll(g => g.SecurityGroupID == saved.SecurityGroupID);
             groups.Add(saved);
-            return DataCopy.Of(saved);
+            return Records.Copy(saved);
         }
 
         public List<DOSecurityGroup> GetSecurityGroups()
         {
-            return DataCopy.All(_server.Store.Table<DOSecurityGroup>());
+            return Records.CopyAll(_server.Store.Table<DOSecurityGroup>());
         }
 
         public void PurgeSecurityGroup(List<DOSecurityGroup> securityGroups, bool force)
@@ -58,13 +58,13 @@ namespace InfusionServer
         public List<DOSecurityGroup> GetGroupsByUserID(int userID)
         {
             var groupIDs = GroupIDsOf(userID);
-            return DataCopy.All(_server.Store.Table<DOSecurityGroup>().Where(g => groupIDs.Contains(g.SecurityGroupID)));
+            return Records.CopyAll(_server.Store.Table<DOSecurityGroup>().Where(g => groupIDs.Contains(g.SecurityGroupID)));
         }
 
         public List<DOSecurityGroup> GetAvailableGroupsByUserID(int userID)
         {
             var groupIDs = GroupIDsOf(userID);
-            return DataCopy.All(_server.Store.Table<DOSecurityGroup>().Where(g => !groupIDs.Contains(g.SecurityGroupID)));
+            return Records.CopyAll(_server.Store.Table<DOSecurityGroup>().Where(g => !groupIDs.Contains(g.SecurityGroupID)));
         }
 
         public void SetGroupUsers(DOSecurityGroup securityGroup, List<DOStaffMember> staffMembers)
@@ -95,14 +95,14 @@ namespace InfusionServer
         {
             var holders = _server.Store.Table<SecurityRightsHolder>();
             holders.RemoveAll(h => h.SecurityGroupID == securityGroupID);
-            holders.Add(new SecurityRightsHolder { SecurityGroupID = securityGroupID, Context = DataCopy.Of(securityRightContext) });
+            holders.Add(new SecurityRightsHolder { SecurityGroupID = securityGroupID, Context = Records.Copy(securityRightContext) });
         }
 
         public void SetUserSecurityRights(int userID, DOSecurityRightContext securityRightContext)
         {
             var holders = _server.Store.Table<SecurityRightsHolder>();
             holders.RemoveAll(h => h.UserID == userID);
-            holders.Add(new SecurityRightsHolder { UserID = userID, Context = DataCopy.Of(securityRightContext) });
+            holders.Add(new SecurityRightsHolder { UserID = userID, Context = Records.Copy(securityRightContext) });
         }
 
         public DOSecurityRightContext RefreshSecurityRightContext()
@@ -112,18 +112,18 @@ namespace InfusionServer
 
         public DOUser GetUser(int userID)
         {
-            return DataCopy.Of(_server.Store.Table<DOUser>().FirstOrDefault(u => u.UserID == userID));
+            return Records.Copy(_server.Store.Table<DOUser>().FirstOrDefault(u => u.UserID == userID));
         }
 
         public DOUser SaveUser(DOUser user)
         {
             var users = _server.Store.Table<DOUser>();
-            var saved = DataCopy.Of(user);
+            var saved = Records.Copy(user);
             if (saved.UserID == 0)
                 saved.UserID = users.Select(u => u.UserID).DefaultIfEmpty().Max() + 1;
             users.RemoveAll(u => u.UserID == saved.UserID);
             users.Add(saved);
-            return DataCopy.Of(saved);
+            return Records.Copy(saved);
         }
 
         public DOUser ChangePassword(DOUser user)
@@ -133,7 +133,7 @@ namespace InfusionServer
                 throw new InvalidOperationException("There is no user " + user.UserID + ".");
             saved.Password = user.Password;
             saved.ClearPassword = user.ClearPassword;
-            return DataCopy.Of(saved);
+            return Records.Copy(saved);
         }
 
         private List<int> GroupIDsOf(int userID)
@@ -143,7 +143,14 @@ namespace InfusionServer
 
         private static DOSecurityRightContext RightsOf(SecurityRightsHolder holder)
         {
-            return holder == null ? new DOSecurityRightContext { SecurityRights = new List<DOSecurityRight>() } : DataCopy.Of(holder.Context);
+            return holder == null ? new DOSecurityRightContext { SecurityRights = new List<DOSecurityRight>() } : Records.Copy(holder.Context);
         }
+    }
+
+    /// <summary>A user's membership of a security group.</summary>
+    internal class SecurityGroupMember
+    {
+        public int SecurityGroupID { get; set; }
+        public int UserID { get; set; }
     }
 }

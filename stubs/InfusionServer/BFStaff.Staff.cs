@@ -28,7 +28,7 @@ namespace InfusionServer
 
         public DOStaffMemberBudget GetStaffMemberBudget(DateTime financialYear, int staffMemberID)
         {
-            return DataCopy.Of(_server.Store.Table<DOStaffMemberBudget>()
+            return Records.Copy(_server.Store.Table<DOStaffMemberBudget>()
                 .FirstOrDefault(b => b.StaffMemberID == staffMemberID && b.FinancialYear.Date == financialYear.Date));
         }
 
@@ -50,10 +50,10 @@ namespace InfusionServer
         /// <summary>A copy of the staff member with its user as saved.</summary>
         private DOStaffMember Out(DOStaffMember staffMember)
         {
-            var copy = DataCopy.Of(staffMember);
+            var copy = Records.Copy(staffMember);
             var user = _server.Store.Table<DOUser>().FirstOrDefault(u => u.UserID == staffMember.User.UserID);
             if (user != null)
-                copy.User = DataCopy.Of(user);
+                copy.User = Records.Copy(user);
             return copy;
         }
     }

@@ -1,5 +1,6 @@
 // Stand-in for the Infusion business-facade server (not available here): in-process, in-memory.
 using System;
+using System.Reflection;
 using System.Collections.Generic;
 using System.Linq;
 using Infusion.CommonUtilities.Helpers;
@@ -12,9 +13,12 @@ namespace InfusionServer
     /// </summary>
     internal static class Records
     {
+        private static readonly MethodInfo _memberwiseClone = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
+
+        /// <summary>A copy of the record, member by member, as the service boundary makes: client and store never share it.</summary>
         public static T Copy<T>(T record) where T : class
         {
-            return record == null ? null : GlobalFunctions.DeepClone(record);
+            return record == null ? null : (T)_memberwiseClone.Invoke(record, null);
         }
 
         public static List<T> CopyAll<T>(IEnumerable<T> records) where T : class

@@ -40,6 +40,7 @@ namespace Infusion.Tests
             ConfigurationManager.RefreshSection(ClientConfigSection.SectionName);
             Server = new InfusionServer.Server();
             var client = new ClientHelper(Server);
+            client.ClientUpgrade.ClearCache();
             var container = ClientComposition.Compose(client, MessageBox, Visualizer, new TestViewAware(), new TestFiles(), new TestFiles());
             Session = container.GetExportedValue<ISessionObjects>();
             Session.CurrentUserSession = client.ClientSecurity.Login(new DOEnvironment(), ApplicationType.BFInfusion, 1, "STAFF", "infusion");

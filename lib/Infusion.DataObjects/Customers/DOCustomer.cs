@@ -1,16 +1,22 @@
+using Infusion.CommonUtilities;
 using Infusion.DataObjects.Reporting;
 using System.Runtime.Serialization;
 
 namespace Infusion.DataObjects.Customers
 {
     [DataContract]
-    public class DOCustomer
+    public class DOCustomer : DOCustomerBase
     {
-        [DataMember] public int CustomerID { get; set; }
-        [DataMember] public DOContactDetail ContactDetail { get; set; }
-        [DataMember] public string CustomerIDNatural { get; set; }
-        [DataMember] public string CustomerCode { get; set; }
         [DataMember] public DOLabelQuantity LabelQuantity { get; set; }
         [DataMember] public int LabelQuantityToAdd { get; set; }
+        [DataMember] public CustomerPaymentTypes PaymentTermsEnum { get; set; }
+        [DataMember] public CustomerFinanceCharges FinanceChargesEnum { get; set; }
+        [DataMember] public int DefaultPricingLevel { get; set; }
+        [DataMember] public CustomerInvoiceLayoutTypes InvoiceLayoutEnum { get; set; }
+        [DataMember] public CustomerQuoteLayoutTypes QuoteLayoutEnum { get; set; }
+        [DataMember] public CustomerPackingSlipLayoutTypes PackingSlipLayoutEnum { get; set; }
+        [DataMember] public CustomerInvoiceEmailLayoutTypes InvoicesEmailLayoutEnum { get; set; }
+        [DataMember] public CustomerQuoteEmailLayoutTypes QuotesEmailLayoutEnum { get; set; }
+        [DataMember] public CustomerStatementEmailLayoutTypes StatementsEmailLayoutEnum { get; set; }
     }
 }

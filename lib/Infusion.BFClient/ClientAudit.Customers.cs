@@ -1,0 +1,9 @@
+using System;
+using Infusion.CommonUtilities;
+
+namespace Infusion.BFClient
+{
+    public partial class ClientAudit
+    {
+    }
+}
