@@ -6,15 +6,14 @@ using System.ComponentModel;
 using System.ComponentModel.Composition;
 using Cinch;
 using System.Windows;
-using Mellelix.DataObjects.Products;
+using Infusion.DataObjects.Products;
 using System.Windows.Controls;
-using Mellelix.CommonUtilities;
-using Mellelix.CommonUtilities.EventLogging;
-using Mellelix.CommonUtilities.Helpers;
-using Mellelix.DataObjects;
-using Mellelix.CommonUtilities.Exceptions;
+using Infusion.CommonUtilities;
+using Infusion.CommonUtilities.Helpers;
+using Infusion.DataObjects;
+using Infusion.CommonUtilities.Exceptions;
 
-namespace Mellelix.ViewModels
+namespace Infusion.ViewModels
 {
     #region Class:AddEditProductGroupViewModel
     /// <summary>

@@ -1,21 +1,17 @@
 using System;
 using System.ComponentModel.Composition;
-using Mellelix.DataObjects;
+using Infusion.DataObjects;
 using MEFedMVVM.ViewModelLocator;
 using Cinch;
 using System.Windows;
-using Mellelix.BFClient;
-using Telerik.Windows.Controls;
+using Infusion.BFClient;
 using System.ComponentModel;
-using Domain = Mellelix.DataObjects.BusinessEngine.Domain;
-using Mellelix.CommonUtilities;
-using Mellelix.CommonUtilities.Exceptions;
-using Mellelix.CommonUtilities.CustomViewModel;
-using Mellelix.CommonUtilities.EventLogging;
-using Mellelix.DataObjects.Helpers;
-using Mellelix.CommonUtilities.Helpers;
+using Infusion.CommonUtilities;
+using Infusion.CommonUtilities.Exceptions;
+using Infusion.DataObjects.Helpers;
+using Infusion.CommonUtilities.Helpers;
 
-namespace Mellelix.ViewModels
+namespace Infusion.ViewModels
 {
     /// <summary>
     /// View model for updating product list prices.

@@ -149,4 +149,30 @@ namespace Infusion.CommonUtilities
         Next,
         Last
     }
+
+    /// <summary>The kinds of the lookups that users keep (LookupExternal) in the company's database.</summary>
+    public enum LookupExternal
+    {
+        ProductPricingLevel
+    }
+
+    /// <summary>The kinds of the lookups that the program itself defines.</summary>
+    public enum LookupInternal
+    {
+        ProductPricingRoundingLevel
+    }
+
+    /// <summary>What a search grid lists.</summary>
+    public enum LookupGridType
+    {
+        Products
+    }
+
+    /// <summary>How kitset prices are redone: recalculated from the components' prices, recosted from their costs, or both.</summary>
+    public enum ProductPricesType
+    {
+        Recalculate,
+        Recost,
+        Both
+    }
 }

@@ -7,7 +7,6 @@ using Infusion.DataObjects.Helpers;
 using Infusion.CommonUtilities;
 using Infusion.CommonUtilities.Exceptions;
 using Infusion.CommonUtilities.Helpers;
-using Infusion.CommonUtilities.WPF;
 using Infusion.BFProxy;
 
 using Cinch;

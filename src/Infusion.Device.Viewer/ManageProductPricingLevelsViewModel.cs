@@ -8,6 +8,7 @@ using Infusion.DataObjects.Products;
 using Infusion.CommonUtilities;
 using Cinch;
 using Infusion.CommonUtilities.Helpers;
+using Infusion.CommonUtilities.Exceptions;
 using Infusion.ViewModels.Helpers;
 using MEFedMVVM.ViewModelLocator;
 using System.ComponentModel.Composition;

@@ -9,15 +9,12 @@ using Infusion.BFProxy;
 using Infusion.CommonUtilities;
 using Infusion.CommonUtilities.Exceptions;
 using Infusion.CommonUtilities.Helpers;
-using Infusion.CommonUtilities.Logging;
 using Infusion.DataObjects;
 using Infusion.DataObjects.Helpers;
 using Infusion.DataObjects.Products;
-using Infusion.BusinessUtilities.Classes;
 using System.Windows.Data;
 using System.Windows;
 using Infusion.BusinessUtilities;
-using MEFedMVVM.Services.Contracts;
 
 
 namespace Infusion.ViewModels
@@ -44,7 +41,7 @@ namespace Infusion.ViewModels
         public static readonly PropertyChangedEventArgs _selectedBarcodeEventArgs = ObservableHelper.CreateArgs<SearchProductBarcodesViewModel>(x => x.SelectedBarcode);
         DOProductBarcode _selectedBarcode;
 
-        public static readonly PropertyChangedEventArgs _currentFilterTextEventArgs = ObservableHelper.CreateArgs<SearchStaffViewModel>(x => x.CurrentFilterText);
+        public static readonly PropertyChangedEventArgs _currentFilterTextEventArgs = ObservableHelper.CreateArgs<SearchProductBarcodesViewModel>(x => x.CurrentFilterText);
         string _currentFilterText;
 
         public static readonly PropertyChangedEventArgs _isLookupGridEventArgs = ObservableHelper.CreateArgs<SearchProductBarcodesViewModel>(x => x.IsLookupGrid);
@@ -478,7 +475,7 @@ namespace Infusion.ViewModels
             {
                 if (_priceLevelsAll == null)
                 {
-                    _priceLevelsAll = CurrentClientHelper.ClientLookup.GetLookupExternalsCached(Infusion.CommonUtilities.LookupExternal.PriceLevels, true).OrderBy(x => x.Description).ToList();
+                    _priceLevelsAll = CurrentClientHelper.ClientLookup.GetLookupExternalsCached(Infusion.CommonUtilities.LookupExternal.ProductPricingLevel, true).OrderBy(x => x.Description).ToList();
                 }
                 return _priceLevelsAll;
             }

@@ -158,5 +158,10 @@ namespace Cinch
             foreach (var wrapper in wrapperProperties)
                 wrapper.CancelEdit();
         }
+
+        public static IEnumerable<DataWrapperBase> GetWrapperProperties<T>(T parentObject)
+        {
+            return GetWrapperProperties((object)parentObject);
+        }
     }
 }

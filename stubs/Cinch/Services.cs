@@ -75,7 +75,7 @@ namespace Cinch
         bool Show(string key, object state, bool setOwner = true, EventHandler<UICompletedEventArgs> completedProc = null);
 
         /// <summary>Makes the progress window registered under the key for a job that the caller starts.</summary>
-        IProgressContext CreateProgressWindow(string key, object owner);
+        IProgressContext CreateProgressWindow(string key, object owner = null);
     }
 
     public class UICompletedEventArgs : EventArgs

@@ -89,6 +89,24 @@ namespace Cinch
         {
             Mediator.Instance.Unregister(this);
         }
+
+        private SimpleCommand<object, object> _closeWorkSpaceCommand;
+
+        /// <summary>Raised when the view model asks the main window to close its workspace.</summary>
+        public event EventHandler<EventArgs> CloseWorkSpace;
+
+        public SimpleCommand<object, object> CloseWorkSpaceCommand
+        {
+            get
+            {
+                return _closeWorkSpaceCommand ?? (_closeWorkSpaceCommand = new SimpleCommand<object, object>(x =>
+                {
+                    var handler = CloseWorkSpace;
+                    if (handler != null)
+                        handler(this, EventArgs.Empty);
+                }));
+            }
+        }
     }
 
     public class FocusRequestedEventArgs : EventArgs

@@ -53,7 +53,7 @@ namespace Infusion.ViewModels
                 }
                 catch (Exception ex)
                 {
-                    Infusion.CommonUtilities.Helpers.ExceptionHelper.CheckExceptionType(ex, typeof(Infusion.CommonUtilities.Exceptions.GlobalException));
+                    Infusion.CommonUtilities.Exceptions.ExceptionHelper.CheckExceptionType(ex, typeof(Infusion.CommonUtilities.Exceptions.GlobalException));
                     _messageBoxService.ShowError(ex.Message);
                     CurrentClientHelper.ClientAudit.LogException(ex, Infusion.CommonUtilities.EventCategory.GeneralAudit);
                 }

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Collections.ObjectModel;
 using Cinch;
-using Infusion.DataObjects.Sales;
 using Infusion.DataObjects.Products;
 using Infusion.CommonUtilities;
 using Infusion.DataObjects.Customers;
@@ -12,12 +11,9 @@ using System.Windows.Controls;
 using System.Runtime.Serialization;
 using Infusion.DataObjects;
 using Infusion.BFProxy;
-using Infusion.DataObjects.Users;
 using Infusion.CommonUtilities.Helpers;
 using Infusion.CommonUtilities.Exceptions;
 using Infusion.DataObjects.Helpers;
-using Activa = Infusion.CommonUtilities.ActivityDescriptions;
-using Infusion.DataObjects.Categories;
 
 namespace Infusion.ViewModels
 {
@@ -328,7 +324,7 @@ namespace Infusion.ViewModels
             {
                 if (_priceLevels == null)
                 {
-                    _priceLevels = new ObservableCollection<DOLookupExternal>(CurrentClientHelper.ClientLookup.GetLookupExternalsCached(LookupExternal.PriceLevel, false));
+                    _priceLevels = new ObservableCollection<DOLookupExternal>(CurrentClientHelper.ClientLookup.GetLookupExternalsCached(LookupExternal.ProductPricingLevel, false));
                     this.SelectedPriceLevel = _priceLevels.FirstOrDefault();
                 }
                 return _priceLevels;

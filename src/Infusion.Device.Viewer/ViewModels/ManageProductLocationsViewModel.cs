@@ -10,6 +10,7 @@ using Infusion.DataObjects.Products;
 using Infusion.CommonUtilities;
 using MEFedMVVM.ViewModelLocator;
 using Infusion.CommonUtilities.Helpers;
+using Infusion.CommonUtilities.Exceptions;
 using Infusion.ViewModels.Helpers;
 
 namespace Infusion.ViewModels

@@ -632,7 +632,7 @@ namespace Infusion.ViewModels
             {
                 if (_priceLevels == null)
                 {
-                    _priceLevels = new ObservableCollection<DOLookupExternal>(CurrentClientHelper.ClientLookup.GetLookupExternalsCached(LookupExternal.ProductPriceLevel));
+                    _priceLevels = new ObservableCollection<DOLookupExternal>(CurrentClientHelper.ClientLookup.GetLookupExternalsCached(LookupExternal.ProductPricingLevel));
                     SelectedPriceLevel = _priceLevels.FirstOrDefault();
                 }
 

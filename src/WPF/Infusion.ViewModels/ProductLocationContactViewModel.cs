@@ -6,11 +6,9 @@ using Infusion.BFProxy;
 using Infusion.CommonUtilities;
 using Infusion.CommonUtilities.Exceptions;
 using Infusion.CommonUtilities.Helpers;
-using Infusion.CommonUtilities.WPF.Extensions;
 using Infusion.DataObjects;
 using Infusion.DataObjects.Helpers;
 using Infusion.DataObjects.Products;
-using Infusion.DataObjects.Products.Lookups;
 
 using Cinch;
 

@@ -1,12 +1,13 @@
 using System;
 using System.ComponentModel;
 using Cinch;
-using Mellelix.BFProxy;
-using Mellelix.CommonUtilities;
-using Mellelix.CommonUtilities.Helpers;
-using Mellelix.DataObjects.Products;
+using Infusion.BFProxy;
+using Infusion.CommonUtilities;
+using Infusion.CommonUtilities.Helpers;
+using Infusion.CommonUtilities.Exceptions;
+using Infusion.DataObjects.Products;
 
-namespace Mellelix.ViewModels
+namespace Infusion.ViewModels
 {
     public class AddEditProductCustomRuleSetViewModel : InfEditableValidatingViewModelBase
     {
@@ -68,7 +69,7 @@ namespace Mellelix.ViewModels
             }
             catch (Exception ex)
             {
-                ExceptionHelper.CheckExceptionType(ex, typeof(Mellelix.CommonUtilities.Exceptions.GlobalException));
+                ExceptionHelper.CheckExceptionType(ex, typeof(Infusion.CommonUtilities.Exceptions.GlobalException));
                 _messageBoxService.ShowError(ex.Message);
                 CurrentClientHelper.ClientAudit.LogException(ex, EventCategory.Technical);
             }

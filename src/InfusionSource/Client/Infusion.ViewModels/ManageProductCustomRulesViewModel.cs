@@ -6,7 +6,7 @@ using MEFedMVVM.ViewModelLocator;
 using Infusion.DataObjects.Products;
 using Infusion.CommonUtilities.Exceptions;
 using Infusion.CommonUtilities.Helpers;
-using Infusion.CommonUtilities.Enums;
+using Infusion.CommonUtilities;
 
 namespace Infusion.ViewModels
 {

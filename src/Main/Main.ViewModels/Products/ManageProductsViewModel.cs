@@ -367,7 +367,7 @@ namespace Infusion.ViewModels
 
         private string _currentFilterText;
 
-        public static readonly PropertyChangedEventArgs _currentFilterTextEventArgs = ObservableHelper.CreateArgs<SearchStaffViewModel>(x => x.CurrentFilterText);
+        public static readonly PropertyChangedEventArgs _currentFilterTextEventArgs = ObservableHelper.CreateArgs<ManageProductsViewModel>(x => x.CurrentFilterText);
 
         public string CurrentFilterText
         {
@@ -408,7 +408,7 @@ namespace Infusion.ViewModels
             {
                 if (_priceLevelsAll == null)
                 {
-                    _priceLevelsAll = CurrentClientHelper.ClientLookup.GetLookupExternalsCached(LookupExternal.ProductPriceLevels, true).OrderBy(x => x.Description).ToList();
+                    _priceLevelsAll = CurrentClientHelper.ClientLookup.GetLookupExternalsCached(LookupExternal.ProductPricingLevel, true).OrderBy(x => x.Description).ToList();
                 }
                 return _priceLevelsAll;
             }

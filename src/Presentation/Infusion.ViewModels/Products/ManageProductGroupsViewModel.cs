@@ -10,18 +10,12 @@ using System.Windows.Threading;
 using Cinch;
 using Infusion.BFProxy;
 using Infusion.CommonUtilities;
-using Infusion.CommonUtilities.CollectionHelpers;
 using Infusion.CommonUtilities.Helpers;
-using Infusion.CommonUtilities.UI;
 using Infusion.CommonUtilities.Exceptions;
 using Infusion.DataObjects;
-using Infusion.DataObjects.Common;
-using Infusion.DataObjects.Current;
 using Infusion.DataObjects.Helpers;
 using Infusion.DataObjects.Products;
-using Infusion.DataObjects.Workflows;
 using MEFedMVVM.ViewModelLocator;
-using Telerik.Windows.DragDrop;
 #endregion 
 
 namespace Infusion.ViewModels

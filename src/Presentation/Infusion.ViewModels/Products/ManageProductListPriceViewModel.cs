@@ -102,7 +102,7 @@ namespace Infusion.ViewModels
             {
                 if (_activePriceLevels == null)
                 {
-                    _activePriceLevels = new AddRangeObservableCollection<DOLookupExternal>(CurrentClientHelper.ClientLookup.GetLookupExternalsCached(LookupExternal.PriceLevel, false));
+                    _activePriceLevels = new AddRangeObservableCollection<DOLookupExternal>(CurrentClientHelper.ClientLookup.GetLookupExternalsCached(LookupExternal.ProductPricingLevel, false));
                     _activePriceLevels.Insert(0, new DOLookupExternal() {Description = "None" });
                 }
                 return _activePriceLevels; 

@@ -1,7 +1,6 @@
 using Cinch;
 using Infusion.BFProxy;
 using Infusion.DataObjects;
-using Infusion.DataObjects.Constants;
 using Infusion.DataObjects.Products;
 using System;
 using MEFedMVVM.ViewModelLocator;

@@ -8,7 +8,6 @@ namespace Infusion.ViewModels
     using System.ComponentModel;
     using System.ComponentModel.Composition;
     using Cinch;
-    using Infusion.BusinessUtilities.Clients;
     using Infusion.CommonUtilities;
     using Infusion.CommonUtilities.Exceptions;
     using Infusion.CommonUtilities.Helpers;

@@ -3,15 +3,12 @@ namespace Infusion.ViewModels
     #region usings
 
     using System.ComponentModel;
-    using Infusion.BusinessUtilities.Clients;
-    using Infusion.BusinessUtilities.Vhf;
     using Infusion.CommonUtilities;
     using Infusion.CommonUtilities.Exceptions;
     using Infusion.CommonUtilities.Helpers;
     using Infusion.DataObjects;
     using Infusion.DataObjects.Products;
     using Cinch;
-    using Infusion.DataObjects.Projects;
     using Infusion.DataObjects.Helpers;
 
     #endregion

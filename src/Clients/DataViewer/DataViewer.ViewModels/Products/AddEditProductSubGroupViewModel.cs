@@ -9,7 +9,6 @@ namespace Infusion.ViewModels
     using System.ComponentModel.Composition;
     using System.Linq;
     using Cinch;
-    using Infusion.BusinessUtilities.Clients;
     using Infusion.CommonUtilities;
     using Infusion.CommonUtilities.Exceptions;
     using Infusion.CommonUtilities.Helpers;

@@ -1,0 +1,9 @@
+using Infusion.DataObjects.Transient;
+
+namespace Infusion.BFProxy
+{
+    public partial interface IBFSecurity
+    {
+        void SaveApplicationSettings(DOApplicationSettingContext settings);
+    }
+}

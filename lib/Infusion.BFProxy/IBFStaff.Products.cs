@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+using Infusion.DataObjects.Staff;
+
+namespace Infusion.BFProxy
+{
+    public partial interface IBFStaff
+    {
+        List<DOStaffResult> GetAllStaffResult();
+    }
+}

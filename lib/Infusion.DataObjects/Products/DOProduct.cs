@@ -1,0 +1,30 @@
+using System.Collections.Generic;
+using System.Runtime.Serialization;
+
+namespace Infusion.DataObjects.Products
+{
+    /// <summary>A product: its classification, costs, prices per price level and the static prices (Sell1..Sell8) its lists show.</summary>
+    [DataContract]
+    public class DOProduct
+    {
+        [DataMember] public int ProductID { get; set; }
+        [DataMember] public string ProductCode { get; set; }
+        [DataMember] public string Description { get; set; }
+        [DataMember] public bool IsActive { get; set; }
+        [DataMember] public bool IsKitset { get; set; }
+        [DataMember] public int ProductGroupID { get; set; }
+        [DataMember] public int ProductSubGroupID { get; set; }
+        [DataMember] public int ProductTypeID { get; set; }
+        [DataMember] public decimal AverageLandedCost { get; set; }
+        [DataMember] public decimal LatestLandedCost { get; set; }
+        [DataMember] public List<DOProductPricingLevel> PricingLevels { get; set; }
+        [DataMember] public decimal Sell1 { get; set; }
+        [DataMember] public decimal Sell2 { get; set; }
+        [DataMember] public decimal Sell3 { get; set; }
+        [DataMember] public decimal Sell4 { get; set; }
+        [DataMember] public decimal Sell5 { get; set; }
+        [DataMember] public decimal Sell6 { get; set; }
+        [DataMember] public decimal Sell7 { get; set; }
+        [DataMember] public decimal Sell8 { get; set; }
+    }
+}

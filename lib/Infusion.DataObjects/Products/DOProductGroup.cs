@@ -1,0 +1,15 @@
+using System.Collections.Generic;
+using System.Runtime.Serialization;
+
+namespace Infusion.DataObjects.Products
+{
+    /// <summary>A product group: its code and how its products are priced at each price level.</summary>
+    [DataContract]
+    public class DOProductGroup
+    {
+        [DataMember] public int ProductGroupID { get; set; }
+        [DataMember] public string Code { get; set; }
+        [DataMember] public bool IsDeleted { get; set; }
+        [DataMember] public List<DOProductPricingLevel> PricingLevels { get; set; }
+    }
+}

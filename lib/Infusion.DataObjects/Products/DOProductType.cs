@@ -1,0 +1,15 @@
+using System.Collections.Generic;
+using System.Runtime.Serialization;
+
+namespace Infusion.DataObjects.Products
+{
+    /// <summary>A product type: its code and how its products are priced at each price level.</summary>
+    [DataContract]
+    public class DOProductType
+    {
+        [DataMember] public int ProductTypeID { get; set; }
+        [DataMember] public string Code { get; set; }
+        [DataMember] public bool IsDeleted { get; set; }
+        [DataMember] public List<DOProductPricingLevel> PricingLevels { get; set; }
+    }
+}

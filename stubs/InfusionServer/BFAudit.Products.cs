@@ -1,0 +1,26 @@
+// Stand-in for the Infusion business-facade server (not available here): in-process, in-memory.
+namespace InfusionServer
+{
+    public partial class BFAudit
+    {
+        public bool AcquireLockByType1(string typeName, object key, bool suppressExceptions)
+        {
+            return AcquireLockByType2(typeName, key, suppressExceptions, false);
+        }
+
+        public void ReleaseLockByType1(string typeName, object key)
+        {
+            ReleaseLockByType2(typeName, key, _server.CurrentUserID);
+        }
+
+        public bool AcquireLockByObject1(object record, object key, bool suppressExceptions)
+        {
+            return AcquireLockByType1(record.GetType().ToString(), key, suppressExceptions);
+        }
+
+        public void ReleaseLockByObject1(object record, object key)
+        {
+            ReleaseLockByType1(record.GetType().ToString(), key);
+        }
+    }
+}
