@@ -130,10 +130,14 @@ namespace Infusion.Tests
         public readonly Queue<bool?> Results = new Queue<bool?>();
         public readonly Dictionary<string, Type> Registered = new Dictionary<string, Type>();
 
+        /// <summary>What the user does in each dialog, in turn, before it closes (nothing when it is empty).</summary>
+        public readonly Queue<Action<object>> Entries = new Queue<Action<object>>();
+
         public void Reset()
         {
             Opened.Clear();
             Results.Clear();
+            Entries.Clear();
         }
 
         public void Register(string key, Type winType) { Registered[key] = winType; }
@@ -141,6 +145,8 @@ namespace Infusion.Tests
         public bool? ShowDialog(string key, object state)
         {
             Opened.Add(new KeyValuePair<string, object>(key, state));
+            if (Entries.Count > 0)
+                Entries.Dequeue()(state);
             return Results.Count > 0 ? Results.Dequeue() : true;
         }
 
