@@ -221,5 +221,243 @@ namespace Infusion.Tests
         }
 
         #endregion
+
+        #region Locations
+
+        [Fact]
+        public void AddEditProductLocation_SavesTheLocationAndKeepsItsBins()
+        {
+            var vm = new AddEditProductLocationViewModel { CurrentLocation = Session.CurrentClientHelper.ClientProducts.CreateProductLocation() };
+            Assert.False(vm.SaveCommand.CanExecute(null));
+            Assert.Equal("Description cannot be empty.", vm.LocationDescription.GetBrokenRules().Single().Description);
+            vm.LocationDescription.DataValue = "Warehouse";
+            vm.CurrentStaffResult = new DataObjects.Staff.DOStaffResult { StaffMemberID = 9 };
+
+            Visualizer.Entries.Enqueue(d => ((EnterDescriptionViewModel)d).Description.DataValue = "A1");
+            Run(vm, vm.AddBinLocationCommand);
+            Visualizer.Entries.Enqueue(d => ((EnterDescriptionViewModel)d).Description.DataValue = "A2");
+            Run(vm, vm.EditBinLocationCommand);
+            Assert.Equal(true, Run(vm, vm.SaveCommand, "True"));
+
+            var location = Server.Store.Table<DOProductLocation>().Single();
+            Assert.Equal("Warehouse", location.Description);
+            Assert.Equal(9, location.StaffMemberID);
+            var bin = Server.Store.Table<DOProductLocationBin>().Single();
+            Assert.Equal("A2", bin.Description);
+            Assert.Equal(location.ProductLocationID, bin.ProductLocationID);
+            Assert.Equal("A2", vm.BinLocations.Single().Description);
+
+            MessageBox.Answers.Enqueue(CustomDialogResults.No);
+            Run(vm, vm.DeleteBinLocationCommand);
+            Assert.Single(Server.Store.Table<DOProductLocationBin>());
+            Run(vm, vm.DeleteBinLocationCommand);
+            Assert.Empty(Server.Store.Table<DOProductLocationBin>());
+            Assert.Empty(vm.BinLocations);
+        }
+
+        [Fact]
+        public void ManageProductLocations_AddsThroughItsDialog()
+        {
+            var vm = new ManageProductLocationsViewModel();
+            Assert.Empty(vm.Locations);
+            Visualizer.Entries.Enqueue(d =>
+            {
+                var add = (AddEditProductLocationViewModel)d;
+                add.LocationDescription.DataValue = "Shop";
+                Run(add, add.SaveCommand, true);
+            });
+
+            Run(vm, vm.AddCommand);
+
+            Assert.Equal(ViewMode.AddNewItem, vm.AddEditProductLocationVM.CurrentViewMode);
+            Assert.Equal("Shop", vm.Locations.Single().Description);
+        }
+
+        #endregion
+
+        #region Price levels, list prices and custom rules
+
+        [Fact]
+        public void ManageProductPricingLevels_AddsEditsAndDeletesLevels()
+        {
+            PriceLevel(1, "Retail");
+            PriceLevel(2, "Old", isActive: false);
+            var vm = new ManageProductPricingLevelsViewModel();
+            Assert.Equal(new[] { "Retail", "Old" }, vm.PricingLevels.Select(l => l.Description));
+
+            Visualizer.Entries.Enqueue(d => ((EnterDescriptionViewModel)d).Description.DataValue = "Trade");
+            Run(vm, vm.AddCommand);
+            Assert.Equal(new[] { "Retail", "Old", "Trade" }, vm.PricingLevels.Select(l => l.Description));
+
+            vm.SelectedPricingLevel = vm.PricingLevels[0];
+            Visualizer.Entries.Enqueue(d => ((AddEditProductPriceLevelViewModel)d).CurrentPricingLevel.Description = "Retail (incl.)");
+            Run(vm, vm.EditCommand);
+            Assert.Equal("Retail (incl.)", Server.Store.Table<DOLookupExternal>().First().Description);
+
+            vm.SelectedPricingLevel = vm.PricingLevels[1];
+            Run(vm, vm.DeleteCommand);
+            Assert.Equal("Really delete pricing level Old?", MessageBox.Shown.Last());
+            Assert.Equal(new[] { "Retail (incl.)", "Trade" }, vm.PricingLevels.Select(l => l.Description));
+            Assert.Equal(new[] { "Retail (incl.)", "Trade" },
+                Session.CurrentClientHelper.ClientLookup.GetLookupExternalsCached(LookupExternal.ProductPricingLevel).Select(l => l.Description));
+        }
+
+        [Fact]
+        public void ManageProductPricingLevels_LeavesALevelThatAnotherUserHasLocked()
+        {
+            PriceLevel(1, "Retail");
+            var vm = new ManageProductPricingLevelsViewModel();
+            vm.SelectedPricingLevel = vm.PricingLevels.Single();
+            Server.CurrentSession = new DOUserSession { User = new DOUser { UserID = 2 } };
+            Session.CurrentClientHelper.ClientAudit.AcquireLockByType1(typeof(DOProductPricingLevel).ToString(), 1, false);
+            Server.CurrentSession = Session.CurrentUserSession;
+
+            Run(vm, vm.DeleteCommand);
+
+            Assert.Equal("The record 1 is locked by another user.", MessageBox.Shown.Last());
+            Assert.False(Server.Store.Table<DOLookupExternal>().Single().IsDeleted);
+        }
+
+        [Fact]
+        public void AddEditProductListPrice_UpdatesTheStaticPricesOfEveryProduct()
+        {
+            var retail = PriceLevel(1, "Retail");
+            var trade = PriceLevel(2, "Trade");
+            Product(1, "SAW", Priced(1, retail, 20m), Priced(2, trade, 15m));
+            var vm = new AddEditProductListPriceViewModel();
+            _settings.Products_Price1 = 2;
+            _settings.Products_Price2 = 1;
+
+            Assert.Equal(true, Run(vm, vm.SaveCommand));
+
+            var product = Server.Store.Table<DOProduct>().Single();
+            Assert.Equal(new[] { 15m, 20m, 0m }, new[] { product.Sell1, product.Sell2, product.Sell3 });
+            Assert.Equal("Product pricing levels updated successfully", MessageBox.Shown.Last());
+            Assert.Equal("Common.ProgressDialog", Visualizer.Opened.Single().Key);
+        }
+
+        [Fact]
+        public void AddEditProductListPrice_ClosesWithoutUpdatingWhenNoLevelChanged()
+        {
+            _settings.Products_Price1 = 1;
+            Session.CurrentApplicationSettingContext = Received(_settings);
+            var vm = new AddEditProductListPriceViewModel();
+
+            Assert.Equal(false, Run(vm, vm.SaveCommand));
+            Assert.Empty(Visualizer.Opened);
+
+            vm.CurrentApplicationSettingContext.Products_Price1 = 2;
+            Assert.True(vm.CurrentApplicationSettingContext.IsDirty("Products.Price1"));
+            Assert.False(vm.CurrentApplicationSettingContext.IsDirty("Products.Price2"));
+        }
+
+        [Fact]
+        public void ManageProductListPrice_ShowsAndSavesWhichLevelEachListPriceIs()
+        {
+            PriceLevel(1, "Retail");
+            PriceLevel(2, "Trade");
+            _settings.Products_Price1 = 2;
+            var vm = new ManageProductListPriceViewModel();
+            Assert.Equal(new[] { "None", "Retail", "Trade" }, vm.ActivePriceLevels.Select(l => l.Description));
+            Assert.Equal("Trade", vm.ProductListPricingLevels[0].PricingLevel.Description);
+            Assert.Equal("None", vm.ProductListPricingLevels[1].PricingLevel.Description);
+            var settingsChanged = new SettingsSink();
+            Visualizer.Entries.Enqueue(d => ((AddEditProductListPriceViewModel)d).CurrentApplicationSettingContext.Products_Price2 = 1);
+            Visualizer.Results.Enqueue(true);
+
+            Run(vm, vm.EditProductListSetupCommand);
+
+            Assert.Equal("Retail", vm.ProductListPricingLevels[1].PricingLevel.Description);
+            Assert.Equal(1, Server.Store.Table<DOApplicationSettingContext>().Single().Products_Price2);
+            Assert.True(settingsChanged.Changed);
+        }
+
+        [Fact]
+        public void ManageProductCustomRules_AddsEditsAndDeletesRuleSets()
+        {
+            Server.Store.Table<DOProductPricingMethod>().Add(new DOProductPricingMethod { ProductPricingMethodID = 1, Description = "Markup" });
+            var vm = new ManageProductCustomRulesViewModel();
+            Assert.Empty(vm.CustomRuleSets);
+            Visualizer.Entries.Enqueue(d =>
+            {
+                var add = (AddEditProductCustomRuleSetViewModel)d;
+                add.CurrentCustomRuleSet.Description = "Wholesale";
+                Run(add, add.SaveCommand);
+            });
+            Run(vm, vm.AddRuleSetCommand);
+            Assert.Equal("Wholesale", vm.CustomRuleSets.Single().Description);
+
+            vm.SelectedRuleSet = vm.CustomRuleSets.Single();
+            Visualizer.Entries.Enqueue(d =>
+            {
+                var edit = (AddEditProductCustomRuleSetViewModel)d;
+                edit.CurrentCustomRuleSet.Description = "Wholesale 2";
+                Run(edit, edit.SaveCommand);
+            });
+            Run(vm, vm.EditRuleSetCommand);
+            Assert.Equal("Wholesale 2", vm.CustomRuleSets.Single().Description);
+
+            vm.SelectedRuleSet = vm.CustomRuleSets.Single();
+            Run(vm, vm.DeleteRuleSetCommand);
+            Assert.Equal("Really delete custom rule set Wholesale 2?", MessageBox.Shown.Single());
+            Assert.Empty(vm.CustomRuleSets);
+            Assert.Equal("Markup", Server.Store.Table<DOProductPricingMethod>().Single().Description);
+        }
+
+        [Fact]
+        public void ManagePricebooks_AsksForTheTitleOfANewPricebook()
+        {
+            var vm = new ManagePricebooksViewModel();
+
+            Run(vm, vm.AddPricebookCommand);
+
+            Assert.Equal("Common.GenericWindow", Visualizer.Opened.Single().Key);
+            Assert.Equal("Pricebook Title", ((EnterDescriptionViewModel)Visualizer.Opened.Single().Value).DisplayName);
+        }
+
+        [Fact]
+        public void AddEditPromoCode_SavesThePromotion()
+        {
+            var vm = new AddEditPromoCodeViewModel { CurrentViewMode = ViewMode.AddMode };
+            vm.CurrentPromo = new DOProductPricingPromo { PricingLevelID = 5, FromDate = new DateTime(2026, 1, 1), ToDate = new DateTime(2026, 1, 31) };
+            Assert.Equal("Add", vm.GroupHeader);
+
+            Assert.Equal(true, Run(vm, vm.SaveCommand));
+
+            var promo = Server.Store.Table<DOProductPricingPromo>().Single();
+            Assert.Equal(5, promo.PricingLevelID);
+            Assert.Equal(new DateTime(2026, 1, 31), promo.ToDate);
+        }
+
+        #endregion
+
+        /// <summary>The settings as the client receives them from the server.</summary>
+        private static DOApplicationSettingContext Received(DOApplicationSettingContext settings)
+        {
+            var serializer = new DataContractSerializer(typeof(DOApplicationSettingContext));
+            using (var stream = new MemoryStream())
+            {
+                serializer.WriteObject(stream, settings);
+                stream.Position = 0;
+                return (DOApplicationSettingContext)serializer.ReadObject(stream);
+            }
+        }
+    }
+
+    /// <summary>Stands where the main window listens for changed application settings.</summary>
+    public class SettingsSink
+    {
+        public bool Changed;
+
+        public SettingsSink()
+        {
+            Mediator.Instance.Register(this);
+        }
+
+        [MediatorMessageSink("Admin.AppSettingsChangedMessage")]
+        private void SettingsChanged(bool dummy)
+        {
+            Changed = dummy;
+        }
     }
 }
