@@ -431,6 +431,178 @@ namespace Infusion.Tests
 
         #endregion
 
+        #region Barcodes
+
+        [Fact]
+        public void ProductBarcodes_AddsSetsThePrimaryAndDeletes()
+        {
+            Product(1, "SAW");
+            var vm = new ProductBarcodesViewModel { ProductID = 1 };
+            Visualizer.Entries.Enqueue(d => ((EnterDescriptionViewModel)d).Description.DataValue = "111");
+            Run(vm, vm.AddCommand);
+            Visualizer.Entries.Enqueue(d => ((EnterDescriptionViewModel)d).Description.DataValue = "222");
+            Run(vm, vm.AddCommand);
+            Assert.Equal("111", vm.PrimaryBarcode.Barcode);
+
+            vm.SelectedBarcode = vm.ProductBarcodes[1];
+            Run(vm, vm.SetPrimaryCommand);
+            Assert.Equal(new[] { false, true }, Server.Store.Table<DOProductBarcode>().Select(b => b.IsPrimary));
+            Assert.Equal("222", vm.PrimaryBarcode.Barcode);
+
+            Run(vm, vm.DeleteCommand);
+            Assert.Equal("111", vm.ProductBarcodes.Single().Barcode);
+            Assert.True(vm.ProductBarcodes.Single().IsPrimary);
+            Assert.True(Server.Store.Table<DOProductBarcode>().Single(b => b.Barcode == "222").IsDeleted);
+        }
+
+        [Fact]
+        public void ProductBarcodes_RefusesABarcodeAnotherProductHas()
+        {
+            Server.Store.Table<DOProductBarcode>().Add(new DOProductBarcode { BarcodeID = 1, ProductID = 2, Barcode = "111" });
+            var vm = new ProductBarcodesViewModel { ProductID = 1 };
+            string refused = null;
+            Visualizer.Entries.Enqueue(d =>
+            {
+                var entry = (EnterDescriptionViewModel)d;
+                entry.Description.DataValue = "111";
+                refused = entry.Description.GetBrokenRules().Single().Description;
+            });
+            Visualizer.Results.Enqueue(false);
+
+            Run(vm, vm.AddCommand);
+
+            Assert.Equal("The barcode is not unique.", refused);
+            Assert.Single(Server.Store.Table<DOProductBarcode>());
+        }
+
+        #endregion
+
+        #region Promotions, prices and kitsets
+
+        [Fact]
+        public void ProductUpdatePromoDates_MovesThePromotionsOfThePriceLevel()
+        {
+            var retail = PriceLevel(1, "Retail");
+            var trade = PriceLevel(2, "Trade");
+            Product(1, "SAW", Priced(10, retail, 5m), Priced(11, trade, 4m));
+            var promos = Server.Store.Table<DOProductPricingPromo>();
+            promos.Add(new DOProductPricingPromo { PricingPromoID = 1, PricingLevelID = 10, FromDate = new DateTime(2026, 1, 1), ToDate = new DateTime(2026, 1, 31) });
+            promos.Add(new DOProductPricingPromo { PricingPromoID = 2, PricingLevelID = 11, FromDate = new DateTime(2026, 1, 1), ToDate = new DateTime(2026, 1, 31) });
+            var vm = new ProductUpdatePromoDatesViewModel { CurrentFromDateTo = new DateTime(2026, 1, 1), CurrentToDateTo = new DateTime(2026, 12, 31) };
+            Assert.Equal("Retail", vm.PriceLevels.First().Description);
+            vm.NewFromDate = new DateTime(2026, 2, 1);
+            vm.NewToDate = new DateTime(2026, 2, 28);
+
+            MessageBox.Answers.Enqueue(CustomDialogResults.No);
+            Run(vm, vm.UpdateCommand);
+            Assert.Equal(new DateTime(2026, 1, 1), promos[0].FromDate);
+            Run(vm, vm.UpdateCommand);
+
+            Assert.Equal("Are you sure you wish to update the Retail Promotional Dates of the chosen Products?", MessageBox.Shown[0]);
+            Assert.Equal("Your promotional dates have been updated.", MessageBox.Shown.Last());
+            Assert.Equal(new[] { new DateTime(2026, 2, 1), new DateTime(2026, 1, 1) }, promos.Select(p => p.FromDate));
+            Assert.Equal(new DateTime(2026, 2, 28), promos[0].ToDate);
+        }
+
+        [Fact]
+        public void ProductUpdatePrices_MovesOnlyThePromotionsOfTheProductsInTheRanges()
+        {
+            var retail = PriceLevel(1, "Retail");
+            Server.Store.Table<DOProductGroup>().Add(new DOProductGroup { ProductGroupID = 1, Code = "TOOLS" });
+            Server.Store.Table<DOProductGroup>().Add(new DOProductGroup { ProductGroupID = 2, Code = "PAINT" });
+            for (int i = 1; i <= 5; i++)
+                Product(i, i == 5 ? "B1" : "A" + i, Priced(i, retail, 1m)).ProductGroupID = 1;
+            Server.Store.Table<DOProduct>()[1].ProductGroupID = 2;
+            Server.Store.Table<DOProduct>()[2].ProductTypeID = 4;
+            Server.Store.Table<DOProduct>()[3].IsActive = false;
+            var promos = Server.Store.Table<DOProductPricingPromo>();
+            for (int i = 1; i <= 5; i++)
+                promos.Add(new DOProductPricingPromo { PricingPromoID = i, PricingLevelID = i, FromDate = new DateTime(2026, 1, 1), ToDate = new DateTime(2026, 1, 31) });
+            var vm = new ProductUpdatePricesViewModel { ProductCodeTo = "AZ", GroupCodeFrom = "T", SelectedProductTypeID = -1 };
+            vm.SelectedPriceLevel = vm.PriceLevels.Single();
+            vm.CurrentFromDateTo = vm.CurrentToDateTo = new DateTime(2026, 12, 31);
+            vm.NewFromDate = vm.NewToDate = new DateTime(2026, 3, 1);
+
+            Run(vm, vm.UpdateCommand);
+
+            Assert.Equal(new[] { 1 }, promos.Where(p => p.FromDate == vm.NewFromDate).Select(p => p.PricingPromoID));
+        }
+
+        [Fact]
+        public void ProductLineSetDiscount_RefusesMoreThanTheGrossValue()
+        {
+            var vm = new ProductLineSetDiscountViewModel { GrossValue = 100, Dollars = 120 };
+            Assert.Null(Run(vm, vm.OKCommand));
+            Assert.Equal("You cannot discount more than the Gross Value.", MessageBox.Shown.Single());
+
+            vm.Dollars = 20;
+            bool closedWorkspace = false;
+            vm.CloseWorkSpace += (s, e) => closedWorkspace = true;
+            Assert.Equal(true, Run(vm, vm.OKCommand));
+            Assert.True(closedWorkspace);
+        }
+
+        [Fact]
+        public void ProductPricesLookup_WorksOutTheOtherPriceFromWhatIsEntered()
+        {
+            _settings.Financials_DefaultTaxGroup = 3;
+            Server.Store.Table<DOFinTaxRate>().Add(new DOFinTaxRate { TaxGroupID = 3, EffectiveDate = new DateTime(2000, 1, 1), Rate = 15 });
+            var vm = new ProductPricesLookupViewModel { CurrentProduct = new DOProduct { AverageLandedCost = 10m, LatestLandedCost = 10m } };
+            vm.Prices = new System.Collections.ObjectModel.ObservableCollection<DOProductPricingLevel> { Priced(1, PriceLevel(1, "Retail"), 25m) };
+            Assert.Equal("Retail", vm.CheckedPriceName);
+            Assert.Equal(25m, vm.GetSelectedRate());
+
+            vm.OtherMarkup = 50m;
+            Assert.Equal(new[] { 15m, 17.25m, 50m, 33.33m }, new[] { vm.OtherExclusive, vm.OtherInclusive, vm.OtherMarkup, vm.OtherMargin });
+            vm.OtherInclusive = 23m;
+            Assert.Equal(new[] { 20m, 100m, 50m }, new[] { vm.OtherExclusive, vm.OtherMarkup, vm.OtherMargin });
+            vm.OtherMargin = 60m;
+            Assert.Equal(25m, vm.OtherExclusive);
+            vm.CheckedPriceName = "Other Price";
+            Assert.Equal(25m, vm.GetSelectedRate());
+        }
+
+        [Fact]
+        public void ProductRecalculatePrices_RecostsAndRepricesTheKitsetFromItsComponents()
+        {
+            Session.CurrentUserSession.UserPreferenceContext.Products_KitsetRepriceType = ProductPricesType.Both;
+            var retail = PriceLevel(1, "Retail");
+            var kitset = Product(1, "KIT", Priced(1, retail, 0m));
+            Product(2, "A", Priced(2, retail, 5m)).LatestLandedCost = 2m;
+            Product(3, "B", Priced(3, retail, 7m)).LatestLandedCost = 3m;
+            Server.Store.Table<DOProductComponent>().Add(new DOProductComponent { ParentID = 1, ComponentID = 2, Quantity = 2m });
+            Server.Store.Table<DOProductComponent>().Add(new DOProductComponent { ParentID = 1, ComponentID = 3, Quantity = 1m });
+            var vm = new ProductRecalculatePricesViewModel { IsSingleMode = true, CurrentProduct = new DOProduct { ProductID = 1 } };
+            Assert.Equal(ProductPricesType.Both, vm.SelectedType);
+
+            Assert.Equal(true, Run(vm, vm.OKCommand));
+
+            Assert.Equal(7m, kitset.LatestLandedCost);
+            Assert.Equal(17m, kitset.PricingLevels.Single().PriceExclusive);
+            Assert.Equal("Kitset price recalculation was successful.", MessageBox.Shown.Single());
+        }
+
+        [Fact]
+        public void ProductRecalculatePrices_OfAllKitsets_DoesOnlyWhatIsChosen_AndRemembersTheChoice()
+        {
+            var retail = PriceLevel(1, "Retail");
+            var kitset = Product(1, "KIT", Priced(1, retail, 9m));
+            kitset.IsKitset = true;
+            var plain = Product(2, "A", Priced(2, retail, 5m));
+            plain.LatestLandedCost = 2m;
+            Server.Store.Table<DOProductComponent>().Add(new DOProductComponent { ParentID = 1, ComponentID = 2, Quantity = 3m });
+            var vm = new ProductRecalculatePricesViewModel { SelectedType = ProductPricesType.Recost };
+
+            Run(vm, vm.OKCommand);
+
+            Assert.Equal(6m, kitset.LatestLandedCost);
+            Assert.Equal(9m, kitset.PricingLevels.Single().PriceExclusive);
+            Assert.Equal(2m, plain.LatestLandedCost);
+            Assert.Equal(ProductPricesType.Recost, Session.CurrentUserSession.UserPreferenceContext.Products_KitsetRepriceType);
+        }
+
+        #endregion
+
         /// <summary>The settings as the client receives them from the server.</summary>
         private static DOApplicationSettingContext Received(DOApplicationSettingContext settings)
         {
