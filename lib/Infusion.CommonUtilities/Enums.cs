@@ -159,7 +159,11 @@ namespace Infusion.CommonUtilities
     /// <summary>The kinds of the lookups that the program itself defines.</summary>
     public enum LookupInternal
     {
-        ProductPricingRoundingLevel
+        ProductPricingRoundingLevel,
+        SalesTypes,
+        ProductCostingType,
+        DecimalPlaces,
+        ProductQuantityHandlingType
     }
 
     /// <summary>What a search grid lists.</summary>
