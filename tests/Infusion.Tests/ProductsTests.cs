@@ -357,13 +357,18 @@ namespace Infusion.Tests
             PriceLevel(1, "Retail");
             PriceLevel(2, "Trade");
             _settings.Products_Price1 = 2;
+            Session.CurrentApplicationSettingContext = Received(_settings);
             var vm = new ManageProductListPriceViewModel();
             Assert.Equal(new[] { "None", "Retail", "Trade" }, vm.ActivePriceLevels.Select(l => l.Description));
             Assert.Equal("Trade", vm.ProductListPricingLevels[0].PricingLevel.Description);
             Assert.Equal("None", vm.ProductListPricingLevels[1].PricingLevel.Description);
             var settingsChanged = new SettingsSink();
-            Visualizer.Entries.Enqueue(d => ((AddEditProductListPriceViewModel)d).CurrentApplicationSettingContext.Products_Price2 = 1);
-            Visualizer.Results.Enqueue(true);
+            Visualizer.Entries.Enqueue(d =>
+            {
+                var edit = (AddEditProductListPriceViewModel)d;
+                edit.CurrentApplicationSettingContext.Products_Price2 = 1;
+                Run(edit, edit.SaveCommand);
+            });
 
             Run(vm, vm.EditProductListSetupCommand);
 
