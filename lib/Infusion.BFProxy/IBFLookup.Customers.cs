@@ -7,6 +7,6 @@ namespace Infusion.BFProxy
     public partial interface IBFLookup
     {
 
-        List<DOLookupExternal> GetLookupExternals(LookupExternal collection, bool includeDeleted);
+        List<DOLookupExternal> GetLookupExternals(LookupExternal collection, bool includeInactive);
     }
 }

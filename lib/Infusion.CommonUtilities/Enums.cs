@@ -200,7 +200,12 @@ namespace Infusion.CommonUtilities
         CustomerPaymentTypes,
         CustomerQuoteEmailLayout,
         CustomerQuoteLayout,
-        CustomerStatementEmailLayout
+        CustomerStatementEmailLayout,
+        ProductPricingRoundingLevel,
+        SalesTypes,
+        ProductCostingType,
+        DecimalPlaces,
+        ProductQuantityHandlingType
     }
 
     /// <summary>A collection of the lookups that users maintain.</summary>
@@ -218,7 +223,8 @@ namespace Infusion.CommonUtilities
         LabelLayout,
         CustomerGroup,
         CustomerRegion,
-        ProductPricingTableMember
+        ProductPricingTableMember,
+        ProductPricingLevel
     }
 
     /// <summary>The kind of an SMS message template.</summary>
@@ -260,9 +266,10 @@ namespace Infusion.CommonUtilities
         BFInfusion
     }
 
-    /// <summary>The basis tax is accounted on; its values are the Members of the Financials_TaxBasisType lookup.</summary>
+    /// <summary>The basis tax is accounted on; its values are the Members of the Financials_TaxBasisType lookup (None: not set yet).</summary>
     public enum TaxBasisType
     {
+        None
     }
 }
 
@@ -380,7 +387,8 @@ namespace Infusion.CommonUtilities
         ProductLookup,
         ProductTypeLookup,
         ProductGroupLookup,
-        ProductSubGroupLookup
+        ProductSubGroupLookup,
+        Products
     }
 
     /// <summary>The level of the product catalogue that a price or contract rate applies to.</summary>
@@ -442,5 +450,17 @@ namespace Infusion.CommonUtilities
     public enum CustomerContractRatePercentType
     {
         Percent
+    }
+}
+
+namespace Infusion.CommonUtilities
+{
+
+    /// <summary>How kitset prices are redone: recalculated from the components' prices, recosted from their costs, or both.</summary>
+    public enum ProductPricesType
+    {
+        Recalculate,
+        Recost,
+        Both
     }
 }

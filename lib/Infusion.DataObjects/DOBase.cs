@@ -35,5 +35,12 @@ namespace Infusion.DataObjects
             }
             _beforeEdit = null;
         }
+        public event PropertyChangedEventHandler PropertyChanged;
+        protected void NotifyPropertyChanged(PropertyChangedEventArgs args)
+        {
+            var handler = PropertyChanged;
+            if (handler != null)
+                handler(this, args);
+        }
     }
 }

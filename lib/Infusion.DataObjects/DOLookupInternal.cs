@@ -10,5 +10,6 @@ namespace Infusion.DataObjects
         [DataMember] public LookupInternal Collection { get; set; }
         [DataMember] public int Member { get; set; }
         [DataMember] public string Description { get; set; }
+        [DataMember] public LookupInternal LookupType { get; set; }
     }
 }

@@ -11,10 +11,10 @@ namespace InfusionServer
     public partial class BFLookup
     {
 
-        public List<DOLookupExternal> GetLookupExternals(LookupExternal collection, bool includeDeleted)
+        public List<DOLookupExternal> GetLookupExternals(LookupExternal collection, bool includeInactive)
         {
-            return _server.Store.Table<DOLookupExternal>().Where(l => l.Collection == collection && (includeDeleted || !l.IsDeleted))
-                .Select(Records.Copy).ToList();
+            return _server.Store.Table<DOLookupExternal>().Where(l => l.Collection == collection && !l.IsDeleted && (includeInactive || l.IsActive))
+                .CopyAll();
         }
     }
 }

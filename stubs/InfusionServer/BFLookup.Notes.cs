@@ -53,12 +53,12 @@ namespace InfusionServer
         /// <summary>A new lookup has its code and description empty rather than missing, as the database keeps them.</summary>
         public DOLookupExternal CreateLookupExternal(LookupExternal collection)
         {
-            return new DOLookupExternal { Collection = collection, Code = string.Empty, Description = string.Empty };
+            return new DOLookupExternal { Collection = collection, Code = string.Empty, Description = string.Empty, IsActive = true };
         }
 
         public DOLookupExternal CreateLookupExternal(TemplateTypes templateType)
         {
-            return new DOLookupExternal { Code = string.Empty, Description = string.Empty };
+            return new DOLookupExternal { Code = string.Empty, Description = string.Empty, IsActive = true };
         }
 
         public DOLookupExternal SaveLookupExternal(DOLookupExternal lookup, LookupExternal collection)

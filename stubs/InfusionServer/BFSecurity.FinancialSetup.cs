@@ -9,7 +9,7 @@ namespace InfusionServer
         {
             var settings = _server.Store.Table<DOApplicationSettingContext>();
             settings.Clear();
-            settings.Add(applicationSettings);
+            settings.Add(Records.Copy(applicationSettings));
         }
     }
 }

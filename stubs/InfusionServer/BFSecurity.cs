@@ -6,6 +6,7 @@ using Infusion.BFProxy;
 using Infusion.BusinessUtilities.Exceptions;
 using Infusion.CommonUtilities;
 using Infusion.CommonUtilities.Exceptions;
+using Infusion.CommonUtilities.Helpers;
 using Infusion.DataObjects;
 using Infusion.DataObjects.Staff;
 using Infusion.DataObjects.Transient;
@@ -22,9 +23,10 @@ namespace InfusionServer
             _server = server;
         }
 
+        /// <summary>The company's settings as the client receives them over the wire: a copy that knows what it was sent.</summary>
         public DOApplicationSettingContext GetApplicationSettingsContext()
         {
-            return _server.Store.Table<DOApplicationSettingContext>().FirstOrDefault();
+            return GlobalFunctions.DeepClone(_server.Store.Table<DOApplicationSettingContext>().First());
         }
 
         public List<DODatabase> GetDatabases()

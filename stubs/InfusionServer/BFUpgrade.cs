@@ -1,4 +1,5 @@
 // Stand-in for the Infusion business-facade server (not available here): in-process, in-memory.
+using System.Linq;
 using Infusion.BFProxy;
 using Infusion.CommonUtilities;
 using Infusion.DataObjects.Transient;
@@ -16,7 +17,7 @@ namespace InfusionServer
 
         public void SetDatabaseVersion(DOEnvironment environment, ApplicationType applicationType, int databaseKey, string username, string password, string version)
         {
-            ((IBFSecurity)_server.GetService(typeof(IBFSecurity))).GetApplicationSettingsContext().System_DatabaseVersion = version;
+            _server.Store.Table<DOApplicationSettingContext>().First().System_DatabaseVersion = version;
         }
 
         public void UpgradeDatabaseWithLogin(DOEnvironment environment, ApplicationType applicationType, int databaseKey, string username, string password)

@@ -21,19 +21,24 @@ namespace InfusionServer
             return record == null ? null : (T)_memberwiseClone.Invoke(record, null);
         }
 
-        public static List<T> CopyAll<T>(IEnumerable<T> records) where T : class
+        public static List<T> CopyAll<T>(this IEnumerable<T> records) where T : class
         {
             return records.Select(Copy).ToList();
         }
 
-        /// <summary>Keeps a copy of the record in place of the one with its ID; a record without an ID gets the next one.</summary>
-        public static void Save<T>(List<T> table, T record, Func<T, int> getID, Action<T, int> setID) where T : class
+        /// <summary>Keeps a copy of the record in place of the one with its ID (a record without one gets the next); returns a copy.</summary>
+        public static T Save<T>(this List<T> table, T record, Func<T, int> getID, Action<T, int> setID) where T : class
         {
+            record = Copy(record);
             if (getID(record) == 0)
                 setID(record, table.Select(getID).DefaultIfEmpty().Max() + 1);
             int id = getID(record);
-            table.RemoveAll(r => getID(r) == id);
-            table.Add(Copy(record));
+            int index = table.FindIndex(r => getID(r) == id);
+            if (index < 0)
+                table.Add(record);
+            else
+                table[index] = record;
+            return Copy(record);
         }
     }
 }

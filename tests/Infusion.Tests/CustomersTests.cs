@@ -21,7 +21,7 @@ namespace Infusion.Tests
 
         private void AddLookup(LookupExternal collection, int id, string code)
         {
-            Lookups.Add(new DOLookupExternal { Collection = collection, LookupID = id, Code = code });
+            Lookups.Add(new DOLookupExternal { Collection = collection, LookupID = id, Code = code, IsActive = true });
         }
 
         private void AddLookup(LookupInternal collection, int member, string description)

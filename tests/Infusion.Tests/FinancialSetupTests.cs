@@ -12,11 +12,25 @@ namespace Infusion.Tests
     /// <summary>The company's settings on the server, and the data the financial setup jobs work over.</summary>
     public abstract class FinancialSetupSession : TestSession
     {
-        protected readonly DOApplicationSettingContext Settings;
+        /// <summary>The settings on the server.</summary>
+        protected DOApplicationSettingContext Settings
+        {
+            get { return Server.Store.Table<DOApplicationSettingContext>().Single(); }
+        }
+
+        /// <summary>The settings as the client holds them, which the screens change until a save sends them.</summary>
+        protected DOApplicationSettingContext ClientSettings
+        {
+            get
+            {
+                if (Session.CurrentApplicationSettingContext == null)
+                    Session.CurrentApplicationSettingContext = Session.CurrentClientHelper.ClientSecurity.GetApplicationSettingsContext();
+                return Session.CurrentApplicationSettingContext;
+            }
+        }
 
         protected FinancialSetupSession()
         {
-            Settings = Server.Store.Table<DOApplicationSettingContext>().Single();
             Settings.System_FinancialYear = new DateTime(2025, 4, 1);
         }
 
@@ -157,7 +171,7 @@ namespace Infusion.Tests
 
             Assert.Equal("Select Tax Region", LastOpened<ManageTaxRegionsViewModel>().DisplayName);
             Assert.Equal(2, vm.DefaultTaxRegion.TaxRegionID);
-            Assert.Equal(2, Settings.Financials_TaxRegion);
+            Assert.Equal(2, ClientSettings.Financials_TaxRegion);
         }
 
         [Fact]
@@ -210,7 +224,7 @@ namespace Infusion.Tests
             Assert.Equal(true, Run(vm, vm.OKCommand));
 
             Assert.Equal("Are you sure you wish to set 'NZD NZD Dollar' as your base currency?", MessageBox.Shown.Last());
-            Assert.Equal(1, Settings.System_BaseCurrency);
+            Assert.Equal(1, ClientSettings.System_BaseCurrency);
             Assert.Equal(1, Server.Store.Table<DOFinAccountGL>().Single().CurrencyID);
         }
 
@@ -299,17 +313,17 @@ namespace Infusion.Tests
             var vm = new ManageCurrencyViewModel();
             MessageBox.Answers.Enqueue(CustomDialogResults.No);
             vm.MultiCurrencyActive = true;
-            Assert.False(Settings.System_MultiCurrencyActive);
+            Assert.False(ClientSettings.System_MultiCurrencyActive);
             Assert.Empty(Visualizer.Opened);
 
             Visualizer.Results.Enqueue(false);
             vm.MultiCurrencyActive = true;
             Assert.IsType<BaseCurrencyViewModel>(Visualizer.Opened.Single().Value);
-            Assert.False(Settings.System_MultiCurrencyActive);
+            Assert.False(ClientSettings.System_MultiCurrencyActive);
 
-            Settings.System_BaseCurrency = 1;
+            ClientSettings.System_BaseCurrency = 1;
             vm.MultiCurrencyActive = true;
-            Assert.True(Settings.System_MultiCurrencyActive);
+            Assert.True(ClientSettings.System_MultiCurrencyActive);
             Assert.Single(Visualizer.Opened);
             Assert.Same(_nzd, vm.BaseCurrency);
         }
@@ -357,10 +371,10 @@ namespace Infusion.Tests
             vm.ConversionDate = new DateTime(2024, 4, 1);
             MessageBox.Answers.Enqueue(CustomDialogResults.No);
             Assert.Null(Run(vm, vm.ChangeConversionDateCommand));
-            Assert.NotEqual(vm.ConversionDate, Settings.System_ConversionDate);
+            Assert.NotEqual(vm.ConversionDate, vm.ApplicationSettingContext.System_ConversionDate);
 
             Assert.Equal(true, Run(vm, vm.ChangeConversionDateCommand));
-            Assert.Equal(vm.ConversionDate, Settings.System_ConversionDate);
+            Assert.Equal(vm.ConversionDate, vm.ApplicationSettingContext.System_ConversionDate);
             Assert.Equal("The Conversion Date has been updated.", MessageBox.Shown.Last());
         }
 

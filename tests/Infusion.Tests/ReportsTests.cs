@@ -310,7 +310,7 @@ namespace Infusion.Tests
         {
             Server.Store.Table<DOLookupExternal>().Add(new DOLookupExternal
             {
-                Collection = LookupExternal.LabelLayout, LookupID = 4, Code = "L7160", CustomField1 = "Customer.Label"
+                Collection = LookupExternal.LabelLayout, LookupID = 4, Code = "L7160", CustomField1 = "Customer.Label", IsActive = true
             });
             var vm = new CustomerLabelViewModel();
             Assert.Equal("L7160", vm.SelectedLabelLayout.Code);

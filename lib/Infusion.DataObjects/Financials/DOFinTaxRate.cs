@@ -1,3 +1,4 @@
+using System;
 using System.Runtime.Serialization;
 
 namespace Infusion.DataObjects.Financials
@@ -10,5 +11,8 @@ namespace Infusion.DataObjects.Financials
         [DataMember] public int TaxRegionID { get; set; }
         [DataMember] public DOFinTaxRegion TaxRegion { get; set; }
         [DataMember] public bool IsDeleted { get; set; }
+        [DataMember] public int TaxGroupID { get; set; }
+        [DataMember] public DateTime EffectiveDate { get; set; }
+        [DataMember] public double Rate { get; set; }
     }
 }

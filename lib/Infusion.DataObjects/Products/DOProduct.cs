@@ -14,5 +14,22 @@ namespace Infusion.DataObjects.Products
         [DataMember] public List<DOProductBalance> Balances { get; set; }
         [DataMember] public DOLabelQuantity LabelQuantity { get; set; }
         [DataMember] public int LabelQuantityToAdd { get; set; }
+        [DataMember] public string Description { get; set; }
+        [DataMember] public bool IsActive { get; set; }
+        [DataMember] public bool IsKitset { get; set; }
+        [DataMember] public int ProductGroupID { get; set; }
+        [DataMember] public int ProductSubGroupID { get; set; }
+        [DataMember] public int ProductTypeID { get; set; }
+        [DataMember] public decimal AverageLandedCost { get; set; }
+        [DataMember] public decimal LatestLandedCost { get; set; }
+        [DataMember] public List<DOProductPricingLevel> PricingLevels { get; set; }
+        [DataMember] public decimal Sell1 { get; set; }
+        [DataMember] public decimal Sell2 { get; set; }
+        [DataMember] public decimal Sell3 { get; set; }
+        [DataMember] public decimal Sell4 { get; set; }
+        [DataMember] public decimal Sell5 { get; set; }
+        [DataMember] public decimal Sell6 { get; set; }
+        [DataMember] public decimal Sell7 { get; set; }
+        [DataMember] public decimal Sell8 { get; set; }
     }
 }

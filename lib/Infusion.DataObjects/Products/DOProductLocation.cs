@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Runtime.Serialization;
 
 namespace Infusion.DataObjects.Products
@@ -8,5 +9,7 @@ namespace Infusion.DataObjects.Products
     {
         [DataMember] public int ProductLocationID { get; set; }
         [DataMember] public string Description { get; set; }
+        [DataMember] public int StaffMemberID { get; set; }
+        [DataMember] public List<DOProductLocationBin> BinLocations { get; set; }
     }
 }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Runtime.Serialization;
 
 namespace Infusion.DataObjects.Products
@@ -7,5 +8,8 @@ namespace Infusion.DataObjects.Products
     public class DOProductSubGroup
     {
         [DataMember] public int ProductSubGroupID { get; set; }
+        [DataMember] public string Code { get; set; }
+        [DataMember] public bool IsDeleted { get; set; }
+        [DataMember] public List<DOProductPricingLevel> PricingLevels { get; set; }
     }
 }

@@ -7,5 +7,6 @@ namespace Infusion.DataObjects.Staff
     public class DOStaffResult
     {
         [DataMember] public string StaffCode { get; set; }
+        [DataMember] public int StaffMemberID { get; set; }
     }
 }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Infusion.CommonUtilities;
 using System;
 using System.Runtime.Serialization;
@@ -31,6 +32,8 @@ namespace Infusion.DataObjects.Transient
     {
         [DataMember] public int Financials_DefaultBankAccount { get; set; }
         [DataMember] public bool System_PrintReportsShowPrintDialog { get; set; }
+        /// <summary>How the user last chose to redo kitset prices.</summary>
+        [DataMember] public ProductPricesType Products_KitsetRepriceType { get; set; }
     }
 
     /// <summary>The company's application settings.</summary>
@@ -51,6 +54,44 @@ namespace Infusion.DataObjects.Transient
         [DataMember] public bool Financials_BudgetsNoDecimals { get; set; }
         [DataMember] public string NumericMask { get; set; }
         [DataMember] public int System_DecimalPlaces { get; set; }
+        /// <summary>The price levels (LookupIDs) whose prices products keep as their static prices Sell1..Sell8.</summary>
+        [DataMember] public int Products_Price1 { get; set; }
+        [DataMember] public int Products_Price2 { get; set; }
+        [DataMember] public int Products_Price3 { get; set; }
+        [DataMember] public int Products_Price4 { get; set; }
+        [DataMember] public int Products_Price5 { get; set; }
+        [DataMember] public int Products_Price6 { get; set; }
+        [DataMember] public int Products_Price7 { get; set; }
+        [DataMember] public int Products_Price8 { get; set; }
+
+        /// <summary>The tax group that prices are taxed by unless a product says otherwise.</summary>
+        [DataMember] public int Financials_DefaultTaxGroup { get; set; }
+
+        private Dictionary<string, object> _received;
+
+        /// <summary>
+        /// Whether the setting (named "Products.Price1" for Products_Price1) differs from the value received from the
+        /// server; settings that never came from the server count as changed.
+        /// </summary>
+        public bool IsDirty(string settingName)
+        {
+            object received;
+            return _received == null || !_received.TryGetValue(settingName, out received) || !Equals(received, Value(settingName));
+        }
+
+        [OnDeserialized]
+        private void OnReceived(StreamingContext context)
+        {
+            _received = new Dictionary<string, object>();
+            foreach (var property in GetType().GetProperties())
+                if (property.GetIndexParameters().Length == 0)
+                    _received[property.Name.Replace('_', '.')] = property.GetValue(this, null);
+        }
+
+        private object Value(string settingName)
+        {
+            return GetType().GetProperty(settingName.Replace('.', '_')).GetValue(this, null);
+        }
     }
 
     /// <summary>Tells the screens that a record is locked.</summary>

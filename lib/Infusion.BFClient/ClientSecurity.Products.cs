@@ -1,0 +1,8 @@
+using Infusion.DataObjects.Transient;
+
+namespace Infusion.BFClient
+{
+    public partial class ClientSecurity
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using Infusion.DataObjects.Transient;
+
+namespace Infusion.BFProxy
+{
+    public partial interface IBFSecurity
+    {
+    }
+}
