@@ -121,6 +121,12 @@ namespace Cinch
         {
             get { return Rule.Describe(GetBrokenRules(), columnName); }
         }
+
+        /// <summary>True when the value differs from the one it had at BeginEdit.</summary>
+        public bool IsDirty
+        {
+            get { return _inEdit && !EqualityComparer<T>.Default.Equals(_dataValue, _savedValue); }
+        }
     }
 
     /// <summary>Works on all the DataWrapper properties of a view model at once.</summary>
@@ -157,6 +163,20 @@ namespace Cinch
         {
             foreach (var wrapper in wrapperProperties)
                 wrapper.CancelEdit();
+        }
+
+        public static IEnumerable<DataWrapperBase> GetWrapperProperties<T>(T parentObject)
+        {
+            return GetWrapperProperties((object)parentObject);
+        }
+
+        /// <summary>Makes the values editable in a mode that adds or edits, read-only in any other.</summary>
+        public static void SetMode(IEnumerable<DataWrapperBase> wrapperProperties, ViewMode mode)
+        {
+            string name = mode.ToString();
+            bool editable = name.Contains("Add") || name.Contains("Edit") || mode == ViewMode.New || mode == ViewMode.Modify || mode == ViewMode.Duplicate;
+            foreach (var wrapper in wrapperProperties)
+                wrapper.IsEditable = editable;
         }
     }
 }

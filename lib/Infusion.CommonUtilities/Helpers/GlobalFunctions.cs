@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 
@@ -11,9 +12,22 @@ namespace Infusion.CommonUtilities.Helpers
             return new DateTime(date.Year, date.Month, 1);
         }
 
-        public static DateTime LastOfMonth(DateTime date)
+        public static DateTime LastOfMonth(this DateTime date)
         {
             return FirstOfMonth(date).AddMonths(1).AddDays(-1);
+        }
+
+        /// <summary>The dates from one date to another: each month's last day (monthEnds), else each day.</summary>
+        public static List<DateTime> GetDateRange(this DateTime from, DateTime to, bool monthEnds)
+        {
+            var dates = new List<DateTime>();
+            if (monthEnds)
+                for (DateTime month = FirstOfMonth(from); month <= to; month = month.AddMonths(1))
+                    dates.Add(LastOfMonth(month));
+            else
+                for (DateTime day = from.Date; day <= to; day = day.AddDays(1))
+                    dates.Add(day);
+            return dates;
         }
     }
 

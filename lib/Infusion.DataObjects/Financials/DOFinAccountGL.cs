@@ -7,5 +7,6 @@ namespace Infusion.DataObjects.Financials
     public class DOFinAccountGL
     {
         [DataMember] public int AccountID { get; set; }
+        [DataMember] public string AccountCode { get; set; }
     }
 }

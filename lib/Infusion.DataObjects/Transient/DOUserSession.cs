@@ -46,6 +46,7 @@ namespace Infusion.DataObjects.Transient
 
     public enum RecordLockingType
     {
-        ExplicitLock
+        ExplicitLock,
+        FixedAsset
     }
 }

@@ -4,12 +4,13 @@ using System.ComponentModel;
 using System.ComponentModel.Composition;
 using System.Linq;
 using Cinch;
-using Mellelix.CommonUtilities;
-using Mellelix.DataObjects;
-using Mellelix.DataObjects.FixedAsset;
+using Infusion.CommonUtilities;
+using Infusion.CommonUtilities.Helpers;
+using Infusion.DataObjects;
+using Infusion.DataObjects.FixedAsset;
 using MEFedMVVM.ViewModelLocator;
 
-namespace Mellelix.ViewModels
+namespace Infusion.ViewModels
 {
     [ExportViewModel("AssetDepreciationViewModel", true)]
     public class AssetDepreciationViewModel : InfValidatingViewModelBase

@@ -5,19 +5,13 @@ using System.Windows.Data;
 using Cinch;
 using System.Windows.Threading;
 using MEFedMVVM.ViewModelLocator;
-using MEFedMVVM.ViewModelLocator.Base;
-using MEFedMVVM.ViewModelLocator.Helpers;
 using System.ComponentModel.Composition;
-using System.ServiceModel;
-using System.ComponentModel.DataAnnotations;
 using Infusion.ViewModels.Helpers;
 using System.Windows.Controls;
 using System.Windows;
 using Infusion.BFClient;
-using Infusion.DataObjects.System;
 using Infusion.CommonUtilities.Helpers;
 using Infusion.CommonUtilities;
-using Cinch.UIServices.ViewAwareStatusService;
 using Infusion.CommonUtilities.Exceptions;
 
 namespace Infusion.ViewModels

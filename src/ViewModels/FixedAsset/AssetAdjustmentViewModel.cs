@@ -2,7 +2,6 @@ using Cinch;
 using Infusion.CommonUtilities;
 using Infusion.CommonUtilities.Exceptions;
 using Infusion.CommonUtilities.Helpers;
-using Infusion.CommonUtilities.UI.Interfaces;
 using Infusion.DataObjects.FixedAsset;
 using Infusion.DataObjects.Transient;
 using MEFedMVVM.ViewModelLocator;

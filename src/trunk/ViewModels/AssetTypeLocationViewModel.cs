@@ -66,7 +66,7 @@ namespace Infusion.ViewModels
             }
             catch (Exception ex)
             {
-                CommonUtilities.Helpers.ExceptionHelper.CheckExceptionType(ex, typeof(CommonUtilities.Exceptions.GlobalException));
+                CommonUtilities.Exceptions.ExceptionHelper.CheckExceptionType(ex, typeof(CommonUtilities.Exceptions.GlobalException));
                 CurrentClientHelper.ClientAudit.LogException(ex, EventCategory.SystemConfig);
                 _messageBoxService.ShowError(ex.Message);
             }

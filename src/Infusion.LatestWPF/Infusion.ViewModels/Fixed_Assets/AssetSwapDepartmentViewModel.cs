@@ -9,17 +9,14 @@ namespace Infusion.ViewModels
 
     using Cinch;
 
-    using Infusion.BusinessUtilities.DataProviders.Modules;
     using Infusion.CommonUtilities;
     using Infusion.CommonUtilities.Exceptions;
     using Infusion.CommonUtilities.Helpers;
-    using Infusion.CommonUtilities.UI.Wpf;
     using Infusion.DataObjects;
     using Infusion.DataObjects.FixedAsset;
 
     using MEFedMVVM.ViewModelLocator;
 
-    using Telerik.Windows.Controls;
 
     /// <summary>
     /// This view model moves a selection of fixed assets from one department to another

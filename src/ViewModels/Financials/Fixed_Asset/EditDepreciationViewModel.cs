@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Linq;
 using Cinch;
 using Infusion.DataObjects;
-using Infusion.DataObjects.Collections;
 using Infusion.BFProxy;
 using Infusion.CommonUtilities;
 using Infusion.CommonUtilities.Helpers;
@@ -95,7 +94,7 @@ namespace Infusion.ViewModels
             }
             catch (Exception ex)
             {
-                ExceptionHelper.CheckExceptionType(ex, typeof(Exceptions.GlobalException));
+                CommonUtilities.Exceptions.ExceptionHelper.CheckExceptionType(ex, typeof(CommonUtilities.Exceptions.GlobalException));
                 CurrentClientHelper.ClientAudit.LogException(ex, Infusion.CommonUtilities.EventCategory.Unexpected);
                 _messageBoxService.ShowError(ex.Message);
             }

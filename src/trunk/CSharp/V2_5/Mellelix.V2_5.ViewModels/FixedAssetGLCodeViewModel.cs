@@ -6,19 +6,18 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Threading;
 using MEFedMVVM.ViewModelLocator;
-using MEFedMVVM.Common;
 using Cinch;
 
-using Mellelix.CommonUtilities;
-using Mellelix.CommonUtilities.Helpers;
-using Mellelix.CommonUtilities.Exceptions;
+using Infusion.CommonUtilities;
+using Infusion.CommonUtilities.Helpers;
+using Infusion.CommonUtilities.Exceptions;
 
-using Mellelix.DataObjects;
-using Mellelix.DataObjects.FixedAsset;
-using Mellelix.DataObjects.Financials;
+using Infusion.DataObjects;
+using Infusion.DataObjects.FixedAsset;
+using Infusion.DataObjects.Financials;
 
 
-namespace Mellelix.ViewModels
+namespace Infusion.ViewModels
 {
 	[ExportViewModel("FixedAssetGLCodeViewModel")]
     public class FixedAssetGLCodeViewModel : InfEditableValidatingViewModelBase
@@ -871,7 +870,7 @@ namespace Mellelix.ViewModels
         /// <summary>
         /// We intercept the base and propogate changes to each property that is a datawrapper
         /// </summary>
-        private static PropertyChangedEventArgs currentViewModeChangeArgs = ObservableHelper.CreateArgs<PartyDetailsViewModel>(x => x.CurrentViewMode);
+        private static PropertyChangedEventArgs currentViewModeChangeArgs = ObservableHelper.CreateArgs<FixedAssetGLCodeViewModel>(x => x.CurrentViewMode);
         public override ViewMode CurrentViewMode
         {
             get

@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+using Infusion.CommonUtilities;
+using Infusion.DataObjects;
+
+namespace Infusion.BFProxy
+{
+    public partial interface IBFLookup
+    {
+        List<DOLookupInternal> GetLookupInternals(LookupInternal lookupType);
+
+        List<DOLookupExternal> GetLookupExternals(LookupExternal lookupType, bool includeInactive);
+    }
+}

@@ -1,0 +1,11 @@
+using System.Runtime.Serialization;
+
+namespace Infusion.DataObjects
+{
+    /// <summary>An asset of the company.</summary>
+    [DataContract]
+    public class DOAsset
+    {
+        [DataMember] public int AssetID { get; set; }
+    }
+}
