@@ -53,8 +53,7 @@ namespace InfusionServer
             var lookups = _server.Store.Table<DOLookupExternal>();
             lookups.RemoveAll(l => l.LookupType == LookupExternal.Depreciation && l.LookupID == depreciation.LookupID);
             lookups.Add(Copy(depreciation));
-            foreach (DOAssetDepreciation assetDep in Assets.SelectMany(a => a.AssetDepreciations ?? new List<DOAssetDepreciation>())
-                .Where(d => d.Depreciation.LookupID == depreciation.LookupID))
+            foreach (DOAssetDepreciation assetDep in Assets.SelectMany(a => a.AssetDepreciations).Where(d => d.Depreciation.LookupID == depreciation.LookupID))
             {
                 assetDep.Depreciation = Copy(depreciation);
                 if (removeTransactions)

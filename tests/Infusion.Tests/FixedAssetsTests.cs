@@ -1,0 +1,213 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Cinch;
+using Infusion.CommonUtilities;
+using Infusion.DataObjects;
+using Infusion.DataObjects.FixedAsset;
+using Infusion.DataObjects.Transient;
+using Infusion.ViewModels;
+using Xunit;
+
+namespace Infusion.Tests
+{
+    public class FixedAssetsTests : TestSession
+    {
+        private const int StraightLine = 1, DiminishingValue = 2;
+        private static readonly DateTime YearStart = new DateTime(2026, 4, 1), LastYearEnd = new DateTime(2026, 3, 31);
+
+        private readonly DOLookupExternal _accounting = new DOLookupExternal { LookupID = 1, LookupType = LookupExternal.Depreciation, Description = "Accounting", IsSystem = true, IsActive = true };
+        private readonly DOLookupExternal _tax = new DOLookupExternal { LookupID = 2, LookupType = LookupExternal.Depreciation, Description = "Tax", IsActive = false };
+
+        public FixedAssetsTests()
+        {
+            Server.Store.Table<DOApplicationSettingContext>().Add(new DOApplicationSettingContext { System_FinancialYear = YearStart });
+            Server.Store.Table<DOLookupExternal>().AddRange(new[] { _accounting, _tax });
+            Server.Store.Table<DOFixedAssetType>().AddRange(new[]
+            {
+                new DOFixedAssetType { FixedAssetTypeID = 1, Description = "Vehicles", GainGLID = "410", LossGLID = "420", AdjustGLID = "430",
+                    AssetTypeDepreciations = new List<DOFixedAssetTypeDepreciation> { new DOFixedAssetTypeDepreciation { LookupExternalID = 1, DepreciationRate = 0.25, DepreciationType = DiminishingValue } } },
+                new DOFixedAssetType { FixedAssetTypeID = 2, ParentID = 1, Description = "Cars",
+                    AssetTypeDepreciations = new List<DOFixedAssetTypeDepreciation> { new DOFixedAssetTypeDepreciation { LookupExternalID = 1 } } },
+                new DOFixedAssetType { FixedAssetTypeID = 3, Description = "Plant" }
+            });
+            AddAsset("A1", 1, 1200, StraightLine, 0.12, 1056);
+        }
+
+        private DOFixedAsset AddAsset(string code, int typeID, double purchaseValue, int method, double rate, double bookValue)
+        {
+            var asset = new DOFixedAsset
+            {
+                AssetID = Server.Store.Table<DOFixedAsset>().Count + 1, AssetCode = code, AssetTypeID = typeID, DepartmentID = 10,
+                PurchaseDate = new DateTime(2025, 4, 10), PurchaseValue = purchaseValue, SoldDate = GlobalConstants.MinimumDate,
+                AssetDepreciations = new List<DOAssetDepreciation>
+                {
+                    new DOAssetDepreciation { Depreciation = _accounting, DepreciationType = method, DepreciationRate = rate, CurrentBookValue = bookValue, AccumulatedDepreciation = purchaseValue - bookValue, DepLastProcessed = LastYearEnd },
+                    new DOAssetDepreciation { Depreciation = _tax, DepreciationType = DiminishingValue, DepreciationRate = 0.3, CurrentBookValue = 900, DepLastProcessed = LastYearEnd }
+                }
+            };
+            Server.Store.Table<DOFixedAsset>().Add(asset);
+            return asset;
+        }
+
+        private DOFixedAsset Stored(string code)
+        {
+            return Server.Store.Table<DOFixedAsset>().Single(a => a.AssetCode == code);
+        }
+
+        private DOFixedAssetType TypeFromServer(int id)
+        {
+            return new EnterDateViewModel().CurrentClientHelper.ClientFixedAsset.GetFixedAssetTypesFull(false).Single(t => t.FixedAssetTypeID == id);
+        }
+
+        [Fact]
+        public void SwapDepartment_MovesTheAssetsOfTheFilter_AfterAYes()
+        {
+            AddAsset("A2", 2, 500, StraightLine, 0.1, 500);
+            Server.Store.Table<DOLookupExternal>().AddRange(new[]
+            {
+                new DOLookupExternal { LookupID = 10, LookupType = LookupExternal.ltCostCentre, Description = "Sales", IsActive = true },
+                new DOLookupExternal { LookupID = 11, LookupType = LookupExternal.ltCostCentre, Description = "Closed", IsActive = false }
+            });
+            var vm = new AssetSwapDepartmentViewModel();
+            Assert.Equal("Accounting Book Value", vm.AccountingDescription);
+            Assert.Equal(new[] { "Sales" }, vm.AssetDepartments.Select(d => d.Description));
+            Assert.False(vm.ProcessCommand.CanExecute(null));
+
+            vm.SelectedSourceDepartmentID = 10;
+            vm.SelectedAssetTypeID = 1;
+            vm.SelectedDestinationDepartmentID = 30;
+            Run(vm, vm.PreviewCommand);
+            Assert.Equal(new[] { "A1" }, vm.Assets.Select(a => a.AssetCode));
+
+            MessageBox.Answers.Enqueue(CustomDialogResults.No);
+            Run(vm, vm.ProcessCommand);
+            Assert.Equal(10, Stored("A1").DepartmentID);
+
+            Run(vm, vm.ProcessCommand);
+            Assert.Equal(new[] { 30, 10 }, new[] { Stored("A1").DepartmentID, Stored("A2").DepartmentID });
+            Assert.Equal("The Fixed Asset departments have been swapped successfully.", MessageBox.Shown.Last());
+        }
+
+        [Fact]
+        public void SellAsset_DepreciatesUpToTheSaleDate_ThenSellsAtALoss()
+        {
+            var vm = new SellAssetViewModel { EntityResult = new EnterDateViewModel().CurrentClientHelper.ClientFixedAsset.GetFixedAssetByAssetCode("A1") };
+            vm.DateOfSale.DataValue = new DateTime(2026, 6, 15);
+            vm.Value.DataValue = 1000;
+
+            Assert.StartsWith("The selected Asset has not been fully Depreciated", MessageBox.Shown.Single());
+            Assert.Equal(1020, vm.CurrentSaleValue.BookValue);
+            Assert.Equal("Loss On Sale", vm.LossGainText);
+
+            Run(vm, vm.SellAssetCommand);
+
+            Assert.Equal(new DateTime(2026, 6, 15), Stored("A1").SoldDate);
+            Assert.Equal("The Asset has been sold.", MessageBox.Shown.Last());
+            Assert.Null(vm.CurrentAsset);
+        }
+
+        [Fact]
+        public void SellAsset_RefusesAnAssetAlreadySold()
+        {
+            Stored("A1").SoldDate = new DateTime(2026, 5, 1);
+            var vm = new SellAssetViewModel { EntityCode = "A1" };
+
+            Assert.Equal("The selected Asset has already been sold.", MessageBox.Shown.Single());
+            Assert.Null(vm.CurrentAsset);
+        }
+
+        [Fact]
+        public void SellAsset_NeedsTheGainAndLossAccountsOfTheAssetsTypeOrAParentType()
+        {
+            AddAsset("CAR", 2, 800, StraightLine, 0.1, 800);
+            AddAsset("PUMP", 3, 800, StraightLine, 0.1, 800);
+
+            Assert.NotNull(new SellAssetViewModel { EntityCode = "CAR" }.CurrentAsset);
+            Assert.Null(new SellAssetViewModel { EntityCode = "PUMP" }.CurrentAsset);
+            Assert.Equal("Please ensure the Gain and Loss on Sale accounts of this Asset's type have been set up.", MessageBox.Shown.Single());
+        }
+
+        [Fact]
+        public void ProcessingDepreciation_MovesEachUnsoldAssetByItsOwnMethodAndRate_InActiveGroupsOnly()
+        {
+            AddAsset("DV", 1, 1000, DiminishingValue, 0.24, 1000);
+            AddAsset("END", 1, 1200, StraightLine, 0.12, 15);
+            AddAsset("SOLD", 1, 1200, StraightLine, 0.12, 1056).SoldDate = new DateTime(2026, 1, 1);
+
+            var vm = new SellAssetViewModel { EntityCode = "A1" };
+            vm.DateOfSale.DataValue = new DateTime(2026, 6, 15);
+
+            Assert.Equal(new[] { 1020, 941.19, 0, 1056 }, new[] { "A1", "DV", "END", "SOLD" }.Select(c => Math.Round(Stored(c).AssetDepreciations[0].CurrentBookValue, 2)));
+            Assert.Equal(36, Stored("A1").AssetDepreciations[0].CurrentYearDepreciation);
+            Assert.Equal(new DateTime(2026, 6, 30), Stored("A1").AssetDepreciations[0].DepLastProcessed);
+            Assert.Equal(900, Stored("A1").AssetDepreciations[1].CurrentBookValue);
+            Assert.Equal(new DateTime(2026, 6, 30), Server.Store.Table<DOApplicationSettingContext>().Single().FixedAsset_DepreciationLastProcessed);
+        }
+
+        [Fact]
+        public void GLCodes_OfATypeAtALocation_CloseWithTheCodesEntered()
+        {
+            Server.Store.Table<DOFixedAssetLocation>().Add(new DOFixedAssetLocation { FixedAssetLocationID = 5, Description = "Depot" });
+            DOFixedAssetTypeLoc typeLocation = new EnterDateViewModel().CurrentClientHelper.ClientFixedAsset.GetFixedAssetTypeLocations(1).Single();
+            var vm = new FixedAssetGLCodeViewModel { CurrentGLCode = typeLocation, DisplayName = "Edit G/L Codes", AssetLocationDescription = typeLocation.Description };
+            Assert.True(vm.IsTypeLoc);
+
+            vm.AssetGLID.DataValue = "150";
+            vm.ExpenseDepGLID.DataValue = "610";
+
+            Assert.Equal(true, Run(vm, vm.SaveCommand));
+            Assert.Equal(new[] { "Depot", "150", "610" }, new[] { typeLocation.Description, typeLocation.AssetGLID, typeLocation.ExpenseDepGLID });
+        }
+
+        [Fact]
+        public void AssetDepreciation_KeepsTheRateWithinAHundredPercent_AndDepreciationWithinThePurchaseValue()
+        {
+            DOFixedAsset asset = Stored("A1");
+            var vm = new AssetDepreciationViewModel { CurrentAsset = asset, CurrentDepreciation = asset.AssetDepreciations[0], CurrentViewMode = ViewMode.AddNew };
+            Assert.Empty(vm.GetBrokenRules());
+
+            vm.DepRate = 1.5;
+            vm.AccumulatedDepreciation = 1300;
+
+            Assert.Equal(new[] { "Depreciation must be with 0% and 100%.", "Depreciation cannot be greater than the purchase value." },
+                vm.GetBrokenRules().Select(r => r.Description).Distinct());
+        }
+
+        [Fact]
+        public void AssetDepreciation_TakesTheRateOfTheTypeOrItsNearestParentWithOne_AndMonthsFromThePurchase()
+        {
+            DOFixedAsset asset = Stored("A1");
+            var vm = new AssetDepreciationViewModel { CurrentAsset = asset, CurrentDepreciation = asset.AssetDepreciations[0], CurrentViewMode = ViewMode.AddNew };
+
+            vm.FixedAssetType = TypeFromServer(2);
+            vm.PurchaseDate = new DateTime(2026, 6, 10);
+
+            Assert.Equal(0.25, vm.DepRate);
+            Assert.Equal(DiminishingValue, vm.CurrentDepreciation.DepreciationType);
+            Assert.Equal(new[] { new DateTime(2026, 6, 30), new DateTime(2027, 3, 31) }, new[] { vm.Months.First(), vm.Months.Last() });
+            Assert.Equal(10, vm.Months.Count);
+        }
+
+        [Fact]
+        public void EditDepreciation_NeedsAUniqueNameOfLetters_AndAsksBeforeDeactivating()
+        {
+            var tax = new EnterDateViewModel().CurrentClientHelper.ClientFixedAsset.GetDepreciations().Single(d => !d.IsSystem);
+            tax.IsActive = true;
+            var vm = new EditDepreciationViewModel { CurrentDepreciation = tax };
+
+            vm.Description.DataValue = "accounting";
+            Assert.Equal("Description must be unique.", vm.Description.GetBrokenRules().Single().Description);
+            vm.Description.DataValue = "Tax 2";
+            Assert.Equal("Only Alphabet Letters are valid.", vm.Description.GetBrokenRules().Single().Description);
+            Assert.False(vm.OKCommand.CanExecute(null));
+            vm.Description.DataValue = "Taxation";
+            Assert.True(vm.OKCommand.CanExecute(null));
+
+            MessageBox.Answers.Enqueue(CustomDialogResults.No);
+            vm.IsActive.DataValue = false;
+            Assert.True(vm.IsActive.DataValue);
+            Assert.StartsWith("Deactivating this Depreciation Group", MessageBox.Shown.Single());
+        }
+    }
+}
