@@ -205,7 +205,9 @@ namespace Infusion.CommonUtilities
         SalesTypes,
         ProductCostingType,
         DecimalPlaces,
-        ProductQuantityHandlingType
+        ProductQuantityHandlingType,
+        AssetDepreciationMethod,
+        Depreciation
     }
 
     /// <summary>A collection of the lookups that users maintain.</summary>
@@ -224,7 +226,9 @@ namespace Infusion.CommonUtilities
         CustomerGroup,
         CustomerRegion,
         ProductPricingTableMember,
-        ProductPricingLevel
+        ProductPricingLevel,
+        ltCostCentre,
+        Depreciation
     }
 
     /// <summary>The kind of an SMS message template.</summary>
@@ -388,7 +392,8 @@ namespace Infusion.CommonUtilities
         ProductTypeLookup,
         ProductGroupLookup,
         ProductSubGroupLookup,
-        Products
+        Products,
+        FixedAsset
     }
 
     /// <summary>The level of the product catalogue that a price or contract rate applies to.</summary>
@@ -463,4 +468,9 @@ namespace Infusion.CommonUtilities
         Recost,
         Both
     }
+}
+
+namespace Infusion.CommonUtilities
+{
+
 }

@@ -121,6 +121,11 @@ namespace Cinch
         {
             get { return Rule.Describe(GetBrokenRules(), columnName); }
         }
+        /// <summary>True when the value differs from the one it had at BeginEdit.</summary>
+        public bool IsDirty
+        {
+            get { return _inEdit && !EqualityComparer<T>.Default.Equals(_dataValue, _savedValue); }
+        }
     }
 
     /// <summary>Works on all the DataWrapper properties of a view model at once.</summary>

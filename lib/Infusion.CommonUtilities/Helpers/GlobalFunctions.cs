@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System;
 using System.Diagnostics;
 using System.Configuration;
@@ -18,7 +19,7 @@ namespace Infusion.CommonUtilities.Helpers
             return new DateTime(date.Year, date.Month, 1);
         }
 
-        public static DateTime LastOfMonth(DateTime date)
+        public static DateTime LastOfMonth(this DateTime date)
         {
             return FirstOfMonth(date).AddMonths(1).AddDays(-1);
         }

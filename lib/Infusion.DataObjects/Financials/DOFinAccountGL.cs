@@ -9,5 +9,6 @@ namespace Infusion.DataObjects.Financials
         [DataMember] public int AccountID { get; set; }
         [DataMember] public int CurrencyID { get; set; }
         [DataMember] public string Name { get; set; }
+        [DataMember] public string AccountCode { get; set; }
     }
 }

@@ -21,6 +21,7 @@ namespace Infusion.DataObjects.Transient
 
         /// <summary>The company has the products module.</summary>
         [DataMember] public bool HasModuleProducts { get; set; }
+        [DataMember] public bool HasModuleFinancials { get; set; }
     }
 }
 
@@ -109,6 +110,7 @@ namespace Infusion.DataObjects.Transient
 
     public enum RecordLockingType
     {
-        ExplicitLock
+        ExplicitLock,
+        FixedAsset
     }
 }

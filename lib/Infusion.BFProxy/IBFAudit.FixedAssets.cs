@@ -1,0 +1,6 @@
+namespace Infusion.BFProxy
+{
+    public partial interface IBFAudit
+    {
+    }
+}

@@ -1,0 +1,12 @@
+// Stand-in for the Infusion business-facade server (not available here): in-process, in-memory.
+using System.Collections.Generic;
+using System.Linq;
+using Infusion.CommonUtilities;
+using Infusion.DataObjects;
+
+namespace InfusionServer
+{
+    public partial class BFLookup
+    {
+    }
+}
