@@ -203,7 +203,10 @@ namespace Infusion.CommonUtilities
         CustomerCustomerType,
         CustomerMarketingType,
         CustomerPrintOrder,
-        LabelLayout
+        LabelLayout,
+        Branches,
+        BranchList = Branches,
+        CLICSubDivision = Branches
     }
 
     /// <summary>The kind of an SMS message template.</summary>
@@ -283,7 +286,8 @@ namespace Infusion.CommonUtilities
         CustomerAudit,
         CustomerLabel,
         CustomerLabels,
-        AddressLabels
+        AddressLabels,
+        Finanical
     }
 
     /// <summary>Which of a report's parameters its parameter panel shows.</summary>
@@ -354,4 +358,80 @@ namespace Infusion.CommonUtilities
         Fax
     }
 
+}
+
+namespace Infusion.CommonUtilities
+{
+    /// <summary>The search dialog that an entity field of a screen opens.</summary>
+    public enum LookupGridType
+    {
+        Journal
+    }
+
+    /// <summary>Which accounts the chart of accounts shows; the server takes it as a number.</summary>
+    public enum FinancialGridViewDef
+    {
+        ChartOfAccountsGridDef,
+        AssetsGridDef
+    }
+
+    /// <summary>Where a journal comes from.</summary>
+    public enum FinJournalSource
+    {
+        JournalBatch,
+        OpeningBalance
+    }
+
+    /// <summary>How old a balance is: the month before the current one, and so on.</summary>
+    public enum Month
+    {
+        Period1,
+        Period2,
+        Period3
+    }
+
+    /// <summary>Which rate a customer's finance charges take: the system's or the customer's own.</summary>
+    public enum CustomerFinanceCharges
+    {
+        System,
+        Optional
+    }
+
+    /// <summary>
+    /// The kinds of general-ledger account: the Members of the DOFinAccountGLfinObjectType lookup. Kept as numbers,
+    /// as the screens compare them with lookup members and account type IDs.
+    /// </summary>
+    public static class FinancialObjectType
+    {
+        public const int GLAccount = 1;
+        public const int GLGroup = 2;
+        public const int AccountTotal = 3;
+        public const int IBGroup = 4;
+        public const int IBIncome = 5;
+        public const int IBExpense = 6;
+        public const int IBCost = 7;
+        public const int IBOH = 8;
+        public const int FinancialAccount = 9;
+        public const int ReconciliationsAllocations = 10;
+        public const int InventoryNominal = 11;
+    }
+
+    /// <summary>The account types of the general ledger: the Members of the DOFinAccountGLaccountType lookup.</summary>
+    public static class FinancialAccountType
+    {
+        public const int None = 0;
+        public const int Asset = 1;
+        public const int Liability = 2;
+        public const int Capital = 3;
+        public const int Income = 4;
+        public const int Cost = 5;
+        public const int Expense = 6;
+        public const int COGS = 7;
+        public const int UndistributedCapital = 8;
+        public const int Tax = 9;
+        public const int Memo = 10;
+        public const int Journal = 11;
+        public const int Summary = 12;
+        public const int Title = 13;
+    }
 }

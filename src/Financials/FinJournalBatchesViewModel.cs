@@ -10,11 +10,9 @@ using Infusion.CommonUtilities.Exceptions;
 using Infusion.CommonUtilities.Helpers;
 using Infusion.DataObjects;
 using Infusion.DataObjects.Financials;
-using Infusion.DataObjects.Properties;
 using Infusion.DataObjects.Reporting;
 using Infusion.BusinessUtilities;
 using MEFedMVVM.ViewModelLocator;
-using Telerik.Windows.Controls;
 
 namespace Infusion.ViewModels
 {

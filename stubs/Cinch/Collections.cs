@@ -8,7 +8,7 @@ using System.Windows.Threading;
 namespace Cinch
 {
     /// <summary>An ObservableCollection that takes many items with one change notification.</summary>
-    public class AddRangeObservableCollection<T> : ObservableCollection<T>
+    public class AddRangeObservableCollection<T> : DispatcherNotifiedObservableCollection<T>
     {
         public AddRangeObservableCollection()
         {

@@ -44,7 +44,7 @@ namespace Cinch
         }
 
         /// <summary>The rules that the current value breaks.</summary>
-        public IEnumerable<Rule> GetBrokenRules()
+        public IList<Rule> GetBrokenRules()
         {
             return _rules.Where(rule => rule != null && rule.ValidateRule(this)).ToList();
         }

@@ -18,7 +18,7 @@ namespace Infusion.CommonUtilities.Helpers
             return new DateTime(date.Year, date.Month, 1);
         }
 
-        public static DateTime LastOfMonth(DateTime date)
+        public static DateTime LastOfMonth(this DateTime date)
         {
             return FirstOfMonth(date).AddMonths(1).AddDays(-1);
         }
@@ -42,7 +42,7 @@ namespace Infusion.CommonUtilities.Helpers
         }
 
         /// <summary>A copy of a data object and all it holds, made by serializing it.</summary>
-        public static T DeepClone<T>(T source)
+        public static T DeepClone<T>(this T source)
         {
             var serializer = new DataContractSerializer(typeof(T));
             using (var stream = new MemoryStream())

@@ -1,3 +1,4 @@
+using Infusion.CommonUtilities;
 using Infusion.DataObjects.Reporting;
 using System.Runtime.Serialization;
 
@@ -12,5 +13,14 @@ namespace Infusion.DataObjects.Customers
         [DataMember] public string CustomerCode { get; set; }
         [DataMember] public DOLabelQuantity LabelQuantity { get; set; }
         [DataMember] public int LabelQuantityToAdd { get; set; }
+        [DataMember] public string SortKey { get; set; }
+        [DataMember] public int CustomerGroupID { get; set; }
+        [DataMember] public int CustomerTypeID { get; set; }
+        [DataMember] public CustomerFinanceCharges FinanceChargesEnum { get; set; }
+        [DataMember] public decimal FinanceChargeRate { get; set; }
+        [DataMember] public bool HasFinanceCharge { get; set; }
+        [DataMember] public decimal FinanceChargeDue { get; set; }
+        [DataMember] public decimal OutstandingBalance { get; set; }
+        [DataMember] public decimal OverdueBalance { get; set; }
     }
 }

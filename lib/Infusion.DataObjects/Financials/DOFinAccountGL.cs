@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Runtime.Serialization;
 
 namespace Infusion.DataObjects.Financials
@@ -8,5 +9,19 @@ namespace Infusion.DataObjects.Financials
     {
         [DataMember] public int AccountID { get; set; }
         [DataMember] public int CurrencyID { get; set; }
+        [DataMember] public string AccountCode { get; set; }
+        [DataMember] public string Name { get; set; }
+        [DataMember] public double SortNumber { get; set; }
+        [DataMember] public int ParentID { get; set; }
+        [DataMember] public int ForeignCurrencyParentID { get; set; }
+        [DataMember] public int FinObjectTypeID { get; set; }
+        [DataMember] public DOLookupInternal FinObjectType { get; set; }
+        [DataMember] public string FinObjectTypeDisplayName { get; set; }
+        [DataMember] public int AccountTypeID { get; set; }
+        [DataMember] public DOLookupInternal AccountType { get; set; }
+        [DataMember] public string AccountTypeDisplayName { get; set; }
+        [DataMember] public bool IsActive { get; set; }
+        [DataMember] public int Version { get; set; }
+        [DataMember] public List<DOFinAccountGL> Children { get; set; }
     }
 }

@@ -68,6 +68,7 @@ namespace Infusion.DataObjects.Transient
 
     public enum RecordLockingType
     {
-        ExplicitLock
+        ExplicitLock,
+        StaticRecord
     }
 }

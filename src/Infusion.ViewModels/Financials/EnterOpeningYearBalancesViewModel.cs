@@ -13,7 +13,6 @@ using Infusion.CommonUtilities.Helpers;
 using Infusion.DataObjects;
 using Infusion.DataObjects.Financials;
 using Infusion.DataObjects.Helpers;
-using Infusion.BusinessUtilities.Helpers.SessionResults;
 #endregion
 
 namespace Infusion.ViewModels

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.ComponentModel;
 using Infusion.CommonUtilities;
-using Infusion.CommonUtilities.Collections;
 using Infusion.CommonUtilities.Exceptions;
 using Infusion.DataObjects.General;
 using Cinch;
@@ -14,7 +13,6 @@ using Infusion.ViewModels.Interfaces;
 using System.Windows.Threading;
 using MEFedMVVM.ViewModelLocator;
 using System.ComponentModel.Composition;
-using Telerik.Windows.Controls.Navigation;
 using Infusion.DataObjects.Financials;
 using Infusion.DataObjects.Transient;
 

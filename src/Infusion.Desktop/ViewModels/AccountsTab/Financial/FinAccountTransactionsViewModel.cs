@@ -1,14 +1,12 @@
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
-using System.ComponentModel.DataAnnotations;
 
 using Cinch;
 using Infusion.CommonUtilities;
 using Infusion.CommonUtilities.Exceptions;
 using Infusion.CommonUtilities.Helpers;
 using Infusion.DataObjects;
-using Infusion.DataObjects.Downloads;
 using Infusion.DataObjects.Financials;
 using Infusion.ViewModels.Helpers;
 using MEFedMVVM.ViewModelLocator;

@@ -16,7 +16,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Threading;
 using System.Windows.Controls;
-using Infusion.CommonUtilities.Extensions;
 using Infusion.BFProxy;
 using Infusion.CommonUtilities.Exceptions;
 using System.Windows.Threading;

@@ -1,0 +1,10 @@
+namespace Infusion.BFClient
+{
+    public partial class ClientAudit
+    {
+        public bool AcquireLockByType1(string typeName, object key, bool suppressExceptions)
+        {
+            return Channel.AcquireLockByType1(typeName, key, suppressExceptions);
+        }
+    }
+}

@@ -1,0 +1,33 @@
+// Stand-in for the Infusion business-facade server (not available here): in-process, in-memory.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Infusion.DataObjects.Customers;
+
+namespace InfusionServer
+{
+    public partial class BFCustomers
+    {
+        /// <summary>A bound of 0, or an empty sort key, leaves its range open.</summary>
+        public List<DOCustomer> GetCustomersByRanges(bool byAccount, bool bySortKey, int accountFrom, int accountTo, string sortKeyFrom, string sortKeyTo, int groupFrom, int groupTo, int customerType)
+        {
+            return Records.CopyAll(_server.Store.Table<DOCustomer>()
+                .Where(c => !byAccount || ((accountFrom == 0 || c.CustomerID >= accountFrom) && (accountTo == 0 || c.CustomerID <= accountTo)))
+                .Where(c => !bySortKey || ((string.IsNullOrEmpty(sortKeyFrom) || string.Compare(c.SortKey, sortKeyFrom, StringComparison.OrdinalIgnoreCase) >= 0)
+                    && (string.IsNullOrEmpty(sortKeyTo) || string.Compare(c.SortKey, sortKeyTo, StringComparison.OrdinalIgnoreCase) <= 0)))
+                .Where(c => (groupFrom == 0 || c.CustomerGroupID >= groupFrom) && (groupTo == 0 || c.CustomerGroupID <= groupTo))
+                .Where(c => customerType == 0 || c.CustomerTypeID == customerType)
+                .OrderBy(c => c.CustomerID));
+        }
+
+        /// <summary>The balances last kept for the customer on or before the date.</summary>
+        public DOCustomerBalances GetCustomerBalances(int customerID, DateTime balancesDate)
+        {
+            DOCustomerBalances balances = _server.Store.Table<DOCustomerBalances>()
+                .Where(b => b.CustomerID == customerID && b.BalanceDate.Date <= balancesDate.Date)
+                .OrderBy(b => b.BalanceDate)
+                .LastOrDefault();
+            return Records.Copy(balances) ?? new DOCustomerBalances { CustomerID = customerID, BalanceDate = balancesDate };
+        }
+    }
+}

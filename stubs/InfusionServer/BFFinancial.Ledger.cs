@@ -1,0 +1,246 @@
+// Stand-in for the Infusion business-facade server (not available here): in-process, in-memory.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Infusion.CommonUtilities;
+using Infusion.CommonUtilities.Exceptions;
+using Infusion.DataObjects.Financials;
+using Infusion.DataObjects.Transient;
+
+namespace InfusionServer
+{
+    /// <summary>
+    /// The general ledger: the chart of accounts (DOFinAccountGL), the journals posted to it (DOFinJournal, whose
+    /// Amount is the debit less the credit on its JournalDate) and the journal batches waiting to be posted.
+    /// </summary>
+    public partial class BFFinancial
+    {
+        private List<DOFinAccountGL> Accounts
+        {
+            get { return _server.Store.Table<DOFinAccountGL>(); }
+        }
+
+        private List<DOFinJournal> Ledger
+        {
+            get { return _server.Store.Table<DOFinJournal>(); }
+        }
+
+        private List<DOFinJournalBatch> Batches
+        {
+            get { return _server.Store.Table<DOFinJournalBatch>(); }
+        }
+
+        private DOApplicationSettingContext Settings
+        {
+            get { return _server.Store.Table<DOApplicationSettingContext>().First(); }
+        }
+
+        public DOFinAccountGL CreateGLAccount()
+        {
+            return new DOFinAccountGL();
+        }
+
+        public DOFinAccountGL GetGLAccountLite(int accountID)
+        {
+            return Records.Copy(Accounts.FirstOrDefault(a => a.AccountID == accountID));
+        }
+
+        /// <summary>An account with journals, or with accounts under it (but its hidden total), stays.</summary>
+        public bool CanDeleteGLAccount(bool suppressExceptions, int accountID)
+        {
+            string reason = null;
+            if (Ledger.Any(j => j.AccountID == accountID))
+                reason = "The account has transactions and cannot be deleted.";
+            else if (Accounts.Any(a => a.ParentID == accountID && a.FinObjectTypeID != FinancialObjectType.AccountTotal))
+                reason = "The account has other accounts under it and cannot be deleted.";
+            if (reason != null && !suppressExceptions)
+                throw new ValidationException(reason);
+            return reason == null;
+        }
+
+        /// <summary>Deletes the account with its hidden totalling account.</summary>
+        public void DeleteGLAccount(int accountID)
+        {
+            Accounts.RemoveAll(a => a.AccountID == accountID || (a.ParentID == accountID && a.FinObjectTypeID == FinancialObjectType.AccountTotal));
+        }
+
+        public List<DOFinAccountGLResult> GetGLChartAccountsResultWithForeignAccToggle(int gridDef, bool sorted, bool includeInactive, bool showForeignAccounts)
+        {
+            IEnumerable<DOFinAccountGL> accounts = Accounts
+                .Where(a => includeInactive || a.IsActive)
+                .Where(a => showForeignAccounts || a.ForeignCurrencyParentID == 0)
+                .Where(a => gridDef != (int)FinancialGridViewDef.AssetsGridDef || a.AccountTypeID == FinancialAccountType.Asset);
+            if (sorted)
+                accounts = accounts.OrderBy(a => a.SortNumber);
+            return accounts.Select(ToResult).ToList();
+        }
+
+        public List<DOFinAccountGLResult> GetGLChartAccountsResult(int gridDef, bool sorted, bool includeInactive)
+        {
+            return GetGLChartAccountsResultWithForeignAccToggle(gridDef, sorted, includeInactive, true);
+        }
+
+        /// <summary>The dropped account takes a sort number between the two it was dropped between.</summary>
+        public void MoveGLAccount(DOFinAccountGLResult droppedAtAccount, DOFinAccountGLResult nearestAccount, DOFinAccountGLResult droppedAccount)
+        {
+            DOFinAccountGL stored = Accounts.First(a => a.AccountID == droppedAccount.AccountID);
+            stored.SortNumber = (droppedAtAccount.SortNumber + nearestAccount.SortNumber) / 2;
+        }
+
+        public DOFinAccountGL GetHiddenTotalingAccount(int groupAccountID)
+        {
+            return Records.Copy(Accounts.FirstOrDefault(a => a.ParentID == groupAccountID && a.FinObjectTypeID == FinancialObjectType.AccountTotal));
+        }
+
+        public List<DOFinJournal> GetAccountTransactionsByDatePosted(int accountID, DateTime startDate, DateTime endDate, bool includeDeleted)
+        {
+            return Records.CopyAll(Ledger
+                .Where(j => j.AccountID == accountID && j.DatePosted.Date >= startDate.Date && j.DatePosted.Date <= endDate.Date)
+                .Where(j => includeDeleted || !j.IsDeleted)
+                .OrderBy(j => j.DatePosted).ThenBy(j => j.JournalID));
+        }
+
+        public List<DOFinJournal> GetJournalsByAccountForDatesInclusive(int accountID, DateTime fromDate, DateTime toDate, bool includeDeleted, int branchID)
+        {
+            return Records.CopyAll(Ledger
+                .Where(j => j.AccountID == accountID && j.JournalDate.Date >= fromDate.Date && j.JournalDate.Date <= toDate.Date)
+                .Where(j => (includeDeleted || !j.IsDeleted) && (branchID == 0 || j.BranchID == branchID))
+                .OrderBy(j => j.JournalDate).ThenBy(j => j.JournalID));
+        }
+
+        public List<DOFinAccountGLResult> GetOpeningBalanceFinancialAccounts(DateTime date, int branchID)
+        {
+            var accounts = Accounts.Where(a => a.IsActive).OrderBy(a => a.SortNumber).Select(ToResult).ToList();
+            foreach (DOFinAccountGLResult account in accounts)
+            {
+                account.OpeningBalance = Math.Round(Ledger
+                    .Where(j => j.AccountID == account.AccountID && j.JournalDate.Date < date.Date && (branchID == 0 || j.BranchID == branchID))
+                    .Sum(j => j.Amount), 2);
+                account.AdjustedOpeningBalance = account.OpeningBalance;
+            }
+            return accounts;
+        }
+
+        public List<DOFinJournal> CreateOpenBalanceJournal(DOFinAccountGLResult account, DateTime financialYearStart, DateTime financialYearEnd, List<DOFinJournal> journals, out bool needDefaultControl, int branchID)
+        {
+            needDefaultControl = account.FinObjectTypeID == FinancialObjectType.InventoryNominal && Settings.Financials_CtlLnkDefaultPurchases == 0;
+            return needDefaultControl ? journals : Adjust(journals, account, financialYearStart.AddDays(-1), branchID);
+        }
+
+        public List<DOFinJournal> CreateOpenConversionJournals(DOFinAccountGLResult account, DateTime date, List<DOFinJournal> journals, out bool needClosingStockLink, int branchID)
+        {
+            needClosingStockLink = account.FinObjectTypeID == FinancialObjectType.InventoryNominal && Settings.Financials_CtlLnkClosingStock == 0;
+            return needClosingStockLink ? journals : Adjust(journals, account, date, branchID);
+        }
+
+        /// <summary>The journals, the account's own replaced by one that moves its balance from OpeningBalance to AdjustedOpeningBalance.</summary>
+        private static List<DOFinJournal> Adjust(List<DOFinJournal> journals, DOFinAccountGLResult account, DateTime date, int branchID)
+        {
+            var adjusted = journals.Where(j => j.AccountID != account.AccountID).ToList();
+            double difference = Math.Round(account.AdjustedOpeningBalance - account.OpeningBalance, 2);
+            if (difference != 0)
+            {
+                adjusted.Add(new DOFinJournal
+                {
+                    AccountID = account.AccountID,
+                    Source = FinJournalSource.OpeningBalance,
+                    TransactionDate = date,
+                    BranchID = branchID,
+                    Debit = difference > 0 ? difference : 0,
+                    Credit = difference < 0 ? -difference : 0
+                });
+            }
+            return adjusted;
+        }
+
+        public void SaveFinJournalsWithValidate(List<DOFinJournal> journals)
+        {
+            if (journals.Any(j => !Accounts.Any(a => a.AccountID == AccountIDOf(j))))
+                throw new ValidationException("Each journal must be posted to an account of the chart of accounts.");
+            long auditNum = NextAuditNum();
+            foreach (DOFinJournal journal in journals)
+                Post(journal, journal.TransactionDate, DateTime.Now, auditNum);
+        }
+
+        public DOFinJournal CreateFinJournal(DateTime transactionDate, FinJournalSource source)
+        {
+            return new DOFinJournal { TransactionDate = transactionDate, Source = source };
+        }
+
+        public List<DOFinJournalBatch> GetJournalBatches()
+        {
+            return Records.CopyAll(Batches.OrderBy(b => b.BatchCode));
+        }
+
+        public DOFinJournalBatch GetJournalBatchByID(int finJournalBatchID)
+        {
+            return Records.Copy(Batches.FirstOrDefault(b => b.FinJournalBatchID == finJournalBatchID));
+        }
+
+        public bool IsJournalBatchCodeUnique(string batchCode)
+        {
+            return !Batches.Any(b => string.Equals(b.BatchCode, batchCode, StringComparison.OrdinalIgnoreCase));
+        }
+
+        public void SaveJournalBatch(DOFinJournalBatch journalBatch)
+        {
+            Records.Save(Batches, journalBatch, b => b.FinJournalBatchID, (b, id) => b.FinJournalBatchID = id);
+        }
+
+        public void DeleteJournalBatch(int finJournalBatchID)
+        {
+            Batches.RemoveAll(b => b.FinJournalBatchID == finJournalBatchID);
+        }
+
+        public void PostJournalBatch(int finJournalBatchID, DateTime postDate)
+        {
+            DOFinJournalBatch batch = Batches.FirstOrDefault(b => b.FinJournalBatchID == finJournalBatchID);
+            if (batch == null)
+                throw new ValidationException("The journal batch no longer exists.");
+            long auditNum = NextAuditNum();
+            foreach (DOFinJournal line in batch.Journals.Where(j => !j.IsOnHold && !j.IsDeleted && j.Debit + j.Credit != 0))
+                Post(line, batch.IsRecurring ? postDate : line.TransactionDate, postDate, auditNum);
+            if (batch.IsRecurring)
+                batch.LastPostedDate = postDate;
+            else
+                Batches.Remove(batch);
+        }
+
+        /// <summary>Adds a copy of the journal to the ledger under the audit number of its posting.</summary>
+        private void Post(DOFinJournal journal, DateTime transactionDate, DateTime datePosted, long auditNum)
+        {
+            DOFinJournal posted = Records.Copy(journal);
+            posted.JournalID = Ledger.Select(j => j.JournalID).DefaultIfEmpty().Max() + 1;
+            posted.AccountID = AccountIDOf(journal);
+            posted.TransactionDate = transactionDate;
+            posted.JournalDate = transactionDate;
+            posted.Amount = posted.Debit - posted.Credit;
+            posted.DatePosted = datePosted;
+            posted.AuditNum = auditNum;
+            posted.CreatedBy = _server.CurrentUserID;
+            posted.CreatedDate = DateTime.Now;
+            Ledger.Add(posted);
+        }
+
+        /// <summary>A journal line of a batch names its account by the account the user picked.</summary>
+        private static int AccountIDOf(DOFinJournal journal)
+        {
+            return journal.AccountObject != null ? journal.AccountObject.AccountID : journal.AccountID;
+        }
+
+        private long NextAuditNum()
+        {
+            return Ledger.Select(j => j.AuditNum).DefaultIfEmpty().Max() + 1;
+        }
+
+        /// <summary>The account as a result of the chart: a copy with all its members.</summary>
+        private static DOFinAccountGLResult ToResult(DOFinAccountGL account)
+        {
+            var result = new DOFinAccountGLResult();
+            foreach (PropertyInfo property in typeof(DOFinAccountGL).GetProperties().Where(p => p.CanWrite))
+                property.SetValue(result, property.GetValue(account, null), null);
+            return Records.Copy(result);
+        }
+    }
+}
