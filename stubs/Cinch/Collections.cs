@@ -8,7 +8,7 @@ using System.Windows.Threading;
 namespace Cinch
 {
     /// <summary>An ObservableCollection that takes many items with one change notification.</summary>
-    public class AddRangeObservableCollection<T> : DispatcherNotifiedObservableCollection<T>
+    public class AddRangeObservableCollection<T> : ObservableCollection<T>
     {
         public AddRangeObservableCollection()
         {
@@ -26,6 +26,12 @@ namespace Cinch
             OnPropertyChanged(new PropertyChangedEventArgs("Count"));
             OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
             OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+        }
+
+        /// <summary>The items, where a collection that announces its changes on its dispatcher is wanted.</summary>
+        public static implicit operator DispatcherNotifiedObservableCollection<T>(AddRangeObservableCollection<T> items)
+        {
+            return items == null ? null : new DispatcherNotifiedObservableCollection<T>(items);
         }
     }
 

@@ -1,0 +1,194 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Cinch;
+using Infusion.CommonUtilities;
+using Infusion.DataObjects.Customers;
+using Infusion.DataObjects.Financials;
+using Infusion.DataObjects.Reporting;
+using Infusion.DataObjects.Transient;
+using Infusion.ViewModels;
+using Xunit;
+
+namespace Infusion.Tests
+{
+    public class LedgerTests : TestSession
+    {
+        private readonly DOApplicationSettingContext _settings;
+
+        public LedgerTests()
+        {
+            _settings = Server.Store.Table<DOApplicationSettingContext>().Single();
+        }
+
+        private void Post(int accountID, DateTime datePosted, long auditNum)
+        {
+            var ledger = Server.Store.Table<DOFinJournal>();
+            ledger.Add(new DOFinJournal { JournalID = ledger.Count + 1, AccountID = accountID, DatePosted = datePosted, AuditNum = auditNum, Debit = 10 });
+        }
+
+        [Fact]
+        public void AccountTransactions_ShowThoseOfTheAccountPostedUpToTheEndDate_OrAll()
+        {
+            Post(7, new DateTime(2026, 3, 10), 1);
+            Post(7, new DateTime(2026, 5, 1), 2);
+            Post(8, new DateTime(2026, 3, 10), 1);
+            var vm = new FinAccountTransactionsViewModel(new DOFinAccountGL { AccountID = 7 });
+
+            AwaitBackground(() => vm.EndDate = new DateTime(2026, 3, 31));
+            Assert.Equal(new long[] { 1 }, vm.Transactions.Select(t => t.AuditNum));
+
+            AwaitBackground(() => vm.ShowAll = true);
+            Assert.Equal(new long[] { 1, 2 }, vm.Transactions.Select(t => t.AuditNum));
+        }
+
+        [Fact]
+        public void AccountTransactions_History_PreviewsTheTransactionsAuditNumber_WhenItHasOne()
+        {
+            Server.Store.Table<DOReport>().Add(new DOReport { ReportID = 1, FileName = "Admin.TransactionHistory", DefaultTitle = "Transaction History",
+                Parameters = new List<DOReportParameter>(), ParameterSets = new List<DOParameterSet> { new DOParameterSet { ParameterSetID = 1 } } });
+            var vm = new FinAccountTransactionsViewModel(new DOFinAccountGL { AccountID = 7 });
+
+            vm.SelectedTransaction = new DOFinJournal { AccountID = 7 };
+            Assert.False(vm.TransactionHistoryCommand.CanExecute(null));
+
+            vm.SelectedTransaction = new DOFinJournal { AccountID = 7, AuditNum = 42 };
+            Run(vm, vm.TransactionHistoryCommand);
+            var viewer = (ReportViewerViewModel)Visualizer.Opened.Last(o => o.Key == "Common.ReportViewerView").Value;
+            Assert.Contains("AuditNum: 42", viewer.ReportDocument.Pages.Single());
+        }
+
+        [Fact]
+        public void BudgetAddPercentage_SendsThePercentageForTheSelectedOrAllAccounts_AndCloses()
+        {
+            var budgets = new PercentageSink();
+            var vm = new FinBudgetAddPercentageViewModel { Percentage = 0.25 };
+
+            Assert.Equal(true, Run(vm, vm.AddPercentageCommand));
+            Assert.Equal("S25", budgets.Result);
+
+            vm.IsAllGLAccounts = true;
+            Run(vm, vm.AddPercentageCommand);
+            Assert.Equal("A25", budgets.Result);
+        }
+
+        [Fact]
+        public void JournalBatch_BatchCodeMustBeGiven()
+        {
+            var vm = new FinJournalBatchAddEditViewModel();
+
+            Assert.Equal("Batch Code cannot be empty.", vm.BatchCode.GetBrokenRules().Single().Description);
+            vm.BatchCode.DataValue = "JB1";
+            Assert.True(vm.BatchCode.IsValid);
+        }
+    }
+
+    public class FinanceChargesTests : TestSession
+    {
+        private static readonly DateTime BalancesDate = new DateTime(2026, 3, 31);
+
+        public FinanceChargesTests()
+        {
+            Server.Store.Table<DOApplicationSettingContext>().Single().Customers_DefaultOverdueInterestRate = 2;
+        }
+
+        private void AddCustomer(int id, CustomerFinanceCharges charges, decimal rate, decimal current, decimal period1, decimal period2)
+        {
+            Server.Store.Table<DOCustomer>().Add(new DOCustomer { CustomerID = id, FinanceChargesEnum = charges, FinanceChargeRate = rate });
+            Server.Store.Table<DOCustomerBalances>().Add(new DOCustomerBalances
+            {
+                CustomerID = id,
+                BalanceDate = BalancesDate,
+                BalanceCurrent = current,
+                BalancePeriod1 = period1,
+                BalancePeriod2 = period2
+            });
+        }
+
+        private static FinanceChargesDetailsViewModel Open(int accountFrom, int accountTo, Month minimumAge, bool includeCreditBalances)
+        {
+            FinanceChargesDetailsViewModel vm = null;
+            AwaitBackground(() => vm = new FinanceChargesDetailsViewModel(accountFrom, accountTo, null, null, 0, 0, 0, minimumAge, includeCreditBalances, BalancesDate));
+            return vm;
+        }
+
+        [Fact]
+        public void FinanceCharges_ListTheOverdueCustomersOfTheRange_WithTheChargeAtTheirRate()
+        {
+            AddCustomer(1, CustomerFinanceCharges.System, 0, 100, 200, 0);
+            AddCustomer(2, CustomerFinanceCharges.Optional, 5, 0, 100, 300);
+            AddCustomer(3, CustomerFinanceCharges.System, 0, 100, 0, 0);
+            AddCustomer(4, CustomerFinanceCharges.System, 0, 0, 500, 0);
+
+            var vm = Open(1, 3, Month.Period1, false);
+
+            Assert.Equal(new[] { 1, 2 }, vm.Customers.Select(c => c.CustomerID));
+            Assert.Equal(new[] { 4m, 20m }, vm.Customers.Select(c => c.FinanceChargeDue));
+            Assert.Equal(new[] { 300m, 400m }, vm.Customers.Select(c => c.OutstandingBalance));
+        }
+
+        [Fact]
+        public void FinanceCharges_LeaveOutBalancesYoungerThanTheMinimumAge_AndSetACurrentCreditAgainstTheOverdue()
+        {
+            AddCustomer(1, CustomerFinanceCharges.System, 0, 0, 100, 0);
+            AddCustomer(2, CustomerFinanceCharges.System, 0, -50, 0, 100);
+
+            var vm = Open(0, 0, Month.Period2, false);
+
+            Assert.Equal(new[] { 2 }, vm.Customers.Select(c => c.CustomerID));
+            Assert.Equal(50m, vm.Customers.Single().OverdueBalance);
+            Assert.Equal(1m, vm.Customers.Single().FinanceChargeDue);
+        }
+
+        [Fact]
+        public void FinanceCharges_TagAll_AfterAYes_TotalsTheCharges_AndUnTagAllClearsThem()
+        {
+            AddCustomer(1, CustomerFinanceCharges.System, 0, 0, 200, 0);
+            AddCustomer(2, CustomerFinanceCharges.Optional, 5, 0, 100, 0);
+            var vm = Open(0, 0, Month.Period1, false);
+
+            MessageBox.Answers.Enqueue(CustomDialogResults.No);
+            Run(vm, vm.TagAllCommand);
+            Assert.Equal(0m, vm.TaggedTotal);
+
+            Run(vm, vm.TagAllCommand);
+            Assert.Equal(9m, vm.TaggedTotal);
+            Assert.All(vm.Customers, c => Assert.True(c.HasFinanceCharge));
+
+            Run(vm, vm.UnTagAllCommand);
+            Assert.Equal(0m, vm.TaggedTotal);
+            Assert.All(vm.Customers, c => Assert.False(c.HasFinanceCharge));
+        }
+
+        [Fact]
+        public void FinanceCharges_TagByDollar_TagsTheChargesOfAtLeastTheValue()
+        {
+            AddCustomer(1, CustomerFinanceCharges.System, 0, 0, 200, 0);
+            AddCustomer(2, CustomerFinanceCharges.Optional, 5, 0, 100, 0);
+            var vm = Open(0, 0, Month.Period1, false);
+
+            Run(vm, vm.TagByDollarCommand);
+            vm.TagByDollarValue = 5;
+
+            Assert.Equal(new[] { false, true }, vm.Customers.Select(c => c.HasFinanceCharge));
+            Assert.Equal(5m, vm.TaggedTotal);
+        }
+    }
+
+    /// <summary>Stands where the budgets screen listens for the percentage to add.</summary>
+    public class PercentageSink
+    {
+        public string Result;
+
+        public PercentageSink()
+        {
+            Mediator.Instance.Register(this);
+        }
+
+        [MediatorMessageSink("Financial.AddPercentageResult")]
+        private void AddPercentage(string result)
+        {
+            Result = result;
+        }
+    }
+}
