@@ -47,9 +47,12 @@ namespace Infusion.BFClient
             return Channel.CreateLookupExternal(templateType);
         }
 
+        /// <summary>Saves the entry and drops the cached copies of its list.</summary>
         public DOLookupExternal SaveLookupExternal(DOLookupExternal lookup, LookupExternal collection)
         {
-            return Channel.SaveLookupExternal(lookup, collection);
+            DOLookupExternal saved = Channel.SaveLookupExternal(lookup, collection);
+            ClientCache.Remove(LookupExternalsKey(collection));
+            return saved;
         }
 
         public DOLookupExternal SaveLookupExternal(DOLookupExternal lookup, TemplateTypes templateType)

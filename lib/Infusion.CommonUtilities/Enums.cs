@@ -188,7 +188,19 @@ namespace Infusion.CommonUtilities
         ModuleRelatedInternalLookups,
         CustomerEmailContactTypes,
         Financials_TaxBasisType,
-        Modules
+        Modules,
+        BuilderCustomerDisplayType,
+        BuilderOurDisplayType,
+        CustomerContractRateType,
+        CustomerContractRateTypeLookup,
+        CustomerFinanceCharges,
+        CustomerInvoiceEmailLayout,
+        CustomerInvoiceLayout,
+        CustomerPackingSlipLayout,
+        CustomerPaymentTypes,
+        CustomerQuoteEmailLayout,
+        CustomerQuoteLayout,
+        CustomerStatementEmailLayout
     }
 
     /// <summary>A collection of the lookups that users maintain.</summary>
@@ -204,6 +216,9 @@ namespace Infusion.CommonUtilities
         CustomerMarketingType,
         CustomerPrintOrder,
         LabelLayout,
+        CustomerGroup,
+        CustomerRegion,
+        ProductPricingTableMember,
         Branches,
         BranchList = Branches,
         CLICSubDivision = Branches
@@ -362,12 +377,83 @@ namespace Infusion.CommonUtilities
 
 namespace Infusion.CommonUtilities
 {
-    /// <summary>The search dialog that an entity field of a screen opens.</summary>
+
+    /// <summary>The lookup grid a screen shows for picking an entity.</summary>
     public enum LookupGridType
     {
+        ProductLookup,
+        ProductTypeLookup,
+        ProductGroupLookup,
+        ProductSubGroupLookup,
         Journal
     }
 
+    /// <summary>The level of the product catalogue that a price or contract rate applies to.</summary>
+    public enum ProductPricingLevelType
+    {
+        None,
+        GS1Lookup,
+        Product,
+        ProductType,
+        ProductGroup,
+        ProductSubGroup
+    }
+}
+
+namespace Infusion.CommonUtilities
+{
+    /// <summary>How a customer pays: the member of DOCustomer.PaymentTermsEnum.</summary>
+    public enum CustomerPaymentTypes
+    {
+        Prepaid
+    }
+
+    /// <summary>Whether finance charges are made on a customer's overdue balance.</summary>
+    public enum CustomerFinanceCharges
+    {
+        Yes,
+        System,
+        Optional = Yes
+    }
+
+    // The report layouts a customer's documents print or e-mail with: members of the internal lookup of each.
+    public enum CustomerInvoiceLayoutTypes { }
+
+    public enum CustomerQuoteLayoutTypes { }
+
+    public enum CustomerPackingSlipLayoutTypes { }
+
+    public enum CustomerInvoiceEmailLayoutTypes { }
+
+    public enum CustomerQuoteEmailLayoutTypes { }
+
+    public enum CustomerStatementEmailLayoutTypes { }
+
+    /// <summary>The kind of customer account.</summary>
+    public enum CustomerAccountType { }
+
+    /// <summary>The kind of record a periodic charge is made to.</summary>
+    public enum PeriodicChargeEntityType
+    {
+        Customer
+    }
+
+    /// <summary>The unit of a periodic charge's frequency.</summary>
+    public enum PeriodicChargeFrequencyType
+    {
+        Days,
+        Months
+    }
+
+    /// <summary>How a contract rate's percentage applies.</summary>
+    public enum CustomerContractRatePercentType
+    {
+        Percent
+    }
+}
+
+namespace Infusion.CommonUtilities
+{
     /// <summary>Which accounts the chart of accounts shows; the server takes it as a number.</summary>
     public enum FinancialGridViewDef
     {
@@ -388,13 +474,6 @@ namespace Infusion.CommonUtilities
         Period1,
         Period2,
         Period3
-    }
-
-    /// <summary>Which rate a customer's finance charges take: the system's or the customer's own.</summary>
-    public enum CustomerFinanceCharges
-    {
-        System,
-        Optional
     }
 
     /// <summary>

@@ -16,5 +16,6 @@ namespace Infusion.DataObjects
         [DataMember] public string LookupValues { get; set; }
         [DataMember] public double Sequence { get; set; }
         [DataMember] public bool ShowOnLists { get; set; }
+        [DataMember] public bool IsDisplayable { get; set; }
     }
 }

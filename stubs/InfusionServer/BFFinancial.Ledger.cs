@@ -170,12 +170,12 @@ namespace InfusionServer
 
         public List<DOFinJournalBatch> GetJournalBatches()
         {
-            return Records.CopyAll(Batches.OrderBy(b => b.BatchCode));
+            return Batches.OrderBy(b => b.BatchCode).Select(CopyOf).ToList();
         }
 
         public DOFinJournalBatch GetJournalBatchByID(int finJournalBatchID)
         {
-            return Records.Copy(Batches.FirstOrDefault(b => b.FinJournalBatchID == finJournalBatchID));
+            return CopyOf(Batches.FirstOrDefault(b => b.FinJournalBatchID == finJournalBatchID));
         }
 
         public bool IsJournalBatchCodeUnique(string batchCode)
@@ -186,6 +186,17 @@ namespace InfusionServer
         public void SaveJournalBatch(DOFinJournalBatch journalBatch)
         {
             Records.Save(Batches, journalBatch, b => b.FinJournalBatchID, (b, id) => b.FinJournalBatchID = id);
+            DOFinJournalBatch stored = Batches.Last();
+            stored.Journals = stored.Journals == null ? null : Records.CopyAll(stored.Journals);
+        }
+
+        /// <summary>A copy of the batch with copies of its lines: the screen edits them apart from the store.</summary>
+        private static DOFinJournalBatch CopyOf(DOFinJournalBatch batch)
+        {
+            DOFinJournalBatch copy = Records.Copy(batch);
+            if (copy != null && copy.Journals != null)
+                copy.Journals = Records.CopyAll(copy.Journals);
+            return copy;
         }
 
         public void DeleteJournalBatch(int finJournalBatchID)

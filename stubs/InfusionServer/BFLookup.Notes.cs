@@ -80,7 +80,7 @@ namespace InfusionServer
 
         public bool IsLookupExternalCodeUnique(LookupExternal collection, string code, int lookupID)
         {
-            return !_server.Store.Table<DOLookupExternal>().Any(l => l.Collection == collection && l.LookupID != lookupID
+            return !_server.Store.Table<DOLookupExternal>().Any(l => l.Collection == collection && !l.IsDeleted && l.LookupID != lookupID
                 && string.Equals(l.Code, code, StringComparison.OrdinalIgnoreCase));
         }
 
@@ -89,9 +89,11 @@ namespace InfusionServer
             _server.Store.Table<DOLookupExternal>().RemoveAll(l => l.LookupID == lookupID);
         }
 
-        /// <summary>A lookup that the program itself keeps (a system lookup) may not be removed.</summary>
+        /// <summary>An entry must be chosen, and one that the program itself keeps (a system lookup) may not be removed.</summary>
         public void CanDeleteLookupExternal(LookupExternal collection, DOLookupExternal lookup)
         {
+            if (lookup == null)
+                throw new ValidationException("Please select the entry to delete.");
             if (lookup.IsSystem)
                 throw new ValidationException("'" + lookup.Description + "' is kept by the system and cannot be removed.");
         }

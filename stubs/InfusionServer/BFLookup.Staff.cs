@@ -8,7 +8,7 @@ namespace InfusionServer
     {
         public List<DOCountry> GetCountries()
         {
-            return DataCopy.All(_server.Store.Table<DOCountry>());
+            return Records.CopyAll(_server.Store.Table<DOCountry>());
         }
     }
 }

@@ -5,18 +5,22 @@ using System.Runtime.Serialization;
 namespace Infusion.DataObjects.Customers
 {
     [DataContract]
-    public class DOCustomer
+    public class DOCustomer : DOCustomerBase
     {
-        [DataMember] public int CustomerID { get; set; }
-        [DataMember] public DOContactDetail ContactDetail { get; set; }
-        [DataMember] public string CustomerIDNatural { get; set; }
-        [DataMember] public string CustomerCode { get; set; }
         [DataMember] public DOLabelQuantity LabelQuantity { get; set; }
         [DataMember] public int LabelQuantityToAdd { get; set; }
+        [DataMember] public CustomerPaymentTypes PaymentTermsEnum { get; set; }
+        [DataMember] public CustomerFinanceCharges FinanceChargesEnum { get; set; }
+        [DataMember] public int DefaultPricingLevel { get; set; }
+        [DataMember] public CustomerInvoiceLayoutTypes InvoiceLayoutEnum { get; set; }
+        [DataMember] public CustomerQuoteLayoutTypes QuoteLayoutEnum { get; set; }
+        [DataMember] public CustomerPackingSlipLayoutTypes PackingSlipLayoutEnum { get; set; }
+        [DataMember] public CustomerInvoiceEmailLayoutTypes InvoicesEmailLayoutEnum { get; set; }
+        [DataMember] public CustomerQuoteEmailLayoutTypes QuotesEmailLayoutEnum { get; set; }
+        [DataMember] public CustomerStatementEmailLayoutTypes StatementsEmailLayoutEnum { get; set; }
         [DataMember] public string SortKey { get; set; }
         [DataMember] public int CustomerGroupID { get; set; }
         [DataMember] public int CustomerTypeID { get; set; }
-        [DataMember] public CustomerFinanceCharges FinanceChargesEnum { get; set; }
         [DataMember] public decimal FinanceChargeRate { get; set; }
         [DataMember] public bool HasFinanceCharge { get; set; }
         [DataMember] public decimal FinanceChargeDue { get; set; }
