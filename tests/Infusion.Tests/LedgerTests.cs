@@ -14,13 +14,6 @@ namespace Infusion.Tests
 {
     public class LedgerTests : TestSession
     {
-        private readonly DOApplicationSettingContext _settings;
-
-        public LedgerTests()
-        {
-            _settings = Server.Store.Table<DOApplicationSettingContext>().Single();
-        }
-
         private void Post(int accountID, DateTime datePosted, long auditNum)
         {
             var ledger = Server.Store.Table<DOFinJournal>();
