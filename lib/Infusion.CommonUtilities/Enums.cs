@@ -228,17 +228,22 @@ namespace Infusion.CommonUtilities
         ProductPricingTableMember,
         ProductPricingLevel,
         ltCostCentre,
-        Depreciation
+        Depreciation,
+        Branches,
+        BranchList = Branches,
+        CLICSubDivision = Branches
     }
 
     /// <summary>The kind of an SMS message template.</summary>
     public enum TemplateTypes
     {
+
     }
 
     /// <summary>The kind of document an e-mail is sent for.</summary>
     public enum EmailLinkTypes
     {
+
     }
 
     /// <summary>Which of a contact's e-mail addresses is used.</summary>
@@ -309,7 +314,8 @@ namespace Infusion.CommonUtilities
         CustomerAudit,
         CustomerLabel,
         CustomerLabels,
-        AddressLabels
+        AddressLabels,
+        Finanical
     }
 
     /// <summary>Which of a report's parameters its parameter panel shows.</summary>
@@ -393,7 +399,8 @@ namespace Infusion.CommonUtilities
         ProductGroupLookup,
         ProductSubGroupLookup,
         Products,
-        FixedAsset
+        FixedAsset,
+        Journal
     }
 
     /// <summary>The level of the product catalogue that a price or contract rate applies to.</summary>
@@ -419,24 +426,40 @@ namespace Infusion.CommonUtilities
     /// <summary>Whether finance charges are made on a customer's overdue balance.</summary>
     public enum CustomerFinanceCharges
     {
-        Yes
+        Yes,
+        System,
+        Optional = Yes
     }
 
     // The report layouts a customer's documents print or e-mail with: members of the internal lookup of each.
-    public enum CustomerInvoiceLayoutTypes { }
+    public enum CustomerInvoiceLayoutTypes {
 
-    public enum CustomerQuoteLayoutTypes { }
+    }
 
-    public enum CustomerPackingSlipLayoutTypes { }
+    public enum CustomerQuoteLayoutTypes {
 
-    public enum CustomerInvoiceEmailLayoutTypes { }
+    }
 
-    public enum CustomerQuoteEmailLayoutTypes { }
+    public enum CustomerPackingSlipLayoutTypes {
 
-    public enum CustomerStatementEmailLayoutTypes { }
+    }
+
+    public enum CustomerInvoiceEmailLayoutTypes {
+
+    }
+
+    public enum CustomerQuoteEmailLayoutTypes {
+
+    }
+
+    public enum CustomerStatementEmailLayoutTypes {
+
+    }
 
     /// <summary>The kind of customer account.</summary>
-    public enum CustomerAccountType { }
+    public enum CustomerAccountType {
+
+    }
 
     /// <summary>The kind of record a periodic charge is made to.</summary>
     public enum PeriodicChargeEntityType
@@ -473,4 +496,99 @@ namespace Infusion.CommonUtilities
 namespace Infusion.CommonUtilities
 {
 
+}
+
+namespace Infusion.CommonUtilities
+{
+
+}
+
+namespace Infusion.CommonUtilities
+{
+
+}
+
+namespace Infusion.CommonUtilities
+{
+
+}
+
+namespace Infusion.CommonUtilities
+{
+
+}
+
+namespace Infusion.CommonUtilities
+{
+
+}
+
+namespace Infusion.CommonUtilities
+{
+
+    // The report layouts a customer's documents print or e-mail with: members of the internal lookup of each.
+
+}
+
+namespace Infusion.CommonUtilities
+{
+    /// <summary>Which accounts the chart of accounts shows; the server takes it as a number.</summary>
+    public enum FinancialGridViewDef
+    {
+        ChartOfAccountsGridDef,
+        AssetsGridDef
+    }
+
+    /// <summary>Where a journal comes from.</summary>
+    public enum FinJournalSource
+    {
+        JournalBatch,
+        OpeningBalance
+    }
+
+    /// <summary>How old a balance is: the month before the current one, and so on.</summary>
+    public enum Month
+    {
+        Period1,
+        Period2,
+        Period3
+    }
+
+    /// <summary>
+    /// The kinds of general-ledger account: the Members of the DOFinAccountGLfinObjectType lookup. Kept as numbers,
+    /// as the screens compare them with lookup members and account type IDs.
+    /// </summary>
+    public static class FinancialObjectType
+    {
+        public const int GLAccount = 1;
+        public const int GLGroup = 2;
+        public const int AccountTotal = 3;
+        public const int IBGroup = 4;
+        public const int IBIncome = 5;
+        public const int IBExpense = 6;
+        public const int IBCost = 7;
+        public const int IBOH = 8;
+        public const int FinancialAccount = 9;
+        public const int ReconciliationsAllocations = 10;
+        public const int InventoryNominal = 11;
+    }
+
+    /// <summary>The account types of the general ledger: the Members of the DOFinAccountGLaccountType lookup.</summary>
+    public static class FinancialAccountType
+    {
+        public const int None = 0;
+        public const int Asset = 1;
+        public const int Liability = 2;
+        public const int Capital = 3;
+        public const int Income = 4;
+        public const int Cost = 5;
+        public const int Expense = 6;
+        public const int COGS = 7;
+        public const int UndistributedCapital = 8;
+        public const int Tax = 9;
+        public const int Memo = 10;
+        public const int Journal = 11;
+        public const int Summary = 12;
+        public const int Title = 13;
+    }
 }

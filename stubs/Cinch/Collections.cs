@@ -27,6 +27,12 @@ namespace Cinch
             OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
             OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
+
+        /// <summary>The items, where a collection that announces its changes on its dispatcher is wanted.</summary>
+        public static implicit operator DispatcherNotifiedObservableCollection<T>(AddRangeObservableCollection<T> items)
+        {
+            return items == null ? null : new DispatcherNotifiedObservableCollection<T>(items);
+        }
     }
 
     /// <summary>An ObservableCollection whose changes are announced on the thread (dispatcher) that made it.</summary>

@@ -43,7 +43,7 @@ namespace Infusion.CommonUtilities.Helpers
         }
 
         /// <summary>A copy of a data object and all it holds, made by serializing it.</summary>
-        public static T DeepClone<T>(T source)
+        public static T DeepClone<T>(this T source)
         {
             var serializer = new DataContractSerializer(typeof(T));
             using (var stream = new MemoryStream())

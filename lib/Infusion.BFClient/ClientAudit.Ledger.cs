@@ -1,0 +1,6 @@
+namespace Infusion.BFClient
+{
+    public partial class ClientAudit
+    {
+    }
+}
