@@ -218,7 +218,8 @@ namespace Infusion.CommonUtilities
         LabelLayout,
         CustomerGroup,
         CustomerRegion,
-        ProductPricingTableMember
+        ProductPricingTableMember,
+        PRODUCT__LAST_SELECTED_SERIAL_NUMBER
     }
 
     /// <summary>The kind of an SMS message template.</summary>

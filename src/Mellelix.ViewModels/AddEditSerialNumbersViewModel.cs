@@ -4,15 +4,15 @@ using System.ComponentModel;
 using System.Linq;
 using System.Linq.Expressions;
 using Cinch;
-using Mellelix.DataObjects.Helpers;
-using Mellelix.DataObjects.Products;
-using Mellelix.BFProxy;
-using Mellelix.CommonUtilities;
-using Mellelix.CommonUtilities.Exceptions;
-using Mellelix.CommonUtilities.Helpers;
+using Infusion.DataObjects.Helpers;
+using Infusion.DataObjects.Products;
+using Infusion.BFProxy;
+using Infusion.CommonUtilities;
+using Infusion.CommonUtilities.Exceptions;
+using Infusion.CommonUtilities.Helpers;
 using System.Collections.ObjectModel;
 
-namespace Mellelix.ViewModels
+namespace Infusion.ViewModels
 {
     public class AddEditSerialNumbersViewModel : InfEditableValidatingViewModelBase
     {

@@ -7,5 +7,7 @@ namespace Infusion.DataObjects.Products
     public class DOProductType
     {
         [DataMember] public int ProductTypeID { get; set; }
+        [DataMember] public string Code { get; set; }
+        [DataMember] public bool IsDeleted { get; set; }
     }
 }

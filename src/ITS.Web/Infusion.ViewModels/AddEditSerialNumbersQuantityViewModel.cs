@@ -6,7 +6,6 @@ using System.Linq;
 using Cinch;
 using Infusion.CommonUtilities;
 using Infusion.CommonUtilities.Exceptions;
-using Infusion.CommonUtilities.Validations;
 using Infusion.DataObjects;
 using Infusion.DataObjects.Helpers;
 using Infusion.CommonUtilities.Helpers;

@@ -5,7 +5,6 @@ using Infusion.CommonUtilities;
 using Infusion.CommonUtilities.Exceptions;
 using Infusion.CommonUtilities.Helpers;
 using Infusion.DataObjects;
-using Infusion.DataObjects.Enums;
 using Infusion.DataObjects.Helpers;
 using Infusion.DataObjects.Interfaces;
 using Infusion.DataObjects.Products;

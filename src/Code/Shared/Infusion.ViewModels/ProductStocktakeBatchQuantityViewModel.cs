@@ -4,7 +4,6 @@ using System.Linq.Expressions;
 using System.Windows;
 using MEFedMVVM.ViewModelLocator;
 using Cinch;
-using Infusion.CommonUtilities.EventArgument;
 using Infusion.CommonUtilities;
 using Infusion.CommonUtilities.Exceptions;
 using Infusion.CommonUtilities.Helpers;

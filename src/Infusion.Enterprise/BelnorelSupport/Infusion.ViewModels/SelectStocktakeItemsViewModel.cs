@@ -1,13 +1,11 @@
 using System;
 using MEFedMVVM.ViewModelLocator;
 using System.ComponentModel;
-using Infusion.BFLocator.Interface;
 using Infusion.DataObjects.Products;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Infusion.DataObjects.Helpers;
 using System.ComponentModel.Composition;
-using Infusion.BusinessUtilities.DesignByContract.Exceptions;
 using Cinch;
 using Infusion.CommonUtilities.Exceptions;
 using Infusion.CommonUtilities.Helpers;

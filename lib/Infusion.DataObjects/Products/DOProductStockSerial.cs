@@ -1,0 +1,14 @@
+using System.Runtime.Serialization;
+
+namespace Infusion.DataObjects.Products
+{
+    /// <summary>A serial number of a product in stock.</summary>
+    [DataContract]
+    public class DOProductStockSerial
+    {
+        [DataMember] public int ProductStockSerialID { get; set; }
+        [DataMember] public int ProductStockID { get; set; }
+        [DataMember] public int ProductIDRef { get; set; }
+        [DataMember] public string SerialNumber { get; set; }
+    }
+}
