@@ -231,7 +231,8 @@ namespace Infusion.CommonUtilities
         Depreciation,
         Branches,
         BranchList = Branches,
-        CLICSubDivision = Branches
+        CLICSubDivision = Branches,
+        PRODUCT__LAST_SELECTED_SERIAL_NUMBER
     }
 
     /// <summary>The kind of an SMS message template.</summary>
@@ -591,4 +592,36 @@ namespace Infusion.CommonUtilities
         public const int Summary = 12;
         public const int Title = 13;
     }
+}
+
+namespace Infusion.CommonUtilities
+{
+
+}
+
+namespace Infusion.CommonUtilities
+{
+
+}
+
+namespace Infusion.CommonUtilities
+{
+
+}
+
+namespace Infusion.CommonUtilities
+{
+
+}
+
+namespace Infusion.CommonUtilities
+{
+
+}
+
+namespace Infusion.CommonUtilities
+{
+
+    // The report layouts a customer's documents print or e-mail with: members of the internal lookup of each.
+
 }
