@@ -443,4 +443,14 @@ namespace Infusion.CommonUtilities
     {
         Percent
     }
+
+    /// <summary>The stock movement a product transaction records.</summary>
+    public enum ProductTransactionType
+    {
+        ReceiveInventory,
+        SaleOrInvoice,
+        ManualSale,
+        WriteOff,
+        Order
+    }
 }

@@ -8,5 +8,6 @@ namespace Infusion.DataObjects.Products
     {
         [DataMember] public int ProductLocationID { get; set; }
         [DataMember] public string Description { get; set; }
+        [DataMember] public DOContactDetail AddressDetail { get; set; }
     }
 }

@@ -5,25 +5,14 @@ using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using System.Linq;
 using Cinch;
-using Infusion.BFClient.Reporting;
 using Infusion.BFClient;
 using Infusion.BFProxy;
 using Infusion.CommonUtilities;
 using Infusion.CommonUtilities.Exceptions;
 using Infusion.CommonUtilities.Helpers;
 using Infusion.DataObjects;
-using Infusion.DataObjects.AdminReports.Report1;
-using Infusion.DataObjects.Client;
-using Infusion.DataObjects.ClientReports;
-using Infusion.DataObjects.ClientReports.Report6;
 using Infusion.DataObjects.Helpers;
-using Infusion.DataObjects.People;
 using Infusion.DataObjects.Products;
-using Infusion.DataObjects.Products.Interfaces;
-using Infusion.DataObjects.Reports.Report1;
-using Infusion.DataObjects.Report1;
-using Infusion.DataObjects.ReportsSimple;
-using Infusion.CommonUtilities.WPF;
 using System.Collections.ObjectModel;
 
 namespace Infusion.ViewModels
@@ -148,7 +137,7 @@ namespace Infusion.ViewModels
                 if (SelectedTransaction != null)
                 {
                     // get confirmation    
-                    CustomDialogResults result = _messageBoxService.ShowOkCancel("Really delete transaction {0}?", CustomDialogIcons.Warning);
+                    CustomDialogResults result = _messageBoxService.ShowOkCancel(string.Format("Really delete transaction {0}?", SelectedTransaction.ProductTransactionID), CustomDialogIcons.Warning);
 
                     if (result == CustomDialogResults.OK)
                     {
@@ -305,7 +294,7 @@ namespace Infusion.ViewModels
 
         private void RefreshTransactions(bool isActive, bool isDeleted, int locationID)
         {
-            List<DOProductTransaction> transactions = CurrentClientHelper.ClientProducts.GetProductSavedTransactions(isActive, isDeleted, locationID, false).Where(x => x.TransactionType == ProductTransactionTypes.ReceiveProducts).ToList();
+            List<DOProductTransaction> transactions = CurrentClientHelper.ClientProducts.GetProductSavedTransactions(isActive, isDeleted, locationID, false).Where(x => x.TransactionType == ProductTransactionType.ReceiveInventory).ToList();
 
             // Only show unposted transactions that have not been posted
             transactions = transactions.Where(x => x.PostedDate == GlobalConstants.MinimumDate).ToList();

@@ -239,7 +239,7 @@ namespace Infusion.ViewModels
         #region "Methods"
         private void RefreshTransactions(bool isActive, bool isDeleted, int locationID)
         {
-            Transactions = new ObservableCollection<DOProductTransaction>(CurrentClientHelper.ClientProducts.GetProductSavedTransactions(isActive, isDeleted, locationID, true).Where(x => x.TransactionType == TransactionTypes.WriteOff));
+            Transactions = new ObservableCollection<DOProductTransaction>(CurrentClientHelper.ClientProducts.GetProductSavedTransactions(isActive, isDeleted, locationID, true).Where(x => x.TransactionType == ProductTransactionType.WriteOff));
             foreach (DOProductTransaction trans in Transactions)
             {
                 if (trans.LocationFromObject == null)

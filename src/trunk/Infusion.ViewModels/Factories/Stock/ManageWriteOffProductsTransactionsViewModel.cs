@@ -274,7 +274,7 @@ namespace Infusion.ViewModels
 
         private void RefreshTransactions(bool isActive, bool isDeleted, int locationID)
         {
-            Transactions = new ObservableCollection<DOProductTransaction>(CurrentClientHelper.ClientProducts.GetProductSavedTransactions(isActive, isDeleted, locationID, false).Where(x => x.TransactionType == TransactionType.WriteOffSaved));
+            Transactions = new ObservableCollection<DOProductTransaction>(CurrentClientHelper.ClientProducts.GetProductSavedTransactions(isActive, isDeleted, locationID, false).Where(x => x.TransactionType == ProductTransactionType.Order));
             foreach (DOProductTransaction trans in Transactions)
             {
                 if (trans.LocationFromObject == null)

@@ -1,0 +1,22 @@
+using System;
+using System.Runtime.Serialization;
+using Infusion.CommonUtilities;
+
+namespace Infusion.DataObjects.Products
+{
+    /// <summary>A stock movement (receipt, transfer, write-off, manual sale, order) between locations; saved until it is posted.</summary>
+    [DataContract]
+    public class DOProductTransaction
+    {
+        [DataMember] public int ProductTransactionID { get; set; }
+        [DataMember] public ProductTransactionType TransactionType { get; set; }
+        [DataMember] public bool IsDeleted { get; set; }
+        [DataMember] public DateTime PostedDate { get; set; }
+        [DataMember] public int LocationFromID { get; set; }
+        [DataMember] public DOProductLocation LocationFromObject { get; set; }
+        [DataMember] public DOContactDetail LocationFromAddressObject { get; set; }
+        [DataMember] public int LocationToID { get; set; }
+        [DataMember] public DOProductLocation LocationToObject { get; set; }
+        [DataMember] public DOContactDetail LocationToAddressObject { get; set; }
+    }
+}

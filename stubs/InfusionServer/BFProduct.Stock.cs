@@ -1,0 +1,39 @@
+// Stand-in for the Infusion business-facade server (not available here): in-process, in-memory.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Infusion.DataObjects.Products;
+
+namespace InfusionServer
+{
+    public partial class BFProduct
+    {
+        public DOProductLocation GetProductLocationByProductLocationID(int productLocationID)
+        {
+            return Records.Copy(_server.Store.Table<DOProductLocation>().FirstOrDefault(l => l.ProductLocationID == productLocationID));
+        }
+
+        public List<DOProductTransaction> GetProductSavedTransactions(bool isActive, bool isDeleted, int productLocationID, bool includeLines)
+        {
+            return Records.CopyAll(_server.Store.Table<DOProductTransaction>().Where(t => (t.IsDeleted ? isDeleted : isActive)
+                && (productLocationID == 0 || t.LocationFromID == productLocationID || t.LocationToID == productLocationID)));
+        }
+
+        public DOProductTransaction GetProductTransactionByID(int productTransactionID)
+        {
+            return Records.Copy(_server.Store.Table<DOProductTransaction>().FirstOrDefault(t => t.ProductTransactionID == productTransactionID));
+        }
+
+        public void SaveProductTransaction(DOProductTransaction transaction)
+        {
+            Records.Save(_server.Store.Table<DOProductTransaction>(), transaction, t => t.ProductTransactionID, (t, id) => t.ProductTransactionID = id);
+        }
+
+        public List<DOProductAudit> GetProductAuditsByProductIDTransactionDateLocation(int productID, DateTime dateFrom, DateTime dateTo, int productLocationID, bool option)
+        {
+            return Records.CopyAll(_server.Store.Table<DOProductAudit>().Where(a => a.ProductID == productID
+                && a.TransactionDate >= dateFrom && a.TransactionDate <= dateTo
+                && (productLocationID == 0 || a.ProductLocationID == productLocationID)));
+        }
+    }
+}
