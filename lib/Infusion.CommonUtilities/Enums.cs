@@ -480,6 +480,16 @@ namespace Infusion.CommonUtilities
     {
         Percent
     }
+
+    /// <summary>The stock movement a product transaction records.</summary>
+    public enum ProductTransactionType
+    {
+        ReceiveInventory,
+        SaleOrInvoice,
+        ManualSale,
+        WriteOff,
+        Order
+    }
 }
 
 namespace Infusion.CommonUtilities

@@ -11,5 +11,6 @@ namespace Infusion.DataObjects.Products
         [DataMember] public string Description { get; set; }
         [DataMember] public int StaffMemberID { get; set; }
         [DataMember] public List<DOProductLocationBin> BinLocations { get; set; }
+        [DataMember] public DOContactDetail AddressDetail { get; set; }
     }
 }
