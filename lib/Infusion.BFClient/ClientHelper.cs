@@ -4,7 +4,7 @@ using Infusion.DataObjects.Transient;
 namespace Infusion.BFClient
 {
     /// <summary>The client of each area of the Infusion server.</summary>
-    public interface IClientHelper
+    public partial interface IClientHelper
     {
         ClientAudit ClientAudit { get; }
         ClientCustomers ClientCustomers { get; }
@@ -29,7 +29,7 @@ namespace Infusion.BFClient
         DOApplicationSettingContext CurrentApplicationSettingContext { get; set; }
     }
 
-    public class ClientHelper : IClientHelper
+    public partial class ClientHelper : IClientHelper
     {
         /// <summary>Joins a client of each area to the server that provides the contracts.</summary>
         public ClientHelper(IServiceProvider server)

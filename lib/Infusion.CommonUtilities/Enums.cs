@@ -149,4 +149,92 @@ namespace Infusion.CommonUtilities
         Next,
         Last
     }
+
+    /// <summary>The kind of an entry of the server's event log.</summary>
+    public enum EventLogEntryTypeInfusion
+    {
+        Backup,
+        Success,
+        Failure,
+        FailureAudit,
+        Warning
+    }
+
+    /// <summary>The kinds of entity whose changes the server keeps a log of.</summary>
+    public enum InfusionEntity
+    {
+        eCompany,
+        eStore,
+        eProduct,
+        eEftSupplier,
+        eAsset,
+        eAssetLoc,
+        eAssetClass,
+        eFinanceGlAccount
+    }
+
+    /// <summary>A field whose changes the change log keeps; eAll stands for every field.</summary>
+    public enum AuditChangeEntityKey
+    {
+        eAll = 0,
+        eFinanceInterestRate
+    }
+
+    /// <summary>The lists of the server's fixed lookups.</summary>
+    public enum LookupInternal
+    {
+        RollbackCapLimit,
+        RollbackFrequency,
+        modLockoutDate,
+        Email_Link_Types
+    }
+
+    /// <summary>The module a lockout date applies to.</summary>
+    public enum LockoutDateModuleType
+    {
+        Master,
+        FixedAsset,
+        Financials,
+        Products,
+        Customers
+    }
+
+    /// <summary>How a lockout date is set: a fixed range, or days before and after today.</summary>
+    public enum LockoutDateType
+    {
+        None,
+        DateRange,
+        DaysBeforeAndAfter
+    }
+
+    /// <summary>The numbers the server generates in sequence.</summary>
+    public enum AuditNumType
+    {
+        UNKNOWN,
+        ReceiveInventory
+    }
+
+    /// <summary>The kinds of document that are e-mailed.</summary>
+    public enum EmailLinkTypes
+    {
+        INVOICE = 1,
+        ACCOUNT_STATEMENT,
+        QUOTE,
+        RECEIPT,
+        PACKING_SLIP,
+        REMITTANCE_ADVICE,
+        PURCHASE_ORDER,
+        LETTERS
+    }
+
+    public enum ReportType
+    {
+        AuditEventReport
+    }
+
+    public enum BankAccountType
+    {
+        GENERAL,
+        CASH
+    }
 }

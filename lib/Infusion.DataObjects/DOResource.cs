@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.Serialization;
+using Infusion.CommonUtilities;
 
 namespace Infusion.DataObjects
 {
@@ -15,8 +16,11 @@ namespace Infusion.DataObjects
     [DataContract]
     public class DOEventLog
     {
+        [DataMember] public int EventLogID { get; set; }
         [DataMember] public DateTime EventDate { get; set; }
         [DataMember] public string Category { get; set; }
         [DataMember] public string Message { get; set; }
+        [DataMember] public EventLogEntryTypeInfusion EntryType { get; set; }
+        [DataMember] public string Title { get; set; }
     }
 }

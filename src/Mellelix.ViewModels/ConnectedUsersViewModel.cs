@@ -3,17 +3,17 @@ using System.ComponentModel;
 using System.ComponentModel.Composition;
 using System.Collections.ObjectModel;
 using System.Collections.Generic;
-using Mellelix.CommonUtilities.Exceptions;
-using Mellelix.CommonUtilities.Helpers;
-using Mellelix.DataObjects;
-using Mellelix.DataObjects.Helpers;
-using Mellelix.DataObjects.Transient;
-using Mellelix.ViewModels.Helpers;
+using Infusion.CommonUtilities.Exceptions;
+using Infusion.CommonUtilities.Helpers;
+using Infusion.DataObjects;
+using Infusion.DataObjects.Helpers;
+using Infusion.DataObjects.Transient;
+using Infusion.ViewModels.Helpers;
 using MEFedMVVM.ViewModelLocator;
-using Mellelix.CommonUtilities;
+using Infusion.CommonUtilities;
 using Cinch;
 
-namespace Mellelix.ViewModels
+namespace Infusion.ViewModels
 {
     /// <summary>
     /// View model for the connected users screen
@@ -144,7 +144,7 @@ namespace Mellelix.ViewModels
             catch (Exception ex)
             {
                 ExceptionHelper.CheckExceptionType(ex, typeof(GlobalException));
-                CurrentClientHelper.ClientAudit.LogEvent(EventLogEntryTypeMellelix.FailureAudit, EventCategory.Default,
+                CurrentClientHelper.ClientAudit.LogEvent(EventLogEntryTypeInfusion.FailureAudit, EventCategory.Default,
                                                    "Update Connected Users Failed",
                                                    string.Format("Could not get connected users: {0}", ex.Message));
             }

@@ -97,10 +97,10 @@ namespace Cinch
         void StartJob(Action job, bool closeWhenDone = true);
         bool? ShowDialog();
         void UpdateStatus(string status);
-        void UpdateProgress(int progress);
+        void UpdateProgress(double progress);
         void UpdateIndeterminate(bool isIndeterminate);
-        void UpdateMinimum(int minimum);
-        void UpdateMaximum(int maximum);
+        void UpdateMinimum(double minimum);
+        void UpdateMaximum(double maximum);
     }
 
     /// <summary>Tells a view model when its view is loaded, unloaded, activated or deactivated.</summary>

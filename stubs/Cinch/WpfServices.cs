@@ -126,9 +126,9 @@ namespace Cinch
         public Window Window { get; set; }
         public Exception Error { get; private set; }
         public string Status { get; private set; }
-        public int Progress { get; private set; }
-        public int Minimum { get; private set; }
-        public int Maximum { get; private set; }
+        public double Progress { get; private set; }
+        public double Minimum { get; private set; }
+        public double Maximum { get; private set; }
         public bool IsIndeterminate { get; private set; }
 
         public void StartJob(Action job, bool closeWhenDone = true)
@@ -150,10 +150,10 @@ namespace Cinch
         }
 
         public void UpdateStatus(string status) { Status = status; NotifyPropertyChanged("Status"); }
-        public void UpdateProgress(int progress) { Progress = progress; NotifyPropertyChanged("Progress"); }
+        public void UpdateProgress(double progress) { Progress = progress; NotifyPropertyChanged("Progress"); }
         public void UpdateIndeterminate(bool isIndeterminate) { IsIndeterminate = isIndeterminate; NotifyPropertyChanged("IsIndeterminate"); }
-        public void UpdateMinimum(int minimum) { Minimum = minimum; NotifyPropertyChanged("Minimum"); }
-        public void UpdateMaximum(int maximum) { Maximum = maximum; NotifyPropertyChanged("Maximum"); }
+        public void UpdateMinimum(double minimum) { Minimum = minimum; NotifyPropertyChanged("Minimum"); }
+        public void UpdateMaximum(double maximum) { Maximum = maximum; NotifyPropertyChanged("Maximum"); }
     }
 
     /// <summary>Follows the view it is handed: its Loaded and Unloaded, and its window's Activated and Deactivated.</summary>

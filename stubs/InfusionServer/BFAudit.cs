@@ -20,7 +20,7 @@ namespace InfusionServer
 
         public void LogException(Exception ex, EventCategory category)
         {
-            _server.Store.Table<DOEventLog>().Add(new DOEventLog { EventDate = DateTime.Now, Category = category.ToString(), Message = ex.ToString() });
+            _server.Store.Table<DOEventLog>().Add(new DOEventLog { EventLogID = NextEventLogID(), EventDate = DateTime.Now, Category = category.ToString(), Message = ex.ToString() });
         }
 
         public bool AcquireLockByType2(string typeName, object key, bool suppressExceptions, bool isExplicitLock)

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 namespace InfusionServer
 {
     /// <summary>The server's data: one list of data objects per type.</summary>
-    public class InfusionStore
+    public partial class InfusionStore
     {
         private readonly Dictionary<Type, object> _tables = new Dictionary<Type, object>();
 

@@ -174,10 +174,10 @@ namespace Infusion.Tests
         }
 
         public void UpdateStatus(string status) { Status = status; }
-        public void UpdateProgress(int progress) { }
+        public void UpdateProgress(double progress) { }
         public void UpdateIndeterminate(bool isIndeterminate) { }
-        public void UpdateMinimum(int minimum) { }
-        public void UpdateMaximum(int maximum) { }
+        public void UpdateMinimum(double minimum) { }
+        public void UpdateMaximum(double maximum) { }
     }
 
     public class TestViewAware : IViewAwareStatus

@@ -13,7 +13,6 @@ using Infusion.BFProxy;
 using Infusion.BFClient;
 using Infusion.DataObjects;
 using System.IO;
-using Infusion.CommonUtilities.ValidationRule;
 using Infusion.CommonUtilities.Helpers;
 
 namespace Infusion.ViewModels

@@ -9,11 +9,9 @@ using Infusion.CommonUtilities;
 using Infusion.CommonUtilities.Exceptions;
 using Infusion.CommonUtilities.Helpers;
 using Infusion.CommonUtilities.UI;
-using Infusion.CommonUtilities.UI.Enums;
 using Infusion.CommonUtilities.UI.Helpers;
 using Infusion.DataObjects;
 using Infusion.DataObjects.Helpers;
-using Infusion.DataObjects.ValidationRules.Simple;
 using MEFedMVVM.ViewModelLocator;
 
 namespace Infusion.ViewModels

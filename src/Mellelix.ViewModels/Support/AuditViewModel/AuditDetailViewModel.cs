@@ -1,13 +1,13 @@
 using System.ComponentModel;
 using System.ComponentModel.Composition;
-using Mellelix.CommonUtilities.Exceptions;
-using Mellelix.CommonUtilities.Helpers;
-using Mellelix.DataObjects;
-using Mellelix.DataObjects.Helpers;
+using Infusion.CommonUtilities.Exceptions;
+using Infusion.CommonUtilities.Helpers;
+using Infusion.DataObjects;
+using Infusion.DataObjects.Helpers;
 using MEFedMVVM.ViewModelLocator;
 using Cinch;
 
-namespace Mellelix.ViewModels
+namespace Infusion.ViewModels
 {
     [ExportViewModel("AuditDetailViewModel", true)]
     public class AuditDetailViewModel : InfViewModelBase

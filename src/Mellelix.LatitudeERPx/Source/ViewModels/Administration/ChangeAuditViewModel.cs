@@ -1,16 +1,17 @@
-using Mellelix.DataObjects;
-using Mellelix.DataObjects.Financials;
-using Mellelix.DataObjects.Products;
+using Infusion.DataObjects;
+using Infusion.DataObjects.Financials;
+using Infusion.DataObjects.Products;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using Mellelix.CommonUtilities;
+using Infusion.CommonUtilities;
+using MellelixEntity = Infusion.CommonUtilities.InfusionEntity;
 using MEFedMVVM.ViewModelLocator;
-using Mellelix.BFProxy;
+using Infusion.BFProxy;
 using System.Windows.Threading;
 
-namespace Mellelix.ViewModels
+namespace Infusion.ViewModels
 {
     [ExportViewModel("ChangeAuditViewModel", true)]
     public class ChangeAuditViewModel : InfViewModelBase
@@ -164,7 +165,7 @@ namespace Mellelix.ViewModels
                     DateTime defaultStart = CurrentApplicationSettingContext.System_TransDateFrom;
                     if (defaultStart == GlobalConstants.MinimumDate || defaultStart == GlobalConstants.MaximumDate)
                     {
-                        StartDate = CommonUtilities.GlobalFunctions.FirstOfMonth(System.DateTime.Now);
+                        StartDate = CommonUtilities.Helpers.GlobalFunctions.FirstOfMonth(System.DateTime.Now);
                     }
                     else
                     {
@@ -195,7 +196,7 @@ namespace Mellelix.ViewModels
                     DateTime defaultEnd = CurrentApplicationSettingContext.System_TransDateTo;
                     if (defaultEnd == GlobalConstants.MaximumDate || defaultEnd == GlobalConstants.MinimumDate)
                     {
-                        EndDate = CommonUtilities.GlobalFunctions.LastOfMonth(System.DateTime.Now);
+                        EndDate = CommonUtilities.Helpers.GlobalFunctions.LastOfMonth(System.DateTime.Now);
                     }
                     else
                     {

@@ -7,7 +7,6 @@ using Infusion.BFProxy;
 using Infusion.CommonUtilities;
 using Infusion.CommonUtilities.Exceptions;
 using Infusion.CommonUtilities.Helpers;
-using Infusion.CommonUtilities.TranslationServices;
 using Infusion.DataObjects;
 using MEFedMVVM.ViewModelLocator;
 

@@ -4,7 +4,6 @@ using Infusion.BFProxy;
 using Infusion.CommonUtilities;
 using Infusion.CommonUtilities.Exceptions;
 using Infusion.CommonUtilities.Helpers;
-using Infusion.Desktop.Security;
 using MEFedMVVM.ViewModelLocator;
 
 namespace Infusion.ViewModels

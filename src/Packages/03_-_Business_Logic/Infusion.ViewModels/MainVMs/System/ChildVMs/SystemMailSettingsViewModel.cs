@@ -10,13 +10,10 @@ using System.Collections.ObjectModel;
 using Infusion.DataObjects.Helpers;
 using Infusion.BFProxy;
 using Infusion.CommonUtilities;
-using Infusion.ViewModels.MainVMs.Inventory.ChildVMs;
 using Infusion.CommonUtilities.Helpers;
 using System.Windows.Threading;
 using Infusion.BusinessUtilities;
 using Infusion.CommonUtilities.Exceptions;
-using Infusion.ViewModels.MainVMs.Sales.Reports.ViewReportViewModel.Emails;
-using Infusion.CommonUtilities.FileUtilities;
 #endregion
 
 namespace Infusion.ViewModels.MainVMs.System.ChildVMs

@@ -1,0 +1,14 @@
+using System.Collections.Generic;
+using Infusion.CommonUtilities;
+using Infusion.DataObjects;
+
+namespace Infusion.BFClient
+{
+    public partial class ClientLookup
+    {
+        public List<DOLookupInternal> GetLookupInternals(LookupInternal category)
+        {
+            return Channel.GetLookupInternals(category);
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using System.Collections.Generic;
+using Infusion.DataObjects.Transient;
+
+namespace Infusion.BFClient
+{
+    public partial class ClientSecurity
+    {
+        public List<string> GetCurrentDatabaseUsers(DODatabase database)
+        {
+            return Channel.GetCurrentDatabaseUsers(database);
+        }
+
+        public void SaveApplicationSettings(DOApplicationSettingContext settings)
+        {
+            Channel.SaveApplicationSettings(settings);
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using System.Collections.Generic;
+using Infusion.CommonUtilities;
+using Infusion.DataObjects;
+
+namespace Infusion.BFProxy
+{
+    public partial interface IBFCommon
+    {
+        bool FileExists(string path);
+        bool FolderExists(string path);
+        List<DOEmail> GetQueuedEmails();
+
+        /// <summary>The default message of the kind of document; null when none is saved.</summary>
+        DOEmailMessage GetEmailMessage(EmailLinkTypes emailLinkType);
+        void SaveEmailMessage(DOEmailMessage message);
+    }
+}

@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+using Infusion.CommonUtilities;
+using Infusion.DataObjects;
+
+namespace Infusion.BFProxy
+{
+    public partial interface IBFLookup
+    {
+        List<DOLookupInternal> GetLookupInternals(LookupInternal category);
+    }
+}

@@ -1,0 +1,16 @@
+// Stand-in for the Infusion business-facade server (not available here): in-process, in-memory.
+using System.Collections.Generic;
+using System.Linq;
+using Infusion.CommonUtilities;
+using Infusion.DataObjects;
+
+namespace InfusionServer
+{
+    public partial class BFLookup
+    {
+        public List<DOLookupInternal> GetLookupInternals(LookupInternal category)
+        {
+            return _server.Store.Table<DOLookupInternal>().Where(l => l.Category == category).ToList();
+        }
+    }
+}
