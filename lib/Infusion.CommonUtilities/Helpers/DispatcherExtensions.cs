@@ -11,7 +11,7 @@ namespace Infusion.CommonUtilities.Helpers
             if (dispatcher.CheckAccess())
                 action();
             else
-                dispatcher.Invoke(action, priority);
+                dispatcher.Invoke(priority, action);
         }
     }
 }
