@@ -9,7 +9,7 @@ using Infusion.DataObjects.Transient;
 namespace Infusion.BFClient
 {
     /// <summary>The client of each area of the Infusion server.</summary>
-    public interface IClientHelper
+    public partial interface IClientHelper
     {
         ClientAudit ClientAudit { get; }
         ClientCustomers ClientCustomers { get; }
@@ -56,7 +56,7 @@ namespace Infusion.BFClient
     /// The client of the Infusion server on this machine, which the program's start hands in; a server definition
     /// naming another host is not reachable from here.
     /// </summary>
-    public class ClientHelper : IClientHelper
+    public partial class ClientHelper : IClientHelper
     {
         /// <summary>Joins a client of each area to the server that provides the contracts.</summary>
         public ClientHelper(IServiceProvider server)

@@ -165,7 +165,15 @@ namespace Infusion.CommonUtilities
         Sales,
         Customer,
         Employer,
-        UnitInfusionType
+        UnitInfusionType,
+        eCompany,
+        eStore,
+        eProduct,
+        eEftSupplier,
+        eAsset,
+        eAssetLoc,
+        eAssetClass,
+        eFinanceGlAccount
     }
 
     /// <summary>The kind of a file kept by the server for an entity.</summary>
@@ -179,7 +187,12 @@ namespace Infusion.CommonUtilities
     /// <summary>The kind of an event written to the server's event log.</summary>
     public enum EventLogEntryTypeInfusion
     {
-        Information
+        Information,
+        Backup,
+        Success,
+        Failure,
+        FailureAudit,
+        Warning
     }
 
     /// <summary>A collection of the lookups kept by the program itself.</summary>
@@ -207,7 +220,11 @@ namespace Infusion.CommonUtilities
         DecimalPlaces,
         ProductQuantityHandlingType,
         AssetDepreciationMethod,
-        Depreciation
+        Depreciation,
+        RollbackCapLimit,
+        RollbackFrequency,
+        modLockoutDate,
+        Email_Link_Types
     }
 
     /// <summary>A collection of the lookups that users maintain.</summary>
@@ -244,7 +261,14 @@ namespace Infusion.CommonUtilities
     /// <summary>The kind of document an e-mail is sent for.</summary>
     public enum EmailLinkTypes
     {
-
+        INVOICE = 1,
+        ACCOUNT_STATEMENT,
+        QUOTE,
+        RECEIPT,
+        PACKING_SLIP,
+        REMITTANCE_ADVICE,
+        PURCHASE_ORDER,
+        LETTERS
     }
 
     /// <summary>Which of a contact's e-mail addresses is used.</summary>
@@ -316,7 +340,8 @@ namespace Infusion.CommonUtilities
         CustomerLabel,
         CustomerLabels,
         AddressLabels,
-        Finanical
+        Finanical,
+        AuditEventReport
     }
 
     /// <summary>Which of a report's parameters its parameter panel shows.</summary>
@@ -634,4 +659,46 @@ namespace Infusion.CommonUtilities
 
     // The report layouts a customer's documents print or e-mail with: members of the internal lookup of each.
 
+}
+
+namespace Infusion.CommonUtilities
+{
+
+    /// <summary>A field whose changes the change log keeps; eAll stands for every field.</summary>
+    public enum AuditChangeEntityKey
+    {
+        eAll = 0,
+        eFinanceInterestRate
+    }
+
+    /// <summary>The module a lockout date applies to.</summary>
+    public enum LockoutDateModuleType
+    {
+        Master,
+        FixedAsset,
+        Financials,
+        Products,
+        Customers
+    }
+
+    /// <summary>How a lockout date is set: a fixed range, or days before and after today.</summary>
+    public enum LockoutDateType
+    {
+        None,
+        DateRange,
+        DaysBeforeAndAfter
+    }
+
+    /// <summary>The numbers the server generates in sequence.</summary>
+    public enum AuditNumType
+    {
+        UNKNOWN,
+        ReceiveInventory
+    }
+
+    public enum BankAccountType
+    {
+        GENERAL,
+        CASH
+    }
 }

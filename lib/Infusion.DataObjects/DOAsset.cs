@@ -4,7 +4,7 @@ namespace Infusion.DataObjects
 {
     /// <summary>An asset of the company.</summary>
     [DataContract]
-    public class DOAsset
+    public class DOAsset : DOBase
     {
         [DataMember] public int AssetID { get; set; }
     }

@@ -7,5 +7,7 @@ namespace Infusion.DataObjects
     public class DOEmail
     {
         [DataMember] public string RecipientEmail { get; set; }
+        [DataMember] public int DocumentType { get; set; }
+        [DataMember] public bool IsAutoSend { get; set; }
     }
 }

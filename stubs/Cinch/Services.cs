@@ -98,10 +98,10 @@ namespace Cinch
         void StartJob(Action job, bool closeWhenDone = true);
         bool? ShowDialog();
         void UpdateStatus(string status);
-        void UpdateProgress(int progress);
+        void UpdateProgress(double progress);
         void UpdateIndeterminate(bool isIndeterminate);
-        void UpdateMinimum(int minimum);
-        void UpdateMaximum(int maximum);
+        void UpdateMinimum(double minimum);
+        void UpdateMaximum(double maximum);
 
         /// <summary>The least time the window shows, however soon the job ends.</summary>
         TimeSpan MinDisplayTime { get; set; }

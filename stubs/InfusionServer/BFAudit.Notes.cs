@@ -9,7 +9,11 @@ namespace InfusionServer
     {
         public void LogEvent(EventLogEntryTypeInfusion entryType, EventCategory category, string title, string message)
         {
-            _server.Store.Table<DOEventLog>().Add(new DOEventLog { EventDate = DateTime.Now, Category = category.ToString(), Message = title + ": " + message });
+            _server.Store.Table<DOEventLog>().Add(new DOEventLog
+            {
+                EventLogID = NextEventLogID(), EventDate = DateTime.Now, Category = category.ToString(),
+                EntryType = entryType, Title = title, Message = message
+            });
         }
     }
 }

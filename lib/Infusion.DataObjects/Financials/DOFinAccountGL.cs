@@ -5,7 +5,7 @@ namespace Infusion.DataObjects.Financials
 {
     /// <summary>A general-ledger account.</summary>
     [DataContract]
-    public class DOFinAccountGL
+    public class DOFinAccountGL : DOBase
     {
         [DataMember] public int AccountID { get; set; }
         [DataMember] public int CurrencyID { get; set; }
@@ -23,5 +23,6 @@ namespace Infusion.DataObjects.Financials
         [DataMember] public bool IsActive { get; set; }
         [DataMember] public int Version { get; set; }
         [DataMember] public List<DOFinAccountGL> Children { get; set; }
+        [DataMember] public DOFinAccountBank BankAccount { get; set; }
     }
 }

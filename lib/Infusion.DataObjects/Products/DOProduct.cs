@@ -6,7 +6,7 @@ namespace Infusion.DataObjects.Products
 {
     /// <summary>A product.</summary>
     [DataContract]
-    public class DOProduct
+    public class DOProduct : DOBase
     {
         [DataMember] public int ProductID { get; set; }
         [DataMember] public string ProductCode { get; set; }
