@@ -31,7 +31,7 @@ namespace Infusion.BFClient
             return Channel.GetDatabaseVersion();
         }
 
-        public object GetApplicationSetting(string name)
+        public DOPreference GetApplicationSetting(string name)
         {
             return Channel.GetApplicationSetting(name);
         }

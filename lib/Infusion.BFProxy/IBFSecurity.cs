@@ -18,7 +18,7 @@ namespace Infusion.BFProxy
 
         Version GetDatabaseVersion();
 
-        object GetApplicationSetting(string name);
+        DOPreference GetApplicationSetting(string name);
 
         // The licence calls: each refuses (LicenceNotFoundException) while no licence has been bought.
         DOCountry GetDefaultCountry();

@@ -179,7 +179,8 @@ namespace Infusion.CommonUtilities
     /// <summary>The kind of an event written to the server's event log.</summary>
     public enum EventLogEntryTypeInfusion
     {
-        Information
+        Information,
+        Warning
     }
 
     /// <summary>A collection of the lookups kept by the program itself.</summary>
@@ -200,7 +201,8 @@ namespace Infusion.CommonUtilities
         CustomerPaymentTypes,
         CustomerQuoteEmailLayout,
         CustomerQuoteLayout,
-        CustomerStatementEmailLayout
+        CustomerStatementEmailLayout,
+        CashbookImportAssignedType
     }
 
     /// <summary>A collection of the lookups that users maintain.</summary>
@@ -218,7 +220,17 @@ namespace Infusion.CommonUtilities
         LabelLayout,
         CustomerGroup,
         CustomerRegion,
-        ProductPricingTableMember
+        ProductPricingTableMember,
+        BankingGroupings,
+        PaymentGroup = BankingGroupings,
+        BankingMethods,
+        Financial_Banking_Methods = BankingMethods,
+        AccountListPaymentMethods = BankingMethods,
+        PaymentMethods = BankingMethods,
+        PayType,
+        Branch,
+        Branches,
+        DefaultDepartment
     }
 
     /// <summary>The kind of an SMS message template.</summary>
@@ -298,7 +310,9 @@ namespace Infusion.CommonUtilities
         CustomerAudit,
         CustomerLabel,
         CustomerLabels,
-        AddressLabels
+        AddressLabels,
+        CashbookCloseOff,
+        FinancialMyob2Import
     }
 
     /// <summary>Which of a report's parameters its parameter panel shows.</summary>
@@ -442,5 +456,51 @@ namespace Infusion.CommonUtilities
     public enum CustomerContractRatePercentType
     {
         Percent
+    }
+}
+namespace Infusion.CommonUtilities
+{
+    /// <summary>What an imported bank transaction or an import rule is coded to; the Members of the CashbookImportAssignedType lookup.</summary>
+    public enum CashbookImportAssignToType
+    {
+        None,
+        GLAccount,
+        Account = GLAccount,
+        Creditor,
+        Debtor,
+        Supplier,
+        FixedAmount
+    }
+    /// <summary>The format of a bank's transaction file.</summary>
+    public enum CashbookImportFileFormat
+    {
+        None
+    }
+    /// <summary>Why the funds-transfer screen is open.</summary>
+    public enum FundsTransferType
+    {
+        Unknown,
+        BankRec,
+        CurrencyDifference,
+        ToEquityAccount
+    }
+    /// <summary>The kind of a bank statement line.</summary>
+    public enum BankRecTransactionType
+    {
+        Cashbook,
+        Tax,
+        TaxRefund
+    }
+    /// <summary>The kind of a bank account.</summary>
+    public enum BankAccountType
+    {
+        Bank = 1000
+    }
+    /// <summary>Whether an amount includes its tax.</summary>
+    public enum TaxModeType
+    {
+        INCLUSIVE,
+        EXLUSIVE,
+        Exclusive = EXLUSIVE
     }
 }

@@ -16,5 +16,6 @@ namespace Infusion.DataObjects
         [DataMember] public int Sequence { get; set; }
         [DataMember] public bool IsSystem { get; set; }
         [DataMember] public bool IsDeleted { get; set; }
+        [DataMember] public int ParentID { get; set; }
     }
 }

@@ -56,7 +56,7 @@ namespace Infusion.ViewModels
         #region MainPanelVM
 
         private ViewModelBase _mainPanel;
-        public static readonly PropertyChangedEventArgs _mainPanelEventArgs = ObservableHelper.CreateArgs<ManageBackupsViewModel>(x => x.MainPanel);
+        public static readonly PropertyChangedEventArgs _mainPanelEventArgs = ObservableHelper.CreateArgs<CbImportBankTransViewModel>(x => x.MainPanel);
 
         #endregion
 

@@ -11,7 +11,6 @@ using Infusion.CommonUtilities.Exceptions;
 using Infusion.CommonUtilities.Helpers;
 using Infusion.DataObjects;
 using Infusion.DataObjects.Financials;
-using Infusion.DataObjects.ReportDataObjects;
 using Infusion.DataObjects.Transient;
 using MEFedMVVM.ViewModelLocator;
 
@@ -75,7 +74,7 @@ namespace Infusion.ViewModels
         #region CurrentFilterText
 
         private string _currentFilterText;
-        public static readonly PropertyChangedEventArgs _currentFilterTextEventArgs = ObservableHelper.CreateArgs<FinAccountSearchSimple2ViewModel>( x => x.CurrentFilterText );
+        public static readonly PropertyChangedEventArgs _currentFilterTextEventArgs = ObservableHelper.CreateArgs<CbImportRulesViewModel>( x => x.CurrentFilterText );
 
         #endregion
         #endregion  //Fields

@@ -142,4 +142,16 @@ namespace Cinch
         string Filter { get; set; }
         bool? ShowDialog(object owner);
     }
+
+    /// <summary>The work a progress window runs.</summary>
+    public delegate void ProgressWorkerDelegate();
+
+    public static class ProgressContextExtensions
+    {
+        /// <summary>Names the work, given as a ProgressWorkerDelegate, that ShowDialog runs.</summary>
+        public static void StartJob(this IProgressContext context, ProgressWorkerDelegate job, bool closeWhenDone = true)
+        {
+            context.StartJob(new Action(job), closeWhenDone);
+        }
+    }
 }

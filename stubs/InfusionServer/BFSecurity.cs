@@ -61,7 +61,7 @@ namespace InfusionServer
             return new Version(GetApplicationSettingsContext().System_DatabaseVersion);
         }
 
-        public object GetApplicationSetting(string name)
+        public DOPreference GetApplicationSetting(string name)
         {
             return _server.Store.Table<DOPreference>().FirstOrDefault(p => p.Name == name);
         }

@@ -1,3 +1,4 @@
+using System;
 using System.Runtime.Serialization;
 
 namespace Infusion.DataObjects.Financials
@@ -10,5 +11,9 @@ namespace Infusion.DataObjects.Financials
         [DataMember] public int TaxRegionID { get; set; }
         [DataMember] public DOFinTaxRegion TaxRegion { get; set; }
         [DataMember] public bool IsDeleted { get; set; }
+        [DataMember] public double Rate { get; set; }
+        [DataMember] public DateTime DateFrom { get; set; }
+        [DataMember] public DateTime DateTo { get; set; }
+        [DataMember] public bool IsSystem { get; set; }
     }
 }

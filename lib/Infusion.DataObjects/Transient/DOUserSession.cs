@@ -20,6 +20,9 @@ namespace Infusion.DataObjects.Transient
 
         /// <summary>The company has the products module.</summary>
         [DataMember] public bool HasModuleProducts { get; set; }
+        [DataMember] public bool HasModuleCashbook { get; set; }
+        [DataMember] public bool HasRoleCashbook_Actions_BankReconciliation { get; set; }
+        [DataMember] public bool HasRoleFinancials_Actions_CanPostToControlAccounts { get; set; }
     }
 }
 
@@ -51,6 +54,10 @@ namespace Infusion.DataObjects.Transient
         [DataMember] public bool Financials_BudgetsNoDecimals { get; set; }
         [DataMember] public string NumericMask { get; set; }
         [DataMember] public int System_DecimalPlaces { get; set; }
+        [DataMember] public bool Cashbook_ShowQuantityAndUnits { get; set; }
+        [DataMember] public bool Cashbook_ShowRegionColumn { get; set; }
+        [DataMember] public int Financials_CtlLnkTaxPayment { get; set; }
+        [DataMember] public DateTime Financials_LastTaxCloseOff { get; set; }
     }
 
     /// <summary>Tells the screens that a record is locked.</summary>
@@ -68,6 +75,8 @@ namespace Infusion.DataObjects.Transient
 
     public enum RecordLockingType
     {
-        ExplicitLock
+        ExplicitLock,
+        BankStatementImportRule,
+        CloseOffBankRec
     }
 }

@@ -11,11 +11,8 @@ using Infusion.BFClient;
 using Infusion.BFProxy;
 using Infusion.BusinessUtilities;
 using Infusion.CommonUtilities;
-using Infusion.CommonUtilities.Classes;
 using Infusion.CommonUtilities.Exceptions;
 using Infusion.CommonUtilities.Helpers;
-using Infusion.CommonUtilities.Reports;
-using Infusion.CommonUtilities.Reports.ReportParameters.Financials;
 using Infusion.DataObjects;
 using Infusion.DataObjects.Financials;
 using Infusion.DataObjects.Helpers;
@@ -396,8 +393,8 @@ namespace Infusion.ViewModels
                                                                                                                    return
                                                                                                                        result;
                                                                                                                }));
-                    var result = _uiVisualizerService.ShowDialog("Common.GenericWindow", vm);
-                    if (result.HasValue && result.Value)
+                    var dialogResult = _uiVisualizerService.ShowDialog("Common.GenericWindow", vm);
+                    if (dialogResult.HasValue && dialogResult.Value)
                     {
                         decimal percentage = Math.Round(Convert.ToDecimal(vm.Description.DataValue), 2);
                         if (percentage > 0)

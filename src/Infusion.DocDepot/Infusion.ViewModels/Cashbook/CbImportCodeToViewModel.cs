@@ -57,7 +57,7 @@ namespace Infusion.ViewModels
             }
             catch (Exception ex)
             {
-                Helpers.ExceptionHelper.CheckExceptionType(ex, typeof(Exceptions.GlobalException));
+                Infusion.CommonUtilities.Helpers.ExceptionHelper.CheckExceptionType(ex, typeof(Infusion.CommonUtilities.Exceptions.GlobalException));
 
                 _messageBoxService.ShowError("OKCommand Error:" + ex.Message);
                 CurrentClientHelper.ClientAudit.LogException(ex, EventCategory.CriticalEvent);

@@ -26,7 +26,7 @@ namespace Infusion.ViewModels.Helpers
     public static class CommonFunctions
     {
         private static RecordLockException rex;
-        public static DOFinAccountGL SearchSetBankAccountWithLock(ObservableCollection<DOFinAccountGL> BankAccounts, DOFinAccountGL previousBankAccount,
+        public static DOFinAccountGL SearchSetBankAccountWithLock(this ObservableCollection<DOFinAccountGL> BankAccounts, DOFinAccountGL previousBankAccount,
                                                       IClientHelper currentClientHelper, DOUserSession currentUserSession, string typeName, bool supressExceptions)
         {
             DOFinAccountGL newBankAccount = null;
@@ -53,8 +53,8 @@ namespace Infusion.ViewModels.Helpers
             return newBankAccount;
         }
 
-        public static DOFinAccountGL SetBankAccountWithLock(DOFinAccountGL currentBankAccount, DOFinAccountGL previousBankAccount,
-                                          IClientHelper currentClientHelper, DOUserSession currentUserSession, string typeName, bool supressExceptions)
+        public static DOFinAccountGL SetBankAccountWithLock(this DOFinAccountGL currentBankAccount, DOFinAccountGL previousBankAccount,
+                                          IClientHelper currentClientHelper, DOUserSession currentUserSession, string typeName, bool supressExceptions = false)
         {
             DOFinAccountGL newBankAccount = null;
 

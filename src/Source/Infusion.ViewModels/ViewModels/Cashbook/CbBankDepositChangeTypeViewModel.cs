@@ -4,10 +4,8 @@ using Infusion.BFClient;
 using Infusion.CommonUtilities;
 using Infusion.CommonUtilities.Exceptions;
 using Infusion.CommonUtilities.Helpers;
-using Infusion.CommonUtilities.ViewInterfaces;
 using Infusion.DataObjects;
 using Infusion.DataObjects.Helpers;
-using Infusion.DataObjects.User;
 using System;
 using System.Collections.ObjectModel;
 

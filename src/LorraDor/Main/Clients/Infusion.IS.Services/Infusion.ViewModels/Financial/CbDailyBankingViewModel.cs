@@ -7,17 +7,14 @@ using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Threading;
 using Cinch;
-using Infusion.BFClient.Interfaces;
 using Infusion.BFProxy;
 using Infusion.CommonUtilities;
 using Infusion.CommonUtilities.Exceptions;
 using Infusion.CommonUtilities.Helpers;
 using Infusion.DataObjects;
-using Infusion.DataObjects.Enums;
 using Infusion.DataObjects.Financials;
 using Infusion.DataObjects.Helpers;
 using Infusion.DataObjects.Reporting;
-using Infusion.ViewModels.Reporting;
 using Infusion.ViewModels.Helpers;
 
 namespace Infusion.ViewModels

@@ -9,13 +9,10 @@ using Infusion.BFProxy;
 using Infusion.BusinessUtilities;
 using Infusion.BusinessUtilities.ExtensionMethods;
 using Infusion.CommonUtilities;
-using Infusion.CommonUtilities.Plugins;
 using Infusion.DataObjects;
 using Infusion.DataObjects.Financials;
-using Infusion.DataObjects.Lookups;
 using Infusion.DataObjects.Reporting;
 using Infusion.DataObjects.Transient;
-using Infusion.ViewModels.Cashbook.Transactions;
 using Infusion.ViewModels.Helpers;
 using Cinch;
 using MEFedMVVM.ViewModelLocator;
@@ -24,7 +21,6 @@ using Infusion.CommonUtilities.Exceptions;
 using Infusion.CommonUtilities.Helpers;
 using System.Windows;
 using Infusion.DataObjects.Helpers;
-using Infusion.DataObjects.Security;
 
 namespace Infusion.ViewModels
 {
@@ -48,21 +44,21 @@ namespace Infusion.ViewModels
         {
             #region SimpleCommand Creation Code Generation
 
-            DeleteCommand = new SimpleCommand<object, object>(CanExecuteDeleteCommand, x => ExecuteDeleteCommand());
-            DeleteChildLineCommand = new SimpleCommand<object, object>(CanExecuteDeleteChildLineCommand, x => ExecuteDeleteChildLineCommand());
-            CloseOffCommand = new SimpleCommand<object, object>(CanExecuteCloseOffCommand, x => ExecuteCloseOffCommand());
-            SplitCommand = new SimpleCommand<object, object>(CanExecuteSplitCommand, x => ExecuteSplitCommand());
-            DissectionCommand = new SimpleCommand<object, object>(CanExecuteDissectionCommand, x => ExecuteDissectionCommand());
-            AddChildLineCommand = new SimpleCommand<object, object>(CanExecuteAddChildLineCommand, x => ExecuteAddChildLineCommand());
-            SelectTaxRegionsCommand = new SimpleCommand<object, object>(CanExecuteSelectTaxRegionsCommand, x => ExecuteSelectTaxRegionsCommand());
-            GoToBankWebsiteCommand = new SimpleCommand<object, object>(CanExecuteGoToBankWebsiteCommand, x => ExecuteGoToBankWebsiteCommand());
-            ReconcileAllCommand = new SimpleCommand<object, object>(CanExecuteReconcileAllCommand, x => ExecuteReconcileAllCommand());
-            UnreconcileAllCommand = new SimpleCommand<object, object>(CanExecuteUnreconcileAllCommand, x => ExecuteUnreconcileAllCommand());
-            RowEditEndedCommand = new SimpleCommand<object, object>(CanExecuteRowEditEndedCommand, x => ExecuteRowEditEndedCommand());
-            TransactionHistoryCommand = new SimpleCommand<object, object>(CanExecuteTransactionHistoryCommand, x => ExecuteTransactionHistoryCommand());
-            RemoveDissectionCommand = new SimpleCommand<object, object>(CanExecuteRemoveDissectionCommand, x => ExecuteRemoveDissectionCommand());
-            PreviewCommand = new SimpleCommand<object, object>(CanExecutePreviewCommand, x => ExecutePreviewCommand());
-            EditFundsTransferCommand = new SimpleCommand<object, object>(CanExecuteEditFundsTransferCommand, x => ExecuteEditFundsTransferCommand());
+            DeleteCommand = new SimpleCommand<object, object>(x => CanExecuteDeleteCommand, x => ExecuteDeleteCommand());
+            DeleteChildLineCommand = new SimpleCommand<object, object>(x => CanExecuteDeleteChildLineCommand, x => ExecuteDeleteChildLineCommand());
+            CloseOffCommand = new SimpleCommand<object, object>(x => CanExecuteCloseOffCommand, x => ExecuteCloseOffCommand());
+            SplitCommand = new SimpleCommand<object, object>(x => CanExecuteSplitCommand, x => ExecuteSplitCommand());
+            DissectionCommand = new SimpleCommand<object, object>(x => CanExecuteDissectionCommand, x => ExecuteDissectionCommand());
+            AddChildLineCommand = new SimpleCommand<object, object>(x => CanExecuteAddChildLineCommand, x => ExecuteAddChildLineCommand());
+            SelectTaxRegionsCommand = new SimpleCommand<object, object>(x => CanExecuteSelectTaxRegionsCommand, x => ExecuteSelectTaxRegionsCommand());
+            GoToBankWebsiteCommand = new SimpleCommand<object, object>(x => CanExecuteGoToBankWebsiteCommand, x => ExecuteGoToBankWebsiteCommand());
+            ReconcileAllCommand = new SimpleCommand<object, object>(x => CanExecuteReconcileAllCommand, x => ExecuteReconcileAllCommand());
+            UnreconcileAllCommand = new SimpleCommand<object, object>(x => CanExecuteUnreconcileAllCommand, x => ExecuteUnreconcileAllCommand());
+            RowEditEndedCommand = new SimpleCommand<object, object>(x => CanExecuteRowEditEndedCommand, x => ExecuteRowEditEndedCommand());
+            TransactionHistoryCommand = new SimpleCommand<object, object>(x => CanExecuteTransactionHistoryCommand, x => ExecuteTransactionHistoryCommand());
+            RemoveDissectionCommand = new SimpleCommand<object, object>(x => CanExecuteRemoveDissectionCommand, x => ExecuteRemoveDissectionCommand());
+            PreviewCommand = new SimpleCommand<object, object>(x => CanExecutePreviewCommand, x => ExecutePreviewCommand());
+            EditFundsTransferCommand = new SimpleCommand<object, object>(x => CanExecuteEditFundsTransferCommand, x => ExecuteEditFundsTransferCommand());
 
             #endregion SimpleCommand Creation Code Generation
 
@@ -1135,13 +1131,13 @@ namespace Infusion.ViewModels
                 CbBankRecFundsTransferViewModel ftVM = new CbBankRecFundsTransferViewModel(FundsTransferType.CurrencyDifference);
                 ftVM.TransactionLine = SelectedStatementLine;
 
-                this._uiVisualizerService.ShowDialog("Common.GenericWindow", ftVM);
+                _uiVisualizerService.ShowDialog("Common.GenericWindow", ftVM);
             }
             catch (Exception ex)
             {
                 ExceptionHelper.CheckExceptionType(ex, typeof(GlobalException));
 
-                this._messageBoxService.ShowError(ex.Message);
+                _messageBoxService.ShowError(ex.Message);
                 this.CurrentClientHelper.ClientAudit.LogException(ex, EventCategory.Cashbook);
             }
         }
@@ -1627,7 +1623,7 @@ namespace Infusion.ViewModels
         private string _currentFilterText;
 
         // Variable name for string
-        public static readonly PropertyChangedEventArgs _currentFilterTextEventArgs = ObservableHelper.CreateArgs<FinAccountSearchSimple2ViewModel>(x => x.CurrentFilterText);
+        public static readonly PropertyChangedEventArgs _currentFilterTextEventArgs = ObservableHelper.CreateArgs<CbBankRecViewModel>(x => x.CurrentFilterText);
 
         /// <summary>
         /// Gets or sets the string value.
@@ -2041,7 +2037,7 @@ namespace Infusion.ViewModels
                     {
                         if (!silent)
                         {
-                            this._messageBoxService.ShowInformation(ex.Message);
+                            _messageBoxService.ShowInformation(ex.Message);
                         }
 
                         result = true;

@@ -1,0 +1,16 @@
+// Stand-in for the Infusion business-facade server (not available here): in-process, in-memory.
+using Infusion.CommonUtilities;
+using Infusion.DataObjects;
+
+namespace InfusionServer
+{
+    public partial class BFLookup
+    {
+        public DOLookupExternal SaveLookupExternalNew(string description, LookupExternal collection)
+        {
+            DOLookupExternal lookup = CreateLookupExternal(collection);
+            lookup.Description = description;
+            return SaveLookupExternal(lookup, collection);
+        }
+    }
+}
