@@ -477,6 +477,7 @@ namespace Infusion.ViewModels
 
                 _destinationBankAccount = value;
                 NotifyPropertyChanged( _destinationBankAccountEventArgs );
+                RefreshImportRules( true );
             }
         }
         #endregion //DestinationBankAccount

@@ -63,7 +63,7 @@ namespace InfusionServer
 
         public DOFinTaxGroup CreateTaxGroup()
         {
-            return new DOFinTaxGroup { TaxRates = new List<DOFinTaxGroupRate>() };
+            return new DOFinTaxGroup { TaxRates = new List<DOFinTaxGroupRate>(), IsActive = true };
         }
 
         public int SaveTaxGroup(DOFinTaxGroup taxGroup)
