@@ -61,9 +61,14 @@ namespace InfusionServer
             return new Version(GetApplicationSettingsContext().System_DatabaseVersion);
         }
 
+        /// <summary>The setting kept under the name, else the company setting of that name (System.MultiCurrencyActive is System_MultiCurrencyActive).</summary>
         public DOPreference GetApplicationSetting(string name)
         {
-            return _server.Store.Table<DOPreference>().FirstOrDefault(p => p.Name == name);
+            DOPreference preference = _server.Store.Table<DOPreference>().FirstOrDefault(p => p.Name == name);
+            var setting = typeof(DOApplicationSettingContext).GetProperty(name.Replace('.', '_'));
+            if (preference == null && setting != null)
+                preference = new DOPreference { Name = name, Value = Convert.ToString(setting.GetValue(GetApplicationSettingsContext(), null)) };
+            return preference;
         }
 
         public DOCountry GetDefaultCountry()

@@ -58,6 +58,7 @@ namespace Infusion.DataObjects.Transient
         [DataMember] public bool Cashbook_ShowRegionColumn { get; set; }
         [DataMember] public int Financials_CtlLnkTaxPayment { get; set; }
         [DataMember] public DateTime Financials_LastTaxCloseOff { get; set; }
+        [DataMember] public int Financials_CtlLnkRounding { get; set; }
     }
 
     /// <summary>Tells the screens that a record is locked.</summary>
