@@ -224,7 +224,8 @@ namespace Infusion.CommonUtilities
         RollbackCapLimit,
         RollbackFrequency,
         modLockoutDate,
-        Email_Link_Types
+        Email_Link_Types,
+        CashbookImportAssignedType
     }
 
     /// <summary>A collection of the lookups that users maintain.</summary>
@@ -249,7 +250,16 @@ namespace Infusion.CommonUtilities
         Branches,
         BranchList = Branches,
         CLICSubDivision = Branches,
-        PRODUCT__LAST_SELECTED_SERIAL_NUMBER
+        PRODUCT__LAST_SELECTED_SERIAL_NUMBER,
+        BankingGroupings,
+        PaymentGroup = BankingGroupings,
+        BankingMethods,
+        Financial_Banking_Methods = BankingMethods,
+        AccountListPaymentMethods = BankingMethods,
+        PaymentMethods = BankingMethods,
+        PayType,
+        Branch,
+        DefaultDepartment
     }
 
     /// <summary>The kind of an SMS message template.</summary>
@@ -341,7 +351,9 @@ namespace Infusion.CommonUtilities
         CustomerLabels,
         AddressLabels,
         Finanical,
-        AuditEventReport
+        AuditEventReport,
+        CashbookCloseOff,
+        FinancialMyob2Import
     }
 
     /// <summary>Which of a report's parameters its parameter panel shows.</summary>
@@ -699,6 +711,81 @@ namespace Infusion.CommonUtilities
     public enum BankAccountType
     {
         GENERAL,
-        CASH
+        CASH,
+        Bank = 1000
+    }
+}
+
+namespace Infusion.CommonUtilities
+{
+
+}
+
+namespace Infusion.CommonUtilities
+{
+
+}
+
+namespace Infusion.CommonUtilities
+{
+
+}
+
+namespace Infusion.CommonUtilities
+{
+
+}
+
+namespace Infusion.CommonUtilities
+{
+
+}
+
+namespace Infusion.CommonUtilities
+{
+
+    // The report layouts a customer's documents print or e-mail with: members of the internal lookup of each.
+
+}
+
+namespace Infusion.CommonUtilities
+{
+    /// <summary>What an imported bank transaction or an import rule is coded to; the Members of the CashbookImportAssignedType lookup.</summary>
+    public enum CashbookImportAssignToType
+    {
+        None,
+        GLAccount,
+        Account = GLAccount,
+        Creditor,
+        Debtor,
+        Supplier,
+        FixedAmount
+    }
+    /// <summary>The format of a bank's transaction file.</summary>
+    public enum CashbookImportFileFormat
+    {
+        None
+    }
+    /// <summary>Why the funds-transfer screen is open.</summary>
+    public enum FundsTransferType
+    {
+        Unknown,
+        BankRec,
+        CurrencyDifference,
+        ToEquityAccount
+    }
+    /// <summary>The kind of a bank statement line.</summary>
+    public enum BankRecTransactionType
+    {
+        Cashbook,
+        Tax,
+        TaxRefund
+    }
+    /// <summary>Whether an amount includes its tax.</summary>
+    public enum TaxModeType
+    {
+        INCLUSIVE,
+        EXLUSIVE,
+        Exclusive = EXLUSIVE
     }
 }

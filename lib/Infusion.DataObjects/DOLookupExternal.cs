@@ -17,5 +17,6 @@ namespace Infusion.DataObjects
         [DataMember] public bool IsSystem { get; set; }
         [DataMember] public bool IsDeleted { get; set; }
         [DataMember] public bool IsActive { get; set; }
+        [DataMember] public int ParentID { get; set; }
     }
 }

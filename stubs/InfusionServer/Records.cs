@@ -29,15 +29,15 @@ namespace InfusionServer
         /// <summary>Keeps a copy of the record in place of the one with its ID (a record without one gets the next); returns a copy.</summary>
         public static T Save<T>(this List<T> table, T record, Func<T, int> getID, Action<T, int> setID) where T : class
         {
-            record = Copy(record);
             if (getID(record) == 0)
                 setID(record, table.Select(getID).DefaultIfEmpty().Max() + 1);
             int id = getID(record);
             int index = table.FindIndex(r => getID(r) == id);
+            T stored = Copy(record);
             if (index < 0)
-                table.Add(record);
+                table.Add(stored);
             else
-                table[index] = record;
+                table[index] = stored;
             return Copy(record);
         }
     }

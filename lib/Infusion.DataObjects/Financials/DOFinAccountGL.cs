@@ -1,3 +1,4 @@
+using Infusion.DataObjects.Common;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 
@@ -23,6 +24,9 @@ namespace Infusion.DataObjects.Financials
         [DataMember] public bool IsActive { get; set; }
         [DataMember] public int Version { get; set; }
         [DataMember] public List<DOFinAccountGL> Children { get; set; }
-        [DataMember] public DOFinAccountBank BankAccount { get; set; }
+        [DataMember] public DOFinBankAccount BankAccount { get; set; }
+        [DataMember] public double OpeningBalance { get; set; }
+        [DataMember] public string BankAccountWebsite { get; set; }
+        [DataMember] public DOCurrency Currency { get; set; }
     }
 }

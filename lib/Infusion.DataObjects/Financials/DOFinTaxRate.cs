@@ -14,5 +14,8 @@ namespace Infusion.DataObjects.Financials
         [DataMember] public int TaxGroupID { get; set; }
         [DataMember] public DateTime EffectiveDate { get; set; }
         [DataMember] public double Rate { get; set; }
+        [DataMember] public DateTime DateFrom { get; set; }
+        [DataMember] public DateTime DateTo { get; set; }
+        [DataMember] public bool IsSystem { get; set; }
     }
 }

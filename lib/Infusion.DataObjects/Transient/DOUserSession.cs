@@ -27,6 +27,9 @@ namespace Infusion.DataObjects.Transient
         [DataMember] public bool HasRoleAdmin_Database_Backups_Restore { get; set; }
         [DataMember] public bool HasRoleFixedAssets { get; set; }
         [DataMember] public bool HasModuleCustomers { get; set; }
+        [DataMember] public bool HasModuleCashbook { get; set; }
+        [DataMember] public bool HasRoleCashbook_Actions_BankReconciliation { get; set; }
+        [DataMember] public bool HasRoleFinancials_Actions_CanPostToControlAccounts { get; set; }
     }
 }
 
@@ -162,6 +165,11 @@ namespace Infusion.DataObjects.Transient
         [DataMember] public bool Email_PuchaseOrderAutoSendEnabled { get; set; }
         [DataMember] public bool Email_RemittanceAdviceAutoSendEnabled { get; set; }
         [DataMember] public bool Email_LettersAutoSendEnabled { get; set; }
+        [DataMember] public bool Cashbook_ShowQuantityAndUnits { get; set; }
+        [DataMember] public bool Cashbook_ShowRegionColumn { get; set; }
+        [DataMember] public int Financials_CtlLnkTaxPayment { get; set; }
+        [DataMember] public DateTime Financials_LastTaxCloseOff { get; set; }
+        [DataMember] public int Financials_CtlLnkRounding { get; set; }
     }
 
     /// <summary>Tells the screens that a record is locked.</summary>
@@ -181,6 +189,8 @@ namespace Infusion.DataObjects.Transient
     {
         ExplicitLock,
         FixedAsset,
-        StaticRecord
+        StaticRecord,
+        BankStatementImportRule,
+        CloseOffBankRec
     }
 }

@@ -1,0 +1,9 @@
+using Infusion.CommonUtilities;
+using Infusion.DataObjects;
+
+namespace Infusion.BFProxy
+{
+    public partial interface IBFLookup
+    {
+    }
+}
