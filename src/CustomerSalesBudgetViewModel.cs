@@ -2,12 +2,10 @@ using System.ComponentModel;
 using System.Globalization;
 using System.Windows;
 using Cinch;
-using Mellelix.DataObjects.Customers;
-using Mellelix.DataObjects.Helpers;
-using Telerik.Windows.Controls;
-using Telerik.Windows.Controls.Navigation;
+using Infusion.DataObjects.Customers;
+using Infusion.DataObjects.Helpers;
 
-namespace Mellelix.ViewModels
+namespace Infusion.ViewModels
 {
     public class CustomerSalesBudgetViewModel : InfViewModelBase
     {

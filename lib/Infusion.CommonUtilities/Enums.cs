@@ -165,7 +165,8 @@ namespace Infusion.CommonUtilities
         Sales,
         Customer,
         Employer,
-        UnitInfusionType
+        UnitInfusionType,
+        InvoiceInternal
     }
 
     /// <summary>The kind of a file kept by the server for an entity.</summary>
@@ -200,7 +201,8 @@ namespace Infusion.CommonUtilities
         CustomerPaymentTypes,
         CustomerQuoteEmailLayout,
         CustomerQuoteLayout,
-        CustomerStatementEmailLayout
+        CustomerStatementEmailLayout,
+        CPCStatement
     }
 
     /// <summary>A collection of the lookups that users maintain.</summary>
@@ -218,7 +220,11 @@ namespace Infusion.CommonUtilities
         LabelLayout,
         CustomerGroup,
         CustomerRegion,
-        ProductPricingTableMember
+        ProductPricingTableMember,
+        AccountingEntity,
+        StatementPrintOrder,
+        CustomerType = CustomerCustomerType,
+        Customer_Type = CustomerCustomerType
     }
 
     /// <summary>The kind of an SMS message template.</summary>
@@ -298,7 +304,13 @@ namespace Infusion.CommonUtilities
         CustomerAudit,
         CustomerLabel,
         CustomerLabels,
-        AddressLabels
+        AddressLabels,
+        Sale,
+        Customer,
+        CustomerStatementRecord,
+        CustomerTaxInvoice,
+        CustomerFinanceChargeReport,
+        CustomerCreditManagement
     }
 
     /// <summary>Which of a report's parameters its parameter panel shows.</summary>
@@ -317,7 +329,9 @@ namespace Infusion.CommonUtilities
         Input,
         ReportInput,
         From,
-        System
+        System,
+        Header,
+        SQLQueryParameter
     }
 
     /// <summary>The kind of value a report parameter holds.</summary>
@@ -406,7 +420,9 @@ namespace Infusion.CommonUtilities
     /// <summary>Whether finance charges are made on a customer's overdue balance.</summary>
     public enum CustomerFinanceCharges
     {
-        Yes
+        Yes,
+        System,
+        Optional = Yes
     }
 
     // The report layouts a customer's documents print or e-mail with: members of the internal lookup of each.
@@ -442,5 +458,38 @@ namespace Infusion.CommonUtilities
     public enum CustomerContractRatePercentType
     {
         Percent
+    }
+}
+
+namespace Infusion.CommonUtilities
+{
+    /// <summary>How an amount given for tax is taken: a line's amount that includes its tax.</summary>
+    public enum TaxModeType
+    {
+        TaxLineItem
+    }
+
+    /// <summary>The kind of a customer's open transaction.</summary>
+    public enum CustomTransaction
+    {
+        Invoice,
+        ContraCreditInvoice
+    }
+
+    /// <summary>How customer balances are aged: by calendar month, or else by periods of Customers_AgingNumDays days.</summary>
+    public enum EnumCustomerAgingMethod
+    {
+        Monthly
+    }
+
+    /// <summary>How old a balance is: the month before the current one, and so on (One, Two and Three are the same ages).</summary>
+    public enum Month
+    {
+        Period1,
+        Period2,
+        Period3,
+        One = Period1,
+        Two = Period2,
+        Three = Period3
     }
 }

@@ -29,5 +29,6 @@ namespace Infusion.DataObjects
         [DataMember] public string Fax { get; set; }
         [DataMember] public string VoIP { get; set; }
         [DataMember] public string Relationship { get; set; }
+        [DataMember] public string FullName { get; set; }
     }
 }

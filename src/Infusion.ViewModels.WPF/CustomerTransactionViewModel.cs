@@ -7,7 +7,6 @@ using Infusion.CommonUtilities.Helpers;
 using Infusion.DataObjects;
 using Infusion.DataObjects.Customers;
 using Infusion.DataObjects.Helpers;
-using Infusion.DataObjects.Menus;
 using Infusion.DataObjects.Reporting;
 using Cinch;
 

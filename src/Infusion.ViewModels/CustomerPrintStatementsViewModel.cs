@@ -9,7 +9,6 @@ using System.Runtime.Serialization;
 using Infusion.CommonUtilities;
 using Infusion.CommonUtilities.Exceptions;
 using Infusion.CommonUtilities.Helpers;
-using Infusion.CommonUtilities.Reporting;
 using Infusion.DataObjects;
 using Infusion.DataObjects.Customers;
 using Infusion.DataObjects.Helpers;

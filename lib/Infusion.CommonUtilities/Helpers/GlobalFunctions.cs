@@ -13,12 +13,12 @@ namespace Infusion.CommonUtilities.Helpers
 {
     public static partial class GlobalFunctions
     {
-        public static DateTime FirstOfMonth(DateTime date)
+        public static DateTime FirstOfMonth(this DateTime date)
         {
             return new DateTime(date.Year, date.Month, 1);
         }
 
-        public static DateTime LastOfMonth(DateTime date)
+        public static DateTime LastOfMonth(this DateTime date)
         {
             return FirstOfMonth(date).AddMonths(1).AddDays(-1);
         }

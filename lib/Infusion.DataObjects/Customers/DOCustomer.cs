@@ -18,5 +18,16 @@ namespace Infusion.DataObjects.Customers
         [DataMember] public CustomerInvoiceEmailLayoutTypes InvoicesEmailLayoutEnum { get; set; }
         [DataMember] public CustomerQuoteEmailLayoutTypes QuotesEmailLayoutEnum { get; set; }
         [DataMember] public CustomerStatementEmailLayoutTypes StatementsEmailLayoutEnum { get; set; }
+        [DataMember] public decimal CurrentBalance { get; set; }
+        [DataMember] public string InternalNotes { get; set; }
+        [DataMember] public bool IsStopCredit { get; set; }
+        [DataMember] public string CustomerDisplayName { get; set; }
+        [DataMember] public int CustomerGroupID { get; set; }
+        [DataMember] public int CustomerTypeID { get; set; }
+        [DataMember] public decimal FinanceChargeRate { get; set; }
+        [DataMember] public bool HasFinanceCharge { get; set; }
+        [DataMember] public decimal FinanceChargeDue { get; set; }
+        [DataMember] public decimal OutstandingBalance { get; set; }
+        [DataMember] public decimal OverdueBalance { get; set; }
     }
 }

@@ -12,5 +12,6 @@ namespace Infusion.DataObjects.Financials
         [DataMember] public bool IsSystem { get; set; }
         [DataMember] public bool IsDeleted { get; set; }
         [DataMember] public List<DOFinTaxGroupRate> TaxRates { get; set; }
+        [DataMember] public bool IsActive { get; set; }
     }
 }

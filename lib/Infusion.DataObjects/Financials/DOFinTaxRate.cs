@@ -10,5 +10,6 @@ namespace Infusion.DataObjects.Financials
         [DataMember] public int TaxRegionID { get; set; }
         [DataMember] public DOFinTaxRegion TaxRegion { get; set; }
         [DataMember] public bool IsDeleted { get; set; }
+        [DataMember] public double Rate { get; set; }
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Runtime.Serialization;
 using Infusion.CommonUtilities;
 
@@ -17,5 +18,6 @@ namespace Infusion.DataObjects.Reporting
         [DataMember] public string RangeValueFrom { get; set; }
         [DataMember] public string RangeValueTo { get; set; }
         [DataMember] public bool IsValid { get; set; }
+        [DataMember] public DateTime DateTimeValue { get; set; }
     }
 }

@@ -51,6 +51,12 @@ namespace Infusion.DataObjects.Transient
         [DataMember] public bool Financials_BudgetsNoDecimals { get; set; }
         [DataMember] public string NumericMask { get; set; }
         [DataMember] public int System_DecimalPlaces { get; set; }
+        [DataMember] public EnumCustomerAgingMethod Customers_AgingMethod { get; set; }
+        [DataMember] public int Customers_AgingNumDays { get; set; }
+        [DataMember] public double Customers_DefaultOverdueInterestRate { get; set; }
+        [DataMember] public DateTime System_TransDateFrom { get; set; }
+        [DataMember] public DateTime System_TransDateTo { get; set; }
+        [DataMember] public bool System_ShowAllTrans { get; set; }
     }
 
     /// <summary>Tells the screens that a record is locked.</summary>

@@ -3,18 +3,16 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.Serialization;
-using Mellelix.BFProxy;
-using Mellelix.CommonUtilities;
-using Mellelix.CommonUtilities.Exceptions;
-using Mellelix.CommonUtilities.Helpers;
-using Mellelix.DataObjects;
-using Mellelix.DataObjects.Companies;
-using Mellelix.DataObjects.Customers;
-using Mellelix.DataObjects.Helpers;
-using Mellelix.DataObjects.Sales;
+using Infusion.BFProxy;
+using Infusion.CommonUtilities;
+using Infusion.CommonUtilities.Exceptions;
+using Infusion.CommonUtilities.Helpers;
+using Infusion.DataObjects;
+using Infusion.DataObjects.Customers;
+using Infusion.DataObjects.Helpers;
 using System.Linq;
 
-namespace Mellelix.ViewModels
+namespace Infusion.ViewModels
 {
     /// <summary>
     /// Match customer invoices to credit notes

@@ -5,18 +5,16 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Windows;
 
-namespace Mellelix.ViewModels
+namespace Infusion.ViewModels
 {
     using Cinch;
-    using Mellelix.CommonUtilities;
-    using Mellelix.CommonUtilities.Exceptions;
-    using Mellelix.CommonUtilities.Helpers;
-    using Mellelix.DataObjects;
-    using Mellelix.DataObjects.Customers;
-    using Mellelix.DataObjects.Helpers;
-    using Mellelix.BusinessUtilities.Helpers;
-    using Mellelix.BFProxy;    
-    using Mellelix.CommonUtilities.WPF.Reporting;
+    using Infusion.CommonUtilities;
+    using Infusion.CommonUtilities.Exceptions;
+    using Infusion.CommonUtilities.Helpers;
+    using Infusion.DataObjects;
+    using Infusion.DataObjects.Customers;
+    using Infusion.DataObjects.Helpers;
+    using Infusion.BFProxy;    
 
     public class CustomerProductHistoryViewModel : InfEditableValidatingViewModelBase
     {

@@ -8,16 +8,13 @@ namespace Infusion.ViewModels
 	using Cinch;
 	using Infusion.BFClient;
 	using Infusion.BFProxy;
-	using Infusion.BFProxy.Converter;
 	using Infusion.CommonUtilities;
 	using Infusion.CommonUtilities.Exceptions;
 	using Infusion.CommonUtilities.Helpers;
-	using Infusion.CommonUtilities.WPF.Helpers;
 	using Infusion.DataObjects;
 	using Infusion.DataObjects.Customers;
 	using Infusion.DataObjects.Helpers;
 	using Infusion.DataObjects.Reporting;
-	using Infusion.DataObjects.System;
 
 	public class CustomerOutstandingViewModel : InfViewModelBase
 	{

@@ -5,17 +5,12 @@ using System.Runtime.Serialization;
 using Cinch;
 using System.ComponentModel;
 using Infusion.BFProxy;
-using Infusion.DataObjects.TransactionHistories;
-using Infusion.DataObjects.BankTransactionTypes;
 using Infusion.DataObjects;
 using Infusion.CommonUtilities;
-using System.ServiceModel;
 
 using Infusion.CommonUtilities.Helpers;
 using Infusion.CommonUtilities.Exceptions;
 
-using Infusion.BusinessUtilities.SecurityContext;
-using Infusion.DataObjects.Reports;
 using Infusion.DataObjects.Customers;
     
 namespace Infusion.ViewModels

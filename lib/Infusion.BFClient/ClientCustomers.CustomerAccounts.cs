@@ -1,0 +1,86 @@
+using System;
+using System.Collections.Generic;
+using Infusion.DataObjects.Abstract;
+using Infusion.DataObjects.Customers;
+using Infusion.DataObjects.Reporting;
+
+namespace Infusion.BFClient
+{
+    public partial class ClientCustomers
+    {
+        public void SaveCustomer(DOCustomer customer)
+        {
+            Channel.SaveCustomer(customer);
+        }
+
+        public List<DOCustomer> GetCustomersByRanges(bool byAccount, bool bySortKey, int accountFrom, int accountTo, string sortKeyFrom, string sortKeyTo, int groupFrom, int groupTo, int customerType)
+        {
+            return Channel.GetCustomersByRanges(byAccount, bySortKey, accountFrom, accountTo, sortKeyFrom, sortKeyTo, groupFrom, groupTo, customerType);
+        }
+
+        public DOCustomerBalances GetCustomerBalances(int customerID, DateTime balancesDate)
+        {
+            return Channel.GetCustomerBalances(customerID, balancesDate);
+        }
+
+        public DOBalance GetCustomerBalanceByYear(int customerID, int branchID, DateTime financialYear)
+        {
+            return Channel.GetCustomerBalanceByYear(customerID, branchID, financialYear);
+        }
+
+        public List<DOCustomerAudit> GetCustomerAuditsByCustomerIDTransactionDate(int customerID, DateTime dateFrom, DateTime dateTo)
+        {
+            return Channel.GetCustomerAuditsByCustomerIDTransactionDate(customerID, dateFrom, dateTo);
+        }
+
+        public List<DOCustomerOpen> GetCustomerPaymentsOutstanding(int customerID)
+        {
+            return Channel.GetCustomerPaymentsOutstanding(customerID);
+        }
+
+        public List<DOCustomerOpen> GetCustomerOutstandingByCustomerIDTransactionDate(int customerID, DateTime dateFrom, DateTime dateTo)
+        {
+            return Channel.GetCustomerOutstandingByCustomerIDTransactionDate(customerID, dateFrom, dateTo);
+        }
+
+        public List<DOCustomerProduct> GetCustomerProductsPaged(int customerID, DateTime dateFrom, DateTime dateTo, string filterText, int pageIndex, int pageSize, out long totalRowCount)
+        {
+            return Channel.GetCustomerProductsPaged(customerID, dateFrom, dateTo, filterText, pageIndex, pageSize, out totalRowCount);
+        }
+
+        public DOCustomerBudget GetCustomerBudget(DateTime financialYear, int customerID)
+        {
+            return Channel.GetCustomerBudget(financialYear, customerID);
+        }
+
+        public DOCustomerBudget CreateCustomerBudget(DateTime financialYear, int customerID)
+        {
+            return Channel.CreateCustomerBudget(financialYear, customerID);
+        }
+
+        public DOCustomerInvoice GetCustomerInvoiceByAuditNumberID(int auditNumber)
+        {
+            return Channel.GetCustomerInvoiceByAuditNumberID(auditNumber);
+        }
+
+        public string EmailCustomerInvoice(DOCustomerInvoice invoice)
+        {
+            return Channel.EmailCustomerInvoice(invoice);
+        }
+
+        public void PostCustomerAdjustmentAtomic(int taxGroupID, int accountID, DateTime date, decimal totalAmount, decimal taxAmount, DOCustomer customer, string details, string reference)
+        {
+            Channel.PostCustomerAdjustmentAtomic(taxGroupID, accountID, date, totalAmount, taxAmount, customer, details, reference);
+        }
+
+        public void PostCustomerMatchInvoiceCreditNoteAtomic(List<DOCustomerOpen> matched)
+        {
+            Channel.PostCustomerMatchInvoiceCreditNoteAtomic(matched);
+        }
+
+        public void PostCustomerFinanceChargesAtomic(DateTime transactionDate, Dictionary<int, decimal> financeCharges, string statementMessage)
+        {
+            Channel.PostCustomerFinanceChargesAtomic(transactionDate, financeCharges, statementMessage);
+        }
+    }
+}

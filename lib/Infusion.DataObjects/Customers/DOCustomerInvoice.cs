@@ -1,0 +1,14 @@
+using System.Runtime.Serialization;
+
+namespace Infusion.DataObjects.Customers
+{
+    /// <summary>An invoice to a customer, known by the audit number of its transaction.</summary>
+    [DataContract]
+    public class DOCustomerInvoice
+    {
+        [DataMember] public int AuditNumber { get; set; }
+        [DataMember] public int CustomerID { get; set; }
+        [DataMember] public DOCustomer CustomerObject { get; set; }
+        [DataMember] public bool EmailInvoice { get; set; }
+    }
+}

@@ -1,0 +1,169 @@
+// Stand-in for the Infusion business-facade server (not available here): in-process, in-memory.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Infusion.DataObjects;
+using Infusion.DataObjects.Abstract;
+using Infusion.DataObjects.Customers;
+using Infusion.DataObjects.Reporting;
+
+namespace InfusionServer
+{
+    public partial class BFCustomers
+    {
+        public void SaveCustomer(DOCustomer customer)
+        {
+            Records.Save(_server.Store.Table<DOCustomer>(), customer, c => c.CustomerID, (c, id) => c.CustomerID = id);
+        }
+
+        /// <summary>A bound of 0, or an empty code, leaves its range open.</summary>
+        public List<DOCustomer> GetCustomersByRanges(bool byAccount, bool bySortKey, int accountFrom, int accountTo, string sortKeyFrom, string sortKeyTo, int groupFrom, int groupTo, int customerType)
+        {
+            return Records.CopyAll(_server.Store.Table<DOCustomer>()
+                .Where(c => !byAccount || ((accountFrom == 0 || c.CustomerID >= accountFrom) && (accountTo == 0 || c.CustomerID <= accountTo)))
+                .Where(c => !bySortKey || ((string.IsNullOrEmpty(sortKeyFrom) || string.Compare(c.CustomerCode, sortKeyFrom, StringComparison.OrdinalIgnoreCase) >= 0)
+                    && (string.IsNullOrEmpty(sortKeyTo) || string.Compare(c.CustomerCode, sortKeyTo, StringComparison.OrdinalIgnoreCase) <= 0)))
+                .Where(c => (groupFrom == 0 || c.CustomerGroupID >= groupFrom) && (groupTo == 0 || c.CustomerGroupID <= groupTo))
+                .Where(c => customerType == 0 || c.CustomerTypeID == customerType)
+                .OrderBy(c => c.CustomerID));
+        }
+
+        /// <summary>The balances last kept for the customer on or before the date.</summary>
+        public DOCustomerBalances GetCustomerBalances(int customerID, DateTime balancesDate)
+        {
+            DOCustomerBalances balances = _server.Store.Table<DOCustomerBalances>()
+                .Where(b => b.CustomerID == customerID && b.BalanceDate.Date <= balancesDate.Date)
+                .OrderBy(b => b.BalanceDate)
+                .LastOrDefault();
+            return Records.Copy(balances) ?? new DOCustomerBalances { CustomerID = customerID, BalanceDate = balancesDate };
+        }
+
+        public DOBalance GetCustomerBalanceByYear(int customerID, int branchID, DateTime financialYear)
+        {
+            DOBalance balance = _server.Store.Table<DOBalance>()
+                .FirstOrDefault(b => b.CustomerID == customerID && b.BranchID == branchID && b.FinancialYear.Date == financialYear.Date);
+            return Records.Copy(balance) ?? new DOBalance { CustomerID = customerID, BranchID = branchID, FinancialYear = financialYear };
+        }
+
+        public List<DOCustomerAudit> GetCustomerAuditsByCustomerIDTransactionDate(int customerID, DateTime dateFrom, DateTime dateTo)
+        {
+            return Records.CopyAll(_server.Store.Table<DOCustomerAudit>()
+                .Where(a => a.CustomerID == customerID && a.TransactionDate.Date >= dateFrom.Date && a.TransactionDate.Date <= dateTo.Date)
+                .OrderBy(a => a.TransactionDate));
+        }
+
+        public List<DOCustomerOpen> GetCustomerPaymentsOutstanding(int customerID)
+        {
+            return Records.CopyAll(Outstanding(customerID));
+        }
+
+        public List<DOCustomerOpen> GetCustomerOutstandingByCustomerIDTransactionDate(int customerID, DateTime dateFrom, DateTime dateTo)
+        {
+            return Records.CopyAll(Outstanding(customerID).Where(o => o.TransactionDate.Date >= dateFrom.Date && o.TransactionDate.Date <= dateTo.Date));
+        }
+
+        private IEnumerable<DOCustomerOpen> Outstanding(int customerID)
+        {
+            return _server.Store.Table<DOCustomerOpen>().Where(o => o.CustomerID == customerID && o.PaidAmount != o.Credit).OrderBy(o => o.TransactionDate);
+        }
+
+        /// <summary>The latest purchases come first.</summary>
+        public List<DOCustomerProduct> GetCustomerProductsPaged(int customerID, DateTime dateFrom, DateTime dateTo, string filterText, int pageIndex, int pageSize, out long totalRowCount)
+        {
+            var matches = _server.Store.Table<DOCustomerProduct>()
+                .Where(p => p.CustomerID == customerID && p.TransactionDate.Date >= dateFrom.Date && p.TransactionDate.Date <= dateTo.Date)
+                .Where(p => string.IsNullOrEmpty(filterText) || (p.ProductObject != null && Holds(p.ProductObject.ProductCode, filterText)))
+                .OrderByDescending(p => p.TransactionDate).ToList();
+            totalRowCount = matches.Count;
+            return Records.CopyAll(matches.Skip(pageIndex * pageSize).Take(pageSize));
+        }
+
+        public DOCustomerBudget GetCustomerBudget(DateTime financialYear, int customerID)
+        {
+            return Records.Copy(_server.Store.Table<DOCustomerBudget>()
+                .FirstOrDefault(b => b.CustomerID == customerID && b.FinancialYear.Date == financialYear.Date));
+        }
+
+        public DOCustomerBudget CreateCustomerBudget(DateTime financialYear, int customerID)
+        {
+            return new DOCustomerBudget { FinancialYear = financialYear, CustomerID = customerID };
+        }
+
+        public DOCustomerInvoice GetCustomerInvoiceByAuditNumberID(int auditNumber)
+        {
+            var invoice = Records.Copy(_server.Store.Table<DOCustomerInvoice>().FirstOrDefault(i => i.AuditNumber == auditNumber));
+            if (invoice != null)
+                invoice.CustomerObject = GetCustomerByCustomerIDFull(invoice.CustomerID);
+            return invoice;
+        }
+
+        public string EmailCustomerInvoice(DOCustomerInvoice invoice)
+        {
+            return QueueEmail(invoice.CustomerObject);
+        }
+
+        /// <summary>Queues an e-mail to the customer's business address.</summary>
+        private string QueueEmail(DOCustomer customer)
+        {
+            string address = customer == null || customer.ContactDetail == null ? null : customer.ContactDetail.EmailBusiness;
+            if (string.IsNullOrEmpty(address))
+                return "The customer has no business e-mail address.";
+            _server.Store.Table<DOEmail>().Add(new DOEmail { RecipientEmail = address });
+            return string.Empty;
+        }
+
+        public void PostCustomerAdjustmentAtomic(int taxGroupID, int accountID, DateTime date, decimal totalAmount, decimal taxAmount, DOCustomer customer, string details, string reference)
+        {
+            Post(customer.CustomerID, NextAuditNum(), date, totalAmount, reference, details);
+            StoredCustomer(customer.CustomerID).InternalNotes = customer.InternalNotes;
+        }
+
+        public void PostCustomerMatchInvoiceCreditNoteAtomic(List<DOCustomerOpen> matched)
+        {
+            foreach (DOCustomerOpen item in matched)
+            {
+                DOCustomerOpen stored = Open(item.AuditNumber);
+                stored.Matched = true;
+                stored.PaidAmount = stored.Credit;
+            }
+        }
+
+        public void PostCustomerFinanceChargesAtomic(DateTime transactionDate, Dictionary<int, decimal> financeCharges, string statementMessage)
+        {
+            foreach (KeyValuePair<int, decimal> charge in financeCharges)
+                Post(charge.Key, NextAuditNum(), transactionDate, charge.Value, string.Empty, statementMessage);
+        }
+
+        /// <summary>Posts the amount (a debit when positive, else a credit) to the customer's account and balance.</summary>
+        private void Post(int customerID, int auditNum, DateTime date, decimal amount, string reference, string details)
+        {
+            _server.Store.Table<DOCustomerAudit>().Add(new DOCustomerAudit
+            {
+                CustomerID = customerID,
+                AuditNum = auditNum,
+                TransactionDate = date,
+                Debit = amount > 0 ? amount : 0,
+                Credit = amount < 0 ? -amount : 0,
+                Reference = reference,
+                Details = details
+            });
+            StoredCustomer(customerID).CurrentBalance += amount;
+        }
+
+        private int NextAuditNum()
+        {
+            return _server.Store.Table<DOCustomerAudit>().Select(a => a.AuditNum)
+                .Concat(_server.Store.Table<DOCustomerOpen>().Select(o => o.AuditNumber)).DefaultIfEmpty().Max() + 1;
+        }
+
+        private DOCustomerOpen Open(int auditNumber)
+        {
+            return _server.Store.Table<DOCustomerOpen>().Single(o => o.AuditNumber == auditNumber);
+        }
+
+        private DOCustomer StoredCustomer(int customerID)
+        {
+            return _server.Store.Table<DOCustomer>().Single(c => c.CustomerID == customerID);
+        }
+    }
+}
