@@ -19,7 +19,7 @@ namespace Infusion.BFProxy
         /// <summary>The customer's aged balances as at the date (all nil when none were kept by then).</summary>
         DOCustomerBalances GetCustomerBalances(int customerID, DateTime balancesDate);
 
-        /// <summary>The customer's balance of the financial year at the branch (0: all branches).</summary>
+        /// <summary>The customer's balance of the financial year at the branch (0: all branches), if one is kept.</summary>
         DOBalance GetCustomerBalanceByYear(int customerID, int branchID, DateTime financialYear);
 
         /// <summary>The transactions posted to the customer's account from one date to another.</summary>

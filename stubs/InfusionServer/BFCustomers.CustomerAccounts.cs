@@ -40,9 +40,8 @@ namespace InfusionServer
 
         public DOBalance GetCustomerBalanceByYear(int customerID, int branchID, DateTime financialYear)
         {
-            DOBalance balance = _server.Store.Table<DOBalance>()
-                .FirstOrDefault(b => b.CustomerID == customerID && b.BranchID == branchID && b.FinancialYear.Date == financialYear.Date);
-            return Records.Copy(balance) ?? new DOBalance { CustomerID = customerID, BranchID = branchID, FinancialYear = financialYear };
+            return Records.Copy(_server.Store.Table<DOBalance>()
+                .FirstOrDefault(b => b.CustomerID == customerID && b.BranchID == branchID && b.FinancialYear.Date == financialYear.Date));
         }
 
         public List<DOCustomerAudit> GetCustomerAuditsByCustomerIDTransactionDate(int customerID, DateTime dateFrom, DateTime dateTo)

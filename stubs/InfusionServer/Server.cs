@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Xml.Linq;
+using Infusion.CommonUtilities;
 using Infusion.DataObjects;
 using Infusion.DataObjects.Transient;
 
@@ -57,7 +58,9 @@ namespace InfusionServer
                 Store.Table<DOApplicationSettingContext>().Add(new DOApplicationSettingContext
                 {
                     System_DatabaseVersion = (string)database.Attribute("version"),
-                    System_FinancialYear = (DateTime)database.Attribute("financialYear")
+                    System_FinancialYear = (DateTime)database.Attribute("financialYear"),
+                    System_TransDateFrom = GlobalConstants.MinimumDate,
+                    System_TransDateTo = GlobalConstants.MinimumDate
                 });
             }
             foreach (XElement user in data.Elements("user"))
