@@ -14,7 +14,6 @@ namespace Infusion.ViewModels
     using Infusion.DataObjects;
     using Infusion.DataObjects.Customers;
     using Infusion.DataObjects.Helpers;
-    using Infusion.BFProxy;    
 
     public class CustomerProductHistoryViewModel : InfEditableValidatingViewModelBase
     {
