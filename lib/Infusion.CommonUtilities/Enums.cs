@@ -173,7 +173,8 @@ namespace Infusion.CommonUtilities
         eAsset,
         eAssetLoc,
         eAssetClass,
-        eFinanceGlAccount
+        eFinanceGlAccount,
+        InvoiceInternal
     }
 
     /// <summary>The kind of a file kept by the server for an entity.</summary>
@@ -225,7 +226,8 @@ namespace Infusion.CommonUtilities
         RollbackFrequency,
         modLockoutDate,
         Email_Link_Types,
-        CashbookImportAssignedType
+        CashbookImportAssignedType,
+        CPCStatement
     }
 
     /// <summary>A collection of the lookups that users maintain.</summary>
@@ -259,7 +261,11 @@ namespace Infusion.CommonUtilities
         PaymentMethods = BankingMethods,
         PayType,
         Branch,
-        DefaultDepartment
+        DefaultDepartment,
+        AccountingEntity,
+        StatementPrintOrder,
+        CustomerType = CustomerCustomerType,
+        Customer_Type = CustomerCustomerType
     }
 
     /// <summary>The kind of an SMS message template.</summary>
@@ -353,7 +359,13 @@ namespace Infusion.CommonUtilities
         Finanical,
         AuditEventReport,
         CashbookCloseOff,
-        FinancialMyob2Import
+        FinancialMyob2Import,
+        Sale,
+        Customer,
+        CustomerStatementRecord,
+        CustomerTaxInvoice,
+        CustomerFinanceChargeReport,
+        CustomerCreditManagement
     }
 
     /// <summary>Which of a report's parameters its parameter panel shows.</summary>
@@ -372,7 +384,9 @@ namespace Infusion.CommonUtilities
         Input,
         ReportInput,
         From,
-        System
+        System,
+        Header,
+        SQLQueryParameter
     }
 
     /// <summary>The kind of value a report parameter holds.</summary>
@@ -599,7 +613,10 @@ namespace Infusion.CommonUtilities
     {
         Period1,
         Period2,
-        Period3
+        Period3,
+        One = Period1,
+        Two = Period2,
+        Three = Period3
     }
 
     /// <summary>
@@ -786,6 +803,59 @@ namespace Infusion.CommonUtilities
     {
         INCLUSIVE,
         EXLUSIVE,
-        Exclusive = EXLUSIVE
+        Exclusive = EXLUSIVE,
+        TaxLineItem
     }
+}
+
+namespace Infusion.CommonUtilities
+{
+
+}
+
+namespace Infusion.CommonUtilities
+{
+
+}
+
+namespace Infusion.CommonUtilities
+{
+
+}
+
+namespace Infusion.CommonUtilities
+{
+
+}
+
+namespace Infusion.CommonUtilities
+{
+
+}
+
+namespace Infusion.CommonUtilities
+{
+
+    // The report layouts a customer's documents print or e-mail with: members of the internal lookup of each.
+
+}
+
+namespace Infusion.CommonUtilities
+{
+
+    /// <summary>The kind of a customer's open transaction.</summary>
+    public enum CustomTransaction
+    {
+        Invoice,
+        ContraCreditInvoice
+    }
+
+    /// <summary>How customer balances are aged: by calendar month, or else by periods of Customers_AgingNumDays days.</summary>
+    public enum EnumCustomerAgingMethod
+    {
+        Monthly,
+        // Any other method ages in periods of the set number of days.
+        Days
+    }
+
 }

@@ -13,8 +13,8 @@ namespace InfusionServer
         {
             return Records.CopyAll(_server.Store.Table<DOCustomer>()
                 .Where(c => !byAccount || ((accountFrom == 0 || c.CustomerID >= accountFrom) && (accountTo == 0 || c.CustomerID <= accountTo)))
-                .Where(c => !bySortKey || ((string.IsNullOrEmpty(sortKeyFrom) || string.Compare(c.SortKey, sortKeyFrom, StringComparison.OrdinalIgnoreCase) >= 0)
-                    && (string.IsNullOrEmpty(sortKeyTo) || string.Compare(c.SortKey, sortKeyTo, StringComparison.OrdinalIgnoreCase) <= 0)))
+                .Where(c => !bySortKey || ((string.IsNullOrEmpty(sortKeyFrom) || string.Compare(c.CustomerCode, sortKeyFrom, StringComparison.OrdinalIgnoreCase) >= 0)
+                    && (string.IsNullOrEmpty(sortKeyTo) || string.Compare(c.CustomerCode, sortKeyTo, StringComparison.OrdinalIgnoreCase) <= 0)))
                 .Where(c => (groupFrom == 0 || c.CustomerGroupID >= groupFrom) && (groupTo == 0 || c.CustomerGroupID <= groupTo))
                 .Where(c => customerType == 0 || c.CustomerTypeID == customerType)
                 .OrderBy(c => c.CustomerID));

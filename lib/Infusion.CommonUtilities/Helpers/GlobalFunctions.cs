@@ -14,7 +14,7 @@ namespace Infusion.CommonUtilities.Helpers
 {
     public static partial class GlobalFunctions
     {
-        public static DateTime FirstOfMonth(DateTime date)
+        public static DateTime FirstOfMonth(this DateTime date)
         {
             return new DateTime(date.Year, date.Month, 1);
         }

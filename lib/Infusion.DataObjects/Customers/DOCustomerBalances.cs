@@ -13,5 +13,6 @@ namespace Infusion.DataObjects.Customers
         [DataMember] public decimal BalancePeriod1 { get; set; }
         [DataMember] public decimal BalancePeriod2 { get; set; }
         [DataMember] public decimal BalancePeriod3 { get; set; }
+        [DataMember] public decimal BalanceForward { get; set; }
     }
 }

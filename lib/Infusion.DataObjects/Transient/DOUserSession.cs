@@ -170,6 +170,8 @@ namespace Infusion.DataObjects.Transient
         [DataMember] public int Financials_CtlLnkTaxPayment { get; set; }
         [DataMember] public DateTime Financials_LastTaxCloseOff { get; set; }
         [DataMember] public int Financials_CtlLnkRounding { get; set; }
+        [DataMember] public EnumCustomerAgingMethod Customers_AgingMethod { get; set; }
+        [DataMember] public int Customers_AgingNumDays { get; set; }
     }
 
     /// <summary>Tells the screens that a record is locked.</summary>
