@@ -1,5 +1,7 @@
 using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
+using System.Linq;
+using System.Reflection;
 using Cinch;
 using Infusion.BFClient;
 using Infusion.BusinessUtilities.SessionManager;
@@ -8,16 +10,19 @@ using MEFedMVVM.ViewModelLocator;
 namespace Infusion.BusinessUtilities
 {
     /// <summary>
-    /// Composes the MEF container that the view models get their services from: the UI services it is handed and
-    /// the session over a client of the server. The program's start calls it once with the WPF services.
+    /// Composes the MEF container that the view models get their services from: the UI services it is handed, the
+    /// session over a client of the server, and the view models the assembly exports. The program's start calls it
+    /// once with the WPF services.
     /// </summary>
     public static class ClientComposition
     {
         public static CompositionContainer Compose(IClientHelper clientHelper, IMessageBoxService messageBoxService,
             IUIVisualizerService uiVisualizerService, IViewAwareStatus viewAwareStatus,
-            IOpenFileService openFileService, ISaveFileService saveFileService)
+            IOpenFileService openFileService, ISaveFileService saveFileService, Assembly viewModels)
         {
-            var container = new CompositionContainer();
+            // The view models the assembly exports by name ([ExportViewModel] and the like).
+            var exported = viewModels.GetTypes().Where(t => t.IsDefined(typeof(ExportAttribute), false));
+            var container = new CompositionContainer(new TypeCatalog(exported));
             var batch = new CompositionBatch();
             batch.AddExportedValue<ISessionObjects>(new SessionObjects(clientHelper));
             batch.AddExportedValue(messageBoxService);

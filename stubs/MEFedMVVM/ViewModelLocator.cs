@@ -2,6 +2,7 @@
 using System;
 using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
+using System.Windows;
 
 namespace MEFedMVVM.ViewModelLocator
 {
@@ -52,5 +53,32 @@ namespace MEFedMVVM.ViewModelLocator
         }
 
         public Resolver Resolver { get; private set; }
+    }
+
+    /// <summary>Gives a view the view model exported under the name it sets: ViewModelLocator.ViewModel="Name".</summary>
+    public static class ViewModelLocator
+    {
+        public static readonly DependencyProperty ViewModelProperty =
+            DependencyProperty.RegisterAttached("ViewModel", typeof(string), typeof(ViewModelLocator),
+                new PropertyMetadata(null, OnViewModelChanged));
+
+        public static string GetViewModel(DependencyObject view)
+        {
+            return (string)view.GetValue(ViewModelProperty);
+        }
+
+        public static void SetViewModel(DependencyObject view, string name)
+        {
+            view.SetValue(ViewModelProperty, name);
+        }
+
+        private static void OnViewModelChanged(DependencyObject view, DependencyPropertyChangedEventArgs e)
+        {
+            var element = view as FrameworkElement;
+            var container = ViewModelRepository.Instance.Resolver.Container;
+            if (element == null || container == null || e.NewValue == null)
+                return;
+            element.DataContext = container.GetExportedValueOrDefault<object>((string)e.NewValue);
+        }
     }
 }

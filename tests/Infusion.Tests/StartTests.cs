@@ -13,6 +13,17 @@ namespace Infusion.Tests
     public class StartTests : TestSession
     {
         [Fact]
+        public void Startup_ComesFromTheProgramsContainer_AndItsAboutOpensTheAboutScreen()
+        {
+            var vm = (StartupViewModel)MEFedMVVM.ViewModelLocator.ViewModelRepository.Instance.Resolver.Container.GetExportedValue<object>("StartupViewModel");
+
+            Run(vm, vm.AboutCommand);
+
+            Assert.Equal("Common.GenericWindow", Visualizer.Opened.Single().Key);
+            Assert.IsType<AboutStartupViewModel>(Visualizer.Opened.Single().Value);
+        }
+
+        [Fact]
         public void ChangePassword_TheOldOneNoLongerLogsIn()
         {
             var vm = new PasswordChangeViewModel { User = Session.CurrentUserSession.User, Password = "secret" };

@@ -41,7 +41,7 @@ namespace Infusion.Tests
             Server = new InfusionServer.Server();
             var client = new ClientHelper(Server);
             client.ClientUpgrade.ClearCache();
-            var container = ClientComposition.Compose(client, MessageBox, Visualizer, new TestViewAware(), new TestFiles(), new TestFiles());
+            var container = ClientComposition.Compose(client, MessageBox, Visualizer, new TestViewAware(), new TestFiles(), new TestFiles(), typeof(Infusion.ViewModels.StartupViewModel).Assembly);
             Session = container.GetExportedValue<ISessionObjects>();
             Session.CurrentUserSession = client.ClientSecurity.Login(new DOEnvironment(), ApplicationType.BFInfusion, 1, "STAFF", "infusion");
         }

@@ -1,0 +1,41 @@
+using System.Windows;
+using Cinch;
+using Infusion.BFClient;
+using Infusion.BusinessUtilities;
+using Infusion.ViewModels;
+using Infusion.ViewModels.Helpers;
+
+namespace Infusion.Desktop
+{
+    /// <summary>
+    /// The program's start: joins the client to the Infusion server on this machine (the in-process stand-in),
+    /// composes the view models' container with the WPF services, shows the startup window and, once a user has
+    /// logged in behind the licence check, the main window.
+    /// </summary>
+    public partial class App : Application
+    {
+        protected override void OnStartup(StartupEventArgs e)
+        {
+            base.OnStartup(e);
+            ShutdownMode = ShutdownMode.OnExplicitShutdown;
+
+            var viewModels = typeof(StartupViewModel).Assembly;
+            ClientComposition.Compose(new ClientHelper(new InfusionServer.Server()), new MessageBoxService(), new UIVisualizerService(),
+                new ViewAwareStatus(), new OpenFileService(), new SaveFileService(), viewModels);
+            InfCinchBootStrapper.Initialise(new[] { typeof(App).Assembly, viewModels });
+
+            var startup = new StartupWindow();
+            startup.ShowDialog();
+            var startupViewModel = startup.DataContext as StartupViewModel;
+            if (startupViewModel == null || !startupViewModel.LoginSuccess)
+            {
+                Shutdown();
+                return;
+            }
+
+            MainWindow = new MainWindow();
+            ShutdownMode = ShutdownMode.OnMainWindowClose;
+            MainWindow.Show();
+        }
+    }
+}
