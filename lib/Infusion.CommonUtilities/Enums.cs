@@ -306,10 +306,7 @@ namespace Infusion.CommonUtilities
         Text,
         Lookup
     }
-}
 
-namespace Infusion.CommonUtilities
-{
     /// <summary>The kind of program that logs in to the server.</summary>
     public enum ApplicationType
     {
@@ -321,10 +318,6 @@ namespace Infusion.CommonUtilities
     {
         None
     }
-}
-
-namespace Infusion.CommonUtilities
-{
 
     /// <summary>The kind of a report: which list of reports it is shown in.</summary>
     public enum ReportType
@@ -414,10 +407,6 @@ namespace Infusion.CommonUtilities
         Product
     }
 
-}
-
-namespace Infusion.CommonUtilities
-{
     /// <summary>The title of a person.</summary>
     public enum PartyTitle
     {
@@ -437,11 +426,6 @@ namespace Infusion.CommonUtilities
         BusinessLand,
         Fax
     }
-
-}
-
-namespace Infusion.CommonUtilities
-{
 
     /// <summary>The lookup grid a screen shows for picking an entity.</summary>
     public enum LookupGridType
@@ -465,10 +449,7 @@ namespace Infusion.CommonUtilities
         ProductGroup,
         ProductSubGroup
     }
-}
 
-namespace Infusion.CommonUtilities
-{
     /// <summary>How a customer pays: the member of DOCustomer.PaymentTermsEnum.</summary>
     public enum CustomerPaymentTypes
     {
@@ -484,33 +465,33 @@ namespace Infusion.CommonUtilities
     }
 
     // The report layouts a customer's documents print or e-mail with: members of the internal lookup of each.
-    public enum CustomerInvoiceLayoutTypes {
-
+    public enum CustomerInvoiceLayoutTypes
+    {
     }
 
-    public enum CustomerQuoteLayoutTypes {
-
+    public enum CustomerQuoteLayoutTypes
+    {
     }
 
-    public enum CustomerPackingSlipLayoutTypes {
-
+    public enum CustomerPackingSlipLayoutTypes
+    {
     }
 
-    public enum CustomerInvoiceEmailLayoutTypes {
-
+    public enum CustomerInvoiceEmailLayoutTypes
+    {
     }
 
-    public enum CustomerQuoteEmailLayoutTypes {
-
+    public enum CustomerQuoteEmailLayoutTypes
+    {
     }
 
-    public enum CustomerStatementEmailLayoutTypes {
-
+    public enum CustomerStatementEmailLayoutTypes
+    {
     }
 
     /// <summary>The kind of customer account.</summary>
-    public enum CustomerAccountType {
-
+    public enum CustomerAccountType
+    {
     }
 
     /// <summary>The kind of record a periodic charge is made to.</summary>
@@ -541,10 +522,6 @@ namespace Infusion.CommonUtilities
         WriteOff,
         Order
     }
-}
-
-namespace Infusion.CommonUtilities
-{
 
     /// <summary>How kitset prices are redone: recalculated from the components' prices, recosted from their costs, or both.</summary>
     public enum ProductPricesType
@@ -553,47 +530,7 @@ namespace Infusion.CommonUtilities
         Recost,
         Both
     }
-}
 
-namespace Infusion.CommonUtilities
-{
-
-}
-
-namespace Infusion.CommonUtilities
-{
-
-}
-
-namespace Infusion.CommonUtilities
-{
-
-}
-
-namespace Infusion.CommonUtilities
-{
-
-}
-
-namespace Infusion.CommonUtilities
-{
-
-}
-
-namespace Infusion.CommonUtilities
-{
-
-}
-
-namespace Infusion.CommonUtilities
-{
-
-    // The report layouts a customer's documents print or e-mail with: members of the internal lookup of each.
-
-}
-
-namespace Infusion.CommonUtilities
-{
     /// <summary>Which accounts the chart of accounts shows; the server takes it as a number.</summary>
     public enum FinancialGridViewDef
     {
@@ -656,42 +593,6 @@ namespace Infusion.CommonUtilities
         public const int Summary = 12;
         public const int Title = 13;
     }
-}
-
-namespace Infusion.CommonUtilities
-{
-
-}
-
-namespace Infusion.CommonUtilities
-{
-
-}
-
-namespace Infusion.CommonUtilities
-{
-
-}
-
-namespace Infusion.CommonUtilities
-{
-
-}
-
-namespace Infusion.CommonUtilities
-{
-
-}
-
-namespace Infusion.CommonUtilities
-{
-
-    // The report layouts a customer's documents print or e-mail with: members of the internal lookup of each.
-
-}
-
-namespace Infusion.CommonUtilities
-{
 
     /// <summary>A field whose changes the change log keeps; eAll stands for every field.</summary>
     public enum AuditChangeEntityKey
@@ -731,42 +632,7 @@ namespace Infusion.CommonUtilities
         CASH,
         Bank = 1000
     }
-}
 
-namespace Infusion.CommonUtilities
-{
-
-}
-
-namespace Infusion.CommonUtilities
-{
-
-}
-
-namespace Infusion.CommonUtilities
-{
-
-}
-
-namespace Infusion.CommonUtilities
-{
-
-}
-
-namespace Infusion.CommonUtilities
-{
-
-}
-
-namespace Infusion.CommonUtilities
-{
-
-    // The report layouts a customer's documents print or e-mail with: members of the internal lookup of each.
-
-}
-
-namespace Infusion.CommonUtilities
-{
     /// <summary>What an imported bank transaction or an import rule is coded to; the Members of the CashbookImportAssignedType lookup.</summary>
     public enum CashbookImportAssignToType
     {
@@ -806,42 +672,6 @@ namespace Infusion.CommonUtilities
         Exclusive = EXLUSIVE,
         TaxLineItem
     }
-}
-
-namespace Infusion.CommonUtilities
-{
-
-}
-
-namespace Infusion.CommonUtilities
-{
-
-}
-
-namespace Infusion.CommonUtilities
-{
-
-}
-
-namespace Infusion.CommonUtilities
-{
-
-}
-
-namespace Infusion.CommonUtilities
-{
-
-}
-
-namespace Infusion.CommonUtilities
-{
-
-    // The report layouts a customer's documents print or e-mail with: members of the internal lookup of each.
-
-}
-
-namespace Infusion.CommonUtilities
-{
 
     /// <summary>The kind of a customer's open transaction.</summary>
     public enum CustomTransaction
