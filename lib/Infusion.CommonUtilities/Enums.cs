@@ -227,7 +227,8 @@ namespace Infusion.CommonUtilities
         modLockoutDate,
         Email_Link_Types,
         CashbookImportAssignedType,
-        CPCStatement
+        CPCStatement,
+        BuilderTradeInSalesType
     }
 
     /// <summary>A collection of the lookups that users maintain.</summary>
@@ -365,7 +366,8 @@ namespace Infusion.CommonUtilities
         CustomerStatementRecord,
         CustomerTaxInvoice,
         CustomerFinanceChargeReport,
-        CustomerCreditManagement
+        CustomerCreditManagement,
+        SalesPurchaseReport
     }
 
     /// <summary>Which of a report's parameters its parameter panel shows.</summary>
@@ -386,7 +388,8 @@ namespace Infusion.CommonUtilities
         From,
         System,
         Header,
-        SQLQueryParameter
+        SQLQueryParameter,
+        IntMulti
     }
 
     /// <summary>The kind of value a report parameter holds.</summary>
@@ -856,6 +859,18 @@ namespace Infusion.CommonUtilities
         Monthly,
         // Any other method ages in periods of the set number of days.
         Days
+    }
+
+}
+
+namespace Infusion.CommonUtilities
+{
+
+    /// <summary>Which of a customer's invoices a list shows.</summary>
+    public enum InvoiceStatusType
+    {
+        All,
+        Active
     }
 
 }

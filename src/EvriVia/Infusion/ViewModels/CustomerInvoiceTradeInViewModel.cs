@@ -10,7 +10,6 @@ using Infusion.CommonUtilities.Exceptions;
 using Infusion.CommonUtilities;
 using Infusion.BFProxy;
 using Infusion.DataObjects;
-using Infusion.DataObjects.I3BusinessUtils.I3BGLBusinessUtils;
 using Infusion.DataObjects.Products;
 using System.Windows.Controls;
 using Cinch;

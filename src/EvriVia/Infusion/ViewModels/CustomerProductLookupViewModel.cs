@@ -4,7 +4,6 @@ using Infusion.BFProxy;
 using Infusion.CommonUtilities;
 using Infusion.CommonUtilities.Exceptions;
 using Infusion.CommonUtilities.Helpers;
-using Infusion.CommonUtilities.WPF.Helpers;
 using Infusion.DataObjects;
 using Infusion.DataObjects.Customers;
 using Infusion.DataObjects.Helpers;
