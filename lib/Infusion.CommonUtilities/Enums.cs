@@ -227,7 +227,8 @@ namespace Infusion.CommonUtilities
         modLockoutDate,
         Email_Link_Types,
         CashbookImportAssignedType,
-        CPCStatement
+        CPCStatement,
+        CustEditorPriority
     }
 
     /// <summary>A collection of the lookups that users maintain.</summary>

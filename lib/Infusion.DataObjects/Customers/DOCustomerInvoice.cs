@@ -1,3 +1,4 @@
+using System;
 using System.Runtime.Serialization;
 
 namespace Infusion.DataObjects.Customers
@@ -10,5 +11,8 @@ namespace Infusion.DataObjects.Customers
         [DataMember] public int CustomerID { get; set; }
         [DataMember] public DOCustomer CustomerObject { get; set; }
         [DataMember] public bool EmailInvoice { get; set; }
+        [DataMember] public string InvoiceNumber { get; set; }
+        [DataMember] public DateTime InvoiceDate { get; set; }
+        [DataMember] public int ProductTransactionID { get; set; }
     }
 }

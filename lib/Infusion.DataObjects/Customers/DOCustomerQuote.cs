@@ -9,5 +9,11 @@ namespace Infusion.DataObjects.Customers
     {
         [DataMember] public int QuoteID { get; set; }
         [DataMember] public DateTime ExpiryDate { get; set; }
+        [DataMember] public string QuoteNumber { get; set; }
+        [DataMember] public string Name { get; set; }
+        [DataMember] public DateTime QuoteDate { get; set; }
+        [DataMember] public int QuoteStatusID { get; set; }
+        [DataMember] public int AuditNumber { get; set; }
+        [DataMember] public string InvoiceNumber { get; set; }
     }
 }

@@ -13,9 +13,6 @@ using Infusion.DataObjects.Common;
 using Infusion.DataObjects.Helpers;
 using Infusion.DataObjects.Products;
 using Infusion.DataObjects.Customers;
-using Infusion.DataObjects.Suppliers;
-using Infusion.DataObjects.Actions;
-using Infusion.DataObjects.Reports;
 using System.Collections.ObjectModel;
 using System.Runtime.Serialization;
 

@@ -5,7 +5,6 @@ using Cinch;
 using Infusion.CommonUtilities;
 using Infusion.CommonUtilities.Exceptions;
 using Infusion.CommonUtilities.Helpers;
-using Infusion.CommonUtilities.UIHelpers;
 using Infusion.DataObjects.Customers;
 using Infusion.DataObjects.Helpers;
 

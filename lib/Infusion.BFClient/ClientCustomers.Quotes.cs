@@ -1,0 +1,50 @@
+using System;
+using System.Collections.Generic;
+using Infusion.DataObjects.Customers;
+using Infusion.DataObjects.Products;
+
+namespace Infusion.BFClient
+{
+    public partial class ClientCustomers
+    {
+        public List<DOCustomerQuote> GetCustomerQuotesPagedByQuoteStatusID(bool searchQuoteNumber, bool searchName, string filterText, int pageIndex, int pageSize, out long totalRowCount, int quoteStatusID, DateTime dateFrom, DateTime dateTo)
+        {
+            return Channel.GetCustomerQuotesPagedByQuoteStatusID(searchQuoteNumber, searchName, filterText, pageIndex, pageSize, out totalRowCount, quoteStatusID, dateFrom, dateTo);
+        }
+
+        public List<DOCustomerBackorderResult> GetCustomerBackorderResults(int customerID, DateTime dateFrom, DateTime dateTo)
+        {
+            return Channel.GetCustomerBackorderResults(customerID, dateFrom, dateTo);
+        }
+
+        public DOCustomerBackorder GetCustomerBackorderByBackorderID(int backorderID)
+        {
+            return Channel.GetCustomerBackorderByBackorderID(backorderID);
+        }
+
+        public void SaveCustomerBackorderLine(DOCustomerBackorder backorder, DOProductTransactionLine line)
+        {
+            Channel.SaveCustomerBackorderLine(backorder, line);
+        }
+
+        public void DeleteCustomerBackorderLines(List<int> productTransactionLineIDs)
+        {
+            Channel.DeleteCustomerBackorderLines(productTransactionLineIDs);
+        }
+
+        public void HoldUnholdBackorderLines(List<int> productTransactionLineIDs, bool hold)
+        {
+            Channel.HoldUnholdBackorderLines(productTransactionLineIDs, hold);
+        }
+
+        public List<DOCustomerBackorder> GenerateFillableBackorders()
+        {
+            return Channel.GenerateFillableBackorders();
+        }
+
+        public void GenerateInvoicesFromFilledBackorders(List<DOCustomerBackorder> backorders, DateTime invoiceDate)
+        {
+            Channel.GenerateInvoicesFromFilledBackorders(backorders, invoiceDate);
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using System.Runtime.Serialization;
+
+namespace Infusion.DataObjects.Products
+{
+    /// <summary>A line of a stock transaction: a quantity of a product (ProductIDReference); on a sale, what stock could not fill is its BackOrderQuantity.</summary>
+    [DataContract]
+    public class DOProductTransactionLine
+    {
+        [DataMember] public int ProductTransactionLineID { get; set; }
+        [DataMember] public int ProductTransactionID { get; set; }
+        [DataMember] public int ProductIDReference { get; set; }
+        [DataMember] public double Quantity { get; set; }
+        [DataMember] public decimal BackOrderQuantity { get; set; }
+    }
+}

@@ -1,0 +1,130 @@
+// Stand-in for the Infusion business-facade server (not available here): in-process, in-memory.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Infusion.CommonUtilities;
+using Infusion.DataObjects.Customers;
+using Infusion.DataObjects.Products;
+
+namespace InfusionServer
+{
+    public partial class BFCustomers
+    {
+        public List<DOCustomerQuote> GetCustomerQuotesPagedByQuoteStatusID(bool searchQuoteNumber, bool searchName, string filterText, int pageIndex, int pageSize, out long totalRowCount, int quoteStatusID, DateTime dateFrom, DateTime dateTo)
+        {
+            var matches = _server.Store.Table<DOCustomerQuote>().Where(q => (quoteStatusID == 0 || q.QuoteStatusID == quoteStatusID)
+                && q.QuoteDate.Date >= dateFrom.Date && q.QuoteDate.Date <= dateTo.Date
+                && (string.IsNullOrEmpty(filterText) || (searchQuoteNumber && Holds(q.QuoteNumber, filterText)) || (searchName && Holds(q.Name, filterText))))
+                .OrderBy(q => q.QuoteDate).ThenBy(q => q.QuoteID).ToList();
+            totalRowCount = matches.Count;
+            return Records.CopyAll(matches.Skip(pageIndex * pageSize).Take(pageSize));
+        }
+
+        private List<DOCustomerBackorder> Backorders
+        {
+            get { return _server.Store.Table<DOCustomerBackorder>(); }
+        }
+
+        private List<DOProductTransactionLine> Lines
+        {
+            get { return _server.Store.Table<DOProductTransactionLine>(); }
+        }
+
+        public List<DOCustomerBackorderResult> GetCustomerBackorderResults(int customerID, DateTime dateFrom, DateTime dateTo)
+        {
+            return Backorders.Where(b => (customerID == 0 || b.CustomerID == customerID) && b.BackorderDate.Date >= dateFrom.Date && b.BackorderDate.Date <= dateTo.Date)
+                .OrderBy(b => b.BackorderDate).ThenBy(b => b.BackorderID)
+                .Select(b => new DOCustomerBackorderResult { BackorderID = b.BackorderID, ProductTransactionLineID = b.ProductTransactionLineID, IsHeld = b.IsHeld }).ToList();
+        }
+
+        public DOCustomerBackorder GetCustomerBackorderByBackorderID(int backorderID)
+        {
+            return Records.Copy(Backorders.FirstOrDefault(b => b.BackorderID == backorderID));
+        }
+
+        public void SaveCustomerBackorderLine(DOCustomerBackorder backorder, DOProductTransactionLine line)
+        {
+            Backorders.Save(backorder, b => b.BackorderID, (b, id) => b.BackorderID = id);
+            Lines.Save(line, l => l.ProductTransactionLineID, (l, id) => l.ProductTransactionLineID = id);
+        }
+
+        public void DeleteCustomerBackorderLines(List<int> productTransactionLineIDs)
+        {
+            Backorders.RemoveAll(b => productTransactionLineIDs.Contains(b.ProductTransactionLineID));
+        }
+
+        public void HoldUnholdBackorderLines(List<int> productTransactionLineIDs, bool hold)
+        {
+            foreach (DOCustomerBackorder backorder in Backorders.Where(b => productTransactionLineIDs.Contains(b.ProductTransactionLineID)))
+                backorder.IsHeld = hold;
+        }
+
+        public List<DOCustomerBackorder> GenerateFillableBackorders()
+        {
+            // What the older backorders take of each stock balance is not there for the newer ones.
+            var taken = new Dictionary<DOProductBalance, decimal>();
+            var fillable = new List<DOCustomerBackorder>();
+            foreach (DOCustomerBackorder backorder in Backorders.Where(b => !b.IsHeld).OrderBy(b => b.BackorderDate).ThenBy(b => b.BackorderID))
+            {
+                DOProductTransactionLine line = Line(backorder);
+                DOProductBalance balance = Balance(line, LocationOf(line));
+                if (balance == null)
+                    continue;
+                decimal before;
+                taken.TryGetValue(balance, out before);
+                if (balance.InStockQuantity - before >= line.BackOrderQuantity)
+                {
+                    taken[balance] = before + line.BackOrderQuantity;
+                    fillable.Add(backorder);
+                }
+            }
+            return Records.CopyAll(fillable);
+        }
+
+        public void GenerateInvoicesFromFilledBackorders(List<DOCustomerBackorder> backorders, DateTime invoiceDate)
+        {
+            var ids = backorders.Select(b => b.BackorderID).ToList();
+            var invoices = _server.Store.Table<DOCustomerInvoice>();
+            // One invoice, and its sale from the stock location, per customer and location.
+            foreach (var filled in Backorders.Where(b => ids.Contains(b.BackorderID)).ToList()
+                .GroupBy(b => new { b.CustomerID, LocationID = LocationOf(Line(b)) }))
+            {
+                var sale = new DOProductTransaction { TransactionType = ProductTransactionType.SaleOrInvoice, PostedDate = invoiceDate, LocationFromID = filled.Key.LocationID };
+                _server.Store.Table<DOProductTransaction>().Save(sale, t => t.ProductTransactionID, (t, id) => t.ProductTransactionID = id);
+                foreach (DOCustomerBackorder backorder in filled)
+                {
+                    DOProductTransactionLine line = Line(backorder);
+                    Balance(line, filled.Key.LocationID).InStockQuantity -= line.BackOrderQuantity;
+                    Lines.Save(new DOProductTransactionLine { ProductTransactionID = sale.ProductTransactionID, ProductIDReference = line.ProductIDReference, Quantity = (double)line.BackOrderQuantity },
+                        l => l.ProductTransactionLineID, (l, id) => l.ProductTransactionLineID = id);
+                    Backorders.Remove(backorder);
+                }
+                int auditNumber = Math.Max(NextAuditNum(), invoices.Select(i => i.AuditNumber).DefaultIfEmpty().Max() + 1);
+                invoices.Add(new DOCustomerInvoice
+                {
+                    AuditNumber = auditNumber,
+                    InvoiceNumber = auditNumber.ToString(),
+                    CustomerID = filled.Key.CustomerID,
+                    InvoiceDate = invoiceDate,
+                    ProductTransactionID = sale.ProductTransactionID
+                });
+            }
+        }
+
+        private DOProductTransactionLine Line(DOCustomerBackorder backorder)
+        {
+            return Lines.Single(l => l.ProductTransactionLineID == backorder.ProductTransactionLineID);
+        }
+
+        /// <summary>The stock location of the line's transaction.</summary>
+        private int LocationOf(DOProductTransactionLine line)
+        {
+            return _server.Store.Table<DOProductTransaction>().Single(t => t.ProductTransactionID == line.ProductTransactionID).LocationFromID;
+        }
+
+        private DOProductBalance Balance(DOProductTransactionLine line, int locationID)
+        {
+            return _server.Store.Table<DOProductBalance>().FirstOrDefault(b => b.ProductID == line.ProductIDReference && b.ProductLocationID == locationID);
+        }
+    }
+}
