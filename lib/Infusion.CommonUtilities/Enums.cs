@@ -228,7 +228,8 @@ namespace Infusion.CommonUtilities
         Email_Link_Types,
         CashbookImportAssignedType,
         CPCStatement,
-        BuilderTradeInSalesType
+        BuilderTradeInSalesType,
+        CustEditorPriority
     }
 
     /// <summary>A collection of the lookups that users maintain.</summary>
@@ -470,31 +471,38 @@ namespace Infusion.CommonUtilities
     // The report layouts a customer's documents print or e-mail with: members of the internal lookup of each.
     public enum CustomerInvoiceLayoutTypes
     {
+
     }
 
     public enum CustomerQuoteLayoutTypes
     {
+
     }
 
     public enum CustomerPackingSlipLayoutTypes
     {
+
     }
 
     public enum CustomerInvoiceEmailLayoutTypes
     {
+
     }
 
     public enum CustomerQuoteEmailLayoutTypes
     {
+
     }
 
     public enum CustomerStatementEmailLayoutTypes
     {
+
     }
 
     /// <summary>The kind of customer account.</summary>
     public enum CustomerAccountType
     {
+
     }
 
     /// <summary>The kind of record a periodic charge is made to.</summary>
@@ -687,14 +695,8 @@ namespace Infusion.CommonUtilities
     public enum EnumCustomerAgingMethod
     {
         Monthly,
-        // Any other method ages in periods of the set number of days.
         Days
     }
-
-}
-
-namespace Infusion.CommonUtilities
-{
 
     /// <summary>Which of a customer's invoices a list shows.</summary>
     public enum InvoiceStatusType
@@ -702,5 +704,15 @@ namespace Infusion.CommonUtilities
         All,
         Active
     }
+
+    // The report layouts a customer's documents print or e-mail with: members of the internal lookup of each.
+
+    // The report layouts a customer's documents print or e-mail with: members of the internal lookup of each.
+
+    // The report layouts a customer's documents print or e-mail with: members of the internal lookup of each.
+
+    // The report layouts a customer's documents print or e-mail with: members of the internal lookup of each.
+
+    // The report layouts a customer's documents print or e-mail with: members of the internal lookup of each.
 
 }

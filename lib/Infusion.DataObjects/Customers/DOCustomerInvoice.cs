@@ -14,5 +14,7 @@ namespace Infusion.DataObjects.Customers
         [DataMember] public string InvoiceNumber { get; set; }
         [DataMember] public DateTime TransactionDate { get; set; }
         [DataMember] public bool IsActive { get; set; }
+        [DataMember] public DateTime InvoiceDate { get; set; }
+        [DataMember] public int ProductTransactionID { get; set; }
     }
 }

@@ -6,5 +6,11 @@ namespace Infusion.DataObjects.Products
     [DataContract]
     public class DOProductTransactionLine
     {
+
+        [DataMember] public int ProductTransactionLineID { get; set; }
+        [DataMember] public int ProductTransactionID { get; set; }
+        [DataMember] public int ProductIDReference { get; set; }
+        [DataMember] public double Quantity { get; set; }
+        [DataMember] public decimal BackOrderQuantity { get; set; }
     }
 }
