@@ -361,7 +361,21 @@ namespace Infusion.CommonUtilities
         CustomerTaxInvoice,
         CustomerFinanceChargeReport,
         CustomerCreditManagement,
-        SalesPurchaseReport
+        SalesPurchaseReport,
+        FixedAssetReconcile,
+        BankRec,
+        Staff = StaffGeneral,
+        StaffReports = StaffGeneral,
+        FixedAsset = Asset,
+        FixedAssetsReports = Asset,
+        Products = ProductStandard,
+        Stocktake = ProductStocktake,
+        Customers = CustomerStandard,
+        Financials = FinancialNormal,
+        FinancialsBalanceSheet = FinancialStandard,
+        FinancialsProfitAndLoss = FinancialAdvance,
+        Cashbook = Money,
+        CashbookGST = MoneyCashBook
     }
 
     /// <summary>Which of a report's parameters its parameter panel shows.</summary>
@@ -440,7 +454,9 @@ namespace Infusion.CommonUtilities
         ProductSubGroupLookup,
         Products,
         FixedAsset,
-        Journal
+        Journal,
+        Staff,
+        INProduct
     }
 
     /// <summary>The level of the product catalogue that a price or contract rate applies to.</summary>

@@ -9,5 +9,6 @@ namespace Infusion.DataObjects.Reporting
     {
         [DataMember] public MemoryStream ReportStream { get; set; }
         [DataMember] public string UserData { get; set; }
+        [DataMember] public string ReportDisplayName { get; set; }
     }
 }

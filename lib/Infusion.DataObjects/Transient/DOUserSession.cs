@@ -43,6 +43,8 @@ namespace Infusion.DataObjects.Transient
         [DataMember] public bool System_PrintReportsShowPrintDialog { get; set; }
         /// <summary>How the user last chose to redo kitset prices.</summary>
         [DataMember] public ProductPricesType Products_KitsetRepriceType { get; set; }
+        [DataMember] public bool System_MinimiseRibbon { get; set; }
+        [DataMember] public bool System_LoadSearchGridAsDefault { get; set; }
     }
 
     /// <summary>The company's application settings.</summary>

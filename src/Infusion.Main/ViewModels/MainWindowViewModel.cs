@@ -14,6 +14,7 @@ using System.Windows.Data;
 using System.Windows.Threading;
 using Cinch;
 using MEFedMVVM.ViewModelLocator;
+using Infusion.BFClient;
 using Infusion.BFProxy;
 using Infusion.CommonUtilities;
 using Infusion.CommonUtilities.Helpers;
@@ -22,20 +23,11 @@ using Infusion.DataObjects.Customers;
 using Infusion.DataObjects.Financials;
 using Infusion.DataObjects.FixedAsset;
 using Infusion.DataObjects.Products;
-using Infusion.DataObjects.Products.GroupBuying;
 using Infusion.DataObjects.Reporting;
 using Infusion.DataObjects.Staff;
 using Infusion.DataObjects.Transient;
 using Infusion.ViewModels.Helpers;
-using Infusion.ViewModels.MainVMs.Admin;
 using Infusion.ViewModels.MainVMs.Common;
-using Infusion.ViewModels.MainVMs.Customers;
-using Infusion.ViewModels.MainVMs.FixedAssets;
-using Infusion.ViewModels.MainVMs.Products;
-using Infusion.ViewModels.MainVMs.ProductSetup;
-using Infusion.ViewModels.MainVMs.Staff;
-using Infusion.ViewModels.MainVMs.Reports;
-using Infusion.ViewModels.MainVMs.Home;
 
 #endregion Using Directives
 

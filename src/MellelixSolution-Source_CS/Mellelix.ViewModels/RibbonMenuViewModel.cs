@@ -1,27 +1,19 @@
-namespace Mellelix.ViewModels
+namespace Infusion.ViewModels
 {
     #region bindings
     using System;
     using System.Diagnostics;
     using Cinch;
-    using Mellelix.CommonUtilities;
-    using Mellelix.CommonUtilities.Exceptions;
-    using Mellelix.DataObjects;
-    using Mellelix.DataObjects.Administration;
-    using Mellelix.DataObjects.Customers;
-    using Mellelix.CommonUtilities.Extensions;
-    using Mellelix.BFProxy;
-    using Mellelix.CommonUtilities.Helpers;
-    using Mellelix.BusinessUtilities.Helpers;
-    using Mellelix.CommonUtilities.WPF;
-    using Mellelix.DataObjects.Features;
-    using Mellelix.BusinessUtilities.Features;
-    using Mellelix.CommonUtilities.Exceptions.Global;
-    using Mellelix.CommonUtilities.Security;
+    using Infusion.CommonUtilities;
+    using Infusion.CommonUtilities.Exceptions;
+    using Infusion.DataObjects;
+    using Infusion.DataObjects.Customers;
+    using Infusion.BFProxy;
+    using Infusion.CommonUtilities.Helpers;
     using MEFedMVVM.ViewModelLocator;
     using System.ComponentModel.Composition;
     using System.Windows;
-    using Mellelix.ViewModels.Helpers;
+    using Infusion.ViewModels.Helpers;
     #endregion
 
     #region class definition
@@ -1051,7 +1043,7 @@ namespace Mellelix.ViewModels
             {
                 try
                 {
-                    Process.Start(CommonUtilities.GlobalFunctions.GetTroubleshooterPath("MellelixRemoteAssist"));
+                    Process.Start(CommonUtilities.Helpers.GlobalFunctions.GetTroubleshooterPath("MellelixRemoteAssist"));
                 }
                 catch (Exception ex)
                 {

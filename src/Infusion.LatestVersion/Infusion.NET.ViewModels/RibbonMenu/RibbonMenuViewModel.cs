@@ -8,18 +8,12 @@ using System.Reflection;
 using System.ServiceModel;
 using Cinch;
 using Infusion.CommonUtilities;
-using Infusion.CommonUtilities.Attributes;
-using Infusion.CommonUtilities.EventArgs;
 using Infusion.CommonUtilities.Exceptions;
 using Infusion.CommonUtilities.Helpers;
-using Infusion.CommonUtilities.WPF;
-using Infusion.CommonUtilities.WPF.Services;
 using Infusion.DataObjects;
 using Infusion.DataObjects.Reporting;
 using Infusion.ViewModels.Helpers;
-using Infusion.ViewModels.Report;
 using MEFedMVVM.ViewModelLocator;
-using Infusion.LatestVersion.BFClient;
 
 namespace Infusion.ViewModels
 {

@@ -8,15 +8,11 @@ using Infusion.CommonUtilities.Exceptions;
 using Infusion.CommonUtilities.Helpers;
 using Infusion.DataObjects;
 using Infusion.DataObjects.Reporting;
-using Infusion.DataObjects.Synchronisation;
 using Infusion.ViewModels.Helpers;
-using Infusion.ViewModels.VehicleSales;
 using MEFedMVVM.ViewModelLocator;
 
 namespace Infusion.ViewModels
 {
-    [PartCreationPolicy(CreationPolicy.NonShared)]
-    [ExportViewModel("RibbonMenuViewModel")]
     public partial class RibbonMenuViewModel : InfViewModelBase
     {
 #region Fixed Asset Reconcilation
@@ -531,7 +527,7 @@ namespace Infusion.ViewModels
                        throw progress.Error;
                    }
 
-                    base.ExecuteRestartApplicationCommand();
+                    this.ExecuteRestartApplicationCommand();
                 }
             }
             catch (Exception ex)

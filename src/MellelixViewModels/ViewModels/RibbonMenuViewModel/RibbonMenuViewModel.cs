@@ -1,26 +1,13 @@
 using System.ComponentModel.Composition;
 using Cinch;
-using Mellelix.BFClient;
-using Mellelix.CommonUtilities.WPF;
-using Mellelix.DataObjects;
-using Mellelix.DataObjects.XmlObjects;
-using Mellelix.ViewModels.Common;
-using Mellelix.ViewModels.Common.Controls;
-using Mellelix.ViewModels.Controls.Windows;
-using Mellelix.ViewModels.Controls.Windows.Base;
-using Mellelix.Services;
-using Mellelix.ViewModels;
+using Infusion.BFClient;
+using Infusion.DataObjects;
+using Infusion.ViewModels;
 using MEFedMVVM.ViewModelLocator;
-using MEFedMVVM.Common;
-using MEFedMVVM.ExportLocator;
-using PrintDialog = Mellelix.ViewModels.Common.Controls.PrintDialog;
 using System.Windows.Threading;
-using Mellelix.DataObjects.EtcModels;
-using Mellelix.ViewModels.Controls.Window;
 using System.Windows;
-using Mellelix.ViewModels.Common.System;
 
-namespace Mellelix.ViewModels
+namespace Infusion.ViewModels
 {
     /// <summary>
     /// ViewModel for the RibbonMenu

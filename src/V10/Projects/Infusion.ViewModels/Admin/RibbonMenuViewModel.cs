@@ -10,12 +10,8 @@ using Infusion.BFProxy;
 using Infusion.CommonUtilities;
 using Infusion.CommonUtilities.Exceptions;
 using Infusion.CommonUtilities.Helpers;
-using Infusion.CommonUtilities.Resources;
 using Infusion.DataObjects;
-using Infusion.DataObjects.Admin;
-using Infusion.DataObjects.Finance;
 using Infusion.DataObjects.Reporting;
-using Infusion.ViewModels.CustomViews;
 using MEFedMVVM.ViewModelLocator;
 
 #endregion

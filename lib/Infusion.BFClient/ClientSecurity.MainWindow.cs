@@ -1,0 +1,10 @@
+namespace Infusion.BFClient
+{
+    public partial class ClientSecurity
+    {
+        public void CheckSessionValid()
+        {
+            Channel.CheckSessionValid();
+        }
+    }
+}
