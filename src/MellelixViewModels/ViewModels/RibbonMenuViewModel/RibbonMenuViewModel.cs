@@ -394,6 +394,9 @@ namespace Infusion.ViewModels
             this.CustomerElectronicMarketingCommand = new SimpleCommand<object, object>(x => this.CanExecuteCustomerElectronicMarketingCommand,
                 x => this.ExecuteCustomerElectronicMarketingCommand());
 
+            this.CustomerPrintAddressLabelsCommand = new SimpleCommand<object, object>(x => this.CanExecuteCustomerPrintAddressLabelsCommand,
+                this.ExecuteCustomerPrintAddressLabelsCommand);
+
             this.CustomerEnterAdjustmentCommand = new SimpleCommand<object, object>(x => this.CanExecuteCustomerEnterAdjustmentCommand,
                 x => this.ExecuteCustomerEnterAdjustmentCommand());
 
