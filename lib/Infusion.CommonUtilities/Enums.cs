@@ -365,7 +365,8 @@ namespace Infusion.CommonUtilities
         CustomerStatementRecord,
         CustomerTaxInvoice,
         CustomerFinanceChargeReport,
-        CustomerCreditManagement
+        CustomerCreditManagement,
+        CueReport
     }
 
     /// <summary>Which of a report's parameters its parameter panel shows.</summary>
@@ -386,7 +387,8 @@ namespace Infusion.CommonUtilities
         From,
         System,
         Header,
-        SQLQueryParameter
+        SQLQueryParameter,
+        Default
     }
 
     /// <summary>The kind of value a report parameter holds.</summary>

@@ -1,3 +1,4 @@
+using System;
 using System.Runtime.Serialization;
 
 namespace Infusion.DataObjects
@@ -9,5 +10,12 @@ namespace Infusion.DataObjects
         [DataMember] public string RecipientEmail { get; set; }
         [DataMember] public int DocumentType { get; set; }
         [DataMember] public bool IsAutoSend { get; set; }
+        [DataMember] public int EmailID { get; set; }
+        [DataMember] public bool IsTagged { get; set; }
+        [DataMember] public bool IsHeld { get; set; }
+        [DataMember] public bool IsDeleted { get; set; }
+        [DataMember] public DateTime CreatedDate { get; set; }
+        [DataMember] public int DocAuditNumber { get; set; }
+        [DataMember] public DateTime? SentDate { get; set; }
     }
 }

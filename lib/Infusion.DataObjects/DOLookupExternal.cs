@@ -5,7 +5,7 @@ namespace Infusion.DataObjects
 {
     /// <summary>A choice of a list that users maintain (regions, groups, e-mail links, templates...).</summary>
     [DataContract]
-    public class DOLookupExternal
+    public class DOLookupExternal : DOBase
     {
         [DataMember] public int LookupID { get; set; }
         [DataMember] public LookupExternal Collection { get; set; }

@@ -21,7 +21,7 @@ namespace InfusionServer
 
         public List<DOEmail> GetQueuedEmails()
         {
-            return _server.Store.Table<DOEmail>().ToList();
+            return _server.Store.Table<DOEmail>().Where(e => !e.IsDeleted && !e.SentDate.HasValue).CopyAll();
         }
     }
 }

@@ -5,7 +5,6 @@ using System.Windows.Threading;
 using System.ComponentModel;
 using Cinch;
 using Infusion.DataObjects;
-using Infusion.DataObjects.Enums;
 using Infusion.CommonUtilities;
 using Infusion.BFProxy;
 using Infusion.CommonUtilities.Helpers;

@@ -1,0 +1,12 @@
+using System;
+using Infusion.DataObjects;
+
+namespace Infusion.BFClient
+{
+    public partial class ClientCommon
+    {
+        public void SaveQueuedEmail(DOEmail email) { Channel.SaveQueuedEmail(email); }
+        public void SendQueuedEmail(DOEmail email) { Channel.SendQueuedEmail(email); }
+        public int PurgeSentEmails(DateTime beforeDate) { return Channel.PurgeSentEmails(beforeDate); }
+    }
+}
