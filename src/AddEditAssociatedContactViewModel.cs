@@ -3,8 +3,6 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using Cinch;
-using Infusion.Applications.Shared.Service;
-using Infusion.Applications.Shared.ViewModels;
 using Infusion.BFClient;
 using Infusion.CommonUtilities;
 using Infusion.CommonUtilities.Exceptions;

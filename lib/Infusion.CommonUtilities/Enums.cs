@@ -174,7 +174,9 @@ namespace Infusion.CommonUtilities
         eAssetLoc,
         eAssetClass,
         eFinanceGlAccount,
-        InvoiceInternal
+        InvoiceInternal,
+        STAFF = Staff,
+        SupplierContact
     }
 
     /// <summary>The kind of a file kept by the server for an entity.</summary>
@@ -227,7 +229,8 @@ namespace Infusion.CommonUtilities
         modLockoutDate,
         Email_Link_Types,
         CashbookImportAssignedType,
-        CPCStatement
+        CPCStatement,
+        FinReversalType
     }
 
     /// <summary>A collection of the lookups that users maintain.</summary>
@@ -265,7 +268,10 @@ namespace Infusion.CommonUtilities
         AccountingEntity,
         StatementPrintOrder,
         CustomerType = CustomerCustomerType,
-        Customer_Type = CustomerCustomerType
+        Customer_Type = CustomerCustomerType,
+        Department = ltCostCentre,
+        StaffDepartments = ltCostCentre,
+        Dept = ltCostCentre
     }
 
     /// <summary>The kind of an SMS message template.</summary>
@@ -297,7 +303,12 @@ namespace Infusion.CommonUtilities
     /// <summary>The kind of record that an associated contact belongs to.</summary>
     public enum AssociatedContactType
     {
-        Customer
+        Customer,
+        Agency,
+        Supplier,
+        Staff,
+        CustomerDeliveryAddress,
+        DeliveryAddress = CustomerDeliveryAddress
     }
 
     /// <summary>The kind of value a custom field holds.</summary>
@@ -512,7 +523,7 @@ namespace Infusion.CommonUtilities
 
     /// <summary>The kind of customer account.</summary>
     public enum CustomerAccountType {
-
+        Company
     }
 
     /// <summary>The kind of record a periodic charge is made to.</summary>
@@ -860,4 +871,34 @@ namespace Infusion.CommonUtilities
         Days
     }
 
+}
+
+namespace Infusion.CommonUtilities
+{
+    /// <summary>Which columns the fixed-asset search grid shows.</summary>
+    public enum FixedAssetGridViewDef
+    {
+        All,
+        Trading,
+        Location,
+        BasicCol
+    }
+}
+
+namespace Infusion.CommonUtilities
+{
+    /// <summary>The part of a span of time that a date difference counts.</summary>
+    public enum DateIntervalType
+    {
+        Year,
+        Month,
+        Day
+    }
+
+    /// <summary>What a staff member's tab header shows.</summary>
+    public enum StaffDisplayType
+    {
+        StaffName,
+        StaffCode
+    }
 }

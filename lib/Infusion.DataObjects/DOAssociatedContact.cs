@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Runtime.Serialization;
 using Infusion.CommonUtilities;
 
@@ -8,9 +9,13 @@ namespace Infusion.DataObjects
     public class DOAssociatedContact
     {
         [DataMember] public int AssociatedContactID { get; set; }
-        [DataMember] public AssociatedContactType Type { get; set; }
+        [DataMember] public AssociatedContactType AssociatedContactType { get; set; }
         [DataMember] public int EntityID { get; set; }
         [DataMember] public int ContactDetailID { get; set; }
         [DataMember] public DOContactDetail ContactDetailObject { get; set; }
+        [DataMember] public List<DOCustomFieldValue> CustomFieldValues { get; set; }
+        [DataMember] public bool IsActive { get; set; }
+        [DataMember] public bool IsDeleted { get; set; }
+        [DataMember] public int Version { get; set; }
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using Infusion.CommonUtilities;
 using System.Runtime.Serialization;
 
@@ -30,5 +31,13 @@ namespace Infusion.DataObjects
         [DataMember] public string VoIP { get; set; }
         [DataMember] public string Relationship { get; set; }
         [DataMember] public string FullName { get; set; }
+        [DataMember] public string Position { get; set; }
+        [DataMember] public string PreferredName { get; set; }
+        [DataMember] public DateTime DateOfBirth { get; set; }
+        [DataMember] public bool IsActive { get; set; }
+        [DataMember] public bool IsDefault { get; set; }
+        [DataMember] public bool IsDeleted { get; set; }
+        [DataMember] public int Version { get; set; }
+        [DataMember] public string CompanyName { get; set; }
     }
 }

@@ -18,5 +18,6 @@ namespace Infusion.DataObjects
         [DataMember] public DateTime CreatedDate { get; set; }
         [DataMember] public bool CanEdit { get; set; }
         [DataMember] public bool CanDelete { get; set; }
+        [DataMember] public DateTime UpdatedDate { get; set; }
     }
 }

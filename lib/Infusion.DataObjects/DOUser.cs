@@ -12,5 +12,7 @@ namespace Infusion.DataObjects
         [DataMember] public string ClearPassword { get; set; }
         [DataMember] public bool IsSuperUser { get; set; }
         [DataMember] public bool IsSysAdmin { get; set; }
+        [DataMember] public bool IsDeleted { get; set; }
+        [DataMember] public bool IsActive { get; set; }
     }
 }

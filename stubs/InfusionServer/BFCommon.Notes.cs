@@ -53,7 +53,7 @@ namespace InfusionServer
 
         public List<DOEmailLink> GetEmailLinksByEntityID(int entityID, AssociatedContactType type)
         {
-            var contacts = _server.Store.Table<DOAssociatedContact>().Where(c => c.Type == type).ToList();
+            var contacts = _server.Store.Table<DOAssociatedContact>().Where(c => c.AssociatedContactType == type).ToList();
             return (from lookup in _server.Store.Table<DOLookupExternal>()
                     where lookup.Collection == LookupExternal.CustomerEmailLinks && lookup.Description == entityID.ToString()
                     let contact = contacts.FirstOrDefault(c => c.AssociatedContactID.ToString() == lookup.CustomField1)
@@ -63,12 +63,12 @@ namespace InfusionServer
 
         public List<DOAssociatedContact> GetAssociatedContactsByTypeAndEntityID(AssociatedContactType type, int entityID, bool includeDeleted)
         {
-            return Records.CopyAll(_server.Store.Table<DOAssociatedContact>().Where(c => c.Type == type && c.EntityID == entityID));
+            return Records.CopyAll(_server.Store.Table<DOAssociatedContact>().Where(c => c.AssociatedContactType == type && c.EntityID == entityID && (includeDeleted || !c.IsDeleted)));
         }
 
         public DOAssociatedContact CreateAssociatedContact(AssociatedContactType type)
         {
-            return new DOAssociatedContact { Type = type };
+            return new DOAssociatedContact { AssociatedContactType = type, ContactDetailObject = new DOContactDetail() };
         }
 
         public void SaveAssociatedContact(DOAssociatedContact contact, bool saveContactDetail)

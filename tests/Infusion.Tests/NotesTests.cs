@@ -95,7 +95,7 @@ namespace Infusion.Tests
             types.Add(new DOLookupInternal { Collection = LookupInternal.CustomerEmailContactTypes, Member = 2, Description = "Statements" });
             Server.Store.Table<DOAssociatedContact>().Add(new DOAssociatedContact
             {
-                AssociatedContactID = 5, Type = AssociatedContactType.Customer, EntityID = 7, ContactDetailID = 50,
+                AssociatedContactID = 5, AssociatedContactType = AssociatedContactType.Customer, EntityID = 7, ContactDetailID = 50,
                 ContactDetailObject = new DOContactDetail { ContactDetailID = 50, EmailPersonal = "jo@example.com", EmailBusiness = "jo@work.example.com" }
             });
         }

@@ -1,3 +1,4 @@
+using System;
 using System.Runtime.Serialization;
 
 namespace Infusion.DataObjects.FixedAsset
@@ -7,5 +8,8 @@ namespace Infusion.DataObjects.FixedAsset
     public class DOFixedAssetResult
     {
         [DataMember] public string AssetCode { get; set; }
+        [DataMember] public int AssetID { get; set; }
+        [DataMember] public DateTime SoldDate { get; set; }
+        [DataMember] public string AssetLocation { get; set; }
     }
 }

@@ -8,5 +8,9 @@ namespace Infusion.DataObjects.Staff
     {
         [DataMember] public string StaffCode { get; set; }
         [DataMember] public int StaffMemberID { get; set; }
+        [DataMember] public string FirstName { get; set; }
+        [DataMember] public string LastName { get; set; }
+        [DataMember] public string EmailPersonal { get; set; }
+        [DataMember] public string EmailBusiness { get; set; }
     }
 }

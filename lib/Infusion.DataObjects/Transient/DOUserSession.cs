@@ -30,6 +30,7 @@ namespace Infusion.DataObjects.Transient
         [DataMember] public bool HasModuleCashbook { get; set; }
         [DataMember] public bool HasRoleCashbook_Actions_BankReconciliation { get; set; }
         [DataMember] public bool HasRoleFinancials_Actions_CanPostToControlAccounts { get; set; }
+        [DataMember] public bool HasModuleJobManagement { get; set; }
     }
 }
 
@@ -43,6 +44,7 @@ namespace Infusion.DataObjects.Transient
         [DataMember] public bool System_PrintReportsShowPrintDialog { get; set; }
         /// <summary>How the user last chose to redo kitset prices.</summary>
         [DataMember] public ProductPricesType Products_KitsetRepriceType { get; set; }
+        [DataMember] public StaffDisplayType Staff_TabHeaderDisplayType { get; set; }
     }
 
     /// <summary>The company's application settings.</summary>
@@ -172,6 +174,32 @@ namespace Infusion.DataObjects.Transient
         [DataMember] public int Financials_CtlLnkRounding { get; set; }
         [DataMember] public EnumCustomerAgingMethod Customers_AgingMethod { get; set; }
         [DataMember] public int Customers_AgingNumDays { get; set; }
+        [DataMember] public string FixedAsset_AssetAdjustGLID { get; set; }
+        [DataMember] public string FixedAsset_GainOnSaleGLID { get; set; }
+        [DataMember] public string FixedAsset_LossOnSaleGLID { get; set; }
+
+        private DOApplicationSettingContext _beforeEdit;
+
+        /// <summary>A setup screen's edit of the settings: kept by EndEdit, undone by CancelEdit.</summary>
+        public void BeginEdit()
+        {
+            _beforeEdit = (DOApplicationSettingContext)MemberwiseClone();
+        }
+
+        public void EndEdit()
+        {
+            _beforeEdit = null;
+        }
+
+        public void CancelEdit()
+        {
+            if (_beforeEdit == null)
+                return;
+            foreach (var property in GetType().GetProperties())
+                if (property.CanWrite && property.GetIndexParameters().Length == 0)
+                    property.SetValue(this, property.GetValue(_beforeEdit, null), null);
+            _beforeEdit = null;
+        }
     }
 
     /// <summary>Tells the screens that a record is locked.</summary>

@@ -14,7 +14,6 @@ using Infusion.DataObjects.Products;
 using Infusion.DataObjects.Staff;
 using Infusion.CommonUtilities;
 using Infusion.ViewModels.Helpers;
-using Infusion.WorkspaceServices;
 using MEFedMVVM.ViewModelLocator;
 using System.Text;
 using System.ComponentModel.Composition;

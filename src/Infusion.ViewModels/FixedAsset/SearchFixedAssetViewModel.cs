@@ -15,7 +15,6 @@ using Infusion.DataObjects;
 using Infusion.DataObjects.Common;
 using Infusion.DataObjects.FixedAsset;
 using MEFedMVVM.ViewModelLocator;
-using SELVILOR.Infusion.Client.WPF.Helpers;
 using Application = System.Windows.Application;
 
 namespace Infusion.ViewModels

@@ -4,7 +4,6 @@ using Infusion.CommonUtilities;
 using Infusion.CommonUtilities.Helpers;
 using Infusion.DataObjects;
 using Infusion.DataObjects.Customers;
-using Infusion.DataObjects.Setting;
 using MEFedMVVM.ViewModelLocator;
 using System;
 using System.Collections.Generic;

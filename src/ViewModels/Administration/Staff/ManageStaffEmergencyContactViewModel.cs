@@ -7,10 +7,7 @@ using Cinch;
 using MEFedMVVM.ViewModelLocator;
 
 using Infusion.BFProxy;
-using Infusion.CommonUtilities.Constants;
 using Infusion.DataObjects;
-using Infusion.DataObjects.Collections;
-using Infusion.DataObjects.Security;
 using Infusion.CommonUtilities;
 using Infusion.CommonUtilities.Helpers;
 
@@ -52,7 +49,7 @@ namespace Infusion.ViewModels
             }
             catch (Exception ex)
             {
-                ExceptionHelper.CheckExceptionType(ex, typeof(Exceptions.GlobalException));
+                ExceptionHelper.CheckExceptionType(ex, typeof(CommonUtilities.Exceptions.GlobalException));
                 CurrentClientHelper.ClientAudit.LogException(ex, Infusion.CommonUtilities.EventCategory.Unexpected);
                 _messageBoxService.ShowError("OKCommand Error:" + ex.Message);
             }

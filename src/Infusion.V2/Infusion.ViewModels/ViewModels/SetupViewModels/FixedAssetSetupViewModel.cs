@@ -6,16 +6,12 @@ using Infusion.CommonUtilities;
 using System.Collections.ObjectModel;
 using MEFedMVVM.ViewModelLocator;
 using Infusion.ViewModels.Helpers;
-using Infusion.CommonUtilities.EventHelpers;
 using Infusion.DataObjects;
 using Infusion.DataObjects.FixedAsset;
 using Infusion.DataObjects.Helpers;
-using Infusion.CommonUtilities.Events;
 using Infusion.CommonUtilities.Exceptions;
 using Infusion.BFClient;
 using Infusion.CommonUtilities.Helpers;
-using Infusion.CommonUtilities.Extensions;
-using Infusion.ViewModels.ToolbarViewModels;
 using Infusion.DataObjects.Financials;
 
 namespace Infusion.ViewModels

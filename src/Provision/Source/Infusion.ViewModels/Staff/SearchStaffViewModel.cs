@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.ComponentModel.Composition;
-using System.Data.Objects;
 using System.Linq;
 using System.Windows.Data;
 using Cinch;
