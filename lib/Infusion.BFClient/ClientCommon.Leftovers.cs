@@ -8,5 +8,6 @@ namespace Infusion.BFClient
         public void SaveQueuedEmail(DOEmail email) { Channel.SaveQueuedEmail(email); }
         public void SendQueuedEmail(DOEmail email) { Channel.SendQueuedEmail(email); }
         public int PurgeSentEmails(DateTime beforeDate) { return Channel.PurgeSentEmails(beforeDate); }
+        public void UpdateReportTaxName(string taxName) { Channel.UpdateReportTaxName(taxName); }
     }
 }

@@ -8,5 +8,7 @@ namespace Infusion.BFProxy
         void SaveQueuedEmail(DOEmail email);
         void SendQueuedEmail(DOEmail email);
         int PurgeSentEmails(DateTime beforeDate);
+        /// <summary>The reports' TaxName parameters take the company's name of its tax.</summary>
+        void UpdateReportTaxName(string taxName);
     }
 }

@@ -175,8 +175,9 @@ namespace Infusion.CommonUtilities
         eAssetClass,
         eFinanceGlAccount,
         InvoiceInternal,
+        SupplierContact,
         STAFF = Staff,
-        SupplierContact
+        DOProduct = Product
     }
 
     /// <summary>The kind of a file kept by the server for an entity.</summary>
@@ -230,7 +231,11 @@ namespace Infusion.CommonUtilities
         Email_Link_Types,
         CashbookImportAssignedType,
         CPCStatement,
-        FinReversalType
+        FinReversalType,
+        DirectDebitCustomerDisplayTypes,
+        DirectDebitOurDisplayTypes,
+        Tax_Return_Frequencies,
+        PaymentTypes = CustomerPaymentTypes
     }
 
     /// <summary>A collection of the lookups that users maintain.</summary>
@@ -267,11 +272,16 @@ namespace Infusion.CommonUtilities
         DefaultDepartment,
         AccountingEntity,
         StatementPrintOrder,
+        QuoteStatus,
         CustomerType = CustomerCustomerType,
         Customer_Type = CustomerCustomerType,
         Department = ltCostCentre,
         StaffDepartments = ltCostCentre,
-        Dept = ltCostCentre
+        Dept = ltCostCentre,
+        FinancialBranch = Branches,
+        FinancialBudgetType = BudgetLookupType,
+        CustomerTypes = CustomerCustomerType,
+        MarketingTypes = CustomerMarketingType
     }
 
     /// <summary>The kind of an SMS message template.</summary>

@@ -1,6 +1,9 @@
 // Stand-in for the Infusion business-facade server (not available here): in-process, in-memory.
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using Infusion.DataObjects;
+using Infusion.DataObjects.Reporting;
 
 namespace InfusionServer
 {
@@ -22,6 +25,13 @@ namespace InfusionServer
         public int PurgeSentEmails(DateTime beforeDate)
         {
             return _server.Store.Table<DOEmail>().RemoveAll(e => e.SentDate.HasValue && e.SentDate.Value < beforeDate);
+        }
+
+        public void UpdateReportTaxName(string taxName)
+        {
+            foreach (DOReport report in _server.Store.Table<DOReport>())
+                foreach (DOReportParameter parameter in (report.Parameters ?? new List<DOReportParameter>()).Where(p => p.Code == "TaxName"))
+                    parameter.Value = taxName;
         }
     }
 }

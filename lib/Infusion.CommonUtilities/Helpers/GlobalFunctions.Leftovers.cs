@@ -23,5 +23,11 @@ namespace Infusion.CommonUtilities.Helpers
                     return (to.Date - from.Date.AddMonths(months)).Days;
             }
         }
+
+        /// <summary>The day the next tax return is due: the given number of months after the last close-off.</summary>
+        public static DateTime GetNextTaxReturnDueDate(DateTime lastClosedOff, int returnFrequencyMonths)
+        {
+            return lastClosedOff.AddMonths(returnFrequencyMonths);
+        }
     }
 }

@@ -177,6 +177,20 @@ namespace Infusion.DataObjects.Transient
         [DataMember] public string FixedAsset_AssetAdjustGLID { get; set; }
         [DataMember] public string FixedAsset_GainOnSaleGLID { get; set; }
         [DataMember] public string FixedAsset_LossOnSaleGLID { get; set; }
+        [DataMember] public int Financials_CtlLnkTaxIncome { get; set; }
+        [DataMember] public int Financials_CtlLnkTaxExpense { get; set; }
+        [DataMember] public int Financials_CtlLnkTaxCustom { get; set; }
+        [DataMember] public int Financials_CtlLnkFreightOutward { get; set; }
+        [DataMember] public int Financials_CtlLnkFreightInward { get; set; }
+        [DataMember] public int Financials_CtlLnkDefaultSales { get; set; }
+        [DataMember] public int Financials_CtlLnkDefaultClosingStock { get; set; }
+        [DataMember] public int Financials_CtlLnkTradeInSales { get; set; }
+        [DataMember] public int Financials_CtlLnkTradeInPurchases { get; set; }
+        [DataMember] public int Financials_CtlLnkCustomerControl { get; set; }
+        [DataMember] public int Financials_CtlLnkCustomerDiscounts { get; set; }
+        [DataMember] public int Financials_CtlLnkFinanceCharges { get; set; }
+        /// <summary>The months from one tax return to the next (a Member of the Tax_Return_Frequencies lookup).</summary>
+        [DataMember] public int Financials_TaxReturnFrequency { get; set; }
 
         private DOApplicationSettingContext _beforeEdit;
 

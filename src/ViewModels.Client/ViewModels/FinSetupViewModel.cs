@@ -5,14 +5,11 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using Cinch;
 using Infusion.CommonUtilities;
-using Infusion.CommonUtilities.Dlg;
 using Infusion.CommonUtilities.Exceptions;
 using Infusion.CommonUtilities.Helpers;
 using Infusion.DataObjects;
 using Infusion.DataObjects.Helpers;
 using MEFedMVVM.ViewModelLocator;
-using MessageBoxButton = Infusion.CommonUtilities.Dlg.MessageBoxButton;
-using MessageBoxOptions = Infusion.CommonUtilities.Dlg.MessageBoxOptions;
 using Mediator = Cinch.Mediator;
 
 #endregion

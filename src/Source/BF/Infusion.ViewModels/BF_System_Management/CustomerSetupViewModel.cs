@@ -6,8 +6,6 @@ using Infusion.BFProxy;
 using Infusion.CommonUtilities;
 using Infusion.CommonUtilities.Exceptions;
 using Infusion.CommonUtilities.Helpers;
-using Infusion.CommonUtilities.Interfaces;
-using Infusion.CommonUtilities.Services;
 using Infusion.DataObjects;
 using Infusion.DataObjects.Helpers;
 using Infusion.ViewModels.Helpers;
