@@ -1,5 +1,6 @@
 using System;
 using Infusion.DataObjects;
+using Infusion.DataObjects.Reporting;
 
 namespace Infusion.BFClient
 {
@@ -9,5 +10,6 @@ namespace Infusion.BFClient
         public void SendQueuedEmail(DOEmail email) { Channel.SendQueuedEmail(email); }
         public int PurgeSentEmails(DateTime beforeDate) { return Channel.PurgeSentEmails(beforeDate); }
         public void UpdateReportTaxName(string taxName) { Channel.UpdateReportTaxName(taxName); }
+        public DOUserReportDetail CreateUserReportDetail(DOReport report) { return Channel.CreateUserReportDetail(report); }
     }
 }

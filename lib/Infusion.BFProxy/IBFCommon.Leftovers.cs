@@ -1,5 +1,6 @@
 using System;
 using Infusion.DataObjects;
+using Infusion.DataObjects.Reporting;
 
 namespace Infusion.BFProxy
 {
@@ -10,5 +11,6 @@ namespace Infusion.BFProxy
         int PurgeSentEmails(DateTime beforeDate);
         /// <summary>The reports' TaxName parameters take the company's name of its tax.</summary>
         void UpdateReportTaxName(string taxName);
+        DOUserReportDetail CreateUserReportDetail(DOReport report);
     }
 }

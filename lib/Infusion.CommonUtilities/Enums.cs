@@ -176,6 +176,8 @@ namespace Infusion.CommonUtilities
         eFinanceGlAccount,
         InvoiceInternal,
         SupplierContact,
+        FixedAssetType,
+        FixedAssetLocation,
         STAFF = Staff,
         DOProduct = Product
     }
@@ -235,6 +237,9 @@ namespace Infusion.CommonUtilities
         DirectDebitCustomerDisplayTypes,
         DirectDebitOurDisplayTypes,
         Tax_Return_Frequencies,
+        FixedAssetExportType,
+        FixedAssetPaymentFrequency,
+        FixedAssetServiceFrequency,
         PaymentTypes = CustomerPaymentTypes
     }
 
@@ -273,6 +278,11 @@ namespace Infusion.CommonUtilities
         AccountingEntity,
         StatementPrintOrder,
         QuoteStatus,
+        Warranty,
+        InsuranceType,
+        Insurance,
+        Finance,
+        PaymentType,
         CustomerType = CustomerCustomerType,
         Customer_Type = CustomerCustomerType,
         Department = ltCostCentre,
@@ -387,7 +397,8 @@ namespace Infusion.CommonUtilities
         CustomerTaxInvoice,
         CustomerFinanceChargeReport,
         CustomerCreditManagement,
-        CueReport
+        CueReport,
+        FAAMNExportJournals
     }
 
     /// <summary>Which of a report's parameters its parameter panel shows.</summary>
@@ -409,7 +420,8 @@ namespace Infusion.CommonUtilities
         System,
         Header,
         SQLQueryParameter,
-        Default
+        Default,
+        None
     }
 
     /// <summary>The kind of value a report parameter holds.</summary>
@@ -475,7 +487,9 @@ namespace Infusion.CommonUtilities
         ProductSubGroupLookup,
         Products,
         FixedAsset,
-        Journal
+        Journal,
+        StaffLookup,
+        FixedAssetLookup
     }
 
     /// <summary>The level of the product catalogue that a price or contract rate applies to.</summary>
@@ -910,5 +924,44 @@ namespace Infusion.CommonUtilities
     {
         StaffName,
         StaffCode
+    }
+}
+
+namespace Infusion.CommonUtilities
+{
+    /// <summary>The unit of an asset's service interval or warranty term.</summary>
+    public enum AssetFinanceFreqType
+    {
+        Days,
+        Weeks,
+        Months,
+        Years
+    }
+
+    /// <summary>What a fixed-asset transaction records.</summary>
+    public enum AssetTransactionType
+    {
+        Addition,
+        Disposal,
+        Revaluation,
+        Depreciation,
+        SaleSource,
+        Sale,
+        SaleReceipt
+    }
+
+    /// <summary>Where fixed-asset journals are exported to (the Members of the FixedAssetExportType lookup).</summary>
+    public enum JournalExportTypes
+    {
+        AuditOnly,
+        Infusion
+    }
+
+    /// <summary>What a fixed asset's tab header shows.</summary>
+    public enum FixedAssetDisplayType
+    {
+        AssetCode,
+        Description,
+        AssetCodeDescription
     }
 }

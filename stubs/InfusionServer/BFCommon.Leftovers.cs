@@ -33,5 +33,10 @@ namespace InfusionServer
                 foreach (DOReportParameter parameter in (report.Parameters ?? new List<DOReportParameter>()).Where(p => p.Code == "TaxName"))
                     parameter.Value = taxName;
         }
+
+        public DOUserReportDetail CreateUserReportDetail(DOReport report)
+        {
+            return new DOUserReportDetail();
+        }
     }
 }

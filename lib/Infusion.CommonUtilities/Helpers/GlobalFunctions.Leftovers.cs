@@ -29,5 +29,33 @@ namespace Infusion.CommonUtilities.Helpers
         {
             return lastClosedOff.AddMonths(returnFrequencyMonths);
         }
+
+        /// <summary>The date the given number of days, weeks, months or years after the date.</summary>
+        public static DateTime CalculateNextDate(DateTime from, int frequency, AssetFinanceFreqType frequencyType)
+        {
+            switch (frequencyType)
+            {
+                case AssetFinanceFreqType.Days:
+                    return from.AddDays(frequency);
+                case AssetFinanceFreqType.Weeks:
+                    return from.AddDays(7 * frequency);
+                case AssetFinanceFreqType.Months:
+                    return from.AddMonths(frequency);
+                default:
+                    return from.AddYears(frequency);
+            }
+        }
+
+        /// <summary>The value without tax of a purchase whose price includes tax at the rate (a percentage).</summary>
+        public static double CalculateTaxInclusivePurchase(double valueIncludingTax, double taxRate)
+        {
+            return Math.Round(valueIncludingTax / (1 + taxRate / 100), 2);
+        }
+
+        /// <summary>The price including tax at the rate (a percentage) of a purchase valued without tax.</summary>
+        public static double CalculateOriginalPurchase(double valueExcludingTax, double taxRate)
+        {
+            return Math.Round(valueExcludingTax * (1 + taxRate / 100), 2);
+        }
     }
 }

@@ -145,5 +145,11 @@ namespace Infusion.CommonUtilities.Helpers
                 }
             }
         }
+
+        /// <summary>Opens the file with the program the system has for it.</summary>
+        public static void RunProcess(string fileName)
+        {
+            System.Diagnostics.Process.Start(fileName);
+        }
     }
 }

@@ -14,5 +14,7 @@ namespace Infusion.DataObjects.FixedAsset
         [DataMember] public double CurrentYearDepreciation { get; set; }
         [DataMember] public double CurrentBookValue { get; set; }
         [DataMember] public DateTime DepLastProcessed { get; set; }
+        [DataMember] public int AssetDepreciationID { get; set; }
+        [DataMember] public bool IsActive { get; set; }
     }
 }

@@ -8,5 +8,9 @@ namespace Infusion.DataObjects.FixedAsset
     {
         [DataMember] public double OriginalPurchaseValue { get; set; }
         [DataMember] public double AccumDep { get; set; }
+        [DataMember] public double PlusPurchases { get; set; }
+        [DataMember] public double OpeningYearValue { get; set; }
+        [DataMember] public double CurrentYearDepn { get; set; }
+        [DataMember] public double CurrentBookValue { get; set; }
     }
 }

@@ -5,7 +5,7 @@ namespace Infusion.DataObjects.FixedAsset
 {
     /// <summary>The general-ledger codes that an asset type, location or type at a location posts to.</summary>
     [DataContract]
-    public class DOFixedAssetGLCode
+    public class DOFixedAssetGLCode : DOBase
     {
         [DataMember] public string AssetGLID { get; set; }
         [DataMember] public string AccumDepGLID { get; set; }

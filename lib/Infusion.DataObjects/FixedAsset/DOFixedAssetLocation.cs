@@ -13,5 +13,6 @@ namespace Infusion.DataObjects.FixedAsset
 
         /// <summary>The locations under this one: filled by the server's full list, not kept.</summary>
         public List<DOFixedAssetLocation> Children { get; set; }
+        [DataMember] public int Sequence { get; set; }
     }
 }

@@ -11,5 +11,7 @@ namespace Infusion.DataObjects.FixedAsset
         [DataMember] public int AssetID { get; set; }
         [DataMember] public DateTime SoldDate { get; set; }
         [DataMember] public string AssetLocation { get; set; }
+        [DataMember] public string Description { get; set; }
+        [DataMember] public string Barcode { get; set; }
     }
 }

@@ -15,5 +15,7 @@ namespace Infusion.DataObjects.FixedAsset
         /// <summary>The tree around the type: filled by the server's full list, not kept.</summary>
         public DOFixedAssetType ParentType { get; set; }
         public List<DOFixedAssetType> Children { get; set; }
+        public bool HasChildren { get { return Children != null && Children.Count > 0; } }
+        [DataMember] public int Sequence { get; set; }
     }
 }

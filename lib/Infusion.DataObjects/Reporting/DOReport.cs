@@ -17,5 +17,6 @@ namespace Infusion.DataObjects.Reporting
         [DataMember] public List<DOReportParameter> Parameters { get; set; }
         [DataMember] public List<DOParameterSet> ParameterSets { get; set; }
         [DataMember] public List<DOReport> Reports { get; set; }
+        [DataMember] public DOUserReportDetail UserReportDetail { get; set; }
     }
 }

@@ -31,6 +31,7 @@ namespace Infusion.DataObjects.Transient
         [DataMember] public bool HasRoleCashbook_Actions_BankReconciliation { get; set; }
         [DataMember] public bool HasRoleFinancials_Actions_CanPostToControlAccounts { get; set; }
         [DataMember] public bool HasModuleJobManagement { get; set; }
+        [DataMember] public bool HasRoleFixedAssets_Manage_Modify { get; set; }
     }
 }
 
@@ -45,6 +46,8 @@ namespace Infusion.DataObjects.Transient
         /// <summary>How the user last chose to redo kitset prices.</summary>
         [DataMember] public ProductPricesType Products_KitsetRepriceType { get; set; }
         [DataMember] public StaffDisplayType Staff_TabHeaderDisplayType { get; set; }
+        [DataMember] public int FixedAsset_DefaultSelectedTabEnquiry { get; set; }
+        [DataMember] public FixedAssetDisplayType FixedAsset_TabHeaderDisplayType { get; set; }
     }
 
     /// <summary>The company's application settings.</summary>
@@ -191,6 +194,21 @@ namespace Infusion.DataObjects.Transient
         [DataMember] public int Financials_CtlLnkFinanceCharges { get; set; }
         /// <summary>The months from one tax return to the next (a Member of the Tax_Return_Frequencies lookup).</summary>
         [DataMember] public int Financials_TaxReturnFrequency { get; set; }
+        [DataMember] public int FixedAsset_JournalExportType { get; set; }
+        [DataMember] public string FixedAsset_JournalExportPath { get; set; }
+        [DataMember] public bool FixedAsset_AssetCodeAuto { get; set; }
+
+        /// <summary>The setting (named "FixedAsset.JournalExportPath" for FixedAsset_JournalExportPath) as text.</summary>
+        public string GetApplicationSettingValue(string settingName)
+        {
+            return Convert.ToString(Value(settingName));
+        }
+
+        public void SetApplicationSettingValue(string settingName, string value)
+        {
+            var property = GetType().GetProperty(settingName.Replace('.', '_'));
+            property.SetValue(this, Convert.ChangeType(value, property.PropertyType), null);
+        }
 
         private DOApplicationSettingContext _beforeEdit;
 

@@ -11,14 +11,11 @@ using System.Windows.Threading;
 
 using Cinch;
 
-using Infusion.BusinessUtilities.Collections;
 using Infusion.BusinessUtilities.Events;
+using DataObjectEventArgs = Infusion.BusinessUtilities.Events.DataObjectEventArgs;
 using Infusion.CommonUtilities;
 using Infusion.CommonUtilities.Exceptions;
-using Infusion.CommonUtilities.Extensions;
 using Infusion.CommonUtilities.Helpers;
-using Infusion.CommonViewModel.Common;
-using Infusion.CommonViewModel.Helpers;
 using Infusion.DataObjects;
 using Infusion.DataObjects.FixedAsset;
 using Infusion.DataObjects.Staff;

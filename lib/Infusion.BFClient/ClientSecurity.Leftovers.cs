@@ -1,0 +1,7 @@
+namespace Infusion.BFClient
+{
+    public partial class ClientSecurity
+    {
+        public void UpdateApplicationSettingValue(string settingName, string value) { Channel.UpdateApplicationSettingValue(settingName, value); }
+    }
+}

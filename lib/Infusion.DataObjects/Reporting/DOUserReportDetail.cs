@@ -1,0 +1,10 @@
+using System.Runtime.Serialization;
+
+namespace Infusion.DataObjects.Reporting
+{
+    /// <summary>The details of the user that a report prints in its header.</summary>
+    [DataContract]
+    public class DOUserReportDetail
+    {
+    }
+}
