@@ -240,6 +240,7 @@ namespace Infusion.CommonUtilities
         FixedAssetExportType,
         FixedAssetPaymentFrequency,
         FixedAssetServiceFrequency,
+        Financial_BudgetCategories,
         PaymentTypes = CustomerPaymentTypes
     }
 
@@ -291,7 +292,9 @@ namespace Infusion.CommonUtilities
         FinancialBranch = Branches,
         FinancialBudgetType = BudgetLookupType,
         CustomerTypes = CustomerCustomerType,
-        MarketingTypes = CustomerMarketingType
+        MarketingTypes = CustomerMarketingType,
+        Financial_AccountBudgetsAvailable = BudgetLookupType,
+        Financial_BranchesActive = Branches
     }
 
     /// <summary>The kind of an SMS message template.</summary>
@@ -692,6 +695,8 @@ namespace Infusion.CommonUtilities
         public const int Journal = 11;
         public const int Summary = 12;
         public const int Title = 13;
+        public const int Revenue = Income;
+        public const int Other_Income = 14;
     }
 }
 
@@ -963,5 +968,30 @@ namespace Infusion.CommonUtilities
         AssetCode,
         Description,
         AssetCodeDescription
+    }
+}
+
+namespace Infusion.CommonUtilities
+{
+    /// <summary>The kind of account the general-ledger account screen shows.</summary>
+    public enum FinAccountViewTypes
+    {
+        GeneralLedger,
+        GeneralAccount,
+        Grouping,
+        Bank,
+        BankAccount,
+        Inventory
+    }
+}
+
+namespace Infusion.CommonUtilities
+{
+    /// <summary>Which accounts the budget screen lists (the Members of the Financial_BudgetCategories lookup).</summary>
+    public enum BudgetCategory
+    {
+        All,
+        IncomeOnly,
+        ExpenseOnly
     }
 }

@@ -9,22 +9,20 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using Cinch;
-using Mellelix.BFClient;
-using Mellelix.BFProxy;
-using Mellelix.CommonUtilities;
-using Mellelix.CommonUtilities.Exceptions;
-using Mellelix.CommonUtilities.Helpers;
-using Mellelix.DataObjects;
-using Mellelix.DataObjects.Financials;
-using Mellelix.DataObjects.FixedAsset;
-using Mellelix.DataObjects.Helpers;
-using Mellelix.DataObjects.POS;
-using Mellelix.DataObjects.Products;
-using Mellelix.DataObjects.Reports;
-using Mellelix.ViewModels.Helpers;
+using Infusion.BFClient;
+using Infusion.BFProxy;
+using Infusion.CommonUtilities;
+using Infusion.CommonUtilities.Exceptions;
+using Infusion.CommonUtilities.Helpers;
+using Infusion.DataObjects;
+using Infusion.DataObjects.Financials;
+using Infusion.DataObjects.FixedAsset;
+using Infusion.DataObjects.Helpers;
+using Infusion.DataObjects.Products;
+using Infusion.ViewModels.Helpers;
 using MEFedMVVM.ViewModelLocator;
 
-namespace Mellelix.ViewModels
+namespace Infusion.ViewModels
 {
     [PartCreationPolicy(CreationPolicy.NonShared)]
     [ExportViewModel("EntityLookupViewModel", true)]
@@ -459,7 +457,7 @@ namespace Mellelix.ViewModels
                         double sortOrderMax = 0;
                         if (contextParameters == null || !double.TryParse(contextParameters[0].ToString(), out sortOrderMax))
                         {
-                            throw new MellelixException("A maximum sort number must be given when showing consolidation available accounts.");
+                            throw new InfusionException("A maximum sort number must be given when showing consolidation available accounts.");
                         }
                         else
                         {

@@ -31,7 +31,7 @@ namespace InfusionServer
             {
                 if (suppressExceptions)
                     return false;
-                throw new RecordLockException("The record " + key + " is locked by another user.");
+                throw new RecordLockException("The record " + key + " is locked by another user.") { UserID = holder };
             }
             _locks[lockKey] = _server.CurrentUserID;
             return true;

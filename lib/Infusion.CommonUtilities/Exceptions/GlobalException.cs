@@ -16,6 +16,10 @@ namespace Infusion.CommonUtilities.Exceptions
     public class RecordLockException : Exception
     {
         public RecordLockException(string message) : base(message) { }
+
+        /// <summary>The user who holds the lock, and since when.</summary>
+        public int UserID { get; set; }
+        public DateTime OwnerSince { get; set; }
     }
 
     /// <summary>Raised by the server when a request breaks one of its business rules.</summary>

@@ -7,7 +7,6 @@ using System.ComponentModel;
 using System.Collections.ObjectModel;
 using Infusion.DataObjects;
 using MEFedMVVM.ViewModelLocator;
-using MEFedMVVM.Services.Contracts;
 using Infusion.BFProxy;
 using Infusion.DataObjects.Financials;
 using Infusion.CommonUtilities;

@@ -8,23 +8,11 @@ using System.Diagnostics.CodeAnalysis;
 using System.Windows;
 using Cinch;
 using MEFedMVVM.ViewModelLocator;
-using Telerik.Windows.Controls.Data.PropertyGrid;
 using System.Windows.Controls;
 using Infusion.DataObjects;
 using Infusion.DataObjects.Financials;
-using Infusion.Common.WCFHost;
 using Infusion.CommonUtilities;
-using Infusion.Common.WCFHost.Helpers;
-using Infusion.Common.ReportHelpers;
-using Telerik.Windows.Controls;
-using Infusion.DataObjects.Financials.Enums;
-using Infusion.BFClient.Financial;
 using Infusion.BusinessUtilities;
-using CommonUtilityWPF.Helpers;
-using CommonUtilityWPF.Events;
-using BFProxy;
-using System.ServiceModel;
-using Infusion.BFClient.Common.WCFHost;
 using System.Windows.Markup;
 
 #endregion

@@ -1,0 +1,63 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Cinch;
+using Infusion.CommonUtilities;
+using Infusion.DataObjects;
+using Infusion.DataObjects.Financials;
+using Infusion.ViewModels;
+using Xunit;
+
+namespace Infusion.Tests
+{
+    public class BudgetsTests : TestSession
+    {
+        [Fact]
+        public void CopyBudget_AfterAnOk_SendsTheShownBudgetWithTheChosenYearsFigures()
+        {
+            var sales = new DOFinAccountGL { AccountID = 1, AccountCode = "4000", Name = "Sales", IsActive = true };
+            var rent = new DOFinAccountGL { AccountID = 2, AccountCode = "6000", Name = "Rent", IsActive = true, SortNumber = 1 };
+            Server.Store.Table<DOFinAccountGL>().AddRange(new[] { sales, rent });
+            var forecast = new DOLookupExternal { LookupID = 1, Collection = LookupExternal.BudgetLookupType, Description = "Forecast", IsActive = true };
+            var branch = new DOLookupExternal { LookupID = 2, Collection = LookupExternal.Branches, Description = "Head Office", IsActive = true };
+            Server.Store.Table<DOLookupExternal>().AddRange(new[] { forecast, branch });
+            Server.Store.Table<DOFinAccountBudget>().Add(new DOFinAccountBudget
+            {
+                AccountBudgetID = 1, AccountID = 1, Account = sales, FinancialYear = new DateTime(2025, 4, 1), BudgetType = forecast, Branch = branch,
+                Period1 = 100, Period12 = 50, Total = 150
+            });
+            var sink = new BudgetResultSink();
+            var vm = new FinCopyBudgetViewModel
+            {
+                CurrentBudget = new DOFinAccountBudget { FinancialYear = new DateTime(2026, 4, 1), BudgetType = forecast, Branch = branch }
+            };
+            Assert.Equal(2025, vm.SelectedYear);
+
+            MessageBox.Answers.Enqueue(CustomDialogResults.Cancel);
+            Run(vm, vm.InitialCopyBudgetCommand);
+            Assert.Null(sink.Budgets);
+            Assert.StartsWith("Replace the budget for", MessageBox.Shown.Last());
+
+            Run(vm, vm.InitialCopyBudgetCommand);
+            Assert.Equal(new[] { "4000:150", "6000:0" }, sink.Budgets.Select(b => b.Account.AccountCode + ":" + b.Total));
+            Assert.All(sink.Budgets, b => Assert.Equal(2026, b.FinancialYear.Year));
+        }
+    }
+
+    /// <summary>Stands where the budget screen takes the copied budget.</summary>
+    public class BudgetResultSink
+    {
+        public List<DOFinAccountBudget> Budgets;
+
+        public BudgetResultSink()
+        {
+            Mediator.Instance.Register(this);
+        }
+
+        [MediatorMessageSink("Financial.CopyBudgetResult")]
+        private void Copied(List<DOFinAccountBudget> budgets)
+        {
+            Budgets = budgets;
+        }
+    }
+}
