@@ -174,7 +174,12 @@ namespace Infusion.CommonUtilities
         eAssetLoc,
         eAssetClass,
         eFinanceGlAccount,
-        InvoiceInternal
+        InvoiceInternal,
+        SupplierContact,
+        FixedAssetType,
+        FixedAssetLocation,
+        STAFF = Staff,
+        DOProduct = Product
     }
 
     /// <summary>The kind of a file kept by the server for an entity.</summary>
@@ -229,7 +234,16 @@ namespace Infusion.CommonUtilities
         CashbookImportAssignedType,
         CPCStatement,
         BuilderTradeInSalesType,
-        CustEditorPriority
+        CustEditorPriority,
+        FinReversalType,
+        DirectDebitCustomerDisplayTypes,
+        DirectDebitOurDisplayTypes,
+        Tax_Return_Frequencies,
+        FixedAssetExportType,
+        FixedAssetPaymentFrequency,
+        FixedAssetServiceFrequency,
+        Financial_BudgetCategories,
+        PaymentTypes = CustomerPaymentTypes
     }
 
     /// <summary>A collection of the lookups that users maintain.</summary>
@@ -267,7 +281,22 @@ namespace Infusion.CommonUtilities
         AccountingEntity,
         StatementPrintOrder,
         CustomerType = CustomerCustomerType,
-        Customer_Type = CustomerCustomerType
+        Customer_Type = CustomerCustomerType,
+        QuoteStatus,
+        Warranty,
+        InsuranceType,
+        Insurance,
+        Finance,
+        PaymentType,
+        Department = ltCostCentre,
+        StaffDepartments = ltCostCentre,
+        Dept = ltCostCentre,
+        FinancialBranch = Branches,
+        FinancialBudgetType = BudgetLookupType,
+        CustomerTypes = CustomerCustomerType,
+        MarketingTypes = CustomerMarketingType,
+        Financial_AccountBudgetsAvailable = BudgetLookupType,
+        Financial_BranchesActive = Branches
     }
 
     /// <summary>The kind of an SMS message template.</summary>
@@ -299,7 +328,12 @@ namespace Infusion.CommonUtilities
     /// <summary>The kind of record that an associated contact belongs to.</summary>
     public enum AssociatedContactType
     {
-        Customer
+        Customer,
+        Agency,
+        Supplier,
+        Staff,
+        CustomerDeliveryAddress,
+        DeliveryAddress = CustomerDeliveryAddress
     }
 
     /// <summary>The kind of value a custom field holds.</summary>
@@ -361,7 +395,9 @@ namespace Infusion.CommonUtilities
         CustomerTaxInvoice,
         CustomerFinanceChargeReport,
         CustomerCreditManagement,
-        SalesPurchaseReport
+        SalesPurchaseReport,
+        CueReport,
+        FAAMNExportJournals
     }
 
     /// <summary>Which of a report's parameters its parameter panel shows.</summary>
@@ -383,7 +419,9 @@ namespace Infusion.CommonUtilities
         System,
         Header,
         SQLQueryParameter,
-        IntMulti
+        IntMulti,
+        Default,
+        None
     }
 
     /// <summary>The kind of value a report parameter holds.</summary>
@@ -440,7 +478,9 @@ namespace Infusion.CommonUtilities
         ProductSubGroupLookup,
         Products,
         FixedAsset,
-        Journal
+        Journal,
+        StaffLookup,
+        FixedAssetLookup
     }
 
     /// <summary>The level of the product catalogue that a price or contract rate applies to.</summary>
@@ -502,7 +542,7 @@ namespace Infusion.CommonUtilities
     /// <summary>The kind of customer account.</summary>
     public enum CustomerAccountType
     {
-
+        Company
     }
 
     /// <summary>The kind of record a periodic charge is made to.</summary>
@@ -603,6 +643,8 @@ namespace Infusion.CommonUtilities
         public const int Journal = 11;
         public const int Summary = 12;
         public const int Title = 13;
+        public const int Revenue = Income;
+        public const int Other_Income = 14;
     }
 
     /// <summary>A field whose changes the change log keeps; eAll stands for every field.</summary>
@@ -715,4 +757,92 @@ namespace Infusion.CommonUtilities
 
     // The report layouts a customer's documents print or e-mail with: members of the internal lookup of each.
 
+    // The report layouts a customer's documents print or e-mail with: members of the internal lookup of each.
+
+    // The report layouts a customer's documents print or e-mail with: members of the internal lookup of each.
+
+    // The report layouts a customer's documents print or e-mail with: members of the internal lookup of each.
+
+    // The report layouts a customer's documents print or e-mail with: members of the internal lookup of each.
+
+    // The report layouts a customer's documents print or e-mail with: members of the internal lookup of each.
+
+    /// <summary>Which columns the fixed-asset search grid shows.</summary>
+    public enum FixedAssetGridViewDef
+    {
+        All,
+        Trading,
+        Location,
+        BasicCol
+    }
+
+    /// <summary>The part of a span of time that a date difference counts.</summary>
+    public enum DateIntervalType
+    {
+        Year,
+        Month,
+        Day
+    }
+
+    /// <summary>What a staff member's tab header shows.</summary>
+    public enum StaffDisplayType
+    {
+        StaffName,
+        StaffCode
+    }
+
+    /// <summary>The unit of an asset's service interval or warranty term.</summary>
+    public enum AssetFinanceFreqType
+    {
+        Days,
+        Weeks,
+        Months,
+        Years
+    }
+
+    /// <summary>What a fixed-asset transaction records.</summary>
+    public enum AssetTransactionType
+    {
+        Addition,
+        Disposal,
+        Revaluation,
+        Depreciation,
+        SaleSource,
+        Sale,
+        SaleReceipt
+    }
+
+    /// <summary>Where fixed-asset journals are exported to (the Members of the FixedAssetExportType lookup).</summary>
+    public enum JournalExportTypes
+    {
+        AuditOnly,
+        Infusion
+    }
+
+    /// <summary>What a fixed asset's tab header shows.</summary>
+    public enum FixedAssetDisplayType
+    {
+        AssetCode,
+        Description,
+        AssetCodeDescription
+    }
+
+    /// <summary>The kind of account the general-ledger account screen shows.</summary>
+    public enum FinAccountViewTypes
+    {
+        GeneralLedger,
+        GeneralAccount,
+        Grouping,
+        Bank,
+        BankAccount,
+        Inventory
+    }
+
+    /// <summary>Which accounts the budget screen lists (the Members of the Financial_BudgetCategories lookup).</summary>
+    public enum BudgetCategory
+    {
+        All,
+        IncomeOnly,
+        ExpenseOnly
+    }
 }

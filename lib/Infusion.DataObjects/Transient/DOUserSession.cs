@@ -30,6 +30,8 @@ namespace Infusion.DataObjects.Transient
         [DataMember] public bool HasModuleCashbook { get; set; }
         [DataMember] public bool HasRoleCashbook_Actions_BankReconciliation { get; set; }
         [DataMember] public bool HasRoleFinancials_Actions_CanPostToControlAccounts { get; set; }
+        [DataMember] public bool HasModuleJobManagement { get; set; }
+        [DataMember] public bool HasRoleFixedAssets_Manage_Modify { get; set; }
     }
 }
 
@@ -43,6 +45,9 @@ namespace Infusion.DataObjects.Transient
         [DataMember] public bool System_PrintReportsShowPrintDialog { get; set; }
         /// <summary>How the user last chose to redo kitset prices.</summary>
         [DataMember] public ProductPricesType Products_KitsetRepriceType { get; set; }
+        [DataMember] public StaffDisplayType Staff_TabHeaderDisplayType { get; set; }
+        [DataMember] public int FixedAsset_DefaultSelectedTabEnquiry { get; set; }
+        [DataMember] public FixedAssetDisplayType FixedAsset_TabHeaderDisplayType { get; set; }
     }
 
     /// <summary>The company's application settings.</summary>
@@ -172,6 +177,61 @@ namespace Infusion.DataObjects.Transient
         [DataMember] public int Financials_CtlLnkRounding { get; set; }
         [DataMember] public EnumCustomerAgingMethod Customers_AgingMethod { get; set; }
         [DataMember] public int Customers_AgingNumDays { get; set; }
+        [DataMember] public string FixedAsset_AssetAdjustGLID { get; set; }
+        [DataMember] public string FixedAsset_GainOnSaleGLID { get; set; }
+        [DataMember] public string FixedAsset_LossOnSaleGLID { get; set; }
+        [DataMember] public int Financials_CtlLnkTaxIncome { get; set; }
+        [DataMember] public int Financials_CtlLnkTaxExpense { get; set; }
+        [DataMember] public int Financials_CtlLnkTaxCustom { get; set; }
+        [DataMember] public int Financials_CtlLnkFreightOutward { get; set; }
+        [DataMember] public int Financials_CtlLnkFreightInward { get; set; }
+        [DataMember] public int Financials_CtlLnkDefaultSales { get; set; }
+        [DataMember] public int Financials_CtlLnkDefaultClosingStock { get; set; }
+        [DataMember] public int Financials_CtlLnkTradeInSales { get; set; }
+        [DataMember] public int Financials_CtlLnkTradeInPurchases { get; set; }
+        [DataMember] public int Financials_CtlLnkCustomerControl { get; set; }
+        [DataMember] public int Financials_CtlLnkCustomerDiscounts { get; set; }
+        [DataMember] public int Financials_CtlLnkFinanceCharges { get; set; }
+        /// <summary>The months from one tax return to the next (a Member of the Tax_Return_Frequencies lookup).</summary>
+        [DataMember] public int Financials_TaxReturnFrequency { get; set; }
+        [DataMember] public int FixedAsset_JournalExportType { get; set; }
+        [DataMember] public string FixedAsset_JournalExportPath { get; set; }
+        [DataMember] public bool FixedAsset_AssetCodeAuto { get; set; }
+
+        /// <summary>The setting (named "FixedAsset.JournalExportPath" for FixedAsset_JournalExportPath) as text.</summary>
+        public string GetApplicationSettingValue(string settingName)
+        {
+            return Convert.ToString(Value(settingName));
+        }
+
+        public void SetApplicationSettingValue(string settingName, string value)
+        {
+            var property = GetType().GetProperty(settingName.Replace('.', '_'));
+            property.SetValue(this, Convert.ChangeType(value, property.PropertyType), null);
+        }
+
+        private DOApplicationSettingContext _beforeEdit;
+
+        /// <summary>A setup screen's edit of the settings: kept by EndEdit, undone by CancelEdit.</summary>
+        public void BeginEdit()
+        {
+            _beforeEdit = (DOApplicationSettingContext)MemberwiseClone();
+        }
+
+        public void EndEdit()
+        {
+            _beforeEdit = null;
+        }
+
+        public void CancelEdit()
+        {
+            if (_beforeEdit == null)
+                return;
+            foreach (var property in GetType().GetProperties())
+                if (property.CanWrite && property.GetIndexParameters().Length == 0)
+                    property.SetValue(this, property.GetValue(_beforeEdit, null), null);
+            _beforeEdit = null;
+        }
     }
 
     /// <summary>Tells the screens that a record is locked.</summary>

@@ -1,0 +1,16 @@
+using System;
+using Infusion.DataObjects;
+using Infusion.DataObjects.Reporting;
+
+namespace Infusion.BFProxy
+{
+    public partial interface IBFCommon
+    {
+        void SaveQueuedEmail(DOEmail email);
+        void SendQueuedEmail(DOEmail email);
+        int PurgeSentEmails(DateTime beforeDate);
+        /// <summary>The reports' TaxName parameters take the company's name of its tax.</summary>
+        void UpdateReportTaxName(string taxName);
+        DOUserReportDetail CreateUserReportDetail(DOReport report);
+    }
+}
