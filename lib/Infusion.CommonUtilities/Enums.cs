@@ -227,7 +227,11 @@ namespace Infusion.CommonUtilities
         modLockoutDate,
         Email_Link_Types,
         CashbookImportAssignedType,
-        CPCStatement
+        CPCStatement,
+        StaffDisplayTypes,
+        FixedAssetDisplayTypes,
+        FinancialsDisplayTypes,
+        ProductsHeaderDisplayTypes
     }
 
     /// <summary>A collection of the lookups that users maintain.</summary>
@@ -858,4 +862,38 @@ namespace Infusion.CommonUtilities
         Days
     }
 
+}
+
+namespace Infusion.CommonUtilities
+{
+    /// <summary>What a staff member's tab header shows.</summary>
+    public enum StaffDisplayType
+    {
+        StaffName,
+        StaffCode
+    }
+
+    /// <summary>What a fixed asset's tab header shows.</summary>
+    public enum FixedAssetDisplayType
+    {
+        AssetCode,
+        Description,
+        AssetCodeDescription
+    }
+
+    /// <summary>What a general-ledger account's tab header shows.</summary>
+    public enum FinancialDisplayType
+    {
+        CodeOnly,
+        NameOnly,
+        CodeAndName
+    }
+
+    /// <summary>What a product's tab header shows.</summary>
+    public enum ProductDisplayType
+    {
+        ProductCode,
+        ProductDescription,
+        ProductCodeAndDescription
+    }
 }

@@ -5,7 +5,6 @@ using Infusion.BFProxy;
 using Infusion.CommonUtilities;
 using Infusion.CommonUtilities.Exceptions;
 using Infusion.CommonUtilities.Helpers;
-using Infusion.CommonUtilities.ViewModels;
 using Infusion.DataObjects;
 using Cinch;
 using MEFedMVVM.ViewModelLocator;

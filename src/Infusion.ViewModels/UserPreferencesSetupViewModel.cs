@@ -4,17 +4,14 @@ using System.ComponentModel;
 using System.ComponentModel.Composition;
 using System.Linq;
 using Infusion.CommonUtilities;
-using Infusion.CommonUtilities.Interfaces;
 using Infusion.DataObjects;
 using Infusion.DataObjects.Helpers;
 using MEFedMVVM.ViewModelLocator;
-using MEFedMVVM.WPF;
 using Cinch;
 using Infusion.BFClient;
 using Infusion.DataObjects.Transient;
 using Infusion.CommonUtilities.Exceptions;
 using Infusion.CommonUtilities.Helpers;
-using Infusion.CommonUtilities.Extensions;
 using Infusion.DataObjects.Financials;
 using System.Collections.ObjectModel;
 

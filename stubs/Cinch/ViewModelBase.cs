@@ -90,7 +90,7 @@ namespace Cinch
                 handler(this, EventArgs.Empty);
         }
 
-        protected void RaiseCloseRequest(bool? dialogResult)
+        public void RaiseCloseRequest(bool? dialogResult)
         {
             var handler = CloseRequest;
             if (handler != null)

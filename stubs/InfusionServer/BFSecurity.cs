@@ -53,7 +53,7 @@ namespace InfusionServer
                 User = new DOUser { UserID = user.UserID, Username = user.Username },
                 StaffMember = new DOStaffMember(),
                 CurrentDatabase = database,
-                UserPreferenceContext = new DOUserPreferenceContext()
+                UserPreferenceContext = new DOUserPreferenceContext { DefaultPreferences = Records.CopyAll(_server.Store.Table<DOUserPreference>()) }
             };
             return _server.CurrentSession;
         }

@@ -60,7 +60,8 @@ namespace InfusionServer
                     System_DatabaseVersion = (string)database.Attribute("version"),
                     System_FinancialYear = (DateTime)database.Attribute("financialYear"),
                     System_TransDateFrom = GlobalConstants.MinimumDate,
-                    System_TransDateTo = GlobalConstants.MinimumDate
+                    System_TransDateTo = GlobalConstants.MinimumDate,
+                    System_CompanyLogo = "0"
                 });
             }
             foreach (XElement user in data.Elements("user"))

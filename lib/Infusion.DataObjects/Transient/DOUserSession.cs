@@ -43,6 +43,41 @@ namespace Infusion.DataObjects.Transient
         [DataMember] public bool System_PrintReportsShowPrintDialog { get; set; }
         /// <summary>How the user last chose to redo kitset prices.</summary>
         [DataMember] public ProductPricesType Products_KitsetRepriceType { get; set; }
+        [DataMember] public StaffDisplayType Staff_TabHeaderDisplayType { get; set; }
+        [DataMember] public FixedAssetDisplayType FixedAsset_TabHeaderDisplayType { get; set; }
+        [DataMember] public FinancialDisplayType Financials_TabHeaderDisplayType { get; set; }
+        [DataMember] public ProductDisplayType Products_TabHeaderDisplayType { get; set; }
+        [DataMember] public string Cashbook_ModuleColour { get; set; }
+        [DataMember] public string Financials_ModuleColour { get; set; }
+        [DataMember] public string FixedAsset_ModuleColour { get; set; }
+        [DataMember] public string Products_ModuleColour { get; set; }
+        [DataMember] public string Staff_ModuleColour { get; set; }
+
+        /// <summary>The value each preference has until the user changes it.</summary>
+        [DataMember] public List<DOUserPreference> DefaultPreferences { get; set; }
+
+        private DOUserPreferenceContext _beforeEdit;
+
+        /// <summary>Keeps the preferences as they are now, for CancelEdit.</summary>
+        public void BeginEdit()
+        {
+            _beforeEdit = (DOUserPreferenceContext)MemberwiseClone();
+        }
+
+        /// <summary>Keeps the preferences as changed since BeginEdit.</summary>
+        public void EndEdit()
+        {
+            _beforeEdit = null;
+        }
+
+        /// <summary>Puts the preferences back as they were at BeginEdit.</summary>
+        public void CancelEdit()
+        {
+            foreach (var property in GetType().GetProperties())
+                if (property.CanWrite && property.GetIndexParameters().Length == 0)
+                    property.SetValue(this, property.GetValue(_beforeEdit, null), null);
+            _beforeEdit = null;
+        }
     }
 
     /// <summary>The company's application settings.</summary>
@@ -172,6 +207,9 @@ namespace Infusion.DataObjects.Transient
         [DataMember] public int Financials_CtlLnkRounding { get; set; }
         [DataMember] public EnumCustomerAgingMethod Customers_AgingMethod { get; set; }
         [DataMember] public int Customers_AgingNumDays { get; set; }
+
+        /// <summary>The company logo as base-64 image data, "0" when the company has none.</summary>
+        [DataMember] public string System_CompanyLogo { get; set; }
     }
 
     /// <summary>Tells the screens that a record is locked.</summary>
