@@ -243,7 +243,11 @@ namespace Infusion.CommonUtilities
         FixedAssetPaymentFrequency,
         FixedAssetServiceFrequency,
         Financial_BudgetCategories,
-        PaymentTypes = CustomerPaymentTypes
+        PaymentTypes = CustomerPaymentTypes,
+        StaffDisplayTypes,
+        FixedAssetDisplayTypes,
+        FinancialsDisplayTypes,
+        ProductsHeaderDisplayTypes
     }
 
     /// <summary>A collection of the lookups that users maintain.</summary>
@@ -844,5 +848,31 @@ namespace Infusion.CommonUtilities
         All,
         IncomeOnly,
         ExpenseOnly
+    }
+
+    // The report layouts a customer's documents print or e-mail with: members of the internal lookup of each.
+
+    // The report layouts a customer's documents print or e-mail with: members of the internal lookup of each.
+
+    // The report layouts a customer's documents print or e-mail with: members of the internal lookup of each.
+
+    // The report layouts a customer's documents print or e-mail with: members of the internal lookup of each.
+
+    // The report layouts a customer's documents print or e-mail with: members of the internal lookup of each.
+
+    /// <summary>What a general-ledger account's tab header shows.</summary>
+    public enum FinancialDisplayType
+    {
+        CodeOnly,
+        NameOnly,
+        CodeAndName
+    }
+
+    /// <summary>What a product's tab header shows.</summary>
+    public enum ProductDisplayType
+    {
+        ProductCode,
+        ProductDescription,
+        ProductCodeAndDescription
     }
 }
