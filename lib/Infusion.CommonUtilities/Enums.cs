@@ -174,7 +174,12 @@ namespace Infusion.CommonUtilities
         eAssetLoc,
         eAssetClass,
         eFinanceGlAccount,
-        InvoiceInternal
+        InvoiceInternal,
+        SupplierContact,
+        FixedAssetType,
+        FixedAssetLocation,
+        STAFF = Staff,
+        DOProduct = Product
     }
 
     /// <summary>The kind of a file kept by the server for an entity.</summary>
@@ -229,7 +234,20 @@ namespace Infusion.CommonUtilities
         CashbookImportAssignedType,
         CPCStatement,
         BuilderTradeInSalesType,
-        CustEditorPriority
+        CustEditorPriority,
+        FinReversalType,
+        DirectDebitCustomerDisplayTypes,
+        DirectDebitOurDisplayTypes,
+        Tax_Return_Frequencies,
+        FixedAssetExportType,
+        FixedAssetPaymentFrequency,
+        FixedAssetServiceFrequency,
+        Financial_BudgetCategories,
+        PaymentTypes = CustomerPaymentTypes,
+        StaffDisplayTypes,
+        FixedAssetDisplayTypes,
+        FinancialsDisplayTypes,
+        ProductsHeaderDisplayTypes
     }
 
     /// <summary>A collection of the lookups that users maintain.</summary>
@@ -267,7 +285,22 @@ namespace Infusion.CommonUtilities
         AccountingEntity,
         StatementPrintOrder,
         CustomerType = CustomerCustomerType,
-        Customer_Type = CustomerCustomerType
+        Customer_Type = CustomerCustomerType,
+        QuoteStatus,
+        Warranty,
+        InsuranceType,
+        Insurance,
+        Finance,
+        PaymentType,
+        Department = ltCostCentre,
+        StaffDepartments = ltCostCentre,
+        Dept = ltCostCentre,
+        FinancialBranch = Branches,
+        FinancialBudgetType = BudgetLookupType,
+        CustomerTypes = CustomerCustomerType,
+        MarketingTypes = CustomerMarketingType,
+        Financial_AccountBudgetsAvailable = BudgetLookupType,
+        Financial_BranchesActive = Branches
     }
 
     /// <summary>The kind of an SMS message template.</summary>
@@ -299,7 +332,12 @@ namespace Infusion.CommonUtilities
     /// <summary>The kind of record that an associated contact belongs to.</summary>
     public enum AssociatedContactType
     {
-        Customer
+        Customer,
+        Agency,
+        Supplier,
+        Staff,
+        CustomerDeliveryAddress,
+        DeliveryAddress = CustomerDeliveryAddress
     }
 
     /// <summary>The kind of value a custom field holds.</summary>
@@ -375,7 +413,9 @@ namespace Infusion.CommonUtilities
         FinancialsBalanceSheet = FinancialStandard,
         FinancialsProfitAndLoss = FinancialAdvance,
         Cashbook = Money,
-        CashbookGST = MoneyCashBook
+        CashbookGST = MoneyCashBook,
+        CueReport,
+        FAAMNExportJournals
     }
 
     /// <summary>Which of a report's parameters its parameter panel shows.</summary>
@@ -397,7 +437,9 @@ namespace Infusion.CommonUtilities
         System,
         Header,
         SQLQueryParameter,
-        IntMulti
+        IntMulti,
+        Default,
+        None
     }
 
     /// <summary>The kind of value a report parameter holds.</summary>
@@ -456,7 +498,9 @@ namespace Infusion.CommonUtilities
         FixedAsset,
         Journal,
         Staff,
-        INProduct
+        INProduct,
+        StaffLookup,
+        FixedAssetLookup
     }
 
     /// <summary>The level of the product catalogue that a price or contract rate applies to.</summary>
@@ -518,7 +562,7 @@ namespace Infusion.CommonUtilities
     /// <summary>The kind of customer account.</summary>
     public enum CustomerAccountType
     {
-
+        Company
     }
 
     /// <summary>The kind of record a periodic charge is made to.</summary>
@@ -619,6 +663,8 @@ namespace Infusion.CommonUtilities
         public const int Journal = 11;
         public const int Summary = 12;
         public const int Title = 13;
+        public const int Revenue = Income;
+        public const int Other_Income = 14;
     }
 
     /// <summary>A field whose changes the change log keeps; eAll stands for every field.</summary>
@@ -731,4 +777,118 @@ namespace Infusion.CommonUtilities
 
     // The report layouts a customer's documents print or e-mail with: members of the internal lookup of each.
 
+    // The report layouts a customer's documents print or e-mail with: members of the internal lookup of each.
+
+    // The report layouts a customer's documents print or e-mail with: members of the internal lookup of each.
+
+    // The report layouts a customer's documents print or e-mail with: members of the internal lookup of each.
+
+    // The report layouts a customer's documents print or e-mail with: members of the internal lookup of each.
+
+    // The report layouts a customer's documents print or e-mail with: members of the internal lookup of each.
+
+    /// <summary>Which columns the fixed-asset search grid shows.</summary>
+    public enum FixedAssetGridViewDef
+    {
+        All,
+        Trading,
+        Location,
+        BasicCol
+    }
+
+    /// <summary>The part of a span of time that a date difference counts.</summary>
+    public enum DateIntervalType
+    {
+        Year,
+        Month,
+        Day
+    }
+
+    /// <summary>What a staff member's tab header shows.</summary>
+    public enum StaffDisplayType
+    {
+        StaffName,
+        StaffCode
+    }
+
+    /// <summary>The unit of an asset's service interval or warranty term.</summary>
+    public enum AssetFinanceFreqType
+    {
+        Days,
+        Weeks,
+        Months,
+        Years
+    }
+
+    /// <summary>What a fixed-asset transaction records.</summary>
+    public enum AssetTransactionType
+    {
+        Addition,
+        Disposal,
+        Revaluation,
+        Depreciation,
+        SaleSource,
+        Sale,
+        SaleReceipt
+    }
+
+    /// <summary>Where fixed-asset journals are exported to (the Members of the FixedAssetExportType lookup).</summary>
+    public enum JournalExportTypes
+    {
+        AuditOnly,
+        Infusion
+    }
+
+    /// <summary>What a fixed asset's tab header shows.</summary>
+    public enum FixedAssetDisplayType
+    {
+        AssetCode,
+        Description,
+        AssetCodeDescription
+    }
+
+    /// <summary>The kind of account the general-ledger account screen shows.</summary>
+    public enum FinAccountViewTypes
+    {
+        GeneralLedger,
+        GeneralAccount,
+        Grouping,
+        Bank,
+        BankAccount,
+        Inventory
+    }
+
+    /// <summary>Which accounts the budget screen lists (the Members of the Financial_BudgetCategories lookup).</summary>
+    public enum BudgetCategory
+    {
+        All,
+        IncomeOnly,
+        ExpenseOnly
+    }
+
+    // The report layouts a customer's documents print or e-mail with: members of the internal lookup of each.
+
+    // The report layouts a customer's documents print or e-mail with: members of the internal lookup of each.
+
+    // The report layouts a customer's documents print or e-mail with: members of the internal lookup of each.
+
+    // The report layouts a customer's documents print or e-mail with: members of the internal lookup of each.
+
+    // The report layouts a customer's documents print or e-mail with: members of the internal lookup of each.
+
+    /// <summary>What a general-ledger account's tab header shows.</summary>
+    public enum FinancialDisplayType
+    {
+        CodeOnly,
+        NameOnly,
+        CodeAndName
+    }
+
+    /// <summary>What a product's tab header shows.</summary>
+    public enum ProductDisplayType
+    {
+        ProductCode,
+        ProductDescription,
+        ProductCodeAndDescription
+    }
 }
