@@ -492,7 +492,34 @@ namespace Infusion.CommonUtilities
         FixedAsset,
         Journal,
         StaffLookup,
-        FixedAssetLookup
+        FixedAssetLookup,
+        CustomerLookup,
+        FixedAssetLookupGridForDuplicate,
+        FixedAssetReconciliationTransferLookupGrid,
+        ProductLookupGridForDuplicate,
+        FixedAssetLookupSearch,
+        FixedAssetLookupAvailableForSale,
+        FixedAssetLookupByLocationCode,
+        FixedAssetLookupSearchReceivables,
+        FinancialLookupBalance,
+        FinancialLookupSearch,
+        FinancialLookupSearchPostable,
+        FinancialLookupSearchPostableControlAccounts,
+        FinancialLookupClosingAvailable,
+        FinancialLookupPLSearch,
+        FinancialLookupBalanceSearch,
+        ProductLookupForEstimates,
+        ProductManageLookup,
+        ProductBarcodeLookupSearch,
+        CustomerGroupsLookup,
+        CustomerRegionsLookup,
+        StaffLookupGrid = StaffLookup,
+        FixedAssetLookupGrid = FixedAssetLookup,
+        ProductLookupGrid = ProductLookup,
+        CustomerLookupGrid = CustomerLookup,
+        ProductTypesLookup = ProductTypeLookup,
+        ProductGroupsLookup = ProductGroupLookup,
+        ProductSubGroupsLookup = ProductSubGroupLookup
     }
 
     /// <summary>The level of the product catalogue that a price or contract rate applies to.</summary>
@@ -638,7 +665,11 @@ namespace Infusion.CommonUtilities
     public enum FinancialGridViewDef
     {
         ChartOfAccountsGridDef,
-        AssetsGridDef
+        AssetsGridDef,
+        Plain,
+        Basic,
+        P_AND_L_Names,
+        BalanceSheet
     }
 
     /// <summary>Where a journal comes from.</summary>
@@ -676,6 +707,8 @@ namespace Infusion.CommonUtilities
         public const int FinancialAccount = 9;
         public const int ReconciliationsAllocations = 10;
         public const int InventoryNominal = 11;
+        /// <summary>A bank (cheque) account.</summary>
+        public const int Checking = 12;
     }
 
     /// <summary>The account types of the general ledger: the Members of the DOFinAccountGLaccountType lookup.</summary>

@@ -58,3 +58,29 @@ namespace Cinch
         }
     }
 }
+
+namespace Cinch
+{
+    public static class WeakEventHandlerExtensions
+    {
+        /// <summary>A handler that holds the given one's target weakly; once the target is collected it unregisters itself.</summary>
+        public static EventHandler<TEventArgs> MakeWeak<TEventArgs>(this EventHandler<TEventArgs> handler, Action<EventHandler<TEventArgs>> unregister)
+            where TEventArgs : EventArgs
+        {
+            if (handler.Target == null)
+                return handler;
+            var target = new WeakReference(handler.Target);
+            MethodInfo method = handler.Method;
+            EventHandler<TEventArgs> weak = null;
+            weak = (sender, e) =>
+            {
+                object alive = target.Target;
+                if (alive != null)
+                    method.Invoke(alive, new[] { sender, e });
+                else
+                    unregister(weak);
+            };
+            return weak;
+        }
+    }
+}

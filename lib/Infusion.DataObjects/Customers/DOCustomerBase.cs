@@ -6,7 +6,7 @@ namespace Infusion.DataObjects.Customers
 {
     /// <summary>What every form of a customer record carries: a full customer or a row of the customers grid.</summary>
     [DataContract]
-    public class DOCustomerBase
+    public class DOCustomerBase : DOBase
     {
         [DataMember] public int CustomerID { get; set; }
         [DataMember] public string CustomerIDNatural { get; set; }

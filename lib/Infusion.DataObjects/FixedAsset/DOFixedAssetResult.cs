@@ -5,7 +5,7 @@ namespace Infusion.DataObjects.FixedAsset
 {
     /// <summary>A fixed asset as a search lists it.</summary>
     [DataContract]
-    public class DOFixedAssetResult
+    public class DOFixedAssetResult : DOBase
     {
         [DataMember] public string AssetCode { get; set; }
         [DataMember] public int AssetID { get; set; }

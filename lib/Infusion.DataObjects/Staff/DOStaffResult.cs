@@ -4,7 +4,7 @@ namespace Infusion.DataObjects.Staff
 {
     /// <summary>A staff member as a search lists them.</summary>
     [DataContract]
-    public class DOStaffResult
+    public class DOStaffResult : DOBase
     {
         [DataMember] public string StaffCode { get; set; }
         [DataMember] public int StaffMemberID { get; set; }

@@ -9,6 +9,7 @@ using Infusion.DataObjects;
 using Infusion.DataObjects.Customers;
 using Infusion.DataObjects.FixedAsset;
 using Infusion.DataObjects.Products;
+using DOProductResult = Infusion.DataObjects.Products.DOProduct;
 using Infusion.DataObjects.Staff;
 using MEFedMVVM.ViewModelLocator;
 using System.Linq.Expressions;

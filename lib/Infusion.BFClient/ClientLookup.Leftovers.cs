@@ -1,0 +1,15 @@
+using Infusion.CommonUtilities;
+using Infusion.DataObjects;
+
+namespace Infusion.BFClient
+{
+    public partial class ClientLookup
+    {
+        public DOLookupExternal GetLookupExternalByCode(LookupExternal collection, string code, bool includeInactive, bool includeDeleted)
+        {
+            return Channel.GetLookupExternalByCode(collection, code, includeInactive, includeDeleted);
+        }
+
+        public DOLookupExternal GetLookupExternalByID(int lookupID, bool includeDeleted) { return Channel.GetLookupExternalByID(lookupID, includeDeleted); }
+    }
+}

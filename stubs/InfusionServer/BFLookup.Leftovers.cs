@@ -1,0 +1,22 @@
+// Stand-in for the Infusion business-facade server (not available here): in-process, in-memory.
+using System;
+using System.Linq;
+using Infusion.CommonUtilities;
+using Infusion.DataObjects;
+
+namespace InfusionServer
+{
+    public partial class BFLookup
+    {
+        public DOLookupExternal GetLookupExternalByCode(LookupExternal collection, string code, bool includeInactive, bool includeDeleted)
+        {
+            return Records.Copy(_server.Store.Table<DOLookupExternal>().FirstOrDefault(l => l.Collection == collection
+                && string.Equals(l.Code, code, StringComparison.OrdinalIgnoreCase) && (includeInactive || l.IsActive) && (includeDeleted || !l.IsDeleted)));
+        }
+
+        public DOLookupExternal GetLookupExternalByID(int lookupID, bool includeDeleted)
+        {
+            return Records.Copy(_server.Store.Table<DOLookupExternal>().FirstOrDefault(l => l.LookupID == lookupID && (includeDeleted || !l.IsDeleted)));
+        }
+    }
+}
