@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Infusion.CommonUtilities;
 using Infusion.DataObjects.FixedAsset;
+using Infusion.DataObjects.Staff;
 
 namespace Infusion.BFClient
 {
@@ -35,5 +36,34 @@ namespace Infusion.BFClient
         public void ReverseAndDeleteTransactions(DOFixedAssetTransaction transaction) { Channel.ReverseAndDeleteTransactions(transaction); }
         public List<DOFixedAssetJournalExport> GetJournalExports() { return Channel.GetJournalExports(); }
         public string ExportJournals(JournalExportTypes exportType, int journalExportID) { return Channel.ExportJournals(exportType, journalExportID); }
+
+        public DOFixedAssetReconciliation GetCurrentReconciliation() { return Channel.GetCurrentReconciliation(); }
+        public DOFixedAssetReconciliation CreateFixedAssetReconciliation(bool isSingleUser) { return Channel.CreateFixedAssetReconciliation(isSingleUser); }
+        public DOFixedAssetReconciliation SaveReconciliation(DOFixedAssetReconciliation reconciliation) { return Channel.SaveReconciliation(reconciliation); }
+
+        public DOFixedAssetRecUser ReconciliationEnrolUser(DOFixedAssetLocation location, DOFixedAssetReconciliation reconciliation, DOStaffMember staffMember, bool force)
+        {
+            return Channel.ReconciliationEnrolUser(location, reconciliation, staffMember, force);
+        }
+
+        public List<DOFixedAssetRecUser> GetEnrolledRecUsers(DOFixedAssetReconciliation reconciliation) { return Channel.GetEnrolledRecUsers(reconciliation); }
+
+        public List<DOFixedAssetLocation> GetRecNonFinalisedLocations(DOFixedAssetReconciliation reconciliation, bool includeBlank)
+        {
+            return Channel.GetRecNonFinalisedLocations(reconciliation, includeBlank);
+        }
+
+        public List<DOFixedAssetRecAsset> GetRecAssets(DOFixedAssetReconciliation reconciliation, DOFixedAssetLocation location) { return Channel.GetRecAssets(reconciliation, location); }
+        public DOFixedAssetRecUser SaveReconciliationUser(DOFixedAssetRecUser recUser) { return Channel.SaveReconciliationUser(recUser); }
+        public void SaveReconciliationAssets(List<DOFixedAssetRecAsset> recAssets) { Channel.SaveReconciliationAssets(recAssets); }
+        public List<DOFixedAsset> GetMissingAssetsForRec(DOFixedAssetReconciliation reconciliation) { return Channel.GetMissingAssetsForRec(reconciliation); }
+        public void ReconciliationCommit(DOFixedAssetReconciliation reconciliation, List<DOFixedAsset> missingAssets) { Channel.ReconciliationCommit(reconciliation, missingAssets); }
+        public void ReconciliationRemoveUser(DOFixedAssetRecUser recUser) { Channel.ReconciliationRemoveUser(recUser); }
+        public void ReconciliationCancel(DOFixedAssetReconciliation reconciliation, DOFixedAssetRecUser recUser) { Channel.ReconciliationCancel(reconciliation, recUser); }
+
+        public DOFixedAssetRecAsset TransferRecAssetToLoc(string assetCode, DOFixedAssetLocation location, DOFixedAssetReconciliation reconciliation)
+        {
+            return Channel.TransferRecAssetToLoc(assetCode, location, reconciliation);
+        }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Infusion.CommonUtilities;
 using Infusion.DataObjects.FixedAsset;
+using Infusion.DataObjects.Staff;
 
 namespace Infusion.BFProxy
 {
@@ -36,5 +37,27 @@ namespace Infusion.BFProxy
         /// transactions not exported yet.
         /// </summary>
         string ExportJournals(JournalExportTypes exportType, int journalExportID);
+        /// <summary>The reconciliation not committed yet, or null.</summary>
+        DOFixedAssetReconciliation GetCurrentReconciliation();
+        DOFixedAssetReconciliation CreateFixedAssetReconciliation(bool isSingleUser);
+        DOFixedAssetReconciliation SaveReconciliation(DOFixedAssetReconciliation reconciliation);
+        /// <summary>Enrols the staff member to count the assets at the location.</summary>
+        DOFixedAssetRecUser ReconciliationEnrolUser(DOFixedAssetLocation location, DOFixedAssetReconciliation reconciliation, DOStaffMember staffMember, bool force);
+        List<DOFixedAssetRecUser> GetEnrolledRecUsers(DOFixedAssetReconciliation reconciliation);
+        /// <summary>The locations that no enrolled user counts yet.</summary>
+        List<DOFixedAssetLocation> GetRecNonFinalisedLocations(DOFixedAssetReconciliation reconciliation, bool includeBlank);
+        /// <summary>The counts of the reconciliation of the assets at the location (one for each asset there).</summary>
+        List<DOFixedAssetRecAsset> GetRecAssets(DOFixedAssetReconciliation reconciliation, DOFixedAssetLocation location);
+        DOFixedAssetRecUser SaveReconciliationUser(DOFixedAssetRecUser recUser);
+        void SaveReconciliationAssets(List<DOFixedAssetRecAsset> recAssets);
+        /// <summary>The assets (not sold) that the reconciliation has not counted.</summary>
+        List<DOFixedAsset> GetMissingAssetsForRec(DOFixedAssetReconciliation reconciliation);
+        /// <summary>Ends the reconciliation.</summary>
+        void ReconciliationCommit(DOFixedAssetReconciliation reconciliation, List<DOFixedAsset> missingAssets);
+        void ReconciliationRemoveUser(DOFixedAssetRecUser recUser);
+        /// <summary>Drops the reconciliation with its users and counts.</summary>
+        void ReconciliationCancel(DOFixedAssetReconciliation reconciliation, DOFixedAssetRecUser recUser);
+        /// <summary>Moves the asset to the location and counts it there.</summary>
+        DOFixedAssetRecAsset TransferRecAssetToLoc(string assetCode, DOFixedAssetLocation location, DOFixedAssetReconciliation reconciliation);
     }
 }

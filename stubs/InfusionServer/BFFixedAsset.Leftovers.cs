@@ -7,6 +7,7 @@ using System.Text;
 using Infusion.CommonUtilities;
 using Infusion.CommonUtilities.Exceptions;
 using Infusion.DataObjects.FixedAsset;
+using Infusion.DataObjects.Staff;
 
 namespace InfusionServer
 {
@@ -145,6 +146,109 @@ namespace InfusionServer
             foreach (DOFixedAssetTransaction transaction in Transactions.Where(t => t.JournalExportID == journalExportID))
                 csv.AppendLine(string.Join(",", transaction.CreatedDate.ToString("d", CultureInfo.InvariantCulture), transaction.AssetID, transaction.TransactionType, transaction.Detail));
             return csv.ToString();
+        }
+
+        private List<DOFixedAssetReconciliation> Reconciliations
+        {
+            get { return _server.Store.Table<DOFixedAssetReconciliation>(); }
+        }
+
+        private List<DOFixedAssetRecUser> RecUsers
+        {
+            get { return _server.Store.Table<DOFixedAssetRecUser>(); }
+        }
+
+        private List<DOFixedAssetRecAsset> RecAssets
+        {
+            get { return _server.Store.Table<DOFixedAssetRecAsset>(); }
+        }
+
+        public DOFixedAssetReconciliation GetCurrentReconciliation()
+        {
+            DOFixedAssetReconciliation current = Reconciliations.FirstOrDefault(r => !r.IsCommitted);
+            return current == null ? null : Copy(current);
+        }
+
+        public DOFixedAssetReconciliation CreateFixedAssetReconciliation(bool isSingleUser)
+        {
+            return new DOFixedAssetReconciliation { IsSingleUser = isSingleUser, CreatedBy = _server.CurrentUserID };
+        }
+
+        public DOFixedAssetReconciliation SaveReconciliation(DOFixedAssetReconciliation reconciliation)
+        {
+            return Copy(Reconciliations.Save(Copy(reconciliation), r => r.FixedAssetReconciliationID, (r, id) => r.FixedAssetReconciliationID = id));
+        }
+
+        public DOFixedAssetRecUser ReconciliationEnrolUser(DOFixedAssetLocation location, DOFixedAssetReconciliation reconciliation, DOStaffMember staffMember, bool force)
+        {
+            var recUser = new DOFixedAssetRecUser
+            {
+                FixedAssetReconciliationID = reconciliation.FixedAssetReconciliationID, StaffMemberID = staffMember.StaffMemberID, FixedAssetLocation = Copy(location)
+            };
+            return SaveReconciliationUser(recUser);
+        }
+
+        public List<DOFixedAssetRecUser> GetEnrolledRecUsers(DOFixedAssetReconciliation reconciliation)
+        {
+            return RecUsers.Where(u => u.FixedAssetReconciliationID == reconciliation.FixedAssetReconciliationID).Select(Copy).ToList();
+        }
+
+        public List<DOFixedAssetLocation> GetRecNonFinalisedLocations(DOFixedAssetReconciliation reconciliation, bool includeBlank)
+        {
+            var counted = GetEnrolledRecUsers(reconciliation).Select(u => u.FixedAssetLocation.FixedAssetLocationID).ToList();
+            return WithBlank(Locations.Where(l => !counted.Contains(l.FixedAssetLocationID)).Select(Copy).ToList(), includeBlank);
+        }
+
+        public List<DOFixedAssetRecAsset> GetRecAssets(DOFixedAssetReconciliation reconciliation, DOFixedAssetLocation location)
+        {
+            return Assets.Where(a => a.AssetLocationID == location.FixedAssetLocationID && a.SoldDate <= GlobalConstants.MinimumDate)
+                .Select(a => RecAssets.FirstOrDefault(r => r.FixedAssetReconciliationID == reconciliation.FixedAssetReconciliationID && r.FixedAsset.AssetID == a.AssetID)
+                             ?? new DOFixedAssetRecAsset { FixedAssetReconciliationID = reconciliation.FixedAssetReconciliationID, FixedAsset = a })
+                .Select(Copy).ToList();
+        }
+
+        public DOFixedAssetRecUser SaveReconciliationUser(DOFixedAssetRecUser recUser)
+        {
+            return Copy(RecUsers.Save(Copy(recUser), u => u.FixedAssetRecUserID, (u, id) => u.FixedAssetRecUserID = id));
+        }
+
+        public void SaveReconciliationAssets(List<DOFixedAssetRecAsset> recAssets)
+        {
+            foreach (DOFixedAssetRecAsset recAsset in recAssets)
+                RecAssets.Save(Copy(recAsset), r => r.FixedAssetRecAssetID, (r, id) => r.FixedAssetRecAssetID = id);
+        }
+
+        public List<DOFixedAsset> GetMissingAssetsForRec(DOFixedAssetReconciliation reconciliation)
+        {
+            var counted = RecAssets.Where(r => r.FixedAssetReconciliationID == reconciliation.FixedAssetReconciliationID && r.IsCounted)
+                .Select(r => r.FixedAsset.AssetID).ToList();
+            return Assets.Where(a => a.SoldDate <= GlobalConstants.MinimumDate && !counted.Contains(a.AssetID)).Select(Copy).ToList();
+        }
+
+        public void ReconciliationCommit(DOFixedAssetReconciliation reconciliation, List<DOFixedAsset> missingAssets)
+        {
+            Reconciliations.Single(r => r.FixedAssetReconciliationID == reconciliation.FixedAssetReconciliationID).IsCommitted = true;
+        }
+
+        public void ReconciliationRemoveUser(DOFixedAssetRecUser recUser)
+        {
+            RecUsers.RemoveAll(u => u.FixedAssetRecUserID == recUser.FixedAssetRecUserID);
+        }
+
+        public void ReconciliationCancel(DOFixedAssetReconciliation reconciliation, DOFixedAssetRecUser recUser)
+        {
+            int id = reconciliation.FixedAssetReconciliationID;
+            Reconciliations.RemoveAll(r => r.FixedAssetReconciliationID == id);
+            RecUsers.RemoveAll(u => u.FixedAssetReconciliationID == id);
+            RecAssets.RemoveAll(r => r.FixedAssetReconciliationID == id);
+        }
+
+        public DOFixedAssetRecAsset TransferRecAssetToLoc(string assetCode, DOFixedAssetLocation location, DOFixedAssetReconciliation reconciliation)
+        {
+            DOFixedAsset asset = Assets.Single(a => SameText(a.AssetCode, assetCode));
+            asset.AssetLocationID = location.FixedAssetLocationID;
+            var recAsset = new DOFixedAssetRecAsset { FixedAssetReconciliationID = reconciliation.FixedAssetReconciliationID, FixedAsset = Copy(asset), IsCounted = true };
+            return Copy(RecAssets.Save(recAsset, r => r.FixedAssetRecAssetID, (r, id) => r.FixedAssetRecAssetID = id));
         }
     }
 }

@@ -67,5 +67,24 @@ namespace Infusion.Tests
             Run(vm, vm.ExportJournalsCommand);
             Assert.Equal("There weren't any journals to export.", MessageBox.Shown.Last());
         }
+
+        [Fact]
+        public void Reconciliation_TakesUpTheOneInProgress_CancelAfterAYesDropsIt()
+        {
+            Server.Store.Table<DOFixedAssetReconciliation>().Add(new DOFixedAssetReconciliation { FixedAssetReconciliationID = 1, IsSingleUser = true });
+            Server.Store.Table<DOFixedAssetRecUser>().Add(new DOFixedAssetRecUser { FixedAssetRecUserID = 1, FixedAssetReconciliationID = 1 });
+            var vm = new AssetReconciliationViewModel();
+            Assert.Equal(1, vm.CurrentReconciliation.FixedAssetReconciliationID);
+            Assert.False(vm.CreateNewRec);
+
+            MessageBox.Answers.Enqueue(CustomDialogResults.No);
+            Run(vm, vm.CancelReconciliationCommand);
+            Assert.Single(Server.Store.Table<DOFixedAssetReconciliation>());
+
+            Run(vm, vm.CancelReconciliationCommand);
+            Assert.Equal("Are you sure wish to cancel the entered Asset Reconciliation?", MessageBox.Shown.Last());
+            Assert.Empty(Server.Store.Table<DOFixedAssetReconciliation>());
+            Assert.Empty(Server.Store.Table<DOFixedAssetRecUser>());
+        }
     }
 }
