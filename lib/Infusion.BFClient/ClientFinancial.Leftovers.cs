@@ -20,5 +20,33 @@ namespace Infusion.BFClient
         }
 
         public void SaveAllAccountBudgets(List<DOFinAccountBudget> budgets) { Channel.SaveAllAccountBudgets(budgets); }
+
+        public bool IsGLAccountCodeUnique(DOFinAccountGL account) { return Channel.IsGLAccountCodeUnique(account); }
+        public DOFinAccountGL SaveGLAccount(DOFinAccountGL account) { return Channel.SaveGLAccount(account); }
+        public DOFinBankAccount CreateBankAccount() { return Channel.CreateBankAccount(); }
+
+        public DOFinAccountConsolidation CreateAndValidateConsolidationItem(string accountCode, DOFinAccountGL consolidationAccount)
+        {
+            return Channel.CreateAndValidateConsolidationItem(accountCode, consolidationAccount);
+        }
+
+        public void SaveAccountBudget(DOFinAccountBudget budget) { Channel.SaveAccountBudget(budget); }
+
+        public DOFinAccountBudget GetAccountBudget(DateTime financialYear, DOLookupExternal budgetType, DOLookupExternal branch, int accountID)
+        {
+            return Channel.GetAccountBudget(financialYear, budgetType, branch, accountID);
+        }
+
+        public DOFinAccountBudget CreateAccountBudget(DateTime financialYear, DOLookupExternal budgetType, DOLookupExternal branch, DOFinAccountGL account)
+        {
+            return Channel.CreateAccountBudget(financialYear, budgetType, branch, account);
+        }
+
+        public DOLookupExternal GetDefaultBranch() { return Channel.GetDefaultBranch(); }
+
+        public DOFinAccountBalance GetAccountBalanceByYear(int accountID, int branchID, DateTime financialYear)
+        {
+            return Channel.GetAccountBalanceByYear(accountID, branchID, financialYear);
+        }
     }
 }

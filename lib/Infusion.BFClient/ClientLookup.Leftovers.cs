@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Infusion.CommonUtilities;
 using Infusion.DataObjects;
 
@@ -11,5 +12,8 @@ namespace Infusion.BFClient
         }
 
         public DOLookupExternal GetLookupExternalByID(int lookupID, bool includeDeleted) { return Channel.GetLookupExternalByID(lookupID, includeDeleted); }
+
+        /// <summary>The lookup of the collection given by its number.</summary>
+        public List<DOLookupInternal> GetLookupInternals(int collection) { return GetLookupInternals((LookupInternal)collection); }
     }
 }

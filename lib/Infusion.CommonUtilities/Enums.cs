@@ -147,7 +147,11 @@ namespace Infusion.CommonUtilities
         First,
         Previous,
         Next,
-        Last
+        Last,
+        FIRST = First,
+        PREVIOUS = Previous,
+        NEXT = Next,
+        LAST = Last
     }
 
     /// <summary>The kind of record that notes, documents, custom fields and the like belong to.</summary>
@@ -178,6 +182,7 @@ namespace Infusion.CommonUtilities
         SupplierContact,
         FixedAssetType,
         FixedAssetLocation,
+        FinancialAccount,
         STAFF = Staff,
         DOProduct = Product
     }
@@ -241,7 +246,12 @@ namespace Infusion.CommonUtilities
         FixedAssetPaymentFrequency,
         FixedAssetServiceFrequency,
         Financial_BudgetCategories,
-        PaymentTypes = CustomerPaymentTypes
+        DOFinAccountGLfinObjectType,
+        DOFinAccountGLaccountType,
+        DOFinAccountBankBankAccountType,
+        PaymentTypes = CustomerPaymentTypes,
+        FinAccountType = DOFinAccountGLaccountType,
+        AccountTypes = DOFinAccountGLaccountType
     }
 
     /// <summary>A collection of the lookups that users maintain.</summary>
@@ -294,7 +304,8 @@ namespace Infusion.CommonUtilities
         CustomerTypes = CustomerCustomerType,
         MarketingTypes = CustomerMarketingType,
         Financial_AccountBudgetsAvailable = BudgetLookupType,
-        Financial_BranchesActive = Branches
+        Financial_BranchesActive = Branches,
+        BudgetTypes = BudgetLookupType
     }
 
     /// <summary>The kind of an SMS message template.</summary>
@@ -513,6 +524,7 @@ namespace Infusion.CommonUtilities
         ProductBarcodeLookupSearch,
         CustomerGroupsLookup,
         CustomerRegionsLookup,
+        FinAccounts,
         StaffLookupGrid = StaffLookup,
         FixedAssetLookupGrid = FixedAssetLookup,
         ProductLookupGrid = ProductLookup,
@@ -694,8 +706,18 @@ namespace Infusion.CommonUtilities
     /// The kinds of general-ledger account: the Members of the DOFinAccountGLfinObjectType lookup. Kept as numbers,
     /// as the screens compare them with lookup members and account type IDs.
     /// </summary>
-    public static class FinancialObjectType
+    public struct FinancialObjectType
     {
+        private readonly int _value;
+
+        private FinancialObjectType(int value)
+        {
+            _value = value;
+        }
+
+        public static implicit operator int(FinancialObjectType type) { return type._value; }
+        public static implicit operator FinancialObjectType(int value) { return new FinancialObjectType(value); }
+
         public const int GLAccount = 1;
         public const int GLGroup = 2;
         public const int AccountTotal = 3;
@@ -709,11 +731,27 @@ namespace Infusion.CommonUtilities
         public const int InventoryNominal = 11;
         /// <summary>A bank (cheque) account.</summary>
         public const int Checking = 12;
+        public const int Account = GLAccount;
+        public const int ManagedBank = Checking;
+        public const int Bank = 13;
+        public const int Consolidation = 14;
+        public const int InventoryAsset = 15;
+        public const int InventoryAccount = 16;
     }
 
     /// <summary>The account types of the general ledger: the Members of the DOFinAccountGLaccountType lookup.</summary>
-    public static class FinancialAccountType
+    public struct FinancialAccountType
     {
+        private readonly int _value;
+
+        private FinancialAccountType(int value)
+        {
+            _value = value;
+        }
+
+        public static implicit operator int(FinancialAccountType type) { return type._value; }
+        public static implicit operator FinancialAccountType(int value) { return new FinancialAccountType(value); }
+
         public const int None = 0;
         public const int Asset = 1;
         public const int Liability = 2;
@@ -730,6 +768,8 @@ namespace Infusion.CommonUtilities
         public const int Title = 13;
         public const int Revenue = Income;
         public const int Other_Income = 14;
+        public const int Assets = Asset;
+        public const int FixedAssets = 15;
     }
 }
 
@@ -1026,5 +1066,25 @@ namespace Infusion.CommonUtilities
         All,
         IncomeOnly,
         ExpenseOnly
+    }
+}
+
+namespace Infusion.CommonUtilities
+{
+    /// <summary>A part of a bank account number.</summary>
+    public enum BankAccountPart
+    {
+        BankID,
+        BranchID,
+        AccountBase,
+        AccountSuffix
+    }
+
+    /// <summary>What a general-ledger account's tab header shows.</summary>
+    public enum FinancialDisplayType
+    {
+        CodeOnly,
+        NameOnly,
+        CodeAndName
     }
 }

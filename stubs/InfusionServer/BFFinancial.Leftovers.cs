@@ -2,6 +2,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Infusion.CommonUtilities;
+using Infusion.CommonUtilities.Exceptions;
 using Infusion.DataObjects;
 using Infusion.DataObjects.Financials;
 
@@ -42,6 +44,64 @@ namespace InfusionServer
         private static int LookupID(DOLookupExternal lookup)
         {
             return lookup == null ? 0 : lookup.LookupID;
+        }
+
+        private List<DOFinAccountGL> GLAccounts
+        {
+            get { return _server.Store.Table<DOFinAccountGL>(); }
+        }
+
+        public bool IsGLAccountCodeUnique(DOFinAccountGL account)
+        {
+            return !GLAccounts.Any(a => a.AccountID != account.AccountID && string.Equals(a.AccountCode, account.AccountCode, StringComparison.OrdinalIgnoreCase));
+        }
+
+        public DOFinAccountGL SaveGLAccount(DOFinAccountGL account)
+        {
+            return GLAccounts.Save(account, a => a.AccountID, (a, id) => a.AccountID = id);
+        }
+
+        public DOFinBankAccount CreateBankAccount()
+        {
+            return new DOFinBankAccount();
+        }
+
+        public DOFinAccountConsolidation CreateAndValidateConsolidationItem(string accountCode, DOFinAccountGL consolidationAccount)
+        {
+            DOFinAccountGL account = GLAccounts.FirstOrDefault(a => string.Equals(a.AccountCode, accountCode, StringComparison.OrdinalIgnoreCase));
+            if (account == null)
+                throw new ValidationException("There is no account with the code '" + accountCode + "'.");
+            if (account.AccountID == consolidationAccount.AccountID
+                || (consolidationAccount.ConsolidatedAccounts ?? new List<DOFinAccountConsolidation>()).Any(c => c.Account.AccountID == account.AccountID))
+                throw new ValidationException("The account '" + accountCode + "' is already consolidated here.");
+            return new DOFinAccountConsolidation { ConsolidationAccountID = consolidationAccount.AccountID, Account = Records.Copy(account) };
+        }
+
+        public void SaveAccountBudget(DOFinAccountBudget budget)
+        {
+            AccountBudgets.Save(budget, b => b.AccountBudgetID, (b, id) => b.AccountBudgetID = id);
+        }
+
+        public DOFinAccountBudget GetAccountBudget(DateTime financialYear, DOLookupExternal budgetType, DOLookupExternal branch, int accountID)
+        {
+            return GetAllAccountBudgets(financialYear, budgetType, branch).FirstOrDefault(b => b.AccountID == accountID);
+        }
+
+        public DOFinAccountBudget CreateAccountBudget(DateTime financialYear, DOLookupExternal budgetType, DOLookupExternal branch, DOFinAccountGL account)
+        {
+            return new DOFinAccountBudget { AccountID = account.AccountID, Account = account, FinancialYear = financialYear, BudgetType = budgetType, Branch = branch };
+        }
+
+        public DOLookupExternal GetDefaultBranch()
+        {
+            return Records.Copy(_server.Store.Table<DOLookupExternal>().Where(l => l.Collection == LookupExternal.Branches && l.IsActive && !l.IsDeleted)
+                .OrderBy(l => l.Sequence).FirstOrDefault());
+        }
+
+        public DOFinAccountBalance GetAccountBalanceByYear(int accountID, int branchID, DateTime financialYear)
+        {
+            return Records.Copy(_server.Store.Table<DOFinAccountBalance>()
+                .FirstOrDefault(b => b.AccountID == accountID && b.BranchID == branchID && b.FinancialYear.Year == financialYear.Year));
         }
     }
 }

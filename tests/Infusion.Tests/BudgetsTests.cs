@@ -44,6 +44,43 @@ namespace Infusion.Tests
         }
     }
 
+    public class AccountBudgetAndBalanceTests : FinancialSetupSession
+    {
+        [Fact]
+        public void AccountBalances_ShowTheAccountsBalanceOfEachYear()
+        {
+            Server.Store.Table<DOFinAccountBalance>().AddRange(new[]
+            {
+                new DOFinAccountBalance { AccountID = 1, FinancialYear = new DateTime(2024, 4, 1) },
+                new DOFinAccountBalance { AccountID = 1, FinancialYear = new DateTime(2025, 4, 1) },
+                new DOFinAccountBalance { AccountID = 2, FinancialYear = new DateTime(2026, 4, 1) }
+            });
+            var vm = new FinAccountBalancesViewModel(new DOFinAccountGL { AccountID = 1 });
+            Assert.Equal("** All **", vm.Branches.Single().Description);
+
+            Assert.Equal(2024, vm.AccountBalancePreviousYear.FinancialYear.Year);
+            Assert.Equal(2025, vm.AccountBalanceCurrentYear.FinancialYear.Year);
+            Assert.Null(vm.AccountBalanceNextYear);
+        }
+
+        [Fact]
+        public void SingleAccountBudget_ShowsTheAccountsSavedBudget_OrANewOne()
+        {
+            var forecast = new DOLookupExternal { LookupID = 1, Collection = LookupExternal.BudgetLookupType, Description = "Forecast", IsActive = true };
+            Server.Store.Table<DOLookupExternal>().Add(forecast);
+            Server.Store.Table<DOFinAccountBudget>().Add(new DOFinAccountBudget { AccountBudgetID = 1, AccountID = 1, Account = new DOFinAccountGL { AccountID = 1 }, FinancialYear = new DateTime(2025, 4, 1), BudgetType = forecast, Total = 1200 });
+            var vm = new FinSingleAccountBudgetViewModel { SelectedBudgetType = forecast };
+
+            vm.AccountGL = new DOFinAccountGL { AccountID = 1 };
+            Assert.Equal(1200, vm.Budget.Total);
+
+            var vm2 = new FinSingleAccountBudgetViewModel { SelectedBudgetType = forecast };
+            vm2.AccountGL = new DOFinAccountGL { AccountID = 2 };
+            Assert.Equal(new object[] { 0, 2, 0.0 }, new object[] { vm2.Budget.AccountBudgetID, vm2.Budget.AccountID, vm2.Budget.Total });
+        }
+    }
+
+
     /// <summary>Stands where the budget screen takes the copied budget.</summary>
     public class BudgetResultSink
     {

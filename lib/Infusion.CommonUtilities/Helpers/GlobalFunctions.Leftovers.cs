@@ -57,5 +57,46 @@ namespace Infusion.CommonUtilities.Helpers
         {
             return Math.Round(valueExcludingTax * (1 + taxRate / 100), 2);
         }
+
+        /// <summary>
+        /// The digits a part of a bank account number has in the country: New Zealand's are bank 2, branch 4,
+        /// account 7 and suffix 3; Australia's BSB is bank 3 and branch 3, with an account of up to 9; elsewhere
+        /// the whole number is the account.
+        /// </summary>
+        public static int GetBankAccountPartLength(string countryName, BankAccountPart part)
+        {
+            int[] lengths;
+            switch (countryName)
+            {
+                case "New Zealand":
+                    lengths = new[] { 2, 4, 7, 3 };
+                    break;
+                case "Australia":
+                    lengths = new[] { 3, 3, 9, 0 };
+                    break;
+                default:
+                    lengths = new[] { 0, 0, 34, 0 };
+                    break;
+            }
+            return lengths[(int)part];
+        }
+
+        /// <summary>The part of the bank account number (parts written apart by '-', or else in the country's lengths).</summary>
+        public static string GetBankAccountPart(string countryName, string bankAccountNumber, BankAccountPart part)
+        {
+            if (string.IsNullOrEmpty(bankAccountNumber))
+                return string.Empty;
+            if (bankAccountNumber.Contains("-"))
+            {
+                string[] parts = bankAccountNumber.Split('-');
+                return (int)part < parts.Length ? parts[(int)part] : string.Empty;
+            }
+            int start = 0;
+            for (var p = BankAccountPart.BankID; p < part; p++)
+                start += GetBankAccountPartLength(countryName, p);
+            if (start >= bankAccountNumber.Length)
+                return string.Empty;
+            return bankAccountNumber.Substring(start, Math.Min(GetBankAccountPartLength(countryName, part), bankAccountNumber.Length - start));
+        }
     }
 }

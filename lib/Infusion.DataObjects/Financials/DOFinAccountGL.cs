@@ -28,5 +28,11 @@ namespace Infusion.DataObjects.Financials
         [DataMember] public double OpeningBalance { get; set; }
         [DataMember] public string BankAccountWebsite { get; set; }
         [DataMember] public DOCurrency Currency { get; set; }
+        [DataMember] public IList<DONoteValue> Notes { get; set; }
+        [DataMember] public bool Visible { get; set; }
+        [DataMember] public DOFinAccountGL InventoryAccount { get; set; }
+        [DataMember] public DOFinAccountGL ClosingInventoryAccount { get; set; }
+        [DataMember] public List<DOFinAccountConsolidation> ConsolidatedAccounts { get; set; }
+        [DataMember] public List<DOCustomFieldValue> CustomFields { get; set; }
     }
 }

@@ -14,5 +14,6 @@ namespace Infusion.DataObjects.Financials
         [DataMember] public int CountryID { get; set; }
         [DataMember] public double OpeningBankRecBal { get; set; }
         [DataMember] public DateTime LastStatementDate { get; set; }
+        [DataMember] public DOCountry Country { get; set; }
     }
 }

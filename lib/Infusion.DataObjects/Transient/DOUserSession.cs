@@ -48,6 +48,8 @@ namespace Infusion.DataObjects.Transient
         [DataMember] public StaffDisplayType Staff_TabHeaderDisplayType { get; set; }
         [DataMember] public int FixedAsset_DefaultSelectedTabEnquiry { get; set; }
         [DataMember] public FixedAssetDisplayType FixedAsset_TabHeaderDisplayType { get; set; }
+        [DataMember] public int Financial_DefaultSelectedTabEnquiry { get; set; }
+        [DataMember] public FinancialDisplayType Financials_TabHeaderDisplayType { get; set; }
     }
 
     /// <summary>The company's application settings.</summary>
@@ -253,6 +255,7 @@ namespace Infusion.DataObjects.Transient
         FixedAsset,
         StaticRecord,
         BankStatementImportRule,
-        CloseOffBankRec
+        CloseOffBankRec,
+        FinancialAccount
     }
 }
