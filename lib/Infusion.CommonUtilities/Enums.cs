@@ -147,7 +147,11 @@ namespace Infusion.CommonUtilities
         First,
         Previous,
         Next,
-        Last
+        Last,
+        FIRST = First,
+        PREVIOUS = Previous,
+        NEXT = Next,
+        LAST = Last
     }
 
     /// <summary>The kind of record that notes, documents, custom fields and the like belong to.</summary>
@@ -179,7 +183,8 @@ namespace Infusion.CommonUtilities
         FixedAssetType,
         FixedAssetLocation,
         STAFF = Staff,
-        DOProduct = Product
+        DOProduct = Product,
+        FinancialAccount
     }
 
     /// <summary>The kind of a file kept by the server for an entity.</summary>
@@ -247,7 +252,12 @@ namespace Infusion.CommonUtilities
         StaffDisplayTypes,
         FixedAssetDisplayTypes,
         FinancialsDisplayTypes,
-        ProductsHeaderDisplayTypes
+        ProductsHeaderDisplayTypes,
+        DOFinAccountGLfinObjectType,
+        DOFinAccountGLaccountType,
+        DOFinAccountBankBankAccountType,
+        FinAccountType = DOFinAccountGLaccountType,
+        AccountTypes = DOFinAccountGLaccountType
     }
 
     /// <summary>A collection of the lookups that users maintain.</summary>
@@ -300,7 +310,8 @@ namespace Infusion.CommonUtilities
         CustomerTypes = CustomerCustomerType,
         MarketingTypes = CustomerMarketingType,
         Financial_AccountBudgetsAvailable = BudgetLookupType,
-        Financial_BranchesActive = Branches
+        Financial_BranchesActive = Branches,
+        BudgetTypes = BudgetLookupType
     }
 
     /// <summary>The kind of an SMS message template.</summary>
@@ -500,7 +511,35 @@ namespace Infusion.CommonUtilities
         Staff,
         INProduct,
         StaffLookup,
-        FixedAssetLookup
+        FixedAssetLookup,
+        CustomerLookup,
+        FixedAssetLookupGridForDuplicate,
+        FixedAssetReconciliationTransferLookupGrid,
+        ProductLookupGridForDuplicate,
+        FixedAssetLookupSearch,
+        FixedAssetLookupAvailableForSale,
+        FixedAssetLookupByLocationCode,
+        FixedAssetLookupSearchReceivables,
+        FinancialLookupBalance,
+        FinancialLookupSearch,
+        FinancialLookupSearchPostable,
+        FinancialLookupSearchPostableControlAccounts,
+        FinancialLookupClosingAvailable,
+        FinancialLookupPLSearch,
+        FinancialLookupBalanceSearch,
+        ProductLookupForEstimates,
+        ProductManageLookup,
+        ProductBarcodeLookupSearch,
+        CustomerGroupsLookup,
+        CustomerRegionsLookup,
+        FinAccounts,
+        StaffLookupGrid = StaffLookup,
+        FixedAssetLookupGrid = FixedAssetLookup,
+        ProductLookupGrid = ProductLookup,
+        CustomerLookupGrid = CustomerLookup,
+        ProductTypesLookup = ProductTypeLookup,
+        ProductGroupsLookup = ProductGroupLookup,
+        ProductSubGroupsLookup = ProductSubGroupLookup
     }
 
     /// <summary>The level of the product catalogue that a price or contract rate applies to.</summary>
@@ -606,7 +645,11 @@ namespace Infusion.CommonUtilities
     public enum FinancialGridViewDef
     {
         ChartOfAccountsGridDef,
-        AssetsGridDef
+        AssetsGridDef,
+        Plain,
+        Basic,
+        P_AND_L_Names,
+        BalanceSheet
     }
 
     /// <summary>Where a journal comes from.</summary>
@@ -625,46 +668,6 @@ namespace Infusion.CommonUtilities
         One = Period1,
         Two = Period2,
         Three = Period3
-    }
-
-    /// <summary>
-    /// The kinds of general-ledger account: the Members of the DOFinAccountGLfinObjectType lookup. Kept as numbers,
-    /// as the screens compare them with lookup members and account type IDs.
-    /// </summary>
-    public static class FinancialObjectType
-    {
-        public const int GLAccount = 1;
-        public const int GLGroup = 2;
-        public const int AccountTotal = 3;
-        public const int IBGroup = 4;
-        public const int IBIncome = 5;
-        public const int IBExpense = 6;
-        public const int IBCost = 7;
-        public const int IBOH = 8;
-        public const int FinancialAccount = 9;
-        public const int ReconciliationsAllocations = 10;
-        public const int InventoryNominal = 11;
-    }
-
-    /// <summary>The account types of the general ledger: the Members of the DOFinAccountGLaccountType lookup.</summary>
-    public static class FinancialAccountType
-    {
-        public const int None = 0;
-        public const int Asset = 1;
-        public const int Liability = 2;
-        public const int Capital = 3;
-        public const int Income = 4;
-        public const int Cost = 5;
-        public const int Expense = 6;
-        public const int COGS = 7;
-        public const int UndistributedCapital = 8;
-        public const int Tax = 9;
-        public const int Memo = 10;
-        public const int Journal = 11;
-        public const int Summary = 12;
-        public const int Title = 13;
-        public const int Revenue = Income;
-        public const int Other_Income = 14;
     }
 
     /// <summary>A field whose changes the change log keeps; eAll stands for every field.</summary>
@@ -891,4 +894,94 @@ namespace Infusion.CommonUtilities
         ProductDescription,
         ProductCodeAndDescription
     }
+
+    // The report layouts a customer's documents print or e-mail with: members of the internal lookup of each.
+
+    // The report layouts a customer's documents print or e-mail with: members of the internal lookup of each.
+
+    /// <summary>
+    /// The kinds of general-ledger account: the Members of the DOFinAccountGLfinObjectType lookup. Kept as numbers,
+    /// as the screens compare them with lookup members and account type IDs.
+    /// </summary>
+    public struct FinancialObjectType
+    {
+        private readonly int _value;
+
+        private FinancialObjectType(int value)
+        {
+            _value = value;
+        }
+
+        public static implicit operator int(FinancialObjectType type) { return type._value; }
+        public static implicit operator FinancialObjectType(int value) { return new FinancialObjectType(value); }
+
+        public const int GLAccount = 1;
+        public const int GLGroup = 2;
+        public const int AccountTotal = 3;
+        public const int IBGroup = 4;
+        public const int IBIncome = 5;
+        public const int IBExpense = 6;
+        public const int IBCost = 7;
+        public const int IBOH = 8;
+        public const int FinancialAccount = 9;
+        public const int ReconciliationsAllocations = 10;
+        public const int InventoryNominal = 11;
+        /// <summary>A bank (cheque) account.</summary>
+        public const int Checking = 12;
+        public const int Account = GLAccount;
+        public const int ManagedBank = Checking;
+        public const int Bank = 13;
+        public const int Consolidation = 14;
+        public const int InventoryAsset = 15;
+        public const int InventoryAccount = 16;
+    }
+
+    /// <summary>The account types of the general ledger: the Members of the DOFinAccountGLaccountType lookup.</summary>
+    public struct FinancialAccountType
+    {
+        private readonly int _value;
+
+        private FinancialAccountType(int value)
+        {
+            _value = value;
+        }
+
+        public static implicit operator int(FinancialAccountType type) { return type._value; }
+        public static implicit operator FinancialAccountType(int value) { return new FinancialAccountType(value); }
+
+        public const int None = 0;
+        public const int Asset = 1;
+        public const int Liability = 2;
+        public const int Capital = 3;
+        public const int Income = 4;
+        public const int Cost = 5;
+        public const int Expense = 6;
+        public const int COGS = 7;
+        public const int UndistributedCapital = 8;
+        public const int Tax = 9;
+        public const int Memo = 10;
+        public const int Journal = 11;
+        public const int Summary = 12;
+        public const int Title = 13;
+        public const int Revenue = Income;
+        public const int Other_Income = 14;
+        public const int Assets = Asset;
+        public const int FixedAssets = 15;
+    }
+
+    // The report layouts a customer's documents print or e-mail with: members of the internal lookup of each.
+
+    // The report layouts a customer's documents print or e-mail with: members of the internal lookup of each.
+
+    // The report layouts a customer's documents print or e-mail with: members of the internal lookup of each.
+
+    /// <summary>A part of a bank account number.</summary>
+    public enum BankAccountPart
+    {
+        BankID,
+        BranchID,
+        AccountBase,
+        AccountSuffix
+    }
+
 }

@@ -78,6 +78,7 @@ namespace Infusion.DataObjects.Transient
                     property.SetValue(this, property.GetValue(_beforeEdit, null), null);
             _beforeEdit = null;
         }
+        [DataMember] public int Financial_DefaultSelectedTabEnquiry { get; set; }
     }
 
     /// <summary>The company's application settings.</summary>
@@ -285,6 +286,7 @@ namespace Infusion.DataObjects.Transient
         FixedAsset,
         StaticRecord,
         BankStatementImportRule,
-        CloseOffBankRec
+        CloseOffBankRec,
+        FinancialAccount
     }
 }
