@@ -138,7 +138,9 @@ namespace Infusion.CommonUtilities
     {
         News,
         Important,
-        Update
+        Update,
+        Info,
+        Attention
     }
 
     /// <summary>A move through a list of entities.</summary>
@@ -203,7 +205,9 @@ namespace Infusion.CommonUtilities
         Success,
         Failure,
         FailureAudit,
-        Warning
+        Warning,
+        AuditSuccess,
+        AuditError
     }
 
     /// <summary>A collection of the lookups kept by the program itself.</summary>
@@ -450,7 +454,9 @@ namespace Infusion.CommonUtilities
         SQLQueryParameter,
         IntMulti,
         Default,
-        None
+        None,
+        Hidden,
+        Normal
     }
 
     /// <summary>The kind of value a report parameter holds.</summary>
@@ -462,7 +468,8 @@ namespace Infusion.CommonUtilities
         Int,
         Integer,
         NumericValue,
-        System
+        System,
+        Bool
     }
 
     /// <summary>Where a report is exported to.</summary>
@@ -982,6 +989,12 @@ namespace Infusion.CommonUtilities
         BranchID,
         AccountBase,
         AccountSuffix
+    }
+
+    /// <summary>Where the company keeps the documents of its records.</summary>
+    public enum ResourceManagerType
+    {
+        Local
     }
 
 }

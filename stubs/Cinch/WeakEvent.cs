@@ -61,7 +61,7 @@ namespace Cinch
 
 namespace Cinch
 {
-    public static class WeakEventHandlerExtensions
+    public static class EventHandlerUtils
     {
         /// <summary>A handler that holds the given one's target weakly; once the target is collected it unregisters itself.</summary>
         public static EventHandler<TEventArgs> MakeWeak<TEventArgs>(this EventHandler<TEventArgs> handler, Action<EventHandler<TEventArgs>> unregister)

@@ -10,5 +10,13 @@ namespace Infusion.CommonUtilities.Helpers
         {
             return Convert.ToString(value, CultureInfo.InvariantCulture);
         }
+
+        /// <summary>The value of the type that the text of a setting holds (an enum by its name or number).</summary>
+        public static object GetObjectFromString(string value, Type type)
+        {
+            if (type.IsEnum)
+                return Enum.Parse(type, value, true);
+            return Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
+        }
     }
 }

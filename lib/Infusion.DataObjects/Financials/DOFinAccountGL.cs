@@ -1,4 +1,5 @@
 using Infusion.DataObjects.Common;
+using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 
@@ -34,5 +35,9 @@ namespace Infusion.DataObjects.Financials
         [DataMember] public DOFinAccountGL ClosingInventoryAccount { get; set; }
         [DataMember] public List<DOFinAccountConsolidation> ConsolidatedAccounts { get; set; }
         [DataMember] public List<DOCustomFieldValue> CustomFields { get; set; }
+        [DataMember] public DateTime CreatedDate { get; set; }
+        [DataMember] public int CreatedBy { get; set; }
+        [DataMember] public DateTime UpdatedDate { get; set; }
+        [DataMember] public int UpdatedBy { get; set; }
     }
 }

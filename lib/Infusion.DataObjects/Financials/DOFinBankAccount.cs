@@ -15,5 +15,6 @@ namespace Infusion.DataObjects.Financials
         [DataMember] public double OpeningBankRecBal { get; set; }
         [DataMember] public DateTime LastStatementDate { get; set; }
         [DataMember] public DOCountry Country { get; set; }
+        [DataMember] public int Version { get; set; }
     }
 }

@@ -19,5 +19,9 @@ namespace Infusion.DataObjects.Reporting
         [DataMember] public string RangeValueTo { get; set; }
         [DataMember] public bool IsValid { get; set; }
         [DataMember] public DateTime DateTimeValue { get; set; }
+        /// <summary>The order the parameter shows in; 99999 keeps it out of sight.</summary>
+        [DataMember] public int Sequence { get; set; }
+        [DataMember] public bool BooleanValue { get; set; }
+        [DataMember] public DateTime DateTimeValueTo { get; set; }
     }
 }

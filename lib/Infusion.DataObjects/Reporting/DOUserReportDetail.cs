@@ -6,5 +6,6 @@ namespace Infusion.DataObjects.Reporting
     [DataContract]
     public class DOUserReportDetail
     {
+        [DataMember] public string Title { get; set; }
     }
 }

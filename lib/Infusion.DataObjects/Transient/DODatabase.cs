@@ -25,6 +25,8 @@ namespace Infusion.DataObjects.Transient
         [DataMember] public string ServiceName { get; set; }
         [DataMember] public int ServiceKey { get; set; }
         [DataMember] public string ServiceVersion { get; set; }
+        /// <summary>Locked by a certified partner or support: the company stays as it is until it is unlocked.</summary>
+        [DataMember] public bool IsLocked { get; set; }
     }
 
     /// <summary>Orders databases by the name shown, the "[Select Company]" entry (key 0) first.</summary>

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Infusion.CommonUtilities;
+using Infusion.CommonUtilities.Exceptions;
 using System;
 using System.Runtime.Serialization;
 using Infusion.DataObjects.Staff;
@@ -32,6 +33,14 @@ namespace Infusion.DataObjects.Transient
         [DataMember] public bool HasRoleFinancials_Actions_CanPostToControlAccounts { get; set; }
         [DataMember] public bool HasModuleJobManagement { get; set; }
         [DataMember] public bool HasRoleFixedAssets_Manage_Modify { get; set; }
+        [DataMember] public bool HasRoleAdmin_Actions_CanUpdateService { get; set; }
+        [DataMember] public bool HasRoleStaff_Manage_Add { get; set; }
+        [DataMember] public bool HasRoleStaff_Manage_Modify { get; set; }
+        [DataMember] public bool HasRoleStaff_Manage_Enquire { get; set; }
+        [DataMember] public bool HasRoleStaff_Manage_Duplicate { get; set; }
+        [DataMember] public bool HasRoleFixedAssets_Manage_Add { get; set; }
+        [DataMember] public bool HasRoleFixedAssets_Manage_Enquire { get; set; }
+        [DataMember] public bool HasRoleFixedAssets_Manage_Duplicate { get; set; }
     }
 }
 
@@ -79,6 +88,8 @@ namespace Infusion.DataObjects.Transient
             _beforeEdit = null;
         }
         [DataMember] public int Financial_DefaultSelectedTabEnquiry { get; set; }
+        /// <summary>Data-entry screens open in windows of their own instead of as tabs.</summary>
+        [DataMember] public bool System_DataEntryWindowsPopup { get; set; }
     }
 
     /// <summary>The company's application settings.</summary>
@@ -265,19 +276,24 @@ namespace Infusion.DataObjects.Transient
         }
         /// <summary>The company logo as base-64 image data, "0" when the company has none.</summary>
         [DataMember] public string System_CompanyLogo { get; set; }
+        /// <summary>Where the company keeps the documents of its records.</summary>
+        [DataMember] public ResourceManagerType System_ResourceType { get; set; }
     }
 
     /// <summary>Tells the screens that a record is locked.</summary>
     public class DORecordLockInfo
     {
-        public DORecordLockInfo(Exception lockException, RecordLockingType lockingType)
+        public DORecordLockInfo(RecordLockException lockException, RecordLockingType lockingType)
         {
-            LockException = lockException;
-            LockingType = lockingType;
+            RecordLockException = lockException;
+            RecordLockType = lockingType;
         }
 
-        public Exception LockException { get; private set; }
-        public RecordLockingType LockingType { get; private set; }
+        public RecordLockException RecordLockException { get; private set; }
+        public RecordLockingType RecordLockType { get; private set; }
+
+        /// <summary>What the message says of the record, for a UserDefined lock.</summary>
+        public string CustomMessage { get; set; }
     }
 
     public enum RecordLockingType
@@ -287,6 +303,13 @@ namespace Infusion.DataObjects.Transient
         StaticRecord,
         BankStatementImportRule,
         CloseOffBankRec,
-        FinancialAccount
+        FinancialAccount,
+        CashbookAccount,
+        UserDefined,
+        Staff,
+        Depreciation,
+        ProductInventory,
+        Customer,
+        FinancialJournalBatch
     }
 }

@@ -28,6 +28,7 @@ using Infusion.DataObjects.Staff;
 using Infusion.DataObjects.Transient;
 using Infusion.ViewModels.Helpers;
 using Infusion.ViewModels.MainVMs.Common;
+using Exceptions = Infusion.CommonUtilities.Exceptions;
 
 #endregion Using Directives
 

@@ -1,0 +1,22 @@
+// Stand-in for the Infusion business-facade server (not available here): in-process, in-memory.
+using System.Linq;
+using Infusion.CommonUtilities.Helpers;
+using Infusion.DataObjects.Products;
+
+namespace InfusionServer
+{
+    public partial class BFProduct
+    {
+        public DOProduct DuplicateProductByProductCode(string productCode, bool clearCode)
+        {
+            DOProduct product = Table<DOProduct>().FirstOrDefault(p => SameCode(p.ProductCode, productCode));
+            if (product == null)
+                return null;
+            DOProduct copy = product.DeepClone();
+            copy.ProductID = 0;
+            if (clearCode)
+                copy.ProductCode = string.Empty;
+            return copy;
+        }
+    }
+}
