@@ -39,7 +39,7 @@ namespace Infusion.DataObjects.Transient
 {
     /// <summary>The logged-in user's preferences.</summary>
     [DataContract]
-    public partial class DOUserPreferenceContext
+    public partial class DOUserPreferenceContext : DOBase
     {
         [DataMember] public int Financials_DefaultBankAccount { get; set; }
         [DataMember] public bool System_PrintReportsShowPrintDialog { get; set; }
@@ -59,25 +59,6 @@ namespace Infusion.DataObjects.Transient
         [DataMember] public string Staff_ModuleColour { get; set; }
         /// <summary>The value each preference has until the user changes it.</summary>
         [DataMember] public List<DOUserPreference> DefaultPreferences { get; set; }
-        private DOUserPreferenceContext _beforeEdit;
-        /// <summary>Keeps the preferences as they are now, for CancelEdit.</summary>
-        public void BeginEdit()
-        {
-            _beforeEdit = (DOUserPreferenceContext)MemberwiseClone();
-        }
-        /// <summary>Keeps the preferences as changed since BeginEdit.</summary>
-        public void EndEdit()
-        {
-            _beforeEdit = null;
-        }
-        /// <summary>Puts the preferences back as they were at BeginEdit.</summary>
-        public void CancelEdit()
-        {
-            foreach (var property in GetType().GetProperties())
-                if (property.CanWrite && property.GetIndexParameters().Length == 0)
-                    property.SetValue(this, property.GetValue(_beforeEdit, null), null);
-            _beforeEdit = null;
-        }
         [DataMember] public int Financial_DefaultSelectedTabEnquiry { get; set; }
     }
 
