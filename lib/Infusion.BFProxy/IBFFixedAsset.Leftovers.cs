@@ -33,8 +33,8 @@ namespace Infusion.BFProxy
         void ReverseAndDeleteTransactions(DOFixedAssetTransaction transaction);
         List<DOFixedAssetJournalExport> GetJournalExports();
         /// <summary>
-        /// The journals of the export as CSV text (date, asset, detail); export 0 makes a new export of the
-        /// transactions not exported yet.
+        /// The server file that holds the journals of the export as CSV (date, asset, type, detail), or null when
+        /// there are none; export 0 makes a new export of the transactions not exported yet.
         /// </summary>
         string ExportJournals(JournalExportTypes exportType, int journalExportID);
         /// <summary>The reconciliation not committed yet, or null.</summary>

@@ -203,7 +203,9 @@ namespace Infusion.CommonUtilities
         Success,
         Failure,
         FailureAudit,
-        Warning
+        Warning,
+        SuccessAudit,
+        Error
     }
 
     /// <summary>A collection of the lookups kept by the program itself.</summary>
@@ -412,7 +414,8 @@ namespace Infusion.CommonUtilities
         CustomerFinanceChargeReport,
         CustomerCreditManagement,
         CueReport,
-        FAAMNExportJournals
+        FAAMNExportJournals,
+        Dynamic
     }
 
     /// <summary>Which of a report's parameters its parameter panel shows.</summary>
@@ -435,7 +438,8 @@ namespace Infusion.CommonUtilities
         Header,
         SQLQueryParameter,
         Default,
-        None
+        None,
+        SearchCriteria
     }
 
     /// <summary>The kind of value a report parameter holds.</summary>
@@ -447,7 +451,8 @@ namespace Infusion.CommonUtilities
         Int,
         Integer,
         NumericValue,
-        System
+        System,
+        None
     }
 
     /// <summary>Where a report is exported to.</summary>
@@ -1086,5 +1091,38 @@ namespace Infusion.CommonUtilities
         CodeOnly,
         NameOnly,
         CodeAndName
+    }
+}
+
+namespace Infusion.CommonUtilities
+{
+    /// <summary>Whether a routine imports or exports.</summary>
+    public enum ImportExportType
+    {
+        Import,
+        Export,
+        CSV,
+        ProductImportStocktake
+    }
+
+    /// <summary>How a routine's field is found in the file.</summary>
+    public enum ImportExportMappingRuleType
+    {
+        ColumnPosition
+    }
+
+    /// <summary>The kinds of data routines import and export (the Members of their data-type list).</summary>
+    public enum ImportRoutineDataTypes
+    {
+        Products = 1,
+        GLChartofAccounts = 2
+    }
+
+    /// <summary>The kind of file a routine reads or writes.</summary>
+    public enum ImportExportFileType
+    {
+        None,
+        CSV,
+        XML
     }
 }

@@ -1,3 +1,12 @@
+using Infusion.DataObjects.Products;
+using Infusion.DataObjects.ImportExport;
+using Infusion.CommonUtilities.Helpers;
+using Infusion.CommonUtilities;
+using System.Text;
+using System.Reflection;
+using System.IO;
+using System.Globalization;
+using System.Collections.Generic;
 // Stand-in for the Infusion business-facade server (not available here): in-process, in-memory.
 using System;
 using System.Linq;
@@ -17,6 +26,135 @@ namespace InfusionServer
                 .Where(r => !r.IsDeleted && r.TaxRegionID == region && r.EffectiveDate <= date)
                 .OrderByDescending(r => r.EffectiveDate).FirstOrDefault();
             return rate == null ? 0 : rate.Rate;
+        }
+
+        private List<DOImportExportRoutine> Routines
+        {
+            get { return _server.Store.Table<DOImportExportRoutine>(); }
+        }
+
+        public List<DOImportExportRoutine> GetImportExportRoutines(ImportExportType routineType)
+        {
+            return Routines.Where(r => r.RoutineType == routineType).Select(WithFields).ToList();
+        }
+
+        public DOImportExportRoutine GetImportExportRoutineByID(int importExportRoutineID)
+        {
+            DOImportExportRoutine routine = Routines.FirstOrDefault(r => r.ImportExportRoutineID == importExportRoutineID);
+            return routine == null ? null : WithFields(routine);
+        }
+
+        /// <summary>A copy of the routine whose fields carry their definitions.</summary>
+        private DOImportExportRoutine WithFields(DOImportExportRoutine routine)
+        {
+            DOImportExportRoutine copy = routine.DeepClone();
+            var fields = _server.Store.Table<DOImportExportField>();
+            foreach (DOImportExportRoutineField field in copy.ActualFields ?? new List<DOImportExportRoutineField>())
+                field.ImportExportField = fields.First(f => f.ImportExportFieldID == field.ImportExportFieldID).DeepClone();
+            return copy;
+        }
+
+        public DOImportExportRoutine CreateNewImportExportRoutine(ImportExportType routineType, ImportExportFileType fileType, int routineDataType, string name)
+        {
+            return new DOImportExportRoutine
+            {
+                RoutineType = routineType, RoutineFileType = fileType, RoutineDataType = routineDataType, Name = name,
+                ActualFields = new List<DOImportExportRoutineField>(), ActualParameters = new List<DOImportExportParameter>()
+            };
+        }
+
+        public void SaveImportExportRoutine(DOImportExportRoutine routine)
+        {
+            DOImportExportRoutine saved = routine.DeepClone();
+            saved.AvailableFields = null;
+            Routines.Save(saved, r => r.ImportExportRoutineID, (r, id) => r.ImportExportRoutineID = id);
+            routine.ImportExportRoutineID = saved.ImportExportRoutineID;
+            foreach (DOImportExportRoutineField field in saved.ActualFields ?? new List<DOImportExportRoutineField>())
+                field.ImportExportRoutineID = saved.ImportExportRoutineID;
+        }
+
+        public void DeleteImportExportRoutine(DOImportExportRoutine routine)
+        {
+            Routines.RemoveAll(r => r.ImportExportRoutineID == routine.ImportExportRoutineID);
+            _server.Store.Table<DOImportExportMapping>().RemoveAll(m => m.ImportExportRoutineID == routine.ImportExportRoutineID);
+        }
+
+        public List<DOLookupInternal> GetImportExportDataTypes(ImportExportType routineType)
+        {
+            return Enum.GetValues(typeof(ImportRoutineDataTypes)).Cast<ImportRoutineDataTypes>()
+                .Select(t => new DOLookupInternal { Member = (int)t, Description = t.ToString() }).ToList();
+        }
+
+        public List<DOImportExportField> GetImportExportAvailableFields(ImportExportType routineType, int routineDataType)
+        {
+            return _server.Store.Table<DOImportExportField>().Where(f => f.RoutineDataTypeID == routineDataType).Select(f => f.DeepClone()).ToList();
+        }
+
+        public List<DOImportExportParameter> GetImportExportAvailableParameters(int routineDataType, List<DOImportExportField> selectedFields)
+        {
+            return _server.Store.Table<DOImportExportParameter>().Where(p => p.RoutineDataTypeID == routineDataType).CopyAll();
+        }
+
+        public List<DOImportExportParameter> GetImportExportRoutineParameters(int importExportRoutineID)
+        {
+            DOImportExportRoutine routine = GetImportExportRoutineByID(importExportRoutineID);
+            return routine == null || routine.ActualParameters == null ? new List<DOImportExportParameter>() : routine.ActualParameters;
+        }
+
+        public string ImportData(DOImportExportRoutine routine, MemoryStream file)
+        {
+            List<string> properties = RoutineProperties(routine);
+            string[] lines = Encoding.UTF8.GetString(file.ToArray()).Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
+            int imported = 0;
+            foreach (string line in lines.Skip(routine.HasColumnHeaders ? 1 : 0))
+            {
+                string[] values = line.Split(',');
+                object record = Activator.CreateInstance(RecordType(routine.RoutineDataType));
+                for (int i = 0; i < properties.Count && i < values.Length; i++)
+                {
+                    PropertyInfo property = record.GetType().GetProperty(properties[i]);
+                    if (property != null)
+                        property.SetValue(record, Convert.ChangeType(values[i].Trim(), property.PropertyType, CultureInfo.InvariantCulture), null);
+                }
+                if (record is DOProduct)
+                    _server.Store.Table<DOProduct>().Save((DOProduct)record, p => p.ProductID, (p, id) => p.ProductID = id);
+                else
+                    _server.Store.Table<DOFinAccountGL>().Save((DOFinAccountGL)record, a => a.AccountID, (a, id) => a.AccountID = id);
+                imported++;
+            }
+            return string.Format("{0} record(s) imported.", imported);
+        }
+
+        public string ExportData(DOImportExportRoutine routine)
+        {
+            List<string> properties = RoutineProperties(routine);
+            IEnumerable<object> records = routine.RoutineDataType == (int)ImportRoutineDataTypes.Products
+                ? _server.Store.Table<DOProduct>().Cast<object>()
+                : _server.Store.Table<DOFinAccountGL>().Cast<object>();
+            if (!records.Any())
+                return null;
+            var csv = new StringBuilder();
+            if (routine.HasColumnHeaders)
+                csv.AppendLine(string.Join(",", properties));
+            foreach (object record in records)
+                csv.AppendLine(string.Join(",", properties.Select(p => record.GetType().GetProperty(p))
+                    .Select(p => p == null ? string.Empty : Convert.ToString(p.GetValue(record, null), CultureInfo.InvariantCulture))));
+            string fileName = Path.GetTempFileName();
+            File.WriteAllText(fileName, csv.ToString());
+            return fileName;
+        }
+
+        /// <summary>The record properties of the routine's fields, in its order.</summary>
+        private List<string> RoutineProperties(DOImportExportRoutine routine)
+        {
+            var fields = _server.Store.Table<DOImportExportField>();
+            return (routine.ActualFields ?? new List<DOImportExportRoutineField>())
+                .Select(f => fields.First(d => d.ImportExportFieldID == f.ImportExportFieldID).ObjectPropertyName).ToList();
+        }
+
+        private static Type RecordType(int routineDataType)
+        {
+            return routineDataType == (int)ImportRoutineDataTypes.Products ? typeof(DOProduct) : typeof(DOFinAccountGL);
         }
     }
 }

@@ -1,3 +1,4 @@
+using Infusion.DataObjects.ImportExport;
 // Stand-in for the Infusion business-facade server (not available here): in-process, in-memory.
 using System;
 using System.Collections.Generic;
@@ -37,6 +38,31 @@ namespace InfusionServer
         public DOUserReportDetail CreateUserReportDetail(DOReport report)
         {
             return new DOUserReportDetail();
+        }
+
+        private List<DOImportExportMapping> Mappings
+        {
+            get { return _server.Store.Table<DOImportExportMapping>(); }
+        }
+
+        public List<DOImportExportMapping> GetImportExportMappings(int importExportFieldID, int importExportRoutineID)
+        {
+            return Mappings.Where(m => m.ImportExportFieldID == importExportFieldID && m.ImportExportRoutineID == importExportRoutineID).CopyAll();
+        }
+
+        public void DeleteImportExportMappings(int importExportFieldID, int importExportRoutineID)
+        {
+            Mappings.RemoveAll(m => m.ImportExportFieldID == importExportFieldID && m.ImportExportRoutineID == importExportRoutineID);
+        }
+
+        public DOImportExportMapping CreateImportExportMapping()
+        {
+            return new DOImportExportMapping();
+        }
+
+        public void SaveImportExportMapping(DOImportExportMapping mapping)
+        {
+            Mappings.Save(mapping, m => m.ImportExportMappingID, (m, id) => m.ImportExportMappingID = id);
         }
     }
 }

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Text;
 using Infusion.CommonUtilities;
@@ -135,7 +136,7 @@ namespace InfusionServer
             if (journalExportID == 0)
             {
                 if (!Transactions.Any(t => t.JournalExportID == 0))
-                    return string.Empty;
+                    return null;
                 var export = _server.Store.Table<DOFixedAssetJournalExport>()
                     .Save(new DOFixedAssetJournalExport { ExportDate = DateTime.Today }, e => e.JournalExportID, (e, id) => e.JournalExportID = id);
                 journalExportID = export.JournalExportID;
@@ -145,7 +146,9 @@ namespace InfusionServer
             var csv = new StringBuilder();
             foreach (DOFixedAssetTransaction transaction in Transactions.Where(t => t.JournalExportID == journalExportID))
                 csv.AppendLine(string.Join(",", transaction.CreatedDate.ToString("d", CultureInfo.InvariantCulture), transaction.AssetID, transaction.TransactionType, transaction.Detail));
-            return csv.ToString();
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, csv.ToString());
+            return file;
         }
 
         private List<DOFixedAssetReconciliation> Reconciliations

@@ -146,6 +146,12 @@ namespace Infusion.CommonUtilities.Helpers
             }
         }
 
+        /// <summary>The file's content, to send to the server.</summary>
+        public static MemoryStream GetStreamFromFile(string folder, string fileName)
+        {
+            return new MemoryStream(File.ReadAllBytes(Path.Combine(folder, fileName)));
+        }
+
         /// <summary>Opens the file with the program the system has for it.</summary>
         public static void RunProcess(string fileName)
         {

@@ -7,20 +7,17 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Data;
 using Cinch;
-using Mellelix.BFProxy;
-using Mellelix.CommonUtilities;
-using Mellelix.CommonUtilities.Exceptions;
-using Mellelix.CommonUtilities.Helpers;
-using Mellelix.CommonUtilities.WPF.Interfaces;
-using Mellelix.CommonUtilities.WPF.Security;
-using Mellelix.CommonUtilities.WPF.Services;
-using Mellelix.DataObjects;
-using Mellelix.DataObjects.Helpers;
-using Mellelix.DataObjects.ImportExport;
+using Infusion.BFProxy;
+using Infusion.CommonUtilities;
+using Infusion.CommonUtilities.Exceptions;
+using Infusion.CommonUtilities.Helpers;
+using Infusion.DataObjects;
+using Infusion.DataObjects.Helpers;
+using Infusion.DataObjects.ImportExport;
 using System.Windows.Documents;
 using System.IO;
 
-namespace Mellelix.ViewModels
+namespace Infusion.ViewModels
 {
 	[Export(typeof(CSVImportViewModel))]
 	public class CSVImportViewModel : InfEditableValidatingViewModelBase
