@@ -203,7 +203,9 @@ namespace Infusion.CommonUtilities
         Success,
         Failure,
         FailureAudit,
-        Warning
+        Warning,
+        SuccessAudit,
+        Error
     }
 
     /// <summary>A collection of the lookups kept by the program itself.</summary>
@@ -426,7 +428,8 @@ namespace Infusion.CommonUtilities
         Cashbook = Money,
         CashbookGST = MoneyCashBook,
         CueReport,
-        FAAMNExportJournals
+        FAAMNExportJournals,
+        Dynamic
     }
 
     /// <summary>Which of a report's parameters its parameter panel shows.</summary>
@@ -450,7 +453,8 @@ namespace Infusion.CommonUtilities
         SQLQueryParameter,
         IntMulti,
         Default,
-        None
+        None,
+        SearchCriteria
     }
 
     /// <summary>The kind of value a report parameter holds.</summary>
@@ -462,7 +466,8 @@ namespace Infusion.CommonUtilities
         Int,
         Integer,
         NumericValue,
-        System
+        System,
+        None
     }
 
     /// <summary>Where a report is exported to.</summary>
@@ -984,4 +989,33 @@ namespace Infusion.CommonUtilities
         AccountSuffix
     }
 
+    /// <summary>Whether a routine imports or exports.</summary>
+    public enum ImportExportType
+    {
+        Import,
+        Export,
+        CSV,
+        ProductImportStocktake
+    }
+
+    /// <summary>How a routine's field is found in the file.</summary>
+    public enum ImportExportMappingRuleType
+    {
+        ColumnPosition
+    }
+
+    /// <summary>The kinds of data routines import and export (the Members of their data-type list).</summary>
+    public enum ImportRoutineDataTypes
+    {
+        Products = 1,
+        GLChartofAccounts = 2
+    }
+
+    /// <summary>The kind of file a routine reads or writes.</summary>
+    public enum ImportExportFileType
+    {
+        None,
+        CSV,
+        XML
+    }
 }
