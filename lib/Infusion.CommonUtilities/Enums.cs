@@ -206,6 +206,8 @@ namespace Infusion.CommonUtilities
         Failure,
         FailureAudit,
         Warning,
+        SuccessAudit,
+        Error,
         AuditSuccess,
         AuditError
     }
@@ -430,7 +432,8 @@ namespace Infusion.CommonUtilities
         Cashbook = Money,
         CashbookGST = MoneyCashBook,
         CueReport,
-        FAAMNExportJournals
+        FAAMNExportJournals,
+        Dynamic
     }
 
     /// <summary>Which of a report's parameters its parameter panel shows.</summary>
@@ -455,6 +458,7 @@ namespace Infusion.CommonUtilities
         IntMulti,
         Default,
         None,
+        SearchCriteria,
         Hidden,
         Normal
     }
@@ -469,6 +473,7 @@ namespace Infusion.CommonUtilities
         Integer,
         NumericValue,
         System,
+        None,
         Bool
     }
 
@@ -989,6 +994,36 @@ namespace Infusion.CommonUtilities
         BranchID,
         AccountBase,
         AccountSuffix
+    }
+
+    /// <summary>Whether a routine imports or exports.</summary>
+    public enum ImportExportType
+    {
+        Import,
+        Export,
+        CSV,
+        ProductImportStocktake
+    }
+
+    /// <summary>How a routine's field is found in the file.</summary>
+    public enum ImportExportMappingRuleType
+    {
+        ColumnPosition
+    }
+
+    /// <summary>The kinds of data routines import and export (the Members of their data-type list).</summary>
+    public enum ImportRoutineDataTypes
+    {
+        Products = 1,
+        GLChartofAccounts = 2
+    }
+
+    /// <summary>The kind of file a routine reads or writes.</summary>
+    public enum ImportExportFileType
+    {
+        None,
+        CSV,
+        XML
     }
 
     /// <summary>Where the company keeps the documents of its records.</summary>
