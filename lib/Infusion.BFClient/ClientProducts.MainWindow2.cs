@@ -8,5 +8,10 @@ namespace Infusion.BFClient
         {
             return Channel.DuplicateProductByProductCode(productCode, clearCode);
         }
+
+        public DOProduct CreateProduct(bool withDetails)
+        {
+            return Channel.CreateProduct(withDetails);
+        }
     }
 }

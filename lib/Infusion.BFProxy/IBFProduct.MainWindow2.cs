@@ -6,5 +6,8 @@ namespace Infusion.BFProxy
     {
         /// <summary>A copy of the product to be saved as a new one (its code blank when asked); null when there is none.</summary>
         DOProduct DuplicateProductByProductCode(string productCode, bool clearCode);
+
+        /// <summary>A new product, not saved yet; with its details (balances, pricing levels) empty rather than missing when asked.</summary>
+        DOProduct CreateProduct(bool withDetails);
     }
 }

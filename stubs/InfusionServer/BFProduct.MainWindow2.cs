@@ -1,4 +1,5 @@
 // Stand-in for the Infusion business-facade server (not available here): in-process, in-memory.
+using System.Collections.Generic;
 using System.Linq;
 using Infusion.CommonUtilities.Helpers;
 using Infusion.DataObjects.Products;
@@ -17,6 +18,17 @@ namespace InfusionServer
             if (clearCode)
                 copy.ProductCode = string.Empty;
             return copy;
+        }
+
+        public DOProduct CreateProduct(bool withDetails)
+        {
+            var product = new DOProduct();
+            if (withDetails)
+            {
+                product.Balances = new List<DOProductBalance>();
+                product.PricingLevels = new List<DOProductPricingLevel>();
+            }
+            return product;
         }
     }
 }

@@ -31,5 +31,8 @@ namespace Infusion.DataObjects.Products
         [DataMember] public decimal Sell6 { get; set; }
         [DataMember] public decimal Sell7 { get; set; }
         [DataMember] public decimal Sell8 { get; set; }
+        /// <summary>Notes shown to whoever opens the product.</summary>
+        [DataMember] public string PromptNotes { get; set; }
+        [DataMember] public bool IsDeleted { get; set; }
     }
 }
