@@ -13,7 +13,12 @@ namespace InfusionServer
         public DOStaffMember GetStaffMemberByUserIDLite(int userID)
         {
             DOStaffMember staffMember = StaffWithUsers().FirstOrDefault(s => s.User.UserID == userID);
-            return staffMember == null ? null : Out(staffMember);
+            if (staffMember == null)
+                return null;
+            DOStaffMember lite = Out(staffMember);
+            DOContactDetail contact = staffMember.ContactDetail ?? new DOContactDetail();
+            lite.FullName = string.Join(" ", new[] { contact.FirstName, contact.LastName }.Where(n => !string.IsNullOrWhiteSpace(n)));
+            return lite;
         }
 
         public DOStaffMember CreateStaffMember()

@@ -29,5 +29,7 @@ namespace Infusion.DataObjects.Staff
         [DataMember] public List<DOResource> Thumbnails { get; set; }
         [DataMember] public List<DOResource> SignaturesRtf { get; set; }
         [DataMember] public List<DOStaffEmergencyContact> EmergencyContacts { get; set; }
+        /// <summary>The staff member's name, first and last.</summary>
+        [DataMember] public string FullName { get; set; }
     }
 }
