@@ -113,7 +113,8 @@ namespace Infusion.CommonUtilities
         ViewModel,
         Viewmodel,
         Warning,
-        WindowsForm
+        WindowsForm,
+        GADEV1
     }
 
     /// <summary>The module a screen belongs to.</summary>
@@ -258,6 +259,8 @@ namespace Infusion.CommonUtilities
         DOFinAccountGLfinObjectType,
         DOFinAccountGLaccountType,
         DOFinAccountBankBankAccountType,
+        RoundToLevel,
+        ProductLabelScheduleType,
         FinAccountType = DOFinAccountGLaccountType,
         AccountTypes = DOFinAccountGLaccountType
     }
@@ -296,6 +299,7 @@ namespace Infusion.CommonUtilities
         DefaultDepartment,
         AccountingEntity,
         StatementPrintOrder,
+        ProductPriceLevelEndPrice,
         CustomerType = CustomerCustomerType,
         Customer_Type = CustomerCustomerType,
         QuoteStatus,
@@ -1017,5 +1021,10 @@ namespace Infusion.CommonUtilities
         None,
         CSV,
         XML
+    }
+
+    /// <summary>How a kitset is made up (no caller names a kind).</summary>
+    public enum ProductKitsetType
+    {
     }
 }

@@ -3,17 +3,13 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using Cinch;
-using Infusion.BFClient.Clients;
 using Infusion.BFProxy;
 using Infusion.CommonUtilities;
 using Infusion.CommonUtilities.Exceptions;
 using Infusion.CommonUtilities.Helpers;
-using Infusion.CommonUtilities.WPF;
-using Infusion.CommonUtilities.WPF.Extensions;
 using Infusion.DataObjects;
 using Infusion.DataObjects.Helpers;
 using Infusion.DataObjects.Products;
-using Infusion.DataObjects.Products.Lookups;
 using Infusion.ViewModels.Helpers;
 
 namespace Infusion.ViewModels

@@ -7,5 +7,8 @@ namespace Infusion.DataObjects.Interfaces
     {
         int ComponentID { get; set; }
         DOProduct ComponentObject { get; set; }
+        int ParentID { get; set; }
+        decimal Quantity { get; set; }
+        DOProduct ProductObject { get; set; }
     }
 }

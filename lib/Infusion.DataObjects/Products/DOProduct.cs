@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.Runtime.Serialization;
+using Infusion.CommonUtilities;
+using Infusion.DataObjects.Financials;
 using Infusion.DataObjects.Reporting;
 
 namespace Infusion.DataObjects.Products
@@ -31,5 +33,25 @@ namespace Infusion.DataObjects.Products
         [DataMember] public decimal Sell6 { get; set; }
         [DataMember] public decimal Sell7 { get; set; }
         [DataMember] public decimal Sell8 { get; set; }
+        [DataMember] public DOProductType ProductTypeObject { get; set; }
+        [DataMember] public DOProductGroup ProductGroupObject { get; set; }
+        [DataMember] public DOProductSubGroup ProductSubGroupObject { get; set; }
+        [DataMember] public ProductKitsetType KitsetType { get; set; }
+        [DataMember] public bool StopAllSales { get; set; }
+        [DataMember] public bool TrackQuantities { get; set; }
+        [DataMember] public bool TrackPurchasedSerialNumbers { get; set; }
+        [DataMember] public bool TrackSoldSerialNumbers { get; set; }
+        [DataMember] public bool AllowMultipleQtySerialNum { get; set; }
+        [DataMember] public string PublicNotes { get; set; }
+        [DataMember] public string InternalNotes { get; set; }
+        [DataMember] public string PromptNotes { get; set; }
+        [DataMember] public DOProductBarcode PrimaryBarcode { get; set; }
+        [DataMember] public List<DOProductBarcode> Barcodes { get; set; }
+        [DataMember] public List<DOResource> Thumbnails { get; set; }
+        [DataMember] public List<DOResource> Documents { get; set; }
+        [DataMember] public List<DOCustomFieldValue> CustomFields { get; set; }
+        [DataMember] public DOFinAccountGL SalesAccountObject { get; set; }
+        [DataMember] public DOFinAccountGL PurchaseAccountObject { get; set; }
+        [DataMember] public DOFinAccountGL ClosingStockAccountObject { get; set; }
     }
 }

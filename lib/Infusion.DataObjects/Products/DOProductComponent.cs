@@ -1,13 +1,16 @@
 using System.Runtime.Serialization;
+using Infusion.DataObjects.Interfaces;
 
 namespace Infusion.DataObjects.Products
 {
     /// <summary>A component of a kitset: so many of the component product go into the parent product.</summary>
     [DataContract]
-    public class DOProductComponent
+    public class DOProductComponent : IDOProductComponent
     {
         [DataMember] public int ParentID { get; set; }
         [DataMember] public int ComponentID { get; set; }
         [DataMember] public decimal Quantity { get; set; }
+        [DataMember] public DOProduct ProductObject { get; set; }
+        [DataMember] public DOProduct ComponentObject { get; set; }
     }
 }

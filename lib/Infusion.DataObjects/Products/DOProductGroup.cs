@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Runtime.Serialization;
+using Infusion.DataObjects.Financials;
 
 namespace Infusion.DataObjects.Products
 {
@@ -11,5 +12,8 @@ namespace Infusion.DataObjects.Products
         [DataMember] public string Code { get; set; }
         [DataMember] public bool IsDeleted { get; set; }
         [DataMember] public List<DOProductPricingLevel> PricingLevels { get; set; }
+        [DataMember] public DOFinAccountGL SalesAccountObject { get; set; }
+        [DataMember] public DOFinAccountGL PurchaseAccountObject { get; set; }
+        [DataMember] public DOFinAccountGL ClosingStockAccountObject { get; set; }
     }
 }

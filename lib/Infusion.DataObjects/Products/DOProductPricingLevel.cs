@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Runtime.Serialization;
 
 namespace Infusion.DataObjects.Products
@@ -18,5 +19,12 @@ namespace Infusion.DataObjects.Products
         {
             PricingMethodDescription = pricingMethod == null ? null : pricingMethod.Description;
         }
+        [DataMember] public DOProduct ProductObject { get; set; }
+        [DataMember] public List<DOProductPricingPromo> PricingPromotions { get; set; }
+        [DataMember] public decimal Amount { get; set; }
+        [DataMember] public decimal PercentageDecimal { get; set; }
+        [DataMember] public decimal PriceInclusive { get; set; }
+        [DataMember] public decimal MarginDecimal { get; set; }
+        [DataMember] public decimal MarkupDecimal { get; set; }
     }
 }

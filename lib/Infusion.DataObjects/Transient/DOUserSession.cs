@@ -32,6 +32,8 @@ namespace Infusion.DataObjects.Transient
         [DataMember] public bool HasRoleFinancials_Actions_CanPostToControlAccounts { get; set; }
         [DataMember] public bool HasModuleJobManagement { get; set; }
         [DataMember] public bool HasRoleFixedAssets_Manage_Modify { get; set; }
+        [DataMember] public bool HasRoleProducts_Manage_Pricing_EditCostPrice { get; set; }
+        [DataMember] public bool HasRoleProducts_Manage_Pricing_EditSellingPrice { get; set; }
     }
 }
 

@@ -572,8 +572,8 @@ namespace Infusion.ViewModels
                             = new ObservableCollection<DOProductPricingLevel>(
                                 this.CurrentClientHelper.ClientProducts.GetProductPricingLevelDefaults(
                                     this.PricingLevels.ToList<DOProductPricingLevel>(),
-                                    _currentProductGroup.ProductGroupID,
                                     0,
+                                    _currentProductGroup.ProductGroupID,
                                     0));
                     }
                 }
@@ -612,9 +612,9 @@ namespace Infusion.ViewModels
                             = new ObservableCollection<DOProductPricingLevel>(
                                 this.CurrentClientHelper.ClientProducts.GetProductPricingLevelDefaults(
                                     this.PricingLevels.ToList<DOProductPricingLevel>(),
-                                    _currentProductSubGroup.ProductSubGroupID,
                                     0,
-                                    0));
+                                    0,
+                                    _currentProductSubGroup.ProductSubGroupID));
                     }
                 }
                 NotifyPropertyChanged(_currentProductSubGroupEventArgs);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Infusion.BFLocator.Interface;
 using Infusion.CommonUtilities.Helpers;
 using Infusion.DataObjects.Products;
 using System.Collections.ObjectModel;
