@@ -92,5 +92,10 @@ namespace Infusion.BFClient
         {
             return Channel.DeleteProductComponentCustomRecursive(transactionLineID, parentID, componentID);
         }
+
+        public List<DOProductStockSerial> GetProductStockSerialByLocationAndProductID(int productLocationID, int productID)
+        {
+            return Channel.GetProductStockSerialByLocationAndProductID(productLocationID, productID);
+        }
     }
 }

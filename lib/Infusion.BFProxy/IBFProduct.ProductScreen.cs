@@ -52,5 +52,8 @@ namespace Infusion.BFProxy
 
         /// <summary>Removes the line's component and, below it, the components of its make-up; returns the line's components that remain.</summary>
         List<DOProductComponentCustom> DeleteProductComponentCustomRecursive(int transactionLineID, int parentID, int componentID);
+
+        /// <summary>The serial numbers in stock of the product at the location.</summary>
+        List<DOProductStockSerial> GetProductStockSerialByLocationAndProductID(int productLocationID, int productID);
     }
 }

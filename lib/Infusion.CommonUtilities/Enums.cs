@@ -548,7 +548,8 @@ namespace Infusion.CommonUtilities
         CustomerLookupGrid = CustomerLookup,
         ProductTypesLookup = ProductTypeLookup,
         ProductGroupsLookup = ProductGroupLookup,
-        ProductSubGroupsLookup = ProductSubGroupLookup
+        ProductSubGroupsLookup = ProductSubGroupLookup,
+        GlAccounts = FinAccounts
     }
 
     /// <summary>The level of the product catalogue that a price or contract rate applies to.</summary>

@@ -130,11 +130,25 @@ namespace InfusionServer
             return Table<DOProductComponentCustom>().Where(c => c.TransactionLineID == transactionLineID).CopyAll();
         }
 
+        public List<DOProductStockSerial> GetProductStockSerialByLocationAndProductID(int productLocationID, int productID)
+        {
+            return (from serial in Table<DOProductStockSerial>()
+                    join stock in Table<DOProductStock>() on serial.ProductStockID equals stock.ProductStockID
+                    where stock.ProductLocationID == productLocationID && stock.ProductID == productID
+                    select WithStock(Records.Copy(serial), stock)).ToList();
+        }
+
         private T WithProducts<T>(T component) where T : IDOProductComponent
         {
             component.ProductObject = Records.Copy(Table<DOProduct>().FirstOrDefault(p => p.ProductID == component.ParentID));
             component.ComponentObject = Records.Copy(Table<DOProduct>().FirstOrDefault(p => p.ProductID == component.ComponentID));
             return component;
+        }
+
+        private static DOProductStockSerial WithStock(DOProductStockSerial serial, DOProductStock stock)
+        {
+            serial.ProductStockObject = Records.Copy(stock);
+            return serial;
         }
     }
 }

@@ -10,5 +10,7 @@ namespace Infusion.DataObjects.Products
         [DataMember] public int ProductStockID { get; set; }
         [DataMember] public int ProductIDRef { get; set; }
         [DataMember] public string SerialNumber { get; set; }
+        [DataMember] public int KitsetComponentProductID { get; set; }
+        [DataMember] public DOProductStock ProductStockObject { get; set; }
     }
 }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Runtime.Serialization;
 
 namespace Infusion.DataObjects.Products
@@ -12,5 +13,8 @@ namespace Infusion.DataObjects.Products
         [DataMember] public int ProductIDReference { get; set; }
         [DataMember] public double Quantity { get; set; }
         [DataMember] public decimal BackOrderQuantity { get; set; }
+        [DataMember] public string ProductCode { get; set; }
+        [DataMember] public DOProduct ProductObject { get; set; }
+        [DataMember] public List<DOProductStockSerial> StockSerials { get; set; }
     }
 }

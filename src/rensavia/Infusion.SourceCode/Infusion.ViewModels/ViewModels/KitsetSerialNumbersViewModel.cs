@@ -4,24 +4,13 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using Cinch;
-using Telerik.Windows.Controls;
 using Infusion.BFProxy;
 using Infusion.CommonUtilities.Helpers;
 using Infusion.CommonUtilities;
 using Infusion.CommonUtilities.Exceptions;
-using Infusion.DataObjects.Aggregates;
 using Infusion.DataObjects.Abstract;
-using Infusion.DataObjects.Collections;
-using Infusion.DataObjects.Documents;
 using Infusion.DataObjects.Helpers;
 using Infusion.DataObjects.Interfaces;
-using Infusion.DataObjects.Locations;
-using Infusion.DataObjects.Parties;
-using Infusion.DataObjects.Pfsl;
-using Infusion.DataObjects.Sales;
-using Infusion.DataObjects.Services;
-using Infusion.DataObjects.Systems;
-using Infusion.DataObjects.Xml;
 using Infusion.DataObjects.Products;
 
 namespace Infusion.ViewModels
