@@ -183,9 +183,9 @@ namespace Infusion.CommonUtilities
         SupplierContact,
         FixedAssetType,
         FixedAssetLocation,
+        FinancialAccount,
         STAFF = Staff,
-        DOProduct = Product,
-        FinancialAccount
+        DOProduct = Product
     }
 
     /// <summary>The kind of a file kept by the server for an entity.</summary>
@@ -251,7 +251,6 @@ namespace Infusion.CommonUtilities
         FixedAssetPaymentFrequency,
         FixedAssetServiceFrequency,
         Financial_BudgetCategories,
-        PaymentTypes = CustomerPaymentTypes,
         StaffDisplayTypes,
         FixedAssetDisplayTypes,
         FinancialsDisplayTypes,
@@ -261,6 +260,7 @@ namespace Infusion.CommonUtilities
         DOFinAccountBankBankAccountType,
         RoundToLevel,
         ProductLabelScheduleType,
+        PaymentTypes = CustomerPaymentTypes,
         FinAccountType = DOFinAccountGLaccountType,
         AccountTypes = DOFinAccountGLaccountType
     }
@@ -285,29 +285,29 @@ namespace Infusion.CommonUtilities
         ltCostCentre,
         Depreciation,
         Branches,
-        BranchList = Branches,
-        CLICSubDivision = Branches,
         PRODUCT__LAST_SELECTED_SERIAL_NUMBER,
         BankingGroupings,
-        PaymentGroup = BankingGroupings,
         BankingMethods,
-        Financial_Banking_Methods = BankingMethods,
-        AccountListPaymentMethods = BankingMethods,
-        PaymentMethods = BankingMethods,
         PayType,
         Branch,
         DefaultDepartment,
         AccountingEntity,
         StatementPrintOrder,
         ProductPriceLevelEndPrice,
-        CustomerType = CustomerCustomerType,
-        Customer_Type = CustomerCustomerType,
         QuoteStatus,
         Warranty,
         InsuranceType,
         Insurance,
         Finance,
         PaymentType,
+        BranchList = Branches,
+        CLICSubDivision = Branches,
+        PaymentGroup = BankingGroupings,
+        Financial_Banking_Methods = BankingMethods,
+        AccountListPaymentMethods = BankingMethods,
+        PaymentMethods = BankingMethods,
+        CustomerType = CustomerCustomerType,
+        Customer_Type = CustomerCustomerType,
         Department = ltCostCentre,
         StaffDepartments = ltCostCentre,
         Dept = ltCostCentre,
@@ -419,6 +419,9 @@ namespace Infusion.CommonUtilities
         SalesPurchaseReport,
         FixedAssetReconcile,
         BankRec,
+        CueReport,
+        FAAMNExportJournals,
+        Dynamic,
         Staff = StaffGeneral,
         StaffReports = StaffGeneral,
         FixedAsset = Asset,
@@ -430,10 +433,7 @@ namespace Infusion.CommonUtilities
         FinancialsBalanceSheet = FinancialStandard,
         FinancialsProfitAndLoss = FinancialAdvance,
         Cashbook = Money,
-        CashbookGST = MoneyCashBook,
-        CueReport,
-        FAAMNExportJournals,
-        Dynamic
+        CashbookGST = MoneyCashBook
     }
 
     /// <summary>Which of a report's parameters its parameter panel shows.</summary>
@@ -724,11 +724,11 @@ namespace Infusion.CommonUtilities
     {
         None,
         GLAccount,
-        Account = GLAccount,
         Creditor,
         Debtor,
         Supplier,
-        FixedAmount
+        FixedAmount,
+        Account = GLAccount
     }
     /// <summary>The format of a bank's transaction file.</summary>
     public enum CashbookImportFileFormat
@@ -755,8 +755,8 @@ namespace Infusion.CommonUtilities
     {
         INCLUSIVE,
         EXLUSIVE,
-        Exclusive = EXLUSIVE,
-        TaxLineItem
+        TaxLineItem,
+        Exclusive = EXLUSIVE
     }
 
     /// <summary>The kind of a customer's open transaction.</summary>
