@@ -113,7 +113,8 @@ namespace Infusion.CommonUtilities
         ViewModel,
         Viewmodel,
         Warning,
-        WindowsForm
+        WindowsForm,
+        GADEV1
     }
 
     /// <summary>The module a screen belongs to.</summary>
@@ -184,9 +185,9 @@ namespace Infusion.CommonUtilities
         SupplierContact,
         FixedAssetType,
         FixedAssetLocation,
+        FinancialAccount,
         STAFF = Staff,
-        DOProduct = Product,
-        FinancialAccount
+        DOProduct = Product
     }
 
     /// <summary>The kind of a file kept by the server for an entity.</summary>
@@ -254,7 +255,6 @@ namespace Infusion.CommonUtilities
         FixedAssetPaymentFrequency,
         FixedAssetServiceFrequency,
         Financial_BudgetCategories,
-        PaymentTypes = CustomerPaymentTypes,
         StaffDisplayTypes,
         FixedAssetDisplayTypes,
         FinancialsDisplayTypes,
@@ -262,6 +262,9 @@ namespace Infusion.CommonUtilities
         DOFinAccountGLfinObjectType,
         DOFinAccountGLaccountType,
         DOFinAccountBankBankAccountType,
+        RoundToLevel,
+        ProductLabelScheduleType,
+        PaymentTypes = CustomerPaymentTypes,
         FinAccountType = DOFinAccountGLaccountType,
         AccountTypes = DOFinAccountGLaccountType
     }
@@ -286,28 +289,29 @@ namespace Infusion.CommonUtilities
         ltCostCentre,
         Depreciation,
         Branches,
-        BranchList = Branches,
-        CLICSubDivision = Branches,
         PRODUCT__LAST_SELECTED_SERIAL_NUMBER,
         BankingGroupings,
-        PaymentGroup = BankingGroupings,
         BankingMethods,
-        Financial_Banking_Methods = BankingMethods,
-        AccountListPaymentMethods = BankingMethods,
-        PaymentMethods = BankingMethods,
         PayType,
         Branch,
         DefaultDepartment,
         AccountingEntity,
         StatementPrintOrder,
-        CustomerType = CustomerCustomerType,
-        Customer_Type = CustomerCustomerType,
+        ProductPriceLevelEndPrice,
         QuoteStatus,
         Warranty,
         InsuranceType,
         Insurance,
         Finance,
         PaymentType,
+        BranchList = Branches,
+        CLICSubDivision = Branches,
+        PaymentGroup = BankingGroupings,
+        Financial_Banking_Methods = BankingMethods,
+        AccountListPaymentMethods = BankingMethods,
+        PaymentMethods = BankingMethods,
+        CustomerType = CustomerCustomerType,
+        Customer_Type = CustomerCustomerType,
         Department = ltCostCentre,
         StaffDepartments = ltCostCentre,
         Dept = ltCostCentre,
@@ -419,6 +423,9 @@ namespace Infusion.CommonUtilities
         SalesPurchaseReport,
         FixedAssetReconcile,
         BankRec,
+        CueReport,
+        FAAMNExportJournals,
+        Dynamic,
         Staff = StaffGeneral,
         StaffReports = StaffGeneral,
         FixedAsset = Asset,
@@ -430,10 +437,7 @@ namespace Infusion.CommonUtilities
         FinancialsBalanceSheet = FinancialStandard,
         FinancialsProfitAndLoss = FinancialAdvance,
         Cashbook = Money,
-        CashbookGST = MoneyCashBook,
-        CueReport,
-        FAAMNExportJournals,
-        Dynamic
+        CashbookGST = MoneyCashBook
     }
 
     /// <summary>Which of a report's parameters its parameter panel shows.</summary>
@@ -551,7 +555,8 @@ namespace Infusion.CommonUtilities
         CustomerLookupGrid = CustomerLookup,
         ProductTypesLookup = ProductTypeLookup,
         ProductGroupsLookup = ProductGroupLookup,
-        ProductSubGroupsLookup = ProductSubGroupLookup
+        ProductSubGroupsLookup = ProductSubGroupLookup,
+        GlAccounts = FinAccounts
     }
 
     /// <summary>The level of the product catalogue that a price or contract rate applies to.</summary>
@@ -726,11 +731,11 @@ namespace Infusion.CommonUtilities
     {
         None,
         GLAccount,
-        Account = GLAccount,
         Creditor,
         Debtor,
         Supplier,
-        FixedAmount
+        FixedAmount,
+        Account = GLAccount
     }
     /// <summary>The format of a bank's transaction file.</summary>
     public enum CashbookImportFileFormat
@@ -757,8 +762,8 @@ namespace Infusion.CommonUtilities
     {
         INCLUSIVE,
         EXLUSIVE,
-        Exclusive = EXLUSIVE,
-        TaxLineItem
+        TaxLineItem,
+        Exclusive = EXLUSIVE
     }
 
     /// <summary>The kind of a customer's open transaction.</summary>
@@ -1024,6 +1029,11 @@ namespace Infusion.CommonUtilities
         None,
         CSV,
         XML
+    }
+
+    /// <summary>How a kitset is made up (no caller names a kind).</summary>
+    public enum ProductKitsetType
+    {
     }
 
     /// <summary>Where the company keeps the documents of its records.</summary>

@@ -2,6 +2,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Infusion.CommonUtilities.Helpers;
+using Infusion.DataObjects;
 using Infusion.DataObjects.Products;
 
 namespace InfusionServer
@@ -22,11 +23,15 @@ namespace InfusionServer
 
         public DOProduct CreateProduct(bool withDetails)
         {
-            var product = new DOProduct();
+            var product = new DOProduct { PromptNotes = string.Empty };
             if (withDetails)
             {
                 product.Balances = new List<DOProductBalance>();
                 product.PricingLevels = new List<DOProductPricingLevel>();
+                product.Barcodes = new List<DOProductBarcode>();
+                product.Thumbnails = new List<DOResource>();
+                product.Documents = new List<DOResource>();
+                product.CustomFields = new List<DOCustomFieldValue>();
             }
             return product;
         }
