@@ -29,5 +29,6 @@ namespace Infusion.DataObjects.Customers
         [DataMember] public string InternalNotes { get; set; }
         [DataMember] public bool IsStopCredit { get; set; }
         [DataMember] public string CustomerDisplayName { get; set; }
+        [DataMember] public bool IsDeleted { get; set; }
     }
 }
