@@ -184,8 +184,12 @@ namespace Infusion.CommonUtilities
         FixedAssetType,
         FixedAssetLocation,
         FinancialAccount,
+        DOProductTransaction,
+        Common,
         STAFF = Staff,
-        DOProduct = Product
+        DOProduct = Product,
+        LocationProduct = DOProductTransaction,
+        AuditArea = DOProductTransaction
     }
 
     /// <summary>The kind of a file kept by the server for an entity.</summary>
@@ -549,7 +553,17 @@ namespace Infusion.CommonUtilities
         ProductTypesLookup = ProductTypeLookup,
         ProductGroupsLookup = ProductGroupLookup,
         ProductSubGroupsLookup = ProductSubGroupLookup,
-        GlAccounts = FinAccounts
+        GlAccounts = FinAccounts,
+        ProductProductService = ProductLookup,
+        ProductManualSales = ProductLookup,
+        ProductEntity = ProductLookup,
+        LookupGridProduct = ProductLookup,
+        InstockLookupGridType = ProductLookup,
+        GLCode = FinancialLookupSearchPostable,
+        GLAccountsEntity = FinancialLookupSearchPostable,
+        FinanCOAccountLookupGridType = FinancialLookupSearchPostable,
+        FinGLAccount = FinancialLookupSearchPostable,
+        LookupGridFinChartOfAccount = FinancialLookupSearchPostable
     }
 
     /// <summary>The level of the product catalogue that a price or contract rate applies to.</summary>
@@ -640,7 +654,8 @@ namespace Infusion.CommonUtilities
         SaleOrInvoice,
         ManualSale,
         WriteOff,
-        Order
+        Order,
+        CreateInvoice = SaleOrInvoice
     }
 
     /// <summary>How kitset prices are redone: recalculated from the components' prices, recosted from their costs, or both.</summary>
@@ -709,7 +724,11 @@ namespace Infusion.CommonUtilities
     public enum AuditNumType
     {
         UNKNOWN,
-        ReceiveInventory
+        ReceiveInventory,
+        ProductOrder,
+        InventoryTransfer,
+        OrderManualSaleProduct,
+        TRISales = InventoryTransfer
     }
 
     public enum BankAccountType
@@ -1027,5 +1046,40 @@ namespace Infusion.CommonUtilities
     /// <summary>How a kitset is made up (no caller names a kind).</summary>
     public enum ProductKitsetType
     {
+    }
+
+    /// <summary>Which side of a stock movement an address belongs to.</summary>
+    public enum ProductLocationDirection
+    {
+        None,
+        From,
+        To,
+        Both,
+        Out = From,
+        In = To,
+        Unknown = None
+    }
+
+    /// <summary>Which cost a stock line takes from its product (the company setting Products_CostingType).</summary>
+    public enum ProductCostingType
+    {
+        AverageLandedCost,
+        LatestLandedCost,
+        Average = AverageLandedCost,
+        LastCost = LatestLandedCost
+    }
+
+    /// <summary>What a line of a stock transaction or sale holds.</summary>
+    public enum ProductTransactionLineType
+    {
+        Standard,
+        Note,
+        Subtotal,
+        TradeIn,
+        GLCode,
+        Product = Standard,
+        Notes = Note,
+        ProductNote = Note,
+        OpenText = Note
     }
 }

@@ -36,7 +36,7 @@ namespace Infusion.ViewModels
             void CloseSearchView();
             ViewModelBase GetWorkspace();
             string GetEntityCode();
-            object GetEntity(bool getSelected, string currentEntityCode);
+            object GetEntity(bool getSelected = false, string currentEntityCode = "");
             object GetEntityByID(int entityID);
             void SearchString(string searchString);
             bool VerifyEntityCode(string entity);

@@ -24,7 +24,7 @@ namespace Infusion.DataObjects.Products
         [DataMember] public int ProductTypeID { get; set; }
         [DataMember] public decimal AverageLandedCost { get; set; }
         [DataMember] public decimal LatestLandedCost { get; set; }
-        [DataMember] public List<DOProductPricingLevel> PricingLevels { get; set; }
+        [DataMember] public IList<DOProductPricingLevel> PricingLevels { get; set; }
         [DataMember] public decimal Sell1 { get; set; }
         [DataMember] public decimal Sell2 { get; set; }
         [DataMember] public decimal Sell3 { get; set; }
@@ -53,5 +53,6 @@ namespace Infusion.DataObjects.Products
         [DataMember] public DOFinAccountGL SalesAccountObject { get; set; }
         [DataMember] public DOFinAccountGL PurchaseAccountObject { get; set; }
         [DataMember] public DOFinAccountGL ClosingStockAccountObject { get; set; }
+        [DataMember] public int SellTaxGroupID { get; set; }
     }
 }

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using Infusion.DataObjects.Staff;
 using System.Runtime.Serialization;
 using Infusion.CommonUtilities;
 
@@ -18,5 +20,18 @@ namespace Infusion.DataObjects.Products
         [DataMember] public int LocationToID { get; set; }
         [DataMember] public DOProductLocation LocationToObject { get; set; }
         [DataMember] public DOContactDetail LocationToAddressObject { get; set; }
+        [DataMember] public int LocationFromAddressID { get; set; }
+        [DataMember] public int LocationToAddressID { get; set; }
+        [DataMember] public DateTime TransactionDate { get; set; }
+        [DataMember] public string OrderNumber { get; set; }
+        [DataMember] public string PublicNotes { get; set; }
+        [DataMember] public double TransactionTotal { get; set; }
+        [DataMember] public double TaxAmount { get; set; }
+        [DataMember] public int SoldByStaffID { get; set; }
+        [DataMember] public DOStaffMember SoldByStaffMemberObject { get; set; }
+        [DataMember] public DOStaffResult SoldByStaffResult { get; set; }
+        [DataMember] public string DisplayName { get; set; }
+        [DataMember] public int Version { get; set; }
+        [DataMember] public List<DOProductTransactionLine> TransactionLines { get; set; }
     }
 }

@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.Runtime.Serialization;
+using Infusion.CommonUtilities;
+using Infusion.DataObjects.Financials;
 
 namespace Infusion.DataObjects.Products
 {
@@ -16,5 +18,21 @@ namespace Infusion.DataObjects.Products
         [DataMember] public string ProductCode { get; set; }
         [DataMember] public DOProduct ProductObject { get; set; }
         [DataMember] public List<DOProductStockSerial> StockSerials { get; set; }
+        [DataMember] public ProductTransactionLineType TransactionLineType { get; set; }
+        [DataMember] public string ProductDescription { get; set; }
+        [DataMember] public string Notes { get; set; }
+        [DataMember] public string SerialNumber { get; set; }
+        [DataMember] public double Cost { get; set; }
+        [DataMember] public double Rate { get; set; }
+        [DataMember] public double TransactionLineTotal { get; set; }
+        [DataMember] public int TaxGroupID { get; set; }
+        [DataMember] public DOFinTaxRate TaxRateObject { get; set; }
+        [DataMember] public bool IsDeleted { get; set; }
+
+        /// <summary>The line's total at its rate and quantity.</summary>
+        public void Recalculate()
+        {
+            TransactionLineTotal = Rate * Quantity;
+        }
     }
 }

@@ -29,5 +29,7 @@ namespace Infusion.DataObjects.Staff
         [DataMember] public List<DOResource> Thumbnails { get; set; }
         [DataMember] public List<DOResource> SignaturesRtf { get; set; }
         [DataMember] public List<DOStaffEmergencyContact> EmergencyContacts { get; set; }
+        [DataMember] public int DefaultLocationID { get; set; }
+        [DataMember] public int ContactDetailID { get; set; }
     }
 }

@@ -12,5 +12,6 @@ namespace Infusion.DataObjects.Staff
         [DataMember] public string LastName { get; set; }
         [DataMember] public string EmailPersonal { get; set; }
         [DataMember] public string EmailBusiness { get; set; }
+        [DataMember] public int ContactDetailID { get; set; }
     }
 }

@@ -95,6 +95,10 @@ namespace Infusion.DataObjects.Transient
         /// <summary>The tax group that prices are taxed by unless a product says otherwise.</summary>
         [DataMember] public int Financials_DefaultTaxGroup { get; set; }
 
+        /// <summary>The quantity a new stock line starts with.</summary>
+        [DataMember] public double Products_DefaultInvoiceQuantity { get; set; }
+        [DataMember] public ProductCostingType Products_CostingType { get; set; }
+
         private Dictionary<string, object> _received;
 
         /// <summary>

@@ -2,17 +2,14 @@
 
 using Cinch;
 using Infusion.DataObjects;
-using Infusion.DataObjects.Contracts;
 using Infusion.DataObjects.Financials;
 using Infusion.DataObjects.Helpers;
 using Infusion.DataObjects.Products;
 using Infusion.DataObjects.Staff;
-using Infusion.ViewModels.Common;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
-using Infusion.DataObjects.Finances;
 using Infusion.CommonUtilities;
 using System.Windows;
 using Infusion.ViewModels.Helpers;

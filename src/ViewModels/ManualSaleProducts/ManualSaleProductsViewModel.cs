@@ -11,11 +11,10 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using Telerik.Windows.Controls;
 using System.ComponentModel;
 using Cinch;
+using Exceptions = Infusion.CommonUtilities.Exceptions;
 using MEFedMVVM.ViewModelLocator;
-using Infusion.ViewModels.Common;
 
 namespace Infusion.ViewModels
 {
@@ -228,7 +227,7 @@ namespace Infusion.ViewModels
                         //Force the lookup again and select product this time
                         ProductLookupVM = null;
                         ProductLookupVM.EntityLookup.SearchString(currentCode);
-                        var result = this._uiVisualizerService.ShowDialog("Common.EntityLookupSearchView", ProductLookupVM);
+                        var result = _uiVisualizerService.ShowDialog("Common.EntityLookupSearchView", ProductLookupVM);
                         {
                             if (result.HasValue && result.Value)
                             {
@@ -317,7 +316,7 @@ namespace Infusion.ViewModels
                     SelectProductPricingVM = null;
                     SelectProductPricingVM.CurrentProduct = CurrentClientHelper.ClientProducts.GetProductByProductCode(SelectedTransactionLine.ProductObject.ProductCode);
                     SelectProductPricingVM.RecalculateAllPricingLevels();
-                    var result = this._uiVisualizerService.ShowDialog("Common.GenericWindow", SelectProductPricingVM);
+                    var result = _uiVisualizerService.ShowDialog("Common.GenericWindow", SelectProductPricingVM);
                     if (result.HasValue && result.Value)
                     {
                         SelectedTransactionLine.Rate = Convert.ToDouble(SelectProductPricingVM.SelectedPricingLevel.PriceExclusive);
@@ -351,7 +350,7 @@ namespace Infusion.ViewModels
                 GLLookupVM = null;
                 GLLookupVM.EntityLookup.AddWorkspace();
                 GLLookupVM.EntityLookup.SearchString(currentCode);
-                var result = this._uiVisualizerService.ShowDialog("Common.EntityLookupSearchView", GLLookupVM);
+                var result = _uiVisualizerService.ShowDialog("Common.EntityLookupSearchView", GLLookupVM);
                 {
                     if (result.HasValue && result.Value)
                     {
@@ -382,7 +381,7 @@ namespace Infusion.ViewModels
                 TransactionLineNoteVM = null;
                 TransactionLineNoteVM.CurrentViewMode = ViewMode.AddingNewRecord;
                 TransactionLineNoteVM.DisplayName = "Enter Note";
-                var result = this._uiVisualizerService.ShowDialog("Common.GenericWindow", TransactionLineNoteVM);
+                var result = _uiVisualizerService.ShowDialog("Common.GenericWindow", TransactionLineNoteVM);
                 if (result.HasValue && result.Value)
                 {
                     this.SelectedTransactionLine.ProductDescription = TransactionLineNoteVM.Description.DataValue;
@@ -416,7 +415,7 @@ namespace Infusion.ViewModels
             try
             {
                 ManageLocationTransactionsVM = new ManageManualSaleTransactionsViewModel(true, false);                
-                var result = this._uiVisualizerService.ShowDialog("Common.GenericWindow", ManageLocationTransactionsVM);
+                var result = _uiVisualizerService.ShowDialog("Common.GenericWindow", ManageLocationTransactionsVM);
 
                 TransactionSelection_Completed(result);
             }
@@ -468,7 +467,7 @@ namespace Infusion.ViewModels
                     prodComponents = MergeSameProductComponents(prodComponents);
 
                     KitsetSerialNumbersVM.ProductComponents = new ObservableCollection<IDOProductComponent>(prodComponents);
-                    var result = this._uiVisualizerService.ShowDialog("Common.GenericWindow", KitsetSerialNumbersVM);
+                    var result = _uiVisualizerService.ShowDialog("Common.GenericWindow", KitsetSerialNumbersVM);
                     if (result.HasValue && result.Value)
                     {
                         SelectedTransactionLine.StockSerials = AddEditSerialNumbersVM.SelectedSerialNumbers.ToList();
@@ -484,7 +483,7 @@ namespace Infusion.ViewModels
                     AddEditSerialNumbersVM.OriginalInStockSerialNumbers = CurrentClientHelper.ClientProducts.GetProductStockSerialByLocationAndProductID(SelectedFromLocation.ProductLocationID,
                         SelectedTransactionLine.ProductIDReference);
                     AddEditSerialNumbersVM.RefreshInStockSerialNumbers();
-                    var result = this._uiVisualizerService.ShowDialog("Common.GenericWindow", AddEditSerialNumbersVM);
+                    var result = _uiVisualizerService.ShowDialog("Common.GenericWindow", AddEditSerialNumbersVM);
                     if (result.HasValue && result.Value)
                     {
                         SelectedTransactionLine.StockSerials = AddEditSerialNumbersVM.SelectedSerialNumbers.ToList();
@@ -696,7 +695,7 @@ namespace Infusion.ViewModels
 
                     ManageLocationTransactionsVM = new ManageManualSaleTransactionsViewModel(value);
 
-                    var result = this._uiVisualizerService.ShowDialog("Common.GenericWindow", ManageLocationTransactionsVM);
+                    var result = _uiVisualizerService.ShowDialog("Common.GenericWindow", ManageLocationTransactionsVM);
 
                     TransactionSelection_Completed(result);
                 }

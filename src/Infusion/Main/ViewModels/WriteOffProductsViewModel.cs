@@ -16,8 +16,6 @@ using Infusion.BFProxy;
 using Infusion.BusinessUtilities;
 using Infusion.DataObjects.Staff;
 using Infusion.DataObjects.Financials;
-using Infusion.DataObjects.Security;
-using Infusion.DataObjects.Message;
 
 namespace Infusion.ViewModels
 {

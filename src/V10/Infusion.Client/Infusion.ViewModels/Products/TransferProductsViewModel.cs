@@ -15,7 +15,6 @@ using Infusion.DataObjects.Helpers;
 using Infusion.DataObjects.Products;
 using Infusion.DataObjects.Staff;
 using Infusion.ViewModels.Helpers;
-using Infusion.ViewModels.Reporting;
 
 #endregion
 
@@ -28,6 +27,8 @@ namespace Infusion.ViewModels
     {
         private AuditNumType _currentAuditNumType;
         private ProductTransactionType _currentProdTransType;
+        private IMessageBoxService MessageBoxService { get { return _messageBoxService; } }
+        private IUIVisualizerService UIVisualizerService { get { return _uiVisualizerService; } }
         private CombinedNotesViewModel _publicNotesViewModel;
         public static readonly PropertyChangedEventArgs _publicNotesViewModelEventArgs = ObservableHelper.CreateArgs<TransferProductsViewModel>(x => x.PublicNotesVM);
         private static readonly PropertyChangedEventArgs _publicNotesChangeArgs = ObservableHelper.CreateArgs<TransferProductsViewModel>(x => x.PublicNotes);

@@ -1,0 +1,12 @@
+using Infusion.CommonUtilities;
+
+namespace Infusion.BFClient
+{
+    public partial class ClientAdmin
+    {
+        public void AttemptAuditNumRollback(AuditNumType auditNumType, int auditNum)
+        {
+            Channel.AttemptAuditNumRollback(auditNumType, auditNum);
+        }
+    }
+}

@@ -1,0 +1,10 @@
+using Infusion.CommonUtilities;
+
+namespace Infusion.BFProxy
+{
+    public partial interface IBFAdmin
+    {
+        /// <summary>Gives back a number that was handed out and not used: the current number goes back to the one given, if no later one was taken.</summary>
+        void AttemptAuditNumRollback(AuditNumType auditNumType, int auditNum);
+    }
+}

@@ -1,0 +1,17 @@
+// Stand-in for the Infusion business-facade server (not available here): in-process, in-memory.
+using System.Linq;
+using Infusion.CommonUtilities;
+using Infusion.DataObjects;
+
+namespace InfusionServer
+{
+    public partial class BFAdmin
+    {
+        public void AttemptAuditNumRollback(AuditNumType auditNumType, int auditNum)
+        {
+            DOAuditNum row = _server.Store.Table<DOAuditNum>().FirstOrDefault(n => n.AuditNumType == auditNumType);
+            if (row != null && row.AuditNum == auditNum + 1)
+                row.AuditNum = auditNum;
+        }
+    }
+}
