@@ -8,5 +8,10 @@ namespace Infusion.BFClient
         {
             Channel.AttemptAuditNumRollback(auditNumType, auditNum);
         }
+
+        public int GetNextAuditNum(AuditNumType auditNumType)
+        {
+            return Channel.GetNextAuditNum(auditNumType);
+        }
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Infusion.CommonUtilities;
 using Infusion.DataObjects.Products;
@@ -69,6 +70,71 @@ namespace Infusion.BFClient
         public List<DOProductStock> GetProductStockByLocationID(int productID, bool includeEmpty)
         {
             return Channel.GetProductStockByLocationID(productID, includeEmpty);
+        }
+
+        public List<DOProductStocktake> GetProductStocktakeLocations(bool includeClosedOff, bool includeDeleted)
+        {
+            return Channel.GetProductStocktakeLocations(includeClosedOff, includeDeleted);
+        }
+
+        public DOProductStocktake SaveProductStocktakeLocation(DOProductStocktake stocktake)
+        {
+            return Channel.SaveProductStocktakeLocation(stocktake);
+        }
+
+        public void DeleteProductStocktakeLocation(DOProductStocktake stocktake)
+        {
+            Channel.DeleteProductStocktakeLocation(stocktake);
+        }
+
+        public DOProductStocktakeBatch CreateProductStocktakeBatch(int productStocktakeID)
+        {
+            return Channel.CreateProductStocktakeBatch(productStocktakeID);
+        }
+
+        public DOProductStocktakeBatch SaveProductStocktakeBatch(DOProductStocktakeBatch batch)
+        {
+            return Channel.SaveProductStocktakeBatch(batch);
+        }
+
+        public List<DOProductStocktakeBatch> GetProductStocktakeBatchesByStocktakeLocationID(int productStocktakeID)
+        {
+            return Channel.GetProductStocktakeBatchesByStocktakeLocationID(productStocktakeID);
+        }
+
+        public void CreateAndSaveProductStocktakeProducts(DOProductStocktakeBatchPrefs batchPrefs)
+        {
+            Channel.CreateAndSaveProductStocktakeProducts(batchPrefs);
+        }
+
+        public List<DOProductStocktakeProduct> GetProductStocktakeProductsBatchID(int productStocktakeBatchID)
+        {
+            return Channel.GetProductStocktakeProductsBatchID(productStocktakeBatchID);
+        }
+
+        public void SaveProductStocktakeProducts(List<DOProductStocktakeProduct> products)
+        {
+            Channel.SaveProductStocktakeProducts(products);
+        }
+
+        public DOProductBarcode GetProductBarcodeByCode(string barcode)
+        {
+            return Channel.GetProductBarcodeByCode(barcode);
+        }
+
+        public DOProductStockSerial GetProductStockSerialBySerialNumber(string serialNumber)
+        {
+            return Channel.GetProductStockSerialBySerialNumber(serialNumber);
+        }
+
+        public void AssembleKitset(DOProduct kitset, int productLocationID, double quantity, List<DOProductStockSerial> stockSerials, DateTime transactionDate)
+        {
+            Channel.AssembleKitset(kitset, productLocationID, quantity, stockSerials, transactionDate);
+        }
+
+        public void DisassembleKitset(DOProduct kitset, int productLocationID, double quantity, List<DOProductStockSerial> stockSerials, DateTime transactionDate)
+        {
+            Channel.DisassembleKitset(kitset, productLocationID, quantity, stockSerials, transactionDate);
         }
     }
 }

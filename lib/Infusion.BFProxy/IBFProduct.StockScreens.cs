@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Infusion.CommonUtilities;
 using Infusion.DataObjects.Products;
@@ -41,5 +42,38 @@ namespace Infusion.BFProxy
         /// <summary>The product's stock at each location.</summary>
         /// <param name="includeEmpty">No caller tells what it asks for; the stand-in does not filter on it.</param>
         List<DOProductStock> GetProductStockByLocationID(int productID, bool includeEmpty);
+
+        /// <summary>The stocktakes that are not closed off (and the closed-off ones when asked).</summary>
+        /// <param name="includeDeleted">No caller tells what it asks for; the stand-in does not filter on it.</param>
+        List<DOProductStocktake> GetProductStocktakeLocations(bool includeClosedOff, bool includeDeleted);
+
+        DOProductStocktake SaveProductStocktakeLocation(DOProductStocktake stocktake);
+
+        /// <summary>Deletes the stocktake with its batches and their counts.</summary>
+        void DeleteProductStocktakeLocation(DOProductStocktake stocktake);
+
+        DOProductStocktakeBatch CreateProductStocktakeBatch(int productStocktakeID);
+
+        DOProductStocktakeBatch SaveProductStocktakeBatch(DOProductStocktakeBatch batch);
+
+        List<DOProductStocktakeBatch> GetProductStocktakeBatchesByStocktakeLocationID(int productStocktakeID);
+
+        /// <summary>Puts into the batch each active product up to the batch's last product code, group and sub-group (where given), with its stock at the stocktake's location now.</summary>
+        void CreateAndSaveProductStocktakeProducts(DOProductStocktakeBatchPrefs batchPrefs);
+
+        List<DOProductStocktakeProduct> GetProductStocktakeProductsBatchID(int productStocktakeBatchID);
+
+        void SaveProductStocktakeProducts(List<DOProductStocktakeProduct> products);
+
+        /// <summary>The barcode (not deleted) with its product.</summary>
+        DOProductBarcode GetProductBarcodeByCode(string barcode);
+
+        DOProductStockSerial GetProductStockSerialBySerialNumber(string serialNumber);
+
+        /// <summary>Makes the quantity of the kitset at the location from its components' stock; the serial numbers given leave stock, and the kitset's serial number (SerialNumberKitsetRoot) enters it.</summary>
+        void AssembleKitset(DOProduct kitset, int productLocationID, double quantity, List<DOProductStockSerial> stockSerials, DateTime transactionDate);
+
+        /// <summary>Takes the quantity of the kitset at the location apart into its components' stock; the serial numbers given come back into stock.</summary>
+        void DisassembleKitset(DOProduct kitset, int productLocationID, double quantity, List<DOProductStockSerial> stockSerials, DateTime transactionDate);
     }
 }

@@ -563,7 +563,9 @@ namespace Infusion.CommonUtilities
         GLAccountsEntity = FinancialLookupSearchPostable,
         FinanCOAccountLookupGridType = FinancialLookupSearchPostable,
         FinGLAccount = FinancialLookupSearchPostable,
-        LookupGridFinChartOfAccount = FinancialLookupSearchPostable
+        LookupGridFinChartOfAccount = FinancialLookupSearchPostable,
+        Product = ProductLookup,
+        ProductLookupView = ProductLookup
     }
 
     /// <summary>The level of the product catalogue that a price or contract rate applies to.</summary>
@@ -728,6 +730,7 @@ namespace Infusion.CommonUtilities
         ProductOrder,
         InventoryTransfer,
         OrderManualSaleProduct,
+        SerialNumberKitset,
         TRISales = InventoryTransfer
     }
 
@@ -1081,5 +1084,12 @@ namespace Infusion.CommonUtilities
         Notes = Note,
         ProductNote = Note,
         OpenText = Note
+    }
+
+    /// <summary>Where a serial number stands: in stock until it is sold.</summary>
+    public enum ProductSerialStatus
+    {
+        InStock,
+        SoldInvoiced
     }
 }

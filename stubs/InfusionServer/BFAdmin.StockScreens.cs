@@ -13,5 +13,14 @@ namespace InfusionServer
             if (row != null && row.AuditNum == auditNum + 1)
                 row.AuditNum = auditNum;
         }
+
+        public int GetNextAuditNum(AuditNumType auditNumType)
+        {
+            var numbers = _server.Store.Table<DOAuditNum>();
+            DOAuditNum row = numbers.FirstOrDefault(n => n.AuditNumType == auditNumType);
+            if (row == null)
+                numbers.Add(row = new DOAuditNum { AuditNumType = auditNumType });
+            return ++row.AuditNum;
+        }
     }
 }

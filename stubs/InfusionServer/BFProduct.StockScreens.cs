@@ -128,5 +128,137 @@ namespace InfusionServer
                 return stock;
             }).ToList();
         }
+
+        #region Stocktakes
+
+        public List<DOProductStocktake> GetProductStocktakeLocations(bool includeClosedOff, bool includeDeleted)
+        {
+            return Table<DOProductStocktake>().Where(s => includeClosedOff || s.ClosedOffDate <= GlobalConstants.MinimumDate).CopyAll();
+        }
+
+        public DOProductStocktake SaveProductStocktakeLocation(DOProductStocktake stocktake)
+        {
+            return Table<DOProductStocktake>().Save(stocktake, s => s.ProductStocktakeID, (s, id) => s.ProductStocktakeID = id);
+        }
+
+        public void DeleteProductStocktakeLocation(DOProductStocktake stocktake)
+        {
+            var batchIDs = Table<DOProductStocktakeBatch>().Where(b => b.ProductStocktakeID == stocktake.ProductStocktakeID).Select(b => b.ProductStocktakeBatchID).ToList();
+            Table<DOProductStocktakeProduct>().RemoveAll(p => batchIDs.Contains(p.ProductStocktakeBatchID));
+            Table<DOProductStocktakeBatch>().RemoveAll(b => b.ProductStocktakeID == stocktake.ProductStocktakeID);
+            Table<DOProductStocktake>().RemoveAll(s => s.ProductStocktakeID == stocktake.ProductStocktakeID);
+        }
+
+        public DOProductStocktakeBatch CreateProductStocktakeBatch(int productStocktakeID)
+        {
+            return new DOProductStocktakeBatch { ProductStocktakeID = productStocktakeID };
+        }
+
+        public DOProductStocktakeBatch SaveProductStocktakeBatch(DOProductStocktakeBatch batch)
+        {
+            return Table<DOProductStocktakeBatch>().Save(batch, b => b.ProductStocktakeBatchID, (b, id) => b.ProductStocktakeBatchID = id);
+        }
+
+        public List<DOProductStocktakeBatch> GetProductStocktakeBatchesByStocktakeLocationID(int productStocktakeID)
+        {
+            return Table<DOProductStocktakeBatch>().Where(b => b.ProductStocktakeID == productStocktakeID).CopyAll();
+        }
+
+        public void CreateAndSaveProductStocktakeProducts(DOProductStocktakeBatchPrefs batchPrefs)
+        {
+            DOProductStocktakeBatch batch = Table<DOProductStocktakeBatch>().Single(b => b.ProductStocktakeBatchID == batchPrefs.ProductStocktakeBatchID);
+            DOProductStocktake stocktake = Table<DOProductStocktake>().Single(s => s.ProductStocktakeID == batch.ProductStocktakeID);
+            foreach (DOProduct product in Table<DOProduct>().Where(p => p.IsActive
+                && UpTo(p.ProductCode, batchPrefs.ProdCodeTo)
+                && UpTo(Table<DOProductGroup>().Where(g => g.ProductGroupID == p.ProductGroupID).Select(g => g.Code).FirstOrDefault(), batchPrefs.ProdGroupTo)
+                && UpTo(Table<DOProductSubGroup>().Where(g => g.ProductSubGroupID == p.ProductSubGroupID).Select(g => g.Code).FirstOrDefault(), batchPrefs.ProdSubGroupTo)).ToList())
+            {
+                DOProductBalance balance = Table<DOProductBalance>().FirstOrDefault(b => b.ProductID == product.ProductID && b.ProductLocationID == stocktake.ProductLocationID);
+                var counted = new DOProductStocktakeProduct
+                {
+                    ProductStocktakeBatchID = batch.ProductStocktakeBatchID,
+                    ProductStocktakeSnapshotObject = new DOProductStocktakeSnapshot
+                    {
+                        ProductID = product.ProductID,
+                        ProductObject = Records.Copy(product),
+                        InStockQuantity = balance == null ? 0 : balance.InStockQuantity,
+                        ProductLocationBinObject = new DOProductLocationBin { ProductLocationID = stocktake.ProductLocationID },
+                        ProductStocktakeObject = Records.Copy(stocktake)
+                    }
+                };
+                Table<DOProductStocktakeProduct>().Save(counted, p => p.ProductStocktakeProductID, (p, id) => p.ProductStocktakeProductID = id);
+            }
+        }
+
+        /// <summary>The code comes no later than the last one of the range (every code when no last one is given).</summary>
+        private static bool UpTo(string code, string last)
+        {
+            return string.IsNullOrEmpty(last) || string.Compare(code ?? string.Empty, last, StringComparison.OrdinalIgnoreCase) <= 0;
+        }
+
+        public List<DOProductStocktakeProduct> GetProductStocktakeProductsBatchID(int productStocktakeBatchID)
+        {
+            return Table<DOProductStocktakeProduct>().Where(p => p.ProductStocktakeBatchID == productStocktakeBatchID).CopyAll();
+        }
+
+        public void SaveProductStocktakeProducts(List<DOProductStocktakeProduct> products)
+        {
+            foreach (DOProductStocktakeProduct product in products)
+                Table<DOProductStocktakeProduct>().Save(product, p => p.ProductStocktakeProductID, (p, id) => p.ProductStocktakeProductID = id);
+        }
+
+        #endregion
+
+        public DOProductBarcode GetProductBarcodeByCode(string barcode)
+        {
+            DOProductBarcode found = Records.Copy(Table<DOProductBarcode>().FirstOrDefault(b => !b.IsDeleted && b.Barcode == barcode));
+            if (found != null)
+                found.ProductObject = Records.Copy(Table<DOProduct>().FirstOrDefault(p => p.ProductID == found.ProductID));
+            return found;
+        }
+
+        public DOProductStockSerial GetProductStockSerialBySerialNumber(string serialNumber)
+        {
+            return Records.Copy(Table<DOProductStockSerial>().FirstOrDefault(s => s.SerialNumber == serialNumber));
+        }
+
+        #region Kitsets
+
+        public void AssembleKitset(DOProduct kitset, int productLocationID, double quantity, List<DOProductStockSerial> stockSerials, DateTime transactionDate)
+        {
+            MoveKitsetStock(kitset, productLocationID, (decimal)quantity);
+            SetSerialStatus(stockSerials, ProductSerialStatus.SoldInvoiced);
+            if (!string.IsNullOrWhiteSpace(kitset.SerialNumberKitsetRoot))
+            {
+                DOProductStock stock = Table<DOProductStock>().FirstOrDefault(s => s.ProductID == kitset.ProductID && s.ProductLocationID == productLocationID);
+                if (stock == null)
+                    stock = Table<DOProductStock>().Save(new DOProductStock { ProductID = kitset.ProductID, ProductLocationID = productLocationID }, s => s.ProductStockID, (s, id) => s.ProductStockID = id);
+                Table<DOProductStockSerial>().Save(new DOProductStockSerial { ProductStockID = stock.ProductStockID, ProductIDRef = kitset.ProductID, SerialNumber = kitset.SerialNumberKitsetRoot },
+                    s => s.ProductStockSerialID, (s, id) => s.ProductStockSerialID = id);
+            }
+        }
+
+        public void DisassembleKitset(DOProduct kitset, int productLocationID, double quantity, List<DOProductStockSerial> stockSerials, DateTime transactionDate)
+        {
+            MoveKitsetStock(kitset, productLocationID, -(decimal)quantity);
+            SetSerialStatus(stockSerials, ProductSerialStatus.InStock);
+        }
+
+        /// <summary>Adds the quantity of the kitset to its stock at the location and takes its components' share of it out of theirs (a negative quantity the other way).</summary>
+        private void MoveKitsetStock(DOProduct kitset, int productLocationID, decimal quantity)
+        {
+            foreach (DOProductComponent component in Table<DOProductComponent>().Where(c => c.ParentID == kitset.ProductID))
+                StockBalance(component.ComponentID, productLocationID).InStockQuantity -= component.Quantity * quantity;
+            StockBalance(kitset.ProductID, productLocationID).InStockQuantity += quantity;
+        }
+
+        private void SetSerialStatus(List<DOProductStockSerial> stockSerials, ProductSerialStatus status)
+        {
+            var ids = (stockSerials ?? new List<DOProductStockSerial>()).Select(s => s.ProductStockSerialID).ToList();
+            foreach (DOProductStockSerial serial in Table<DOProductStockSerial>().Where(s => ids.Contains(s.ProductStockSerialID)))
+                serial.SerialStatus = status;
+        }
+
+        #endregion
     }
 }

@@ -51,6 +51,7 @@ namespace InfusionServer
             {
                 SessionID = Guid.NewGuid(),
                 User = new DOUser { UserID = user.UserID, Username = user.Username },
+                UserFullName = user.Username,
                 StaffMember = new DOStaffMember(),
                 CurrentDatabase = database,
                 UserPreferenceContext = new DOUserPreferenceContext { DefaultPreferences = Records.CopyAll(_server.Store.Table<DOUserPreference>()) }

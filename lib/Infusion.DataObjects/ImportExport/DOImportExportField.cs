@@ -13,5 +13,6 @@ namespace Infusion.DataObjects.ImportExport
         [DataMember] public bool IsRequired { get; set; }
         [DataMember] public bool AllowDuplicates { get; set; }
         [DataMember] public List<DOImportExportMapping> MadeUpOfItems { get; set; }
+        [DataMember] public string FieldDisplayName { get; set; }
     }
 }

@@ -10,5 +10,9 @@ namespace Infusion.DataObjects.Interfaces
         int ParentID { get; set; }
         decimal Quantity { get; set; }
         DOProduct ProductObject { get; set; }
+        decimal InStock { get; set; }
+        decimal Allocated { get; set; }
+        /// <summary>The colour its row shows in (RED: its serial numbers do not match its quantity).</summary>
+        string Background { get; set; }
     }
 }

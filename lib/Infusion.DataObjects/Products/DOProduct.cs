@@ -54,5 +54,6 @@ namespace Infusion.DataObjects.Products
         [DataMember] public DOFinAccountGL PurchaseAccountObject { get; set; }
         [DataMember] public DOFinAccountGL ClosingStockAccountObject { get; set; }
         [DataMember] public int SellTaxGroupID { get; set; }
+        [DataMember] public string SerialNumberKitsetRoot { get; set; }
     }
 }

@@ -9,5 +9,6 @@ namespace Infusion.DataObjects.Products
         [DataMember] public int ProductID { get; set; }
         [DataMember] public int ProductLocationID { get; set; }
         [DataMember] public decimal InStockQuantity { get; set; }
+        [DataMember] public decimal Allocated { get; set; }
     }
 }

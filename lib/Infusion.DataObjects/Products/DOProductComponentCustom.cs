@@ -13,5 +13,8 @@ namespace Infusion.DataObjects.Products
         [DataMember] public int TransactionLineID { get; set; }
         [DataMember] public DOProduct ProductObject { get; set; }
         [DataMember] public DOProduct ComponentObject { get; set; }
+        [DataMember] public decimal InStock { get; set; }
+        [DataMember] public decimal Allocated { get; set; }
+        [DataMember] public string Background { get; set; }
     }
 }

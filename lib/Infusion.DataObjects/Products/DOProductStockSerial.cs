@@ -1,4 +1,5 @@
 using System.Runtime.Serialization;
+using Infusion.CommonUtilities;
 
 namespace Infusion.DataObjects.Products
 {
@@ -12,5 +13,6 @@ namespace Infusion.DataObjects.Products
         [DataMember] public string SerialNumber { get; set; }
         [DataMember] public int KitsetComponentProductID { get; set; }
         [DataMember] public DOProductStock ProductStockObject { get; set; }
+        [DataMember] public ProductSerialStatus SerialStatus { get; set; }
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Runtime.Serialization;
 
 namespace Infusion.DataObjects.Products
@@ -8,5 +9,8 @@ namespace Infusion.DataObjects.Products
     {
         [DataMember] public int ProductLocationID { get; set; }
         [DataMember] public DOProductLocation ProductLocationObject { get; set; }
+        [DataMember] public int ProductStocktakeID { get; set; }
+        [DataMember] public bool IsMultiUser { get; set; }
+        [DataMember] public DateTime ClosedOffDate { get; set; }
     }
 }

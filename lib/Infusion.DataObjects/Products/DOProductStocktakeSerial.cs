@@ -11,5 +11,6 @@ namespace Infusion.DataObjects.Products
         [DataMember] public int ProductID { get; set; }
         [DataMember] public string SerialNumber { get; set; }
         [DataMember] public decimal Quantity { get; set; }
+        [DataMember] public bool IsDeleted { get; set; }
     }
 }

@@ -13,6 +13,7 @@ namespace Infusion.DataObjects.Transient
         [DataMember] public Guid SessionID { get; set; }
         [DataMember] public DOUser User { get; set; }
         [DataMember] public DOStaffMember StaffMember { get; set; }
+        [DataMember] public string UserFullName { get; set; }
         [DataMember] public DODatabase CurrentDatabase { get; set; }
         [DataMember] public DOUserPreferenceContext UserPreferenceContext { get; set; }
         [DataMember] public DOLicence Licence { get; set; }

@@ -9,7 +9,6 @@ using Infusion.DataObjects.Helpers;
 using Infusion.DataObjects.Products;
 using Infusion.CommonUtilities.Exceptions;
 using Infusion.CommonUtilities.Helpers;
-using Infusion.CommonUtilities.Properties;
 using MEFedMVVM.ViewModelLocator;
 using Cinch;
 using Infusion.BFProxy;
@@ -339,7 +338,7 @@ namespace Infusion.ViewModels
 
                     int iii = csvVM.RoutineDataTypes.Count;
 
-                    csvVM.SelectedRoutineDataType = csvVM.RoutineDataTypes.SingleOrDefault(x => x.Collection == 3012 && x.Member == 4001);
+                    csvVM.SelectedRoutineDataType = csvVM.RoutineDataTypes.SingleOrDefault(x => (int)x.Collection == 3012 && x.Member == 4001);
 
                     bsr = _uiVisualizerService.ShowDialog("Common.GenericWindow", csvVM);
 

@@ -12,12 +12,10 @@ using System.Windows.Threading;
 using Cinch;
 using Infusion.BFProxy;
 using Infusion.CommonUtilities;
-using Infusion.CommonUtilities.DataContracts.BusinessUtilities;
 using Infusion.CommonUtilities.Exceptions;
 using Infusion.CommonUtilities.Helpers;
 using Infusion.DataObjects;
 using Infusion.DataObjects.Helpers;
-using Infusion.DataObjects.OutputDefinition;
 using Infusion.DataObjects.Products;
 using MEFedMVVM.ViewModelLocator;
 

@@ -1,15 +1,13 @@
 #region Usings
 
 using Cinch;
-using Mellelix.BFProxy;
-using Mellelix.CommonUtilities;
-using Mellelix.CommonUtilities.Exceptions;
-using Mellelix.CommonUtilities.General;
-using Mellelix.CommonUtilities.Helpers;
-using Mellelix.DataObjects.Contexts;
-using Mellelix.DataObjects.Helpers;
-using Mellelix.DataObjects.Interfaces;
-using Mellelix.DataObjects.Products;
+using Infusion.BFProxy;
+using Infusion.CommonUtilities;
+using Infusion.CommonUtilities.Exceptions;
+using Infusion.CommonUtilities.Helpers;
+using Infusion.DataObjects.Helpers;
+using Infusion.DataObjects.Interfaces;
+using Infusion.DataObjects.Products;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -20,7 +18,7 @@ using System.Linq.Expressions;
 
 #endregion
 
-namespace Mellelix.ViewModels
+namespace Infusion.ViewModels
 {
     public class AssembleKitsetViewModel : InfEditableValidatingViewModelBase
     {

@@ -6,7 +6,6 @@ namespace Infusion.ViewModels
     using System.Collections.Generic;
     using System.Linq.Expressions;
     using System.ComponentModel;
-    using Infusion.CommonUtilities.EventManagers;
     using Cinch;
     // --------------------------------------------------------------------------------------------
     using Infusion.BFClient;
@@ -16,7 +15,6 @@ namespace Infusion.ViewModels
     // --------------------------------------------------------------------------------------------
     using Infusion.BusinessUtilities;
     // --------------------------------------------------------------------------------------------
-    using Infusion.DataObjects.Core;
     using Infusion.DataObjects.Products;
     using Infusion.DataObjects.Interfaces;
     using Infusion.DataObjects.Helpers;
