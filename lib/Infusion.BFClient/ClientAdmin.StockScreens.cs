@@ -1,3 +1,4 @@
+using System.IO;
 using Infusion.CommonUtilities;
 
 namespace Infusion.BFClient
@@ -12,6 +13,11 @@ namespace Infusion.BFClient
         public int GetNextAuditNum(AuditNumType auditNumType)
         {
             return Channel.GetNextAuditNum(auditNumType);
+        }
+
+        public MemoryStream PerformDataConversion(DataConverterType converterType, string connectionString, byte[] sourceData, string dataPath, out object userData)
+        {
+            return Channel.PerformDataConversion(converterType, connectionString, sourceData, dataPath, out userData);
         }
     }
 }

@@ -1,3 +1,4 @@
+using System.IO;
 using Infusion.CommonUtilities;
 
 namespace Infusion.BFProxy
@@ -9,5 +10,8 @@ namespace Infusion.BFProxy
 
         /// <summary>Takes the next number of the kind and returns it.</summary>
         int GetNextAuditNum(AuditNumType auditNumType);
+
+        /// <summary>Converts the other program's data at the path on the server into the company database; returns the conversion report (userData: its name).</summary>
+        MemoryStream PerformDataConversion(DataConverterType converterType, string connectionString, byte[] sourceData, string dataPath, out object userData);
     }
 }

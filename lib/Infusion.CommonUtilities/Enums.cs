@@ -264,6 +264,7 @@ namespace Infusion.CommonUtilities
         DOFinAccountBankBankAccountType,
         RoundToLevel,
         ProductLabelScheduleType,
+        DataConverter,
         PaymentTypes = CustomerPaymentTypes,
         FinAccountType = DOFinAccountGLaccountType,
         AccountTypes = DOFinAccountGLaccountType
@@ -1091,5 +1092,11 @@ namespace Infusion.CommonUtilities
     {
         InStock,
         SoldInvoiced
+    }
+
+    /// <summary>The other programs whose data the server converts into a company database.</summary>
+    public enum DataConverterType
+    {
+        ICTalk
     }
 }

@@ -107,6 +107,8 @@ namespace Cinch
         TimeSpan MinDisplayTime { get; set; }
         /// <summary>Closes the window of a job that the caller ran itself rather than through StartJob.</summary>
         void Finish();
+        /// <summary>The client of the server's callbacks that report the job's progress into this window.</summary>
+        object ClientCallBack { get; set; }
     }
 
     /// <summary>Tells a view model when its view is loaded, unloaded, activated or deactivated.</summary>

@@ -164,6 +164,8 @@ namespace Cinch
         public void UpdateProgress(double progress) { Progress = progress; NotifyPropertyChanged("Progress"); }
         public void UpdateMinimum(double minimum) { Minimum = minimum; NotifyPropertyChanged("Minimum"); }
         public void UpdateMaximum(double maximum) { Maximum = maximum; NotifyPropertyChanged("Maximum"); }
+
+        public object ClientCallBack { get; set; }
     }
 
     /// <summary>Follows the view it is handed: its Loaded and Unloaded, and its window's Activated and Deactivated.</summary>

@@ -1,5 +1,7 @@
 // Stand-in for the Infusion business-facade server (not available here): in-process, in-memory.
+using System.IO;
 using System.Linq;
+using Infusion.CommonUtilities.Exceptions;
 using Infusion.CommonUtilities;
 using Infusion.DataObjects;
 
@@ -21,6 +23,12 @@ namespace InfusionServer
             if (row == null)
                 numbers.Add(row = new DOAuditNum { AuditNumType = auditNumType });
             return ++row.AuditNum;
+        }
+
+        /// <summary>The stand-in reads no other program's data files (ICTalk keeps dBase tables): it refuses every conversion and changes nothing.</summary>
+        public MemoryStream PerformDataConversion(DataConverterType converterType, string connectionString, byte[] sourceData, string dataPath, out object userData)
+        {
+            throw new ValidationException(string.Format("The {0} data in {1} cannot be read by this Infusion server, so nothing was converted.", converterType, dataPath));
         }
     }
 }

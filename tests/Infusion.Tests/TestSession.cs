@@ -198,6 +198,7 @@ namespace Infusion.Tests
         public void UpdateMaximum(double maximum) { }
         public TimeSpan MinDisplayTime { get; set; }
         public void Finish() { }
+        public object ClientCallBack { get; set; }
     }
 
     public class TestViewAware : IViewAwareStatus
