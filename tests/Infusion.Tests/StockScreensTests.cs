@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
 using Cinch;
 using Infusion.CommonUtilities;
@@ -152,6 +153,213 @@ namespace Infusion.Tests
             Server.Store.Table<DOAuditNum>().Single().AuditNum = 6;
             vm.CancelCommand.Execute(null);
             Assert.Equal(6, Server.Store.Table<DOAuditNum>().Single().AuditNum);
+        }
+
+        // The stocktake manager (its list of open stocktakes loads through the dispatcher: the tests set it as loaded)
+
+        private DOProduct AddProduct(int id, string code, decimal inStock, bool isKitset = false, bool tracksSerials = false)
+        {
+            var product = new DOProduct { ProductID = id, ProductCode = code, IsActive = true, IsKitset = isKitset, TrackPurchasedSerialNumbers = tracksSerials };
+            Server.Store.Table<DOProduct>().Add(product);
+            Server.Store.Table<DOProductBalance>().Add(new DOProductBalance { ProductID = id, ProductLocationID = 1, InStockQuantity = inStock });
+            return product;
+        }
+
+        private decimal InStock(int productID)
+        {
+            return Server.Store.Table<DOProductBalance>().Single(b => b.ProductID == productID && b.ProductLocationID == 1).InStockQuantity;
+        }
+
+        private static StocktakeViewModel NewStocktakeManager()
+        {
+            StocktakeViewModel vm = null;
+            AwaitBackground(() => vm = new StocktakeViewModel());
+            vm.CurrentStocktakes = new ObservableCollection<DOProductStocktake>();
+            return vm;
+        }
+
+        private DOProductStocktake AddStocktake(int id, bool multiUser = false)
+        {
+            var stocktake = new DOProductStocktake { ProductStocktakeID = id, ProductLocationID = 1, IsMultiUser = multiUser };
+            Server.Store.Table<DOProductStocktake>().Add(stocktake);
+            Server.Store.Table<DOProductStocktakeBatch>().Add(new DOProductStocktakeBatch { ProductStocktakeBatchID = id * 10, ProductStocktakeID = id, Description = "First" });
+            return ClientCopy(stocktake);
+        }
+
+        private static DOProductStocktake ClientCopy(DOProductStocktake stocktake)
+        {
+            return new DOProductStocktake { ProductStocktakeID = stocktake.ProductStocktakeID, ProductLocationID = stocktake.ProductLocationID, IsMultiUser = stocktake.IsMultiUser };
+        }
+
+        [Fact]
+        public void Stocktake_Add_SavesTheStocktakeAndItsFirstBatch_CountingTheProductsUpToTheLastCode_WithTheirStockNow()
+        {
+            AddProduct(11, "NUT", 4);
+            AddProduct(12, "ZED", 1);
+            var vm = NewStocktakeManager();
+            Visualizer.Actions.Enqueue(add => ((AddStocktakeViewModel)add).SelectedLocation = ((AddStocktakeViewModel)add).Locations.First(l => l.ProductLocationID == 1));
+            Visualizer.Actions.Enqueue(description => { });
+            Visualizer.Actions.Enqueue(items => ((SelectStocktakeItemsViewModel)items).CurrentBatchPrefs.ProdCodeTo = "P");
+
+            vm.AddStocktakeCommand.Execute(null);
+            var counted = Server.Store.Table<DOProductStocktakeProduct>();
+            for (int wait = 0; wait < 100 && counted.Count < 1; wait++)
+                System.Threading.Thread.Sleep(50);
+
+            Assert.Empty(MessageBox.Shown);
+            Assert.Equal(1, Server.Store.Table<DOProductStocktake>().Single().ProductLocationID);
+            var batch = Server.Store.Table<DOProductStocktakeBatch>().Single();
+            Assert.Equal("New Stocktake (USER: STAFF)", batch.Description);
+            Assert.Same(vm.SelectedBatch, vm.CurrentBatches.Single());
+            Assert.Equal(new[] { 11 }, counted.Select(p => p.ProductStocktakeSnapshotObject.ProductID));
+            Assert.Equal(4, counted[0].ProductStocktakeSnapshotObject.InStockQuantity);
+            Assert.Equal(batch.ProductStocktakeBatchID, counted[0].ProductStocktakeBatchID);
+        }
+
+        [Fact]
+        public void Stocktake_ASecondBatch_IsOnlyForAMultiUserStocktake()
+        {
+            var vm = NewStocktakeManager();
+            vm.SelectedStocktake = AddStocktake(1);
+
+            vm.AddBatchCommand.Execute(null);
+
+            Assert.Equal(new[] { "Only multi-user stocktakes can contain multiple batches." }, MessageBox.Shown);
+            Assert.Empty(Visualizer.Opened);
+            Assert.Single(Server.Store.Table<DOProductStocktakeBatch>());
+        }
+
+        [Fact]
+        public void Stocktake_CloseOff_LeavesTheOpenList_Delete_ClearsItsBatchesAndCounts_WhenConfirmed()
+        {
+            var vm = NewStocktakeManager();
+            vm.CurrentStocktakes.Add(vm.SelectedStocktake = AddStocktake(1));
+            vm.CloseOffStocktakeCommand.Execute(null);
+            Assert.Empty(vm.CurrentStocktakes);
+            Assert.Empty(Session.CurrentClientHelper.ClientProducts.GetProductStocktakeLocations(false, false));
+            Assert.Single(Session.CurrentClientHelper.ClientProducts.GetProductStocktakeLocations(true, false));
+
+            vm.CurrentStocktakes.Add(vm.SelectedStocktake = AddStocktake(2));
+            Server.Store.Table<DOProductStocktakeProduct>().Add(new DOProductStocktakeProduct { ProductStocktakeProductID = 1, ProductStocktakeBatchID = 20 });
+            MessageBox.Answers.Enqueue(CustomDialogResults.No);
+            vm.DeleteStocktakeCommand.Execute(null);
+            Assert.Equal(2, Server.Store.Table<DOProductStocktake>().Count);
+
+            vm.DeleteStocktakeCommand.Execute(null);
+            Assert.Equal(new[] { 1 }, Server.Store.Table<DOProductStocktake>().Select(s => s.ProductStocktakeID));
+            Assert.Equal(new[] { 10 }, Server.Store.Table<DOProductStocktakeBatch>().Select(b => b.ProductStocktakeBatchID));
+            Assert.Empty(Server.Store.Table<DOProductStocktakeProduct>());
+            Assert.Null(vm.SelectedStocktake);
+        }
+
+        [Fact]
+        public void StocktakeEntry_OpensTheBatchsCounts_CopiesTheSnapshot_AndSavesThem_ZeroingNeedsTwoYeses()
+        {
+            var vm = NewStocktakeManager();
+            vm.SelectedStocktake = AddStocktake(1);
+            vm.SelectedBatch = vm.CurrentBatches.Single();
+            Server.Store.Table<DOProductStocktakeProduct>().Add(new DOProductStocktakeProduct { ProductStocktakeProductID = 1, ProductStocktakeBatchID = 10,
+                ProductStocktakeSnapshotObject = new DOProductStocktakeSnapshot { ProductID = 7, InStockQuantity = 6 } });
+
+            AwaitBackground(() => vm.BatchStocktakeEntryCommand.Execute(null));
+            var entry = vm.StocktakeEntryVM;
+            Assert.Same(entry, Visualizer.Opened.Single().Value);
+            Assert.False(entry.IsBusy);
+
+            entry.CopyFromSnapshotCommand.Execute(null);
+            Assert.Equal(6, entry.Products.Single().ProductCount);
+            MessageBox.Answers.Enqueue(CustomDialogResults.Yes);
+            MessageBox.Answers.Enqueue(CustomDialogResults.No);
+            entry.ZeroCountCommand.Execute(null);
+            Assert.Equal(6, entry.Products.Single().ProductCount);
+
+            entry.OKCommand.Execute(null);
+            Assert.Equal(6, Server.Store.Table<DOProductStocktakeProduct>().Single().ProductCount);
+        }
+
+        // Kitsets
+
+        private DOProduct AddKitset()
+        {
+            var kitset = AddProduct(20, "KIT", 0, isKitset: true);
+            Server.Store.Table<DOProductComponent>().Add(new DOProductComponent { ParentID = 20, ComponentID = 11, Quantity = 2 });
+            Server.Store.Table<DOProductComponent>().Add(new DOProductComponent { ParentID = 20, ComponentID = 12, Quantity = 1 });
+            return kitset;
+        }
+
+        [Fact]
+        public void AssembleKitset_MakesTheKitsetFromItsComponentsStock()
+        {
+            AddProduct(11, "NUT", 10);
+            AddProduct(12, "BOLT", 5);
+            var vm = new AssembleKitsetViewModel();
+            vm.SelectedKitset = AddKitset();
+            vm.RefreshComponents();
+            vm.SelectedFromLocation = vm.Locations.First(l => l.ProductLocationID == 1);
+            vm.Quantity = 3;
+
+            vm.AssembleKitsetCommand.Execute(null);
+
+            Assert.Equal(new[] { "Kitset assembly successful" }, MessageBox.Shown);
+            Assert.Equal(new[] { 4m, 2m, 3m }, new[] { InStock(11), InStock(12), InStock(20) });
+        }
+
+        [Fact]
+        public void AssembleKitset_OfSerialTrackedComponents_TakesTheNextFreeKitsetSerialNumber_From1000()
+        {
+            AddProduct(11, "NUT", 10, tracksSerials: true);
+            AddProduct(12, "BOLT", 5);
+            Server.Store.Table<DOProductStockSerial>().Add(new DOProductStockSerial { ProductStockSerialID = 1, SerialNumber = "1001" });
+            var vm = new AssembleKitsetViewModel();
+            vm.SelectedKitset = AddKitset();
+
+            vm.RefreshComponents();
+
+            Assert.True(vm.IsSerialNumberRequired);
+            Assert.Equal("1002", vm.KitsetSerialNumber);
+            Assert.Equal(1002, Server.Store.Table<DOAuditNum>().Single(n => n.AuditNumType == AuditNumType.SerialNumberKitset).AuditNum);
+            Assert.Equal(1, vm.Quantity);
+        }
+
+        [Fact]
+        public void DisassembleKitset_PutsItsComponentsBackIntoStock()
+        {
+            AddProduct(11, "NUT", 0);
+            AddProduct(12, "BOLT", 0);
+            var vm = new DisassembleKitsetViewModel();
+            vm.SelectedKitset = AddKitset();
+            Server.Store.Table<DOProductBalance>().Single(b => b.ProductID == 20).InStockQuantity = 2;
+            vm.RefreshComponents();
+            vm.SelectedFromLocation = vm.Locations.First(l => l.ProductLocationID == 1);
+            vm.Quantity = 2;
+
+            vm.DisassembleKitsetCommand.Execute(null);
+
+            Assert.Equal(new[] { "Kitset disassembly successful" }, MessageBox.Shown);
+            Assert.Equal(new[] { 4m, 2m, 0m }, new[] { InStock(11), InStock(12), InStock(20) });
+        }
+
+        // Data conversion (issue 7)
+
+        [Fact]
+        public void DataConverter_NeedsAFolderHoldingTheData_TheServerRefusesWhatItCannotRead()
+        {
+            var vm = new DataConverterViewModel();
+            Assert.False(vm.ConvertCommand.CanExecute(null));
+            string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "ictalk-" + Guid.NewGuid());
+            System.IO.Directory.CreateDirectory(folder);
+            vm.DataPath.DataValue = folder;
+            Assert.False(vm.ConvertCommand.CanExecute(null));
+            System.IO.File.WriteAllText(System.IO.Path.Combine(folder, "infData.dbf"), "");
+            vm.DataPath.DataValue = folder + System.IO.Path.DirectorySeparatorChar;
+            Assert.True(vm.ConvertCommand.CanExecute(null));
+
+            vm.ConvertCommand.Execute(null);
+
+            Assert.Equal(2, MessageBox.Shown.Count);
+            Assert.Equal("The ICTalk data in " + vm.DataPath.DataValue + " cannot be read by this Infusion server, so nothing was converted.", MessageBox.Shown[1]);
+            Assert.DoesNotContain(Visualizer.Opened, o => o.Key == "Common.ReportViewerView");
+            System.IO.Directory.Delete(folder, true);
         }
     }
 }
