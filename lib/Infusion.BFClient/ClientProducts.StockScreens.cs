@@ -67,9 +67,9 @@ namespace Infusion.BFClient
             return Channel.GetProductPricingLevelsByProductID(productID);
         }
 
-        public List<DOProductStock> GetProductStockByLocationID(int productID, bool includeEmpty)
+        public List<DOProductStock> GetProductStockByLocationID(int productLocationID, bool includeEmpty)
         {
-            return Channel.GetProductStockByLocationID(productID, includeEmpty);
+            return Channel.GetProductStockByLocationID(productLocationID, includeEmpty);
         }
 
         public List<DOProductStocktake> GetProductStocktakeLocations(bool includeClosedOff, bool includeDeleted)

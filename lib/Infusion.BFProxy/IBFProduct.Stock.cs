@@ -8,7 +8,7 @@ namespace Infusion.BFProxy
     {
 
         /// <summary>The saved stock transactions at the location (0: every location), the active ones, the deleted ones or both.</summary>
-        /// <param name="includeLines">Asks for each transaction's lines; the stand-in keeps no lines (no screen that saves them is in the build yet).</param>
+        /// <param name="includeLines">Asks for each transaction's lines (those not deleted).</param>
         List<DOProductTransaction> GetProductSavedTransactions(bool isActive, bool isDeleted, int productLocationID, bool includeLines);
 
         DOProductTransaction GetProductTransactionByID(int productTransactionID);

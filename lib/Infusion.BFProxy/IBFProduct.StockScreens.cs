@@ -39,9 +39,9 @@ namespace Infusion.BFProxy
 
         List<DOProductPricingLevel> GetProductPricingLevelsByProductID(int productID);
 
-        /// <summary>The product's stock at each location.</summary>
+        /// <summary>The stock of each product at the location.</summary>
         /// <param name="includeEmpty">No caller tells what it asks for; the stand-in does not filter on it.</param>
-        List<DOProductStock> GetProductStockByLocationID(int productID, bool includeEmpty);
+        List<DOProductStock> GetProductStockByLocationID(int productLocationID, bool includeEmpty);
 
         /// <summary>The stocktakes that are not closed off (and the closed-off ones when asked).</summary>
         /// <param name="includeDeleted">No caller tells what it asks for; the stand-in does not filter on it.</param>

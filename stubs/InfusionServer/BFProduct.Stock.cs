@@ -11,8 +11,11 @@ namespace InfusionServer
 
         public List<DOProductTransaction> GetProductSavedTransactions(bool isActive, bool isDeleted, int productLocationID, bool includeLines)
         {
-            return Records.CopyAll(_server.Store.Table<DOProductTransaction>().Where(t => (t.IsDeleted ? isDeleted : isActive)
+            var transactions = Records.CopyAll(_server.Store.Table<DOProductTransaction>().Where(t => (t.IsDeleted ? isDeleted : isActive)
                 && (productLocationID == 0 || t.LocationFromID == productLocationID || t.LocationToID == productLocationID)));
+            if (includeLines)
+                transactions.ForEach(t => t.TransactionLines = GetProductTransactionLinesByTransactionID(t.ProductTransactionID));
+            return transactions;
         }
 
         public DOProductTransaction GetProductTransactionByID(int productTransactionID)

@@ -117,13 +117,13 @@ namespace InfusionServer
             return product == null || product.PricingLevels == null ? new List<DOProductPricingLevel>() : product.PricingLevels.CopyAll();
         }
 
-        /// <summary>The product's stock at each location that holds a balance of it: its stock record there, with the quantity in stock.</summary>
-        public List<DOProductStock> GetProductStockByLocationID(int productID, bool includeEmpty)
+        /// <summary>The stock of each product that holds a balance at the location: its stock record there, with the quantity in stock.</summary>
+        public List<DOProductStock> GetProductStockByLocationID(int productLocationID, bool includeEmpty)
         {
-            return Table<DOProductBalance>().Where(b => b.ProductID == productID).Select(b =>
+            return Table<DOProductBalance>().Where(b => b.ProductLocationID == productLocationID).Select(b =>
             {
-                DOProductStock stock = Records.Copy(Table<DOProductStock>().FirstOrDefault(s => s.ProductID == productID && s.ProductLocationID == b.ProductLocationID))
-                    ?? new DOProductStock { ProductID = productID, ProductLocationID = b.ProductLocationID };
+                DOProductStock stock = Records.Copy(Table<DOProductStock>().FirstOrDefault(s => s.ProductID == b.ProductID && s.ProductLocationID == productLocationID))
+                    ?? new DOProductStock { ProductID = b.ProductID, ProductLocationID = productLocationID };
                 stock.AvailableQuantity = b.InStockQuantity;
                 return stock;
             }).ToList();

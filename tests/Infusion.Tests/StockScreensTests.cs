@@ -71,11 +71,14 @@ namespace Infusion.Tests
         }
 
         [Fact]
-        public void TransferProducts_NewTransfer_TakesAProductByItsBarcode()
+        public void TransferProducts_ChoosingTheLocationItComesFrom_StartsANewTransfer_ThatTakesAProductByItsBarcode_WithItsStockThere()
         {
+            Server.Store.Table<DOProductBalance>().Add(new DOProductBalance { ProductID = 7, ProductLocationID = 2, InStockQuantity = 3 });
+            Server.Store.Table<DOProductBalance>().Add(new DOProductBalance { ProductID = 7, ProductLocationID = 1, InStockQuantity = 9 });
             var vm = new TransferProductsViewModel();
-            var line = NewLineByBarcode(() => vm.ShowAllSavedTransactionsCommand.Execute(null), () => vm.SelectedTransactionLine, vm.CodeCommand);
+            var line = NewLineByBarcode(() => vm.SelectedFromLocation = vm.Locations.First(l => l.ProductLocationID == 1), () => vm.SelectedTransactionLine, vm.CodeCommand);
             AssertProductLine(line, vm.CurrentTransaction, ProductTransactionType.SaleOrInvoice);
+            Assert.Equal(9, vm.QuantityAvailableLocationFrom);
         }
 
         [Fact]

@@ -1260,10 +1260,10 @@ namespace Infusion.ViewModels
             if (SelectedFromLocation != null && SelectedFromLocation.ProductLocationID != 0
                 && SelectedTransactionLine != null && SelectedTransactionLine.ProductIDReference != 0)
             {
-                var productForStockCheck = CurrentClientHelper.ClientProducts.GetProductByProductIDFull(SelectedFromLocation.ProductLocationID); // This is the current transfer location, where we will be taking the items from.
+                var productForStockCheck = CurrentClientHelper.ClientProducts.GetProductByProductIDFull(SelectedTransactionLine.ProductIDReference); // This is the current transfer location, where we will be taking the items from.
                 if (productForStockCheck != null && productForStockCheck.ProductID != 0)
                 {
-                    var productStockList = CurrentClientHelper.ClientProducts.GetProductStockByLocationID(productForStockCheck.ProductID, false);
+                    var productStockList = CurrentClientHelper.ClientProducts.GetProductStockByLocationID(SelectedFromLocation.ProductLocationID, false);
                     productStockList = productStockList.Where(x => x.ProductID == SelectedTransactionLine.ProductIDReference).ToList();
                     if (productStockList.Count > 0)
                     {
@@ -1281,10 +1281,10 @@ namespace Infusion.ViewModels
             if (SelectedToLocation != null && SelectedToLocation.ProductLocationID != 0
                 && SelectedTransactionLine != null && SelectedTransactionLine.ProductIDReference != 0)
             {
-                var productForStockCheck = CurrentClientHelper.ClientProducts.GetProductByProductIDFull(SelectedToLocation.ProductLocationID);
+                var productForStockCheck = CurrentClientHelper.ClientProducts.GetProductByProductIDFull(SelectedTransactionLine.ProductIDReference);
                 if (productForStockCheck != null && productForStockCheck.ProductID != 0)
                 {
-                    var productStockList = CurrentClientHelper.ClientProducts.GetProductStockByLocationID(productForStockCheck.ProductID, false);
+                    var productStockList = CurrentClientHelper.ClientProducts.GetProductStockByLocationID(SelectedToLocation.ProductLocationID, false);
                     productStockList = productStockList.Where(x => x.ProductID == SelectedTransactionLine.ProductIDReference).ToList();
                     if (productStockList.Count > 0)
                     {
