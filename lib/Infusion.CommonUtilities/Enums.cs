@@ -186,8 +186,12 @@ namespace Infusion.CommonUtilities
         FixedAssetType,
         FixedAssetLocation,
         FinancialAccount,
+        DOProductTransaction,
+        Common,
         STAFF = Staff,
-        DOProduct = Product
+        DOProduct = Product,
+        LocationProduct = DOProductTransaction,
+        AuditArea = DOProductTransaction
     }
 
     /// <summary>The kind of a file kept by the server for an entity.</summary>
@@ -264,6 +268,7 @@ namespace Infusion.CommonUtilities
         DOFinAccountBankBankAccountType,
         RoundToLevel,
         ProductLabelScheduleType,
+        DataConverter,
         PaymentTypes = CustomerPaymentTypes,
         FinAccountType = DOFinAccountGLaccountType,
         AccountTypes = DOFinAccountGLaccountType
@@ -556,7 +561,19 @@ namespace Infusion.CommonUtilities
         ProductTypesLookup = ProductTypeLookup,
         ProductGroupsLookup = ProductGroupLookup,
         ProductSubGroupsLookup = ProductSubGroupLookup,
-        GlAccounts = FinAccounts
+        GlAccounts = FinAccounts,
+        ProductProductService = ProductLookup,
+        ProductManualSales = ProductLookup,
+        ProductEntity = ProductLookup,
+        LookupGridProduct = ProductLookup,
+        InstockLookupGridType = ProductLookup,
+        GLCode = FinancialLookupSearchPostable,
+        GLAccountsEntity = FinancialLookupSearchPostable,
+        FinanCOAccountLookupGridType = FinancialLookupSearchPostable,
+        FinGLAccount = FinancialLookupSearchPostable,
+        LookupGridFinChartOfAccount = FinancialLookupSearchPostable,
+        Product = ProductLookup,
+        ProductLookupView = ProductLookup
     }
 
     /// <summary>The level of the product catalogue that a price or contract rate applies to.</summary>
@@ -647,7 +664,8 @@ namespace Infusion.CommonUtilities
         SaleOrInvoice,
         ManualSale,
         WriteOff,
-        Order
+        Order,
+        CreateInvoice = SaleOrInvoice
     }
 
     /// <summary>How kitset prices are redone: recalculated from the components' prices, recosted from their costs, or both.</summary>
@@ -716,7 +734,12 @@ namespace Infusion.CommonUtilities
     public enum AuditNumType
     {
         UNKNOWN,
-        ReceiveInventory
+        ReceiveInventory,
+        ProductOrder,
+        InventoryTransfer,
+        OrderManualSaleProduct,
+        SerialNumberKitset,
+        TRISales = InventoryTransfer
     }
 
     public enum BankAccountType
@@ -1034,6 +1057,54 @@ namespace Infusion.CommonUtilities
     /// <summary>How a kitset is made up (no caller names a kind).</summary>
     public enum ProductKitsetType
     {
+    }
+
+    /// <summary>Which side of a stock movement an address belongs to.</summary>
+    public enum ProductLocationDirection
+    {
+        None,
+        From,
+        To,
+        Both,
+        Out = From,
+        In = To,
+        Unknown = None
+    }
+
+    /// <summary>Which cost a stock line takes from its product (the company setting Products_CostingType).</summary>
+    public enum ProductCostingType
+    {
+        AverageLandedCost,
+        LatestLandedCost,
+        Average = AverageLandedCost,
+        LastCost = LatestLandedCost
+    }
+
+    /// <summary>What a line of a stock transaction or sale holds.</summary>
+    public enum ProductTransactionLineType
+    {
+        Standard,
+        Note,
+        Subtotal,
+        TradeIn,
+        GLCode,
+        Product = Standard,
+        Notes = Note,
+        ProductNote = Note,
+        OpenText = Note
+    }
+
+    /// <summary>Where a serial number stands: in stock until it is sold.</summary>
+    public enum ProductSerialStatus
+    {
+        InStock,
+        SoldInvoiced
+    }
+
+    /// <summary>The other programs whose data the server converts into a company database.</summary>
+    public enum DataConverterType
+    {
+        ICTalk
     }
 
     /// <summary>Where the company keeps the documents of its records.</summary>

@@ -14,6 +14,7 @@ namespace Infusion.DataObjects.Transient
         [DataMember] public Guid SessionID { get; set; }
         [DataMember] public DOUser User { get; set; }
         [DataMember] public DOStaffMember StaffMember { get; set; }
+        [DataMember] public string UserFullName { get; set; }
         [DataMember] public DODatabase CurrentDatabase { get; set; }
         [DataMember] public DOUserPreferenceContext UserPreferenceContext { get; set; }
         [DataMember] public DOLicence Licence { get; set; }
@@ -105,6 +106,10 @@ namespace Infusion.DataObjects.Transient
 
         /// <summary>The tax group that prices are taxed by unless a product says otherwise.</summary>
         [DataMember] public int Financials_DefaultTaxGroup { get; set; }
+
+        /// <summary>The quantity a new stock line starts with.</summary>
+        [DataMember] public double Products_DefaultInvoiceQuantity { get; set; }
+        [DataMember] public ProductCostingType Products_CostingType { get; set; }
 
         private Dictionary<string, object> _received;
 

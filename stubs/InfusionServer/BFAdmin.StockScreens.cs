@@ -1,0 +1,34 @@
+// Stand-in for the Infusion business-facade server (not available here): in-process, in-memory.
+using System.IO;
+using System.Linq;
+using Infusion.CommonUtilities.Exceptions;
+using Infusion.CommonUtilities;
+using Infusion.DataObjects;
+
+namespace InfusionServer
+{
+    public partial class BFAdmin
+    {
+        public void AttemptAuditNumRollback(AuditNumType auditNumType, int auditNum)
+        {
+            DOAuditNum row = _server.Store.Table<DOAuditNum>().FirstOrDefault(n => n.AuditNumType == auditNumType);
+            if (row != null && row.AuditNum == auditNum + 1)
+                row.AuditNum = auditNum;
+        }
+
+        public int GetNextAuditNum(AuditNumType auditNumType)
+        {
+            var numbers = _server.Store.Table<DOAuditNum>();
+            DOAuditNum row = numbers.FirstOrDefault(n => n.AuditNumType == auditNumType);
+            if (row == null)
+                numbers.Add(row = new DOAuditNum { AuditNumType = auditNumType });
+            return ++row.AuditNum;
+        }
+
+        /// <summary>The stand-in reads no other program's data files (ICTalk keeps dBase tables): it refuses every conversion and changes nothing.</summary>
+        public MemoryStream PerformDataConversion(DataConverterType converterType, string connectionString, byte[] sourceData, string dataPath, out object userData)
+        {
+            throw new ValidationException(string.Format("The {0} data in {1} cannot be read by this Infusion server, so nothing was converted.", converterType, dataPath));
+        }
+    }
+}
