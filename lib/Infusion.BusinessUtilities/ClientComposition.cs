@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using System.Linq;
@@ -21,7 +23,7 @@ namespace Infusion.BusinessUtilities
             IOpenFileService openFileService, ISaveFileService saveFileService, Assembly viewModels)
         {
             // The view models the assembly exports by name ([ExportViewModel] and the like).
-            var exported = viewModels.GetTypes().Where(t => t.IsDefined(typeof(ExportAttribute), false));
+            var exported = LoadableTypes(viewModels).Where(t => t.IsDefined(typeof(ExportAttribute), false));
             var container = new CompositionContainer(new TypeCatalog(exported));
             var batch = new CompositionBatch();
             batch.AddExportedValue<ISessionObjects>(new SessionObjects(clientHelper));
@@ -33,6 +35,19 @@ namespace Infusion.BusinessUtilities
             container.Compose(batch);
             ViewModelRepository.Instance.Resolver.Container = container;
             return container;
+        }
+
+        /// <summary>The assembly's types, less any whose own dependencies this machine cannot load.</summary>
+        private static IEnumerable<Type> LoadableTypes(Assembly assembly)
+        {
+            try
+            {
+                return assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException ex)
+            {
+                return ex.Types.Where(t => t != null);
+            }
         }
     }
 }
