@@ -113,7 +113,9 @@ namespace Infusion.CommonUtilities
         ViewModel,
         Viewmodel,
         Warning,
-        WindowsForm
+        WindowsForm,
+        ERR1000_General,
+        IFC1000
     }
 
     /// <summary>The module a screen belongs to.</summary>
@@ -182,9 +184,14 @@ namespace Infusion.CommonUtilities
         SupplierContact,
         FixedAssetType,
         FixedAssetLocation,
+        FinancialAccount,
+        Invoice,
+        CustomerTransaction,
+        ProductTransaction,
+        ProductTransactionLine,
         STAFF = Staff,
         DOProduct = Product,
-        FinancialAccount
+        CUST = Customer
     }
 
     /// <summary>The kind of a file kept by the server for an entity.</summary>
@@ -205,7 +212,8 @@ namespace Infusion.CommonUtilities
         FailureAudit,
         Warning,
         SuccessAudit,
-        Error
+        Error,
+        SecurityWarning
     }
 
     /// <summary>A collection of the lookups kept by the program itself.</summary>
@@ -250,7 +258,6 @@ namespace Infusion.CommonUtilities
         FixedAssetPaymentFrequency,
         FixedAssetServiceFrequency,
         Financial_BudgetCategories,
-        PaymentTypes = CustomerPaymentTypes,
         StaffDisplayTypes,
         FixedAssetDisplayTypes,
         FinancialsDisplayTypes,
@@ -258,8 +265,12 @@ namespace Infusion.CommonUtilities
         DOFinAccountGLfinObjectType,
         DOFinAccountGLaccountType,
         DOFinAccountBankBankAccountType,
+        CustomerRecurringPeriodType,
+        InvoiceStatus,
+        PaymentTypes = CustomerPaymentTypes,
         FinAccountType = DOFinAccountGLaccountType,
-        AccountTypes = DOFinAccountGLaccountType
+        AccountTypes = DOFinAccountGLaccountType,
+        Recurring = CustomerRecurringPeriodType
     }
 
     /// <summary>A collection of the lookups that users maintain.</summary>
@@ -296,14 +307,14 @@ namespace Infusion.CommonUtilities
         DefaultDepartment,
         AccountingEntity,
         StatementPrintOrder,
-        CustomerType = CustomerCustomerType,
-        Customer_Type = CustomerCustomerType,
         QuoteStatus,
         Warranty,
         InsuranceType,
         Insurance,
         Finance,
         PaymentType,
+        CustomerType = CustomerCustomerType,
+        Customer_Type = CustomerCustomerType,
         Department = ltCostCentre,
         StaffDepartments = ltCostCentre,
         Dept = ltCostCentre,
@@ -313,7 +324,12 @@ namespace Infusion.CommonUtilities
         MarketingTypes = CustomerMarketingType,
         Financial_AccountBudgetsAvailable = BudgetLookupType,
         Financial_BranchesActive = Branches,
-        BudgetTypes = BudgetLookupType
+        BudgetTypes = BudgetLookupType,
+        CustomerQuoteStatus = QuoteStatus,
+        CustomerTypeV2 = CustomerCustomerType,
+        MarketingType = CustomerMarketingType,
+        DbfBaPaymentMeth = BankingMethods,
+        PaymentMethod = BankingMethods
     }
 
     /// <summary>The kind of an SMS message template.</summary>
@@ -332,7 +348,8 @@ namespace Infusion.CommonUtilities
         PACKING_SLIP,
         REMITTANCE_ADVICE,
         PURCHASE_ORDER,
-        LETTERS
+        LETTERS,
+        Common = INVOICE
     }
 
     /// <summary>Which of a contact's e-mail addresses is used.</summary>
@@ -350,7 +367,10 @@ namespace Infusion.CommonUtilities
         Supplier,
         Staff,
         CustomerDeliveryAddress,
-        DeliveryAddress = CustomerDeliveryAddress
+        DeliveryAddress = CustomerDeliveryAddress,
+        CustomerContact = Customer,
+        CustomerContactDetail = CustomerDeliveryAddress,
+        Customer_Integrator = CustomerDeliveryAddress
     }
 
     /// <summary>The kind of value a custom field holds.</summary>
@@ -415,6 +435,7 @@ namespace Infusion.CommonUtilities
         SalesPurchaseReport,
         FixedAssetReconcile,
         BankRec,
+        CustomerPaymentReceipt,
         Staff = StaffGeneral,
         StaffReports = StaffGeneral,
         FixedAsset = Asset,
@@ -429,7 +450,9 @@ namespace Infusion.CommonUtilities
         CashbookGST = MoneyCashBook,
         CueReport,
         FAAMNExportJournals,
-        Dynamic
+        Dynamic,
+        EmailInvoices = CustomerPaymentReceipt,
+        Team32Report = CustomerTaxInvoice
     }
 
     /// <summary>Which of a report's parameters its parameter panel shows.</summary>
@@ -454,7 +477,10 @@ namespace Infusion.CommonUtilities
         IntMulti,
         Default,
         None,
-        SearchCriteria
+        SearchCriteria,
+        UserParameter,
+        InputParameter = Input,
+        ListReportCriteria = UserParameter
     }
 
     /// <summary>The kind of value a report parameter holds.</summary>
@@ -467,7 +493,8 @@ namespace Infusion.CommonUtilities
         Integer,
         NumericValue,
         System,
-        None
+        None,
+        Varchar = String
     }
 
     /// <summary>Where a report is exported to.</summary>
@@ -538,13 +565,17 @@ namespace Infusion.CommonUtilities
         CustomerGroupsLookup,
         CustomerRegionsLookup,
         FinAccounts,
+        StandardNote,
         StaffLookupGrid = StaffLookup,
         FixedAssetLookupGrid = FixedAssetLookup,
         ProductLookupGrid = ProductLookup,
         CustomerLookupGrid = CustomerLookup,
         ProductTypesLookup = ProductTypeLookup,
         ProductGroupsLookup = ProductGroupLookup,
-        ProductSubGroupsLookup = ProductSubGroupLookup
+        ProductSubGroupsLookup = ProductSubGroupLookup,
+        Product = ProductLookup,
+        GLAccount = FinancialLookupSearch,
+        Customer_Invoicing = CustomerLookup
     }
 
     /// <summary>The level of the product catalogue that a price or contract rate applies to.</summary>
@@ -606,7 +637,9 @@ namespace Infusion.CommonUtilities
     /// <summary>The kind of customer account.</summary>
     public enum CustomerAccountType
     {
-        Company
+        Company,
+        Person,
+        Business = Company
     }
 
     /// <summary>The kind of record a periodic charge is made to.</summary>
@@ -704,7 +737,13 @@ namespace Infusion.CommonUtilities
     public enum AuditNumType
     {
         UNKNOWN,
-        ReceiveInventory
+        ReceiveInventory,
+        Customer,
+        CustomerPayment,
+        ProductTransaction,
+        Quote15A,
+        QuoteNum,
+        SalesDocNum
     }
 
     public enum BankAccountType
@@ -1017,5 +1056,23 @@ namespace Infusion.CommonUtilities
         None,
         CSV,
         XML
+    }
+
+    /// <summary>Which end of a stock movement an address belongs to.</summary>
+    public enum ProductLocationDirection
+    {
+        None,
+        From,
+        To
+    }
+
+    /// <summary>What a line of a sale or stock transaction holds.</summary>
+    public enum ProductTransactionLineType
+    {
+        Product,
+        Note,
+        GLCode,
+        Subtotal,
+        TradeIn
     }
 }

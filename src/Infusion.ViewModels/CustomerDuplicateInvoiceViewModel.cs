@@ -9,7 +9,6 @@ using Infusion.CommonUtilities.Exceptions;
 using Infusion.CommonUtilities.Helpers;
 using Infusion.DataObjects;
 using Infusion.DataObjects.Customers;
-using Infusion.DataObjects.Exceptions;
 using Infusion.DataObjects.Helpers;
 using Infusion.DataObjects.Products;
 using Infusion.ViewModels.Helpers;

@@ -8,17 +8,12 @@ using System.Text;
 using Cinch;
 using Infusion.BFProxy;
 using Infusion.CommonUtilities;
-using Infusion.CommonUtilities.Enums;
 using Infusion.CommonUtilities.Exceptions;
 using Infusion.CommonUtilities.Helpers;
 using Infusion.DataObjects;
-using Infusion.DataObjects.Banking;
 using Infusion.DataObjects.Customers;
-using Infusion.DataObjects.CustomFields;
-using Infusion.DataObjects.Database;
 using Infusion.DataObjects.Helpers;
 using Infusion.DataObjects.Staff;
-using Infusion.DataObjects.Workspace;
 using Infusion.ViewModels.Helpers;
 
 namespace Infusion.ViewModels

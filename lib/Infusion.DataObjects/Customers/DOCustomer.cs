@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Infusion.CommonUtilities;
 using Infusion.DataObjects.Reporting;
 using System.Runtime.Serialization;
@@ -28,6 +29,18 @@ namespace Infusion.DataObjects.Customers
         [DataMember] public decimal CurrentBalance { get; set; }
         [DataMember] public string InternalNotes { get; set; }
         [DataMember] public bool IsStopCredit { get; set; }
-        [DataMember] public string CustomerDisplayName { get; set; }
+        [DataMember] public string LegalName { get; set; }
+        [DataMember] public string TradingName { get; set; }
+        [DataMember] public string PromptNotes { get; set; }
+        [DataMember] public int MarketingTypeID { get; set; }
+        [DataMember] public int CustomerRegionID { get; set; }
+        [DataMember] public List<DOResource> Thumbnails { get; set; }
+        [DataMember] public List<DOResource> Documents { get; set; }
+        [DataMember] public List<DOCustomFieldValue> CustomFields { get; set; }
+        [DataMember] public int InvoiceLayoutCount { get; set; }
+        [DataMember] public int QuoteLayoutCount { get; set; }
+        [DataMember] public int PackingSlipLayoutCount { get; set; }
+        [DataMember] public int DefaultLocationID { get; set; }
+        [DataMember] public bool AllowBackorders { get; set; }
     }
 }

@@ -18,5 +18,6 @@ namespace Infusion.DataObjects.Customers
         [DataMember] public string CreatedByName { get; set; }
         [DataMember] public DateTime CreatedDate { get; set; }
         [DataMember] public int Version { get; set; }
+        [DataMember] public string CustomerDisplayName { get; set; }
     }
 }

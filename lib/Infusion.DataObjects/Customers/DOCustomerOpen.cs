@@ -16,5 +16,8 @@ namespace Infusion.DataObjects.Customers
         [DataMember] public decimal Credit { get; set; }
         [DataMember] public decimal PaidAmount { get; set; }
         [DataMember] public bool Matched { get; set; }
+        [DataMember] public decimal PostedAmount { get; set; }
+        [DataMember] public decimal Discount { get; set; }
+        [DataMember] public string Reference { get; set; }
     }
 }

@@ -5,7 +5,7 @@ namespace Infusion.DataObjects.Customers
 {
     /// <summary>A quote given to a customer; it is pending until it is invoiced or deleted.</summary>
     [DataContract]
-    public class DOCustomerQuote
+    public class DOCustomerQuote : DOSalePurchDocBase
     {
         [DataMember] public int QuoteID { get; set; }
         [DataMember] public DateTime ExpiryDate { get; set; }
@@ -15,5 +15,12 @@ namespace Infusion.DataObjects.Customers
         [DataMember] public int QuoteStatusID { get; set; }
         [DataMember] public int AuditNumber { get; set; }
         [DataMember] public string InvoiceNumber { get; set; }
+        [DataMember] public int CustomerID { get; set; }
+        [DataMember] public DOCustomer CustomerObject { get; set; }
+        [DataMember] public int ProductTransactionID { get; set; }
+        [DataMember] public DateTime DeliveryDate { get; set; }
+        [DataMember] public int ChargeToContactDetailID { get; set; }
+        [DataMember] public int DeliveryContactDetailID { get; set; }
+        [DataMember] public decimal Total { get; set; }
     }
 }

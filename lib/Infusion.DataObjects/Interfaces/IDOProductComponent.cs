@@ -7,5 +7,7 @@ namespace Infusion.DataObjects.Interfaces
     {
         int ComponentID { get; set; }
         DOProduct ComponentObject { get; set; }
+        DOProduct ProductObject { get; set; }
+        decimal Quantity { get; set; }
     }
 }

@@ -31,5 +31,13 @@ namespace Infusion.DataObjects.Products
         [DataMember] public decimal Sell6 { get; set; }
         [DataMember] public decimal Sell7 { get; set; }
         [DataMember] public decimal Sell8 { get; set; }
+        [DataMember] public bool TrackSoldSerialNumbers { get; set; }
+        [DataMember] public bool TrackPurchasedSerialNumbers { get; set; }
+        [DataMember] public bool AllowDiscounts { get; set; }
+        [DataMember] public decimal AveragePurchaseCost { get; set; }
+        [DataMember] public int SellTaxGroupID { get; set; }
+        [DataMember] public bool UseDimensions { get; set; }
+        [DataMember] public double Weight { get; set; }
+        [DataMember] public double Volume { get; set; }
     }
 }

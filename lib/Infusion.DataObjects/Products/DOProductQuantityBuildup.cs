@@ -9,5 +9,6 @@ namespace Infusion.DataObjects.Products
         [DataMember] public int QuantityBuildupID { get; set; }
         [DataMember] public decimal Quantity { get; set; }
         [DataMember] public decimal Units { get; set; }
+        [DataMember] public int ProductTransactionLineID { get; set; }
     }
 }

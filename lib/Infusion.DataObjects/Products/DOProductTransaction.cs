@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Runtime.Serialization;
 using Infusion.CommonUtilities;
 
@@ -18,5 +19,16 @@ namespace Infusion.DataObjects.Products
         [DataMember] public int LocationToID { get; set; }
         [DataMember] public DOProductLocation LocationToObject { get; set; }
         [DataMember] public DOContactDetail LocationToAddressObject { get; set; }
+        [DataMember] public int AuditNumber { get; set; }
+        [DataMember] public DateTime TransactionDate { get; set; }
+        [DataMember] public string PublicNotes { get; set; }
+        [DataMember] public string InternalNotes { get; set; }
+        [DataMember] public List<DOResource> Documents { get; set; }
+        [DataMember] public int LocationFromAddressID { get; set; }
+        [DataMember] public int LocationToAddressID { get; set; }
+        [DataMember] public List<DOProductTransactionLine> TransactionLines { get; set; }
+        [DataMember] public double TransactionTotal { get; set; }
+        [DataMember] public double TaxAmount { get; set; }
+        [DataMember] public string OrderNumber { get; set; }
     }
 }

@@ -7,7 +7,7 @@ namespace Infusion.DataObjects.Staff
 {
     /// <summary>A member of staff; a user logs in as one.</summary>
     [DataContract]
-    public class DOStaffMember
+    public class DOStaffMember : DOStaffMemberBase
     {
         [DataMember] public bool IsReadOnly { get; set; }
         [DataMember] public int StaffMemberID { get; set; }
@@ -29,5 +29,6 @@ namespace Infusion.DataObjects.Staff
         [DataMember] public List<DOResource> Thumbnails { get; set; }
         [DataMember] public List<DOResource> SignaturesRtf { get; set; }
         [DataMember] public List<DOStaffEmergencyContact> EmergencyContacts { get; set; }
+        [DataMember] public int DefaultLocationID { get; set; }
     }
 }

@@ -32,6 +32,12 @@ namespace Infusion.DataObjects.Transient
         [DataMember] public bool HasRoleFinancials_Actions_CanPostToControlAccounts { get; set; }
         [DataMember] public bool HasModuleJobManagement { get; set; }
         [DataMember] public bool HasRoleFixedAssets_Manage_Modify { get; set; }
+        [DataMember] public bool HasRoleCustomers_Manage_Invoices_EditRates { get; set; }
+        [DataMember] public bool HasRoleCustomers_Manage_Quotes_EditRates { get; set; }
+        [DataMember] public bool HasRoleCustomers_Manage_Tabs_Details_CustomerGroup { get; set; }
+        [DataMember] public bool HasRoleCustomers_Manage_Tabs_Details_Manager { get; set; }
+        [DataMember] public bool HasRoleCustomers_Manage_Tabs_Details_SalesRep { get; set; }
+        [DataMember] public bool HasRoleStaff_Manage_Invoices_ByLocation { get; set; }
     }
 }
 
@@ -60,6 +66,9 @@ namespace Infusion.DataObjects.Transient
         /// <summary>The value each preference has until the user changes it.</summary>
         [DataMember] public List<DOUserPreference> DefaultPreferences { get; set; }
         [DataMember] public int Financial_DefaultSelectedTabEnquiry { get; set; }
+        [DataMember] public int Customer_DefaultSelectedTabEnquiry { get; set; }
+        [DataMember] public bool System_HideNonCriticalQuestions { get; set; }
+        [DataMember] public bool System_UseStaffAsLocationDefault { get; set; }
     }
 
     /// <summary>The company's application settings.</summary>
@@ -246,6 +255,21 @@ namespace Infusion.DataObjects.Transient
         }
         /// <summary>The company logo as base-64 image data, "0" when the company has none.</summary>
         [DataMember] public string System_CompanyLogo { get; set; }
+        [DataMember] public bool Customers_AutoBuildCustomerCode { get; set; }
+        [DataMember] public bool Customers_AutoNumberCustomerAccountID { get; set; }
+        [DataMember] public bool Customers_IsCustomerAddress1Compulsory { get; set; }
+        [DataMember] public bool Customers_IsCustomerAddress2Compulsory { get; set; }
+        [DataMember] public bool Customers_IsCustomerPostCodeCompulsory { get; set; }
+        [DataMember] public bool Customers_IsCustomerGroupCompulsory { get; set; }
+        [DataMember] public bool Customers_IsCustomerTypeCompulsory { get; set; }
+        [DataMember] public bool Customers_IsCustomerManagerCompulsory { get; set; }
+        [DataMember] public bool Customers_IsCustomerSalesRepCompulsory { get; set; }
+        [DataMember] public bool Customers_AllowDiscounts { get; set; }
+        [DataMember] public bool Customers_AllowRatesOverwrite { get; set; }
+        [DataMember] public bool Customers_ActivateBackorders { get; set; }
+        [DataMember] public bool Customers_CheckForDuplicateOrderNumWhenInvoicing { get; set; }
+        [DataMember] public bool Customers_AllowAutoPayPartialInvoices { get; set; }
+        [DataMember] public double Products_DefaultInvoiceQuantity { get; set; }
     }
 
     /// <summary>Tells the screens that a record is locked.</summary>

@@ -14,7 +14,6 @@ using Infusion.DataObjects;
 using Infusion.DataObjects.Common;
 using Infusion.DataObjects.Customers;
 using Infusion.DataObjects.Products;
-using Infusion.ViewModels.ViewModelManagement;
 using System.Globalization;
 
 namespace Infusion.ViewModels
@@ -115,7 +114,7 @@ namespace Infusion.ViewModels
 
                 if (defaultAssociatedContact != null)
                 {
-                    enterInvoiceVM.DeliveryVM.ContactDetail = CommonUtilities.GlobalFunctions.DeepClone(defaultAssociatedContact.ContactDetailObject);
+                    enterInvoiceVM.DeliveryVM.ContactDetail = GlobalFunctions.DeepClone(defaultAssociatedContact.ContactDetailObject);
                 }
                 else
                 {
@@ -125,7 +124,7 @@ namespace Infusion.ViewModels
                 enterInvoiceVM.DeliveryVM.ContactDetail.ContactDetailID = 0;
                 enterInvoiceVM.DeliveryVM.ContactDetail.Version = 0;
 
-                enterInvoiceVM.ChargeToVM.ContactDetail = CommonUtilities.GlobalFunctions.DeepClone(this.SelectedCustomer.ContactDetail);
+                enterInvoiceVM.ChargeToVM.ContactDetail = GlobalFunctions.DeepClone(this.SelectedCustomer.ContactDetail);
                 enterInvoiceVM.ChargeToVM.ContactDetail.ContactDetailID = 0;
                 enterInvoiceVM.ChargeToVM.ContactDetail.Version = 0;
 

@@ -1,27 +1,26 @@
 using System;
 using System.Text;
 using Cinch;
-using Mellelix.DataObjects;
-using Mellelix.CommonUtilities;
-using Mellelix.CommonUtilities.Exceptions;
-using Mellelix.CommonUtilities.Helpers;
-using Mellelix.DataObjects.Customers;
-using Mellelix.DataObjects.Helpers;
+using Infusion.DataObjects;
+using Infusion.CommonUtilities;
+using Infusion.CommonUtilities.Exceptions;
+using Infusion.CommonUtilities.Helpers;
+using Infusion.DataObjects.Customers;
+using Infusion.DataObjects.Helpers;
 using System.Linq;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Collections.ObjectModel;
-using Mellelix.BFClient;
-using Mellelix.BFProxy;
-using Mellelix.DataObjects.Products;
-using Mellelix.DataObjects.Staff;
-using Mellelix.DataObjects.Resources;
+using Infusion.BFClient;
+using Infusion.BFProxy;
+using Infusion.DataObjects.Products;
+using Infusion.DataObjects.Staff;
 
-using Mellelix.CommonUtilities.CustomAttributes;
-using Mellelix.DataObjects.Reporting;
-using Mellelix.DataObjects.Common;
+using Infusion.DataObjects.Reporting;
+using Infusion.DataObjects.Common;
+using MellelixEntity = Infusion.CommonUtilities.InfusionEntity;
 
-namespace Mellelix.ViewModels  
+namespace Infusion.ViewModels  
 {
     public class CustomerEnterInvoiceViewModel : CustomerInvBaseViewModel       
     {
@@ -852,7 +851,7 @@ namespace Mellelix.ViewModels
                         if (DocumentsVM == null)
                         {
                             DocumentsVM = new DocumentsViewModel(MellelixEntity.Customer);
-                            DocumentsVM.Documents = new Mellelix.ViewModels.Helpers.ObservableCollectionWrapper<Mellelix.DataObjects.DOResource>(CurrentTransaction.Documents);
+                            DocumentsVM.Documents = new Infusion.ViewModels.Helpers.ObservableCollectionWrapper<Infusion.DataObjects.DOResource>(CurrentTransaction.Documents);
                             DocumentsVM.CurrentViewMode = CurrentViewMode;
                             ChildVMs.Add(DocumentsVM);
                         }

@@ -150,7 +150,7 @@ namespace Infusion.ViewModels
                     }
                     if (string.IsNullOrEmpty(response))
                     {
-                        this._messageBoxService.ShowInformation("Email sent sucessfully.");
+                        _messageBoxService.ShowInformation("Email sent sucessfully.");
                     
                     }
                 }

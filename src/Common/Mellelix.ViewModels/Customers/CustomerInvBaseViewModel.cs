@@ -10,25 +10,23 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Threading;
 using Cinch;
-using Mellelix.BFProxy;
-using Mellelix.CommonUtilities;
-using Mellelix.CommonUtilities.Enums;
-using Mellelix.CommonUtilities.Enums.Security;
-using Mellelix.CommonUtilities.Exceptions;
-using Mellelix.CommonUtilities.Helpers;
-using Mellelix.DataObjects;
-using Mellelix.DataObjects.Customers;
-using Mellelix.DataObjects.Financials;
-using Mellelix.DataObjects.Helpers;
-using Mellelix.DataObjects.HumanResources;
-using Mellelix.DataObjects.Interfaces;
-using Mellelix.DataObjects.Plants;
-using Mellelix.DataObjects.Products;
-using Mellelix.DataObjects.Security;
-using Mellelix.DataObjects.Staff;
-using Mellelix.ViewModels.Helpers;
+using Infusion.BFProxy;
+using Infusion.CommonUtilities;
+using Infusion.CommonUtilities.Exceptions;
+using Infusion.CommonUtilities.Helpers;
+using Infusion.DataObjects;
+using Infusion.DataObjects.Customers;
+using Infusion.DataObjects.Financials;
+using Infusion.DataObjects.Helpers;
+using Infusion.DataObjects.Interfaces;
+using Infusion.DataObjects.Products;
+using Infusion.DataObjects.Staff;
+using Infusion.ViewModels.Helpers;
+using GenericFieldLookupViewModel = Infusion.ViewModels.EntityLookupViewModel;
+using GenericViewModelBase = Cinch.ViewModelBase;
+using MellelixEntity = Infusion.CommonUtilities.InfusionEntity;
 
-namespace Mellelix.ViewModels
+namespace Infusion.ViewModels
 {
     public class CustomerInvBaseViewModel : InfEditableValidatingViewModelBase
     {

@@ -1,4 +1,4 @@
-namespace Mellelix.ViewModels
+namespace Infusion.ViewModels
 {
     using System;
     using System.Collections.Generic;
@@ -11,14 +11,15 @@ namespace Mellelix.ViewModels
     using System.Runtime.Serialization;
     using System.Text;
     using Cinch;
-    using Mellelix.CommonUtilities;
-    using Mellelix.CommonUtilities.Exceptions;
-    using Mellelix.CommonUtilities.Helpers;
-    using Mellelix.DataObjects;
-    using Mellelix.DataObjects.Customers;
-    using Mellelix.DataObjects.Helpers;
-    using Mellelix.DataObjects.Products;
-    using Mellelix.ViewModels.Helpers;
+    using Infusion.CommonUtilities;
+    using Infusion.CommonUtilities.Exceptions;
+    using Infusion.CommonUtilities.Helpers;
+    using Infusion.DataObjects;
+    using Infusion.DataObjects.Customers;
+    using Infusion.DataObjects.Helpers;
+    using Infusion.DataObjects.Products;
+    using Infusion.ViewModels.Helpers;
+    using MellelixEntity = Infusion.CommonUtilities.InfusionEntity;
     using MEFedMVVM.ViewModelLocator;
 
     /// <summary>

@@ -5,7 +5,6 @@ using System.ComponentModel;
 using System.Linq;
 using Cinch;
 using Infusion.CommonUtilities;
-using Infusion.CommonUtilities.WPF;
 using Infusion.CommonUtilities.Exceptions;
 using Infusion.CommonUtilities.Helpers;
 using Infusion.DataObjects;
