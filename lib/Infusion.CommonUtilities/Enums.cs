@@ -606,32 +606,32 @@ namespace Infusion.CommonUtilities
     // The report layouts a customer's documents print or e-mail with: members of the internal lookup of each.
     public enum CustomerInvoiceLayoutTypes
     {
-
+        None
     }
 
     public enum CustomerQuoteLayoutTypes
     {
-
+        None
     }
 
     public enum CustomerPackingSlipLayoutTypes
     {
-
+        None
     }
 
     public enum CustomerInvoiceEmailLayoutTypes
     {
-
+        None
     }
 
     public enum CustomerQuoteEmailLayoutTypes
     {
-
+        None
     }
 
     public enum CustomerStatementEmailLayoutTypes
     {
-
+        None
     }
 
     /// <summary>The kind of customer account.</summary>
