@@ -115,7 +115,8 @@ namespace Infusion.CommonUtilities
         Warning,
         WindowsForm,
         ERR1000_General,
-        IFC1000
+        IFC1000,
+        GADEV1
     }
 
     /// <summary>The module a screen belongs to.</summary>
@@ -265,6 +266,8 @@ namespace Infusion.CommonUtilities
         DOFinAccountGLfinObjectType,
         DOFinAccountGLaccountType,
         DOFinAccountBankBankAccountType,
+        RoundToLevel,
+        ProductLabelScheduleType,
         CustomerRecurringPeriodType,
         InvoiceStatus,
         PaymentTypes = CustomerPaymentTypes,
@@ -293,26 +296,27 @@ namespace Infusion.CommonUtilities
         ltCostCentre,
         Depreciation,
         Branches,
-        BranchList = Branches,
-        CLICSubDivision = Branches,
         PRODUCT__LAST_SELECTED_SERIAL_NUMBER,
         BankingGroupings,
-        PaymentGroup = BankingGroupings,
         BankingMethods,
-        Financial_Banking_Methods = BankingMethods,
-        AccountListPaymentMethods = BankingMethods,
-        PaymentMethods = BankingMethods,
         PayType,
         Branch,
         DefaultDepartment,
         AccountingEntity,
         StatementPrintOrder,
+        ProductPriceLevelEndPrice,
         QuoteStatus,
         Warranty,
         InsuranceType,
         Insurance,
         Finance,
         PaymentType,
+        BranchList = Branches,
+        CLICSubDivision = Branches,
+        PaymentGroup = BankingGroupings,
+        Financial_Banking_Methods = BankingMethods,
+        AccountListPaymentMethods = BankingMethods,
+        PaymentMethods = BankingMethods,
         CustomerType = CustomerCustomerType,
         Customer_Type = CustomerCustomerType,
         Department = ltCostCentre,
@@ -435,6 +439,9 @@ namespace Infusion.CommonUtilities
         SalesPurchaseReport,
         FixedAssetReconcile,
         BankRec,
+        CueReport,
+        FAAMNExportJournals,
+        Dynamic,
         CustomerPaymentReceipt,
         Staff = StaffGeneral,
         StaffReports = StaffGeneral,
@@ -448,9 +455,6 @@ namespace Infusion.CommonUtilities
         FinancialsProfitAndLoss = FinancialAdvance,
         Cashbook = Money,
         CashbookGST = MoneyCashBook,
-        CueReport,
-        FAAMNExportJournals,
-        Dynamic,
         EmailInvoices = CustomerPaymentReceipt,
         Team32Report = CustomerTaxInvoice
     }
@@ -574,8 +578,9 @@ namespace Infusion.CommonUtilities
         ProductGroupsLookup = ProductGroupLookup,
         ProductSubGroupsLookup = ProductSubGroupLookup,
         Product = ProductLookup,
-        GLAccount = FinancialLookupSearch,
-        Customer_Invoicing = CustomerLookup
+        Customer_Invoicing = CustomerLookup,
+        GlAccounts = FinAccounts,
+        GLAccount = FinAccounts
     }
 
     /// <summary>The level of the product catalogue that a price or contract rate applies to.</summary>
@@ -758,11 +763,11 @@ namespace Infusion.CommonUtilities
     {
         None,
         GLAccount,
-        Account = GLAccount,
         Creditor,
         Debtor,
         Supplier,
-        FixedAmount
+        FixedAmount,
+        Account = GLAccount
     }
     /// <summary>The format of a bank's transaction file.</summary>
     public enum CashbookImportFileFormat
@@ -789,8 +794,8 @@ namespace Infusion.CommonUtilities
     {
         INCLUSIVE,
         EXLUSIVE,
-        Exclusive = EXLUSIVE,
-        TaxLineItem
+        TaxLineItem,
+        Exclusive = EXLUSIVE
     }
 
     /// <summary>The kind of a customer's open transaction.</summary>
@@ -1074,5 +1079,10 @@ namespace Infusion.CommonUtilities
         GLCode,
         Subtotal,
         TradeIn
+    }
+
+    /// <summary>How a kitset is made up (no caller names a kind).</summary>
+    public enum ProductKitsetType
+    {
     }
 }
