@@ -33,6 +33,7 @@ namespace Infusion.DataObjects.Products
         [DataMember] public List<DOProductStockSerial> StockSerials { get; set; }
         [DataMember] public string TradeInDescription { get; set; }
         [DataMember] public decimal TradeInValueIncludingTax { get; set; }
+        [DataMember] public List<DOProductComponentCustom> CustomBuildups { get; set; }
 
         /// <summary>Works out the line total from the rate, quantity and discount.</summary>
         public void Recalculate()
