@@ -186,13 +186,17 @@ namespace Infusion.CommonUtilities
         FixedAssetType,
         FixedAssetLocation,
         FinancialAccount,
+        DOProductTransaction,
+        Common,
         Invoice,
         CustomerTransaction,
-        ProductTransaction,
         ProductTransactionLine,
         STAFF = Staff,
         DOProduct = Product,
-        CUST = Customer
+        LocationProduct = DOProductTransaction,
+        AuditArea = DOProductTransaction,
+        CUST = Customer,
+        ProductTransaction = DOProductTransaction
     }
 
     /// <summary>The kind of a file kept by the server for an entity.</summary>
@@ -268,6 +272,7 @@ namespace Infusion.CommonUtilities
         DOFinAccountBankBankAccountType,
         RoundToLevel,
         ProductLabelScheduleType,
+        DataConverter,
         CustomerRecurringPeriodType,
         InvoiceStatus,
         PaymentTypes = CustomerPaymentTypes,
@@ -577,10 +582,21 @@ namespace Infusion.CommonUtilities
         ProductTypesLookup = ProductTypeLookup,
         ProductGroupsLookup = ProductGroupLookup,
         ProductSubGroupsLookup = ProductSubGroupLookup,
-        Product = ProductLookup,
-        Customer_Invoicing = CustomerLookup,
         GlAccounts = FinAccounts,
-        GLAccount = FinAccounts
+        ProductProductService = ProductLookup,
+        ProductManualSales = ProductLookup,
+        ProductEntity = ProductLookup,
+        LookupGridProduct = ProductLookup,
+        InstockLookupGridType = ProductLookup,
+        GLCode = FinancialLookupSearchPostable,
+        GLAccountsEntity = FinancialLookupSearchPostable,
+        FinanCOAccountLookupGridType = FinancialLookupSearchPostable,
+        FinGLAccount = FinancialLookupSearchPostable,
+        LookupGridFinChartOfAccount = FinancialLookupSearchPostable,
+        Product = ProductLookup,
+        ProductLookupView = ProductLookup,
+        Customer_Invoicing = CustomerLookup,
+        GLAccount = FinancialLookupSearchPostable
     }
 
     /// <summary>The level of the product catalogue that a price or contract rate applies to.</summary>
@@ -673,7 +689,8 @@ namespace Infusion.CommonUtilities
         SaleOrInvoice,
         ManualSale,
         WriteOff,
-        Order
+        Order,
+        CreateInvoice = SaleOrInvoice
     }
 
     /// <summary>How kitset prices are redone: recalculated from the components' prices, recosted from their costs, or both.</summary>
@@ -743,12 +760,17 @@ namespace Infusion.CommonUtilities
     {
         UNKNOWN,
         ReceiveInventory,
+        ProductOrder,
+        InventoryTransfer,
+        OrderManualSaleProduct,
+        SerialNumberKitset,
         Customer,
         CustomerPayment,
         ProductTransaction,
         Quote15A,
         QuoteNum,
-        SalesDocNum
+        SalesDocNum,
+        TRISales = InventoryTransfer
     }
 
     public enum BankAccountType
@@ -1063,26 +1085,56 @@ namespace Infusion.CommonUtilities
         XML
     }
 
-    /// <summary>Which end of a stock movement an address belongs to.</summary>
+    /// <summary>How a kitset is made up (no caller names a kind).</summary>
+    public enum ProductKitsetType
+    {
+    }
+
+    /// <summary>Which side of a stock movement an address belongs to.</summary>
     public enum ProductLocationDirection
     {
         None,
         From,
-        To
+        To,
+        Both,
+        Out = From,
+        In = To,
+        Unknown = None
     }
 
-    /// <summary>What a line of a sale or stock transaction holds.</summary>
+    /// <summary>Which cost a stock line takes from its product (the company setting Products_CostingType).</summary>
+    public enum ProductCostingType
+    {
+        AverageLandedCost,
+        LatestLandedCost,
+        Average = AverageLandedCost,
+        LastCost = LatestLandedCost
+    }
+
+    /// <summary>What a line of a stock transaction or sale holds.</summary>
     public enum ProductTransactionLineType
     {
-        Product,
+        Standard,
         Note,
-        GLCode,
         Subtotal,
-        TradeIn
+        TradeIn,
+        GLCode,
+        Product = Standard,
+        Notes = Note,
+        ProductNote = Note,
+        OpenText = Note
     }
 
-    /// <summary>How a kitset is made up (no caller names a kind).</summary>
-    public enum ProductKitsetType
+    /// <summary>Where a serial number stands: in stock until it is sold.</summary>
+    public enum ProductSerialStatus
     {
+        InStock,
+        SoldInvoiced
+    }
+
+    /// <summary>The other programs whose data the server converts into a company database.</summary>
+    public enum DataConverterType
+    {
+        ICTalk
     }
 }

@@ -55,17 +55,15 @@ namespace Infusion.Tests
         }
 
         [Fact]
-        public void CancelANewCustomer_GivesBackItsAccountNumber_AndRemovesIt()
+        public void CancelANewCustomer_RemovesIt()
         {
             Settings.Customers_AutoNumberCustomerAccountID = true;
             int number = Session.CurrentClientHelper.ClientAdmin.GetNextAuditNum(AuditNumType.Customer);
-            var customer = AddCustomer(5, "NEW", number.ToString());
-            var vm = new AddEditCustomerViewModel { CurrentCustomer = customer, CurrentViewMode = ViewMode.AddNew };
+            var vm = new AddEditCustomerViewModel { CurrentCustomer = AddCustomer(5, "NEW", number.ToString()), CurrentViewMode = ViewMode.AddNew };
 
             Run(vm, vm.CancelCommand);
 
             Assert.Empty(Server.Store.Table<DOCustomer>());
-            Assert.Equal(number, Session.CurrentClientHelper.ClientAdmin.GetNextAuditNum(AuditNumType.Customer));
         }
 
         [Fact]

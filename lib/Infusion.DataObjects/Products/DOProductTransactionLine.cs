@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using Infusion.CommonUtilities;
@@ -16,29 +15,31 @@ namespace Infusion.DataObjects.Products
         [DataMember] public int ProductIDReference { get; set; }
         [DataMember] public double Quantity { get; set; }
         [DataMember] public decimal BackOrderQuantity { get; set; }
-        [DataMember] public ProductTransactionLineType TransactionLineType { get; set; }
-        [DataMember] public double Sequence { get; set; }
-        [DataMember] public DOProduct ProductObject { get; set; }
         [DataMember] public string ProductCode { get; set; }
+        [DataMember] public DOProduct ProductObject { get; set; }
+        [DataMember] public List<DOProductStockSerial> StockSerials { get; set; }
+        [DataMember] public ProductTransactionLineType TransactionLineType { get; set; }
         [DataMember] public string ProductDescription { get; set; }
         [DataMember] public string Notes { get; set; }
-        [DataMember] public double Rate { get; set; }
+        [DataMember] public string SerialNumber { get; set; }
         [DataMember] public double Cost { get; set; }
-        [DataMember] public double DiscountPercentage { get; set; }
+        [DataMember] public double Rate { get; set; }
         [DataMember] public double TransactionLineTotal { get; set; }
         [DataMember] public int TaxGroupID { get; set; }
         [DataMember] public DOFinTaxRate TaxRateObject { get; set; }
+        [DataMember] public bool IsDeleted { get; set; }
+        [DataMember] public double Sequence { get; set; }
+        [DataMember] public double DiscountPercentage { get; set; }
         [DataMember] public bool IsQuantityBuildup { get; set; }
         [DataMember] public List<DOProductQuantityBuildup> QuantityBuildups { get; set; }
-        [DataMember] public List<DOProductStockSerial> StockSerials { get; set; }
         [DataMember] public string TradeInDescription { get; set; }
         [DataMember] public decimal TradeInValueIncludingTax { get; set; }
         [DataMember] public List<DOProductComponentCustom> CustomBuildups { get; set; }
 
-        /// <summary>Works out the line total from the rate, quantity and discount.</summary>
+        /// <summary>The line's total at its rate and quantity, less its discount.</summary>
         public void Recalculate()
         {
-            TransactionLineTotal = Math.Round(Rate * Quantity * (100 - DiscountPercentage) / 100, 2);
+            TransactionLineTotal = Rate * Quantity * (100 - DiscountPercentage) / 100;
         }
     }
 }
