@@ -3,6 +3,7 @@ using Cinch;
 using Infusion.CommonUtilities;
 using Infusion.DataObjects;
 using Infusion.DataObjects.Customers;
+using Infusion.DataObjects.Products;
 using Infusion.DataObjects.Transient;
 using Infusion.ViewModels;
 using Xunit;
@@ -74,6 +75,126 @@ namespace Infusion.Tests
             Run(vm, vm.SetAsDefaultEnquiryCommand, 2);
 
             Assert.Equal(2, Session.CurrentUserSession.UserPreferenceContext.Customer_DefaultSelectedTabEnquiry);
+        }
+
+        // Quotes and invoices: entering a quote or an invoice (CustomerInvBaseViewModel) and taking payments (PaymentBaseViewModel)
+        // are followed through the code (their constructors make a CollectionViewSource, WPF).
+
+        private void AddSale(int tranID, int productID, double cost)
+        {
+            Server.Store.Table<DOProductTransaction>().Add(new DOProductTransaction { ProductTransactionID = tranID });
+            Server.Store.Table<DOProductTransactionLine>().Add(new DOProductTransactionLine { ProductTransactionLineID = tranID, ProductTransactionID = tranID, ProductIDReference = productID, Quantity = 2, Cost = cost });
+        }
+
+        private DOLookupExternal AddQuoteStatus(int id, string description)
+        {
+            var status = new DOLookupExternal { Collection = LookupExternal.QuoteStatus, LookupID = id, Description = description, IsSystem = true, IsActive = true };
+            Server.Store.Table<DOLookupExternal>().Add(status);
+            return status;
+        }
+
+        [Fact]
+        public void PendingQuotes_ListsTheCustomersPendingQuotes_AndDuplicateOpensOnTheChosenOne()
+        {
+            AddQuoteStatus(1, "Pending");
+            AddQuoteStatus(2, "Invoiced");
+            var smith = AddCustomer(1, "SMITH", "1");
+            AddSale(1, 5, 1);
+            Server.Store.Table<DOCustomerQuote>().Add(new DOCustomerQuote { QuoteID = 1, QuoteNumber = "Q7", CustomerID = 1, ProductTransactionID = 1, QuoteStatusID = 1 });
+            Server.Store.Table<DOCustomerQuote>().Add(new DOCustomerQuote { QuoteID = 2, QuoteNumber = "Q8", CustomerID = 1, ProductTransactionID = 1, QuoteStatusID = 2 });
+            var vm = new CustomerPendingQuotesViewModel { SelectedCustomer = smith };
+            Assert.Equal(new[] { "Q7" }, vm.PendingQuotes.Select(q => q.QuoteNumber));
+            vm.SelectedQuote = vm.PendingQuotes.Single();
+
+            Run(vm, vm.DuplicateQuoteCommand);
+
+            var dialog = (CustomerDuplicateQuoteViewModel)Visualizer.Opened.Single().Value;
+            Assert.Equal(1, dialog.CurrentQuote.QuoteID);
+        }
+
+        [Fact]
+        public void DuplicateQuote_GivesTheOtherCustomerANewPendingQuoteWithTheLines_AtTodaysCosts()
+        {
+            AddQuoteStatus(1, "Pending");
+            AddCustomer(1, "SMITH", "1");
+            var jones = AddCustomer(2, "JONES", "2");
+            Server.Store.Table<DOProduct>().Add(new DOProduct { ProductID = 5, LatestLandedCost = 3 });
+            AddSale(1, 5, 1);
+            Server.Store.Table<DOCustomerQuote>().Add(new DOCustomerQuote { QuoteID = 1, QuoteNumber = "Q7", CustomerID = 1, ProductTransactionID = 1, Total = 50 });
+            var vm = new CustomerDuplicateQuoteViewModel { QuoteNumber = "Q8" };
+            Assert.False(vm.OKCommand.CanExecute(null));
+            vm.QuoteNumber = "Q7";
+            vm.CurrentCustomer = jones;
+            vm.UpdateCosts = true;
+            MessageBox.Answers.Enqueue(CustomDialogResults.Yes);
+            MessageBox.Answers.Enqueue(CustomDialogResults.No);
+
+            Assert.Equal(true, Run(vm, vm.OKCommand));
+
+            var copy = Server.Store.Table<DOCustomerQuote>().Single(q => q.QuoteID != 1);
+            Assert.Equal(2, copy.CustomerID);
+            Assert.Equal(1, copy.QuoteStatusID);
+            Assert.Equal(3, Server.Store.Table<DOProductTransactionLine>().Single(l => l.ProductTransactionID == copy.ProductTransactionID).Cost);
+            Assert.Contains("New Quote # " + copy.QuoteNumber, MessageBox.Shown.Last());
+        }
+
+        [Fact]
+        public void ManagePendingQuotes_GenerateInvoice_InvoicesTheQuoteAndListsItNoLonger()
+        {
+            AddQuoteStatus(1, "Pending");
+            AddQuoteStatus(2, "Invoiced");
+            AddCustomer(1, "SMITH", "1");
+            AddSale(1, 5, 1);
+            Server.Store.Table<DOCustomerQuote>().Add(new DOCustomerQuote { QuoteID = 1, QuoteNumber = "Q7", CustomerID = 1, ProductTransactionID = 1, QuoteStatusID = 1, QuoteDate = System.DateTime.Today, ExpiryDate = System.DateTime.Today.AddDays(30), Total = 50 });
+            ManagePendingQuotesViewModel vm = null;
+            AwaitBackground(() => vm = new ManagePendingQuotesViewModel());
+            Assert.Equal("Q7", vm.SelectedQuote.QuoteNumber);
+
+            AwaitBackground(() => Run(vm, vm.GenerateInvoiceCommand));
+
+            var invoice = Server.Store.Table<DOCustomerInvoice>().Single();
+            Assert.True(invoice.IsPending);
+            Assert.Equal(50, invoice.Total);
+            Assert.Equal(invoice.InvoiceNumber, Server.Store.Table<DOCustomerQuote>().Single().InvoiceNumber);
+            Assert.Empty(vm.PendingQuotes);
+        }
+
+        [Fact]
+        public void PendingInvoices_ListsTheCustomersPendingInvoices_AndDeletesOne()
+        {
+            var smith = AddCustomer(1, "SMITH", "1");
+            AddSale(1, 5, 1);
+            AddSale(2, 5, 1);
+            Server.Store.Table<DOCustomerInvoice>().Add(new DOCustomerInvoice { InvoiceID = 1, InvoiceNumber = "10", CustomerID = 1, ProductTransactionID = 1, IsPending = true });
+            Server.Store.Table<DOCustomerInvoice>().Add(new DOCustomerInvoice { InvoiceID = 2, InvoiceNumber = "11", CustomerID = 1, ProductTransactionID = 2, IsPending = false });
+            var vm = new CustomerPendingInvoicesViewModel { SelectedCustomer = smith };
+            Assert.Equal(new[] { "1" }, vm.Transactions.Select(t => t.InvoiceNumber));
+
+            Run(vm, vm.DeleteCommand);
+
+            Assert.Equal(2, Server.Store.Table<DOCustomerInvoice>().Single().InvoiceID);
+            Assert.Empty(Server.Store.Table<DOProductTransactionLine>().Where(l => l.ProductTransactionID == 1));
+            Assert.Empty(vm.Transactions);
+        }
+
+        [Fact]
+        public void ManageInvoices_PostSelected_PutsThePendingInvoicesOnTheCustomersAccount_ButNotTheHeldOnes()
+        {
+            AddCustomer(1, "SMITH", "1");
+            AddSale(1, 5, 1);
+            Server.Store.Table<DOCustomerInvoice>().Add(new DOCustomerInvoice { InvoiceID = 1, InvoiceNumber = "10", CustomerID = 1, ProductTransactionID = 1, IsPending = true, Total = 80, TransactionDate = System.DateTime.Today });
+            Server.Store.Table<DOCustomerInvoice>().Add(new DOCustomerInvoice { InvoiceID = 2, InvoiceNumber = "11", CustomerID = 1, ProductTransactionID = 1, IsPending = true, IsHeld = true, Total = 20, TransactionDate = System.DateTime.Today });
+            ManageInvoicesViewModel vm = null;
+            AwaitBackground(() => vm = new ManageInvoicesViewModel());
+            foreach (var invoice in vm.Invoices)
+                vm.SelectedInvoices.Add(invoice);
+
+            AwaitBackground(() => Run(vm, vm.PostSelectedCommand));
+
+            Assert.Equal(new[] { 2 }, Server.Store.Table<DOCustomerInvoice>().Where(i => i.IsPending).Select(i => i.InvoiceID));
+            Assert.Equal(80, Server.Store.Table<DOCustomer>().Single().CurrentBalance);
+            Assert.Equal(80, Server.Store.Table<DOCustomerOpen>().Single().Credit);
+            Assert.Equal("The selected invoices were posted successfully.", MessageBox.Shown.Last());
         }
     }
 }
