@@ -114,6 +114,8 @@ namespace Infusion.CommonUtilities
         Viewmodel,
         Warning,
         WindowsForm,
+        ERR1000_General,
+        IFC1000,
         GADEV1
     }
 
@@ -188,10 +190,15 @@ namespace Infusion.CommonUtilities
         FinancialAccount,
         DOProductTransaction,
         Common,
+        Invoice,
+        CustomerTransaction,
+        ProductTransactionLine,
         STAFF = Staff,
         DOProduct = Product,
         LocationProduct = DOProductTransaction,
-        AuditArea = DOProductTransaction
+        AuditArea = DOProductTransaction,
+        CUST = Customer,
+        ProductTransaction = DOProductTransaction
     }
 
     /// <summary>The kind of a file kept by the server for an entity.</summary>
@@ -213,6 +220,7 @@ namespace Infusion.CommonUtilities
         Warning,
         SuccessAudit,
         Error,
+        SecurityWarning,
         AuditSuccess,
         AuditError
     }
@@ -269,9 +277,12 @@ namespace Infusion.CommonUtilities
         RoundToLevel,
         ProductLabelScheduleType,
         DataConverter,
+        CustomerRecurringPeriodType,
+        InvoiceStatus,
         PaymentTypes = CustomerPaymentTypes,
         FinAccountType = DOFinAccountGLaccountType,
-        AccountTypes = DOFinAccountGLaccountType
+        AccountTypes = DOFinAccountGLaccountType,
+        Recurring = CustomerRecurringPeriodType
     }
 
     /// <summary>A collection of the lookups that users maintain.</summary>
@@ -326,7 +337,12 @@ namespace Infusion.CommonUtilities
         MarketingTypes = CustomerMarketingType,
         Financial_AccountBudgetsAvailable = BudgetLookupType,
         Financial_BranchesActive = Branches,
-        BudgetTypes = BudgetLookupType
+        BudgetTypes = BudgetLookupType,
+        CustomerQuoteStatus = QuoteStatus,
+        CustomerTypeV2 = CustomerCustomerType,
+        MarketingType = CustomerMarketingType,
+        DbfBaPaymentMeth = BankingMethods,
+        PaymentMethod = BankingMethods
     }
 
     /// <summary>The kind of an SMS message template.</summary>
@@ -345,7 +361,8 @@ namespace Infusion.CommonUtilities
         PACKING_SLIP,
         REMITTANCE_ADVICE,
         PURCHASE_ORDER,
-        LETTERS
+        LETTERS,
+        Common = INVOICE
     }
 
     /// <summary>Which of a contact's e-mail addresses is used.</summary>
@@ -363,7 +380,10 @@ namespace Infusion.CommonUtilities
         Supplier,
         Staff,
         CustomerDeliveryAddress,
-        DeliveryAddress = CustomerDeliveryAddress
+        DeliveryAddress = CustomerDeliveryAddress,
+        CustomerContact = Customer,
+        CustomerContactDetail = CustomerDeliveryAddress,
+        Customer_Integrator = CustomerDeliveryAddress
     }
 
     /// <summary>The kind of value a custom field holds.</summary>
@@ -431,6 +451,7 @@ namespace Infusion.CommonUtilities
         CueReport,
         FAAMNExportJournals,
         Dynamic,
+        CustomerPaymentReceipt,
         Staff = StaffGeneral,
         StaffReports = StaffGeneral,
         FixedAsset = Asset,
@@ -442,7 +463,9 @@ namespace Infusion.CommonUtilities
         FinancialsBalanceSheet = FinancialStandard,
         FinancialsProfitAndLoss = FinancialAdvance,
         Cashbook = Money,
-        CashbookGST = MoneyCashBook
+        CashbookGST = MoneyCashBook,
+        EmailInvoices = CustomerPaymentReceipt,
+        Team32Report = CustomerTaxInvoice
     }
 
     /// <summary>Which of a report's parameters its parameter panel shows.</summary>
@@ -468,8 +491,11 @@ namespace Infusion.CommonUtilities
         Default,
         None,
         SearchCriteria,
+        UserParameter,
         Hidden,
-        Normal
+        Normal,
+        InputParameter = Input,
+        ListReportCriteria = UserParameter
     }
 
     /// <summary>The kind of value a report parameter holds.</summary>
@@ -483,7 +509,8 @@ namespace Infusion.CommonUtilities
         NumericValue,
         System,
         None,
-        Bool
+        Bool,
+        Varchar = String
     }
 
     /// <summary>Where a report is exported to.</summary>
@@ -554,6 +581,7 @@ namespace Infusion.CommonUtilities
         CustomerGroupsLookup,
         CustomerRegionsLookup,
         FinAccounts,
+        StandardNote,
         StaffLookupGrid = StaffLookup,
         FixedAssetLookupGrid = FixedAssetLookup,
         ProductLookupGrid = ProductLookup,
@@ -573,7 +601,9 @@ namespace Infusion.CommonUtilities
         FinGLAccount = FinancialLookupSearchPostable,
         LookupGridFinChartOfAccount = FinancialLookupSearchPostable,
         Product = ProductLookup,
-        ProductLookupView = ProductLookup
+        ProductLookupView = ProductLookup,
+        Customer_Invoicing = CustomerLookup,
+        GLAccount = FinancialLookupSearchPostable
     }
 
     /// <summary>The level of the product catalogue that a price or contract rate applies to.</summary>
@@ -604,38 +634,40 @@ namespace Infusion.CommonUtilities
     // The report layouts a customer's documents print or e-mail with: members of the internal lookup of each.
     public enum CustomerInvoiceLayoutTypes
     {
-
+        None
     }
 
     public enum CustomerQuoteLayoutTypes
     {
-
+        None
     }
 
     public enum CustomerPackingSlipLayoutTypes
     {
-
+        None
     }
 
     public enum CustomerInvoiceEmailLayoutTypes
     {
-
+        None
     }
 
     public enum CustomerQuoteEmailLayoutTypes
     {
-
+        None
     }
 
     public enum CustomerStatementEmailLayoutTypes
     {
-
+        None
     }
 
     /// <summary>The kind of customer account.</summary>
     public enum CustomerAccountType
     {
-        Company
+        Company,
+        Person,
+        Business = Company
     }
 
     /// <summary>The kind of record a periodic charge is made to.</summary>
@@ -739,6 +771,12 @@ namespace Infusion.CommonUtilities
         InventoryTransfer,
         OrderManualSaleProduct,
         SerialNumberKitset,
+        Customer,
+        CustomerPayment,
+        ProductTransaction,
+        Quote15A,
+        QuoteNum,
+        SalesDocNum,
         TRISales = InventoryTransfer
     }
 

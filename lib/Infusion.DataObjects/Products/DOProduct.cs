@@ -55,6 +55,11 @@ namespace Infusion.DataObjects.Products
         [DataMember] public DOFinAccountGL ClosingStockAccountObject { get; set; }
         [DataMember] public int SellTaxGroupID { get; set; }
         [DataMember] public string SerialNumberKitsetRoot { get; set; }
+        [DataMember] public bool AllowDiscounts { get; set; }
+        [DataMember] public decimal AveragePurchaseCost { get; set; }
+        [DataMember] public bool UseDimensions { get; set; }
+        [DataMember] public double Weight { get; set; }
+        [DataMember] public double Volume { get; set; }
         [DataMember] public bool IsDeleted { get; set; }
     }
 }

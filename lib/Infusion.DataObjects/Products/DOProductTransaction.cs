@@ -33,5 +33,8 @@ namespace Infusion.DataObjects.Products
         [DataMember] public string DisplayName { get; set; }
         [DataMember] public int Version { get; set; }
         [DataMember] public List<DOProductTransactionLine> TransactionLines { get; set; }
+        [DataMember] public int AuditNumber { get; set; }
+        [DataMember] public string InternalNotes { get; set; }
+        [DataMember] public List<DOResource> Documents { get; set; }
     }
 }

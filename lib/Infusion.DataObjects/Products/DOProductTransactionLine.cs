@@ -28,11 +28,18 @@ namespace Infusion.DataObjects.Products
         [DataMember] public int TaxGroupID { get; set; }
         [DataMember] public DOFinTaxRate TaxRateObject { get; set; }
         [DataMember] public bool IsDeleted { get; set; }
+        [DataMember] public double Sequence { get; set; }
+        [DataMember] public double DiscountPercentage { get; set; }
+        [DataMember] public bool IsQuantityBuildup { get; set; }
+        [DataMember] public List<DOProductQuantityBuildup> QuantityBuildups { get; set; }
+        [DataMember] public string TradeInDescription { get; set; }
+        [DataMember] public decimal TradeInValueIncludingTax { get; set; }
+        [DataMember] public List<DOProductComponentCustom> CustomBuildups { get; set; }
 
-        /// <summary>The line's total at its rate and quantity.</summary>
+        /// <summary>The line's total at its rate and quantity, less its discount.</summary>
         public void Recalculate()
         {
-            TransactionLineTotal = Rate * Quantity;
+            TransactionLineTotal = Rate * Quantity * (100 - DiscountPercentage) / 100;
         }
     }
 }

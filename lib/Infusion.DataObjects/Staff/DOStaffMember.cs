@@ -7,7 +7,7 @@ namespace Infusion.DataObjects.Staff
 {
     /// <summary>A member of staff; a user logs in as one.</summary>
     [DataContract]
-    public class DOStaffMember
+    public class DOStaffMember : DOStaffMemberBase
     {
         [DataMember] public bool IsReadOnly { get; set; }
         [DataMember] public int StaffMemberID { get; set; }

@@ -36,6 +36,12 @@ namespace Infusion.DataObjects.Transient
         [DataMember] public bool HasRoleFixedAssets_Manage_Modify { get; set; }
         [DataMember] public bool HasRoleProducts_Manage_Pricing_EditCostPrice { get; set; }
         [DataMember] public bool HasRoleProducts_Manage_Pricing_EditSellingPrice { get; set; }
+        [DataMember] public bool HasRoleCustomers_Manage_Invoices_EditRates { get; set; }
+        [DataMember] public bool HasRoleCustomers_Manage_Quotes_EditRates { get; set; }
+        [DataMember] public bool HasRoleCustomers_Manage_Tabs_Details_CustomerGroup { get; set; }
+        [DataMember] public bool HasRoleCustomers_Manage_Tabs_Details_Manager { get; set; }
+        [DataMember] public bool HasRoleCustomers_Manage_Tabs_Details_SalesRep { get; set; }
+        [DataMember] public bool HasRoleStaff_Manage_Invoices_ByLocation { get; set; }
         [DataMember] public bool HasRoleAdmin_Actions_CanUpdateService { get; set; }
         [DataMember] public bool HasRoleStaff_Manage_Add { get; set; }
         [DataMember] public bool HasRoleStaff_Manage_Modify { get; set; }
@@ -72,6 +78,9 @@ namespace Infusion.DataObjects.Transient
         /// <summary>The value each preference has until the user changes it.</summary>
         [DataMember] public List<DOUserPreference> DefaultPreferences { get; set; }
         [DataMember] public int Financial_DefaultSelectedTabEnquiry { get; set; }
+        [DataMember] public int Customer_DefaultSelectedTabEnquiry { get; set; }
+        [DataMember] public bool System_HideNonCriticalQuestions { get; set; }
+        [DataMember] public bool System_UseStaffAsLocationDefault { get; set; }
         /// <summary>Data-entry screens open in windows of their own instead of as tabs.</summary>
         [DataMember] public bool System_DataEntryWindowsPopup { get; set; }
     }
@@ -264,6 +273,20 @@ namespace Infusion.DataObjects.Transient
         }
         /// <summary>The company logo as base-64 image data, "0" when the company has none.</summary>
         [DataMember] public string System_CompanyLogo { get; set; }
+        [DataMember] public bool Customers_AutoBuildCustomerCode { get; set; }
+        [DataMember] public bool Customers_AutoNumberCustomerAccountID { get; set; }
+        [DataMember] public bool Customers_IsCustomerAddress1Compulsory { get; set; }
+        [DataMember] public bool Customers_IsCustomerAddress2Compulsory { get; set; }
+        [DataMember] public bool Customers_IsCustomerPostCodeCompulsory { get; set; }
+        [DataMember] public bool Customers_IsCustomerGroupCompulsory { get; set; }
+        [DataMember] public bool Customers_IsCustomerTypeCompulsory { get; set; }
+        [DataMember] public bool Customers_IsCustomerManagerCompulsory { get; set; }
+        [DataMember] public bool Customers_IsCustomerSalesRepCompulsory { get; set; }
+        [DataMember] public bool Customers_AllowDiscounts { get; set; }
+        [DataMember] public bool Customers_AllowRatesOverwrite { get; set; }
+        [DataMember] public bool Customers_ActivateBackorders { get; set; }
+        [DataMember] public bool Customers_CheckForDuplicateOrderNumWhenInvoicing { get; set; }
+        [DataMember] public bool Customers_AllowAutoPayPartialInvoices { get; set; }
         /// <summary>Where the company keeps the documents of its records.</summary>
         [DataMember] public ResourceManagerType System_ResourceType { get; set; }
     }
