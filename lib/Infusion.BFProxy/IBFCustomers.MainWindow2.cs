@@ -4,7 +4,7 @@ namespace Infusion.BFProxy
 {
     public partial interface IBFCustomers
     {
-        /// <summary>A new customer, not saved yet; with its contact detail new rather than missing when asked.</summary>
+        /// <summary>A new customer, not saved yet; with its contact detail and lists (images, documents, custom fields) new rather than missing when asked.</summary>
         DOCustomer CreateCustomer(bool withDetails);
     }
 }

@@ -1,4 +1,5 @@
 // Stand-in for the Infusion business-facade server (not available here): in-process, in-memory.
+using System.Collections.Generic;
 using Infusion.DataObjects;
 using Infusion.DataObjects.Customers;
 
@@ -8,9 +9,14 @@ namespace InfusionServer
     {
         public DOCustomer CreateCustomer(bool withDetails)
         {
-            var customer = new DOCustomer();
+            var customer = new DOCustomer { PromptNotes = string.Empty };
             if (withDetails)
+            {
                 customer.ContactDetail = new DOContactDetail();
+                customer.Thumbnails = new List<DOResource>();
+                customer.Documents = new List<DOResource>();
+                customer.CustomFields = new List<DOCustomFieldValue>();
+            }
             return customer;
         }
     }
