@@ -1,3 +1,4 @@
+// Stand-in for the Infusion business-facade server (not available here): in-process, in-memory.
 using Infusion.DataObjects.Products;
 using Infusion.DataObjects.ImportExport;
 using Infusion.CommonUtilities.Helpers;
@@ -7,7 +8,6 @@ using System.Reflection;
 using System.IO;
 using System.Globalization;
 using System.Collections.Generic;
-// Stand-in for the Infusion business-facade server (not available here): in-process, in-memory.
 using System;
 using System.Linq;
 using Infusion.DataObjects;

@@ -1,5 +1,5 @@
-using Infusion.DataObjects.ImportExport;
 // Stand-in for the Infusion business-facade server (not available here): in-process, in-memory.
+using Infusion.DataObjects.ImportExport;
 using System;
 using System.Collections.Generic;
 using System.Linq;
