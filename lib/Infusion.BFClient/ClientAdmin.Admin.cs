@@ -31,5 +31,6 @@ namespace Infusion.BFClient
         public void PurgeCashbookTax() { Channel.PurgeCashbookTax(); }
         public void PurgeFinancialTransactions() { Channel.PurgeFinancialTransactions(); }
         public void PurgeFinancialBudgets() { Channel.PurgeFinancialBudgets(); }
+        public void PurgeSystemInfo() { Channel.PurgeSystemInfo(); }
     }
 }

@@ -47,5 +47,6 @@ namespace Infusion.BFProxy
         void PurgeCashbookTax();
         void PurgeFinancialTransactions();
         void PurgeFinancialBudgets();
+        void PurgeSystemInfo();
     }
 }

@@ -282,7 +282,8 @@ namespace Infusion.CommonUtilities
         PaymentTypes = CustomerPaymentTypes,
         FinAccountType = DOFinAccountGLaccountType,
         AccountTypes = DOFinAccountGLaccountType,
-        Recurring = CustomerRecurringPeriodType
+        Recurring = CustomerRecurringPeriodType,
+        ImportExportDataTypes = 3012
     }
 
     /// <summary>A collection of the lookups that users maintain.</summary>
@@ -741,7 +742,30 @@ namespace Infusion.CommonUtilities
     public enum AuditChangeEntityKey
     {
         eAll = 0,
-        eFinanceInterestRate
+        eFinanceInterestRate,
+        eProductCode = 100101,
+        eProductDescription = 100102,
+        eProductActive = 100103,
+        eProductType = 100104,
+        eProductGroup = 100105,
+        eProductSubGroup = 100106,
+        eProductSellTaxGroup = 100107,
+        eProductStopAllSales = 100108,
+        eProductAllowDiscounts = 100109,
+        eProductTrackQuantities = 100110,
+        eAssetCode = 200101,
+        eAssetDescription = 200102,
+        eAssetBarcode = 200103,
+        eAssetSerialNumber = 200104,
+        eAssetType = 200105,
+        eAssetLocation = 200106,
+        eAssetPurchaseDate = 200107,
+        eAssetPurchaseValue = 200108,
+        eFinanceAccountCode = 400101,
+        eFinanceAccountName = 400102,
+        eFinanceAccountActive = 400103,
+        eFinanceBankAccountNumber = 400104,
+        eFinanceBankOpeningRecBalance = 400105
     }
 
     /// <summary>The module a lockout date applies to.</summary>
@@ -1081,7 +1105,8 @@ namespace Infusion.CommonUtilities
     public enum ImportRoutineDataTypes
     {
         Products = 1,
-        GLChartofAccounts = 2
+        GLChartofAccounts = 2,
+        StocktakeCount = 4001
     }
 
     /// <summary>The kind of file a routine reads or writes.</summary>

@@ -447,6 +447,12 @@ namespace Infusion.ViewModels
 				refreshForm = true;
 			}
 
+			if (IsPurgeSystemInfo)
+			{
+				CurrentClientHelper.ClientAdmin.PurgeSystemInfo();
+				refreshForm = true;
+			}
+
 			// purge fixed asset we have a combo box for this in the UI so only one can be selected
 			if (IsPurgeFixedAssetAll)
 			{

@@ -7,6 +7,7 @@ using Infusion.BFProxy;
 using Infusion.CommonUtilities;
 using Infusion.CommonUtilities.Helpers;
 using Infusion.DataObjects;
+using Infusion.DataObjects.Financials;
 
 namespace InfusionServer
 {
@@ -148,9 +149,11 @@ namespace InfusionServer
             _server.Store.Purge("DOFinPaymentReceipt", "DOFinPaymentReceiptPayee");
         }
 
+        /// <summary>Removes the tax groups and rates the company added; the system ones stay.</summary>
         public void PurgeCashbookTax()
         {
-            // No data object of the first commit holds the cashbook's tax records: nothing to empty yet.
+            _server.Store.Table<DOFinTaxGroup>().RemoveAll(g => !g.IsSystem);
+            _server.Store.Table<DOFinTaxRate>().RemoveAll(r => !r.IsSystem);
         }
 
         public void PurgeFinancialTransactions()
@@ -161,6 +164,12 @@ namespace InfusionServer
         public void PurgeFinancialBudgets()
         {
             _server.Store.Purge("DOFinAccountBudget");
+        }
+
+        /// <summary>The system's own records: the event log (audit trail) and the change log.</summary>
+        public void PurgeSystemInfo()
+        {
+            _server.Store.Purge("DOEventLog", "DOAuditChange");
         }
 
         /// <summary>A file name in the default backup folder (a full path stays as it is).</summary>

@@ -81,8 +81,7 @@ namespace InfusionServer
 
         public List<DOLookupInternal> GetImportExportDataTypes(ImportExportType routineType)
         {
-            return Enum.GetValues(typeof(ImportRoutineDataTypes)).Cast<ImportRoutineDataTypes>()
-                .Select(t => new DOLookupInternal { Member = (int)t, Description = t.ToString() }).ToList();
+            return _server.ImportExportDataTypes.Where(t => t.Key == routineType).Select(t => Records.Copy(t.Value)).ToList();
         }
 
         public List<DOImportExportField> GetImportExportAvailableFields(ImportExportType routineType, int routineDataType)
@@ -101,20 +100,36 @@ namespace InfusionServer
             return routine == null || routine.ActualParameters == null ? new List<DOImportExportParameter>() : routine.ActualParameters;
         }
 
+        /// <summary>
+        /// Imports each line of the file as a record; a line with a value that does not fit its field or a required
+        /// field left empty is not imported, and is named.
+        /// </summary>
         public string ImportData(DOImportExportRoutine routine, MemoryStream file)
         {
-            List<string> properties = RoutineProperties(routine);
-            string[] lines = Encoding.UTF8.GetString(file.ToArray()).Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
+            List<DOImportExportField> fields = RoutineFields(routine);
+            string[] lines = Encoding.UTF8.GetString(file.ToArray()).Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
             int imported = 0;
-            foreach (string line in lines.Skip(routine.HasColumnHeaders ? 1 : 0))
+            var rejected = new List<string>();
+            for (int lineNumber = routine.HasColumnHeaders ? 2 : 1; lineNumber <= lines.Length; lineNumber++)
             {
-                string[] values = line.Split(',');
+                if (string.IsNullOrWhiteSpace(lines[lineNumber - 1]))
+                    continue;
+                string[] values = lines[lineNumber - 1].Split(',');
                 object record = Activator.CreateInstance(RecordType(routine.RoutineDataType));
-                for (int i = 0; i < properties.Count && i < values.Length; i++)
+                string fault = null;
+                for (int i = 0; i < fields.Count && fault == null; i++)
                 {
-                    PropertyInfo property = record.GetType().GetProperty(properties[i]);
-                    if (property != null)
-                        property.SetValue(record, Convert.ChangeType(values[i].Trim(), property.PropertyType, CultureInfo.InvariantCulture), null);
+                    string value = i < values.Length ? values[i].Trim() : string.Empty;
+                    PropertyInfo property = record.GetType().GetProperty(fields[i].ObjectPropertyName);
+                    if (value.Length == 0)
+                        fault = fields[i].IsRequired ? fields[i].FieldDisplayName + " is required." : null;
+                    else if (property != null)
+                        fault = SetValue(record, property, value, fields[i]);
+                }
+                if (fault != null)
+                {
+                    rejected.Add(string.Format("Line {0} was not imported: {1}", lineNumber, fault));
+                    continue;
                 }
                 if (record is DOProduct)
                     _server.Store.Table<DOProduct>().Save((DOProduct)record, p => p.ProductID, (p, id) => p.ProductID = id);
@@ -122,7 +137,26 @@ namespace InfusionServer
                     _server.Store.Table<DOFinAccountGL>().Save((DOFinAccountGL)record, a => a.AccountID, (a, id) => a.AccountID = id);
                 imported++;
             }
-            return string.Format("{0} record(s) imported.", imported);
+            rejected.Insert(0, string.Format("{0} record(s) imported.", imported));
+            return string.Join(Environment.NewLine, rejected);
+        }
+
+        /// <summary>Sets the field's value on the record; names the fault when the value does not fit.</summary>
+        private string SetValue(object record, PropertyInfo property, string value, DOImportExportField field)
+        {
+            try
+            {
+                property.SetValue(record, Convert.ChangeType(value, property.PropertyType, CultureInfo.InvariantCulture), null);
+            }
+            catch (FormatException)
+            {
+                return string.Format("'{0}' is not a valid {1}.", value, field.FieldDisplayName);
+            }
+            catch (OverflowException)
+            {
+                return string.Format("'{0}' is not a valid {1}.", value, field.FieldDisplayName);
+            }
+            return null;
         }
 
         public string ExportData(DOImportExportRoutine routine)
@@ -147,9 +181,15 @@ namespace InfusionServer
         /// <summary>The record properties of the routine's fields, in its order.</summary>
         private List<string> RoutineProperties(DOImportExportRoutine routine)
         {
+            return RoutineFields(routine).Select(f => f.ObjectPropertyName).ToList();
+        }
+
+        /// <summary>The definitions of the routine's fields, in its order.</summary>
+        private List<DOImportExportField> RoutineFields(DOImportExportRoutine routine)
+        {
             var fields = _server.Store.Table<DOImportExportField>();
             return (routine.ActualFields ?? new List<DOImportExportRoutineField>())
-                .Select(f => fields.First(d => d.ImportExportFieldID == f.ImportExportFieldID).ObjectPropertyName).ToList();
+                .Select(f => fields.First(d => d.ImportExportFieldID == f.ImportExportFieldID)).ToList();
         }
 
         private static Type RecordType(int routineDataType)

@@ -58,6 +58,7 @@ namespace InfusionServer
 
         public DOFinAccountGL SaveGLAccount(DOFinAccountGL account)
         {
+            ChangeLog.Record(_server.Store, account);
             return GLAccounts.Save(account, a => a.AccountID, (a, id) => a.AccountID = id);
         }
 

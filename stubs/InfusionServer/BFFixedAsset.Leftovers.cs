@@ -55,6 +55,7 @@ namespace InfusionServer
                 foreach (DOAssetDepreciation assetDep in saved.AssetDepreciations ?? new List<DOAssetDepreciation>())
                     assetDep.CurrentBookValue = saved.PurchaseValue - assetDep.AccumulatedDepreciation - assetDep.CurrentYearDepreciation;
             }
+            ChangeLog.Record(_server.Store, saved);
             Assets.Save(saved, a => a.AssetID, (a, id) => a.AssetID = id);
             asset.AssetID = saved.AssetID;
         }

@@ -21,6 +21,7 @@ namespace InfusionServer
             if (product.ProductTypeObject != null) product.ProductTypeID = product.ProductTypeObject.ProductTypeID;
             if (product.ProductGroupObject != null) product.ProductGroupID = product.ProductGroupObject.ProductGroupID;
             if (product.ProductSubGroupObject != null) product.ProductSubGroupID = product.ProductSubGroupObject.ProductSubGroupID;
+            ChangeLog.Record(_server.Store, product);
             Table<DOProduct>().Save(product, p => p.ProductID, (p, id) => p.ProductID = id);
         }
 

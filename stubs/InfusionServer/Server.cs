@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Xml.Linq;
 using Infusion.CommonUtilities;
 using Infusion.DataObjects;
+using Infusion.DataObjects.ImportExport;
 using Infusion.DataObjects.Transient;
 
 namespace InfusionServer
@@ -33,6 +34,9 @@ namespace InfusionServer
         }
 
         public InfusionStore Store { get; private set; }
+
+        /// <summary>The kinds of data each routine type offers (collection 3012 of the internal lookups).</summary>
+        public List<KeyValuePair<ImportExportType, DOLookupInternal>> ImportExportDataTypes { get; private set; }
 
         /// <summary>The version of this server; a client accepts it by its VersionRanges.</summary>
         public Version Version { get; private set; }
@@ -68,6 +72,27 @@ namespace InfusionServer
                 Store.Table<DOUser>().Add(new DOUser { UserID = (int)user.Attribute("id"), Username = (string)user.Attribute("username"), Password = (string)user.Attribute("password") });
             foreach (XElement setting in data.Elements("setting"))
                 Store.Table<DOPreference>().Add(new DOPreference { Name = (string)setting.Attribute("name"), Value = (string)setting.Attribute("value") });
+            LoadImportExportDefinitions(data);
+        }
+
+        /// <summary>Reads the import/export data types with the routine types that offer them, and their fields.</summary>
+        private void LoadImportExportDefinitions(XElement data)
+        {
+            ImportExportDataTypes = new List<KeyValuePair<ImportExportType, DOLookupInternal>>();
+            foreach (XElement dataType in data.Elements("importExportDataType"))
+            {
+                int member = (int)dataType.Attribute("member");
+                foreach (string routineType in ((string)dataType.Attribute("routineTypes")).Split(' '))
+                    ImportExportDataTypes.Add(new KeyValuePair<ImportExportType, DOLookupInternal>((ImportExportType)Enum.Parse(typeof(ImportExportType), routineType),
+                        new DOLookupInternal { Collection = LookupInternal.ImportExportDataTypes, Member = member, Description = (string)dataType.Attribute("description") }));
+                foreach (XElement field in dataType.Elements("field"))
+                    Store.Table<DOImportExportField>().Add(new DOImportExportField
+                    {
+                        ImportExportFieldID = (int)field.Attribute("id"), RoutineDataTypeID = member,
+                        ObjectPropertyName = (string)field.Attribute("property"), FieldDisplayName = (string)field.Attribute("name"),
+                        IsRequired = (bool?)field.Attribute("required") ?? false
+                    });
+            }
         }
 
         public object GetService(Type serviceType)

@@ -110,7 +110,7 @@ namespace Infusion.ViewModels
             {
                 var vm = new AddEditAssociatedContactViewModel(_customer, ViewMode.AddNew);
                 vm.DisplayName = DisplayName;
-                var contact = CurrentClientHelper.ClientCommon.CreateAssociatedContact(AssociatedContactType.Supplier);
+                var contact = CurrentClientHelper.ClientCommon.CreateAssociatedContact(AssociatedContactType);
                 contact.EntityID = EntityID;
                 vm.CurrentAssociatedContact = contact;
                 bool? dialogResult = _uiVisualizerService.ShowDialog("Common.AddEditContactView", vm);
