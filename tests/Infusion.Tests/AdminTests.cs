@@ -5,6 +5,9 @@ using System.Linq;
 using Cinch;
 using Infusion.CommonUtilities;
 using Infusion.DataObjects;
+using Infusion.DataObjects.Financials;
+using Infusion.DataObjects.ImportExport;
+using Infusion.DataObjects.Products;
 using Infusion.DataObjects.Transient;
 using Infusion.ViewModels;
 using Infusion.ViewModels.MainVMs.System.ChildVMs;
@@ -183,14 +186,21 @@ namespace Infusion.Tests
         public void PurgeData_EmptiesWhatIsTicked_ThenLogsOut()
         {
             Server.Store.Table<DOStaffMember>().Add(new DOStaffMember());
+            Server.Store.Table<DOFinTaxGroup>().Add(new DOFinTaxGroup { TaxGroupID = 1, IsSystem = true });
+            Server.Store.Table<DOFinTaxGroup>().Add(new DOFinTaxGroup { TaxGroupID = 2 });
+            Server.Store.Table<DOFinTaxRate>().Add(new DOFinTaxRate { FinTaxRateID = 1 });
+            Server.Store.Table<DOEventLog>().Add(new DOEventLog { EventLogID = 1 });
             var vm = new PurgeDataViewModel();
             Assert.False(vm.PurgeCommand.CanExecute(null));
-            vm.IsPurgeStaff = true;
+            vm.IsPurgeStaff = vm.IsPurgeCashbookTax = vm.IsPurgeSystemInfo = true;
             var logout = new LogoutSink();
 
             Run(vm, vm.PurgeCommand);
 
             Assert.Empty(Server.Store.Table<DOStaffMember>());
+            Assert.Equal(1, Server.Store.Table<DOFinTaxGroup>().Single().TaxGroupID);
+            Assert.Empty(Server.Store.Table<DOFinTaxRate>());
+            Assert.Empty(Server.Store.Table<DOEventLog>());
             Assert.Equal(new[] { "Are you sure you wish to purge data?", "Database purged.", "Infusion will now restart." }, MessageBox.Shown);
             Assert.True(logout.LoggedOut);
         }
@@ -271,6 +281,23 @@ namespace Infusion.Tests
 
             Assert.Equal(ReportType.AuditEventReport, report.Type);
         }
+
+        // The product screen saves through SaveProduct (its wait cursor is WPF) and the change log reads what follows.
+        [Fact]
+        public void ChangeLog_SavingAProductRecordsEachChangedField()
+        {
+            Client.ClientProducts.SaveProduct(new DOProduct { ProductCode = "P1", Description = "Bolt" });
+            DOProduct product = Client.ClientProducts.GetProductByProductIDFull(1);
+            product.Description = "Hex bolt";
+            product.IsActive = true;
+
+            Client.ClientProducts.SaveProduct(product);
+
+            var keys = Client.ClientAudit.GetAuditChangeEntityKeys(InfusionEntity.eProduct);
+            Assert.Equal(new[] { "Description", "Active" }, keys.Select(k => k.Description));
+            var change = Client.ClientAudit.GetAuditChangesByKey(InfusionEntity.eProduct, 1, (AuditChangeEntityKey)keys[0].Member).Single();
+            Assert.Equal(new[] { "Bolt", "Hex bolt" }, new[] { change.OldValue, change.NewValue });
+        }
     }
 
     public class SettingsTests : AdminSession
@@ -316,7 +343,8 @@ namespace Infusion.Tests
             lookups.Add(new DOLookupInternal { LookupID = 101, Collection = LookupInternal.modLockoutDate, Member = (int)LockoutDateModuleType.FixedAsset });
             lookups.Add(new DOLookupInternal { LookupID = 102, Collection = LookupInternal.modLockoutDate, Member = (int)LockoutDateModuleType.Financials });
             Session.CurrentUserSession.HasModuleFixedAssets = true;
-            var vm = new SystemLockoutDatesViewModel();
+            var setup = new SystemSetupViewModel();
+            var vm = setup.SystemLockoutDatesVM;
             Assert.Equal(new[] { 100, 101 }, vm.LockoutDateCategories.Select(c => c.LookupID));
 
             vm.SelectedCategory = vm.LockoutDateCategories[1];
@@ -329,6 +357,31 @@ namespace Infusion.Tests
             Assert.Equal("0", settings.System_FixedAssetLockoutDateDaysAfter);
             Assert.Equal("DaysBeforeAndAfter", settings.System_FixedAssetLockoutDateType);
             Assert.Null(settings.System_MasterLockoutDateDaysBefore);
+
+            Assert.Equal(true, Run(setup, setup.SaveCommand));
+            Assert.Equal("5", Server.Store.Table<DOApplicationSettingContext>().Single().System_FixedAssetLockoutDateDaysBefore);
+        }
+    }
+
+    // ImportExportViewModel runs over collection views (WPF): its routine is built here as its save builds it.
+    public class ImportExportTests : AdminSession
+    {
+        [Fact]
+        public void Import_TakesTheGoodLines_AndNamesTheBadOne()
+        {
+            var admin = Client.ClientAdmin;
+            Assert.Equal(new[] { "Products", "GL Chart of Accounts" }, admin.GetImportExportDataTypes(ImportExportType.Import).Select(t => t.Description));
+            var routine = admin.CreateNewImportExportRoutine(ImportExportType.Import, ImportExportFileType.CSV, (int)ImportRoutineDataTypes.Products, "Products");
+            routine.HasColumnHeaders = true;
+            foreach (DOImportExportField field in admin.GetImportExportAvailableFields(ImportExportType.Import, routine.RoutineDataType).Take(4))
+                routine.ActualFields.Add(new DOImportExportRoutineField { ImportExportFieldID = field.ImportExportFieldID });
+            admin.SaveImportExportRoutine(routine);
+            string csv = "Code,Description,Active,Cost\nP1,Bolt,true,1.50\nP2,Nut,false,0.20\nP3,Washer,true,cheap\n";
+
+            string result = admin.ImportData(admin.GetImportExportRoutineByID(routine.ImportExportRoutineID), new MemoryStream(System.Text.Encoding.UTF8.GetBytes(csv)));
+
+            Assert.Equal("2 record(s) imported." + Environment.NewLine + "Line 4 was not imported: 'cheap' is not a valid Latest Landed Cost.", result);
+            Assert.Equal(new[] { 1.50m, 0.20m }, Server.Store.Table<DOProduct>().Select(p => p.LatestLandedCost));
         }
     }
 

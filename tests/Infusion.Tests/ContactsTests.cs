@@ -23,14 +23,14 @@ namespace Infusion.Tests
         }
 
         [Fact]
-        public void ManageContact_Add_SavesTheContactOfTheRecord()
+        public void ManageContact_Add_SavesTheContactOfTheRecord_InTheCustomersList()
         {
-            var vm = new ManageContactViewModel(AssociatedContactType.Supplier, Customer);
+            var vm = new ManageContactViewModel(AssociatedContactType.CustomerContact, Customer);
             EnterEmail("jo@example.com");
             Run(vm, vm.AddAssociatedContactCommand);
 
             var saved = Server.Store.Table<DOAssociatedContact>().Single();
-            Assert.Equal(new object[] { 7, AssociatedContactType.Supplier, "jo@example.com" },
+            Assert.Equal(new object[] { 7, AssociatedContactType.CustomerContact, "jo@example.com" },
                 new object[] { saved.EntityID, saved.AssociatedContactType, saved.ContactDetailObject.EmailBusiness });
             Assert.Equal(1, vm.AssociatedContacts.Single().AssociatedContactID);
         }

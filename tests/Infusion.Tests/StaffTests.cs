@@ -138,6 +138,13 @@ namespace Infusion.Tests
             vm.CurrentStaffMember = new DOStaffMember { StaffMemberID = 8 };
             Assert.Equal(new object[] { 8, new DateTime(2026, 4, 1) }, new object[] { vm.Budget.StaffMemberID, vm.Budget.FinancialYear });
             Assert.Equal(2, budgets.Count);
+
+            // The staff screen's save (behind a WPF wait cursor) saves the budget as the tab holds it.
+            vm.Budget.Period1 = 1500;
+            vm.Budget.Period12 = 900;
+            Session.CurrentClientHelper.ClientStaff.SaveStaffMemberBudget(vm.Budget);
+            var reopened = new StaffMemberBudgetViewModel { CurrentStaffMember = new DOStaffMember { StaffMemberID = 8 } };
+            Assert.Equal(new[] { 1500d, 900d }, new[] { reopened.Budget.Period1, reopened.Budget.Period12 });
         }
 
         [Fact]

@@ -218,6 +218,19 @@ namespace Infusion.Tests
             Assert.False(vm.DuplicateProductCommand.CanExecute(null));
             Assert.True(vm.ViewProductCommand.CanExecute(null));
         }
+
+        // The count import's CSVImportViewModel runs over collection views (WPF): what it asks of the server is checked.
+        [Fact]
+        public void CountImport_IsOfferedItsDataType_WithTheFieldsItCounts()
+        {
+            var admin = Session.CurrentClientHelper.ClientAdmin;
+
+            var countType = admin.GetImportExportDataTypes(ImportExportType.CSV).Single(x => (int)x.Collection == 3012 && x.Member == 4001);
+
+            Assert.Equal(new[] { "ProductCode", "Barcode", "Count" },
+                admin.GetImportExportAvailableFields(ImportExportType.CSV, countType.Member).Select(f => f.FieldDisplayName));
+            Assert.Empty(admin.GetImportExportDataTypes(ImportExportType.Import).Where(t => t.Member == 4001));
+        }
     }
 
     /// <summary>Stands where the main window listens for the product screens it opens.</summary>
