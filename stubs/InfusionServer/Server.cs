@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Xml.Linq;
 using Infusion.CommonUtilities;
 using Infusion.DataObjects;
+using Infusion.DataObjects.Financials;
 using Infusion.DataObjects.Transient;
 
 namespace InfusionServer
@@ -68,6 +69,36 @@ namespace InfusionServer
                 Store.Table<DOUser>().Add(new DOUser { UserID = (int)user.Attribute("id"), Username = (string)user.Attribute("username"), Password = (string)user.Attribute("password") });
             foreach (XElement setting in data.Elements("setting"))
                 Store.Table<DOPreference>().Add(new DOPreference { Name = (string)setting.Attribute("name"), Value = (string)setting.Attribute("value") });
+            LoadStartLists(data);
+        }
+
+        /// <summary>Reads the lists the screens start from: internal lookups in their order, depreciation groups, tax groups.</summary>
+        private void LoadStartLists(XElement data)
+        {
+            var lookups = Store.Table<DOLookupInternal>();
+            foreach (XElement collection in data.Elements("lookupInternal"))
+            {
+                foreach (XElement member in collection.Elements("member"))
+                    lookups.Add(new DOLookupInternal
+                    {
+                        LookupID = lookups.Count + 1,
+                        Collection = (LookupInternal)Enum.Parse(typeof(LookupInternal), (string)collection.Attribute("collection")),
+                        Member = (int)member.Attribute("value"),
+                        Description = (string)member.Attribute("description")
+                    });
+            }
+            foreach (XElement depreciation in data.Elements("depreciation"))
+                Store.Table<DOLookupExternal>().Add(new DOLookupExternal
+                {
+                    LookupID = (int)depreciation.Attribute("id"), Collection = LookupExternal.Depreciation, Code = (string)depreciation.Attribute("code"),
+                    Description = (string)depreciation.Attribute("description"), IsSystem = (bool)depreciation.Attribute("system"), IsActive = (bool)depreciation.Attribute("active")
+                });
+            foreach (XElement group in data.Elements("taxGroup"))
+                Store.Table<DOFinTaxGroup>().Add(new DOFinTaxGroup
+                {
+                    TaxGroupID = (int)group.Attribute("id"), TaxGroup = (string)group.Attribute("name"), IsSystem = (bool)group.Attribute("system"), IsActive = true,
+                    TaxRates = new List<DOFinTaxGroupRate>()
+                });
         }
 
         public object GetService(Type serviceType)

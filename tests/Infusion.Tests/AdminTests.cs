@@ -88,6 +88,7 @@ namespace Infusion.Tests
         {
             string folder = NewFolder();
             Client.ClientAdmin.SetDefaultBackupFolder(folder);
+            Server.Store.Table<DOLookupInternal>().Clear();
             Server.Store.Table<DOLookupInternal>().Add(new DOLookupInternal { LookupID = 1 });
             Client.ClientAdmin.DatabaseBackup();
             Server.Store.Table<DOLookupInternal>().Add(new DOLookupInternal { LookupID = 2 });
@@ -312,6 +313,7 @@ namespace Infusion.Tests
         public void LockoutDates_ShowTheModulesInUse_AndEditTheSettingsOfTheChosenOne()
         {
             var lookups = Server.Store.Table<DOLookupInternal>();
+            lookups.RemoveAll(l => l.Collection == LookupInternal.modLockoutDate);
             lookups.Add(new DOLookupInternal { LookupID = 100, Collection = LookupInternal.modLockoutDate, Member = (int)LockoutDateModuleType.Master });
             lookups.Add(new DOLookupInternal { LookupID = 101, Collection = LookupInternal.modLockoutDate, Member = (int)LockoutDateModuleType.FixedAsset });
             lookups.Add(new DOLookupInternal { LookupID = 102, Collection = LookupInternal.modLockoutDate, Member = (int)LockoutDateModuleType.Financials });

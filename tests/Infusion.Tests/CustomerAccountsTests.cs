@@ -153,6 +153,7 @@ namespace Infusion.Tests
             Settings.Financials_TaxRegion = 2;
             Server.Store.Table<DOFinTaxRegion>().AddRange(new[] { new DOFinTaxRegion { TaxRegionID = 1 }, new DOFinTaxRegion { TaxRegionID = 2 } });
             Server.Store.Table<DOFinTaxRate>().AddRange(new[] { new DOFinTaxRate { FinTaxRateID = 1, TaxRegionID = 1, Rate = 10 }, new DOFinTaxRate { FinTaxRateID = 2, TaxRegionID = 2, Rate = 15 } });
+            Server.Store.Table<DOFinTaxGroup>().Clear();
             Server.Store.Table<DOFinTaxGroup>().AddRange(new[]
             {
                 new DOFinTaxGroup { TaxGroupID = 1, TaxGroup = "GST Australia", IsActive = true, TaxRates = new List<DOFinTaxGroupRate> { new DOFinTaxGroupRate { TaxRateID = 1 } } },

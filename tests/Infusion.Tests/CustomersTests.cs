@@ -14,6 +14,14 @@ namespace Infusion.Tests
 {
     public class CustomersTests : TestSession
     {
+        public CustomersTests()
+        {
+            // These tests build the lists they read: the company's start lists go first.
+            Server.Store.Table<DOLookupExternal>().Clear();
+            Server.Store.Table<DOLookupInternal>().Clear();
+            Server.Store.Table<DOFinTaxGroup>().Clear();
+        }
+
         private List<DOLookupExternal> Lookups
         {
             get { return Server.Store.Table<DOLookupExternal>(); }

@@ -56,6 +56,7 @@ namespace Infusion.Tests
     {
         public TaxSetupTests()
         {
+            Server.Store.Table<DOFinTaxGroup>().Clear();
             AddRegions(new DOFinTaxRegion { TaxRegionID = 1, TaxRegion = "Auckland" },
                 new DOFinTaxRegion { TaxRegionID = 2, TaxRegion = "Wellington" },
                 new DOFinTaxRegion { TaxRegionID = 3, ParentID = 2, TaxRegion = "Lower Hutt" });

@@ -22,6 +22,7 @@ namespace Infusion.Tests
         public FixedAssetsTests()
         {
             Server.Store.Table<DOApplicationSettingContext>().Single().System_FinancialYear = YearStart;
+            Server.Store.Table<DOLookupExternal>().Clear();
             Server.Store.Table<DOLookupExternal>().AddRange(new[] { _accounting, _tax });
             Server.Store.Table<DOFixedAssetType>().AddRange(new[]
             {

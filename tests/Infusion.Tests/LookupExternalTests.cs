@@ -10,6 +10,12 @@ namespace Infusion.Tests
 {
     public class ManageLookupExternalTests : TestSession
     {
+        public ManageLookupExternalTests()
+        {
+            // These tests build the lists they read: the company's start lists go first.
+            Server.Store.Table<DOLookupExternal>().Clear();
+        }
+
         /// <summary>Builds the list as the setup screens do (the customer setup's regions, for one).</summary>
         private ManageLookupExternalViewModel Regions()
         {

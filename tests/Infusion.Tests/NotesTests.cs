@@ -14,6 +14,12 @@ namespace Infusion.Tests
 {
     public class LookupTests : TestSession
     {
+        public LookupTests()
+        {
+            // These tests build the lists they read: the company's start lists go first.
+            Server.Store.Table<DOLookupExternal>().Clear();
+        }
+
         private static AddEditLookupExternalViewModel NewLookupDialog(DOLookupExternal lookup, params DOLookupExternal[] others)
         {
             return new AddEditLookupExternalViewModel
@@ -84,6 +90,12 @@ namespace Infusion.Tests
 
     public class EmailTests : TestSession
     {
+        public EmailTests()
+        {
+            // These tests build the lists they read: the company's start lists go first.
+            Server.Store.Table<DOLookupExternal>().Clear();
+        }
+
         private DOCustomer _customer;
 
         private void GivenACustomerWithAContact()

@@ -22,6 +22,7 @@ namespace Infusion.Tests
         public ProductsTests()
         {
             _settings = Server.Store.Table<DOApplicationSettingContext>().Single();
+            Server.Store.Table<DOLookupExternal>().Clear();
         }
 
         private DOLookupExternal PriceLevel(int id, string description, bool isActive = true)
