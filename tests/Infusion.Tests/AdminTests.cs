@@ -91,6 +91,7 @@ namespace Infusion.Tests
         {
             string folder = NewFolder();
             Client.ClientAdmin.SetDefaultBackupFolder(folder);
+            Server.Store.Table<DOLookupInternal>().Clear();
             Server.Store.Table<DOLookupInternal>().Add(new DOLookupInternal { LookupID = 1 });
             Client.ClientAdmin.DatabaseBackup();
             Server.Store.Table<DOLookupInternal>().Add(new DOLookupInternal { LookupID = 2 });
@@ -186,7 +187,6 @@ namespace Infusion.Tests
         public void PurgeData_EmptiesWhatIsTicked_ThenLogsOut()
         {
             Server.Store.Table<DOStaffMember>().Add(new DOStaffMember());
-            Server.Store.Table<DOFinTaxGroup>().Add(new DOFinTaxGroup { TaxGroupID = 1, IsSystem = true });
             Server.Store.Table<DOFinTaxGroup>().Add(new DOFinTaxGroup { TaxGroupID = 2 });
             Server.Store.Table<DOFinTaxRate>().Add(new DOFinTaxRate { FinTaxRateID = 1 });
             Server.Store.Table<DOEventLog>().Add(new DOEventLog { EventLogID = 1 });
@@ -198,7 +198,7 @@ namespace Infusion.Tests
             Run(vm, vm.PurgeCommand);
 
             Assert.Empty(Server.Store.Table<DOStaffMember>());
-            Assert.Equal(1, Server.Store.Table<DOFinTaxGroup>().Single().TaxGroupID);
+            Assert.Equal("Custom", Server.Store.Table<DOFinTaxGroup>().Single().TaxGroup);
             Assert.Empty(Server.Store.Table<DOFinTaxRate>());
             Assert.Empty(Server.Store.Table<DOEventLog>());
             Assert.Equal(new[] { "Are you sure you wish to purge data?", "Database purged.", "Infusion will now restart." }, MessageBox.Shown);
@@ -339,6 +339,7 @@ namespace Infusion.Tests
         public void LockoutDates_ShowTheModulesInUse_AndEditTheSettingsOfTheChosenOne()
         {
             var lookups = Server.Store.Table<DOLookupInternal>();
+            lookups.RemoveAll(l => l.Collection == LookupInternal.modLockoutDate);
             lookups.Add(new DOLookupInternal { LookupID = 100, Collection = LookupInternal.modLockoutDate, Member = (int)LockoutDateModuleType.Master });
             lookups.Add(new DOLookupInternal { LookupID = 101, Collection = LookupInternal.modLockoutDate, Member = (int)LockoutDateModuleType.FixedAsset });
             lookups.Add(new DOLookupInternal { LookupID = 102, Collection = LookupInternal.modLockoutDate, Member = (int)LockoutDateModuleType.Financials });
