@@ -86,7 +86,7 @@ namespace InfusionServer
                 foreach (XElement member in collection.Elements("member"))
                     lookups.Add(new DOLookupInternal
                     {
-                        LookupID = lookups.Count + 1,
+                        LookupID = (int?)member.Attribute("id") ?? lookups.Count + 1,
                         Collection = (LookupInternal)Enum.Parse(typeof(LookupInternal), (string)collection.Attribute("collection")),
                         Member = (int)member.Attribute("value"),
                         Description = (string)member.Attribute("description")

@@ -112,5 +112,16 @@ namespace Infusion.Tests
 
             Assert.Equal("Sales", vm.DepartmentLookupExtVM.Lookups.Single().Description);
         }
+
+        // The e-mail tab's constructor uses a Dispatcher overload Mono lacks: it is followed through the code.
+        [Fact]
+        public void SystemSetup_OnANewCompany_ItsLockoutTabSetsTheMasterDates()
+        {
+            var lockout = new SystemSetupViewModel().SystemLockoutDatesVM;
+
+            Assert.Equal("Master", lockout.SelectedCategory.Description);
+            lockout.DaysBefore = 7;
+            Assert.Equal("7", ClientSettings.System_MasterLockoutDateDaysBefore);
+        }
     }
 }
