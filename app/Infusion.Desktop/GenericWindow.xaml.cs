@@ -1,23 +1,14 @@
 using System.ComponentModel;
+using System.Windows;
 using Cinch;
 
 namespace Infusion.Desktop
 {
     /// <summary>
     /// The popup the screens open by key: its content is the view model it is handed, shown through the generic
-    /// view; the visualizer closes it with the dialog result the view model asks for.
+    /// view, with OK and Cancel that close it through the view model's close command; the visualizer closes it with
+    /// the dialog result the view model asks for.
     /// </summary>
-    [PopupNameToViewLookupKeyMetadata("Common.GenericWindow", typeof(GenericWindow))]
-    [PopupNameToViewLookupKeyMetadata("Common.AddEmailLinkView", typeof(GenericWindow))]
-    [PopupNameToViewLookupKeyMetadata("Common.AddEditContactView", typeof(GenericWindow))]
-    [PopupNameToViewLookupKeyMetadata("Common.EntityLookupSearchView", typeof(GenericWindow))]
-    [PopupNameToViewLookupKeyMetadata("Common.ReportViewerView", typeof(GenericWindow))]
-    [PopupNameToViewLookupKeyMetadata("Common.ReportEditorView", typeof(GenericWindow))]
-    [PopupNameToViewLookupKeyMetadata("Common.ToastNotificationWindow", typeof(GenericWindow))]
-    [PopupNameToViewLookupKeyMetadata("FixedAsset.StartReconciliationView", typeof(GenericWindow))]
-    [PopupNameToViewLookupKeyMetadata("FixedAsset.MissingAssetRecView", typeof(GenericWindow))]
-    [PopupNameToViewLookupKeyMetadata("Admin.ExportParametersView", typeof(GenericWindow))]
-    [PopupNameToViewLookupKeyMetadata("Admin.ExportDataParametersView", typeof(GenericWindow))]
     public partial class GenericWindow
     {
         public GenericWindow()
@@ -26,14 +17,40 @@ namespace Infusion.Desktop
         }
     }
 
-    /// <summary>The generic popup that only its view model can close.</summary>
-    [PopupNameToViewLookupKeyMetadata("Common.GenericWindowNonClosable", typeof(GenericWindowNonClosable))]
+    /// <summary>The generic popup that only its view model can close: its own commands, no OK or Cancel.</summary>
     public class GenericWindowNonClosable : GenericWindow
     {
+        public GenericWindowNonClosable()
+        {
+            DialogButtons.Visibility = Visibility.Collapsed;
+        }
+
         protected override void OnClosing(CancelEventArgs e)
         {
             e.Cancel = DialogResult == null;
             base.OnClosing(e);
         }
+    }
+
+    /// <summary>
+    /// The keys the screens open popups by, each with the window it opens. They stand on this class rather than on
+    /// the windows, as the popup resolver also reads a window's inherited keys (GenericWindowNonClosable would take
+    /// GenericWindow's).
+    /// </summary>
+    [PopupNameToViewLookupKeyMetadata("Common.GenericWindow", typeof(GenericWindow))]
+    [PopupNameToViewLookupKeyMetadata("Common.AddEmailLinkView", typeof(GenericWindow))]
+    [PopupNameToViewLookupKeyMetadata("Common.AddEditContactView", typeof(GenericWindow))]
+    [PopupNameToViewLookupKeyMetadata("Common.AddEditDeliveryAddressView", typeof(GenericWindow))]
+    [PopupNameToViewLookupKeyMetadata("Common.EntityLookupSearchView", typeof(GenericWindow))]
+    [PopupNameToViewLookupKeyMetadata("Common.ReportViewerView", typeof(GenericWindow))]
+    [PopupNameToViewLookupKeyMetadata("Common.ReportEditorView", typeof(GenericWindow))]
+    [PopupNameToViewLookupKeyMetadata("Common.ToastNotificationWindow", typeof(GenericWindow))]
+    [PopupNameToViewLookupKeyMetadata("FixedAsset.StartReconciliationView", typeof(GenericWindow))]
+    [PopupNameToViewLookupKeyMetadata("FixedAsset.MissingAssetRecView", typeof(GenericWindow))]
+    [PopupNameToViewLookupKeyMetadata("Admin.ExportParametersView", typeof(GenericWindow))]
+    [PopupNameToViewLookupKeyMetadata("Admin.ExportDataParametersView", typeof(GenericWindow))]
+    [PopupNameToViewLookupKeyMetadata("Common.GenericWindowNonClosable", typeof(GenericWindowNonClosable))]
+    public static class PopupKeys
+    {
     }
 }
