@@ -1,4 +1,6 @@
+using System;
 using System.Windows;
+using System.Windows.Threading;
 using Cinch;
 using Infusion.BFClient;
 using Infusion.BusinessUtilities;
@@ -10,7 +12,8 @@ namespace Infusion.Desktop
     /// <summary>
     /// The program's start: joins the client to the Infusion server on this machine (the in-process stand-in),
     /// composes the view models' container with the WPF services, shows the startup window and, once a user has
-    /// logged in behind the licence check, the main window.
+    /// logged in behind the licence check, the main window. It tells the main window's view model of the program's
+    /// exit and of the exceptions no screen caught (a session the server refused asks the user to log in again).
     /// </summary>
     public partial class App : Application
     {
@@ -18,6 +21,13 @@ namespace Infusion.Desktop
         {
             base.OnStartup(e);
             ShutdownMode = ShutdownMode.OnExplicitShutdown;
+            DispatcherUnhandledException += OnDispatcherUnhandledException;
+            AppDomain.CurrentDomain.UnhandledException += (s, a) =>
+            {
+                var ex = a.ExceptionObject as Exception;
+                if (ex != null)
+                    AppMessages.Log(ex);
+            };
 
             var viewModels = typeof(StartupViewModel).Assembly;
             ClientComposition.Compose(new ClientHelper(new InfusionServer.Server()), new MessageBoxService(), new UIVisualizerService(),
@@ -36,6 +46,26 @@ namespace Infusion.Desktop
             MainWindow = new MainWindow();
             ShutdownMode = ShutdownMode.OnMainWindowClose;
             MainWindow.Show();
+        }
+
+        protected override void OnExit(ExitEventArgs e)
+        {
+            AppMessages.Exit();
+            base.OnExit(e);
+        }
+
+        private void OnDispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
+        {
+            e.Handled = true;
+            try
+            {
+                if (!AppMessages.Unhandled(e.Exception))
+                    MessageBox.Show(e.Exception.Message, "Infusion", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message, "Infusion", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
         }
     }
 }

@@ -1,6 +1,8 @@
+using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.ComponentModel;
+using System.Data;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Windows;
@@ -14,22 +16,58 @@ namespace Infusion.Desktop
 {
     /// <summary>
     /// The one view of every screen: each public property of its view model as a labelled field (a DataWrapper's
-    /// value, a tick box, a list, or the nested screen itself) and each command as a button.
+    /// value, a tick box, a list, a table, a data object's own values, or the nested screen itself) and each command
+    /// as a button that hands its command what the lost view handed it (the item selected in the screen's lists, or
+    /// a value the user gives beside the button). A view model that asks for the view-aware service gets it here.
     /// </summary>
     public class GenericView : UserControl
     {
         private static readonly string[] Hidden = { "DisplayName", "CloseActivePopUpCommand", "CloseWorkSpaceCommand" };
 
+        /// <summary>How deep a data object's own data objects are shown.</summary>
+        private const int ObjectDepth = 2;
+
+        private ViewAwareStatus _status;
+        private Window _window;
+
+        // The item last selected in one of this screen's lists, and the buttons that hand a parameter.
+        private object _selected;
+        private readonly List<Action> _parameterButtons = new List<Action>();
+
         public GenericView()
         {
-            DataContextChanged += (s, e) => Content = e.NewValue == null ? null : Build(e.NewValue);
+            DataContextChanged += (s, e) =>
+            {
+                // A view that shows one view model after another (a tab's content) tells each of its coming and going.
+                if (_status != null && IsLoaded)
+                    _status.OnViewUnloaded();
+                _status = ViewAwareJoin.StatusOf(e.NewValue);
+                _selected = null;
+                _parameterButtons.Clear();
+                Content = e.NewValue == null ? null : Build(e.NewValue);
+                if (_status != null && IsLoaded)
+                    _status.OnViewLoaded();
+            };
+            Loaded += (s, e) =>
+            {
+                if (_window == null && (_window = Window.GetWindow(this)) != null)
+                {
+                    _window.Activated += (ws, we) => { if (_status != null) _status.OnViewActivated(); };
+                    _window.Deactivated += (ws, we) => { if (_status != null) _status.OnViewDeactivated(); };
+                }
+                if (_status != null)
+                    _status.OnViewLoaded();
+            };
+            Unloaded += (s, e) =>
+            {
+                if (_status != null)
+                    _status.OnViewUnloaded();
+            };
         }
 
-        private static UIElement Build(object viewModel)
+        private UIElement Build(object viewModel)
         {
-            var fields = new Grid { Margin = new Thickness(4) };
-            fields.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
-            fields.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star), MinWidth = 200 });
+            var fields = NewFieldGrid();
             var buttons = new WrapPanel { Margin = new Thickness(4) };
             var properties = viewModel.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance)
                 .Where(p => p.GetIndexParameters().Length == 0 && !Hidden.Contains(p.Name) && !p.Name.StartsWith("_")).ToList();
@@ -37,29 +75,61 @@ namespace Infusion.Desktop
             {
                 if (typeof(ICommand).IsAssignableFrom(property.PropertyType))
                 {
-                    var button = new Button { Content = Words(property.Name.Replace("Command", string.Empty)), Margin = new Thickness(2), Padding = new Thickness(6, 2, 6, 2) };
-                    button.SetBinding(Button.CommandProperty, property.Name);
-                    buttons.Children.Add(button);
+                    buttons.Children.Add(CommandButton(viewModel, property.Name));
                     continue;
                 }
                 UIElement editor = Editor(property, properties);
-                if (editor == null)
-                    continue;
-                int row = fields.RowDefinitions.Count;
-                fields.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
-                var label = new Label { Content = Words(property.Name) };
-                Grid.SetRow(label, row);
-                Grid.SetRow(editor, row);
-                Grid.SetColumn(editor, 1);
-                fields.Children.Add(label);
-                fields.Children.Add(editor);
+                if (editor != null)
+                    AddField(fields, Words(property.Name), editor);
             }
             return new StackPanel { Children = { fields, buttons } };
         }
 
-        private static UIElement Editor(PropertyInfo property, IEnumerable<PropertyInfo> properties)
+        /// <summary>A button for the command; one that reads a parameter hands the selected item or the value given beside it.</summary>
+        private UIElement CommandButton(object viewModel, string commandName)
         {
-            System.Type type = property.PropertyType;
+            var button = new Button { Content = Words(commandName.Replace("Command", string.Empty)), Margin = new Thickness(2), Padding = new Thickness(6, 2, 6, 2) };
+            button.SetBinding(Button.CommandProperty, commandName);
+            ParameterNeed need = CommandParameters.NeedOf(viewModel.GetType(), commandName);
+            if (need == null)
+                return button;
+
+            Func<string> given = () => null;
+            var panel = new StackPanel { Orientation = Orientation.Horizontal, Children = { button } };
+            if (need.CanBeGiven)
+            {
+                if (need.Type.IsEnum || need.Type == typeof(bool))
+                {
+                    var words = new ComboBox { IsEditable = true, MinWidth = 90, Margin = new Thickness(0, 2, 4, 2),
+                        ItemsSource = need.Type == typeof(bool) ? new[] { bool.FalseString, bool.TrueString } : Enum.GetNames(need.Type),
+                        ToolTip = "The value " + button.Content + " takes" };
+                    words.AddHandler(TextBoxBase.TextChangedEvent, new TextChangedEventHandler((s, e) => RefreshParameters()));
+                    words.SelectionChanged += (s, e) => RefreshParameters();
+                    given = () => words.SelectedItem as string ?? words.Text;
+                    panel.Children.Add(words);
+                }
+                else
+                {
+                    var text = new TextBox { MinWidth = 90, Margin = new Thickness(0, 2, 4, 2), ToolTip = "The value " + button.Content + " takes" };
+                    text.TextChanged += (s, e) => RefreshParameters();
+                    given = () => text.Text;
+                    panel.Children.Add(text);
+                }
+            }
+            _parameterButtons.Add(() => button.CommandParameter = CommandParameters.Pick(need, _selected, given()));
+            button.CommandParameter = CommandParameters.Pick(need, null, given());
+            return panel;
+        }
+
+        private void RefreshParameters()
+        {
+            foreach (Action refresh in _parameterButtons)
+                refresh();
+        }
+
+        private UIElement Editor(PropertyInfo property, IEnumerable<PropertyInfo> properties)
+        {
+            Type type = property.PropertyType;
             string path = property.Name;
             if (typeof(DataWrapperBase).IsAssignableFrom(type))
             {
@@ -74,24 +144,51 @@ namespace Infusion.Desktop
                 nested.SetBinding(ContentControl.ContentProperty, binding);
                 return nested;
             }
+            if (type == typeof(DataTable))
+            {
+                // A table of rows (command mode's results): its columns as they come.
+                var grid = new DataGrid { MaxHeight = 300, IsReadOnly = true, AutoGenerateColumns = true };
+                grid.SetBinding(ItemsControl.ItemsSourceProperty, new Binding(path + ".DefaultView") { Mode = BindingMode.OneWay });
+                return grid;
+            }
+            if (type != typeof(string) && typeof(IEnumerable).IsAssignableFrom(type))
+            {
+                var list = new ListBox { MaxHeight = 200, IsSynchronizedWithCurrentItem = true, ItemTemplateSelector = new ItemText() };
+                list.SetBinding(ItemsControl.ItemsSourceProperty, new Binding(path) { Mode = BindingMode.OneWay });
+                // The list's choice goes to the view model's property of the item type (Databases -> SelectedItem).
+                Type itemType = type.IsGenericType ? type.GetGenericArguments()[0] : null;
+                PropertyInfo selected = properties.FirstOrDefault(p => p.PropertyType == itemType && p.CanWrite);
+                if (selected != null)
+                    list.SetBinding(Selector.SelectedItemProperty, new Binding(selected.Name) { Mode = BindingMode.TwoWay });
+                // ...and is what the screen's buttons hand a command that takes the item picked.
+                // (Only the user's own pick: a list also selects its current item by itself when it shows.)
+                Action picked = () =>
+                {
+                    if (list.SelectedItem != null)
+                        _selected = list.SelectedItem;
+                    RefreshParameters();
+                };
+                list.SelectionChanged += (s, e) => { if (list.IsKeyboardFocusWithin) picked(); };
+                list.GotKeyboardFocus += (s, e) => picked();
+                return list;
+            }
+            UIElement value = ValueEditor(type, binding, writable);
+            // The session and the company settings that every view model carries are not the screen's own data.
+            if (value == null && !property.DeclaringType.Name.EndsWith("ViewModelBase"))
+                value = ObjectEditor(type, path, writable, ObjectDepth);
+            return value;
+        }
+
+        private static UIElement ValueEditor(Type type, Binding binding, bool writable)
+        {
             if (type == typeof(bool) || type == typeof(bool?))
             {
                 var box = new CheckBox { IsEnabled = writable, VerticalAlignment = VerticalAlignment.Center };
                 box.SetBinding(CheckBox.IsCheckedProperty, binding);
                 return box;
             }
-            if (type != typeof(string) && typeof(IEnumerable).IsAssignableFrom(type))
-            {
-                var list = new ListBox { MaxHeight = 200, IsSynchronizedWithCurrentItem = true };
-                list.SetBinding(ItemsControl.ItemsSourceProperty, new Binding(path) { Mode = BindingMode.OneWay });
-                // The list's choice goes to the view model's property of the item type (Databases -> SelectedItem).
-                System.Type itemType = type.IsGenericType ? type.GetGenericArguments()[0] : null;
-                PropertyInfo selected = properties.FirstOrDefault(p => p.PropertyType == itemType && p.CanWrite);
-                if (selected != null)
-                    list.SetBinding(Selector.SelectedItemProperty, new Binding(selected.Name) { Mode = BindingMode.TwoWay });
-                return list;
-            }
-            if (type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal) || type == typeof(System.DateTime))
+            Type plain = Nullable.GetUnderlyingType(type) ?? type;
+            if (plain.IsPrimitive || plain.IsEnum || plain == typeof(string) || plain == typeof(decimal) || plain == typeof(DateTime))
             {
                 var text = new TextBox { IsReadOnly = !writable };
                 text.SetBinding(TextBox.TextProperty, binding);
@@ -100,10 +197,85 @@ namespace Infusion.Desktop
             return null;
         }
 
+        /// <summary>A data object's own public values as fields (its data objects in turn, to a depth), bound through the property.</summary>
+        private static UIElement ObjectEditor(Type type, string path, bool writable, int depth)
+        {
+            if (depth == 0 || !type.IsClass || type.Namespace == null || !type.Namespace.StartsWith("Infusion.DataObjects"))
+                return null;
+            var fields = NewFieldGrid();
+            foreach (PropertyInfo property in type.GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(p => p.GetIndexParameters().Length == 0 && p.CanRead))
+            {
+                string subPath = path + "." + property.Name;
+                bool subWritable = writable && property.CanWrite && property.GetSetMethod() != null;
+                var binding = new Binding(subPath) { Mode = subWritable ? BindingMode.TwoWay : BindingMode.OneWay };
+                UIElement editor = ValueEditor(property.PropertyType, binding, subWritable)
+                    ?? ObjectEditor(property.PropertyType, subPath, subWritable, depth - 1);
+                if (editor != null)
+                    AddField(fields, Words(property.Name), editor);
+            }
+            if (fields.Children.Count == 0)
+                return null;
+            return new Border { BorderBrush = SystemColors.ActiveBorderBrush, BorderThickness = new Thickness(1), Child = fields };
+        }
+
+        private static Grid NewFieldGrid()
+        {
+            var fields = new Grid { Margin = new Thickness(4) };
+            fields.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+            fields.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star), MinWidth = 200 });
+            return fields;
+        }
+
+        private static void AddField(Grid fields, string name, UIElement editor)
+        {
+            int row = fields.RowDefinitions.Count;
+            fields.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            var label = new Label { Content = name };
+            Grid.SetRow(label, row);
+            Grid.SetRow(editor, row);
+            Grid.SetColumn(editor, 1);
+            fields.Children.Add(label);
+            fields.Children.Add(editor);
+        }
+
         /// <summary>"CustomerCode" reads "Customer Code".</summary>
         private static string Words(string name)
         {
             return string.Concat(name.Select((c, i) => i > 0 && char.IsUpper(c) && !char.IsUpper(name[i - 1]) ? " " + c : c.ToString()));
+        }
+
+        /// <summary>
+        /// A list item that is a screen shows through the generic view (the template the program gives every view
+        /// model); any other shows its name or description rather than its type name.
+        /// </summary>
+        private sealed class ItemText : DataTemplateSelector
+        {
+            private static readonly DataTemplate Text = MakeText();
+
+            public override DataTemplate SelectTemplate(object item, DependencyObject container)
+            {
+                return item is ViewModelBase ? null : Text;
+            }
+
+            private static DataTemplate MakeText()
+            {
+                var text = new FrameworkElementFactory(typeof(TextBlock));
+                text.SetBinding(TextBlock.TextProperty, new Binding { Converter = new DisplayTextConverter() });
+                return new DataTemplate { VisualTree = text };
+            }
+        }
+
+        private sealed class DisplayTextConverter : IValueConverter
+        {
+            public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+            {
+                return DisplayText.Of(value);
+            }
+
+            public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+            {
+                return Binding.DoNothing;
+            }
         }
     }
 }

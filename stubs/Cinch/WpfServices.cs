@@ -168,7 +168,10 @@ namespace Cinch
         public object ClientCallBack { get; set; }
     }
 
-    /// <summary>Follows the view it is handed: its Loaded and Unloaded, and its window's Activated and Deactivated.</summary>
+    /// <summary>
+    /// Tells a view model when its view is loaded, unloaded, activated or deactivated: a window handed to InjectView
+    /// reports its own; a view that shows one view model after another reports through the On* methods.
+    /// </summary>
     public class ViewAwareStatus : IViewAwareStatus
     {
         public event Action ViewLoaded = delegate { };
@@ -176,20 +179,34 @@ namespace Cinch
         public event Action ViewActivated = delegate { };
         public event Action ViewDeactivated = delegate { };
 
+        /// <summary>Follows the view: its Loaded and Unloaded, and its window's Activated and Deactivated.</summary>
         public void InjectView(FrameworkElement view)
         {
+            var window = view as Window;
+            if (window != null)
+                FollowWindow(window);
             view.Loaded += (s, e) =>
             {
-                ViewLoaded();
-                var window = Window.GetWindow(view);
-                if (window != null)
-                {
-                    window.Activated += (ws, we) => ViewActivated();
-                    window.Deactivated += (ws, we) => ViewDeactivated();
-                }
+                if (window == null)
+                    FollowWindow(window = Window.GetWindow(view));
+                OnViewLoaded();
             };
-            view.Unloaded += (s, e) => ViewUnloaded();
+            view.Unloaded += (s, e) => OnViewUnloaded();
         }
+
+        // A window is activated before it is loaded, so it is followed from the moment it is handed over.
+        private void FollowWindow(Window window)
+        {
+            if (window == null)
+                return;
+            window.Activated += (s, e) => OnViewActivated();
+            window.Deactivated += (s, e) => OnViewDeactivated();
+        }
+
+        public void OnViewLoaded() { ViewLoaded(); }
+        public void OnViewUnloaded() { ViewUnloaded(); }
+        public void OnViewActivated() { ViewActivated(); }
+        public void OnViewDeactivated() { ViewDeactivated(); }
     }
 
     /// <summary>Shows a file dialog of Windows and keeps the file chosen.</summary>

@@ -1,0 +1,100 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using Cinch;
+using Infusion.CommonUtilities.Exceptions;
+
+namespace Infusion.Desktop
+{
+    /// <summary>The text a list shows for an item: its own text, else its name or description (with its code).</summary>
+    public static class DisplayText
+    {
+        private static readonly string[] NameEndings = { "Title", "Description", "Name", "Text" };
+
+        public static string Of(object item)
+        {
+            if (item == null)
+                return string.Empty;
+            Type type = item.GetType();
+            if (type.IsPrimitive || type.IsEnum || item is string || item is decimal || item is DateTime
+                || type.GetMethod("ToString", Type.EmptyTypes).DeclaringType != typeof(object))
+                return item.ToString();
+            var texts = type.GetProperties(BindingFlags.Public | BindingFlags.Instance)
+                .Where(p => p.PropertyType == typeof(string) && p.GetIndexParameters().Length == 0).ToList();
+            PropertyInfo name = NameEndings.Select(ending => texts.FirstOrDefault(p => p.Name.EndsWith(ending))).FirstOrDefault(p => p != null);
+            PropertyInfo code = texts.FirstOrDefault(p => p.Name.EndsWith("Code"));
+            string nameText = name == null ? null : (string)name.GetValue(item, null);
+            string codeText = code == null ? null : (string)code.GetValue(item, null);
+            if (string.IsNullOrEmpty(nameText) && string.IsNullOrEmpty(codeText))
+                return type.Name;
+            if (string.IsNullOrEmpty(codeText) || codeText == nameText)
+                return nameText;
+            return string.IsNullOrEmpty(nameText) ? codeText : codeText + " - " + nameText;
+        }
+    }
+
+    /// <summary>
+    /// The view-aware service of each view model that asks its view for one (IViewStatusAwareInjectionAware): made
+    /// and handed to the view model once, then told of the load, unload and activation of every view showing it.
+    /// </summary>
+    public static class ViewAwareJoin
+    {
+        private static readonly ConditionalWeakTable<object, ViewAwareStatus> Statuses = new ConditionalWeakTable<object, ViewAwareStatus>();
+
+        public static ViewAwareStatus StatusOf(object viewModel)
+        {
+            var aware = viewModel as IViewStatusAwareInjectionAware;
+            if (aware == null)
+                return null;
+            ViewAwareStatus status;
+            if (!Statuses.TryGetValue(viewModel, out status))
+            {
+                status = new ViewAwareStatus();
+                Statuses.Add(viewModel, status);
+                aware.InitialiseViewAwareService(status);
+            }
+            return status;
+        }
+    }
+
+    /// <summary>The messages the program sends of itself, which MainWindowViewModel sinks.</summary>
+    public static class AppMessages
+    {
+        /// <summary>The program is ending: the main window's view model closes the screens and logs the user out.</summary>
+        public static void Exit()
+        {
+            Mediator.Instance.NotifyColleagues<bool>("Admin.OnExit", true);
+        }
+
+        /// <summary>The main window is closing: a super user is offered to unlock a locked company.</summary>
+        public static void MainWindowClosing()
+        {
+            Mediator.Instance.NotifyColleagues<bool>("Common.CheckLockedCompanyOnClosing", true);
+        }
+
+        /// <summary>
+        /// An exception no screen caught: the server refusing the session (a SecurityException) asks the user to log
+        /// in again; any other is logged. Returns true when the session was refused.
+        /// </summary>
+        public static bool Unhandled(Exception ex)
+        {
+            for (Exception inner = ex; inner != null; inner = inner.InnerException)
+            {
+                if (inner is SecurityException)
+                {
+                    Mediator.Instance.NotifyColleagues<bool>("Security.ReLoginMessage", true);
+                    return true;
+                }
+            }
+            Log(ex);
+            return false;
+        }
+
+        /// <summary>An exception no screen caught, logged through the main window's view model.</summary>
+        public static void Log(Exception ex)
+        {
+            Mediator.Instance.NotifyColleagues<Exception>("Admin.LogUnhandledException", ex);
+        }
+    }
+}
