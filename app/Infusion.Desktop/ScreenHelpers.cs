@@ -27,7 +27,14 @@ namespace Infusion.Desktop
             string nameText = name == null ? null : (string)name.GetValue(item, null);
             string codeText = code == null ? null : (string)code.GetValue(item, null);
             if (string.IsNullOrEmpty(nameText) && string.IsNullOrEmpty(codeText))
-                return type.Name;
+            {
+                // An item that only holds a data object (a favourite report) reads as that object.
+                PropertyInfo held = texts.Count > 0 ? null : type.GetProperties(BindingFlags.Public | BindingFlags.Instance)
+                    .FirstOrDefault(p => p.GetIndexParameters().Length == 0 && p.PropertyType.IsClass && p.PropertyType.Namespace != null
+                        && p.PropertyType.Namespace.StartsWith("Infusion.DataObjects"));
+                object inner = held == null ? null : held.GetValue(item, null);
+                return inner == null || inner.GetType() == type ? type.Name : Of(inner);
+            }
             if (string.IsNullOrEmpty(codeText) || codeText == nameText)
                 return nameText;
             return string.IsNullOrEmpty(nameText) ? codeText : codeText + " - " + nameText;

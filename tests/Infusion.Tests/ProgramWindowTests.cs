@@ -1,0 +1,126 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Cinch;
+using Infusion.CommonUtilities;
+using Infusion.CommonUtilities.Exceptions;
+using Infusion.DataObjects.Reporting;
+using Infusion.DataObjects.Transient;
+using Infusion.Desktop;
+using Infusion.ViewModels;
+using Xunit;
+
+namespace Infusion.Tests
+{
+    /// <summary>
+    /// The program's window, where its rules run without WPF: the parameter a button hands its command, the text a
+    /// list shows for an item, the view-aware service a screen is joined to, and the App's own messages.
+    /// </summary>
+    public class ProgramWindowTests : TestSession
+    {
+        [Fact]
+        public void RibbonReportButtons_HandTheReportPickedInTheList()
+        {
+            var ribbon = new RibbonMenuViewModel();
+            var heard = new HeardMessages();
+            var picked = new DOReport { ReportID = 3, FileName = "Staff.rpx", ReportType = ReportType.Staff, DefaultTitle = "Staff List" };
+
+            foreach (var command in new[] { "LoadReportParameterViewCommand", "LoadReportViewCommand", "LabelScheduleCommand", "LoadLabelScheduleByNameCommand" })
+                Run(ribbon, Command(ribbon, command), CommandParameters.Pick(CommandParameters.NeedOf(typeof(RibbonMenuViewModel), command), picked, null));
+            // A favourite holds its report: picking it hands that report.
+            Run(ribbon, ribbon.LoadReportParameterViewCommand,
+                CommandParameters.Pick(CommandParameters.NeedOf(typeof(RibbonMenuViewModel), "LoadReportParameterViewCommand"), new DOReportFavouriteContext { Report = picked }, null));
+
+            Assert.Empty(MessageBox.Shown);
+            Assert.Equal(new object[] { picked, ReportType.Staff, ReportType.Staff, "Staff.rpx", picked }, heard.Payloads);
+            Assert.Equal("Staff List", DisplayText.Of(picked));
+            Assert.Equal("Staff List", DisplayText.Of(new DOReportFavouriteContext { Report = picked }));
+            Assert.Equal("Infusion Company", DisplayText.Of(new DODatabase("Infusion Company", 1, "Data0001")));
+        }
+
+        [Fact]
+        public void SearchButtons_HandTheWordGivenBesideThem_OrFalse()
+        {
+            var ribbon = new RibbonMenuViewModel();
+            var heard = new HeardMessages();
+            ParameterNeed need = CommandParameters.NeedOf(typeof(RibbonMenuViewModel), "SearchStaffCommand");
+
+            Run(ribbon, ribbon.SearchStaffCommand, CommandParameters.Pick(need, null, "true"));
+            // Nothing given (a report picked elsewhere on the ribbon is not a true/false word): the search waits.
+            Run(ribbon, ribbon.SearchStaffCommand, CommandParameters.Pick(need, new DOReport { IsFavourite = true }, null));
+            // A word that names no report type hands nothing; one that does hands the type.
+            ParameterNeed reportType = CommandParameters.NeedOf(typeof(RibbonMenuViewModel), "LoadReportViewCommand");
+
+            Assert.Empty(MessageBox.Shown);
+            Assert.Equal(new object[] { true, false }, heard.Payloads);
+            Assert.Null(CommandParameters.Pick(reportType, null, "Nonsense"));
+            Assert.Equal(ReportType.FixedAsset, CommandParameters.Pick(reportType, null, "fixedasset"));
+            Assert.Null(CommandParameters.NeedOf(typeof(RibbonMenuViewModel), "AddStaffCommand"));
+        }
+
+        [Fact]
+        public void ScreenAskingForTheViewAwareService_GetsItOnce_AndHearsItsView()
+        {
+            var relogin = new ReloginViewModel();
+            var heard = new HeardMessages();
+
+            ViewAwareStatus status = ViewAwareJoin.StatusOf(relogin);
+            Assert.Same(status, ViewAwareJoin.StatusOf(relogin));
+            status.OnViewLoaded();
+
+            Assert.Equal(new object[] { true }, heard.Payloads);
+            Assert.Equal("Security.LoginTimeout", heard.Messages.Single());
+            Assert.Null(ViewAwareJoin.StatusOf(new RibbonMenuViewModel()));
+        }
+
+        [Fact]
+        public void App_SendsItsMessages_InTheShapesTheMainWindowSinks()
+        {
+            var heard = new HeardMessages();
+            var refused = new InvalidOperationException("wrapped", new SecurityException("Your session is no longer valid. Please log in again."));
+            var other = new InvalidOperationException("no screen caught this");
+
+            Assert.True(AppMessages.Unhandled(refused));
+            Assert.False(AppMessages.Unhandled(other));
+            AppMessages.MainWindowClosing();
+            AppMessages.Exit();
+
+            Assert.Equal(new[] { "Security.ReLoginMessage", "Admin.LogUnhandledException", "Common.CheckLockedCompanyOnClosing", "Admin.OnExit" }, heard.Messages);
+            Assert.Equal(new object[] { true, other, true, true }, heard.Payloads);
+        }
+
+        private static SimpleCommand<object, object> Command(object viewModel, string name)
+        {
+            return (SimpleCommand<object, object>)viewModel.GetType().GetProperty(name).GetValue(viewModel);
+        }
+
+        /// <summary>Hears the messages of these jobs with the argument types that MainWindowViewModel's sinks take.</summary>
+        public class HeardMessages
+        {
+            public readonly List<string> Messages = new List<string>();
+            public readonly List<object> Payloads = new List<object>();
+
+            public HeardMessages()
+            {
+                Mediator.Instance.Register(this);
+            }
+
+            private void Hear(string message, object payload)
+            {
+                Messages.Add(message);
+                Payloads.Add(payload);
+            }
+
+            [MediatorMessageSink("Report.LoadReportParameterViewMessage")] private void ReportParameters(DOReport report) { Hear("Report.LoadReportParameterViewMessage", report); }
+            [MediatorMessageSink("Report.LoadReportViewMessage")] private void Reports(ReportType type) { Hear("Report.LoadReportViewMessage", type); }
+            [MediatorMessageSink("Report.LoadLabelScheduleViewMessage")] private void Labels(ReportType type) { Hear("Report.LoadLabelScheduleViewMessage", type); }
+            [MediatorMessageSink("Report.LoadLabelParameterViewMessage")] private void Label(string fileName) { Hear("Report.LoadLabelParameterViewMessage", fileName); }
+            [MediatorMessageSink("Staff.SearchMessage")] private void SearchStaff(bool run) { Hear("Staff.SearchMessage", run); }
+            [MediatorMessageSink("Security.LoginTimeout")] private void LoginTimeout(bool dummy) { Hear("Security.LoginTimeout", dummy); }
+            [MediatorMessageSink("Security.ReLoginMessage")] private void ReLogin(bool dummy) { Hear("Security.ReLoginMessage", dummy); }
+            [MediatorMessageSink("Admin.LogUnhandledException")] private void Log(Exception ex) { Hear("Admin.LogUnhandledException", ex); }
+            [MediatorMessageSink("Common.CheckLockedCompanyOnClosing")] private void Closing(bool dummy) { Hear("Common.CheckLockedCompanyOnClosing", dummy); }
+            [MediatorMessageSink("Admin.OnExit")] private void Exit(bool dummy) { Hear("Admin.OnExit", dummy); }
+        }
+    }
+}
