@@ -138,8 +138,13 @@ namespace Infusion.Desktop
             }
             bool writable = property.CanWrite && property.GetSetMethod() != null || path.EndsWith(".DataValue");
             var binding = new Binding(path) { Mode = writable ? BindingMode.TwoWay : BindingMode.OneWay, ValidatesOnDataErrors = true };
+            // What every view model carries from its base (the main window's view model, the session, the company
+            // settings) is not the screen's own: the main window's view model holds the screen itself.
+            bool carried = property.DeclaringType.Name.EndsWith("ViewModelBase");
             if (typeof(ViewModelBase).IsAssignableFrom(type))
             {
+                if (carried)
+                    return null;
                 var nested = new ContentControl();
                 nested.SetBinding(ContentControl.ContentProperty, binding);
                 return nested;
@@ -173,8 +178,7 @@ namespace Infusion.Desktop
                 return list;
             }
             UIElement value = ValueEditor(type, binding, writable);
-            // The session and the company settings that every view model carries are not the screen's own data.
-            if (value == null && !property.DeclaringType.Name.EndsWith("ViewModelBase"))
+            if (value == null && !carried)
                 value = ObjectEditor(type, path, writable, ObjectDepth);
             return value;
         }
