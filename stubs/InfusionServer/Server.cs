@@ -4,6 +4,8 @@ using System.Collections.Generic;
 using System.Xml.Linq;
 using Infusion.CommonUtilities;
 using Infusion.DataObjects;
+using Infusion.DataObjects.Financials;
+using Infusion.DataObjects.ImportExport;
 using Infusion.DataObjects.Transient;
 
 namespace InfusionServer
@@ -33,6 +35,9 @@ namespace InfusionServer
         }
 
         public InfusionStore Store { get; private set; }
+
+        /// <summary>The kinds of data each routine type offers (collection 3012 of the internal lookups).</summary>
+        public List<KeyValuePair<ImportExportType, DOLookupInternal>> ImportExportDataTypes { get; private set; }
 
         /// <summary>The version of this server; a client accepts it by its VersionRanges.</summary>
         public Version Version { get; private set; }
@@ -68,6 +73,57 @@ namespace InfusionServer
                 Store.Table<DOUser>().Add(new DOUser { UserID = (int)user.Attribute("id"), Username = (string)user.Attribute("username"), Password = (string)user.Attribute("password") });
             foreach (XElement setting in data.Elements("setting"))
                 Store.Table<DOPreference>().Add(new DOPreference { Name = (string)setting.Attribute("name"), Value = (string)setting.Attribute("value") });
+            LoadStartLists(data);
+            LoadImportExportDefinitions(data);
+        }
+
+        /// <summary>Reads the lists the screens start from: internal lookups in their order, depreciation groups, tax groups.</summary>
+        private void LoadStartLists(XElement data)
+        {
+            var lookups = Store.Table<DOLookupInternal>();
+            foreach (XElement collection in data.Elements("lookupInternal"))
+            {
+                foreach (XElement member in collection.Elements("member"))
+                    lookups.Add(new DOLookupInternal
+                    {
+                        LookupID = (int?)member.Attribute("id") ?? lookups.Count + 1,
+                        Collection = (LookupInternal)Enum.Parse(typeof(LookupInternal), (string)collection.Attribute("collection")),
+                        Member = (int)member.Attribute("value"),
+                        Description = (string)member.Attribute("description")
+                    });
+            }
+            foreach (XElement depreciation in data.Elements("depreciation"))
+                Store.Table<DOLookupExternal>().Add(new DOLookupExternal
+                {
+                    LookupID = (int)depreciation.Attribute("id"), Collection = LookupExternal.Depreciation, Code = (string)depreciation.Attribute("code"),
+                    Description = (string)depreciation.Attribute("description"), IsSystem = (bool)depreciation.Attribute("system"), IsActive = (bool)depreciation.Attribute("active")
+                });
+            foreach (XElement group in data.Elements("taxGroup"))
+                Store.Table<DOFinTaxGroup>().Add(new DOFinTaxGroup
+                {
+                    TaxGroupID = (int)group.Attribute("id"), TaxGroup = (string)group.Attribute("name"), IsSystem = (bool)group.Attribute("system"), IsActive = true,
+                    TaxRates = new List<DOFinTaxGroupRate>()
+                });
+        }
+
+        /// <summary>Reads the import/export data types with the routine types that offer them, and their fields.</summary>
+        private void LoadImportExportDefinitions(XElement data)
+        {
+            ImportExportDataTypes = new List<KeyValuePair<ImportExportType, DOLookupInternal>>();
+            foreach (XElement dataType in data.Elements("importExportDataType"))
+            {
+                int member = (int)dataType.Attribute("member");
+                foreach (string routineType in ((string)dataType.Attribute("routineTypes")).Split(' '))
+                    ImportExportDataTypes.Add(new KeyValuePair<ImportExportType, DOLookupInternal>((ImportExportType)Enum.Parse(typeof(ImportExportType), routineType),
+                        new DOLookupInternal { Collection = LookupInternal.ImportExportDataTypes, Member = member, Description = (string)dataType.Attribute("description") }));
+                foreach (XElement field in dataType.Elements("field"))
+                    Store.Table<DOImportExportField>().Add(new DOImportExportField
+                    {
+                        ImportExportFieldID = (int)field.Attribute("id"), RoutineDataTypeID = member,
+                        ObjectPropertyName = (string)field.Attribute("property"), FieldDisplayName = (string)field.Attribute("name"),
+                        IsRequired = (bool?)field.Attribute("required") ?? false
+                    });
+            }
         }
 
         public object GetService(Type serviceType)
