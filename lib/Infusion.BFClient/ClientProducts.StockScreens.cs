@@ -87,6 +87,11 @@ namespace Infusion.BFClient
             Channel.DeleteProductStocktakeLocation(stocktake);
         }
 
+        public void DeleteProductStocktakeBatch(DOProductStocktakeBatch batch)
+        {
+            Channel.DeleteProductStocktakeBatch(batch);
+        }
+
         public DOProductStocktakeBatch CreateProductStocktakeBatch(int productStocktakeID)
         {
             return Channel.CreateProductStocktakeBatch(productStocktakeID);

@@ -52,6 +52,9 @@ namespace Infusion.BFProxy
         /// <summary>Deletes the stocktake with its batches and their counts.</summary>
         void DeleteProductStocktakeLocation(DOProductStocktake stocktake);
 
+        /// <summary>Deletes the batch with its counts.</summary>
+        void DeleteProductStocktakeBatch(DOProductStocktakeBatch batch);
+
         DOProductStocktakeBatch CreateProductStocktakeBatch(int productStocktakeID);
 
         DOProductStocktakeBatch SaveProductStocktakeBatch(DOProductStocktakeBatch batch);

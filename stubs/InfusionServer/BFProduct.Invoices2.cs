@@ -14,7 +14,7 @@ namespace InfusionServer
 
         public DOProduct GetSystemBuildupProduct()
         {
-            return Records.Copy(_server.Store.Table<DOProduct>().FirstOrDefault(p => p.ProductCode == "/B"));
+            return Handed(_server.Store.Table<DOProduct>().FirstOrDefault(p => p.ProductCode == "/B"));
         }
     }
 }

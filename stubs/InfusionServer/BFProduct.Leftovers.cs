@@ -8,12 +8,12 @@ namespace InfusionServer
     {
         public DOProduct GetProductByProductCode(string productCode)
         {
-            return Records.Copy(Table<DOProduct>().FirstOrDefault(p => SameCode(p.ProductCode, productCode)));
+            return Handed(Table<DOProduct>().FirstOrDefault(p => SameCode(p.ProductCode, productCode)));
         }
 
         public DOProduct GetProductByProductIDLite(int productID)
         {
-            return Records.Copy(Table<DOProduct>().FirstOrDefault(p => p.ProductID == productID));
+            return Handed(Table<DOProduct>().FirstOrDefault(p => p.ProductID == productID));
         }
 
         public DOProductType GetProductTypeByCode(string code)

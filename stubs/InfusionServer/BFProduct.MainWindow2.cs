@@ -16,6 +16,7 @@ namespace InfusionServer
                 return null;
             DOProduct copy = product.DeepClone();
             copy.ProductID = 0;
+            copy.ProductInfoObject = new DOProductInfo();
             if (clearCode)
                 copy.ProductCode = string.Empty;
             return copy;
@@ -23,11 +24,11 @@ namespace InfusionServer
 
         public DOProduct CreateProduct(bool withDetails)
         {
-            var product = new DOProduct { PromptNotes = string.Empty };
+            var product = new DOProduct { PromptNotes = string.Empty, ProductInfoObject = new DOProductInfo() };
             if (withDetails)
             {
                 product.Balances = new List<DOProductBalance>();
-                product.PricingLevels = new List<DOProductPricingLevel>();
+                product.PricingLevels = NewPricingLevels();
                 product.Barcodes = new List<DOProductBarcode>();
                 product.Thumbnails = new List<DOResource>();
                 product.Documents = new List<DOResource>();

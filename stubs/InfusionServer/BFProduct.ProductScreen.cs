@@ -13,7 +13,7 @@ namespace InfusionServer
     {
         public DOProduct GetProductByProductIDFull(int productID)
         {
-            return Records.Copy(Table<DOProduct>().FirstOrDefault(p => p.ProductID == productID));
+            return Handed(Table<DOProduct>().FirstOrDefault(p => p.ProductID == productID));
         }
 
         public void SaveProduct(DOProduct product)
@@ -76,7 +76,7 @@ namespace InfusionServer
 
         public DOProductComponent CreateProductComponent(int parentID, int componentID)
         {
-            return new DOProductComponent { ParentID = parentID, ComponentID = componentID, ComponentObject = Records.Copy(Table<DOProduct>().FirstOrDefault(p => p.ProductID == componentID)) };
+            return new DOProductComponent { ParentID = parentID, ComponentID = componentID, ComponentObject = Handed(Table<DOProduct>().FirstOrDefault(p => p.ProductID == componentID)) };
         }
 
         public DOProductComponent SaveProductComponent(DOProductComponent productComponent)
@@ -140,8 +140,8 @@ namespace InfusionServer
 
         private T WithProducts<T>(T component) where T : IDOProductComponent
         {
-            component.ProductObject = Records.Copy(Table<DOProduct>().FirstOrDefault(p => p.ProductID == component.ParentID));
-            component.ComponentObject = Records.Copy(Table<DOProduct>().FirstOrDefault(p => p.ProductID == component.ComponentID));
+            component.ProductObject = Handed(Table<DOProduct>().FirstOrDefault(p => p.ProductID == component.ParentID));
+            component.ComponentObject = Handed(Table<DOProduct>().FirstOrDefault(p => p.ProductID == component.ComponentID));
             return component;
         }
 

@@ -226,7 +226,7 @@ namespace InfusionServer
             return found.Skip(pageIndex * pageSize).Take(pageSize).Select(x =>
             {
                 var barcode = Records.Copy(x.b);
-                barcode.ProductObject = Records.Copy(x.p);
+                barcode.ProductObject = Handed(x.p);
                 return barcode;
             }).ToList();
         }
@@ -236,7 +236,7 @@ namespace InfusionServer
             var found = Table<DOProduct>().Where(p => (p.IsActive ? includeActive : includeNonActive)
                 && (Holds(p.ProductCode, searchText) || Holds(p.Description, searchText))).ToList();
             totalCount = found.Count;
-            return found.Skip(pageIndex * pageSize).Take(pageSize).CopyAll();
+            return found.Skip(pageIndex * pageSize).Take(pageSize).Select(Handed).ToList();
         }
 
         private static bool Holds(string value, string searchText)

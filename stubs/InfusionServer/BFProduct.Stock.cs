@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Infusion.CommonUtilities;
 using Infusion.DataObjects.Products;
 
 namespace InfusionServer
@@ -12,6 +13,7 @@ namespace InfusionServer
         public List<DOProductTransaction> GetProductSavedTransactions(bool isActive, bool isDeleted, int productLocationID, bool includeLines)
         {
             var transactions = Records.CopyAll(_server.Store.Table<DOProductTransaction>().Where(t => (t.IsDeleted ? isDeleted : isActive)
+                && t.PostedDate <= GlobalConstants.MinimumDate
                 && (productLocationID == 0 || t.LocationFromID == productLocationID || t.LocationToID == productLocationID)));
             if (includeLines)
                 transactions.ForEach(t => t.TransactionLines = GetProductTransactionLinesByTransactionID(t.ProductTransactionID));

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Infusion.BFProxy;
 using Infusion.CommonUtilities;
 using Infusion.DataObjects.Products;
 
@@ -32,6 +33,7 @@ namespace InfusionServer
 
         public DOProductTransaction SaveProductTransactionAndLinesAtomic(DOProductTransaction transaction)
         {
+            TakeOrderNumber(transaction);
             transaction.Version++;
             List<DOProductTransactionLine> lines = transaction.TransactionLines ?? new List<DOProductTransactionLine>();
             transaction.TransactionLines = null;
@@ -50,6 +52,30 @@ namespace InfusionServer
             saved.TransactionLines = GetProductTransactionLinesByTransactionID(transaction.ProductTransactionID);
             transaction.TransactionLines = lines;
             return saved;
+        }
+
+        /// <summary>
+        /// The number sequence of each stock screen that shows its next number and leaves taking it to the save: orders,
+        /// receipts, and write-offs and transfers (saved as sales), which share one. The manual sale takes its own.
+        /// </summary>
+        private static readonly Dictionary<ProductTransactionType, AuditNumType> _numberedBy = new Dictionary<ProductTransactionType, AuditNumType>
+        {
+            { ProductTransactionType.Order, AuditNumType.ProductOrder },
+            { ProductTransactionType.ReceiveInventory, AuditNumType.ReceiveInventory },
+            { ProductTransactionType.WriteOff, AuditNumType.InventoryTransfer },
+            { ProductTransactionType.SaleOrInvoice, AuditNumType.TRISales }
+        };
+
+        /// <summary>A transaction saved with the next number of its sequence takes it, as the manual sale takes its own on saving.</summary>
+        private void TakeOrderNumber(DOProductTransaction transaction)
+        {
+            AuditNumType numberType;
+            int number;
+            if (!_numberedBy.TryGetValue(transaction.TransactionType, out numberType) || !int.TryParse(transaction.OrderNumber, out number))
+                return;
+            var admin = (IBFAdmin)_server.GetService(typeof(IBFAdmin));
+            if (number == admin.GetCurrentAuditNum(numberType) + 1)
+                admin.UpdateAuditNum(numberType, number, false);
         }
 
         public void SaveProductTransactionLine(DOProductTransactionLine line)
@@ -96,6 +122,15 @@ namespace InfusionServer
             }
         }
 
+        /// <summary>A copy of the stored product as it is handed out, with its stock in hand: the sum of its balances at every location.</summary>
+        private DOProduct Handed(DOProduct product)
+        {
+            DOProduct copy = Records.Copy(product);
+            if (copy != null)
+                copy.ProductInfoObject = new DOProductInfo { InStockQuantity = Table<DOProductBalance>().Where(b => b.ProductID == copy.ProductID).Sum(b => b.InStockQuantity) };
+            return copy;
+        }
+
         private DOProductBalance StockBalance(int productID, int locationID)
         {
             var balances = Table<DOProductBalance>();
@@ -108,7 +143,7 @@ namespace InfusionServer
         public List<DOProduct> GetProductsByBarcode(string barcode)
         {
             var productIDs = Table<DOProductBarcode>().Where(b => !b.IsDeleted && b.Barcode == barcode).Select(b => b.ProductID).ToList();
-            return Table<DOProduct>().Where(p => productIDs.Contains(p.ProductID)).CopyAll();
+            return Table<DOProduct>().Where(p => productIDs.Contains(p.ProductID)).Select(Handed).ToList();
         }
 
         public List<DOProductPricingLevel> GetProductPricingLevelsByProductID(int productID)
@@ -136,8 +171,16 @@ namespace InfusionServer
             return Table<DOProductStocktake>().Where(s => includeClosedOff || s.ClosedOffDate <= GlobalConstants.MinimumDate).CopyAll();
         }
 
+        /// <summary>Saves the stocktake; closing it off moves the balance of each product its batches counted, at the stocktake's location, by its count less its snapshot.</summary>
         public DOProductStocktake SaveProductStocktakeLocation(DOProductStocktake stocktake)
         {
+            DOProductStocktake stored = Table<DOProductStocktake>().FirstOrDefault(s => s.ProductStocktakeID == stocktake.ProductStocktakeID);
+            if (stored != null && stored.ClosedOffDate <= GlobalConstants.MinimumDate && stocktake.ClosedOffDate > GlobalConstants.MinimumDate)
+            {
+                var batchIDs = Table<DOProductStocktakeBatch>().Where(b => b.ProductStocktakeID == stocktake.ProductStocktakeID).Select(b => b.ProductStocktakeBatchID).ToList();
+                foreach (DOProductStocktakeProduct counted in Table<DOProductStocktakeProduct>().Where(p => batchIDs.Contains(p.ProductStocktakeBatchID) && p.ProductStocktakeSnapshotObject != null))
+                    StockBalance(counted.ProductStocktakeSnapshotObject.ProductID, stored.ProductLocationID).InStockQuantity += counted.ProductCount - counted.ProductStocktakeSnapshotObject.InStockQuantity;
+            }
             return Table<DOProductStocktake>().Save(stocktake, s => s.ProductStocktakeID, (s, id) => s.ProductStocktakeID = id);
         }
 
@@ -147,6 +190,12 @@ namespace InfusionServer
             Table<DOProductStocktakeProduct>().RemoveAll(p => batchIDs.Contains(p.ProductStocktakeBatchID));
             Table<DOProductStocktakeBatch>().RemoveAll(b => b.ProductStocktakeID == stocktake.ProductStocktakeID);
             Table<DOProductStocktake>().RemoveAll(s => s.ProductStocktakeID == stocktake.ProductStocktakeID);
+        }
+
+        public void DeleteProductStocktakeBatch(DOProductStocktakeBatch batch)
+        {
+            Table<DOProductStocktakeProduct>().RemoveAll(p => p.ProductStocktakeBatchID == batch.ProductStocktakeBatchID);
+            Table<DOProductStocktakeBatch>().RemoveAll(b => b.ProductStocktakeBatchID == batch.ProductStocktakeBatchID);
         }
 
         public DOProductStocktakeBatch CreateProductStocktakeBatch(int productStocktakeID)
@@ -213,7 +262,7 @@ namespace InfusionServer
         {
             DOProductBarcode found = Records.Copy(Table<DOProductBarcode>().FirstOrDefault(b => !b.IsDeleted && b.Barcode == barcode));
             if (found != null)
-                found.ProductObject = Records.Copy(Table<DOProduct>().FirstOrDefault(p => p.ProductID == found.ProductID));
+                found.ProductObject = Handed(Table<DOProduct>().FirstOrDefault(p => p.ProductID == found.ProductID));
             return found;
         }
 

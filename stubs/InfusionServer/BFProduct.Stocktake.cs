@@ -17,7 +17,7 @@ namespace InfusionServer
             {
                 ProductStockSerialID = s.ProductStockSerialID,
                 SerialNumber = s.SerialNumber,
-                ProductReferenceObject = Records.Copy(products.FirstOrDefault(p => p.ProductID == s.ProductIDRef))
+                ProductReferenceObject = Handed(products.FirstOrDefault(p => p.ProductID == s.ProductIDRef))
             }).Where(r => string.IsNullOrEmpty(filterText)
                 || (searchSerialNumber && HoldsText(r.SerialNumber, filterText))
                 || (searchProductCode && r.ProductReferenceObject != null && HoldsText(r.ProductReferenceObject.ProductCode, filterText))).ToList();

@@ -12,9 +12,17 @@ namespace Infusion.Tests
     {
         private DOProduct AddProduct(int id, string code, decimal inStock = 0)
         {
-            var product = new DOProduct { ProductID = id, ProductCode = code, ProductInfoObject = new DOProductInfo { InStockQuantity = inStock }, PricingLevels = new List<DOProductPricingLevel>() };
+            var product = new DOProduct { ProductID = id, ProductCode = code, PricingLevels = new List<DOProductPricingLevel>() };
             Server.Store.Table<DOProduct>().Add(product);
+            Server.Store.Table<DOProductBalance>().Add(new DOProductBalance { ProductID = id, ProductLocationID = 1 });
+            Server.Store.Table<DOProductBalance>().Add(new DOProductBalance { ProductID = id, ProductLocationID = 2, InStockQuantity = inStock });
             return product;
+        }
+
+        /// <summary>The kitset tab of the product screen, showing the product as the main window fetches it to edit.</summary>
+        private ProductKitsetsViewModel OpenKitsetTab(string productCode)
+        {
+            return new ProductKitsetsViewModel(new AddEditProductViewModel()) { CurrentProduct = Session.CurrentClientHelper.ClientProducts.GetProductByProductCode(productCode) };
         }
 
         private List<DOProductComponent> Components
@@ -27,10 +35,10 @@ namespace Infusion.Tests
         [Fact]
         public void KitsetTab_EditSavesTheComponentsNewQuantity_DeleteRemovesIt()
         {
-            var kitset = AddProduct(1, "KIT");
+            AddProduct(1, "KIT");
             AddProduct(2, "PART");
             Components.Add(new DOProductComponent { ParentID = 1, ComponentID = 2, Quantity = 1 });
-            var vm = new ProductKitsetsViewModel(new AddEditProductViewModel()) { CurrentProduct = kitset };
+            var vm = OpenKitsetTab("KIT");
             Assert.Equal("PART", vm.KitsetItems.Single().ComponentObject.ProductCode);
 
             vm.SelectedComponent = vm.KitsetItems[0];
@@ -50,10 +58,10 @@ namespace Infusion.Tests
         [Fact]
         public void KitsetTab_AKitsetInStockKeepsItsComponents()
         {
-            var kitset = AddProduct(1, "KIT", inStock: 2);
+            AddProduct(1, "KIT", inStock: 2);
             AddProduct(2, "PART");
             Components.Add(new DOProductComponent { ParentID = 1, ComponentID = 2, Quantity = 1 });
-            var vm = new ProductKitsetsViewModel(new AddEditProductViewModel()) { CurrentProduct = kitset };
+            var vm = OpenKitsetTab("KIT");
             vm.SelectedComponent = vm.KitsetItems[0];
 
             Run(vm, vm.DeleteCommand);

@@ -232,13 +232,26 @@ namespace Infusion.Tests
             Assert.Single(Server.Store.Table<DOProductStocktakeBatch>());
         }
 
-        [Fact]
-        public void Stocktake_CloseOff_LeavesTheOpenList_Delete_ClearsItsBatchesAndCounts_WhenConfirmed()
+        private void AddCount(int id, int batchID, int productID, decimal snapshot, decimal count)
         {
+            Server.Store.Table<DOProductStocktakeProduct>().Add(new DOProductStocktakeProduct { ProductStocktakeProductID = id, ProductStocktakeBatchID = batchID, ProductCount = count,
+                ProductStocktakeSnapshotObject = new DOProductStocktakeSnapshot { ProductID = productID, InStockQuantity = snapshot } });
+        }
+
+        [Fact]
+        public void Stocktake_CloseOff_LeavesTheOpenList_MovingTheCountedStock_Delete_ClearsItsBatchesAndCounts_WhenConfirmed()
+        {
+            AddProduct(11, "BOLT", 40);
+            AddProduct(12, "NUT", 101);
             var vm = NewStocktakeManager();
             vm.CurrentStocktakes.Add(vm.SelectedStocktake = AddStocktake(1));
+            AddCount(5, 10, 11, 40, 38);
+            AddCount(6, 10, 12, 100, 104);
             vm.CloseOffStocktakeCommand.Execute(null);
             Assert.Empty(vm.CurrentStocktakes);
+            Assert.Equal(new[] { 38m, 105m }, new[] { InStock(11), InStock(12) });
+            Session.CurrentClientHelper.ClientProducts.SaveProductStocktakeLocation(vm.SelectedStocktake);
+            Assert.Equal(38m, InStock(11));
             Assert.Empty(Session.CurrentClientHelper.ClientProducts.GetProductStocktakeLocations(false, false));
             Assert.Single(Session.CurrentClientHelper.ClientProducts.GetProductStocktakeLocations(true, false));
 
@@ -251,7 +264,7 @@ namespace Infusion.Tests
             vm.DeleteStocktakeCommand.Execute(null);
             Assert.Equal(new[] { 1 }, Server.Store.Table<DOProductStocktake>().Select(s => s.ProductStocktakeID));
             Assert.Equal(new[] { 10 }, Server.Store.Table<DOProductStocktakeBatch>().Select(b => b.ProductStocktakeBatchID));
-            Assert.Empty(Server.Store.Table<DOProductStocktakeProduct>());
+            Assert.Equal(new[] { 5, 6 }, Server.Store.Table<DOProductStocktakeProduct>().Select(p => p.ProductStocktakeProductID));
             Assert.Null(vm.SelectedStocktake);
         }
 
@@ -363,6 +376,53 @@ namespace Infusion.Tests
             Assert.Equal("The ICTalk data in " + vm.DataPath.DataValue + " cannot be read by this Infusion server, so nothing was converted.", MessageBox.Shown[1]);
             Assert.DoesNotContain(Visualizer.Opened, o => o.Key == "Common.ReportViewerView");
             System.IO.Directory.Delete(folder, true);
+        }
+
+        [Fact]
+        public void Stocktake_DiscardBatch_DeletesTheSelectedBatchAndItsCounts_WhenConfirmed()
+        {
+            var vm = NewStocktakeManager();
+            var stocktake = AddStocktake(1, multiUser: true);
+            Server.Store.Table<DOProductStocktakeBatch>().Add(new DOProductStocktakeBatch { ProductStocktakeBatchID = 11, ProductStocktakeID = 1, Description = "Second" });
+            AddCount(1, 10, 7, 6, 5);
+            AddCount(2, 11, 7, 6, 1);
+            vm.SelectedStocktake = stocktake;
+            vm.SelectedBatch = vm.CurrentBatches[1];
+            MessageBox.Answers.Enqueue(CustomDialogResults.No);
+            vm.DiscardBatchCommand.Execute(null);
+            Assert.Equal(2, vm.CurrentBatches.Count);
+
+            vm.DiscardBatchCommand.Execute(null);
+
+            Assert.Equal(new[] { "First" }, vm.CurrentBatches.Select(b => b.Description));
+            Assert.Null(vm.SelectedBatch);
+            Assert.Equal(new[] { 10 }, Server.Store.Table<DOProductStocktakeBatch>().Select(b => b.ProductStocktakeBatchID));
+            Assert.Equal(new[] { 1 }, Server.Store.Table<DOProductStocktakeProduct>().Select(p => p.ProductStocktakeProductID));
+        }
+
+        /// <summary>
+        /// Saving an order, write-off, transfer or receipt is followed through the code (it holds a WaitCursor, WPF): the
+        /// screen saves its new transaction with the number it shows, as the client call here does (twice: saved again).
+        /// </summary>
+        [Fact]
+        public void OrderProducts_ANewOrderTakesTheNumberAfterTheLastSaved_TransfersFollowWriteOffs()
+        {
+            Server.Store.Table<DOAuditNum>().Add(new DOAuditNum { AuditNumType = AuditNumType.ProductOrder, AuditNum = 4 });
+            var order = new OrderProductsViewModel();
+            Choose("AddCommand");
+            order.ShowAllSavedTransactionsCommand.Execute(null);
+            Assert.Equal("5", order.OrderNumberVM.NextAutoNumber);
+            order.CurrentTransaction.OrderNumber = order.OrderNumberVM.NextAutoNumber;
+            Session.CurrentClientHelper.ClientProducts.SaveProductTransactionAndLinesAtomic(order.CurrentTransaction);
+            Session.CurrentClientHelper.ClientProducts.SaveProductTransactionAndLinesAtomic(order.CurrentTransaction);
+            Assert.Equal("6", new OrderProductsViewModel().OrderNumberVM.NextAutoNumber);
+
+            var writeOff = new WriteOffProductsViewModel();
+            Choose("AddCommand");
+            writeOff.ShowAllSavedTransactionsCommand.Execute(null);
+            writeOff.CurrentTransaction.OrderNumber = writeOff.OrderNumberVM.NextAutoNumber;
+            Session.CurrentClientHelper.ClientProducts.SaveProductTransactionAndLinesAtomic(writeOff.CurrentTransaction);
+            Assert.Equal("2", new TransferProductsViewModel().OrderNumberVM.NextAutoNumber);
         }
     }
 }

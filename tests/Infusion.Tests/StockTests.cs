@@ -49,8 +49,9 @@ namespace Infusion.Tests
             AddTransaction(4, ProductTransactionType.ManualSale, 1, 0);
             AddTransaction(5, ProductTransactionType.WriteOff, 1, 0);
             AddTransaction(6, ProductTransactionType.WriteOff, 1, 0, deleted: true);
-            AddTransaction(7, ProductTransactionType.Order, 2, 1);
-            AddTransaction(8, ProductTransactionType.Order, 2, 2);
+            AddTransaction(7, ProductTransactionType.Order, 0, 1);
+            AddTransaction(8, ProductTransactionType.Order, 0, 2);
+            AddTransaction(9, ProductTransactionType.WriteOff, 1, 0, posted: new DateTime(2026, 3, 1));
 
             var receive = new ManageReceiveProductsTransactionsViewModel(store);
             Assert.Equal(new[] { 1 }, receive.Transactions.Select(t => t.ProductTransactionID));
@@ -62,7 +63,8 @@ namespace Infusion.Tests
             Assert.Equal(new[] { 5 }, new ManageWriteOffProductsTransactionsViewModel(store).Transactions.Select(t => t.ProductTransactionID));
             var orders = new ManageOrderProductsTransactionsViewModel(store);
             Assert.Equal(new[] { 7 }, orders.Transactions.Select(t => t.ProductTransactionID));
-            Assert.Equal("Depot", orders.Transactions[0].LocationFromObject.Description);
+            Assert.Null(orders.Transactions[0].LocationFromAddressObject);
+            Assert.Equal("Store", orders.Transactions[0].LocationToObject.Description);
 
             Assert.Equal(new[] { 5, 6 }, new ManageWriteOffProductsTransactionsViewModel(true, true).Transactions.Select(t => t.ProductTransactionID));
             Assert.Equal(new[] { 7, 8 }, new ManageOrderProductsTransactionsViewModel(true, false).Transactions.Select(t => t.ProductTransactionID));

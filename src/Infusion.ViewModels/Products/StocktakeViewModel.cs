@@ -256,6 +256,22 @@ public class StocktakeViewModel : InfViewModelBase
 	public SimpleCommand<object, object> DiscardBatchCommand { get; private set; }
 	private void ExecuteDiscardBatchCommand()
 	{
+		try
+		{
+			if (_messageBoxService.ShowYesNo("This process will DISCARD the current batch.\r\n\r\nAre you sure?",
+				CustomDialogIcons.Warning) == CustomDialogResults.Yes)
+			{
+				CurrentClientHelper.ClientProducts.DeleteProductStocktakeBatch(SelectedBatch);
+				CurrentBatches.Remove(SelectedBatch);
+				SelectedBatch = null;
+			}
+		}
+		catch (Exception ex)
+		{
+			ExceptionHelper.CheckExceptionType(ex, typeof(GlobalException));
+			_messageBoxService.ShowError(ex.Message);
+			CurrentClientHelper.ClientAudit.LogException(ex, EventCategory.ClientServices);
+		}
 	}
 	#endregion
 
