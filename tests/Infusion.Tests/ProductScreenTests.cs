@@ -2,6 +2,8 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Cinch;
+using Infusion.CommonUtilities;
+using Infusion.DataObjects;
 using Infusion.DataObjects.Products;
 using Infusion.ViewModels;
 using Xunit;
@@ -159,6 +161,23 @@ namespace Infusion.Tests
 
             Assert.Equal("S1", line.StockSerials.Single().SerialNumber);
             Assert.Empty(MessageBox.Shown);
+        }
+
+        // A new product (the main window's Add sink creates it with its details and opens the product screen on it)
+
+        [Fact]
+        public void NewProduct_HasAPricingLevelForEachLiveLevel_PricedByTheFirstMethod_AndNoStock()
+        {
+            Server.Store.Table<DOProductPricingMethod>().Add(new DOProductPricingMethod { ProductPricingMethodID = 2, Description = "Fixed" });
+            Server.Store.Table<DOProductPricingMethod>().Add(new DOProductPricingMethod { ProductPricingMethodID = 1, Description = "Markup" });
+            Server.Store.Table<DOLookupExternal>().Add(new DOLookupExternal { LookupID = 1, Collection = LookupExternal.ProductPricingLevel, Description = "Retail", IsActive = true });
+            Server.Store.Table<DOLookupExternal>().Add(new DOLookupExternal { LookupID = 2, Collection = LookupExternal.ProductPricingLevel, Description = "Old" });
+
+            DOProduct product = Session.CurrentClientHelper.ClientProducts.CreateProduct(true);
+
+            var level = product.PricingLevels.Single();
+            Assert.Equal(new object[] { "Retail", 1 }, new object[] { level.LookupExternalObject.Description, level.PricingMethodID });
+            Assert.Equal(0, product.ProductInfoObject.InStockQuantity);
         }
     }
 }
