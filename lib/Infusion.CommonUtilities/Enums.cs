@@ -123,6 +123,7 @@ namespace Infusion.CommonUtilities
     public enum InfusionModules
     {
         None,
+        Staff,  // the value of InfusionEntity.Staff: the staff setup's custom fields cast the one to the other
         Admin,
         Common,
         DealerAdmin,
@@ -132,7 +133,6 @@ namespace Infusion.CommonUtilities
         Main,
         Products,
         STAFF,
-        Staff,
         Store
     }
 
@@ -309,7 +309,6 @@ namespace Infusion.CommonUtilities
         BankingGroupings,
         BankingMethods,
         PayType,
-        Branch,
         DefaultDepartment,
         AccountingEntity,
         StatementPrintOrder,
@@ -342,13 +341,17 @@ namespace Infusion.CommonUtilities
         CustomerTypeV2 = CustomerCustomerType,
         MarketingType = CustomerMarketingType,
         DbfBaPaymentMeth = BankingMethods,
-        PaymentMethod = BankingMethods
+        PaymentMethod = BankingMethods,
+        Branch = Branches
     }
 
     /// <summary>The kind of an SMS message template.</summary>
     public enum TemplateTypes
     {
-
+        None,
+        Invoice,
+        Quote,
+        Statement
     }
 
     /// <summary>The kind of document an e-mail is sent for.</summary>
@@ -554,10 +557,7 @@ namespace Infusion.CommonUtilities
         ProductGroupLookup,
         ProductSubGroupLookup,
         Products,
-        FixedAsset,
         Journal,
-        Staff,
-        INProduct,
         StaffLookup,
         FixedAssetLookup,
         CustomerLookup,
@@ -603,7 +603,10 @@ namespace Infusion.CommonUtilities
         Product = ProductLookup,
         ProductLookupView = ProductLookup,
         Customer_Invoicing = CustomerLookup,
-        GLAccount = FinancialLookupSearchPostable
+        GLAccount = FinancialLookupSearchPostable,
+        Staff = StaffLookup,
+        FixedAsset = FixedAssetLookup,
+        INProduct = ProductLookup
     }
 
     /// <summary>The level of the product catalogue that a price or contract rate applies to.</summary>
@@ -634,32 +637,44 @@ namespace Infusion.CommonUtilities
     // The report layouts a customer's documents print or e-mail with: members of the internal lookup of each.
     public enum CustomerInvoiceLayoutTypes
     {
-        None
+        None,
+        Standard,
+        Compact
     }
 
     public enum CustomerQuoteLayoutTypes
     {
-        None
+        None,
+        Standard,
+        Compact
     }
 
     public enum CustomerPackingSlipLayoutTypes
     {
-        None
+        None,
+        Standard,
+        Compact
     }
 
     public enum CustomerInvoiceEmailLayoutTypes
     {
-        None
+        None,
+        Standard,
+        Compact
     }
 
     public enum CustomerQuoteEmailLayoutTypes
     {
-        None
+        None,
+        Standard,
+        Compact
     }
 
     public enum CustomerStatementEmailLayoutTypes
     {
-        None
+        None,
+        Standard,
+        Compact
     }
 
     /// <summary>The kind of customer account.</summary>
@@ -1092,9 +1107,12 @@ namespace Infusion.CommonUtilities
         XML
     }
 
-    /// <summary>How a kitset is made up (no caller names a kind).</summary>
+    /// <summary>How a kitset is made up (no caller names a kind); None for a product that is not a kitset.</summary>
     public enum ProductKitsetType
     {
+        None,
+        Assembled,
+        BuiltOnSale
     }
 
     /// <summary>Which side of a stock movement an address belongs to.</summary>

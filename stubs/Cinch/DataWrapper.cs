@@ -172,8 +172,7 @@ namespace Cinch
         /// <summary>Makes the wrappers editable in an adding or editing mode and read-only in any other.</summary>
         public static void SetMode(IEnumerable<DataWrapperBase> wrapperProperties, ViewMode viewMode)
         {
-            string mode = viewMode.ToString();
-            bool editable = mode.StartsWith("Add") || mode.StartsWith("Edit") || viewMode == ViewMode.Modify || viewMode == ViewMode.New;
+            bool editable = viewMode == ViewMode.Add || viewMode == ViewMode.Edit;
             foreach (var wrapper in wrapperProperties)
                 wrapper.IsEditable = editable;
         }

@@ -7,53 +7,60 @@ namespace Cinch
 
     public enum CustomDialogResults { None, OK, Cancel, Yes, No }
 
-    /// <summary>The modes a screen is in; the project's screens name many.</summary>
+    /// <summary>
+    /// The modes a screen is in. The project's screens name each mode under many names; the names of one mode share
+    /// its value, so that a screen opened under one name is tested under another as the same mode. Normal (a screen
+    /// not put in any mode) comes first, the value a mode field holds before it is set.
+    /// </summary>
     public enum ViewMode
     {
-        ViewOnlyMode,
-        AddMode,
-        EditMode,
+        Normal,
         Add,
-        AddEdit,
-        AddNew,
-        AddNewItem,
-        AddNewMode,
-        AddNewRecord,
-        AddNewView,
-        AddRecord,
-        AddView,
-        AddingNew,
-        AddingNewObject,
-        AddingNewRecord,
-        AddingNewRow,
+        Edit,
+        View,
         Delete,
         Duplicate,
-        Edit,
-        EditExistingItem,
-        EditRecord,
-        EditRow,
-        EditView,
-        Editing,
-        EditingExistingRow,
-        EditingObject,
-        Enquire,
-        EnquireView,
-        Enquiry,
-        ItemView,
-        Lookup,
-        Modify,
-        New,
-        Normal,
         Other,
-        Read,
-        ReadOnly,
-        ReadOnlyMode,
         Select,
-        View,
-        ViewOnly,
-        ViewingExistingRow,
-        ViewingMode,
-        ViewMode
+
+        AddMode = Add,
+        AddEdit = Add,
+        AddNew = Add,
+        AddNewItem = Add,
+        AddNewMode = Add,
+        AddNewRecord = Add,
+        AddNewView = Add,
+        AddRecord = Add,
+        AddView = Add,
+        AddingNew = Add,
+        AddingNewObject = Add,
+        AddingNewRecord = Add,
+        AddingNewRow = Add,
+        New = Add,
+
+        EditMode = Edit,
+        EditExistingItem = Edit,
+        EditRecord = Edit,
+        EditRow = Edit,
+        EditView = Edit,
+        Editing = Edit,
+        EditingExistingRow = Edit,
+        EditingObject = Edit,
+        Modify = Edit,
+
+        ViewOnlyMode = View,
+        Enquire = View,
+        EnquireView = View,
+        Enquiry = View,
+        ItemView = View,
+        Lookup = View,
+        Read = View,
+        ReadOnly = View,
+        ReadOnlyMode = View,
+        ViewOnly = View,
+        ViewingExistingRow = View,
+        ViewingMode = View,
+        ViewMode = View
     }
 
     public interface IMessageBoxService

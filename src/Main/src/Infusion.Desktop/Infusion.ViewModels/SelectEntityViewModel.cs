@@ -307,6 +307,10 @@ namespace Infusion.ViewModels
                         Mediator.Instance.NotifyColleagues(@"Staff.ViewMessage",
                  CurrentClientHelper.ClientStaff.GetStaffMemberByCode(entity == null ? entityCode : ((DOStaffResult)entity).StaffCode));
                         break;
+                    case ViewMode.Duplicate:
+                        Mediator.Instance.NotifyColleagues(@"Staff.DuplicateMessage",
+                 CurrentClientHelper.ClientStaff.GetStaffMemberByCode(entity == null ? entityCode : ((DOStaffResult)entity).StaffCode).StaffMemberID);
+                        break;
                 }
             }
         }

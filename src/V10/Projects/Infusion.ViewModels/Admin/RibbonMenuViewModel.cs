@@ -662,7 +662,7 @@ namespace Infusion.ViewModels
                 Mediator.Instance.NotifyColleagues("Common.SelectEntityViewMessage",
                     new object[]
                     {
-                        ViewMode.AddMode,
+                        ViewMode.Duplicate,
                         LookupGridType.INProduct
                     });
             }
