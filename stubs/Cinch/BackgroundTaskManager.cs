@@ -6,7 +6,8 @@ namespace Cinch
 {
     /// <summary>
     /// Runs a task on a background thread and hands its result to a completion action on the thread that started it
-    /// (through its SynchronizationContext, as BackgroundWorker does).
+    /// (through its SynchronizationContext, as BackgroundWorker does). A task that fails hands the completion no
+    /// result (the default of its type): the callers' completions read a failed task that way (no list, a zero rate).
     /// </summary>
     public class BackgroundTaskManager<TArg, TResult>
     {
@@ -25,12 +26,7 @@ namespace Cinch
         {
             var worker = new BackgroundWorker();
             worker.DoWork += (s, e) => e.Result = _taskFunc((TArg)e.Argument);
-            worker.RunWorkerCompleted += (s, e) =>
-            {
-                if (e.Error != null)
-                    throw new InvalidOperationException("The background task failed.", e.Error);
-                _completionAction((TResult)e.Result);
-            };
+            worker.RunWorkerCompleted += (s, e) => _completionAction(e.Error == null ? (TResult)e.Result : default(TResult));
             worker.RunWorkerAsync(WorkerArgument);
         }
     }

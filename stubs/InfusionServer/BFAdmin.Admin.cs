@@ -71,12 +71,12 @@ namespace InfusionServer
 
         public List<DOAdminBackupSchedule> GetAdminBackupScheduleAll()
         {
-            return _server.Store.Table<DOAdminBackupSchedule>().ToList();
+            return _server.Store.Table<DOAdminBackupSchedule>().CopyAll();
         }
 
         public List<DOAdminBackupSchedule> GetAdminBackupSchedulesByUser()
         {
-            return _server.Store.Table<DOAdminBackupSchedule>().Where(s => s.UserID == _server.CurrentUserID).ToList();
+            return _server.Store.Table<DOAdminBackupSchedule>().Where(s => s.UserID == _server.CurrentUserID).CopyAll();
         }
 
         public DOAdminBackupSchedule AddAdminBackupSchedule(DOAdminBackupSchedule schedule)

@@ -14,7 +14,7 @@ namespace InfusionServer
         {
             return _server.Store.Table<DOEventLog>()
                 .Where(e => e.EventDate.Date >= startDate.Date && e.EventDate.Date <= endDate.Date)
-                .OrderBy(e => e.EventDate).ToList();
+                .OrderBy(e => e.EventDate).CopyAll();
         }
 
         public List<DOLookupInternal> GetAuditChangeEntityKeys(InfusionEntity entity)
@@ -27,7 +27,7 @@ namespace InfusionServer
         public List<DOAuditChange> GetAuditChangesByKey(InfusionEntity entity, int entityId, AuditChangeEntityKey key)
         {
             return _server.Store.Table<DOAuditChange>()
-                .Where(c => c.Entity == entity && c.EntityID == entityId && c.AuditKey == key).ToList();
+                .Where(c => c.Entity == entity && c.EntityID == entityId && c.AuditKey == key).CopyAll();
         }
 
         private int NextEventLogID()

@@ -41,12 +41,12 @@ namespace InfusionServer
 
         public List<DOReport> GetReports(ReportType reportType)
         {
-            return Reports.Where(r => r.ReportType == reportType).ToList();
+            return Reports.Where(r => r.ReportType == reportType).Select(r => Copy(r)).ToList();
         }
 
         public List<DOReport> GetReportLists()
         {
-            return Reports.ToList();
+            return Reports.Select(r => Copy(r)).ToList();
         }
 
         /// <remarks>Which of the parameters the panel shows (displayType) is the panel's business: all come back.</remarks>
@@ -71,7 +71,8 @@ namespace InfusionServer
 
         public DOReport GetReportByFileNameCached(string fileName)
         {
-            return Reports.FirstOrDefault(r => r.FileName == fileName);
+            DOReport stored = Reports.FirstOrDefault(r => r.FileName == fileName);
+            return stored == null ? null : Copy(stored);
         }
 
         public DOReportParameter CreateReportParameter()
@@ -125,7 +126,7 @@ namespace InfusionServer
 
         public List<DOCustomReport> GetCustomReportLists()
         {
-            return _server.Store.Table<DOCustomReport>().ToList();
+            return _server.Store.Table<DOCustomReport>().CopyAll();
         }
 
         /// <summary>The stand-in holds no layout of a standard report, so the copy starts with an empty one.</summary>

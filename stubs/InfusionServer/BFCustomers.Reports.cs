@@ -10,7 +10,7 @@ namespace InfusionServer
     {
         public DOCustomer GetCustomerByCustomerIDNatural(string customerIDNatural)
         {
-            return _server.Store.Table<DOCustomer>().FirstOrDefault(c => c.CustomerIDNatural == customerIDNatural);
+            return Records.Copy(_server.Store.Table<DOCustomer>().FirstOrDefault(c => c.CustomerIDNatural == customerIDNatural));
         }
 
         /// <summary>The customers under the parameters, each with its label quantity (none scheduled: 0).</summary>

@@ -12,10 +12,10 @@ namespace InfusionServer
     {
         public List<DOFinTaxRegion> GetTaxRegions()
         {
-            var regions = _server.Store.Table<DOFinTaxRegion>();
+            var regions = _server.Store.Table<DOFinTaxRegion>().CopyAll();
             foreach (DOFinTaxRegion region in regions)
                 region.Children = regions.Where(r => r.ParentID == region.TaxRegionID && r != region).ToList();
-            return regions.ToList();
+            return regions;
         }
 
         public DOFinTaxRegion CreateTaxRegion()
@@ -29,7 +29,7 @@ namespace InfusionServer
             if (taxRegion.TaxRegionID == 0)
                 taxRegion.TaxRegionID = regions.Select(r => r.TaxRegionID).DefaultIfEmpty().Max() + 1;
             regions.RemoveAll(r => r.TaxRegionID == taxRegion.TaxRegionID);
-            regions.Add(taxRegion);
+            regions.Add(Records.Copy(taxRegion));
         }
 
         public void DeleteTaxRegion(DOFinTaxRegion taxRegion)
@@ -39,7 +39,7 @@ namespace InfusionServer
 
         public List<DOFinTaxRate> GetTaxRates(bool includeDeleted)
         {
-            return _server.Store.Table<DOFinTaxRate>().Where(r => includeDeleted || !r.IsDeleted).ToList();
+            return _server.Store.Table<DOFinTaxRate>().Where(r => includeDeleted || !r.IsDeleted).CopyAll();
         }
 
         public DOFinTaxRate CreateTaxRate()
@@ -53,12 +53,12 @@ namespace InfusionServer
             if (taxRate.FinTaxRateID == 0)
                 taxRate.FinTaxRateID = rates.Select(r => r.FinTaxRateID).DefaultIfEmpty().Max() + 1;
             rates.RemoveAll(r => r.FinTaxRateID == taxRate.FinTaxRateID);
-            rates.Add(taxRate);
+            rates.Add(Records.Copy(taxRate));
         }
 
         public List<DOFinTaxGroup> GetTaxGroups(bool includeDeleted)
         {
-            return _server.Store.Table<DOFinTaxGroup>().Where(g => includeDeleted || !g.IsDeleted).ToList();
+            return _server.Store.Table<DOFinTaxGroup>().Where(g => includeDeleted || !g.IsDeleted).CopyAll();
         }
 
         public DOFinTaxGroup CreateTaxGroup()
@@ -74,7 +74,7 @@ namespace InfusionServer
             foreach (DOFinTaxGroupRate groupRate in taxGroup.TaxRates)
                 groupRate.TaxGroupID = taxGroup.TaxGroupID;
             groups.RemoveAll(g => g.TaxGroupID == taxGroup.TaxGroupID);
-            groups.Add(taxGroup);
+            groups.Add(Records.Copy(taxGroup));
             return taxGroup.TaxGroupID;
         }
 
@@ -87,17 +87,17 @@ namespace InfusionServer
         public List<DOCurrency> GetCurrencies(bool activeOnly)
         {
             return _server.Store.Table<DOCurrency>().Where(c => !activeOnly || c.IsActive)
-                .OrderBy(c => !c.IsMajor).ThenBy(c => c.ShortCode).ToList();
+                .OrderBy(c => !c.IsMajor).ThenBy(c => c.ShortCode).CopyAll();
         }
 
         public List<DOCurrency> GetMajorCurrencies()
         {
-            return _server.Store.Table<DOCurrency>().Where(c => c.IsMajor).ToList();
+            return _server.Store.Table<DOCurrency>().Where(c => c.IsMajor).CopyAll();
         }
 
         public DOCurrency GetCurrencyByID(int currencyID)
         {
-            return _server.Store.Table<DOCurrency>().FirstOrDefault(c => c.CurrencyID == currencyID);
+            return Records.Copy(_server.Store.Table<DOCurrency>().FirstOrDefault(c => c.CurrencyID == currencyID));
         }
 
         public DOCurrency GetBaseCurrency()
@@ -110,9 +110,9 @@ namespace InfusionServer
             List<DOCurrency> currencies = GetCurrencies(true);
             foreach (DOCurrency currency in currencies)
             {
-                currency.CurrencyRate = _server.Store.Table<DOCurrencyRate>()
+                currency.CurrencyRate = Records.Copy(_server.Store.Table<DOCurrencyRate>()
                     .Where(r => r.CurrencyID == currency.CurrencyID && r.RateDate.Date <= ratesForDate.Date)
-                    .OrderBy(r => r.RateDate).ThenBy(r => r.CurrencyRateID).LastOrDefault()
+                    .OrderBy(r => r.RateDate).ThenBy(r => r.CurrencyRateID).LastOrDefault())
                     ?? CreateCurrencyRate(currency, today, 0);
                 currency.CurrencyRate.Currency = currency;
             }
@@ -130,7 +130,7 @@ namespace InfusionServer
             if (currency.CurrencyID == 0)
                 currency.CurrencyID = currencies.Select(c => c.CurrencyID).DefaultIfEmpty().Max() + 1;
             currencies.RemoveAll(c => c.CurrencyID == currency.CurrencyID);
-            currencies.Add(currency);
+            currencies.Add(Records.Copy(currency));
         }
 
         public void SaveCurrencyRate(DOCurrencyRate currencyRate)
@@ -139,7 +139,7 @@ namespace InfusionServer
             if (currencyRate.CurrencyRateID == 0)
                 currencyRate.CurrencyRateID = rates.Select(r => r.CurrencyRateID).DefaultIfEmpty().Max() + 1;
             rates.RemoveAll(r => r.CurrencyRateID == currencyRate.CurrencyRateID);
-            rates.Add(currencyRate);
+            rates.Add(Records.Copy(currencyRate));
         }
 
         public void UpdateGLAccountsCurrencies(int baseCurrencyID)

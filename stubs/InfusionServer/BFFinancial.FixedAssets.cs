@@ -8,12 +8,12 @@ namespace InfusionServer
     {
         public DOFinAccountGL GetGLAccount(int accountID)
         {
-            return _server.Store.Table<DOFinAccountGL>().FirstOrDefault(a => a.AccountID == accountID);
+            return Records.Copy(_server.Store.Table<DOFinAccountGL>().FirstOrDefault(a => a.AccountID == accountID));
         }
 
         public DOFinAccountGL GetGLAccountByCode(string accountCode)
         {
-            return _server.Store.Table<DOFinAccountGL>().FirstOrDefault(a => a.AccountCode == accountCode);
+            return Records.Copy(_server.Store.Table<DOFinAccountGL>().FirstOrDefault(a => a.AccountCode == accountCode));
         }
     }
 }

@@ -9,7 +9,7 @@ namespace InfusionServer
     {
         public List<DOFinReprintReport> GetReprintReports()
         {
-            return _server.Store.Table<DOFinReprintReport>().ToList();
+            return _server.Store.Table<DOFinReprintReport>().CopyAll();
         }
     }
 }

@@ -29,12 +29,12 @@ namespace InfusionServer
 
         public List<DOProductBalance> GetProductBalances(DOProduct product)
         {
-            return _server.Store.Table<DOProductBalance>().Where(b => b.ProductID == product.ProductID).ToList();
+            return _server.Store.Table<DOProductBalance>().Where(b => b.ProductID == product.ProductID).CopyAll();
         }
 
         public List<DOProductLocation> GetProductLocations(bool option)
         {
-            return _server.Store.Table<DOProductLocation>().ToList();
+            return _server.Store.Table<DOProductLocation>().CopyAll();
         }
     }
 }

@@ -232,25 +232,28 @@ namespace Infusion.Tests
         public void AddEditCurrency_ActivatesTheCurrency_WithAManualRate()
         {
             Settings.System_BaseCurrency = 1;
-            var vm = new AddEditCurrencyViewModel { IsTestMode = true };
+            var vm = new AddEditCurrencyViewModel();
             Assert.Equal(new[] { "[Please select a Currency to add]", "NZD", "USD", "------------------------------------", "FJD" },
                 vm.Currencies.Select(c => c.ShortCode));
-            vm.SelectedCurrency = vm.Currencies.Single(c => c.ShortCode == "USD");
-            // What the background lookup of the latest rate hands back (IsTestMode keeps it from asking Yahoo).
-            vm.CurrencyRate = Session.CurrentClientHelper.ClientFinancial.CreateCurrencyRate(vm.SelectedCurrency, DateTime.Today, 0.6);
-            vm.ExchangeRate = 0.6;
+            // The background lookup of the latest rate is refused (no exchange-rate service is reachable): no rate comes back.
+            AwaitBackground(() => vm.SelectedCurrency = vm.Currencies.Single(c => c.ShortCode == "USD"));
+            Assert.Equal(0, vm.ExchangeRate);
+            Assert.False(vm.ShowIndicator);
+            Assert.False(vm.OKCommand.CanExecute(null));
             Run(vm, vm.IsManualRateCommand);
             vm.ExchangeRate = 0.61;
 
             Assert.Null(Run(vm, vm.OKCommand));
             Assert.Equal("A realised gain/loss account must be selected.", MessageBox.Shown.Last());
             Assert.Empty(Server.Store.Table<DOCurrencyRate>());
+            Assert.False(Server.Store.Table<DOCurrency>().Single(c => c.CurrencyID == 2).IsActive);
 
             vm.SelectedCurrency.RealisedGainLossAccount = new DOFinAccountGL { AccountID = 40 };
             Assert.Equal(true, Run(vm, vm.OKCommand));
 
-            Assert.True(_usd.IsActive);
-            Assert.Equal(40, _usd.RealisedGainLossAccountID);
+            DOCurrency usd = Server.Store.Table<DOCurrency>().Single(c => c.CurrencyID == 2);
+            Assert.True(usd.IsActive);
+            Assert.Equal(40, usd.RealisedGainLossAccountID);
             DOCurrencyRate rate = Server.Store.Table<DOCurrencyRate>().Single();
             Assert.Equal(2, rate.CurrencyID);
             Assert.Equal(0.61, rate.UnitPerBase);
@@ -284,7 +287,7 @@ namespace Infusion.Tests
             Server.Store.Table<DOCurrencyRate>().Add(new DOCurrencyRate { CurrencyRateID = 1, CurrencyID = 2, RateDate = DateTime.Today.AddDays(-1), UnitPerBase = 0.6 });
             var vm = new ManageCurrencyViewModel();
             var shown = vm.ActiveCurrencies;
-            Assert.Same(_usd, vm.SelectedCurrency);
+            Assert.Equal(_usd.CurrencyID, vm.SelectedCurrency.CurrencyID);
             AddCurrency(4, "AUD", true, true);
 
             Run(vm, vm.EditCurrencyRateCommand);
@@ -325,7 +328,7 @@ namespace Infusion.Tests
             vm.MultiCurrencyActive = true;
             Assert.True(ClientSettings.System_MultiCurrencyActive);
             Assert.Single(Visualizer.Opened);
-            Assert.Same(_nzd, vm.BaseCurrency);
+            Assert.Equal(_nzd.CurrencyID, vm.BaseCurrency.CurrencyID);
         }
     }
 

@@ -183,10 +183,10 @@ namespace Infusion.Tests
             Run(vm, vm.CopyToCompanyCommand);
 
             var copy = Server.Store.Table<DOCustomReport>().Single();
-            Assert.Same(report, copy.ParentReport);
+            Assert.Equal(report.ReportID, copy.ParentReport.ReportID);
             Assert.False(copy.IsCommon);
             Assert.Equal("Statement", copy.DisplayName);
-            Assert.Same(copy, vm.EditedReports.Single());
+            Assert.Equal(copy.CustomReportID, vm.EditedReports.Single().CustomReportID);
         }
 
         [Fact]
@@ -276,8 +276,9 @@ namespace Infusion.Tests
 
             Run(vm, vm.ReprintCommand);
 
-            Assert.Same(Server.Store.Table<DOFinReprintReport>()[1], reprinted.Report);
+            Assert.Same(vm.Reports[1], reprinted.Report);
             Assert.True(reprinted.Report.IsReprint);
+            Assert.False(Server.Store.Table<DOFinReprintReport>()[1].IsReprint);
         }
 
         [Fact]

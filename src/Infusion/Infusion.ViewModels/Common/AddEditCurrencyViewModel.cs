@@ -169,6 +169,9 @@ namespace Infusion.ViewModels
                 return;
             }
 
+            if (CurrencyRate == null)
+                CurrencyRate = CurrentClientHelper.ClientFinancial.CreateCurrencyRate(SelectedCurrency, DateTime.Now, ExchangeRate);
+
             SelectedCurrency.IsActive = true;
 
             if (SelectedCurrency.RealisedGainLossAccount != null && SelectedCurrency.RealisedGainLossAccountID != SelectedCurrency.RealisedGainLossAccount.AccountID)
