@@ -21,10 +21,20 @@ namespace Infusion.Tests
             return product;
         }
 
-        /// <summary>The kitset tab of the product screen, showing the product as the main window fetches it to edit.</summary>
+        /// <summary>
+        /// The product screen as the main window opens it on a product (its new one, or the one it fetches to edit). Its
+        /// view mode is left as it starts: setting one reaches Dispatcher.BeginInvoke, which Mono lacks (followed through the code).
+        /// </summary>
+        private static AddEditProductViewModel OpenProductScreen(DOProduct product)
+        {
+            return new AddEditProductViewModel { CurrentProduct = product };
+        }
+
         private ProductKitsetsViewModel OpenKitsetTab(string productCode)
         {
-            return new ProductKitsetsViewModel(new AddEditProductViewModel()) { CurrentProduct = Session.CurrentClientHelper.ClientProducts.GetProductByProductCode(productCode) };
+            var screen = OpenProductScreen(Session.CurrentClientHelper.ClientProducts.GetProductByProductCode(productCode));
+            screen.ProductSettingTab = AddEditProductViewModel.ProductSettingTabs.Kitsets;
+            return screen.ProductKitsetsVM;
         }
 
         private List<DOProductComponent> Components
@@ -173,11 +183,11 @@ namespace Infusion.Tests
             Server.Store.Table<DOLookupExternal>().Add(new DOLookupExternal { LookupID = 1, Collection = LookupExternal.ProductPricingLevel, Description = "Retail", IsActive = true });
             Server.Store.Table<DOLookupExternal>().Add(new DOLookupExternal { LookupID = 2, Collection = LookupExternal.ProductPricingLevel, Description = "Old" });
 
-            DOProduct product = Session.CurrentClientHelper.ClientProducts.CreateProduct(true);
+            var screen = OpenProductScreen(Session.CurrentClientHelper.ClientProducts.CreateProduct(true));
 
-            var level = product.PricingLevels.Single();
+            var level = screen.PricingLevels.Single();
             Assert.Equal(new object[] { "Retail", 1 }, new object[] { level.LookupExternalObject.Description, level.PricingMethodID });
-            Assert.Equal(0, product.ProductInfoObject.InStockQuantity);
+            Assert.Equal(0, screen.CurrentProduct.ProductInfoObject.InStockQuantity);
         }
     }
 }
