@@ -2,6 +2,8 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Cinch;
+using Infusion.CommonUtilities;
+using Infusion.DataObjects;
 using Infusion.DataObjects.Products;
 using Infusion.ViewModels;
 using Xunit;
@@ -12,9 +14,27 @@ namespace Infusion.Tests
     {
         private DOProduct AddProduct(int id, string code, decimal inStock = 0)
         {
-            var product = new DOProduct { ProductID = id, ProductCode = code, ProductInfoObject = new DOProductInfo { InStockQuantity = inStock }, PricingLevels = new List<DOProductPricingLevel>() };
+            var product = new DOProduct { ProductID = id, ProductCode = code, PricingLevels = new List<DOProductPricingLevel>() };
             Server.Store.Table<DOProduct>().Add(product);
+            Server.Store.Table<DOProductBalance>().Add(new DOProductBalance { ProductID = id, ProductLocationID = 1 });
+            Server.Store.Table<DOProductBalance>().Add(new DOProductBalance { ProductID = id, ProductLocationID = 2, InStockQuantity = inStock });
             return product;
+        }
+
+        /// <summary>
+        /// The product screen as the main window opens it on a product (its new one, or the one it fetches to edit). Its
+        /// view mode is left as it starts: setting one reaches Dispatcher.BeginInvoke, which Mono lacks (followed through the code).
+        /// </summary>
+        private static AddEditProductViewModel OpenProductScreen(DOProduct product)
+        {
+            return new AddEditProductViewModel { CurrentProduct = product };
+        }
+
+        private ProductKitsetsViewModel OpenKitsetTab(string productCode)
+        {
+            var screen = OpenProductScreen(Session.CurrentClientHelper.ClientProducts.GetProductByProductCode(productCode));
+            screen.ProductSettingTab = AddEditProductViewModel.ProductSettingTabs.Kitsets;
+            return screen.ProductKitsetsVM;
         }
 
         private List<DOProductComponent> Components
@@ -27,10 +47,10 @@ namespace Infusion.Tests
         [Fact]
         public void KitsetTab_EditSavesTheComponentsNewQuantity_DeleteRemovesIt()
         {
-            var kitset = AddProduct(1, "KIT");
+            AddProduct(1, "KIT");
             AddProduct(2, "PART");
             Components.Add(new DOProductComponent { ParentID = 1, ComponentID = 2, Quantity = 1 });
-            var vm = new ProductKitsetsViewModel(new AddEditProductViewModel()) { CurrentProduct = kitset };
+            var vm = OpenKitsetTab("KIT");
             Assert.Equal("PART", vm.KitsetItems.Single().ComponentObject.ProductCode);
 
             vm.SelectedComponent = vm.KitsetItems[0];
@@ -50,10 +70,10 @@ namespace Infusion.Tests
         [Fact]
         public void KitsetTab_AKitsetInStockKeepsItsComponents()
         {
-            var kitset = AddProduct(1, "KIT", inStock: 2);
+            AddProduct(1, "KIT", inStock: 2);
             AddProduct(2, "PART");
             Components.Add(new DOProductComponent { ParentID = 1, ComponentID = 2, Quantity = 1 });
-            var vm = new ProductKitsetsViewModel(new AddEditProductViewModel()) { CurrentProduct = kitset };
+            var vm = OpenKitsetTab("KIT");
             vm.SelectedComponent = vm.KitsetItems[0];
 
             Run(vm, vm.DeleteCommand);
@@ -151,6 +171,23 @@ namespace Infusion.Tests
 
             Assert.Equal("S1", line.StockSerials.Single().SerialNumber);
             Assert.Empty(MessageBox.Shown);
+        }
+
+        // A new product (the main window's Add sink creates it with its details and opens the product screen on it)
+
+        [Fact]
+        public void NewProduct_HasAPricingLevelForEachLiveLevel_PricedByTheFirstMethod_AndNoStock()
+        {
+            Server.Store.Table<DOProductPricingMethod>().Add(new DOProductPricingMethod { ProductPricingMethodID = 2, Description = "Fixed" });
+            Server.Store.Table<DOProductPricingMethod>().Add(new DOProductPricingMethod { ProductPricingMethodID = 1, Description = "Markup" });
+            Server.Store.Table<DOLookupExternal>().Add(new DOLookupExternal { LookupID = 1, Collection = LookupExternal.ProductPricingLevel, Description = "Retail", IsActive = true });
+            Server.Store.Table<DOLookupExternal>().Add(new DOLookupExternal { LookupID = 2, Collection = LookupExternal.ProductPricingLevel, Description = "Old" });
+
+            var screen = OpenProductScreen(Session.CurrentClientHelper.ClientProducts.CreateProduct(true));
+
+            var level = screen.PricingLevels.Single();
+            Assert.Equal(new object[] { "Retail", 1 }, new object[] { level.LookupExternalObject.Description, level.PricingMethodID });
+            Assert.Equal(0, screen.CurrentProduct.ProductInfoObject.InStockQuantity);
         }
     }
 }
