@@ -8,6 +8,8 @@ namespace InfusionServer
     {
         public void Logout(DOUserSession session)
         {
+            if (session != null)
+                KeepPreferences(session);
             if (_server.CurrentSession != null && session != null && _server.CurrentSession.SessionID == session.SessionID)
                 _server.CurrentSession = null;
         }

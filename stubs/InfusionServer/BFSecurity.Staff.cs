@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.Serialization;
 using Infusion.CommonUtilities.Exceptions;
 using Infusion.DataObjects;
 using Infusion.DataObjects.Staff;
@@ -11,11 +12,12 @@ namespace InfusionServer
     public partial class BFSecurity
     {
         /// <summary>The permissions kept for a security group or for a user.</summary>
+        [DataContract]
         private class SecurityRightsHolder
         {
-            public int SecurityGroupID { get; set; }
-            public int UserID { get; set; }
-            public DOSecurityRightContext Context { get; set; }
+            [DataMember] public int SecurityGroupID { get; set; }
+            [DataMember] public int UserID { get; set; }
+            [DataMember] public DOSecurityRightContext Context { get; set; }
         }
 
         public DOSecurityGroup CreateSecurityGroup()
@@ -95,19 +97,19 @@ namespace InfusionServer
         {
             var holders = _server.Store.Table<SecurityRightsHolder>();
             holders.RemoveAll(h => h.SecurityGroupID == securityGroupID);
-            holders.Add(new SecurityRightsHolder { SecurityGroupID = securityGroupID, Context = Records.Copy(securityRightContext) });
+            holders.Add(new SecurityRightsHolder { SecurityGroupID = securityGroupID, Context = EveryRight(securityRightContext) });
         }
 
         public void SetUserSecurityRights(int userID, DOSecurityRightContext securityRightContext)
         {
             var holders = _server.Store.Table<SecurityRightsHolder>();
             holders.RemoveAll(h => h.UserID == userID);
-            holders.Add(new SecurityRightsHolder { UserID = userID, Context = Records.Copy(securityRightContext) });
+            holders.Add(new SecurityRightsHolder { UserID = userID, Context = EveryRight(securityRightContext) });
         }
 
         public DOSecurityRightContext RefreshSecurityRightContext()
         {
-            return GetUserSecurityRights(_server.CurrentUserID);
+            return RightsOfUser(_server.CurrentUserID);
         }
 
         public DOUser GetUser(int userID)
@@ -141,16 +143,17 @@ namespace InfusionServer
             return _server.Store.Table<SecurityGroupMember>().Where(m => m.UserID == userID).Select(m => m.SecurityGroupID).ToList();
         }
 
-        private static DOSecurityRightContext RightsOf(SecurityRightsHolder holder)
+        private DOSecurityRightContext RightsOf(SecurityRightsHolder holder)
         {
-            return holder == null ? new DOSecurityRightContext { SecurityRights = new List<DOSecurityRight>() } : Records.Copy(holder.Context);
+            return EveryRight(holder == null ? null : holder.Context);
         }
     }
 
     /// <summary>A user's membership of a security group.</summary>
+    [DataContract]
     internal class SecurityGroupMember
     {
-        public int SecurityGroupID { get; set; }
-        public int UserID { get; set; }
+        [DataMember] public int SecurityGroupID { get; set; }
+        [DataMember] public int UserID { get; set; }
     }
 }

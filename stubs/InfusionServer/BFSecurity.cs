@@ -54,8 +54,9 @@ namespace InfusionServer
                 UserFullName = user.Username,
                 StaffMember = new DOStaffMember(),
                 CurrentDatabase = database,
-                UserPreferenceContext = new DOUserPreferenceContext { DefaultPreferences = Records.CopyAll(_server.Store.Table<DOUserPreference>()) }
+                UserPreferenceContext = PreferencesOf(user.UserID)
             };
+            SetRoles(_server.CurrentSession);
             return _server.CurrentSession;
         }
 

@@ -1,10 +1,12 @@
 // Stand-in for the Infusion business-facade server (not available here): in-process, in-memory.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Xml.Linq;
 using Infusion.CommonUtilities;
 using Infusion.DataObjects;
 using Infusion.DataObjects.Financials;
+using Infusion.DataObjects.Staff;
 using Infusion.DataObjects.Transient;
 
 namespace InfusionServer
@@ -70,6 +72,23 @@ namespace InfusionServer
             foreach (XElement setting in data.Elements("setting"))
                 Store.Table<DOPreference>().Add(new DOPreference { Name = (string)setting.Attribute("name"), Value = (string)setting.Attribute("value") });
             LoadStartLists(data);
+            LoadStartRights(data);
+        }
+
+        /// <summary>Reads the rights the company knows and the security groups, their users and the rights they give.</summary>
+        private void LoadStartRights(XElement data)
+        {
+            var rights = Store.Table<DOSecurityRight>();
+            foreach (XElement right in data.Elements("securityRight"))
+                rights.Add(new DOSecurityRight { Name = (string)right.Attribute("name") });
+            var security = new BFSecurity(this);
+            foreach (XElement group in data.Elements("securityGroup"))
+            {
+                var saved = security.SaveSecurityGroup(new DOSecurityGroup { SecurityGroupID = (int)group.Attribute("id"), Name = (string)group.Attribute("name"), Description = (string)group.Attribute("description") });
+                security.SetGroupUsers(saved, group.Elements("member").Select(m => new DOStaffMember { User = new DOUser { UserID = (int)m.Attribute("userID") } }).ToList());
+                if ((bool)group.Attribute("allRights"))
+                    security.SetGroupSecurityRights(saved.SecurityGroupID, new DOSecurityRightContext { SecurityRights = rights.Select(r => new DOSecurityRight { Name = r.Name, Allowed = true }).ToList() });
+            }
         }
 
         /// <summary>Reads the lists the screens start from: internal lookups in their order, depreciation groups, tax groups.</summary>

@@ -14,6 +14,12 @@ namespace Infusion.Tests
 {
     public class SecurityGroupTests : TestSession
     {
+        public SecurityGroupTests()
+        {
+            // These tests build the groups they read: the company's start group goes first.
+            Client.ClientSecurity.PurgeSecurityGroup(Client.ClientSecurity.GetSecurityGroups(), true);
+        }
+
         private Infusion.BFClient.IClientHelper Client
         {
             get { return Session.CurrentClientHelper; }
