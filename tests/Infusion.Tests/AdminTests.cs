@@ -332,6 +332,18 @@ namespace Infusion.Tests
             Assert.Equal("DaysBeforeAndAfter", settings.System_FixedAssetLockoutDateType);
             Assert.Null(settings.System_MasterLockoutDateDaysBefore);
         }
+
+        [Fact]
+        public void LockoutDates_AndRollbackOptions_OpenOnTheStartLists()
+        {
+            var lockout = new SystemLockoutDatesViewModel();
+            Assert.Equal("Master", lockout.SelectedCategory.Description);
+            Assert.Equal(new[] { "Master" }, lockout.LockoutDateCategories.Select(c => c.Description));
+
+            var rollback = new RollbackOptionsViewModel();
+            Assert.Equal("24 times a day", rollback.RollbackFrequencies.Single(f => f.Member == rollback.SelectedFrequencyID).Description);
+            Assert.Equal("3", rollback.RollbackCapLimits.Single(c => c.Member == rollback.SelectedCapLimit).Description);
+        }
     }
 
     /// <summary>Stands where the main window listens for the logout that a restore or purge asks for.</summary>

@@ -130,6 +130,23 @@ namespace Infusion.Tests
             Assert.Equal("#FFFFFF00", Preferences.Products_ModuleColour);
             Assert.Empty(MessageBox.Shown);
         }
+
+        [Fact]
+        public void Preferences_AreKeptAtLogout_AndReturnedAtTheNextLogin()
+        {
+            var vm = new UserPreferencesSetupViewModel();
+            vm.Staff_TabDisplayType = StaffDisplayType.StaffCode;
+            Run(vm, vm.SaveCommand);
+            var client = Session.CurrentClientHelper.ClientSecurity;
+
+            // The main window's exit (WPF) logs the session out.
+            client.Logout(Session.CurrentUserSession);
+            Preferences.Staff_TabHeaderDisplayType = StaffDisplayType.StaffName;
+            Session.CurrentUserSession = client.Login(new DOEnvironment(), ApplicationType.BFInfusion, 1, "STAFF", "infusion");
+
+            Assert.Equal(StaffDisplayType.StaffCode, Preferences.Staff_TabHeaderDisplayType);
+            Assert.Equal(StaffDisplayType.StaffCode, new UserPreferencesSetupViewModel().Staff_TabDisplayType);
+        }
     }
 
     /// <summary>Stands where the main window listens for the links page to open.</summary>

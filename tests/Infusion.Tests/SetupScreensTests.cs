@@ -112,5 +112,22 @@ namespace Infusion.Tests
 
             Assert.Equal("Sales", vm.DepartmentLookupExtVM.Lookups.Single().Description);
         }
+
+        [Fact]
+        public void CustomerSetup_DirectDebitsTab_ShowsTheDisplayTypesAfterTheNoneRow()
+        {
+            var vm = new CustomerSetupViewModel { CustomerSetupTab = CustomerSetupViewModel.CustomerSetupTabs.DirectDebits };
+
+            Assert.Equal(new[] { "Account Code", "Customer Name" }, vm.CustomerDisplayTypes.Select(t => t.Description));
+            Assert.Equal(new[] { "Company Name", "Account Code" }, vm.OurDisplayTypes.Select(t => t.Description));
+        }
+
+        [Fact]
+        public void SwapDepartment_OpensOnTheStartDepreciationGroups()
+        {
+            var vm = new AssetSwapDepartmentViewModel();
+
+            Assert.Equal(new object[] { "Accounting Book Value", "Tax Book Value", false }, new object[] { vm.AccountingDescription, vm.TaxDescription, vm.TaxDepnActive });
+        }
     }
 }

@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Globalization;
 using System.Linq;
 using Cinch;
+using Infusion.CommonUtilities;
 using Infusion.DataObjects;
 using Infusion.DataObjects.Staff;
 using Infusion.DataObjects.Transient;
@@ -187,6 +189,30 @@ namespace Infusion.Tests
             Assert.Equal("Australia", detail.Country.Name);
             Assert.Equal("Australia", listener.Country);
             Assert.Equal(new[] { "(00) 0000 0000", "0000 000 000" }, new[] { vm.HomePhoneMask, vm.BusinessMobilePhoneMask });
+        }
+
+        [Fact]
+        public void NewUser_LogsInWithTheRolesItsGroupsPermissionsTick()
+        {
+            var client = Session.CurrentClientHelper.ClientSecurity;
+            Assert.True(Session.CurrentUserSession.HasRoleStaff_Manage_Add && Session.CurrentUserSession.HasRoleAdmin_Database_Backups_Restore);
+            var sales = client.SaveSecurityGroup(new DOSecurityGroup { Name = "Sales" });
+            var user = client.SaveUser(new DOUser { Username = "ANN", Password = "pw" });
+            client.SetUserGroups(user, new List<DOSecurityGroup> { sales });
+
+            // The user management screen opens the group's permissions so; their save (behind a WaitCursor, WPF) sends them to SetGroupSecurityRights.
+            var vm = new EditPermissionsViewModel(sales.SecurityGroupID, true);
+            Assert.Equal(23, vm.SecurityRights.Count);
+            Assert.DoesNotContain(vm.SecurityRights, r => r.Allowed);
+            foreach (var right in vm.SecurityRights.Where(r => r.Name == "Staff.Manage.Enquire" || r.Name == "Admin.Database.Backups.Create"))
+                right.Allowed = true;
+            client.SetGroupSecurityRights(sales.SecurityGroupID, new DOSecurityRightContext { SecurityRights = vm.SecurityRights.ToList() });
+
+            var session = client.Login(new DOEnvironment(), ApplicationType.BFInfusion, 1, "ANN", "pw");
+            Assert.Equal(new[] { true, true, false, false, false },
+                new[] { session.HasRoleStaff_Manage_Enquire, session.HasRoleAdmin_Database_Backups_Create, session.HasRoleStaff_Manage_Add,
+                    session.HasRoleAdmin_Database_Backups_Restore, session.HasModuleFixedAssets });
+            Assert.Equal(new[] { "Admin.Database.Backups.Create", "Staff.Manage.Enquire" }, new EditPermissionsViewModel(sales.SecurityGroupID, true).SecurityRights.Where(r => r.Allowed).Select(r => r.Name).OrderBy(n => n));
         }
     }
 
