@@ -16,6 +16,7 @@ namespace Infusion.Tests
     public abstract class CashbookSession : TestSession
     {
         protected const int Cheque = 1, Savings = 2, Sales = 40, Power = 41;
+        /// <summary>Custom is the start data's tax group; the others are added here.</summary>
         protected const int CustomGroup = 1, ExemptGroup = 2, GstGroup = 3;
         protected readonly DOApplicationSettingContext Settings;
 
@@ -37,7 +38,6 @@ namespace Infusion.Tests
             });
             Server.Store.Table<DOFinTaxGroup>().AddRange(new[]
             {
-                new DOFinTaxGroup { TaxGroupID = CustomGroup, TaxGroup = "Custom", IsActive = true, TaxRates = new List<DOFinTaxGroupRate>() },
                 new DOFinTaxGroup { TaxGroupID = ExemptGroup, TaxGroup = "Exempt", IsActive = true, TaxRates = new List<DOFinTaxGroupRate>() },
                 new DOFinTaxGroup { TaxGroupID = GstGroup, TaxGroup = "GST", IsActive = true, TaxRates = new List<DOFinTaxGroupRate> { new DOFinTaxGroupRate { TaxGroupID = GstGroup, TaxRateID = 1 } } }
             });
@@ -182,6 +182,19 @@ namespace Infusion.Tests
             vm.SplitAmount.DataValue = 40;
             Assert.True(vm.SaveCommand.CanExecute(null));
             Assert.Equal(true, Run(vm, vm.SaveCommand));
+        }
+
+        [Fact]
+        public void SaveStatement_KeepsALineOfTheStartCustomTaxGroup_AsEntered()
+        {
+            var vm = NewBankRec();
+            DOFinBankStatementTran duty = Line(vm, Power, 0, 40, "Customs");
+            duty.TaxGroupID = vm.TaxGroups.Single(g => g.TaxGroup == "Custom").TaxGroupID;
+            duty.TaxMode = TaxModeType.EXLUSIVE;
+
+            Run(vm, vm.SaveStatementCommand);
+
+            Assert.Equal(new object[] { 40d, TaxModeType.INCLUSIVE }, new object[] { StatementTrans.Single().Debit, StatementTrans.Single().TaxMode });
         }
     }
 
