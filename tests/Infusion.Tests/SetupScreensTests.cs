@@ -129,5 +129,14 @@ namespace Infusion.Tests
 
             Assert.Equal(new object[] { "Accounting Book Value", "Tax Book Value", false }, new object[] { vm.AccountingDescription, vm.TaxDescription, vm.TaxDepnActive });
         }
+
+        [Fact]
+        public void CustomerLayouts_ANewCustomerShowsTheFirstLayoutOfEachStartList()
+        {
+            var vm = new CustomerLayoutSetupViewModel { CurrentCustomer = Session.CurrentClientHelper.ClientCustomers.CreateCustomer(true) };
+
+            Assert.All(new[] { vm.SelectedInvoiceLayoutType, vm.SelectedQuoteLayoutType, vm.SelectedPackingSlipLayoutType,
+                vm.SelectedInvoicesEmailLayoutType, vm.SelectedQuotesEmailLayoutType, vm.SelectedStatementsEmailLayoutType }, l => Assert.Equal("Standard", l.Description));
+        }
     }
 }
