@@ -135,7 +135,7 @@ namespace Infusion.Tests
         public void Preferences_AreKeptAtLogout_AndReturnedAtTheNextLogin()
         {
             var vm = new UserPreferencesSetupViewModel();
-            vm.Staff_TabDisplayType = StaffDisplayType.StaffCode;
+            vm.Staff_TabDisplayType = (StaffDisplayType)vm.StaffDisplayTypes.Single(t => t.Description == "Staff Code").Member;
             Run(vm, vm.SaveCommand);
             var client = Session.CurrentClientHelper.ClientSecurity;
 
