@@ -123,5 +123,31 @@ namespace Infusion.Tests
             lockout.DaysBefore = 7;
             Assert.Equal("7", ClientSettings.System_MasterLockoutDateDaysBefore);
         }
+
+        [Fact]
+        public void CustomerSetup_DirectDebitsTab_ShowsTheDisplayTypesAfterTheNoneRow()
+        {
+            var vm = new CustomerSetupViewModel { CustomerSetupTab = CustomerSetupViewModel.CustomerSetupTabs.DirectDebits };
+
+            Assert.Equal(new[] { "Account Code", "Customer Name" }, vm.CustomerDisplayTypes.Select(t => t.Description));
+            Assert.Equal(new[] { "Company Name", "Account Code" }, vm.OurDisplayTypes.Select(t => t.Description));
+        }
+
+        [Fact]
+        public void SwapDepartment_OpensOnTheStartDepreciationGroups()
+        {
+            var vm = new AssetSwapDepartmentViewModel();
+
+            Assert.Equal(new object[] { "Accounting Book Value", "Tax Book Value", false }, new object[] { vm.AccountingDescription, vm.TaxDescription, vm.TaxDepnActive });
+        }
+
+        [Fact]
+        public void CustomerLayouts_ANewCustomerShowsTheFirstLayoutOfEachStartList()
+        {
+            var vm = new CustomerLayoutSetupViewModel { CurrentCustomer = Session.CurrentClientHelper.ClientCustomers.CreateCustomer(true) };
+
+            Assert.All(new[] { vm.SelectedInvoiceLayoutType, vm.SelectedQuoteLayoutType, vm.SelectedPackingSlipLayoutType,
+                vm.SelectedInvoicesEmailLayoutType, vm.SelectedQuotesEmailLayoutType, vm.SelectedStatementsEmailLayoutType }, l => Assert.Equal("Standard", l.Description));
+        }
     }
 }
