@@ -15,14 +15,6 @@ namespace InfusionServer
             _server.Store.Table<DOEmail>().Save(email, e => e.EmailID, (e, id) => e.EmailID = id);
         }
 
-        /// <summary>Sends the e-mail: it leaves the queue as sent today.</summary>
-        public void SendQueuedEmail(DOEmail email)
-        {
-            DOEmail sent = Records.Copy(email);
-            sent.SentDate = DateTime.Now;
-            SaveQueuedEmail(sent);
-        }
-
         public int PurgeSentEmails(DateTime beforeDate)
         {
             return _server.Store.Table<DOEmail>().RemoveAll(e => e.SentDate.HasValue && e.SentDate.Value < beforeDate);

@@ -79,11 +79,26 @@ namespace InfusionServer
             return new DOReportParameter { IsValid = true };
         }
 
-        /// <summary>Renders the report's title and the value of each of its parameters; userData is the report's file name.</summary>
+        /// <summary>
+        /// Renders the report's title, the value of each of its parameters and a line per store record it is about that they
+        /// select ("No Data" when none), with the fields its edited layout names, if it has one; userData is the report's file name.
+        /// </summary>
         public MemoryStream RunReport(DOReport report, out object userData)
         {
             userData = report.FileName;
-            return Render(report, ParameterLines(report));
+            List<string> lines = ReportRecords.Lines(_server.Store, report, EditedLayout(report)) ?? new List<string>();
+            if (lines.Count == 0)
+                lines.Add("No Data");
+            return Render(report, ParameterLines(report).Concat(lines));
+        }
+
+        /// <summary>The layout of the report's latest edited copy (ReportEditor), if any.</summary>
+        private string EditedLayout(DOReport report)
+        {
+            DOCustomReport customReport = _server.Store.Table<DOCustomReport>()
+                .LastOrDefault(r => r.ParentReport != null && r.ParentReport.ReportID == report.ReportID);
+            CustomReportLayout layout = customReport == null ? null : FindLayout(customReport);
+            return layout == null ? null : System.Text.Encoding.UTF8.GetString(layout.Content);
         }
 
         /// <summary>Renders the report's title, its parameters and a line per row of the data ("No Data" when it has none).</summary>

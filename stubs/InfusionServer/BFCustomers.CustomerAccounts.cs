@@ -2,10 +2,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Infusion.CommonUtilities;
 using Infusion.DataObjects;
 using Infusion.DataObjects.Abstract;
 using Infusion.DataObjects.Customers;
 using Infusion.DataObjects.Reporting;
+using Infusion.DataObjects.Transient;
 
 namespace InfusionServer
 {
@@ -76,16 +78,24 @@ namespace InfusionServer
 
         public string EmailCustomerInvoice(DOCustomerInvoice invoice)
         {
-            return QueueEmail(invoice.CustomerObject);
+            bool autoSend = _server.Store.Table<DOApplicationSettingContext>().First().Email_InvoiceAutoSendEnabled;
+            return QueueEmail(invoice.CustomerObject, EmailLinkTypes.INVOICE, invoice.AuditNumber, autoSend);
         }
 
-        /// <summary>Queues an e-mail to the customer's business address.</summary>
-        private string QueueEmail(DOCustomer customer)
+        /// <summary>Queues an e-mail of the document (its kind and audit number) to the customer's business address, under the next ID, dated now.</summary>
+        private string QueueEmail(DOCustomer customer, EmailLinkTypes documentType, int docAuditNumber, bool autoSend)
         {
             string address = customer == null || customer.ContactDetail == null ? null : customer.ContactDetail.EmailBusiness;
             if (string.IsNullOrEmpty(address))
                 return "The customer has no business e-mail address.";
-            _server.Store.Table<DOEmail>().Add(new DOEmail { RecipientEmail = address });
+            _server.Store.Table<DOEmail>().Save(new DOEmail
+            {
+                RecipientEmail = address,
+                DocumentType = (int)documentType,
+                DocAuditNumber = docAuditNumber,
+                CreatedDate = DateTime.Now,
+                IsAutoSend = autoSend
+            }, e => e.EmailID, (e, id) => e.EmailID = id);
             return string.Empty;
         }
 

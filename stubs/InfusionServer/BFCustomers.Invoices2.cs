@@ -278,7 +278,7 @@ namespace InfusionServer
 
         public string EmailCustomerReceipt(DOReport receipt, DOCustomerOpen payment)
         {
-            return QueueEmail(payment == null ? null : GetCustomerByCustomerIDFull(payment.CustomerID));
+            return QueueEmail(payment == null ? null : GetCustomerByCustomerIDFull(payment.CustomerID), EmailLinkTypes.RECEIPT, payment == null ? 0 : payment.AuditNumber, false);
         }
 
         /// <summary>The lookup of the quote status of the description that the program keeps (Pending, Invoiced).</summary>

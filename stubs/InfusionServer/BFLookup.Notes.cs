@@ -8,6 +8,13 @@ using Infusion.DataObjects;
 
 namespace InfusionServer
 {
+    /// <summary>An SMS message template: a lookup kept under its template type.</summary>
+    public class SmsTemplate
+    {
+        public TemplateTypes TemplateType { get; set; }
+        public DOLookupExternal Template { get; set; }
+    }
+
     public partial class BFLookup
     {
         /// <summary>The EntityID of a standard note: it belongs to no record.</summary>
@@ -67,9 +74,15 @@ namespace InfusionServer
             return SaveLookupExternal(lookup);
         }
 
+        /// <summary>Keeps the template under its type, apart from the lookup collections (a new one gets the next ID).</summary>
         public DOLookupExternal SaveLookupExternal(DOLookupExternal lookup, TemplateTypes templateType)
         {
-            return SaveLookupExternal(lookup);
+            var templates = _server.Store.Table<SmsTemplate>();
+            if (lookup.LookupID == 0)
+                lookup.LookupID = templates.Select(t => t.Template.LookupID).DefaultIfEmpty().Max() + 1;
+            templates.RemoveAll(t => t.Template.LookupID == lookup.LookupID);
+            templates.Add(new SmsTemplate { TemplateType = templateType, Template = Records.Copy(lookup) });
+            return Records.Copy(lookup);
         }
 
         private DOLookupExternal SaveLookupExternal(DOLookupExternal lookup)

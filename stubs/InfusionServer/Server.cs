@@ -1,9 +1,11 @@
 // Stand-in for the Infusion business-facade server (not available here): in-process, in-memory.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Xml.Linq;
 using Infusion.CommonUtilities;
 using Infusion.DataObjects;
+using Infusion.DataObjects.Reporting;
 using Infusion.DataObjects.Transient;
 
 namespace InfusionServer
@@ -68,6 +70,21 @@ namespace InfusionServer
                 Store.Table<DOUser>().Add(new DOUser { UserID = (int)user.Attribute("id"), Username = (string)user.Attribute("username"), Password = (string)user.Attribute("password") });
             foreach (XElement setting in data.Elements("setting"))
                 Store.Table<DOPreference>().Add(new DOPreference { Name = (string)setting.Attribute("name"), Value = (string)setting.Attribute("value") });
+            // Report definitions: each with its parameters (codes only) and one parameter set.
+            foreach (XElement report in data.Elements("report"))
+                Store.Table<DOReport>().Add(new DOReport
+                {
+                    ReportID = (int)report.Attribute("id"),
+                    FileName = (string)report.Attribute("file"),
+                    ReportType = (ReportType)Enum.Parse(typeof(ReportType), (string)report.Attribute("type")),
+                    DefaultTitle = (string)report.Attribute("title"),
+                    Parameters = report.Elements("parameter").Select(p => new DOReportParameter
+                    {
+                        ReportID = (int)report.Attribute("id"), Code = (string)p.Attribute("code"), IsValid = true
+                    }).ToList(),
+                    ParameterSets = new List<DOParameterSet> { new DOParameterSet { ParameterSetID = 1 } },
+                    UserReportDetail = new DOUserReportDetail()
+                });
         }
 
         public object GetService(Type serviceType)

@@ -47,12 +47,6 @@ namespace Infusion.Tests
             return open;
         }
 
-        private void StoreReport(string fileName, string title)
-        {
-            var reports = Server.Store.Table<DOReport>();
-            reports.Add(new DOReport { ReportID = reports.Count + 1, FileName = fileName, DefaultTitle = title, Parameters = new List<DOReportParameter>() });
-        }
-
         /// <summary>The page of the report the last preview showed.</summary>
         private string LastPreview()
         {
@@ -244,14 +238,12 @@ namespace Infusion.Tests
         public void Outstanding_PreviewsTheTaxInvoiceOfTheTransaction_AndShowsItsHistory()
         {
             Settings.System_ShowAllTrans = true;
-            StoreReport("Customer.TaxInvoice", "Tax Invoice");
-            StoreReport("Admin.TransactionHistory", "Transaction History");
             AddOpen(5, 12, new DateTime(2026, 7, 2), 50);
             var vm = new CustomerOutstandingViewModel(new DOCustomer { CustomerID = 5 });
             vm.SelectedTransaction = vm.Transactions.Single();
 
             Run(vm, vm.PreviewCommand);
-            Assert.Equal("Tax Invoice: Tax Invoice" + Environment.NewLine + "AuditNumber: 12", LastPreview());
+            Assert.Equal("Tax Invoice: Tax Invoice" + Environment.NewLine + "AuditNumber: 12" + Environment.NewLine + "No Data", LastPreview());
 
             Run(vm, vm.TransactionHistoryCommand);
             Assert.Contains("AuditNum: 12", LastPreview());
@@ -262,7 +254,6 @@ namespace Infusion.Tests
         public void Transactions_ListThePostingsOfTheDates_OrAll_AndPrintTheSelectedOnesTaxInvoice()
         {
             ShowJuly();
-            StoreReport("Customer.TaxInvoice", "Tax Invoice");
             var audits = Server.Store.Table<DOCustomerAudit>();
             audits.Add(new DOCustomerAudit { CustomerID = 5, AuditNum = 21, TransactionDate = new DateTime(2026, 6, 30) });
             audits.Add(new DOCustomerAudit { CustomerID = 5, AuditNum = 22, TransactionDate = new DateTime(2026, 7, 2) });
@@ -306,8 +297,6 @@ namespace Infusion.Tests
         [Fact]
         public void MatchDetails_ViewDetails_OffersTheOriginalInvoice_ElseShowsTheHistory()
         {
-            StoreReport("Customer.TaxInvoice", "Tax Invoice");
-            StoreReport("Admin.TransactionHistory", "Transaction History");
             AddOpen(5, 31, new DateTime(2026, 7, 1), 100);
             var vm = new MatchInvoicesToCreditNotesDetailsViewModel { CurrentCustomer = new DOCustomer { CustomerID = 5 } };
             Assert.False(vm.ViewDetailsCommand.CanExecute(null));
@@ -315,11 +304,11 @@ namespace Infusion.Tests
 
             Run(vm, vm.ViewDetailsCommand);
             Assert.Equal("Do you want to see the original document?", MessageBox.Shown.Single());
-            Assert.Equal("Tax Invoice: Tax Invoice" + Environment.NewLine + "AuditNumber: 31", LastPreview());
+            Assert.Equal("Tax Invoice: Tax Invoice" + Environment.NewLine + "AuditNumber: 31" + Environment.NewLine + "No Data", LastPreview());
 
             MessageBox.Answers.Enqueue(CustomDialogResults.No);
             Run(vm, vm.ViewDetailsCommand);
-            Assert.Equal("Transaction History: Transaction History" + Environment.NewLine + "AuditNum: 31", LastPreview());
+            Assert.Equal("Transaction History: Transaction History" + Environment.NewLine + "AuditNum: 31" + Environment.NewLine + "No Data", LastPreview());
         }
 
         [Fact]

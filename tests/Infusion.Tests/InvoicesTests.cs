@@ -83,16 +83,13 @@ namespace Infusion.Tests
         [Fact]
         public void Invoices_PreviewAndPrintTheTaxInvoiceOfTheSelectedOne_AndShowItsHistory()
         {
-            var reports = Server.Store.Table<DOReport>();
-            reports.Add(new DOReport { ReportID = 1, FileName = "Customer.TaxInvoice", DefaultTitle = "Tax Invoice", Parameters = new List<DOReportParameter>() });
-            reports.Add(new DOReport { ReportID = 2, FileName = "Admin.TransactionHistory", DefaultTitle = "Transaction History", Parameters = new List<DOReportParameter>() });
             AddInvoice(5, 12, new DateTime(2026, 7, 2));
             var vm = InvoicesTab(new DOCustomer { CustomerID = 5 }, InvoiceStatusType.Active);
             Assert.False(vm.PreviewCommand.CanExecute(null));
             vm.SelectedInvoice = vm.Invoices.Single();
 
             Run(vm, vm.PreviewCommand);
-            Assert.Equal("Tax Invoice: Tax Invoice" + Environment.NewLine + "AuditNumber: 12", LastPreview());
+            Assert.Equal("Tax Invoice: Tax Invoice" + Environment.NewLine + "AuditNumber: 12" + Environment.NewLine + "12\t12\t5\t2026-07-02\t0.00", LastPreview());
             var processed = new ProcessedSink();
             Run(vm, vm.PrintCommand);
             Assert.Equal(12, processed.Report.Parameters.Single(p => p.Code == "AuditNumber").Value);

@@ -180,7 +180,7 @@ namespace Infusion.Tests
             Assert.Equal(new[] { 1 }, ribbon.StaffFavouriteReports.Select(f => f.Report.ReportID));
             Assert.Equal(new[] { 3 }, ribbon.FixedAssetFavouriteReports.Select(f => f.Report.ReportID));
 
-            reports[1].IsFavourite = true;
+            reports.Single(r => r.ReportID == 2).IsFavourite = true;
             Mediator.Instance.NotifyColleagues("Report.RefreshFavouriteReportsMessage", ReportType.StaffGeneral);
             Assert.Equal(new[] { 1, 2 }, ribbon.StaffFavouriteReports.Select(f => f.Report.ReportID));
         }

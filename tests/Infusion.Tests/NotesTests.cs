@@ -78,7 +78,10 @@ namespace Infusion.Tests
 
             vm.CurrentTemplate.Description = "Your invoice is ready";
             Run(vm, vm.OKCommand);
-            Assert.Equal("Your invoice is ready", Server.Store.Table<DOLookupExternal>().Single().Description);
+            var saved = Server.Store.Table<InfusionServer.SmsTemplate>().Single();
+            Assert.Equal((TemplateTypes)1, saved.TemplateType);
+            Assert.Equal("Your invoice is ready", saved.Template.Description);
+            Assert.Empty(Server.Store.Table<DOLookupExternal>());
         }
     }
 

@@ -64,23 +64,26 @@ namespace Infusion.Tests
         }
 
         [Fact]
-        public void TransactionHistory_PreviewsTheHistoryOfTheAuditNumber()
+        public void TransactionHistory_PreviewsTheJournalsOfTheAuditNumber_FromTheStartData()
         {
-            StoreReport(7, "Admin.TransactionHistory", "Transaction History");
+            var journals = Server.Store.Table<DOFinJournal>();
+            journals.Add(new DOFinJournal { JournalID = 1, AuditNum = 42, AccountID = 3, JournalDate = new System.DateTime(2026, 7, 1), Debit = 10 });
+            journals.Add(new DOFinJournal { JournalID = 2, AuditNum = 42, AccountID = 4, JournalDate = new System.DateTime(2026, 7, 1), Credit = 10 });
+            journals.Add(new DOFinJournal { JournalID = 3, AuditNum = 43, AccountID = 3, JournalDate = new System.DateTime(2026, 7, 2), Debit = 5 });
             var vm = new TransactionHistoryViewModel { AuditNum = 42 };
 
             Run(vm, vm.RunReportCommand);
 
             var viewer = LastViewer();
             Assert.Equal("Transaction History", viewer.DisplayName);
-            Assert.Contains("AuditNum: 42", viewer.ReportDocument.Pages.Single());
+            Assert.Equal(new[] { "Transaction History", "AuditNum: 42", "42\t2026-07-01\t3\t10.00\t0.00", "42\t2026-07-01\t4\t0.00\t10.00" },
+                viewer.ReportDocument.Pages.Single().Split(new[] { System.Environment.NewLine }, System.StringSplitOptions.None));
             Assert.Empty(MessageBox.Shown);
         }
 
         [Fact]
         public void TransactionHistory_EachRunShowsOnlyItsOwnAuditNumber_TheCachedReportStaysClean()
         {
-            StoreReport(7, "Admin.TransactionHistory", "Transaction History");
             var vm = new TransactionHistoryViewModel { AuditNum = 42 };
             Run(vm, vm.RunReportCommand);
 
@@ -178,7 +181,7 @@ namespace Infusion.Tests
             var report = StoreReport(5, "Customer.Statement", "Statement");
             var vm = new ManageReportEditorViewModel();
             Assert.False(vm.CopyToCompanyCommand.CanExecute(null));
-            vm.SelectedStandardReport = vm.StandardReports.Single();
+            vm.SelectedStandardReport = vm.StandardReports.Single(r => r.ReportID == 5);
 
             Run(vm, vm.CopyToCompanyCommand);
 

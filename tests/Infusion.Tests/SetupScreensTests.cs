@@ -28,7 +28,7 @@ namespace Infusion.Tests
 
             Assert.Equal(true, Run(vm, vm.SaveCommand));
             Assert.Equal("VAT", Settings.Financials_TaxName);
-            Assert.Equal("VAT", Server.Store.Table<DOReport>().Single().Parameters.Single().Value);
+            Assert.Equal("VAT", Server.Store.Table<DOReport>().Single(r => r.ReportID == 1).Parameters.Single().Value);
         }
 
         [Fact]

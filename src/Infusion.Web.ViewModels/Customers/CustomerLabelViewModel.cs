@@ -1047,7 +1047,18 @@ namespace Infusion.ViewModels
         public SimpleCommand<object, object> PreviewCommand { get; private set; }
         private void ExecutePreviewCommand()
         {
-
+            try
+            {
+                var rvm = new ReportViewModel(ReportType.CustomerLabel);
+                this.SetupParameters(rvm);
+                rvm.ReportParameterVM.PreviewReportCommand.Execute(true);
+            }
+            catch (Exception ex)
+            {
+                ExceptionHelper.CheckExceptionType(ex, typeof(GlobalException));
+                _messageBoxService.ShowError(ex.Message);
+                CurrentClientHelper.ClientAudit.LogException(ex, EventCategory.WindowsForm);
+            }
         }
         #endregion
 

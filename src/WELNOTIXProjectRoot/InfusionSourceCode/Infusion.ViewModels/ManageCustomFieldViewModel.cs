@@ -105,7 +105,7 @@ namespace Infusion.ViewModels
             _cachedListOfDataWrappers = DataWrapperHelper.GetWrapperProperties(this);
 
             FieldDisplayName.AddRule(_fieldNameUniqueRule);
-            FieldDisplayName.AddRule(_fieldNameRule);
+            AddRule(_fieldNameRule);
 
         }
         #endregion

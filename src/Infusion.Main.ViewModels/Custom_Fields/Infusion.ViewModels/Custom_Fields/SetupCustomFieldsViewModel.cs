@@ -295,6 +295,7 @@ namespace Infusion.ViewModels {
 					case InfusionEntity.Staff:
 					case InfusionEntity.Payroll:
 					case InfusionEntity.Accounting:
+					case InfusionEntity.Product:
 						CustomFields = CollectionViewSource.GetDefaultView(new ObservableCollectionWrapper<DOCustomField>(CurrentClientHelper.ClientCustomField.GetCustomFields(Entity, 0)));
 						break;
 					case InfusionEntity.FixedAsset:

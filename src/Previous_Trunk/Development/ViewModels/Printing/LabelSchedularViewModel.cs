@@ -52,7 +52,12 @@ namespace Infusion.ViewModels
         public SimpleCommand<object, object> GetEntitiesCommand { get; private set; }
         private void ExecuteGetEntitiesCommand()
         {
-
+            if (LabelVM is FixedAssetLabelViewModel)
+                ((FixedAssetLabelViewModel)LabelVM).LoadEntitiesCommand.Execute(true);
+            else if (LabelVM is ProductLabelViewModel)
+                ((ProductLabelViewModel)LabelVM).LoadEntitiesCommand.Execute(true);
+            else if (LabelVM is CustomerLabelViewModel)
+                ((CustomerLabelViewModel)LabelVM).LoadEntitiesCommand.Execute(true);
         }
         #endregion
 
@@ -126,6 +131,7 @@ namespace Infusion.ViewModels
                     ((ProductLabelViewModel)LabelVM).SelectedReport = (DOReport)collectionView.CurrentItem;
                     break;
                 case ReportType.CustomerLabels:
+                case ReportType.AddressLabels:
                     LabelVM = new CustomerLabelViewModel();
                     ((CustomerLabelViewModel)LabelVM).SelectedReport = (DOReport)collectionView.CurrentItem;
                     break;

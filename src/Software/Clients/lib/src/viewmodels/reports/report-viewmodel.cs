@@ -87,7 +87,38 @@ namespace Infusion.ViewModels
                     this.DisplayName = "Customer Labels";
                     break;
                 case ReportType.ProductAudit:
+                    this.DisplayName = "Product Audit Reports";
+                    break;
                 case ReportType.CustomerAudit:
+                    this.DisplayName = "Customer Audit Reports";
+                    break;
+                case ReportType.CustomerStatementRecord:
+                    this.DisplayName = "Customer Statements";
+                    break;
+                case ReportType.CustomerCreditManagement:
+                    this.DisplayName = "Customer Credit Management";
+                    break;
+                case ReportType.CustomerFinanceChargeReport:
+                    this.DisplayName = "Customer Finance Charges";
+                    break;
+                case ReportType.BankRec:
+                    this.DisplayName = "Cashbook Bank Reconciliation";
+                    break;
+                case ReportType.CashbookCloseOff:
+                    this.DisplayName = "Cashbook Daily Banking Close Off";
+                    break;
+                case ReportType.Finanical:
+                    this.DisplayName = "Financial Journal Reports";
+                    break;
+                case ReportType.AuditEventReport:
+                    this.DisplayName = "Audit Event Report";
+                    break;
+                case ReportType.FinancialMyob2Import:
+                    this.DisplayName = "Cashbook Import Rules Report";
+                    break;
+                case ReportType.FixedAssetReconcile:
+                    this.DisplayName = "Fixed Asset Reconciliation Reports";
+                    break;
                 default:
                     throw new System.NotImplementedException("ReportViewModel_Constructor_DisplayNameNotSet");
             }

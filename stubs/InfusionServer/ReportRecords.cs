@@ -1,0 +1,132 @@
+// Stand-in for the Infusion business-facade server (not available here): in-process, in-memory.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using Infusion.CommonUtilities;
+using Infusion.DataObjects;
+using Infusion.DataObjects.Customers;
+using Infusion.DataObjects.Financials;
+using Infusion.DataObjects.FixedAsset;
+using Infusion.DataObjects.Products;
+using Infusion.DataObjects.Reporting;
+using Infusion.DataObjects.Staff;
+
+namespace InfusionServer
+{
+    /// <summary>
+    /// The store records a report is about and the fields a line of its page shows: by its file name where the report
+    /// reads other records than the rest of its type, else by its report type. Label reports list the records with labels
+    /// to print (a label quantity, not on hold); a quick print names its record by its parameters.
+    /// </summary>
+    internal static class ReportRecords
+    {
+        private class Source
+        {
+            public Type RecordType;
+            public string[] Columns;
+            public Func<object, bool> Where = record => true;
+        }
+
+        private static Source Of<T>(params string[] columns)
+        {
+            return new Source { RecordType = typeof(T), Columns = columns };
+        }
+
+        private static Source Labelled<T>(Func<T, DOLabelQuantity> quantity, params string[] columns)
+        {
+            Source source = Of<T>(columns);
+            source.Where = record =>
+            {
+                DOLabelQuantity labels = quantity((T)record);
+                return labels != null && labels.Quantity > 0 && !labels.OnHold;
+            };
+            return source;
+        }
+
+        private static readonly Dictionary<string, Source> ByFileName = new Dictionary<string, Source>
+        {
+            { "Admin.TransactionHistory", Of<DOFinJournal>("AuditNum", "JournalDate", "AccountID", "Debit", "Credit") },
+            { "Admin.EmailAuditTrail", Of<DOEmail>("EmailID", "RecipientEmail", "DocAuditNumber", "CreatedDate", "SentDate") },
+            { "Customer.TaxInvoice", Of<DOCustomerInvoice>("InvoiceNumber", "AuditNumber", "CustomerID", "TransactionDate", "Total") },
+            { "Customer.PaymentReceipt", Of<DOCustomerOpen>("AuditNumber", "CustomerID", "TransactionDate", "Credit", "Reference") }
+        };
+
+        private static readonly Dictionary<ReportType, Source> ByType = new Dictionary<ReportType, Source>();
+
+        static ReportRecords()
+        {
+            Add(Of<DOCustomer>("CustomerCode", "CustomerDisplayName", "CurrentBalance"), ReportType.CustomerStandard, ReportType.CustomerStatementRecord,
+                ReportType.CustomerCreditManagement, ReportType.CustomerFinanceChargeReport, ReportType.CustomerLabel, ReportType.Customer);
+            Add(Labelled<DOCustomer>(c => c.LabelQuantity, "CustomerCode", "CustomerDisplayName", "LabelQuantity"), ReportType.CustomerLabels, ReportType.AddressLabels);
+            Add(Of<DOCustomerInvoice>("InvoiceNumber", "CustomerID", "TransactionDate", "Total"), ReportType.CustomerSalesAnalysis, ReportType.Sale,
+                ReportType.CustomerTaxInvoice, ReportType.SalesPurchaseReport);
+            Add(Of<DOCustomerAudit>("AuditNum", "CustomerID", "TransactionDate", "Debit", "Credit", "Reference"), ReportType.CustomerAudit);
+            Add(Of<DOCustomerOpen>("AuditNumber", "CustomerID", "TransactionDate", "Credit", "Reference"), ReportType.CustomerPaymentReceipt);
+            Add(Of<DOStaffMember>("StaffCode", "StartDate", "IsActive"), ReportType.StaffGeneral);
+            Add(Of<DOFixedAsset>("AssetCode", "Description", "PurchaseDate", "PurchaseValue"), ReportType.Asset, ReportType.FixedAssetReconcile,
+                ReportType.FAAMNExportJournals, ReportType.AssetLabel, ReportType.FixedAssetLabel);
+            Add(Labelled<DOFixedAsset>(a => a.LabelQuantity, "AssetCode", "Description", "LabelQuantity"), ReportType.FixedAssetLabels);
+            Add(Of<DOProduct>("ProductCode", "Description"), ReportType.ProductStandard, ReportType.ProductStocktake, ReportType.ProductLabel);
+            Add(Labelled<DOProduct>(p => p.LabelQuantity, "ProductCode", "Description", "LabelQuantity"), ReportType.ProductLabels, ReportType.InventoryLabels);
+            Add(Of<DOProductAudit>("AuditNumber", "ProductID", "ProductLocationID", "TransactionDate"), ReportType.ProductAudit);
+            Add(Of<DOFinAccountGL>("AccountCode", "Name"), ReportType.FinancialAdvance, ReportType.FinancialStandard, ReportType.FinancialNormal,
+                ReportType.FinancialSimple);
+            Add(Of<DOFinJournalBatch>("BatchCode", "Debit", "Credit"), ReportType.Finanical);
+            Add(Of<DOFinJournal>("AuditNum", "JournalDate", "AccountID", "Debit", "Credit"), ReportType.Company);
+            Add(Of<DOFinBankStatementTran>("TransactionDate", "Reference", "Payee", "Debit", "Credit"), ReportType.Money, ReportType.MoneyCashBook,
+                ReportType.BankRec, ReportType.DailyBankingReport);
+            Add(Of<DOFinDailyBanking>("TransactionDate", "AuditNumber", "GLBankAccountID", "Credit"), ReportType.CashbookCloseOff);
+            Add(Of<DOAuditChange>("CreatedDate", "Entity", "EntityID", "AuditDesc", "OldValue", "NewValue"), ReportType.AdminAudit, ReportType.AuditEventReport);
+            Add(Of<DOFinBankStatementImportRule>("DisplayName", "Memo", "OtherParty"), ReportType.FinancialMyob2Import);
+            Add(Of<DOEmail>("EmailID", "RecipientEmail", "DocAuditNumber", "CreatedDate", "SentDate"), ReportType.CueReport);
+        }
+
+        private static void Add(Source source, params ReportType[] types)
+        {
+            foreach (ReportType type in types)
+                ByType[type] = source;
+        }
+
+        /// <summary>
+        /// A line per record the report is about that its parameters select (a parameter named after a field selects on it;
+        /// Quantity is the number of labels), showing the fields the layout names (an edited layout) or else the report's own.
+        /// Null when the report reads no records of the store.
+        /// </summary>
+        public static List<string> Lines(InfusionStore store, DOReport report, string layout)
+        {
+            Source source;
+            if (!ByFileName.TryGetValue(report.FileName ?? string.Empty, out source) && !ByType.TryGetValue(report.ReportType, out source))
+                return null;
+            var table = (IEnumerable)typeof(InfusionStore).GetMethod("Table", Type.EmptyTypes).MakeGenericMethod(source.RecordType).Invoke(store, null);
+            var parameters = (report.Parameters ?? new List<DOReportParameter>()).Where(p => p.Code != "Quantity").ToList();
+            string[] columns = Columns(source, layout);
+            return table.Cast<object>()
+                .Where(record => source.Where(record) && ReportParameterFilter.Selects(record, parameters))
+                .Select(record => string.Join("\t", columns.Select(column => Text(source.RecordType.GetProperty(column).GetValue(record, null)))))
+                .ToList();
+        }
+
+        /// <summary>The fields an edited layout names (any word of it that is a field of the record), else the report's own.</summary>
+        private static string[] Columns(Source source, string layout)
+        {
+            string[] named = Regex.Matches(layout ?? string.Empty, "[A-Za-z_][A-Za-z0-9_]*").Cast<Match>().Select(m => m.Value)
+                .Where(word => source.RecordType.GetProperty(word, BindingFlags.Public | BindingFlags.Instance) != null).Distinct().ToArray();
+            return named.Length > 0 ? named : source.Columns;
+        }
+
+        private static string Text(object value)
+        {
+            if (value is DateTime)
+                return ((DateTime)value).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
+            if (value is double || value is decimal)
+                return string.Format(CultureInfo.InvariantCulture, "{0:0.00}", value);
+            if (value is DOLabelQuantity)
+                return ((DOLabelQuantity)value).Quantity.ToString(CultureInfo.InvariantCulture);
+            return Convert.ToString(value, CultureInfo.InvariantCulture) ?? string.Empty;
+        }
+    }
+}
