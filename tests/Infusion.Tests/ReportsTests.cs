@@ -322,6 +322,51 @@ namespace Infusion.Tests
             vm.SelectedLabelLayout = null;
             Assert.False(vm.PrintCommand.CanExecute(null));
         }
+
+        private string[] LastPage()
+        {
+            return LastViewer().ReportDocument.Pages.Single().Split(new[] { System.Environment.NewLine }, System.StringSplitOptions.None);
+        }
+
+        [Fact]
+        public void ReportParameters_Preview_ListsTheStoreRecordsItsParametersSelect_InTheEditedLayout()
+        {
+            var customers = Server.Store.Table<Infusion.DataObjects.Customers.DOCustomer>();
+            customers.Add(new Infusion.DataObjects.Customers.DOCustomer { CustomerID = 1, CustomerCode = "ACME", CustomerDisplayName = "Acme Ltd", CurrentBalance = 120 });
+            customers.Add(new Infusion.DataObjects.Customers.DOCustomer { CustomerID = 2, CustomerCode = "BOLT", CustomerDisplayName = "Bolt Co" });
+            customers.Add(new Infusion.DataObjects.Customers.DOCustomer { CustomerID = 3, CustomerCode = "ZED", CustomerDisplayName = "Zed" });
+            var vm = new ReportParameterViewModel { CurrentReport = Common.GetReport("Customer.List", 1, 1, ReportParameterDisplayType.Default) };
+            var code = vm.Parameters.Single(p => p.Code == "CustomerCode");
+            code.RangeValueFrom = "A";
+            code.RangeValueTo = "C";
+
+            Run(vm, vm.PreviewReportCommand);
+            Assert.Equal(new[] { "Customer List", "CustomerCode: A - C", "ACME\tAcme Ltd\t120.00", "BOLT\tBolt Co\t0.00" }, LastPage());
+
+            StoreCustomReport(Server.Store.Table<DOReport>().Single(r => r.FileName == "Customer.List"), "<TextBox DataField=\"CustomerDisplayName\"/>");
+            Run(vm, vm.PreviewReportCommand);
+            Assert.Equal(new[] { "Acme Ltd", "Bolt Co" }, LastPage().Skip(2));
+
+            code.RangeValueFrom = "X";
+            code.RangeValueTo = "Y";
+            Run(vm, vm.PreviewReportCommand);
+            Assert.Equal("No Data", LastPage().Last());
+            Assert.True(vm.CurrentReport.NoData);
+        }
+
+        [Fact]
+        public void LabelReports_ListTheRecordsWithLabelsToPrint()
+        {
+            var products = Server.Store.Table<Infusion.DataObjects.Products.DOProduct>();
+            products.Add(new Infusion.DataObjects.Products.DOProduct { ProductCode = "P1", Description = "Bolt", LabelQuantity = new DOLabelQuantity { Quantity = 2 } });
+            products.Add(new Infusion.DataObjects.Products.DOProduct { ProductCode = "P2", Description = "Nut", LabelQuantity = new DOLabelQuantity { Quantity = 3, OnHold = true } });
+            products.Add(new Infusion.DataObjects.Products.DOProduct { ProductCode = "P3", Description = "Washer" });
+            var vm = new ReportParameterViewModel { CurrentReport = Common.GetReport("Product.Labels", 1, 1, ReportParameterDisplayType.Label) };
+
+            Run(vm, vm.PreviewReportCommand);
+
+            Assert.Equal(new[] { "P1\tBolt\t2" }, LastPage().Skip(2));
+        }
     }
 
     /// <summary>A file dialog on which the user picks the file given.</summary>
