@@ -3,7 +3,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net.Mail;
-using Infusion.CommonUtilities;
 using Infusion.CommonUtilities.Exceptions;
 using Infusion.DataObjects;
 using Infusion.DataObjects.Transient;
@@ -19,6 +18,10 @@ namespace InfusionServer
         {
             get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "InfusionServer", "Mail"); }
         }
+
+        /// <summary>What an e-mail sends, by its document type (EmailLinkTypes).</summary>
+        private static readonly string[] Documents =
+            { "Document", "Invoice", "Account statement", "Quote", "Receipt", "Packing slip", "Remittance advice", "Purchase order", "Letter" };
 
         /// <summary>
         /// Sends the queued e-mail from the outgoing mail settings' sender into the mail folder and marks it sent. A held
@@ -36,7 +39,7 @@ namespace InfusionServer
                 throw new ValidationException("E-mail cannot be sent: the outgoing mail server and sender address have not been set up in the mail settings. The e-mail stays in the queue.");
 
             Directory.CreateDirectory(MailFolder);
-            string document = Enum.GetName(typeof(EmailLinkTypes), stored.DocumentType) ?? "Document";
+            string document = stored.DocumentType > 0 && stored.DocumentType < Documents.Length ? Documents[stored.DocumentType] : Documents[0];
             using (var message = new MailMessage(settings.Email_OutgoingMailFrom, stored.RecipientEmail))
             using (var client = new SmtpClient { DeliveryMethod = SmtpDeliveryMethod.SpecifiedPickupDirectory, PickupDirectoryLocation = MailFolder })
             {

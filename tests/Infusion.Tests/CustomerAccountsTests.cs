@@ -219,7 +219,9 @@ namespace Infusion.Tests
 
             vm.SelectedTransaction = vm.Transactions[0];
             Run(vm, vm.EmailCommand);
-            Assert.Equal("accounts@acme.example", Server.Store.Table<DOEmail>().Single().RecipientEmail);
+            DOEmail queued = Server.Store.Table<DOEmail>().Single();
+            Assert.Equal(new object[] { "accounts@acme.example", 1, 11, (int)EmailLinkTypes.INVOICE, DateTime.Today },
+                new object[] { queued.RecipientEmail, queued.EmailID, queued.DocAuditNumber, queued.DocumentType, queued.CreatedDate.Date });
             Assert.Empty(MessageBox.Shown);
 
             vm.SelectedTransaction = vm.Transactions[1];

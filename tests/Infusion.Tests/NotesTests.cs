@@ -254,6 +254,31 @@ namespace Infusion.Tests
             Assert.False(vm.UnHold);
             Assert.Equal(true, Run(vm, vm.OKCommand));
         }
+
+        /// <remarks>
+        /// The queue screen and the main window's auto-send cannot be built under Mono (Dispatcher.BeginInvoke, WPF): this
+        /// sends each tagged e-mail the queue lists through the client call their Email command and timer make.
+        /// </remarks>
+        [Fact]
+        public void QueuedEmails_AreRefusedWithoutMailSettings_ThenSentIntoTheMailFolderUnderTheirID_AHeldOneStaysQueued()
+        {
+            var queue = Server.Store.Table<DOEmail>();
+            queue.Add(new DOEmail { EmailID = 1, RecipientEmail = Guid.NewGuid().ToString("N") + "@example.com", DocAuditNumber = 11, DocumentType = 1, IsTagged = true });
+            queue.Add(new DOEmail { EmailID = 2, RecipientEmail = "held@example.com", IsHeld = true, IsTagged = true });
+            var common = Session.CurrentClientHelper.ClientCommon;
+            var refused = Assert.Throws<Infusion.CommonUtilities.Exceptions.ValidationException>(() => common.SendQueuedEmail(common.GetQueuedEmails()[0]));
+            Assert.Contains("the outgoing mail server and sender address have not been set up", refused.Message);
+
+            var settings = Server.Store.Table<DOApplicationSettingContext>().Single();
+            settings.Email_OutgoingMailHost = "mail.example.com";
+            settings.Email_OutgoingMailFrom = "accounts@example.com";
+            foreach (DOEmail email in common.GetQueuedEmails().Where(e => e.IsTagged))
+                common.SendQueuedEmail(email);
+
+            Assert.Equal(new[] { 2 }, common.GetQueuedEmails().Select(e => e.EmailID));
+            Assert.Equal(new[] { 1, 2 }, queue.Select(e => e.EmailID));
+            Assert.Single(System.IO.Directory.GetFiles(InfusionServer.BFCommon.MailFolder), f => System.IO.File.ReadAllText(f).Contains(queue[0].RecipientEmail));
+        }
     }
 
     public class CustomFieldTests : TestSession
