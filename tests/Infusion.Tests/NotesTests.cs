@@ -372,6 +372,19 @@ namespace Infusion.Tests
 
             Assert.Same(field, mainWindow.Received);
         }
+
+        [Fact]
+        public void ManageCustomField_TheNameBoxRefusesTheNameOfAnotherField_TheScreenAnEmptyName()
+        {
+            var other = new DOCustomField { CustomFieldID = 1, FieldDisplayName = "Colour" };
+            var field = new DOCustomField { CustomFieldID = 2, FieldDisplayName = "" };
+            var vm = new ManageCustomFieldViewModel { CustomFields = new List<DOCustomField> { other, field }, CustomField = field };
+            Assert.Equal(new[] { "Field name cannot be empty." }, vm.GetBrokenRules().Select(r => r.Description));
+
+            vm.FieldDisplayName.DataValue = "Colour";
+            Assert.Equal(new[] { "Field name must be unique." }, vm.FieldDisplayName.GetBrokenRules().Select(r => r.Description));
+            Assert.Empty(vm.GetBrokenRules());
+        }
     }
 
     public class NoteAndResourceTests : TestSession
