@@ -8,6 +8,7 @@ using Infusion.DataObjects;
 using Infusion.DataObjects.Financials;
 using Infusion.DataObjects.ImportExport;
 using Infusion.DataObjects.Staff;
+using Infusion.DataObjects.Reporting;
 using Infusion.DataObjects.Transient;
 
 namespace InfusionServer
@@ -78,6 +79,21 @@ namespace InfusionServer
             LoadStartLists(data);
             LoadImportExportDefinitions(data);
             LoadStartRights(data);
+            // Report definitions: each with its parameters (codes only) and one parameter set.
+            foreach (XElement report in data.Elements("report"))
+                Store.Table<DOReport>().Add(new DOReport
+                {
+                    ReportID = (int)report.Attribute("id"),
+                    FileName = (string)report.Attribute("file"),
+                    ReportType = (ReportType)Enum.Parse(typeof(ReportType), (string)report.Attribute("type")),
+                    DefaultTitle = (string)report.Attribute("title"),
+                    Parameters = report.Elements("parameter").Select(p => new DOReportParameter
+                    {
+                        ReportID = (int)report.Attribute("id"), Code = (string)p.Attribute("code"), IsValid = true
+                    }).ToList(),
+                    ParameterSets = new List<DOParameterSet> { new DOParameterSet { ParameterSetID = 1 } },
+                    UserReportDetail = new DOUserReportDetail()
+                });
         }
 
         /// <summary>Reads the rights the company knows and the security groups, their users and the rights they give.</summary>
