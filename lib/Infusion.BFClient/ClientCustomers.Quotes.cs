@@ -12,6 +12,11 @@ namespace Infusion.BFClient
             return Channel.GetCustomerQuotesPagedByQuoteStatusID(searchQuoteNumber, searchName, filterText, pageIndex, pageSize, out totalRowCount, quoteStatusID, dateFrom, dateTo);
         }
 
+        public List<DOCustomerQuote> GetCustomerQuotesPagedByQuoteStatusID(int customerID, bool searchQuoteNumber, bool searchName, string filterText, int pageIndex, int pageSize, out long totalRowCount, int quoteStatusID, DateTime dateFrom, DateTime dateTo)
+        {
+            return Channel.GetCustomerQuotesPagedByQuoteStatusID(customerID, searchQuoteNumber, searchName, filterText, pageIndex, pageSize, out totalRowCount, quoteStatusID, dateFrom, dateTo);
+        }
+
         public List<DOCustomerBackorderResult> GetCustomerBackorderResults(int customerID, DateTime dateFrom, DateTime dateTo)
         {
             return Channel.GetCustomerBackorderResults(customerID, dateFrom, dateTo);

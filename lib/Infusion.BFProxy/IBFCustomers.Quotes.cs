@@ -10,6 +10,9 @@ namespace Infusion.BFProxy
         /// <summary>One page of the quotes dated between the dates, of the status (0: every status), whose quote number or name (as asked) holds the filter text.</summary>
         List<DOCustomerQuote> GetCustomerQuotesPagedByQuoteStatusID(bool searchQuoteNumber, bool searchName, string filterText, int pageIndex, int pageSize, out long totalRowCount, int quoteStatusID, DateTime dateFrom, DateTime dateTo);
 
+        /// <summary>As the other, of the customer's quotes only (0: every customer's).</summary>
+        List<DOCustomerQuote> GetCustomerQuotesPagedByQuoteStatusID(int customerID, bool searchQuoteNumber, bool searchName, string filterText, int pageIndex, int pageSize, out long totalRowCount, int quoteStatusID, DateTime dateFrom, DateTime dateTo);
+
         /// <summary>The customer's (0: every customer's) backorders dated between the dates.</summary>
         List<DOCustomerBackorderResult> GetCustomerBackorderResults(int customerID, DateTime dateFrom, DateTime dateTo);
 

@@ -1118,10 +1118,10 @@ namespace Infusion.CommonUtilities
         LastCost = LatestLandedCost
     }
 
-    /// <summary>What a line of a stock transaction or sale holds.</summary>
+    /// <summary>What a line of a stock transaction or sale holds; a new, empty line holds nothing yet (None).</summary>
     public enum ProductTransactionLineType
     {
-        Standard,
+        Standard = 1,
         Note,
         Subtotal,
         TradeIn,
@@ -1129,7 +1129,8 @@ namespace Infusion.CommonUtilities
         Product = Standard,
         Notes = Note,
         ProductNote = Note,
-        OpenText = Note
+        OpenText = Note,
+        None = 0
     }
 
     /// <summary>Where a serial number stands: in stock until it is sold.</summary>

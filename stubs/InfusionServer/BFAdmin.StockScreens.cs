@@ -4,16 +4,22 @@ using System.Linq;
 using Infusion.CommonUtilities.Exceptions;
 using Infusion.CommonUtilities;
 using Infusion.DataObjects;
+using Infusion.DataObjects.Products;
 
 namespace InfusionServer
 {
     public partial class BFAdmin
     {
+        /// <summary>
+        /// Gives back the number taken (auditNum): the counter steps back only while it is the last number handed out and
+        /// no saved manual sale holds it (a manual sale takes its number when it is saved).
+        /// </summary>
         public void AttemptAuditNumRollback(AuditNumType auditNumType, int auditNum)
         {
             DOAuditNum row = _server.Store.Table<DOAuditNum>().FirstOrDefault(n => n.AuditNumType == auditNumType);
-            if (row != null && row.AuditNum == auditNum + 1)
-                row.AuditNum = auditNum;
+            if (row != null && row.AuditNum == auditNum && !(auditNumType == AuditNumType.OrderManualSaleProduct
+                && _server.Store.Table<DOProductTransaction>().Any(t => t.TransactionType == ProductTransactionType.ManualSale && t.OrderNumber == auditNum.ToString())))
+                row.AuditNum = auditNum - 1;
         }
 
         public int GetNextAuditNum(AuditNumType auditNumType)

@@ -91,7 +91,12 @@ namespace InfusionServer
 
         public void PostCustomerAdjustmentAtomic(int taxGroupID, int accountID, DateTime date, decimal totalAmount, decimal taxAmount, DOCustomer customer, string details, string reference)
         {
-            Post(customer.CustomerID, NextAuditNum(), date, totalAmount, reference, details);
+            int auditNum = NextAuditNum();
+            Post(customer.CustomerID, auditNum, date, totalAmount, reference, details);
+            // The total goes to customer control, against the account chosen and the tax to tax income.
+            Journal(CompanySettings.Financials_CtlLnkCustomerControl, date, totalAmount, auditNum);
+            Journal(accountID, date, -(totalAmount - taxAmount), auditNum);
+            Journal(CompanySettings.Financials_CtlLnkTaxIncome, date, -taxAmount, auditNum);
             StoredCustomer(customer.CustomerID).InternalNotes = customer.InternalNotes;
         }
 
@@ -108,10 +113,15 @@ namespace InfusionServer
         public void PostCustomerFinanceChargesAtomic(DateTime transactionDate, Dictionary<int, decimal> financeCharges, string statementMessage)
         {
             foreach (KeyValuePair<int, decimal> charge in financeCharges)
-                Post(charge.Key, NextAuditNum(), transactionDate, charge.Value, string.Empty, statementMessage);
+            {
+                int auditNum = NextAuditNum();
+                Post(charge.Key, auditNum, transactionDate, charge.Value, string.Empty, statementMessage);
+                Journal(CompanySettings.Financials_CtlLnkCustomerControl, transactionDate, charge.Value, auditNum);
+                Journal(CompanySettings.Financials_CtlLnkFinanceCharges, transactionDate, -charge.Value, auditNum);
+            }
         }
 
-        /// <summary>Posts the amount (a debit when positive, else a credit) to the customer's account and balance.</summary>
+        /// <summary>Posts the amount (a debit when positive, else a credit) to the customer's account and balances.</summary>
         private void Post(int customerID, int auditNum, DateTime date, decimal amount, string reference, string details)
         {
             _server.Store.Table<DOCustomerAudit>().Add(new DOCustomerAudit
@@ -125,6 +135,7 @@ namespace InfusionServer
                 Details = details
             });
             StoredCustomer(customerID).CurrentBalance += amount;
+            KeepBalances(customerID, date, amount);
         }
 
         private int NextAuditNum()

@@ -168,7 +168,7 @@ namespace InfusionServer
                 PostInvoice(invoice);
         }
 
-        /// <summary>The invoice is no longer pending: its total is owed on the customer's account from the day it is posted.</summary>
+        /// <summary>The invoice is no longer pending: its total is owed on the customer's account from the day it is posted, and its sale is posted.</summary>
         private void PostInvoice(DOCustomerInvoice invoice)
         {
             invoice.IsPending = false;
@@ -177,7 +177,10 @@ namespace InfusionServer
             invoice.TransactionDate = DateTime.Today;
             DOProductTransaction sale = _server.Store.Table<DOProductTransaction>().FirstOrDefault(t => t.ProductTransactionID == invoice.ProductTransactionID);
             if (sale != null)
+            {
                 sale.PostedDate = DateTime.Today;
+                PostSale(invoice, sale);
+            }
             _server.Store.Table<DOCustomerOpen>().Add(new DOCustomerOpen
             {
                 CustomerID = invoice.CustomerID,
@@ -264,7 +267,7 @@ namespace InfusionServer
 
         public void ReceiveCustomerPayments(List<DOCustomerOpen> payments, decimal unallocatedAmount, DOCustomer customer, int paymentMethodID, DateTime paymentDate, int bankAccountID, int auditNumber, string payer, string reference)
         {
-            decimal received = unallocatedAmount;
+            decimal received = unallocatedAmount, discount = 0;
             foreach (DOCustomerOpen payment in payments.Where(p => p.PostedAmount != 0 || p.Discount != 0))
             {
                 DOCustomerOpen stored = Open(payment.AuditNumber);
@@ -272,8 +275,14 @@ namespace InfusionServer
                 stored.PostedAmount = 0;
                 stored.Discount = 0;
                 received += payment.PostedAmount + payment.Discount;
+                discount += payment.Discount;
             }
-            Post(customer.CustomerID, auditNumber == 0 ? NextAuditNum() : auditNumber, paymentDate, -received, reference, "Payment");
+            int auditNum = auditNumber == 0 ? NextAuditNum() : auditNumber;
+            Post(customer.CustomerID, auditNum, paymentDate, -received, reference, "Payment");
+            // What was paid goes into the bank account and the discount allowed to customer discounts, out of customer control.
+            Journal(bankAccountID, paymentDate, received - discount, auditNum);
+            Journal(CompanySettings.Financials_CtlLnkCustomerDiscounts, paymentDate, discount, auditNum);
+            Journal(CompanySettings.Financials_CtlLnkCustomerControl, paymentDate, -received, auditNum);
         }
 
         public string EmailCustomerReceipt(DOReport receipt, DOCustomerOpen payment)
@@ -289,6 +298,9 @@ namespace InfusionServer
             return status == null ? 0 : status.LookupID;
         }
 
+        /// <summary>The days a new quote stands before it expires.</summary>
+        private const int QuoteValidDays = 30;
+
         public DOCustomerQuote CreateCustomerQuote()
         {
             return new DOCustomerQuote
@@ -296,6 +308,7 @@ namespace InfusionServer
                 QuoteNumber = NextNumber(AuditNumType.QuoteNum).ToString(),
                 QuoteDate = DateTime.Today,
                 DeliveryDate = DateTime.Today,
+                ExpiryDate = DateTime.Today.AddDays(QuoteValidDays),
                 QuoteStatusID = QuoteStatusID("Pending"),
                 ProductTransactionObject = NewSale()
             };

@@ -12,7 +12,12 @@ namespace InfusionServer
     {
         public List<DOCustomerQuote> GetCustomerQuotesPagedByQuoteStatusID(bool searchQuoteNumber, bool searchName, string filterText, int pageIndex, int pageSize, out long totalRowCount, int quoteStatusID, DateTime dateFrom, DateTime dateTo)
         {
-            var matches = _server.Store.Table<DOCustomerQuote>().Where(q => (quoteStatusID == 0 || q.QuoteStatusID == quoteStatusID)
+            return GetCustomerQuotesPagedByQuoteStatusID(0, searchQuoteNumber, searchName, filterText, pageIndex, pageSize, out totalRowCount, quoteStatusID, dateFrom, dateTo);
+        }
+
+        public List<DOCustomerQuote> GetCustomerQuotesPagedByQuoteStatusID(int customerID, bool searchQuoteNumber, bool searchName, string filterText, int pageIndex, int pageSize, out long totalRowCount, int quoteStatusID, DateTime dateFrom, DateTime dateTo)
+        {
+            var matches = _server.Store.Table<DOCustomerQuote>().Where(q => (customerID == 0 || q.CustomerID == customerID) && (quoteStatusID == 0 || q.QuoteStatusID == quoteStatusID)
                 && q.QuoteDate.Date >= dateFrom.Date && q.QuoteDate.Date <= dateTo.Date
                 && (string.IsNullOrEmpty(filterText) || (searchQuoteNumber && Holds(q.QuoteNumber, filterText)) || (searchName && Holds(q.Name, filterText))))
                 .OrderBy(q => q.QuoteDate).ThenBy(q => q.QuoteID).ToList();
@@ -84,30 +89,45 @@ namespace InfusionServer
         public void GenerateInvoicesFromFilledBackorders(List<DOCustomerBackorder> backorders, DateTime invoiceDate)
         {
             var ids = backorders.Select(b => b.BackorderID).ToList();
-            var invoices = _server.Store.Table<DOCustomerInvoice>();
-            // One invoice, and its sale from the stock location, per customer and location.
+            // One pending invoice, and its sale from the stock location, per customer and location: each line at the rate it was
+            // sold at; the stock leaves when the invoice is posted.
             foreach (var filled in Backorders.Where(b => ids.Contains(b.BackorderID)).ToList()
                 .GroupBy(b => new { b.CustomerID, LocationID = LocationOf(Line(b)) }))
             {
-                var sale = new DOProductTransaction { TransactionType = ProductTransactionType.SaleOrInvoice, PostedDate = invoiceDate, LocationFromID = filled.Key.LocationID };
-                _server.Store.Table<DOProductTransaction>().Save(sale, t => t.ProductTransactionID, (t, id) => t.ProductTransactionID = id);
+                DOProductTransaction sale = NewSale();
+                sale.TransactionDate = invoiceDate;
+                sale.LocationFromID = filled.Key.LocationID;
                 foreach (DOCustomerBackorder backorder in filled)
                 {
                     DOProductTransactionLine line = Line(backorder);
-                    Balance(line, filled.Key.LocationID).InStockQuantity -= line.BackOrderQuantity;
-                    Lines.Save(new DOProductTransactionLine { ProductTransactionID = sale.ProductTransactionID, ProductIDReference = line.ProductIDReference, Quantity = (double)line.BackOrderQuantity },
-                        l => l.ProductTransactionLineID, (l, id) => l.ProductTransactionLineID = id);
+                    var filledLine = new DOProductTransactionLine
+                    {
+                        ProductIDReference = line.ProductIDReference,
+                        ProductCode = line.ProductCode,
+                        ProductDescription = line.ProductDescription,
+                        TransactionLineType = ProductTransactionLineType.Product,
+                        Quantity = (double)line.BackOrderQuantity,
+                        Rate = line.Rate,
+                        DiscountPercentage = line.DiscountPercentage,
+                        Cost = line.Cost,
+                        TaxGroupID = line.TaxGroupID,
+                        TaxRateObject = line.TaxRateObject,
+                        Sequence = sale.TransactionLines.Count + 1
+                    };
+                    filledLine.Recalculate();
+                    sale.TransactionLines.Add(filledLine);
                     Backorders.Remove(backorder);
                 }
-                int auditNumber = Math.Max(NextAuditNum(), invoices.Select(i => i.AuditNumber).DefaultIfEmpty().Max() + 1);
-                invoices.Add(new DOCustomerInvoice
-                {
-                    AuditNumber = auditNumber,
-                    InvoiceNumber = auditNumber.ToString(),
-                    CustomerID = filled.Key.CustomerID,
-                    InvoiceDate = invoiceDate,
-                    ProductTransactionID = sale.ProductTransactionID
-                });
+                sale.TransactionTotal = sale.TransactionLines.Sum(l => l.TransactionLineTotal);
+                sale.TaxAmount = (double)Tax(sale.TransactionLines, invoiceDate);
+                DOCustomerInvoice invoice = CreateCustomerInvoice();
+                invoice.ProductTransactionObject = null;
+                invoice.CustomerID = filled.Key.CustomerID;
+                DOCustomer customer = _server.Store.Table<DOCustomer>().FirstOrDefault(c => c.CustomerID == filled.Key.CustomerID);
+                invoice.Name = customer == null ? null : customer.CustomerDisplayName;
+                invoice.InvoiceDate = invoice.TransactionDate = invoice.DueDate = invoice.DeliveryDate = invoiceDate;
+                invoice.Total = (decimal)sale.TransactionTotal + (decimal)sale.TaxAmount;
+                SaveCustomerInvoiceAtomic(invoice, sale, null, null);
             }
         }
 

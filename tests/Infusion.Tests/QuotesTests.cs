@@ -5,6 +5,7 @@ using Cinch;
 using Infusion.CommonUtilities;
 using Infusion.DataObjects;
 using Infusion.DataObjects.Customers;
+using Infusion.DataObjects.Financials;
 using Infusion.DataObjects.Products;
 using Infusion.DataObjects.Reporting;
 using Infusion.DataObjects.Transient;
@@ -108,7 +109,7 @@ namespace Infusion.Tests
         }
 
         [Fact]
-        public void ManageBackorders_Fill_OffersWhatTheStockAtEachLinesLocationFills_OldestFirst_AndInvoicesTheSelected()
+        public void ManageBackorders_Fill_OffersWhatTheStockAtEachLinesLocationFills_OldestFirst_AndMakesPendingInvoicesOfTheSelectedAtTheirRates()
         {
             ShowJuly();
             var stock = new DOProductBalance { ProductID = 100, ProductLocationID = 1, InStockQuantity = 5 };
@@ -118,6 +119,9 @@ namespace Infusion.Tests
             AddBackorder(3, 8, July1.AddDays(2), 1, held: true);
             AddBackorder(4, 8, July1.AddDays(3), 1, locationID: 2);
             AddBackorder(5, 9, July1.AddDays(4), 2);
+            var sold = Server.Store.Table<DOProductTransactionLine>().Single(l => l.ProductTransactionLineID == 11);
+            sold.Rate = 4;
+            sold.TaxRateObject = new DOFinTaxRate { Rate = 15 };
             var invoiceDate = new DateTime(2026, 8, 3);
             var vm = OpenManageBackorders();
             Visualizer.Actions.Enqueue(state => ((CustomerBackorderInvoiceViewModel)state).InvoiceDate = invoiceDate);
@@ -132,9 +136,10 @@ namespace Infusion.Tests
             AwaitBackground(() => Run(vm, vm.FillCommand));
 
             var invoice = Server.Store.Table<DOCustomerInvoice>().Single();
-            Assert.Equal(new object[] { 7, invoiceDate }, new object[] { invoice.CustomerID, invoice.InvoiceDate });
-            Assert.Equal(3d, Server.Store.Table<DOProductTransactionLine>().Single(l => l.ProductTransactionID == invoice.ProductTransactionID).Quantity);
-            Assert.Equal(2, stock.InStockQuantity);
+            Assert.Equal(new object[] { 7, invoiceDate, true, 13.8m }, new object[] { invoice.CustomerID, invoice.InvoiceDate, invoice.IsPending, invoice.Total });
+            var line = Server.Store.Table<DOProductTransactionLine>().Single(l => l.ProductTransactionID == invoice.ProductTransactionID);
+            Assert.Equal(new[] { 3d, 4d, 12d }, new[] { line.Quantity, line.Rate, line.TransactionLineTotal });
+            Assert.Equal(5, stock.InStockQuantity);
             Assert.Equal(new[] { 2, 3, 4, 5 }, vm.PendingBackorders.Select(b => b.BackorderID));
         }
 
@@ -183,13 +188,14 @@ namespace Infusion.Tests
         }
 
         [Fact]
-        public void CustomerQuotes_ListsTheQuotesOfTheDates_WithTheNumberOfTheInvoiceMadeOfThem()
+        public void CustomerQuotes_ListsTheCustomersQuotesOfTheDates_WithTheNumberOfTheInvoiceMadeOfThem()
         {
             ShowJuly();
             var quotes = Server.Store.Table<DOCustomerQuote>();
-            quotes.Add(new DOCustomerQuote { QuoteID = 1, QuoteDate = July1, AuditNumber = 42 });
-            quotes.Add(new DOCustomerQuote { QuoteID = 2, QuoteDate = July1.AddDays(2) });
-            quotes.Add(new DOCustomerQuote { QuoteID = 3, QuoteDate = July1.AddDays(-1) });
+            quotes.Add(new DOCustomerQuote { QuoteID = 1, CustomerID = 7, QuoteDate = July1, AuditNumber = 42 });
+            quotes.Add(new DOCustomerQuote { QuoteID = 2, CustomerID = 7, QuoteDate = July1.AddDays(2) });
+            quotes.Add(new DOCustomerQuote { QuoteID = 3, CustomerID = 7, QuoteDate = July1.AddDays(-1) });
+            quotes.Add(new DOCustomerQuote { QuoteID = 4, CustomerID = 8, QuoteDate = July1 });
             Server.Store.Table<DOCustomerInvoice>().Add(new DOCustomerInvoice { AuditNumber = 42, InvoiceNumber = "INV42" });
             var vm = new CustomerQuotesViewModel(new DOCustomer { CustomerID = 7 });
 

@@ -603,7 +603,7 @@ namespace Infusion.ViewModels
         #region COMM
         #region Listening messages
 
-        [MediatorMessageSink("Products.EditingMessage")]
+        [MediatorMessageSink("Customers.EditingMessage")]
         private void EditingProductMessageSink(bool isEditing)
         {
             CanEditCustomer = (!isEditing);

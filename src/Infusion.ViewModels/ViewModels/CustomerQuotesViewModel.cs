@@ -357,14 +357,14 @@ namespace Infusion.ViewModels
                 Quotes.Clear();
                 if (_showAll)
                 {
-                    var logList = CurrentClientHelper.ClientCustomers.GetCustomerQuotesPagedByQuoteStatusID(true, false, CurrentFilterText, 0, 99999, out count, 0, GlobalConstants.MinimumDate, GlobalConstants.MaximumDate);
+                    var logList = CurrentClientHelper.ClientCustomers.GetCustomerQuotesPagedByQuoteStatusID(CurrentCustomer.CustomerID, true, false, CurrentFilterText, 0, 99999, out count, 0, GlobalConstants.MinimumDate, GlobalConstants.MaximumDate);
                     GetInvoiceNumbers(logList);
 
                     Quotes.AddRange(logList);
                 }
                 else
                 {
-                    var logList = CurrentClientHelper.ClientCustomers.GetCustomerQuotesPagedByQuoteStatusID(true, false, CurrentFilterText, 0, 99999, out count, 0, StartDate, EndDate);
+                    var logList = CurrentClientHelper.ClientCustomers.GetCustomerQuotesPagedByQuoteStatusID(CurrentCustomer.CustomerID, true, false, CurrentFilterText, 0, 99999, out count, 0, StartDate, EndDate);
                     GetInvoiceNumbers(logList);
 
                     Quotes.AddRange(logList);

@@ -582,7 +582,7 @@ namespace Infusion.ViewModels
                     int orderNumber;
                     if (int.TryParse(CurrentTransaction.OrderNumber, out orderNumber))
                     {
-                        CurrentClientHelper.ClientAdmin.AttemptAuditNumRollback(AuditNumType.OrderManualSaleProduct, orderNumber - 1);
+                        CurrentClientHelper.ClientAdmin.AttemptAuditNumRollback(AuditNumType.OrderManualSaleProduct, orderNumber);
                     }
                 }
                 CloseWorkSpaceCommand.Execute(false);

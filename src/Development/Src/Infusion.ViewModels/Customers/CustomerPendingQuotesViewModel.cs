@@ -186,6 +186,22 @@ namespace Infusion.ViewModels
 
         private void ExecuteDeleteQuoteCommand()
         {
+            try
+            {
+                if (SelectedQuote != null && _messageBoxService.ShowYesNo("Are you sure you want to delete the selected quote?",
+                        CustomDialogIcons.Question) == CustomDialogResults.Yes)
+                {
+                    CurrentClientHelper.ClientCustomers.DeleteCustomerQuote(SelectedQuote);
+                    SelectedQuote = null;
+                    RefreshQuotes(0, false);
+                }
+            }
+            catch (Exception ex)
+            {
+                ExceptionHelper.CheckExceptionType(ex, typeof(GlobalException));
+                _messageBoxService.ShowError(ex.Message);
+                CurrentClientHelper.ClientAudit.LogException(ex, EventCategory.Client);
+            }
         }
 
         // SwapCommand
