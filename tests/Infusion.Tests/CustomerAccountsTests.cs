@@ -151,6 +151,8 @@ namespace Infusion.Tests
         public void EnterAdjustment_PostsTheTotalWithTheTaxOfTheRegionsGroup_AndKeepsTheNotes_OnceACustomerIsChosen()
         {
             Settings.Financials_TaxRegion = 2;
+            Settings.Financials_CtlLnkCustomerControl = 610;
+            Settings.Financials_CtlLnkTaxIncome = 820;
             Server.Store.Table<DOFinTaxRegion>().AddRange(new[] { new DOFinTaxRegion { TaxRegionID = 1 }, new DOFinTaxRegion { TaxRegionID = 2 } });
             Server.Store.Table<DOFinTaxRate>().AddRange(new[] { new DOFinTaxRate { FinTaxRateID = 1, TaxRegionID = 1, Rate = 10 }, new DOFinTaxRate { FinTaxRateID = 2, TaxRegionID = 2, Rate = 15 } });
             Server.Store.Table<DOFinTaxGroup>().AddRange(new[]
@@ -185,6 +187,7 @@ namespace Infusion.Tests
                 new object[] { posted.CustomerID, posted.TransactionDate, posted.Debit, posted.Credit, posted.Reference, posted.Details });
             Assert.Equal(215m, customer.CurrentBalance);
             Assert.Equal("Pays late. Adjusted.", customer.InternalNotes);
+            Assert.Equal(new[] { "610 115", "410 -100", "820 -15" }, Server.Store.Table<DOFinJournal>().Select(j => j.AccountID + " " + j.Amount));
         }
 
         // Outstanding transactions and transactions (tabs of the customer screen)

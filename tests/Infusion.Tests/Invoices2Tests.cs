@@ -3,6 +3,7 @@ using Cinch;
 using Infusion.CommonUtilities;
 using Infusion.DataObjects;
 using Infusion.DataObjects.Customers;
+using Infusion.DataObjects.Financials;
 using Infusion.DataObjects.Products;
 using Infusion.DataObjects.Transient;
 using Infusion.ViewModels;
@@ -56,15 +57,22 @@ namespace Infusion.Tests
         }
 
         [Fact]
-        public void CancelANewCustomer_RemovesIt()
+        public void NewCustomer_OpensWithTheNextNumber_AndCancelRemovesIt_GivingTheNumberBackOnlyWhenItIsTheLastTaken()
         {
             Settings.Customers_AutoNumberCustomerAccountID = true;
-            int number = Session.CurrentClientHelper.ClientAdmin.GetNextAuditNum(AuditNumType.Customer);
-            var vm = new AddEditCustomerViewModel { CurrentCustomer = AddCustomer(5, "NEW", number.ToString()), CurrentViewMode = ViewMode.AddNew };
+            Server.Store.Table<DOCountry>().Add(new DOCountry { CountryID = 149, Name = "New Zealand" });
+            // As the main window's add does: a new customer from the server, on the customer screen.
+            var first = new AddEditCustomerViewModel { CurrentCustomer = Session.CurrentClientHelper.ClientCustomers.CreateCustomer(true), CurrentViewMode = ViewMode.AddNew };
+            var second = new AddEditCustomerViewModel { CurrentCustomer = Session.CurrentClientHelper.ClientCustomers.CreateCustomer(true), CurrentViewMode = ViewMode.AddNew };
+            Assert.Equal(new[] { "1", "2" }, new[] { first.CustomerIDNatural.DataValue, second.CustomerIDNatural.DataValue });
+            first.CurrentCustomer.CustomerID = 5;
+            Server.Store.Table<DOCustomer>().Add(first.CurrentCustomer);
 
-            Run(vm, vm.CancelCommand);
-
+            Run(first, first.CancelCommand);
             Assert.Empty(Server.Store.Table<DOCustomer>());
+            Assert.Equal(2, Session.CurrentClientHelper.ClientAdmin.GetCurrentAuditNum(AuditNumType.Customer));
+            Run(second, second.CancelCommand);
+            Assert.Equal(1, Session.CurrentClientHelper.ClientAdmin.GetCurrentAuditNum(AuditNumType.Customer));
         }
 
         [Fact]
@@ -177,13 +185,32 @@ namespace Infusion.Tests
             Assert.Empty(vm.Transactions);
         }
 
-        [Fact]
-        public void ManageInvoices_PostSelected_PutsThePendingInvoicesOnTheCustomersAccount_ButNotTheHeldOnes()
+        /// <summary>A line of sale 1: the product at the rate, with 15% GST.</summary>
+        private void AddLine(int id, int productID, double quantity, double rate, decimal backorder = 0)
         {
-            AddCustomer(1, "SMITH", "1");
-            AddSale(1, 5, 1);
-            Server.Store.Table<DOCustomerInvoice>().Add(new DOCustomerInvoice { InvoiceID = 1, InvoiceNumber = "10", CustomerID = 1, ProductTransactionID = 1, IsPending = true, Total = 80, TransactionDate = System.DateTime.Today });
-            Server.Store.Table<DOCustomerInvoice>().Add(new DOCustomerInvoice { InvoiceID = 2, InvoiceNumber = "11", CustomerID = 1, ProductTransactionID = 1, IsPending = true, IsHeld = true, Total = 20, TransactionDate = System.DateTime.Today });
+            var line = new DOProductTransactionLine { ProductTransactionLineID = id, ProductTransactionID = 1, ProductIDReference = productID, Quantity = quantity, Rate = rate, BackOrderQuantity = backorder, TaxRateObject = new DOFinTaxRate { Rate = 15 } };
+            line.Recalculate();
+            Server.Store.Table<DOProductTransactionLine>().Add(line);
+        }
+
+        [Fact]
+        public void ManageInvoices_PostSelected_PutsThePendingInvoicesOnTheCustomersAccount_ButNotTheHeldOnes_AndPostsTheirSales()
+        {
+            var today = System.DateTime.Today;
+            Settings.System_FinancialYear = today.AddDays(1 - today.Day);
+            Settings.Financials_CtlLnkCustomerControl = 610;
+            Settings.Financials_CtlLnkDefaultSales = 410;
+            Settings.Financials_CtlLnkTaxIncome = 820;
+            var smith = AddCustomer(1, "SMITH", "1");
+            Server.Store.Table<DOProduct>().AddRange(new[] { new DOProduct { ProductID = 5, ProductCode = "NAILS" }, new DOProduct { ProductID = 6, ProductCode = "GLUE" } });
+            var nails = new DOProductBalance { ProductID = 5, ProductLocationID = 2, InStockQuantity = 100 };
+            var glue = new DOProductBalance { ProductID = 6, ProductLocationID = 2, InStockQuantity = 50 };
+            Server.Store.Table<DOProductBalance>().AddRange(new[] { nails, glue });
+            Server.Store.Table<DOProductTransaction>().Add(new DOProductTransaction { ProductTransactionID = 1, LocationFromID = 2 });
+            AddLine(1, 5, 4, 5.00);
+            AddLine(2, 6, 2, 12.50, backorder: 3);
+            Server.Store.Table<DOCustomerInvoice>().Add(new DOCustomerInvoice { InvoiceID = 1, InvoiceNumber = "10", CustomerID = 1, ProductTransactionID = 1, IsPending = true, Total = 51.75m, TransactionDate = today });
+            Server.Store.Table<DOCustomerInvoice>().Add(new DOCustomerInvoice { InvoiceID = 2, InvoiceNumber = "11", CustomerID = 1, ProductTransactionID = 1, IsPending = true, IsHeld = true, Total = 20, TransactionDate = today });
             ManageInvoicesViewModel vm = null;
             AwaitBackground(() => vm = new ManageInvoicesViewModel());
             foreach (var invoice in vm.Invoices)
@@ -192,9 +219,42 @@ namespace Infusion.Tests
             AwaitBackground(() => Run(vm, vm.PostSelectedCommand));
 
             Assert.Equal(new[] { 2 }, Server.Store.Table<DOCustomerInvoice>().Where(i => i.IsPending).Select(i => i.InvoiceID));
-            Assert.Equal(80, Server.Store.Table<DOCustomer>().Single().CurrentBalance);
-            Assert.Equal(80, Server.Store.Table<DOCustomerOpen>().Single().Credit);
+            Assert.Equal(51.75m, Server.Store.Table<DOCustomer>().Single().CurrentBalance);
+            Assert.Equal(51.75m, Server.Store.Table<DOCustomerOpen>().Single().Credit);
             Assert.Equal("The selected invoices were posted successfully.", MessageBox.Shown.Last());
+            // Its sale: stock out of the sale's location, the ledger by the lines' amounts, the backorder and what was bought.
+            Assert.Equal(new[] { 96m, 48m }, new[] { nails.InStockQuantity, glue.InStockQuantity });
+            Assert.Equal(new[] { "610 51.75", "410 -45", "820 -6.75" }, Server.Store.Table<DOFinJournal>().Select(j => j.AccountID + " " + j.Amount));
+            Assert.Equal(2, Server.Store.Table<DOCustomerBackorder>().Single(b => b.CustomerID == 1).ProductTransactionLineID);
+            Assert.Equal(new[] { "NAILS", "GLUE" }, Server.Store.Table<DOCustomerProduct>().Select(p => p.ProductObject.ProductCode));
+            // The customer screen's monthly balances and history show it.
+            var balances = new CustomerBalancesViewModel { CurrentDate = today, CurrentCustomer = smith };
+            Assert.Equal(51.75m, balances.BalanceCurrent);
+            var history = new CustomerHistoryViewModel { Customer = smith };
+            Assert.Equal("** All **", history.Branches.Single().Description);
+            Assert.Equal(51.75m, history.AccountBalanceCurrentYear.Period1);
+        }
+
+        [Fact]
+        public void PendingQuotes_Delete_DeletesTheSelectedQuoteAndItsLines_AfterAYes()
+        {
+            AddQuoteStatus(1, "Pending");
+            var smith = AddCustomer(1, "SMITH", "1");
+            AddSale(1, 5, 1);
+            AddSale(2, 5, 1);
+            Server.Store.Table<DOCustomerQuote>().Add(new DOCustomerQuote { QuoteID = 1, QuoteNumber = "Q7", CustomerID = 1, ProductTransactionID = 1, QuoteStatusID = 1 });
+            Server.Store.Table<DOCustomerQuote>().Add(new DOCustomerQuote { QuoteID = 2, QuoteNumber = "Q8", CustomerID = 1, ProductTransactionID = 2, QuoteStatusID = 1 });
+            var vm = new CustomerPendingQuotesViewModel { SelectedCustomer = smith };
+            MessageBox.Answers.Enqueue(CustomDialogResults.No);
+            Run(vm, vm.DeleteQuoteCommand);
+            Assert.Equal(2, Server.Store.Table<DOCustomerQuote>().Count);
+
+            Run(vm, vm.DeleteQuoteCommand);
+
+            Assert.Equal(new[] { "Q8" }, Server.Store.Table<DOCustomerQuote>().Select(q => q.QuoteNumber));
+            Assert.Empty(Server.Store.Table<DOProductTransactionLine>().Where(l => l.ProductTransactionID == 1));
+            Assert.Equal("Q8", vm.PendingQuotes.Single().QuoteNumber);
+            Assert.Equal("Q8", vm.SelectedQuote.QuoteNumber);
         }
     }
 }
