@@ -141,7 +141,7 @@ namespace InfusionServer
             return tran.TransactionGLAccountID != 0 || tran.TransactionGLAccount == null ? tran.TransactionGLAccountID : tran.TransactionGLAccount.AccountID;
         }
 
-        internal void AddJournal(int accountID, DateTime date, double amount)
+        private void AddJournal(int accountID, DateTime date, double amount)
         {
             var journals = _server.Store.Table<DOFinJournal>();
             journals.Add(new DOFinJournal { JournalID = journals.Select(j => j.JournalID).DefaultIfEmpty().Max() + 1, AccountID = accountID, JournalDate = date, Amount = amount });
