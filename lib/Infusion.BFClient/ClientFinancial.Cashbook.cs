@@ -101,6 +101,11 @@ namespace Infusion.BFClient
             Channel.SavePaymentReceiptPayee(payee);
         }
 
+        public void DeletePaymentReceiptPayee(int paymentReceiptPayeeID)
+        {
+            Channel.DeletePaymentReceiptPayee(paymentReceiptPayeeID);
+        }
+
         public void PostCashbookPaymentReceipt(List<DOFinBankStatementTran> bankStatementTrans, DOFinPaymentReceiptPayee payee)
         {
             Channel.PostCashbookPaymentReceipt(bankStatementTrans, payee);

@@ -56,6 +56,8 @@ namespace Infusion.BFProxy
 
         void SavePaymentReceiptPayee(DOFinPaymentReceiptPayee payee);
 
+        void DeletePaymentReceiptPayee(int paymentReceiptPayeeID);
+
         /// <summary>Posts a receipt taken by a banking method: its lines go to the ledger and it waits in the bank deposit.</summary>
         void PostCashbookPaymentReceipt(List<DOFinBankStatementTran> bankStatementTrans, DOFinPaymentReceiptPayee payee);
 

@@ -115,25 +115,50 @@ namespace InfusionServer
             }
         }
 
-        /// <summary>Marks the line posted and journals its amount to the bank account against its account (or its children's).</summary>
+        /// <summary>
+        /// Marks the line posted and journals its amount to the bank account against its account, or against its
+        /// children's accounts when it is split; the tax part of a GST-inclusive line goes to the tax control account.
+        /// </summary>
         private void PostJournals(DOFinBankStatementTran tran, int auditNum)
         {
             if (tran.GLBankAccountID == 0 && tran.GLBankAccount != null)
                 tran.GLBankAccountID = tran.GLBankAccount.AccountID;
             tran.IsPosted = true;
             tran.TranAuditNum = auditNum;
-            AddJournal(tran.GLBankAccountID, tran.TransactionDate, tran.Credit - tran.Debit);
-            if (tran.HasChildren && tran.Children != null && tran.Children.Count > 0)
+            AddJournal(tran.GLBankAccountID, tran.TransactionDate, tran.Credit - tran.Debit, auditNum);
+            if (tran.Children != null && tran.Children.Count > 0)
             {
+                tran.HasChildren = true;
                 foreach (DOFinBankStatementTran child in tran.Children)
                 {
                     child.IsPosted = true;
                     child.TranAuditNum = auditNum;
-                    AddJournal(AccountOf(child), tran.TransactionDate, child.Debit - child.Credit);
+                    AddLineJournals(child, tran.TransactionDate, auditNum);
                 }
             }
             else
-                AddJournal(AccountOf(tran), tran.TransactionDate, tran.Debit - tran.Credit);
+                AddLineJournals(tran, tran.TransactionDate, auditNum);
+        }
+
+        /// <summary>The line's amount on its account; of a GST-inclusive line, the tax part on the tax control account.</summary>
+        private void AddLineJournals(DOFinBankStatementTran line, DateTime date, int auditNum)
+        {
+            double amount = line.Debit - line.Credit;
+            double rate = line.TaxMode == TaxModeType.INCLUSIVE ? TaxRateOf(line.TaxGroupID, date) : 0;
+            int taxAccountID = amount > 0 ? Settings.Financials_CtlLnkTaxExpense : Settings.Financials_CtlLnkTaxIncome;
+            double tax = rate == 0 || taxAccountID == 0 ? 0 : Math.Round(amount * rate / (100 + rate), 2);
+            AddJournal(AccountOf(line), date, amount - tax, auditNum);
+            if (tax != 0)
+                AddJournal(taxAccountID, date, tax, auditNum);
+        }
+
+        /// <summary>The sum of the tax group's rates in force on the date.</summary>
+        private double TaxRateOf(int taxGroupID, DateTime date)
+        {
+            var rateIDs = GetTaxGroupRates(taxGroupID).Select(r => r.TaxRateID).ToList();
+            return _server.Store.Table<DOFinTaxRate>()
+                .Where(r => rateIDs.Contains(r.FinTaxRateID) && !r.IsDeleted && r.DateFrom.Date <= date.Date && date.Date <= r.DateTo.Date)
+                .Sum(r => r.Rate);
         }
 
         private static int AccountOf(DOFinBankStatementTran tran)
@@ -141,16 +166,36 @@ namespace InfusionServer
             return tran.TransactionGLAccountID != 0 || tran.TransactionGLAccount == null ? tran.TransactionGLAccountID : tran.TransactionGLAccount.AccountID;
         }
 
+        /// <summary>Journals the amount (debit when positive, credit when negative) to the account under the next audit number.</summary>
         private void AddJournal(int accountID, DateTime date, double amount)
         {
+            AddJournal(accountID, date, amount, NextAuditNumber());
+        }
+
+        /// <summary>Journals the amount (debit when positive, credit when negative) to the account, posted now under the audit number.</summary>
+        private void AddJournal(int accountID, DateTime date, double amount, long auditNum)
+        {
             var journals = _server.Store.Table<DOFinJournal>();
-            journals.Add(new DOFinJournal { JournalID = journals.Select(j => j.JournalID).DefaultIfEmpty().Max() + 1, AccountID = accountID, JournalDate = date, Amount = amount });
+            journals.Add(new DOFinJournal
+            {
+                JournalID = journals.Select(j => j.JournalID).DefaultIfEmpty().Max() + 1,
+                AccountID = accountID,
+                JournalDate = date,
+                TransactionDate = date,
+                Amount = amount,
+                Debit = amount > 0 ? amount : 0,
+                Credit = amount < 0 ? -amount : 0,
+                DatePosted = DateTime.Now,
+                AuditNum = auditNum,
+                CreatedBy = _server.CurrentUserID,
+                CreatedDate = DateTime.Now
+            });
         }
 
         private int NextAuditNumber()
         {
-            return Math.Max(StatementTrans.Select(t => t.TranAuditNum).DefaultIfEmpty().Max(),
-                (int)_server.Store.Table<DOFinDailyBanking>().Select(d => d.AuditNumber).DefaultIfEmpty().Max()) + 1;
+            return Math.Max(Math.Max(StatementTrans.Select(t => t.TranAuditNum).DefaultIfEmpty().Max(),
+                (int)_server.Store.Table<DOFinDailyBanking>().Select(d => d.AuditNumber).DefaultIfEmpty().Max()), (int)NextAuditNum() - 1) + 1;
         }
 
         public List<DOFinBankStatementTran> GetBankStatementCurrentByTransactionDateTo(DOFinAccountGL bankAccount, DateTime transactionDateTo)
@@ -256,6 +301,11 @@ namespace InfusionServer
             Records.Save(_server.Store.Table<DOFinPaymentReceiptPayee>(), payee, p => p.PaymentReceiptPayeeID, (p, id) => p.PaymentReceiptPayeeID = id);
         }
 
+        public void DeletePaymentReceiptPayee(int paymentReceiptPayeeID)
+        {
+            _server.Store.Table<DOFinPaymentReceiptPayee>().RemoveAll(p => p.PaymentReceiptPayeeID == paymentReceiptPayeeID);
+        }
+
         public void PostCashbookPaymentReceipt(List<DOFinBankStatementTran> bankStatementTrans, DOFinPaymentReceiptPayee payee)
         {
             int auditNum = NextAuditNumber();
@@ -288,7 +338,7 @@ namespace InfusionServer
             SaveTran(withdrawal);
             DOFinBankStatementTran deposit = TransferLine(transactionDate, accountToID, accountFromID, 0, 0, reference, description);
             deposit.Debit = 0;
-            deposit.Credit = (double)amountTo;
+            deposit.Credit = (double)(amountTo == 0 ? amountFrom : amountTo);
             deposit.IsPosted = true;
             deposit.TranAuditNum = auditNum;
             SaveTran(deposit);

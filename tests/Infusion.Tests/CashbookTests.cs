@@ -183,6 +183,53 @@ namespace Infusion.Tests
             Assert.True(vm.SaveCommand.CanExecute(null));
             Assert.Equal(true, Run(vm, vm.SaveCommand));
         }
+
+        /// <summary>A line of several accounts as the receipt and payment screens post it: one line of the total, its lines its children.</summary>
+        private DOFinBankStatementTran Split(CbBankRecViewModelBase vm, params DOFinBankStatementTran[] lines)
+        {
+            foreach (DOFinBankStatementTran line in lines)
+                vm.StatementLinesSource.Remove(line);
+            DOFinBankStatementTran total = Session.CurrentClientHelper.ClientFinancial.CreateBankStatementTran(vm.CurrentBankAccount);
+            total.Credit = lines.Sum(l => l.Credit);
+            total.Debit = lines.Sum(l => l.Debit);
+            total.TaxGroupID = ExemptGroup;
+            total.Children = lines.ToList();
+            vm.StatementLinesSource.Add(total);
+            return total;
+        }
+
+        [Fact]
+        public void PostStatement_PostsAReceiptAndAPaymentByTheirLines_AndTheirTaxToTheTaxAccount()
+        {
+            Server.Store.Table<DOFinAccountGL>().Add(new DOFinAccountGL { AccountID = 50, AccountCode = "2200", Name = "GST" });
+            Settings.Financials_CtlLnkTaxExpense = 50;
+            var vm = NewBankRec();
+            Split(vm, Line(vm, Sales, 300, 0, "Smith"), Line(vm, Power, 200, 0, "Smith"));
+            DOFinBankStatementTran gst = Line(vm, Power, 0, 230, "Meridian");
+            gst.TaxGroupID = GstGroup;
+            Split(vm, Line(vm, Sales, 0, 1200, "Meridian"), gst);
+
+            Run(vm, vm.PostStatementCommand);
+
+            var journals = Server.Store.Table<DOFinJournal>();
+            Assert.Equal(new[] { 500d, -1430d }, journals.Where(j => j.AccountID == Cheque).Select(j => j.Amount));
+            Assert.Equal(new[] { -300d, 1200d }, journals.Where(j => j.AccountID == Sales).Select(j => j.Amount));
+            Assert.Equal(new[] { -200d, 200d }, journals.Where(j => j.AccountID == Power).Select(j => j.Amount));
+            Assert.Equal(30, journals.Single(j => j.AccountID == 50).Debit);
+            Assert.All(journals, j => Assert.Equal(new object[] { 1L, DateTime.Today }, new object[] { j.AuditNum, j.DatePosted.Date }));
+            Assert.Equal(1430, journals.Where(j => j.AccountID == Cheque).Sum(j => j.Credit));
+            Assert.Equal(2, Session.CurrentClientHelper.ClientFinancial.GetAccountTransactionsByDatePosted(Cheque, DateTime.Today, DateTime.Today, false).Count);
+        }
+
+        /// <summary>The funds-transfer screen posts under a wait cursor (followed through the code): this is its call, the amount to left 0 between accounts of one currency.</summary>
+        [Fact]
+        public void PostFundsTransfer_DepositsTheAmountSent()
+        {
+            Session.CurrentClientHelper.ClientFinancial.PostFundsTransfer(DateTime.Today, Cheque, Savings, 400m, 0m, string.Empty, string.Empty);
+
+            Assert.Equal(400, StatementTrans.Single(t => t.GLBankAccountID == Savings).Credit);
+            Assert.Equal(400, Server.Store.Table<DOFinJournal>().Single(j => j.AccountID == Savings).Amount);
+        }
     }
 
     public class CashbookSetupTests : CashbookSession

@@ -275,6 +275,8 @@ namespace Infusion.ViewModels
         {
             try
             {
+                CurrentClientHelper.ClientFinancial.DeletePaymentReceiptPayee(PreviewSelectedPayee.PaymentReceiptPayeeID);
+                PaymentReceiptPayees.Remove(PreviewSelectedPayee);
                 _messageBoxService.ShowInformation("Deleted");
             }
             catch (Exception e)
