@@ -144,6 +144,7 @@ namespace InfusionServer
             asset.PurchaseValue += value;
             foreach (DOAssetDepreciation assetDep in asset.AssetDepreciations)
                 assetDep.CurrentBookValue += value;
+            Record(asset, DepreciationIDs(asset), AssetTransactionType.Addition, date, value, string.IsNullOrWhiteSpace(note) ? "Increase in value" : note, t => t.AssetGLID, t => t.AdjustGLID);
         }
 
         public void ProcessDepreciation(DateTime processTo)
@@ -163,6 +164,9 @@ namespace InfusionServer
                         assetDep.CurrentYearDepreciation += amount;
                         assetDep.CurrentBookValue -= amount;
                         assetDep.DepLastProcessed = month;
+                        if (amount != 0)
+                            Record(asset, new[] { assetDep.Depreciation.LookupID }, AssetTransactionType.Depreciation, month, amount, CurrentYearDepreciation,
+                                assetDep.Depreciation.IsSystem ? t => t.ExpenseDepGLID : (Func<DOFixedAssetGLCode, string>)null, t => t.AccumDepGLID);
                     }
                 }
             }
@@ -194,7 +198,14 @@ namespace InfusionServer
 
         public void SellFixedAsset(int assetID, DOFixedAssetSaleValue saleValue, string note)
         {
-            Asset(assetID).SoldDate = saleValue.SaleDate;
+            DOFixedAsset asset = Asset(assetID);
+            double bookValue = CalculateSaleValue(assetID, saleValue.SaleValue, saleValue.SaleDate).BookValue;
+            double gain = Math.Round(saleValue.SaleValue - bookValue, 2);
+            asset.SoldDate = saleValue.SaleDate;
+            string detail = string.Format("Sold for {0:0.00}, book value {1:0.00}: {2} {3:0.00}{4}", saleValue.SaleValue, bookValue,
+                gain < 0 ? "loss on sale" : "gain on sale", Math.Abs(gain), string.IsNullOrWhiteSpace(note) ? string.Empty : " - " + note);
+            Record(asset, DepreciationIDs(asset), AssetTransactionType.Sale, saleValue.SaleDate, saleValue.SaleValue, detail,
+                t => t.AssetGLID, gain < 0 ? t => t.LossGLID : (Func<DOFixedAssetGLCode, string>)(t => t.GainGLID), gain);
         }
 
         public bool ValidateAdjustFixedAsset(DOFixedAssetGLCode glCodes, bool suppressExceptions, DOFixedAsset asset)
@@ -208,10 +219,13 @@ namespace InfusionServer
         public void AdjustFixedAssetValue(DOFixedAsset asset)
         {
             DOFixedAsset saved = Asset(asset.AssetID);
+            double difference = Math.Round(asset.PurchaseValue - saved.PurchaseValue, 2);
             saved.PurchaseValue = asset.PurchaseValue;
             saved.AssetDepreciations = asset.AssetDepreciations.Select(Copy).ToList();
             foreach (DOAssetDepreciation assetDep in saved.AssetDepreciations)
                 assetDep.CurrentBookValue = saved.PurchaseValue - assetDep.AccumulatedDepreciation - assetDep.CurrentYearDepreciation;
+            if (difference != 0)
+                Record(saved, DepreciationIDs(saved), AssetTransactionType.Revaluation, DateTime.Today, difference, "Adjustment", t => t.AssetGLID, t => t.AdjustGLID);
         }
 
         public DOFixedAssetBookValue CalculateBookValue(int assetID, int depreciationID)

@@ -40,6 +40,7 @@ namespace InfusionServer
         public void ReverseAssetSale(int assetID)
         {
             Asset(assetID).SoldDate = GlobalConstants.MinimumDate;
+            Remove(Transactions.Where(t => t.AssetID == assetID && t.TransactionType == AssetTransactionType.Sale).ToArray());
         }
 
         public bool IsAssetCodeUnique(string assetCode)
@@ -119,11 +120,6 @@ namespace InfusionServer
         {
             return Transactions.Where(t => t.AssetID == assetID && t.DepreciationID == depreciationID && t.CreatedDate.Date >= from.Date && t.CreatedDate.Date <= to.Date)
                 .OrderBy(t => t.CreatedDate).Select(Copy).ToList();
-        }
-
-        public void ReverseAndDeleteTransactions(DOFixedAssetTransaction transaction)
-        {
-            Transactions.RemoveAll(t => t.FixedAssetTransactionID == transaction.FixedAssetTransactionID);
         }
 
         public List<DOFixedAssetJournalExport> GetJournalExports()

@@ -32,6 +32,11 @@ namespace Infusion.Tests
                 new DOFixedAssetType { FixedAssetTypeID = 3, Description = "Plant" }
             });
             AddAsset("A1", 1, 1200, StraightLine, 0.12, 1056);
+            Server.Store.Table<DOFixedAssetType>()[0].AssetGLID = "150";
+            Server.Store.Table<DOFixedAssetType>()[0].AccumDepGLID = "160";
+            Server.Store.Table<DOFixedAssetType>()[0].ExpenseDepGLID = "610";
+            foreach (int code in new[] { 150, 160, 410, 420, 610 })
+                Server.Store.Table<Infusion.DataObjects.Financials.DOFinAccountGL>().Add(new Infusion.DataObjects.Financials.DOFinAccountGL { AccountID = code, AccountCode = code.ToString() });
         }
 
         private DOFixedAsset AddAsset(string code, int typeID, double purchaseValue, int method, double rate, double bookValue)
@@ -105,6 +110,10 @@ namespace Infusion.Tests
             Assert.Equal(new DateTime(2026, 6, 15), Stored("A1").SoldDate);
             Assert.Equal("The Asset has been sold.", MessageBox.Shown.Last());
             Assert.Null(vm.CurrentAsset);
+            DOFixedAssetTransaction sale = Server.Store.Table<DOFixedAssetTransaction>().Single(t => t.TransactionType == AssetTransactionType.Sale && t.DepreciationID == 1);
+            Assert.Equal("Sold for 1000.00, book value 1020.00: loss on sale 20.00", sale.Detail);
+            var journals = Server.Store.Table<Infusion.DataObjects.Financials.DOFinJournal>().Where(j => j.AuditNum == sale.AuditNum);
+            Assert.Equal(new[] { 20d, -20d }, new[] { 420, 150 }.Select(a => journals.Single(j => j.AccountID == a).Amount));
         }
 
         [Fact]
@@ -208,6 +217,28 @@ namespace Infusion.Tests
             vm.IsActive.DataValue = false;
             Assert.True(vm.IsActive.DataValue);
             Assert.StartsWith("Deactivating this Depreciation Group", MessageBox.Shown.Single());
+        }
+
+        [Fact]
+        public void Depreciation_RecordsEachMonthOnTheAssetsTransactions_AndReversingAMonthUndoesItAndTheLaterOnes()
+        {
+            new SellAssetViewModel { EntityCode = "A1" }.DateOfSale.DataValue = new DateTime(2026, 6, 15);
+            var vm = new AssetTransactionViewModel { CurrentAsset = Stored("A1"), CurrentViewMode = ViewMode.Edit };
+            vm.SelectedDepreciation = Stored("A1").AssetDepreciations[0];
+            vm.ShowAll = true;
+
+            Assert.Equal(new[] { 12d, 12d, 12d }, vm.AssetTransactions.Select(t => t.Amount));
+            Assert.All(vm.AssetTransactions, t => Assert.Equal(AssetTransactionType.Depreciation, t.TransactionType));
+            var journals = Server.Store.Table<Infusion.DataObjects.Financials.DOFinJournal>();
+            Assert.Equal(new[] { 36d, -36d }, new[] { 610, 160 }.Select(a => journals.Where(j => j.AccountID == a).Sum(j => j.Amount)));
+
+            vm.SelectedTransaction = vm.AssetTransactions[1];
+            Run(vm, vm.ReverseTransactionCommand);
+
+            Assert.Single(vm.AssetTransactions);
+            Assert.Equal(1044, Stored("A1").AssetDepreciations[0].CurrentBookValue);
+            Assert.Equal(new DateTime(2026, 4, 30), Stored("A1").AssetDepreciations[0].DepLastProcessed);
+            Assert.Equal(12, journals.Where(j => j.AccountID == 610).Sum(j => j.Amount));
         }
     }
 }

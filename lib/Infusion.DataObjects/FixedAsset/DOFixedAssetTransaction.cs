@@ -17,5 +17,6 @@ namespace Infusion.DataObjects.FixedAsset
         [DataMember] public DateTime CreatedDate { get; set; }
         [DataMember] public bool CanReverseTransaction { get; set; }
         [DataMember] public int JournalExportID { get; set; }
+        [DataMember] public double Amount { get; set; }
     }
 }
