@@ -38,7 +38,7 @@ namespace InfusionServer
 
         public DOFinAccountGL CreateGLAccount()
         {
-            return new DOFinAccountGL();
+            return new DOFinAccountGL { Children = new List<DOFinAccountGL>() };
         }
 
         public DOFinAccountGL GetGLAccountLite(int accountID)

@@ -58,7 +58,13 @@ namespace InfusionServer
 
         public DOFinAccountGL SaveGLAccount(DOFinAccountGL account)
         {
-            return GLAccounts.Save(account, a => a.AccountID, (a, id) => a.AccountID = id);
+            if (account.FinObjectType != null)
+                account.FinObjectTypeID = (FinancialObjectType)account.FinObjectType.Member;
+            if (account.AccountType != null)
+                account.AccountTypeID = (FinancialAccountType)account.AccountType.Member;
+            DOFinAccountGL saved = GLAccounts.Save(account, a => a.AccountID, (a, id) => a.AccountID = id);
+            saved.Children = GLAccounts.Where(a => a.ParentID == saved.AccountID && a.AccountID != saved.AccountID).Select(Records.Copy).ToList();
+            return saved;
         }
 
         public DOFinBankAccount CreateBankAccount()

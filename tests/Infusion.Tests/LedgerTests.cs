@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Cinch;
 using Infusion.CommonUtilities;
+using Infusion.DataObjects;
 using Infusion.DataObjects.Customers;
 using Infusion.DataObjects.Financials;
 using Infusion.DataObjects.Reporting;
@@ -73,6 +74,20 @@ namespace Infusion.Tests
             Assert.Equal("Batch Code cannot be empty.", vm.BatchCode.GetBrokenRules().Single().Description);
             vm.BatchCode.DataValue = "JB1";
             Assert.True(vm.BatchCode.IsValid);
+        }
+
+        /// <summary>The account screen that "Financial.AccountAdd" opens builds its notes panel with PresentationFramework: its save is followed through the code.</summary>
+        [Fact]
+        public void CreateAndEditAccount_FromTheRibbon_SendWhatTheMainWindowOpensTheScreensBy()
+        {
+            var sink = new AccountMessageSink();
+            var ribbon = new RibbonMenuViewModel();
+
+            Run(ribbon, ribbon.FinCreateAccountCommand);
+            Assert.Equal(new object[] { true, null, null }, sink.AccountAdd);
+
+            Run(ribbon, ribbon.FinAddEditAccountCommand);
+            Assert.True(sink.AccountSearch);
         }
     }
 
@@ -182,6 +197,29 @@ namespace Infusion.Tests
         private void AddPercentage(string result)
         {
             Result = result;
+        }
+    }
+
+    public class AccountMessageSink
+    {
+        public object[] AccountAdd;
+        public bool AccountSearch;
+
+        public AccountMessageSink()
+        {
+            Mediator.Instance.Register(this);
+        }
+
+        [MediatorMessageSink("Financial.AccountAdd")]
+        private void Add(object[] items)
+        {
+            AccountAdd = items;
+        }
+
+        [MediatorMessageSink("Financial.AccountSearchSimple2")]
+        private void Search(bool openNewView)
+        {
+            AccountSearch = openNewView;
         }
     }
 }

@@ -819,7 +819,7 @@ namespace Infusion.ViewModels
             try
             {
                 PreCommand();
-                Mediator.Instance.NotifyColleagues<bool>("Financial.AddEditAccount", true);
+                Mediator.Instance.NotifyColleagues<bool>("Financial.AccountSearchSimple2", true);
             }
             catch (Exception ex)
             {
@@ -848,7 +848,7 @@ namespace Infusion.ViewModels
             try
             {
                 PreCommand();
-                Mediator.Instance.NotifyColleagues<bool>("Financial.NewAccount", true);
+                Mediator.Instance.NotifyColleagues<object[]>("Financial.AccountAdd", new object[] { true, null, null });
             }
             catch (Exception ex)
             {
