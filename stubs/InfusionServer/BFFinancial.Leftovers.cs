@@ -104,10 +104,27 @@ namespace InfusionServer
                 .OrderBy(l => l.Sequence).FirstOrDefault());
         }
 
+        /// <summary>The account's balance of the financial year from the journals posted to it (at the branch, or all when 0); null when it has neither a stored balance nor journals up to the year's end.</summary>
         public DOFinAccountBalance GetAccountBalanceByYear(int accountID, int branchID, DateTime financialYear)
         {
-            return Records.Copy(_server.Store.Table<DOFinAccountBalance>()
+            DOFinAccountBalance balance = Records.Copy(_server.Store.Table<DOFinAccountBalance>()
                 .FirstOrDefault(b => b.AccountID == accountID && b.BranchID == branchID && b.FinancialYear.Year == financialYear.Year));
+            DateTime start = (balance == null ? financialYear : balance.FinancialYear).Date;
+            var journals = _server.Store.Table<DOFinJournal>()
+                .Where(j => j.AccountID == accountID && !j.IsDeleted && (branchID == 0 || j.BranchID == branchID) && j.JournalDate.Date < start.AddYears(1)).ToList();
+            if (balance == null && journals.Count == 0)
+                return null;
+            balance = balance ?? new DOFinAccountBalance { AccountID = accountID, BranchID = branchID, FinancialYear = start };
+            balance.OpeningBalance = Math.Round(journals.Where(j => j.JournalDate.Date < start).Sum(j => j.Amount), 2);
+            for (int period = 1; period <= 12; period++)
+            {
+                DateTime from = start.AddMonths(period - 1), to = start.AddMonths(period);
+                double amount = Math.Round(journals.Where(j => j.JournalDate.Date >= from && j.JournalDate.Date < to).Sum(j => j.Amount), 2);
+                typeof(DOFinAccountBalance).GetProperty("Period" + period).SetValue(balance, amount, null);
+            }
+            balance.Total = Math.Round(journals.Where(j => j.JournalDate.Date >= start).Sum(j => j.Amount), 2);
+            balance.ClosingBalance = Math.Round(balance.OpeningBalance + balance.Total, 2);
+            return balance;
         }
     }
 }

@@ -78,8 +78,27 @@ namespace Infusion.Tests
             vm2.AccountGL = new DOFinAccountGL { AccountID = 2 };
             Assert.Equal(new object[] { 0, 2, 0.0 }, new object[] { vm2.Budget.AccountBudgetID, vm2.Budget.AccountID, vm2.Budget.Total });
         }
-    }
 
+        [Fact]
+        public void AccountBalances_AreThoseOfThePostedJournals()
+        {
+            DateTime year = Server.Store.Table<Infusion.DataObjects.Transient.DOApplicationSettingContext>().Single().System_FinancialYear;
+            Server.Store.Table<DOFinJournal>().AddRange(new[]
+            {
+                new DOFinJournal { JournalID = 1, AccountID = 1, JournalDate = year.AddDays(-1), Amount = 100 },
+                new DOFinJournal { JournalID = 2, AccountID = 1, JournalDate = year.AddDays(3), Amount = 40 },
+                new DOFinJournal { JournalID = 3, AccountID = 1, JournalDate = year.AddMonths(2), Amount = -15 },
+                new DOFinJournal { JournalID = 4, AccountID = 2, JournalDate = year.AddDays(3), Amount = 99 }
+            });
+            var vm = new FinAccountBalancesViewModel(new DOFinAccountGL { AccountID = 1 });
+            Assert.Single(vm.Branches);
+
+            DOFinAccountBalance current = vm.AccountBalanceCurrentYear;
+            Assert.Equal(new[] { 100d, 40, 0, -15, 25, 125 }, new[] { current.OpeningBalance, current.Period1, current.Period2, current.Period3, current.Total, current.ClosingBalance });
+            Assert.Equal(100, vm.AccountBalancePreviousYear.Total);
+            Assert.Equal(125, vm.AccountBalanceNextYear.OpeningBalance);
+        }
+    }
 
     /// <summary>Stands where the budget screen takes the copied budget.</summary>
     public class BudgetResultSink
