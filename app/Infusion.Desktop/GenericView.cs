@@ -59,6 +59,9 @@ namespace Infusion.Desktop
 
         private static UIElement Editor(PropertyInfo property, IEnumerable<PropertyInfo> properties)
         {
+            UIElement balances = OpeningBalanceGrid.For(property);
+            if (balances != null)
+                return balances;
             System.Type type = property.PropertyType;
             string path = property.Name;
             if (typeof(DataWrapperBase).IsAssignableFrom(type))

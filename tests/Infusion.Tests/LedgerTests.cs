@@ -89,6 +89,27 @@ namespace Infusion.Tests
             Run(ribbon, ribbon.FinAddEditAccountCommand);
             Assert.True(sink.AccountSearch);
         }
+
+        /// <summary>
+        /// The opening-balance screens start their account list through a Dispatcher overload Mono lacks: this is what the
+        /// program's balance grid does there once a balance is edited (CreateOpenBalanceJournal's call), then the screen's save.
+        /// </summary>
+        [Fact]
+        public void OpeningBalance_EditedOnAnAccount_IsPostedTheDayBeforeTheYear()
+        {
+            Server.Store.Table<DOFinAccountGL>().Add(new DOFinAccountGL { AccountID = 7, AccountCode = "3000", Name = "Capital", IsActive = true });
+            var financial = Session.CurrentClientHelper.ClientFinancial;
+            DOFinAccountGLResult row = financial.GetOpeningBalanceFinancialAccounts(new DateTime(2026, 4, 1), 0).Single();
+            row.AdjustedOpeningBalance = -5000;
+            bool needDefaultControl;
+
+            List<DOFinJournal> journals = financial.CreateOpenBalanceJournal(row, new DateTime(2026, 4, 1), new DateTime(2027, 3, 31), new List<DOFinJournal>(), out needDefaultControl, 0);
+            financial.SaveFinJournalsWithValidate(journals);
+
+            DOFinJournal posted = Server.Store.Table<DOFinJournal>().Single();
+            Assert.Equal(new object[] { 7, -5000d, 5000d, new DateTime(2026, 3, 31) }, new object[] { posted.AccountID, posted.Amount, posted.Credit, posted.JournalDate });
+            Assert.Equal(-5000, financial.GetOpeningBalanceFinancialAccounts(new DateTime(2026, 4, 1), 0).Single().OpeningBalance);
+        }
     }
 
     public class FinanceChargesTests : TestSession

@@ -703,6 +703,7 @@ namespace Infusion.ViewModels
                                                 break;
                                             }
 
+                                        case FinancialAccountType.Capital:
                                         case FinancialAccountType.Liability:
                                             {
                                                 if (acc.FinObjectType.Member != FinObjectType.BalanceSheet &&
