@@ -270,6 +270,18 @@ namespace Infusion.Tests
             Assert.Equal(2, receipt.PaymentMethod);
             Assert.Equal(11, receipt.PaymentGroupID);
         }
+
+        [Fact]
+        public void GstSummaryAndDetail_FromTheRibbon_OpenTheCashbookGstReports()
+        {
+            var ribbon = new RibbonMenuViewModel();
+            foreach (SimpleCommand<object, object> command in new[] { ribbon.GSTSummaryReportCommand, ribbon.GSTDetailReportCommand })
+            {
+                var reports = new ReportSink();
+                Run(ribbon, command);
+                Assert.Equal(ReportType.CashbookGST, reports.Type);
+            }
+        }
     }
 
     public class BankImportTests : CashbookSession

@@ -386,6 +386,16 @@ namespace Infusion.ViewModels
 
         private void ExecuteGSTSummaryReportCommand()
         {
+            try
+            {
+                Mediator.Instance.NotifyColleagues("Report.LoadReportViewMessage", ReportType.CashbookGST);
+            }
+            catch (Exception ex)
+            {
+                ExceptionHelper.CheckExceptionType(ex, typeof(GlobalException));
+                _messageBoxService.ShowError(ex.Message);
+                CurrentClientHelper.ClientAudit.LogException(ex, EventCategory.UserInterface);
+            }
         }
 
         #endregion
@@ -401,6 +411,16 @@ namespace Infusion.ViewModels
 
         private void ExecuteGSTDetailReportCommand()
         {
+            try
+            {
+                Mediator.Instance.NotifyColleagues("Report.LoadReportViewMessage", ReportType.CashbookGST);
+            }
+            catch (Exception ex)
+            {
+                ExceptionHelper.CheckExceptionType(ex, typeof(GlobalException));
+                _messageBoxService.ShowError(ex.Message);
+                CurrentClientHelper.ClientAudit.LogException(ex, EventCategory.UserInterface);
+            }
         }
 
         #endregion
