@@ -798,10 +798,16 @@ namespace Infusion.CommonUtilities
         FixedAmount,
         Account = GLAccount
     }
-    /// <summary>The format of a bank's transaction file.</summary>
+    /// <summary>The format of a bank's transaction file: the formats the import's file-format dialog offers.</summary>
     public enum CashbookImportFileFormat
     {
-        None
+        None,
+        /// <summary>Comma-separated lines: date, amount, other party, memo, reference (or the columns its heading names).</summary>
+        CSV,
+        /// <summary>Open Financial Exchange: a STMTTRN block a transaction.</summary>
+        OFX,
+        /// <summary>Quicken Interchange Format: D, T, P, M and N lines, ^ ending each transaction.</summary>
+        QIF
     }
     /// <summary>Why the funds-transfer screen is open.</summary>
     public enum FundsTransferType

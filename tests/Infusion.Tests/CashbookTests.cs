@@ -439,6 +439,55 @@ namespace Infusion.Tests
         {
             Assert.False(new CbImportSelectFileFormatViewModel().CanExecuteOK);
         }
+
+        [Fact]
+        public void ImportGeneral_ReadsAStatementFile_CodesByTheRuleAndTheUser_AndPostsTheLines()
+        {
+            AddRule(1, Cheque, "MERIDIAN", Power);
+            string file = System.IO.Path.GetTempFileName();
+            System.IO.File.WriteAllText(file, "Date,Amount,Payee,Particulars,Reference\r\n15/06/2026,-80.00,Meridian Energy,MERIDIAN POWER,INV 42\r\n16/06/2026,250.00,Smith & Co,\"Invoice 7, paid\",7\r\n");
+            var vm = new CbImportGeneralViewModel { DestinationBankAccount = Session.CurrentClientHelper.ClientFinancial.GetGLAccount(Cheque), _openFileService = new ChosenFile(file) };
+            Visualizer.Actions.Enqueue(state => ((CbImportSelectFileFormatViewModel)state).SelectedFileFormat = CashbookImportFileFormat.CSV);
+
+            Run(vm, vm.SelectFileCommand);
+            Assert.Equal(new[] { -80d, 250d }, vm.Transactions.Select(t => t.Amount));
+            Assert.Equal(new[] { 1, 0 }, vm.Transactions.Select(t => t.RuleID));
+            Assert.Equal(new[] { Power, 0 }, vm.Transactions.Select(t => t.AccountID));
+
+            vm.SelectedTransaction = vm.Transactions[1];
+            Visualizer.Actions.Enqueue(state => ((CbImportCodeToViewModel)state).SelectedGLAccount = Session.CurrentClientHelper.ClientFinancial.GetGLAccount(Sales));
+            Run(vm, vm.CodeToCommand);
+            Run(vm, vm.ImportCommand);
+
+            Assert.Equal("2 transaction(s) imported.", MessageBox.Shown.Last());
+            Assert.Empty(vm.Transactions);
+            Assert.Equal(new object[] { 80d, Power, "Meridian Energy", new DateTime(2026, 6, 15) }, new object[] { StatementTrans[0].Debit, StatementTrans[0].TransactionGLAccountID, StatementTrans[0].Payee, StatementTrans[0].TransactionDate });
+            Assert.Equal(new object[] { 250d, Sales, "Invoice 7, paid" }, new object[] { StatementTrans[1].Credit, StatementTrans[1].TransactionGLAccountID, StatementTrans[1].Particulars });
+            var journals = Server.Store.Table<DOFinJournal>();
+            Assert.Equal(new[] { 80d, -250d }, new[] { Power, Sales }.Select(a => journals.Single(j => j.AccountID == a).Amount));
+        }
+
+        [Fact]
+        public void ImportGeneral_RefusesAFileWithoutAnAmount_AndASplitRuleSharesTheAmount()
+        {
+            Rules.Add(new DOFinBankStatementImportRule { RuleID = 1, BankAccountID = Cheque, DisplayName = "Split", Memo = "RENT", OtherParty = string.Empty, AccountID = Power, ProcessType = CashbookImportAssignToType.GLAccount, IsActive = true });
+            Rules.Add(new DOFinBankStatementImportRule { RuleID = 2, ParentRuleID = 1, BankAccountID = Cheque, AccountID = Power, Percentage = 60, IsActive = true });
+            Rules.Add(new DOFinBankStatementImportRule { RuleID = 3, ParentRuleID = 1, BankAccountID = Cheque, AccountID = Sales, Percentage = 40, IsActive = true });
+            string file = System.IO.Path.GetTempFileName();
+            System.IO.File.WriteAllText(file, "!Type:Bank\r\nD15/06/2026\r\nTabc\r\n^\r\n");
+            var vm = new CbImportGeneralViewModel { DestinationBankAccount = Session.CurrentClientHelper.ClientFinancial.GetGLAccount(Cheque), _openFileService = new ChosenFile(file) };
+            Visualizer.Actions.Enqueue(state => ((CbImportSelectFileFormatViewModel)state).SelectedFileFormat = CashbookImportFileFormat.QIF);
+            Run(vm, vm.SelectFileCommand);
+            Assert.Equal("'abc' is not an amount.", MessageBox.Shown.Last());
+
+            System.IO.File.WriteAllText(file, "!Type:Bank\r\nD15/06/2026\r\nT-1000.00\r\nPLandlord\r\nMRENT JUNE\r\n^\r\n");
+            Visualizer.Actions.Enqueue(state => ((CbImportSelectFileFormatViewModel)state).SelectedFileFormat = CashbookImportFileFormat.QIF);
+            Run(vm, vm.SelectFileCommand);
+            Run(vm, vm.ImportCommand);
+
+            var journals = Server.Store.Table<DOFinJournal>();
+            Assert.Equal(new[] { -1000d, 600d, 400d }, new[] { Cheque, Power, Sales }.Select(a => journals.Single(j => j.AccountID == a).Amount));
+        }
     }
 
     public class CashbookColumnsSink
