@@ -59,8 +59,7 @@ namespace Infusion.Desktop
 
         private static UIElement Editor(PropertyInfo property, IEnumerable<PropertyInfo> properties)
         {
-            UIElement balances = OpeningBalanceGrid.For(property);
-            if (balances != null)
+            if (OpeningBalanceGrid.For(property) is UIElement balances)
                 return balances;
             System.Type type = property.PropertyType;
             string path = property.Name;
