@@ -88,6 +88,7 @@ namespace Infusion.Tests
         {
             string folder = NewFolder();
             Client.ClientAdmin.SetDefaultBackupFolder(folder);
+            Server.Store.Table<DOLookupInternal>().Clear();
             Server.Store.Table<DOLookupInternal>().Add(new DOLookupInternal { LookupID = 1 });
             Client.ClientAdmin.DatabaseBackup();
             Server.Store.Table<DOLookupInternal>().Add(new DOLookupInternal { LookupID = 2 });
@@ -312,6 +313,7 @@ namespace Infusion.Tests
         public void LockoutDates_ShowTheModulesInUse_AndEditTheSettingsOfTheChosenOne()
         {
             var lookups = Server.Store.Table<DOLookupInternal>();
+            lookups.RemoveAll(l => l.Collection == LookupInternal.modLockoutDate);
             lookups.Add(new DOLookupInternal { LookupID = 100, Collection = LookupInternal.modLockoutDate, Member = (int)LockoutDateModuleType.Master });
             lookups.Add(new DOLookupInternal { LookupID = 101, Collection = LookupInternal.modLockoutDate, Member = (int)LockoutDateModuleType.FixedAsset });
             lookups.Add(new DOLookupInternal { LookupID = 102, Collection = LookupInternal.modLockoutDate, Member = (int)LockoutDateModuleType.Financials });
@@ -329,6 +331,18 @@ namespace Infusion.Tests
             Assert.Equal("0", settings.System_FixedAssetLockoutDateDaysAfter);
             Assert.Equal("DaysBeforeAndAfter", settings.System_FixedAssetLockoutDateType);
             Assert.Null(settings.System_MasterLockoutDateDaysBefore);
+        }
+
+        [Fact]
+        public void LockoutDates_AndRollbackOptions_OpenOnTheStartLists()
+        {
+            var lockout = new SystemLockoutDatesViewModel();
+            Assert.Equal("Master", lockout.SelectedCategory.Description);
+            Assert.Equal(new[] { "Master" }, lockout.LockoutDateCategories.Select(c => c.Description));
+
+            var rollback = new RollbackOptionsViewModel();
+            Assert.Equal("24 times a day", rollback.RollbackFrequencies.Single(f => f.Member == rollback.SelectedFrequencyID).Description);
+            Assert.Equal("3", rollback.RollbackCapLimits.Single(c => c.Member == rollback.SelectedCapLimit).Description);
         }
     }
 
