@@ -496,6 +496,9 @@ namespace Infusion.Tests
             System.IO.File.WriteAllText(file, "!Type:Bank\r\nD15/06/2026\r\nT-1000.00\r\nPLandlord\r\nMRENT JUNE\r\n^\r\n");
             Visualizer.Actions.Enqueue(state => ((CbImportSelectFileFormatViewModel)state).SelectedFileFormat = CashbookImportFileFormat.QIF);
             Run(vm, vm.SelectFileCommand);
+            var detail = new StatementLineDetailSink();
+            Run(vm, vm.StatementLineDetailCommand);
+            Assert.Equal(new[] { 600d, 400d }, ((DOFinBankStatementTran)detail.Values[1]).Children.Select(c => c.Debit));
             Run(vm, vm.ImportCommand);
 
             var journals = Server.Store.Table<DOFinJournal>();
@@ -538,6 +541,22 @@ namespace Infusion.Tests
         private void Refresh(bool dummy)
         {
             Heard = dummy;
+        }
+    }
+
+    public class StatementLineDetailSink
+    {
+        public object[] Values;
+
+        public StatementLineDetailSink()
+        {
+            Mediator.Instance.Register(this);
+        }
+
+        [MediatorMessageSink("Cashbook.StatementLineDetail")]
+        private void Detail(object[] values)
+        {
+            Values = values;
         }
     }
 }

@@ -36,7 +36,7 @@ namespace Infusion.Tests
             Server.Store.Table<DOFixedAssetType>()[0].AssetGLID = "150";
             Server.Store.Table<DOFixedAssetType>()[0].AccumDepGLID = "160";
             Server.Store.Table<DOFixedAssetType>()[0].ExpenseDepGLID = "610";
-            foreach (int code in new[] { 150, 160, 410, 420, 610 })
+            foreach (int code in new[] { 150, 160, 410, 420, 430, 610 })
                 Server.Store.Table<Infusion.DataObjects.Financials.DOFinAccountGL>().Add(new Infusion.DataObjects.Financials.DOFinAccountGL { AccountID = code, AccountCode = code.ToString() });
         }
 
@@ -240,6 +240,29 @@ namespace Infusion.Tests
             Assert.Equal(1044, Stored("A1").AssetDepreciations[0].CurrentBookValue);
             Assert.Equal(new DateTime(2026, 4, 30), Stored("A1").AssetDepreciations[0].DepLastProcessed);
             Assert.Equal(12, journals.Where(j => j.AccountID == 610).Sum(j => j.Amount));
+        }
+
+        /// <summary>The increase screen locks its asset through a Dispatcher overload Mono lacks (followed through the code): this is its call; the reversal runs through the transactions tab.</summary>
+        [Fact]
+        public void IncreaseValue_RecordsAnAdditionOnEachDepreciation_JournaledFromTheAdjustmentAccount_AndReversingTakesItBack()
+        {
+            new EnterDateViewModel().CurrentClientHelper.ClientFixedAsset.IncreaseAssetValue(1, 300, YearStart.AddDays(10), string.Empty, "A1");
+
+            var added = Server.Store.Table<DOFixedAssetTransaction>();
+            Assert.Equal(new[] { 1, 2 }, added.Select(t => t.DepreciationID));
+            Assert.All(added, t => Assert.Equal(new object[] { AssetTransactionType.Addition, 300d }, new object[] { t.TransactionType, t.Amount }));
+            var journals = Server.Store.Table<Infusion.DataObjects.Financials.DOFinJournal>();
+            Assert.Equal(new[] { 300d, -300d }, new[] { 150, 430 }.Select(a => journals.Single(j => j.AccountID == a).Amount));
+
+            var transactions = new AssetTransactionViewModel { CurrentAsset = Stored("A1"), CurrentViewMode = ViewMode.Edit };
+            transactions.SelectedDepreciation = Stored("A1").AssetDepreciations[0];
+            transactions.ShowAll = true;
+            transactions.SelectedTransaction = transactions.AssetTransactions.Single();
+            Run(transactions, transactions.ReverseTransactionCommand);
+
+            Assert.Equal(new[] { 1200d, 1056d }, new[] { Stored("A1").PurchaseValue, Stored("A1").AssetDepreciations[0].CurrentBookValue });
+            Assert.Empty(added);
+            Assert.Empty(journals);
         }
     }
 }
