@@ -152,12 +152,12 @@ namespace InfusionServer
                 AddJournal(taxAccountID, date, tax, auditNum);
         }
 
-        /// <summary>The sum of the tax group's rates in force on the date.</summary>
+        /// <summary>The sum of the tax group's rates (not the system's own) in force on the date.</summary>
         private double TaxRateOf(int taxGroupID, DateTime date)
         {
             var rateIDs = GetTaxGroupRates(taxGroupID).Select(r => r.TaxRateID).ToList();
             return _server.Store.Table<DOFinTaxRate>()
-                .Where(r => rateIDs.Contains(r.FinTaxRateID) && !r.IsDeleted && r.DateFrom.Date <= date.Date && date.Date <= r.DateTo.Date)
+                .Where(r => rateIDs.Contains(r.FinTaxRateID) && !r.IsDeleted && !r.IsSystem && r.DateFrom.Date <= date.Date && date.Date <= r.DateTo.Date)
                 .Sum(r => r.Rate);
         }
 
