@@ -129,6 +129,8 @@ namespace Infusion.Desktop
 
         private UIElement Editor(PropertyInfo property, IEnumerable<PropertyInfo> properties)
         {
+            if (OpeningBalanceGrid.For(property) is UIElement balances)
+                return balances;
             Type type = property.PropertyType;
             string path = property.Name;
             if (typeof(DataWrapperBase).IsAssignableFrom(type))

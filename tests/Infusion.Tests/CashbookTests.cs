@@ -184,6 +184,53 @@ namespace Infusion.Tests
             Assert.Equal(true, Run(vm, vm.SaveCommand));
         }
 
+        /// <summary>A line of several accounts as the receipt and payment screens post it: one line of the total, its lines its children.</summary>
+        private DOFinBankStatementTran Split(CbBankRecViewModelBase vm, params DOFinBankStatementTran[] lines)
+        {
+            foreach (DOFinBankStatementTran line in lines)
+                vm.StatementLinesSource.Remove(line);
+            DOFinBankStatementTran total = Session.CurrentClientHelper.ClientFinancial.CreateBankStatementTran(vm.CurrentBankAccount);
+            total.Credit = lines.Sum(l => l.Credit);
+            total.Debit = lines.Sum(l => l.Debit);
+            total.TaxGroupID = ExemptGroup;
+            total.Children = lines.ToList();
+            vm.StatementLinesSource.Add(total);
+            return total;
+        }
+
+        [Fact]
+        public void PostStatement_PostsAReceiptAndAPaymentByTheirLines_AndTheirTaxToTheTaxAccount()
+        {
+            Server.Store.Table<DOFinAccountGL>().Add(new DOFinAccountGL { AccountID = 50, AccountCode = "2200", Name = "GST" });
+            Settings.Financials_CtlLnkTaxExpense = 50;
+            var vm = NewBankRec();
+            Split(vm, Line(vm, Sales, 300, 0, "Smith"), Line(vm, Power, 200, 0, "Smith"));
+            DOFinBankStatementTran gst = Line(vm, Power, 0, 230, "Meridian");
+            gst.TaxGroupID = GstGroup;
+            Split(vm, Line(vm, Sales, 0, 1200, "Meridian"), gst);
+
+            Run(vm, vm.PostStatementCommand);
+
+            var journals = Server.Store.Table<DOFinJournal>();
+            Assert.Equal(new[] { 500d, -1430d }, journals.Where(j => j.AccountID == Cheque).Select(j => j.Amount));
+            Assert.Equal(new[] { -300d, 1200d }, journals.Where(j => j.AccountID == Sales).Select(j => j.Amount));
+            Assert.Equal(new[] { -200d, 200d }, journals.Where(j => j.AccountID == Power).Select(j => j.Amount));
+            Assert.Equal(30, journals.Single(j => j.AccountID == 50).Debit);
+            Assert.All(journals, j => Assert.Equal(new object[] { 1L, DateTime.Today }, new object[] { j.AuditNum, j.DatePosted.Date }));
+            Assert.Equal(1430, journals.Where(j => j.AccountID == Cheque).Sum(j => j.Credit));
+            Assert.Equal(2, Session.CurrentClientHelper.ClientFinancial.GetAccountTransactionsByDatePosted(Cheque, DateTime.Today, DateTime.Today, false).Count);
+        }
+
+        /// <summary>The funds-transfer screen posts under a wait cursor (followed through the code): this is its call, the amount to left 0 between accounts of one currency.</summary>
+        [Fact]
+        public void PostFundsTransfer_DepositsTheAmountSent()
+        {
+            Session.CurrentClientHelper.ClientFinancial.PostFundsTransfer(DateTime.Today, Cheque, Savings, 400m, 0m, string.Empty, string.Empty);
+
+            Assert.Equal(400, StatementTrans.Single(t => t.GLBankAccountID == Savings).Credit);
+            Assert.Equal(400, Server.Store.Table<DOFinJournal>().Single(j => j.AccountID == Savings).Amount);
+        }
+
         [Fact]
         public void SaveStatement_KeepsALineOfTheStartCustomTaxGroup_AsEntered()
         {
@@ -235,6 +282,18 @@ namespace Infusion.Tests
             Assert.Equal(true, Run(vm, vm.OKCommand));
             Assert.Equal(2, receipt.PaymentMethod);
             Assert.Equal(11, receipt.PaymentGroupID);
+        }
+
+        [Fact]
+        public void GstSummaryAndDetail_FromTheRibbon_OpenTheCashbookGstReports()
+        {
+            var ribbon = new RibbonMenuViewModel();
+            foreach (SimpleCommand<object, object> command in new[] { ribbon.GSTSummaryReportCommand, ribbon.GSTDetailReportCommand })
+            {
+                var reports = new ReportSink();
+                Run(ribbon, command);
+                Assert.Equal(ReportType.CashbookGST, reports.Type);
+            }
         }
     }
 
@@ -393,6 +452,58 @@ namespace Infusion.Tests
         {
             Assert.False(new CbImportSelectFileFormatViewModel().CanExecuteOK);
         }
+
+        [Fact]
+        public void ImportGeneral_ReadsAStatementFile_CodesByTheRuleAndTheUser_AndPostsTheLines()
+        {
+            AddRule(1, Cheque, "MERIDIAN", Power);
+            string file = System.IO.Path.GetTempFileName();
+            System.IO.File.WriteAllText(file, "Date,Amount,Payee,Particulars,Reference\r\n15/06/2026,-80.00,Meridian Energy,MERIDIAN POWER,INV 42\r\n16/06/2026,250.00,Smith & Co,\"Invoice 7, paid\",7\r\n");
+            var vm = new CbImportGeneralViewModel { DestinationBankAccount = Session.CurrentClientHelper.ClientFinancial.GetGLAccount(Cheque), _openFileService = new ChosenFile(file) };
+            Visualizer.Actions.Enqueue(state => ((CbImportSelectFileFormatViewModel)state).SelectedFileFormat = CashbookImportFileFormat.CSV);
+
+            Run(vm, vm.SelectFileCommand);
+            Assert.Equal(new[] { -80d, 250d }, vm.Transactions.Select(t => t.Amount));
+            Assert.Equal(new[] { 1, 0 }, vm.Transactions.Select(t => t.RuleID));
+            Assert.Equal(new[] { Power, 0 }, vm.Transactions.Select(t => t.AccountID));
+
+            vm.SelectedTransaction = vm.Transactions[1];
+            Visualizer.Actions.Enqueue(state => ((CbImportCodeToViewModel)state).SelectedGLAccount = Session.CurrentClientHelper.ClientFinancial.GetGLAccount(Sales));
+            Run(vm, vm.CodeToCommand);
+            Run(vm, vm.ImportCommand);
+
+            Assert.Equal("2 transaction(s) imported.", MessageBox.Shown.Last());
+            Assert.Empty(vm.Transactions);
+            Assert.Equal(new object[] { 80d, Power, "Meridian Energy", new DateTime(2026, 6, 15) }, new object[] { StatementTrans[0].Debit, StatementTrans[0].TransactionGLAccountID, StatementTrans[0].Payee, StatementTrans[0].TransactionDate });
+            Assert.Equal(new object[] { 250d, Sales, "Invoice 7, paid" }, new object[] { StatementTrans[1].Credit, StatementTrans[1].TransactionGLAccountID, StatementTrans[1].Particulars });
+            var journals = Server.Store.Table<DOFinJournal>();
+            Assert.Equal(new[] { 80d, -250d }, new[] { Power, Sales }.Select(a => journals.Single(j => j.AccountID == a).Amount));
+        }
+
+        [Fact]
+        public void ImportGeneral_RefusesAFileWithoutAnAmount_AndASplitRuleSharesTheAmount()
+        {
+            Rules.Add(new DOFinBankStatementImportRule { RuleID = 1, BankAccountID = Cheque, DisplayName = "Split", Memo = "RENT", OtherParty = string.Empty, AccountID = Power, ProcessType = CashbookImportAssignToType.GLAccount, IsActive = true });
+            Rules.Add(new DOFinBankStatementImportRule { RuleID = 2, ParentRuleID = 1, BankAccountID = Cheque, AccountID = Power, Percentage = 60, IsActive = true });
+            Rules.Add(new DOFinBankStatementImportRule { RuleID = 3, ParentRuleID = 1, BankAccountID = Cheque, AccountID = Sales, Percentage = 40, IsActive = true });
+            string file = System.IO.Path.GetTempFileName();
+            System.IO.File.WriteAllText(file, "!Type:Bank\r\nD15/06/2026\r\nTabc\r\n^\r\n");
+            var vm = new CbImportGeneralViewModel { DestinationBankAccount = Session.CurrentClientHelper.ClientFinancial.GetGLAccount(Cheque), _openFileService = new ChosenFile(file) };
+            Visualizer.Actions.Enqueue(state => ((CbImportSelectFileFormatViewModel)state).SelectedFileFormat = CashbookImportFileFormat.QIF);
+            Run(vm, vm.SelectFileCommand);
+            Assert.Equal("'abc' is not an amount.", MessageBox.Shown.Last());
+
+            System.IO.File.WriteAllText(file, "!Type:Bank\r\nD15/06/2026\r\nT-1000.00\r\nPLandlord\r\nMRENT JUNE\r\n^\r\n");
+            Visualizer.Actions.Enqueue(state => ((CbImportSelectFileFormatViewModel)state).SelectedFileFormat = CashbookImportFileFormat.QIF);
+            Run(vm, vm.SelectFileCommand);
+            var detail = new StatementLineDetailSink();
+            Run(vm, vm.StatementLineDetailCommand);
+            Assert.Equal(new[] { 600d, 400d }, ((DOFinBankStatementTran)detail.Values[1]).Children.Select(c => c.Debit));
+            Run(vm, vm.ImportCommand);
+
+            var journals = Server.Store.Table<DOFinJournal>();
+            Assert.Equal(new[] { -1000d, 600d, 400d }, new[] { Cheque, Power, Sales }.Select(a => journals.Single(j => j.AccountID == a).Amount));
+        }
     }
 
     public class CashbookColumnsSink
@@ -430,6 +541,22 @@ namespace Infusion.Tests
         private void Refresh(bool dummy)
         {
             Heard = dummy;
+        }
+    }
+
+    public class StatementLineDetailSink
+    {
+        public object[] Values;
+
+        public StatementLineDetailSink()
+        {
+            Mediator.Instance.Register(this);
+        }
+
+        [MediatorMessageSink("Cashbook.StatementLineDetail")]
+        private void Detail(object[] values)
+        {
+            Values = values;
         }
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Cinch;
 using Infusion.CommonUtilities;
+using Infusion.DataObjects;
 using Infusion.DataObjects.Customers;
 using Infusion.DataObjects.Financials;
 using Infusion.DataObjects.Reporting;
@@ -73,6 +74,41 @@ namespace Infusion.Tests
             Assert.Equal("Batch Code cannot be empty.", vm.BatchCode.GetBrokenRules().Single().Description);
             vm.BatchCode.DataValue = "JB1";
             Assert.True(vm.BatchCode.IsValid);
+        }
+
+        /// <summary>The account screen that "Financial.AccountAdd" opens builds its notes panel with PresentationFramework: its save is followed through the code.</summary>
+        [Fact]
+        public void CreateAndEditAccount_FromTheRibbon_SendWhatTheMainWindowOpensTheScreensBy()
+        {
+            var sink = new AccountMessageSink();
+            var ribbon = new RibbonMenuViewModel();
+
+            Run(ribbon, ribbon.FinCreateAccountCommand);
+            Assert.Equal(new object[] { true, null, null }, sink.AccountAdd);
+
+            Run(ribbon, ribbon.FinAddEditAccountCommand);
+            Assert.True(sink.AccountSearch);
+        }
+
+        /// <summary>
+        /// The opening-balance screens start their account list through a Dispatcher overload Mono lacks: this is what the
+        /// program's balance grid does there once a balance is edited (CreateOpenBalanceJournal's call), then the screen's save.
+        /// </summary>
+        [Fact]
+        public void OpeningBalance_EditedOnAnAccount_IsPostedTheDayBeforeTheYear()
+        {
+            Server.Store.Table<DOFinAccountGL>().Add(new DOFinAccountGL { AccountID = 7, AccountCode = "3000", Name = "Capital", IsActive = true });
+            var financial = Session.CurrentClientHelper.ClientFinancial;
+            DOFinAccountGLResult row = financial.GetOpeningBalanceFinancialAccounts(new DateTime(2026, 4, 1), 0).Single();
+            row.AdjustedOpeningBalance = -5000;
+            bool needDefaultControl;
+
+            List<DOFinJournal> journals = financial.CreateOpenBalanceJournal(row, new DateTime(2026, 4, 1), new DateTime(2027, 3, 31), new List<DOFinJournal>(), out needDefaultControl, 0);
+            financial.SaveFinJournalsWithValidate(journals);
+
+            DOFinJournal posted = Server.Store.Table<DOFinJournal>().Single();
+            Assert.Equal(new object[] { 7, -5000d, 5000d, new DateTime(2026, 3, 31) }, new object[] { posted.AccountID, posted.Amount, posted.Credit, posted.JournalDate });
+            Assert.Equal(-5000, financial.GetOpeningBalanceFinancialAccounts(new DateTime(2026, 4, 1), 0).Single().OpeningBalance);
         }
     }
 
@@ -182,6 +218,29 @@ namespace Infusion.Tests
         private void AddPercentage(string result)
         {
             Result = result;
+        }
+    }
+
+    public class AccountMessageSink
+    {
+        public object[] AccountAdd;
+        public bool AccountSearch;
+
+        public AccountMessageSink()
+        {
+            Mediator.Instance.Register(this);
+        }
+
+        [MediatorMessageSink("Financial.AccountAdd")]
+        private void Add(object[] items)
+        {
+            AccountAdd = items;
+        }
+
+        [MediatorMessageSink("Financial.AccountSearchSimple2")]
+        private void Search(bool openNewView)
+        {
+            AccountSearch = openNewView;
         }
     }
 }
