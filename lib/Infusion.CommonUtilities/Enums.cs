@@ -451,7 +451,7 @@ namespace Infusion.CommonUtilities
         CustomerCreditManagement,
         SalesPurchaseReport,
         FixedAssetReconcile,
-        BankRec,
+        BankRec = 7000,
         CueReport,
         FAAMNExportJournals,
         Dynamic,
