@@ -112,7 +112,7 @@ namespace InfusionServer
             }
         }
 
-        /// <summary>Reads the lists the screens start from: internal lookups in their order, depreciation groups, tax groups.</summary>
+        /// <summary>Reads the lists the screens start from: internal lookups in their order, depreciation groups, tax groups, external lookups.</summary>
         private void LoadStartLists(XElement data)
         {
             var lookups = Store.Table<DOLookupInternal>();
@@ -139,6 +139,16 @@ namespace InfusionServer
                     TaxGroupID = (int)group.Attribute("id"), TaxGroup = (string)group.Attribute("name"), IsSystem = (bool)group.Attribute("system"), IsActive = true,
                     TaxRates = new List<DOFinTaxGroupRate>()
                 });
+            foreach (XElement collection in data.Elements("lookupExternal"))
+            {
+                foreach (XElement member in collection.Elements("member"))
+                    Store.Table<DOLookupExternal>().Add(new DOLookupExternal
+                    {
+                        LookupID = (int)member.Attribute("id"), Collection = (LookupExternal)Enum.Parse(typeof(LookupExternal), (string)collection.Attribute("collection")),
+                        Code = (string)member.Attribute("code"), Description = (string)member.Attribute("description"),
+                        CustomField1 = (string)member.Attribute("customField1"), IsSystem = (bool?)member.Attribute("system") ?? false, IsActive = true
+                    });
+            }
         }
 
         /// <summary>Reads the import/export data types with the routine types that offer them, and their fields.</summary>

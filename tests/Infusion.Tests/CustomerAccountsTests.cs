@@ -373,8 +373,7 @@ namespace Infusion.Tests
         {
             Server.Store.Table<DOLookupExternal>().AddRange(new[]
             {
-                new DOLookupExternal { Collection = LookupExternal.CustomerCustomerType, LookupID = 1, Code = "RETAIL", IsActive = true },
-                new DOLookupExternal { Collection = LookupExternal.CustomerCustomerType, LookupID = 2, Code = "** All **", IsActive = true }
+                new DOLookupExternal { Collection = LookupExternal.CustomerCustomerType, LookupID = 1, Code = "RETAIL", IsActive = true }
             });
             AddCustomer(5, "ACME").CustomerTypeID = 1;
             AddCustomer(6, "BETA").CustomerTypeID = 3;

@@ -312,12 +312,8 @@ namespace Infusion.Tests
         [Fact]
         public void CustomerLabels_PrintNeedsALabelLayout()
         {
-            Server.Store.Table<DOLookupExternal>().Add(new DOLookupExternal
-            {
-                Collection = LookupExternal.LabelLayout, LookupID = 4, Code = "L7160", CustomField1 = "Customer.Label", IsActive = true
-            });
             var vm = new CustomerLabelViewModel();
-            Assert.Equal("L7160", vm.SelectedLabelLayout.Code);
+            Assert.Equal("Customer.Label", vm.SelectedLabelLayout.CustomField1);
             Assert.True(vm.PrintCommand.CanExecute(null));
 
             vm.SelectedLabelLayout = null;

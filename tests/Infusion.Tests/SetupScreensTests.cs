@@ -86,8 +86,8 @@ namespace Infusion.Tests
             var vm = new CustomerSetupViewModel();
             vm.CustomerSetupTab = CustomerSetupViewModel.CustomerSetupTabs.CustomerTypes;
             vm.CustomerSetupTab = CustomerSetupViewModel.CustomerSetupTabs.MarketingTypes;
-            Assert.Equal("Retail", vm.CustomerTypesLookupExtVM.Lookups.Single().Description);
-            Assert.Equal("Radio", vm.MarketingTypesLookupExtVM.Lookups.Single().Description);
+            Assert.Equal("Retail", vm.CustomerTypesLookupExtVM.Lookups.Last().Description);
+            Assert.Equal("Radio", vm.MarketingTypesLookupExtVM.Lookups.Last().Description);
 
             ClientSettings.Customers_AgingNumDays = 45;
             Assert.Equal(true, Run(vm, vm.SaveCommand));
