@@ -13,23 +13,20 @@ namespace InfusionServer
             return Records.Copy(_server.Store.Table<DOCustomer>().FirstOrDefault(c => c.CustomerIDNatural == customerIDNatural));
         }
 
-        /// <summary>The customers under the parameters, each with its label quantity (none scheduled: 0).</summary>
+        /// <summary>Copies of the customers under the parameters, each with its label quantity (none scheduled: 0).</summary>
         public List<DOCustomer> GetCustomerLabels(List<DOReportParameter> parameters)
         {
-            var customers = _server.Store.Table<DOCustomer>().Where(c => ReportParameterFilter.Selects(c, parameters)).ToList();
-            foreach (DOCustomer customer in customers.Where(c => c.LabelQuantity == null))
-                customer.LabelQuantity = new DOLabelQuantity();
+            var customers = _server.Store.Table<DOCustomer>().Where(c => ReportParameterFilter.Selects(c, parameters)).CopyAll();
+            foreach (DOCustomer customer in customers)
+                customer.LabelQuantity = Records.Copy(customer.LabelQuantity) ?? new DOLabelQuantity();
             return customers;
         }
 
+        /// <summary>Keeps each customer's label quantity (the number to add is the screen's, already added).</summary>
         public void SaveCustomerLabels(List<DOCustomer> customers)
         {
-            var stored = _server.Store.Table<DOCustomer>();
             foreach (DOCustomer customer in customers)
-            {
-                stored.RemoveAll(c => c.CustomerID == customer.CustomerID);
-                stored.Add(customer);
-            }
+                _server.Store.Table<DOCustomer>().First(c => c.CustomerID == customer.CustomerID).LabelQuantity = Records.Copy(customer.LabelQuantity);
         }
     }
 }

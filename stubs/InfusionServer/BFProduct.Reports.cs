@@ -8,23 +8,20 @@ namespace InfusionServer
 {
     public partial class BFProduct
     {
-        /// <summary>The products under the parameters, each with its label quantity (none scheduled: 0).</summary>
+        /// <summary>Copies of the products under the parameters, each with its label quantity (none scheduled: 0).</summary>
         public List<DOProduct> GetProductLabels(List<DOReportParameter> parameters)
         {
-            var products = _server.Store.Table<DOProduct>().Where(p => ReportParameterFilter.Selects(p, parameters)).ToList();
-            foreach (DOProduct product in products.Where(p => p.LabelQuantity == null))
-                product.LabelQuantity = new DOLabelQuantity();
+            var products = _server.Store.Table<DOProduct>().Where(p => ReportParameterFilter.Selects(p, parameters)).CopyAll();
+            foreach (DOProduct product in products)
+                product.LabelQuantity = Records.Copy(product.LabelQuantity) ?? new DOLabelQuantity();
             return products;
         }
 
+        /// <summary>Keeps each product's label quantity (the number to add is the screen's, already added).</summary>
         public void SaveProductLabels(List<DOProduct> products)
         {
-            var stored = _server.Store.Table<DOProduct>();
             foreach (DOProduct product in products)
-            {
-                stored.RemoveAll(p => p.ProductID == product.ProductID);
-                stored.Add(product);
-            }
+                _server.Store.Table<DOProduct>().First(p => p.ProductID == product.ProductID).LabelQuantity = Records.Copy(product.LabelQuantity);
         }
 
         public List<DOProductBalance> GetProductBalances(DOProduct product)

@@ -364,6 +364,52 @@ namespace Infusion.Tests
 
             Assert.Equal(new[] { "P1\tBolt\t2" }, LastPage().Skip(2));
         }
+
+        /// <summary>What the label screens' Schedule does (run again by their Preview and Print Labels): add each row's
+        /// number to add to its quantity, unless on hold, save the rows and reload them.</summary>
+        private static void Schedule<T>(System.Func<List<T>> load, System.Func<T, DOLabelQuantity> labels, System.Func<T, int> toAdd, System.Action<List<T>> save)
+        {
+            List<T> rows = load();
+            foreach (T row in rows.Where(r => !labels(r).OnHold))
+                labels(row).Quantity += toAdd(row);
+            save(rows);
+        }
+
+        [Fact]
+        public void CustomerLabels_ScheduledThenPreviewed_AddTheQuantityOnce_ThePageListsTheLabelledCustomers()
+        {
+            var customers = Server.Store.Table<Infusion.DataObjects.Customers.DOCustomer>();
+            customers.Add(new Infusion.DataObjects.Customers.DOCustomer { CustomerID = 1, CustomerCode = "ACME", CustomerDisplayName = "Acme Ltd" });
+            customers.Add(new Infusion.DataObjects.Customers.DOCustomer { CustomerID = 2, CustomerCode = "BOLT", CustomerDisplayName = "Bolt Co", LabelQuantity = new DOLabelQuantity { Quantity = 1, OnHold = true } });
+            var client = Session.CurrentClientHelper.ClientCustomers;
+            var shown = client.GetCustomerLabels(new List<DOReportParameter>());
+            shown.ForEach(c => c.LabelQuantityToAdd = 3);
+
+            Schedule(() => shown, c => c.LabelQuantity, c => c.LabelQuantityToAdd, client.SaveCustomerLabels);
+            Schedule(() => client.GetCustomerLabels(new List<DOReportParameter>()), c => c.LabelQuantity, c => c.LabelQuantityToAdd, client.SaveCustomerLabels);
+
+            var vm = new ReportParameterViewModel { CurrentReport = Common.GetReport("Customer.AddressLabels", 1, 1, ReportParameterDisplayType.Label) };
+            Run(vm, vm.PreviewReportCommand);
+            Assert.Equal(new[] { "ACME\tAcme Ltd\t3" }, LastPage().Skip(2));
+        }
+
+        [Fact]
+        public void ProductLabels_ScheduledThenPreviewed_AddTheQuantityOnce()
+        {
+            var products = Server.Store.Table<Infusion.DataObjects.Products.DOProduct>();
+            products.Add(new Infusion.DataObjects.Products.DOProduct { ProductID = 1, ProductCode = "P1", Description = "Bolt" });
+            products.Add(new Infusion.DataObjects.Products.DOProduct { ProductID = 2, ProductCode = "P2", Description = "Nut", LabelQuantity = new DOLabelQuantity { Quantity = 1, OnHold = true } });
+            var client = Session.CurrentClientHelper.ClientProducts;
+            var shown = client.GetProductLabels(new List<DOReportParameter>());
+            shown.ForEach(p => p.LabelQuantityToAdd = 2);
+
+            Schedule(() => shown, p => p.LabelQuantity, p => p.LabelQuantityToAdd, client.SaveProductLabels);
+            Schedule(() => client.GetProductLabels(new List<DOReportParameter>()), p => p.LabelQuantity, p => p.LabelQuantityToAdd, client.SaveProductLabels);
+
+            var vm = new ReportParameterViewModel { CurrentReport = Common.GetReport("Product.Labels", 1, 1, ReportParameterDisplayType.Label) };
+            Run(vm, vm.PreviewReportCommand);
+            Assert.Equal(new[] { "P1\tBolt\t2" }, LastPage().Skip(2));
+        }
     }
 
     /// <summary>A file dialog on which the user picks the file given.</summary>
