@@ -29,6 +29,8 @@ namespace InfusionServer
             public Type RecordType;
             public string[] Columns;
             public Func<object, bool> Where = record => true;
+            /// <summary>The field a parameter selects on where the program names it otherwise.</summary>
+            public Dictionary<string, string> Fields = new Dictionary<string, string>();
         }
 
         private static Source Of<T>(params string[] columns)
@@ -75,11 +77,12 @@ namespace InfusionServer
             Add(Of<DOProductAudit>("AuditNumber", "ProductID", "ProductLocationID", "TransactionDate"), ReportType.ProductAudit);
             Add(Of<DOFinAccountGL>("AccountCode", "Name"), ReportType.FinancialAdvance, ReportType.FinancialStandard, ReportType.FinancialNormal,
                 ReportType.FinancialSimple);
-            Add(Of<DOFinJournalBatch>("BatchCode", "Debit", "Credit"), ReportType.Finanical);
+            Add(new Source { RecordType = typeof(DOFinJournalBatch), Columns = new[] { "BatchCode", "Debit", "Credit" }, Fields = { { "EntityCode", "BatchCode" } } }, ReportType.Finanical);
             Add(Of<DOFinJournal>("AuditNum", "JournalDate", "AccountID", "Debit", "Credit"), ReportType.Company);
             Add(Of<DOFinBankStatementTran>("TransactionDate", "Reference", "Payee", "Debit", "Credit"), ReportType.Money, ReportType.MoneyCashBook,
                 ReportType.BankRec, ReportType.DailyBankingReport);
-            Add(Of<DOFinDailyBanking>("TransactionDate", "AuditNumber", "GLBankAccountID", "Credit"), ReportType.CashbookCloseOff);
+            Add(new Source { RecordType = typeof(DOFinDailyBanking), Columns = new[] { "TransactionDate", "AuditNumber", "GLBankAccountID", "Credit" }, Fields = { { "BankAccountID", "GLBankAccountID" } } },
+                ReportType.CashbookCloseOff);
             Add(Of<DOAuditChange>("CreatedDate", "Entity", "EntityID", "AuditDesc", "OldValue", "NewValue"), ReportType.AdminAudit, ReportType.AuditEventReport);
             Add(Of<DOFinBankStatementImportRule>("DisplayName", "Memo", "OtherParty"), ReportType.FinancialMyob2Import);
             Add(Of<DOEmail>("EmailID", "RecipientEmail", "DocAuditNumber", "CreatedDate", "SentDate"), ReportType.CueReport);
@@ -92,7 +95,7 @@ namespace InfusionServer
         }
 
         /// <summary>
-        /// A line per record the report is about that its parameters select (a parameter named after a field selects on it;
+        /// A line per record the report is about that its parameters select (a parameter named after a field, or the field its report names for it, selects on it;
         /// Quantity is the number of labels), showing the fields the layout names (an edited layout) or else the report's own.
         /// Null when the report reads no records of the store.
         /// </summary>
@@ -102,7 +105,8 @@ namespace InfusionServer
             if (!ByFileName.TryGetValue(report.FileName ?? string.Empty, out source) && !ByType.TryGetValue(report.ReportType, out source))
                 return null;
             var table = (IEnumerable)typeof(InfusionStore).GetMethod("Table", Type.EmptyTypes).MakeGenericMethod(source.RecordType).Invoke(store, null);
-            var parameters = (report.Parameters ?? new List<DOReportParameter>()).Where(p => p.Code != "Quantity").ToList();
+            var parameters = (report.Parameters ?? new List<DOReportParameter>()).Where(p => p.Code != "Quantity").Select(p => !source.Fields.ContainsKey(p.Code ?? string.Empty) ? p
+                : new DOReportParameter { Code = source.Fields[p.Code], Value = p.Value, RangeValueFrom = p.RangeValueFrom, RangeValueTo = p.RangeValueTo }).ToList();
             string[] columns = Columns(source, layout);
             return table.Cast<object>()
                 .Where(record => source.Where(record) && ReportParameterFilter.Selects(record, parameters))

@@ -410,6 +410,36 @@ namespace Infusion.Tests
             Run(vm, vm.PreviewReportCommand);
             Assert.Equal(new[] { "P1\tBolt\t2" }, LastPage().Skip(2));
         }
+
+        /// <summary>Previews the report with the parameter values a screen sets (the screens' ReportViewModel is WPF's).</summary>
+        private string[] Preview(string fileName, params DOReportParameter[] values)
+        {
+            var vm = new ReportParameterViewModel { CurrentReport = Common.GetReport(fileName, 1, 1, ReportParameterDisplayType.Default) };
+            foreach (var value in values)
+                vm.Parameters.Single(p => p.Code == value.Code).Value = value.Value;
+            Run(vm, vm.PreviewReportCommand);
+            return LastPage().Skip(1 + vm.Parameters.Count).ToArray();
+        }
+
+        [Fact]
+        public void JournalBatchReport_ListsTheBatchTheScreenNames()
+        {
+            Server.Store.Table<DOFinJournalBatch>().Add(new DOFinJournalBatch { FinJournalBatchID = 1, BatchCode = "B1", Debit = 5, Credit = 5 });
+            Server.Store.Table<DOFinJournalBatch>().Add(new DOFinJournalBatch { FinJournalBatchID = 2, BatchCode = "B2", Debit = 8, Credit = 8 });
+
+            Assert.Equal(new[] { "B2\t8.00\t8.00" }, Preview("Financial.JournalBatch", Parameter("EntityCode", "B2")));
+        }
+
+        [Fact]
+        public void DailyBankingReport_ListsTheBankingsOfTheBankAccountAndPaymentGroupChosen()
+        {
+            var bankings = Server.Store.Table<DOFinDailyBanking>();
+            bankings.Add(new DOFinDailyBanking { DailyBankingID = 1, GLBankAccountID = 5, PaymentGroupID = 2, TransactionDate = new System.DateTime(2026, 7, 1), AuditNumber = 11, Credit = 40 });
+            bankings.Add(new DOFinDailyBanking { DailyBankingID = 2, GLBankAccountID = 6, PaymentGroupID = 2, TransactionDate = new System.DateTime(2026, 7, 1), AuditNumber = 12, Credit = 60 });
+
+            Assert.Equal(new[] { "2026-07-01\t11\t5\t40.00" }, Preview("Financial.DailyBanking", Parameter("ReprintReportID", 0), Parameter("PaymentGroupID", 2),
+                Parameter("BankAccountID", 5), Parameter("PreviewDate", new System.DateTime(2026, 7, 2))));
+        }
     }
 
     /// <summary>A file dialog on which the user picks the file given.</summary>
