@@ -8,21 +8,20 @@ namespace InfusionServer
 {
     public partial class BFFixedAsset
     {
-        /// <summary>The fixed assets under the parameters, each with its label quantity (none scheduled: 0).</summary>
+        /// <summary>Copies of the fixed assets under the parameters, each with its label quantity (none scheduled: 0).</summary>
         public List<DOFixedAsset> GetFixedAssetLabels(List<DOReportParameter> parameters)
         {
-            var fixedAssets = _server.Store.Table<DOFixedAsset>().Where(a => ReportParameterFilter.Selects(a, parameters)).ToList();
-            foreach (DOFixedAsset fixedAsset in fixedAssets.Where(a => a.LabelQuantity == null))
-                fixedAsset.LabelQuantity = new DOLabelQuantity();
+            var fixedAssets = _server.Store.Table<DOFixedAsset>().Where(a => ReportParameterFilter.Selects(a, parameters)).CopyAll();
+            foreach (DOFixedAsset fixedAsset in fixedAssets)
+                fixedAsset.LabelQuantity = Records.Copy(fixedAsset.LabelQuantity) ?? new DOLabelQuantity();
             return fixedAssets;
         }
 
-        /// <summary>A fixed asset carries no key here: the ones handed back are the stored ones, so saving keeps them.</summary>
+        /// <summary>Keeps each fixed asset's label quantity.</summary>
         public void SaveFixedAssetLabels(List<DOFixedAsset> fixedAssets)
         {
-            var stored = _server.Store.Table<DOFixedAsset>();
-            foreach (DOFixedAsset fixedAsset in fixedAssets.Where(a => !stored.Contains(a)))
-                stored.Add(fixedAsset);
+            foreach (DOFixedAsset fixedAsset in fixedAssets)
+                _server.Store.Table<DOFixedAsset>().First(a => a.AssetID == fixedAsset.AssetID).LabelQuantity = Records.Copy(fixedAsset.LabelQuantity);
         }
     }
 }

@@ -411,6 +411,23 @@ namespace Infusion.Tests
             Assert.Equal(new[] { "P1\tBolt\t2" }, LastPage().Skip(2));
         }
 
+        [Fact]
+        public void FixedAssetLabels_AQuantityReachesTheStoreWhenScheduled()
+        {
+            Server.Store.Table<DOFixedAsset>().Add(new DOFixedAsset { AssetID = 1, AssetCode = "A1", Description = "Van" });
+            Server.Store.Table<DOFixedAsset>().Add(new DOFixedAsset { AssetID = 2, AssetCode = "A2", Description = "Lathe" });
+            var client = Session.CurrentClientHelper.ClientFixedAsset;
+            var shown = client.GetFixedAssetLabels(new List<DOReportParameter>());
+            shown[1].LabelQuantity.Quantity = 4;
+            Assert.All(client.GetFixedAssetLabels(new List<DOReportParameter>()), a => Assert.Equal(0, a.LabelQuantity.Quantity));
+
+            client.SaveFixedAssetLabels(shown);
+
+            var vm = new ReportParameterViewModel { CurrentReport = Common.GetReport("FixedAsset.Labels", 1, 1, ReportParameterDisplayType.Label) };
+            Run(vm, vm.PreviewReportCommand);
+            Assert.Equal(new[] { "A2\tLathe\t4" }, LastPage().Skip(2));
+        }
+
         /// <summary>Previews the report with the parameter values a screen sets (the screens' ReportViewModel is WPF's).</summary>
         private string[] Preview(string fileName, params DOReportParameter[] values)
         {
