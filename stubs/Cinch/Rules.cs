@@ -51,7 +51,10 @@ namespace Cinch
         }
     }
 
-    /// <summary>A rule broken when the named property's text does not match the pattern.</summary>
+    /// <summary>
+    /// A rule broken when the named property's text does not match the pattern. An empty value passes: a value that is
+    /// required has a rule of its own.
+    /// </summary>
     public class RegexRule : Rule
     {
         private readonly Regex _regex;
@@ -66,7 +69,8 @@ namespace Cinch
         {
             var property = domainObject.GetType().GetProperty(PropertyName);
             object value = property == null ? null : property.GetValue(domainObject, null);
-            return !_regex.IsMatch(value == null ? string.Empty : value.ToString());
+            string text = value == null ? string.Empty : value.ToString();
+            return text.Length > 0 && !_regex.IsMatch(text);
         }
     }
 }

@@ -27,8 +27,12 @@ namespace InfusionServer
         public string DatabaseBackup()
         {
             string backupFile = string.Format("{0} {1:yyyyMMdd HHmm}.zip", GetCurrentDatabaseName(), DateTime.Now);
-            using (var file = File.Create(InBackupFolder(backupFile)))
-                _server.Store.Save(file);
+            // The file is written once the store is: a backup that fails leaves no file for a restore to offer.
+            using (var data = new MemoryStream())
+            {
+                _server.Store.Save(data);
+                File.WriteAllBytes(InBackupFolder(backupFile), data.ToArray());
+            }
             return backupFile;
         }
 

@@ -21,7 +21,8 @@ namespace InfusionServer
                 var buffer = new byte[length];
                 file.Position = offset;
                 int read = file.Read(buffer, 0, length);
-                return new MemoryStream(buffer, 0, read);
+                // Its buffer is readable (GetBuffer), as the stream of a service call's answer is.
+                return new MemoryStream(buffer, 0, read, false, true);
             }
         }
 

@@ -16,22 +16,24 @@ namespace InfusionServer
     public partial class BFCommon
     {
         /// <summary>A value a user saved for a report's parameter under a parameter set.</summary>
+        [DataContract]
         private class SavedParameterValue
         {
-            public int ReportID;
-            public int UserID;
-            public int ParameterSetID;
-            public string Code;
-            public object Value;
-            public string RangeValueFrom;
-            public string RangeValueTo;
+            [DataMember] public int ReportID;
+            [DataMember] public int UserID;
+            [DataMember] public int ParameterSetID;
+            [DataMember] public string Code;
+            [DataMember] public object Value;
+            [DataMember] public string RangeValueFrom;
+            [DataMember] public string RangeValueTo;
         }
 
         /// <summary>The layout file of a custom report.</summary>
+        [DataContract]
         private class CustomReportLayout
         {
-            public int CustomReportID;
-            public byte[] Content;
+            [DataMember] public int CustomReportID;
+            [DataMember] public byte[] Content;
         }
 
         private List<DOReport> Reports

@@ -16,7 +16,7 @@ namespace InfusionServer
         /// <summary>The customers under the parameters, each with its label quantity (none scheduled: 0).</summary>
         public List<DOCustomer> GetCustomerLabels(List<DOReportParameter> parameters)
         {
-            var customers = _server.Store.Table<DOCustomer>().Where(c => ReportParameterFilter.Selects(c, parameters)).ToList();
+            var customers = _server.Store.Table<DOCustomer>().Where(c => ReportParameterFilter.Selects(c, parameters)).CopyAll();
             foreach (DOCustomer customer in customers.Where(c => c.LabelQuantity == null))
                 customer.LabelQuantity = new DOLabelQuantity();
             return customers;

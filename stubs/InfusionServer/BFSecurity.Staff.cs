@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.Serialization;
 using Infusion.CommonUtilities.Exceptions;
 using Infusion.DataObjects;
 using Infusion.DataObjects.Staff;
@@ -11,11 +12,12 @@ namespace InfusionServer
     public partial class BFSecurity
     {
         /// <summary>The permissions kept for a security group or for a user.</summary>
+        [DataContract]
         private class SecurityRightsHolder
         {
-            public int SecurityGroupID { get; set; }
-            public int UserID { get; set; }
-            public DOSecurityRightContext Context { get; set; }
+            [DataMember] public int SecurityGroupID { get; set; }
+            [DataMember] public int UserID { get; set; }
+            [DataMember] public DOSecurityRightContext Context { get; set; }
         }
 
         public DOSecurityGroup CreateSecurityGroup()
@@ -148,9 +150,10 @@ namespace InfusionServer
     }
 
     /// <summary>A user's membership of a security group.</summary>
+    [DataContract]
     internal class SecurityGroupMember
     {
-        public int SecurityGroupID { get; set; }
-        public int UserID { get; set; }
+        [DataMember] public int SecurityGroupID { get; set; }
+        [DataMember] public int UserID { get; set; }
     }
 }

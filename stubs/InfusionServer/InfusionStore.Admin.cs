@@ -5,6 +5,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
+using System.Text;
+using System.Xml;
 using System.Xml.Linq;
 
 namespace InfusionServer
@@ -17,10 +19,11 @@ namespace InfusionServer
             var root = new XElement("InfusionStore");
             foreach (var table in _tables)
             {
-                var data = new XDocument();
-                using (var writer = data.CreateWriter())
+                // Written as text first: an XDocument's own writer cannot take binary members (byte[]).
+                var data = new StringBuilder();
+                using (var writer = XmlWriter.Create(data, new XmlWriterSettings { OmitXmlDeclaration = true }))
                     Serializer(table.Key).WriteObject(writer, table.Value);
-                root.Add(new XElement("Table", new XAttribute("Type", table.Key.AssemblyQualifiedName), data.Root));
+                root.Add(new XElement("Table", new XAttribute("Type", table.Key.AssemblyQualifiedName), XElement.Parse(data.ToString())));
             }
             root.Save(stream);
         }

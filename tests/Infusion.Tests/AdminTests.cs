@@ -1,10 +1,12 @@
 using System;
+using System.Collections.Generic;
 using Infusion.DataObjects.Staff;
 using System.IO;
 using System.Linq;
 using Cinch;
 using Infusion.CommonUtilities;
 using Infusion.DataObjects;
+using Infusion.DataObjects.Reporting;
 using Infusion.DataObjects.Transient;
 using Infusion.ViewModels;
 using Infusion.ViewModels.MainVMs.System.ChildVMs;
@@ -89,8 +91,19 @@ namespace Infusion.Tests
             string folder = NewFolder();
             Client.ClientAdmin.SetDefaultBackupFolder(folder);
             Server.Store.Table<DOLookupInternal>().Add(new DOLookupInternal { LookupID = 1 });
+            // A group with a member and rights, a report's saved parameters and an editable copy go into the backup too.
+            DOSecurityGroup group = Client.ClientSecurity.SaveSecurityGroup(new DOSecurityGroup { Name = "Office" });
+            Client.ClientSecurity.SetUserGroups(new DOUser { UserID = 1 }, new List<DOSecurityGroup> { group });
+            Client.ClientSecurity.SetGroupSecurityRights(group.SecurityGroupID, new DOSecurityRightContext());
+            var report = new DOReport { ReportID = 4, FileName = "Statement.rpx", Parameters = new List<DOReportParameter> { new DOReportParameter { Code = "Branch" } } };
+            Server.Store.Table<DOReport>().Add(report);
+            Client.ClientCommon.SaveReportParameterValues(new DOReport { ReportID = 4, Parameters = new List<DOReportParameter> { new DOReportParameter { Code = "Branch", Value = "North" } } }, 1);
+            string layout = Path.Combine(NewFolder(), "Statement.rpx");
+            File.WriteAllText(layout, "<layout/>");
+            Client.ClientCommon.SaveReportEditableCopyWithFile(report, false, layout, null);
             Client.ClientAdmin.DatabaseBackup();
             Server.Store.Table<DOLookupInternal>().Add(new DOLookupInternal { LookupID = 2 });
+            Client.ClientSecurity.SetUserGroups(new DOUser { UserID = 1 }, new List<DOSecurityGroup>());
             var vm = new RollbackViewModel();
             Assert.NotNull(vm.ConnectedUsersVM);
             vm.SelectedRollbackItem = vm.RollbacksWithFilter.Single();
@@ -99,6 +112,10 @@ namespace Infusion.Tests
             Run(vm, vm.RestoreCommand);
 
             Assert.Equal(new[] { 1 }, Server.Store.Table<DOLookupInternal>().Select(l => l.LookupID));
+            Assert.Equal("Office", Client.ClientSecurity.GetGroupsByUserID(1).Single().Name);
+            Assert.NotNull(Client.ClientSecurity.GetGroupSecurityRights(group.SecurityGroupID));
+            Assert.Equal("North", Client.ClientCommon.GetReport("Statement.rpx", 1, 1, ReportParameterDisplayType.Default).Parameters.Single().Value);
+            Assert.Equal(9, Client.ClientCommon.GetReportToEditFileSize(Client.ClientCommon.GetCustomReportLists().Single()));
             Assert.True(logout.LoggedOut);
         }
 
@@ -174,6 +191,24 @@ namespace Infusion.Tests
             Run(vm, vm.DeleteScheduleCommand);
             Assert.Empty(vm.AllSchedules);
             Assert.Empty(Server.Store.Table<DOAdminBackupSchedule>());
+        }
+
+        [Fact]
+        public void LocalBackup_WritesThePiecesTheServerHandsBackIntoTheLocalFile()
+        {
+            // The local backup's download (CustomBackupWrapper) joins its paths with backslashes, so it is followed through the code;
+            // here its step that appends each piece of the server's backup to the local file.
+            string folder = NewFolder();
+            Client.ClientAdmin.SetDefaultBackupFolder(folder);
+            string name = Client.ClientAdmin.DatabaseBackup();
+            int length = (int)Client.ClientAdmin.GetBackupFileLength(name);
+            string local = NewFolder() + Path.DirectorySeparatorChar;
+            var vm = new CreateBackupViewModel { IsLocal = true };
+
+            vm.DatabaseBackupFromStream(Client.ClientAdmin.GetBackupFileFromStream(name, 100, 0), name, local);
+            vm.DatabaseBackupFromStream(Client.ClientAdmin.GetBackupFileFromStream(name, length - 100, 100), name, local);
+
+            Assert.Equal(File.ReadAllBytes(Path.Combine(folder, name)), File.ReadAllBytes(local + name));
         }
     }
 
