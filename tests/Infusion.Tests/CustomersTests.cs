@@ -403,6 +403,62 @@ namespace Infusion.Tests
             Assert.Equal(true, Run(vm, vm.OKCommand));
             Assert.Equal(10m, Server.Store.Table<DOCustomerContractRate>().Single().PercentageRate);
         }
+
+        // The customer screen as MainWindowViewModel's DisplayCustomerManage opens it (its sinks are followed through the
+        // code: the main window cannot be built under Mono): the customer fetched, then the mode the sink was sent with.
+
+        private AddEditCustomerViewModel OpenCustomer(int customerID, ViewMode viewMode)
+        {
+            var vm = new AddEditCustomerViewModel { CanEdit = true };
+            vm.CurrentCustomer = Session.CurrentClientHelper.ClientCustomers.GetCustomerByCustomerIDFull(customerID);
+            vm.CurrentViewMode = viewMode;
+            return vm;
+        }
+
+        private void AddCustomer(int id, string code)
+        {
+            Server.Store.Table<DOCountry>().Add(new DOCountry { CountryID = 149, Name = "New Zealand" });
+            Server.Store.Table<DOCustomer>().Add(new DOCustomer { CustomerID = id, CustomerCode = code, CustomerIDNatural = id.ToString(), ContactDetail = new DOContactDetail(), PromptNotes = string.Empty });
+        }
+
+        [Fact]
+        public void CustomerOpenedForEnquiry_CannotSave_ButOffersEdit()
+        {
+            AddCustomer(1, "SMITH");
+
+            var vm = OpenCustomer(1, ViewMode.EnquireView);
+
+            Assert.False(vm.SaveCommand.CanExecute(null));
+            Assert.True(vm.EditViewCommand.CanExecute(null));
+            Assert.False(vm.CustomerCode.IsEditable);
+            Assert.Contains("Enquire", vm.DisplayName);
+
+            vm = OpenCustomer(1, ViewMode.EditView);
+            Assert.True(vm.SaveCommand.CanExecute(null));
+            Assert.False(vm.EditViewCommand.CanExecute(null));
+            Assert.Contains("Edit", vm.DisplayName);
+        }
+
+        [Fact]
+        public void CustomerLayoutChosen_SurvivesReopening()
+        {
+            foreach (var list in new[] { LookupInternal.CustomerInvoiceLayout, LookupInternal.CustomerStatementEmailLayout })
+            {
+                AddLookup(list, 1, "Standard");
+                AddLookup(list, 2, "Compact");
+            }
+            AddCustomer(1, "SMITH");
+            var vm = OpenCustomer(1, ViewMode.EditView);
+
+            vm.LayoutsVM.SelectedInvoiceLayoutType = vm.LayoutsVM.InvoiceLayoutType[1];
+            vm.LayoutsVM.SelectedStatementsEmailLayoutType = vm.LayoutsVM.StatementsEmailLayoutType[0];
+            // What the save (under a wait cursor, WPF: followed through the code) sends once the layouts are in the customer.
+            Session.CurrentClientHelper.ClientCustomers.SaveCustomer(vm.CurrentCustomer);
+
+            vm = OpenCustomer(1, ViewMode.EnquireView);
+            Assert.Equal("Compact", vm.LayoutsVM.SelectedInvoiceLayoutType.Description);
+            Assert.Equal("Standard", vm.LayoutsVM.SelectedStatementsEmailLayoutType.Description);
+        }
     }
 
     /// <summary>Stands where the screens listen for changed lookup lists.</summary>
