@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Cinch;
+using Infusion.CommonUtilities;
 using Infusion.DataObjects.Products;
 using Infusion.ViewModels;
 using Xunit;
@@ -151,6 +152,22 @@ namespace Infusion.Tests
 
             Assert.Equal("S1", line.StockSerials.Single().SerialNumber);
             Assert.Empty(MessageBox.Shown);
+        }
+
+        [Fact]
+        public void ProductWithItsKitsetType_Opens_AndItsKitsetTabShowsTheType()
+        {
+            // As MainWindowViewModel's DisplayProductManage opens it: the product fetched, then its mode (the mode's setter
+            // asks the Dispatcher to focus a field, which Mono cannot: the modes are followed through the code).
+            var kitset = AddProduct(1, "KIT");
+            kitset.IsKitset = true;
+            kitset.KitsetType = ProductKitsetType.Assembled;
+
+            var vm = new AddEditProductViewModel { CanEdit = true };
+            vm.CurrentProduct = Session.CurrentClientHelper.ClientProducts.GetProductByProductCode("KIT");
+            vm.ProductSettingTab = AddEditProductViewModel.ProductSettingTabs.Kitsets;
+
+            Assert.Equal(ProductKitsetType.Assembled, vm.ProductKitsetsVM.KitsetType);
         }
     }
 }
