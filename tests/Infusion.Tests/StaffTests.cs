@@ -164,6 +164,8 @@ namespace Infusion.Tests
             vm.FirstName.DataValue = "Ann";
             vm.EmailBusiness.DataValue = "ann@shop.co.nz";
             Assert.True(vm.IsValid);
+            vm.EmailPersonal.DataValue = string.Empty;
+            Assert.True(vm.IsValid);
         }
 
         [Fact]
