@@ -637,44 +637,38 @@ namespace Infusion.CommonUtilities
     // The report layouts a customer's documents print or e-mail with: members of the internal lookup of each.
     public enum CustomerInvoiceLayoutTypes
     {
-        None,
         Standard,
-        Compact
+        Detailed
     }
 
     public enum CustomerQuoteLayoutTypes
     {
-        None,
         Standard,
-        Compact
+        Detailed
     }
 
     public enum CustomerPackingSlipLayoutTypes
     {
-        None,
         Standard,
-        Compact
+        Detailed
     }
 
     public enum CustomerInvoiceEmailLayoutTypes
     {
-        None,
         Standard,
-        Compact
+        Detailed
     }
 
     public enum CustomerQuoteEmailLayoutTypes
     {
-        None,
         Standard,
-        Compact
+        Detailed
     }
 
     public enum CustomerStatementEmailLayoutTypes
     {
-        None,
         Standard,
-        Compact
+        Detailed
     }
 
     /// <summary>The kind of customer account.</summary>

@@ -444,20 +444,21 @@ namespace Infusion.Tests
         {
             foreach (var list in new[] { LookupInternal.CustomerInvoiceLayout, LookupInternal.CustomerStatementEmailLayout })
             {
-                AddLookup(list, 1, "Standard");
-                AddLookup(list, 2, "Compact");
+                AddLookup(list, 0, "Standard");
+                AddLookup(list, 1, "Detailed");
             }
             AddCustomer(1, "SMITH");
             var vm = OpenCustomer(1, ViewMode.EditView);
+            Assert.Equal("Standard", vm.LayoutsVM.SelectedInvoiceLayoutType.Description);
 
             vm.LayoutsVM.SelectedInvoiceLayoutType = vm.LayoutsVM.InvoiceLayoutType[1];
-            vm.LayoutsVM.SelectedStatementsEmailLayoutType = vm.LayoutsVM.StatementsEmailLayoutType[0];
+            vm.LayoutsVM.SelectedStatementsEmailLayoutType = vm.LayoutsVM.StatementsEmailLayoutType[1];
             // What the save (under a wait cursor, WPF: followed through the code) sends once the layouts are in the customer.
             Session.CurrentClientHelper.ClientCustomers.SaveCustomer(vm.CurrentCustomer);
 
             vm = OpenCustomer(1, ViewMode.EnquireView);
-            Assert.Equal("Compact", vm.LayoutsVM.SelectedInvoiceLayoutType.Description);
-            Assert.Equal("Standard", vm.LayoutsVM.SelectedStatementsEmailLayoutType.Description);
+            Assert.Equal("Detailed", vm.LayoutsVM.SelectedInvoiceLayoutType.Description);
+            Assert.Equal("Detailed", vm.LayoutsVM.SelectedStatementsEmailLayoutType.Description);
         }
     }
 
