@@ -58,6 +58,20 @@ namespace Infusion.Tests
             Assert.Empty(MessageBox.Shown);
             Assert.Equal(new[] { "view KIT", "edit KIT", "duplicate KIT", "view ANN", "duplicate 4", "edit CAR", "view CAR" }, sink.Heard);
         }
+
+        [Fact]
+        public void ReconciliationTransfer_ChoosesTheAssetToTransfer()
+        {
+            var sink = new EntityOpenedSink();
+            var reconciliation = new AssetReconciliationViewModel();
+            Run(reconciliation, reconciliation.TransferAssetCommand);
+
+            var vm = new SelectEntityViewModel { Parameters = sink.Selection, CurrentViewMode = (ViewMode)sink.Selection[0], EntityType = (LookupGridType)sink.Selection[1] };
+            vm.EntityCode = "CAR";
+            Run(vm, vm.OKCommand);
+
+            Assert.Equal(new[] { "transfer CAR" }, sink.Heard);
+        }
     }
 
     /// <summary>Stands where the main window opens a staff member for edit.</summary>
@@ -111,5 +125,8 @@ namespace Infusion.Tests
 
         [MediatorMessageSink("FixedAsset.ViewMessage")]
         private void ViewAsset(string code) { Heard.Add("view " + code); }
+
+        [MediatorMessageSink("FixedAsset.ReconciliationTransferAssetMessage")]
+        private void TransferAsset(string code) { Heard.Add("transfer " + code); }
     }
 }

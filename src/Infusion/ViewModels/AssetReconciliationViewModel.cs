@@ -428,7 +428,7 @@ namespace Infusion.ViewModels
         {
             try
             {
-                Mediator.Instance.NotifyColleagues<object[]>("Common.SelectEntityViewMessage", new object[] { ViewMode.Select, LookupGridType.FixedAssetLookup });
+                Mediator.Instance.NotifyColleagues<object[]>("Common.SelectEntityViewMessage", new object[] { ViewMode.Select, LookupGridType.FixedAssetReconciliationTransferLookupGrid });
             }
             catch (Exception ex)
             {
