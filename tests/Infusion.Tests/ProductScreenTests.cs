@@ -189,5 +189,21 @@ namespace Infusion.Tests
             Assert.Equal(new object[] { "Retail", 1 }, new object[] { level.LookupExternalObject.Description, level.PricingMethodID });
             Assert.Equal(0, screen.CurrentProduct.ProductInfoObject.InStockQuantity);
         }
+
+        [Fact]
+        public void ProductWithItsKitsetType_Opens_AndItsKitsetTabShowsTheType()
+        {
+            // As MainWindowViewModel's DisplayProductManage opens it: the product fetched, then its mode (the mode's setter
+            // asks the Dispatcher to focus a field, which Mono cannot: the modes are followed through the code).
+            var kitset = AddProduct(1, "KIT");
+            kitset.IsKitset = true;
+            kitset.KitsetType = ProductKitsetType.Assembled;
+
+            var vm = new AddEditProductViewModel { CanEdit = true };
+            vm.CurrentProduct = Session.CurrentClientHelper.ClientProducts.GetProductByProductCode("KIT");
+            vm.ProductSettingTab = AddEditProductViewModel.ProductSettingTabs.Kitsets;
+
+            Assert.Equal(ProductKitsetType.Assembled, vm.ProductKitsetsVM.KitsetType);
+        }
     }
 }
