@@ -87,8 +87,7 @@ namespace InfusionServer
         {
             if (amount == 0)
                 return;
-            ((BFFinancial)_server.GetService(typeof(IBFFinancial))).AddCustomerJournal(accountID, date, (double)amount);
-            _server.Store.Table<DOFinJournal>().Last().AuditNum = auditNum;
+            ((BFFinancial)_server.GetService(typeof(IBFFinancial))).AddJournal(accountID, date, (double)amount, auditNum);
         }
 
         /// <summary>

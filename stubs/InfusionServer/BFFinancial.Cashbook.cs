@@ -173,7 +173,7 @@ namespace InfusionServer
         }
 
         /// <summary>Journals the amount (debit when positive, credit when negative) to the account, posted now under the audit number.</summary>
-        private void AddJournal(int accountID, DateTime date, double amount, long auditNum)
+        internal void AddJournal(int accountID, DateTime date, double amount, long auditNum)
         {
             var journals = _server.Store.Table<DOFinJournal>();
             journals.Add(new DOFinJournal

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Infusion.BFProxy;
 using Infusion.CommonUtilities;
 using Infusion.DataObjects.Financials;
 using Infusion.DataObjects.FixedAsset;
@@ -63,21 +64,7 @@ namespace InfusionServer
         {
             if (account == null || amount == 0)
                 return;
-            var journals = _server.Store.Table<DOFinJournal>();
-            journals.Add(new DOFinJournal
-            {
-                JournalID = journals.Select(j => j.JournalID).DefaultIfEmpty().Max() + 1,
-                AccountID = account.AccountID,
-                JournalDate = date,
-                TransactionDate = date,
-                Amount = amount,
-                Debit = amount > 0 ? amount : 0,
-                Credit = amount < 0 ? -amount : 0,
-                DatePosted = DateTime.Now,
-                AuditNum = auditNum,
-                CreatedBy = _server.CurrentUserID,
-                CreatedDate = DateTime.Now
-            });
+            ((BFFinancial)_server.GetService(typeof(IBFFinancial))).AddJournal(account.AccountID, date, amount, auditNum);
         }
 
         /// <summary>The account of the type's GL code (or of the fixed-asset setup's gain or loss on sale code).</summary>
