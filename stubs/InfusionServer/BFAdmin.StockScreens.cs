@@ -4,6 +4,7 @@ using System.Linq;
 using Infusion.CommonUtilities.Exceptions;
 using Infusion.CommonUtilities;
 using Infusion.DataObjects;
+using Infusion.DataObjects.Customers;
 using Infusion.DataObjects.Products;
 
 namespace InfusionServer
@@ -28,6 +29,9 @@ namespace InfusionServer
             DOAuditNum row = numbers.FirstOrDefault(n => n.AuditNumType == auditNumType);
             if (row == null)
                 numbers.Add(row = new DOAuditNum { AuditNumType = auditNumType });
+            // A payment posts under its number in the customers' ledger: past the numbers posted there.
+            if (auditNumType == AuditNumType.CustomerPayment)
+                row.AuditNum = _server.Store.Table<DOCustomerAudit>().Select(a => a.AuditNum).Concat(_server.Store.Table<DOCustomerOpen>().Select(o => o.AuditNumber)).Concat(new[] { row.AuditNum }).Max();
             return ++row.AuditNum;
         }
 

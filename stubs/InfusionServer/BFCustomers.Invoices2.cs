@@ -271,15 +271,16 @@ namespace InfusionServer
             foreach (DOCustomerOpen payment in payments.Where(p => p.PostedAmount != 0 || p.Discount != 0))
             {
                 DOCustomerOpen stored = Open(payment.AuditNumber);
-                stored.PaidAmount += payment.PostedAmount + payment.Discount;
+                stored.PaidAmount += payment.PostedAmount;
                 stored.PostedAmount = 0;
                 stored.Discount = 0;
-                received += payment.PostedAmount + payment.Discount;
+                received += payment.PostedAmount;
                 discount += payment.Discount;
             }
             int auditNum = auditNumber == 0 ? NextAuditNum() : auditNumber;
             Post(customer.CustomerID, auditNum, paymentDate, -received, reference, "Payment");
-            // What was paid goes into the bank account and the discount allowed to customer discounts, out of customer control.
+            // What is settled (the amounts posted, each with its discount) leaves customer control: the discounts go to customer
+            // discounts and the rest (the payment screen's nett) into the bank account.
             Journal(bankAccountID, paymentDate, received - discount, auditNum);
             Journal(CompanySettings.Financials_CtlLnkCustomerDiscounts, paymentDate, discount, auditNum);
             Journal(CompanySettings.Financials_CtlLnkCustomerControl, paymentDate, -received, auditNum);
