@@ -93,8 +93,8 @@ namespace InfusionServer
 
         /// <summary>
         /// Adds the amount posted to the customer's balance of the month in its financial year (all branches), and ages again
-        /// the customer's monthly balances from the posting's month on: this month's, the three before (the last and all before it)
-        /// and what is dated after the month (forward).
+        /// each of the customer's monthly balances: the month's, the three before (the last and all before it) and what is dated
+        /// after the month (forward, which a later posting changes too).
         /// </summary>
         private void KeepBalances(int customerID, DateTime date, decimal amount)
         {
@@ -114,7 +114,7 @@ namespace InfusionServer
                 kept.Add(new DOCustomerBalances { CustomerID = customerID, BalanceDate = month });
             var audits = _server.Store.Table<DOCustomerAudit>().Where(a => a.CustomerID == customerID).ToList();
             Func<DateTime, DateTime, decimal> posted = (from, to) => audits.Where(a => a.TransactionDate.Date >= from && a.TransactionDate.Date < to).Sum(a => a.Debit - a.Credit);
-            foreach (DOCustomerBalances balances in kept.Where(b => b.CustomerID == customerID && b.BalanceDate.Date >= month))
+            foreach (DOCustomerBalances balances in kept.Where(b => b.CustomerID == customerID))
             {
                 DateTime start = new DateTime(balances.BalanceDate.Year, balances.BalanceDate.Month, 1);
                 balances.BalanceForward = posted(start.AddMonths(1), DateTime.MaxValue);

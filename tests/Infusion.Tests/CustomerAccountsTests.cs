@@ -553,13 +553,15 @@ namespace Infusion.Tests
         // Payments: the payment screen (CustomerPaymentViewModel) makes a CollectionViewSource (WPF), so the server calls of its Receive Now are run.
 
         [Fact]
-        public void ReceivePayment_AsThePaymentScreenDoes_JournalsTheBankDiscountAndCustomerControl_UnderItsNumber_AndLowersTheBalance()
+        public void ReceivePayment_AsThePaymentScreenDoes_JournalsTheBankDiscountAndCustomerControl_UnderItsNumber_AndLowersTheBalances()
         {
             Settings.Financials_CtlLnkCustomerControl = 610;
             Settings.Financials_CtlLnkCustomerDiscounts = 450;
             AddCustomer(5).CurrentBalance = 151.75m;
             AddOpen(5, 1, July31, 100);
             AddOpen(5, 2, July31, 51.75m);
+            Server.Store.Table<DOCustomerAudit>().Add(new DOCustomerAudit { CustomerID = 5, AuditNum = 2, TransactionDate = July31, Debit = 151.75m });
+            Server.Store.Table<DOCustomerBalances>().Add(new DOCustomerBalances { CustomerID = 5, BalanceDate = new DateTime(2026, 7, 1), BalanceCurrent = 151.75m });
             var customers = Session.CurrentClientHelper.ClientCustomers;
             // The first paid in full (Pay All) less a discount of 5 (the screen's nett: 95), 20 of the second, 10 unallocated.
             List<DOCustomerOpen> payments = customers.GetCustomerPaymentsOutstanding(5);
@@ -568,12 +570,15 @@ namespace Infusion.Tests
             payments[1].PostedAmount = 20;
             int auditNumber = Session.CurrentClientHelper.ClientAdmin.GetNextAuditNum(AuditNumType.CustomerPayment);
 
-            customers.ReceiveCustomerPayments(payments, 10, customers.GetCustomerByCustomerIDFull(5), 1, July31, 110, auditNumber, string.Empty, "CHQ1");
+            customers.ReceiveCustomerPayments(payments, 10, customers.GetCustomerByCustomerIDFull(5), 1, July31.AddDays(3), 110, auditNumber, string.Empty, "CHQ1");
 
             Assert.Equal(3, auditNumber);
             Assert.Equal(new[] { "110 125", "450 5", "610 -130" }, Server.Store.Table<DOFinJournal>().Where(j => j.AuditNum == auditNumber).Select(j => j.AccountID + " " + j.Amount));
             Assert.Equal(21.75m, Server.Store.Table<DOCustomer>().Single().CurrentBalance);
             Assert.Equal(new[] { 31.75m }, customers.GetCustomerPaymentsOutstanding(5).Select(o => o.Credit - o.PaidAmount));
+            // July's balances as kept: the invoices current, the August payment forward.
+            DOCustomerBalances july = customers.GetCustomerBalances(5, July31);
+            Assert.Equal(new[] { 151.75m, -130m }, new[] { july.BalanceCurrent, july.BalanceForward });
         }
     }
 }
