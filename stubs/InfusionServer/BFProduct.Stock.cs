@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Infusion.CommonUtilities;
+using Infusion.DataObjects.Customers;
 using Infusion.DataObjects.Products;
 
 namespace InfusionServer
@@ -13,11 +14,18 @@ namespace InfusionServer
         public List<DOProductTransaction> GetProductSavedTransactions(bool isActive, bool isDeleted, int productLocationID, bool includeLines)
         {
             var transactions = Records.CopyAll(_server.Store.Table<DOProductTransaction>().Where(t => (t.IsDeleted ? isDeleted : isActive)
-                && t.PostedDate <= GlobalConstants.MinimumDate
+                && t.PostedDate <= GlobalConstants.MinimumDate && !OfCustomerDocument(t.ProductTransactionID)
                 && (productLocationID == 0 || t.LocationFromID == productLocationID || t.LocationToID == productLocationID)));
             if (includeLines)
                 transactions.ForEach(t => t.TransactionLines = GetProductTransactionLinesByTransactionID(t.ProductTransactionID));
             return transactions;
+        }
+
+        /// <summary>The sale of a customer's invoice or quote is saved with it, not as a stock screen's transaction (a transfer is a sale too).</summary>
+        private bool OfCustomerDocument(int productTransactionID)
+        {
+            return _server.Store.Table<DOCustomerInvoice>().Any(i => i.ProductTransactionID == productTransactionID)
+                || _server.Store.Table<DOCustomerQuote>().Any(q => q.ProductTransactionID == productTransactionID);
         }
 
         public DOProductTransaction GetProductTransactionByID(int productTransactionID)

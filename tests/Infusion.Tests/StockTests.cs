@@ -5,6 +5,7 @@ using Cinch;
 using Infusion.BFProxy;
 using Infusion.CommonUtilities;
 using Infusion.DataObjects;
+using Infusion.DataObjects.Customers;
 using Infusion.DataObjects.Products;
 using Infusion.DataObjects.Reporting;
 using Infusion.DataObjects.Transient;
@@ -52,6 +53,10 @@ namespace Infusion.Tests
             AddTransaction(7, ProductTransactionType.Order, 0, 1);
             AddTransaction(8, ProductTransactionType.Order, 0, 2);
             AddTransaction(9, ProductTransactionType.WriteOff, 1, 0, posted: new DateTime(2026, 3, 1));
+            AddTransaction(10, ProductTransactionType.SaleOrInvoice, 1, 0);
+            AddTransaction(11, ProductTransactionType.SaleOrInvoice, 1, 0);
+            Server.Store.Table<DOCustomerInvoice>().Add(new DOCustomerInvoice { InvoiceID = 1, ProductTransactionID = 10, IsPending = true });
+            Server.Store.Table<DOCustomerQuote>().Add(new DOCustomerQuote { QuoteID = 1, ProductTransactionID = 11 });
 
             var receive = new ManageReceiveProductsTransactionsViewModel(store);
             Assert.Equal(new[] { 1 }, receive.Transactions.Select(t => t.ProductTransactionID));
