@@ -80,7 +80,7 @@ namespace InfusionServer
             });
         }
 
-        /// <summary>The account of the type's GL code (or of the fixed-asset setup's gain or loss on sale code).</summary>
+        /// <summary>The account of the type's GL code (or of the fixed-asset setup's gain or loss on sale code): the account ID the screens keep there, or an account code.</summary>
         private DOFinAccountGL AccountOfCode(int fixedAssetTypeID, Func<DOFixedAssetGLCode, string> code)
         {
             DOApplicationSettingContext settings = _server.Store.Table<DOApplicationSettingContext>().FirstOrDefault();
@@ -90,8 +90,11 @@ namespace InfusionServer
                 LossGLID = settings == null ? null : settings.FixedAsset_LossOnSaleGLID
             };
             string accountCode = TypeCode(fixedAssetTypeID, t => code(t)) ?? code(setup);
+            int accountID;
+            var accounts = _server.Store.Table<DOFinAccountGL>();
             return string.IsNullOrWhiteSpace(accountCode) ? null
-                : _server.Store.Table<DOFinAccountGL>().FirstOrDefault(a => SameText(a.AccountCode, accountCode));
+                : (int.TryParse(accountCode, out accountID) ? accounts.FirstOrDefault(a => a.AccountID == accountID) : null)
+                  ?? accounts.FirstOrDefault(a => SameText(a.AccountCode, accountCode));
         }
 
         /// <summary>Removes the transactions with their journals.</summary>

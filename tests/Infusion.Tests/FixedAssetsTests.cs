@@ -264,5 +264,23 @@ namespace Infusion.Tests
             Assert.Empty(added);
             Assert.Empty(journals);
         }
+
+        /// <summary>The GL-codes screen keeps each code as the account's ID.</summary>
+        [Fact]
+        public void SellAsset_AtAGain_JournalsTheAccountsWhoseIDsTheTypeKeeps()
+        {
+            var accounts = Server.Store.Table<Infusion.DataObjects.Financials.DOFinAccountGL>();
+            accounts.Add(new Infusion.DataObjects.Financials.DOFinAccountGL { AccountID = 7, AccountCode = "4100" });
+            accounts.Single(a => a.AccountID == 150).AccountCode = "1500";
+            Server.Store.Table<DOFixedAssetType>()[0].GainGLID = "7";
+            var vm = new SellAssetViewModel { EntityCode = "A1" };
+            vm.DateOfSale.DataValue = new DateTime(2026, 6, 15);
+            vm.Value.DataValue = 1100;
+
+            Run(vm, vm.SellAssetCommand);
+
+            var journals = Server.Store.Table<Infusion.DataObjects.Financials.DOFinJournal>().Where(j => j.AuditNum == Server.Store.Table<DOFixedAssetTransaction>().Last().AuditNum);
+            Assert.Equal(new[] { 80d, -80d }, new[] { 150, 7 }.Select(a => journals.Single(j => j.AccountID == a).Amount));
+        }
     }
 }
