@@ -167,6 +167,12 @@ namespace Infusion.Desktop
                 PropertyInfo selected = properties.FirstOrDefault(p => p.PropertyType == itemType && p.CanWrite);
                 if (selected != null)
                     list.SetBinding(Selector.SelectedItemProperty, new Binding(selected.Name) { Mode = BindingMode.TwoWay });
+                // The import/export screens' data-type list writes the type chosen into their routine before its fields are fetched, as the lost view's binding did.
+                if (path == "RoutineDataTypes" && properties.Any(p => p.Name == "CurrentRoutine"))
+                {
+                    list.SelectedValuePath = "Member";
+                    list.SetBinding(Selector.SelectedValueProperty, new Binding("CurrentRoutine.RoutineDataType") { Mode = BindingMode.TwoWay });
+                }
                 // ...and is what the screen's buttons hand a command that takes the item picked.
                 // (Only the user's own pick: a list also selects its current item by itself when it shows.)
                 Action picked = () =>
