@@ -15,10 +15,13 @@ namespace InfusionServer
     {
         private static readonly MethodInfo _memberwiseClone = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
 
-        /// <summary>A copy of the record, member by member, as the service boundary makes: client and store never share it.</summary>
+        /// <summary>A copy of the record, member by member, as the service boundary makes: client and store never share it (nor a GL account's bank account, which the account screen edits in place).</summary>
         public static T Copy<T>(T record) where T : class
         {
-            return record == null ? null : (T)_memberwiseClone.Invoke(record, null);
+            T copy = record == null ? null : (T)_memberwiseClone.Invoke(record, null);
+            if (copy is Infusion.DataObjects.Financials.DOFinAccountGL account)
+                account.BankAccount = Copy(account.BankAccount);
+            return copy;
         }
 
         public static List<T> CopyAll<T>(this IEnumerable<T> records) where T : class

@@ -298,6 +298,20 @@ namespace Infusion.Tests
             var change = Client.ClientAudit.GetAuditChangesByKey(InfusionEntity.eProduct, 1, (AuditChangeEntityKey)keys[0].Member).Single();
             Assert.Equal(new[] { "Bolt", "Hex bolt" }, new[] { change.OldValue, change.NewValue });
         }
+
+        // The account screen edits the bank account number of the account it fetched (its notes panel is WPF), then saves.
+        [Fact]
+        public void ChangeLog_SavingAGLAccountRecordsItsBankAccountNumber()
+        {
+            Server.Store.Table<DOFinAccountGL>().Add(new DOFinAccountGL { AccountID = 1, AccountCode = "1000", Name = "Cheque", BankAccount = new DOFinBankAccount { AccountID = 1, BankAccountNumber = "12-3456-7890123-00" } });
+            DOFinAccountGL account = Client.ClientFinancial.GetGLAccount(1);
+            account.BankAccount.BankAccountNumber = "12-3456-7890123-01";
+
+            Client.ClientFinancial.SaveGLAccount(account);
+
+            var change = Server.Store.Table<DOAuditChange>().Single(c => c.Entity == InfusionEntity.FinancialAccount);
+            Assert.Equal(new[] { "Bank Account Number", "12-3456-7890123-00", "12-3456-7890123-01" }, new[] { change.AuditDesc, change.OldValue, change.NewValue });
+        }
     }
 
     public class SettingsTests : AdminSession
