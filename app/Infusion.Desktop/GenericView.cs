@@ -167,8 +167,8 @@ namespace Infusion.Desktop
                 PropertyInfo selected = properties.FirstOrDefault(p => p.PropertyType == itemType && p.CanWrite);
                 if (selected != null)
                     list.SetBinding(Selector.SelectedItemProperty, new Binding(selected.Name) { Mode = BindingMode.TwoWay });
-                // The import/export screens' data-type list writes the type chosen into their routine before its fields are fetched, as the lost view's binding did.
-                if (path == "RoutineDataTypes" && properties.Any(p => p.Name == "CurrentRoutine"))
+                // The import/export screen's data-type list writes the type chosen into its routine before its fields are fetched, as the lost view's binding did.
+                if (property.ReflectedType.Name == "ImportExportViewModel" && path == "RoutineDataTypes")
                 {
                     list.SelectedValuePath = "Member";
                     list.SetBinding(Selector.SelectedValueProperty, new Binding("CurrentRoutine.RoutineDataType") { Mode = BindingMode.TwoWay });
