@@ -117,7 +117,7 @@ namespace InfusionServer
 
         /// <summary>
         /// Marks the line posted and journals its amount to the bank account against its account, or against its
-        /// children's accounts when it is split; the tax part of a GST-inclusive line goes to the tax control account.
+        /// children's accounts when it is split (a child without an amount, the payment screen's blank line, posts nothing); the tax part of a GST-inclusive line goes to the tax control account.
         /// </summary>
         private void PostJournals(DOFinBankStatementTran tran, int auditNum)
         {
@@ -129,7 +129,7 @@ namespace InfusionServer
             if (tran.Children != null && tran.Children.Count > 0)
             {
                 tran.HasChildren = true;
-                foreach (DOFinBankStatementTran child in tran.Children)
+                foreach (DOFinBankStatementTran child in tran.Children.Where(c => c.Credit + c.Debit != 0))
                 {
                     child.IsPosted = true;
                     child.TranAuditNum = auditNum;

@@ -207,7 +207,8 @@ namespace Infusion.Tests
             Split(vm, Line(vm, Sales, 300, 0, "Smith"), Line(vm, Power, 200, 0, "Smith"));
             DOFinBankStatementTran gst = Line(vm, Power, 0, 230, "Meridian");
             gst.TaxGroupID = GstGroup;
-            Split(vm, Line(vm, Sales, 0, 1200, "Meridian"), gst);
+            DOFinBankStatementTran blank = Line(vm, 0, 0, 0, string.Empty);
+            Split(vm, Line(vm, Sales, 0, 1200, "Meridian"), gst, blank);
 
             Run(vm, vm.PostStatementCommand);
 
@@ -216,6 +217,7 @@ namespace Infusion.Tests
             Assert.Equal(new[] { -300d, 1200d }, journals.Where(j => j.AccountID == Sales).Select(j => j.Amount));
             Assert.Equal(new[] { -200d, 200d }, journals.Where(j => j.AccountID == Power).Select(j => j.Amount));
             Assert.Equal(30, journals.Single(j => j.AccountID == 50).Debit);
+            Assert.DoesNotContain(journals, j => j.Amount == 0);
             Assert.All(journals, j => Assert.Equal(new object[] { 1L, DateTime.Today }, new object[] { j.AuditNum, j.DatePosted.Date }));
             Assert.Equal(1430, journals.Where(j => j.AccountID == Cheque).Sum(j => j.Credit));
             Assert.Equal(2, Session.CurrentClientHelper.ClientFinancial.GetAccountTransactionsByDatePosted(Cheque, DateTime.Today, DateTime.Today, false).Count);
