@@ -557,7 +557,6 @@ namespace Infusion.CommonUtilities
         ProductTypeLookup,
         ProductGroupLookup,
         ProductSubGroupLookup,
-        Products,
         Journal,
         StaffLookup,
         FixedAssetLookup,
@@ -581,7 +580,6 @@ namespace Infusion.CommonUtilities
         ProductBarcodeLookupSearch,
         CustomerGroupsLookup,
         CustomerRegionsLookup,
-        FinAccounts,
         StandardNote,
         StaffLookupGrid = StaffLookup,
         FixedAssetLookupGrid = FixedAssetLookup,
@@ -590,7 +588,9 @@ namespace Infusion.CommonUtilities
         ProductTypesLookup = ProductTypeLookup,
         ProductGroupsLookup = ProductGroupLookup,
         ProductSubGroupsLookup = ProductSubGroupLookup,
-        GlAccounts = FinAccounts,
+        Products = ProductLookup,
+        FinAccounts = FinancialLookupClosingAvailable,
+        GlAccounts = FinancialLookupSearchPostable,
         ProductProductService = ProductLookup,
         ProductManualSales = ProductLookup,
         ProductEntity = ProductLookup,
@@ -638,44 +638,38 @@ namespace Infusion.CommonUtilities
     // The report layouts a customer's documents print or e-mail with: members of the internal lookup of each.
     public enum CustomerInvoiceLayoutTypes
     {
-        None,
         Standard,
-        Compact
+        Detailed
     }
 
     public enum CustomerQuoteLayoutTypes
     {
-        None,
         Standard,
-        Compact
+        Detailed
     }
 
     public enum CustomerPackingSlipLayoutTypes
     {
-        None,
         Standard,
-        Compact
+        Detailed
     }
 
     public enum CustomerInvoiceEmailLayoutTypes
     {
-        None,
         Standard,
-        Compact
+        Detailed
     }
 
     public enum CustomerQuoteEmailLayoutTypes
     {
-        None,
         Standard,
-        Compact
+        Detailed
     }
 
     public enum CustomerStatementEmailLayoutTypes
     {
-        None,
         Standard,
-        Compact
+        Detailed
     }
 
     /// <summary>The kind of customer account.</summary>

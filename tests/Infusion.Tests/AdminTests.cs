@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Infusion.DataObjects.Staff;
 using System.IO;
 using System.Linq;
@@ -8,6 +9,7 @@ using Infusion.DataObjects;
 using Infusion.DataObjects.Financials;
 using Infusion.DataObjects.ImportExport;
 using Infusion.DataObjects.Products;
+using Infusion.DataObjects.Reporting;
 using Infusion.DataObjects.Transient;
 using Infusion.ViewModels;
 using Infusion.ViewModels.MainVMs.System.ChildVMs;
@@ -93,8 +95,19 @@ namespace Infusion.Tests
             Client.ClientAdmin.SetDefaultBackupFolder(folder);
             Server.Store.Table<DOLookupInternal>().Clear();
             Server.Store.Table<DOLookupInternal>().Add(new DOLookupInternal { LookupID = 1 });
+            // A group with a member and rights, a report's saved parameters and an editable copy go into the backup too.
+            DOSecurityGroup group = Client.ClientSecurity.SaveSecurityGroup(new DOSecurityGroup { Name = "Office" });
+            Client.ClientSecurity.SetUserGroups(new DOUser { UserID = 1 }, new List<DOSecurityGroup> { group });
+            Client.ClientSecurity.SetGroupSecurityRights(group.SecurityGroupID, new DOSecurityRightContext());
+            var report = new DOReport { ReportID = 4, FileName = "Statement.rpx", Parameters = new List<DOReportParameter> { new DOReportParameter { Code = "Branch" } } };
+            Server.Store.Table<DOReport>().Add(report);
+            Client.ClientCommon.SaveReportParameterValues(new DOReport { ReportID = 4, Parameters = new List<DOReportParameter> { new DOReportParameter { Code = "Branch", Value = "North" } } }, 1);
+            string layout = Path.Combine(NewFolder(), "Statement.rpx");
+            File.WriteAllText(layout, "<layout/>");
+            Client.ClientCommon.SaveReportEditableCopyWithFile(report, false, layout, null);
             Client.ClientAdmin.DatabaseBackup();
             Server.Store.Table<DOLookupInternal>().Add(new DOLookupInternal { LookupID = 2 });
+            Client.ClientSecurity.SetUserGroups(new DOUser { UserID = 1 }, new List<DOSecurityGroup>());
             var vm = new RollbackViewModel();
             Assert.NotNull(vm.ConnectedUsersVM);
             vm.SelectedRollbackItem = vm.RollbacksWithFilter.Single();
@@ -103,6 +116,10 @@ namespace Infusion.Tests
             Run(vm, vm.RestoreCommand);
 
             Assert.Equal(new[] { 1 }, Server.Store.Table<DOLookupInternal>().Select(l => l.LookupID));
+            Assert.Equal("Office", Client.ClientSecurity.GetGroupsByUserID(1).Single().Name);
+            Assert.NotNull(Client.ClientSecurity.GetGroupSecurityRights(group.SecurityGroupID));
+            Assert.Equal("North", Client.ClientCommon.GetReport("Statement.rpx", 1, 1, ReportParameterDisplayType.Default).Parameters.Single().Value);
+            Assert.Equal(9, Client.ClientCommon.GetReportToEditFileSize(Client.ClientCommon.GetCustomReportLists().Single()));
             Assert.True(logout.LoggedOut);
         }
 
@@ -178,6 +195,24 @@ namespace Infusion.Tests
             Run(vm, vm.DeleteScheduleCommand);
             Assert.Empty(vm.AllSchedules);
             Assert.Empty(Server.Store.Table<DOAdminBackupSchedule>());
+        }
+
+        [Fact]
+        public void LocalBackup_WritesThePiecesTheServerHandsBackIntoTheLocalFile()
+        {
+            // The local backup's download (CustomBackupWrapper) joins its paths with backslashes, so it is followed through the code;
+            // here its step that appends each piece of the server's backup to the local file.
+            string folder = NewFolder();
+            Client.ClientAdmin.SetDefaultBackupFolder(folder);
+            string name = Client.ClientAdmin.DatabaseBackup();
+            int length = (int)Client.ClientAdmin.GetBackupFileLength(name);
+            string local = NewFolder() + Path.DirectorySeparatorChar;
+            var vm = new CreateBackupViewModel { IsLocal = true };
+
+            vm.DatabaseBackupFromStream(Client.ClientAdmin.GetBackupFileFromStream(name, 100, 0), name, local);
+            vm.DatabaseBackupFromStream(Client.ClientAdmin.GetBackupFileFromStream(name, length - 100, 100), name, local);
+
+            Assert.Equal(File.ReadAllBytes(Path.Combine(folder, name)), File.ReadAllBytes(local + name));
         }
     }
 
@@ -297,6 +332,20 @@ namespace Infusion.Tests
             Assert.Equal(new[] { "Description", "Active" }, keys.Select(k => k.Description));
             var change = Client.ClientAudit.GetAuditChangesByKey(InfusionEntity.eProduct, 1, (AuditChangeEntityKey)keys[0].Member).Single();
             Assert.Equal(new[] { "Bolt", "Hex bolt" }, new[] { change.OldValue, change.NewValue });
+        }
+
+        // The account screen edits the bank account number of the account it fetched (its notes panel is WPF), then saves.
+        [Fact]
+        public void ChangeLog_SavingAGLAccountRecordsItsBankAccountNumber()
+        {
+            Server.Store.Table<DOFinAccountGL>().Add(new DOFinAccountGL { AccountID = 1, AccountCode = "1000", Name = "Cheque", BankAccount = new DOFinBankAccount { AccountID = 1, BankAccountNumber = "12-3456-7890123-00" } });
+            DOFinAccountGL account = Client.ClientFinancial.GetGLAccount(1);
+            account.BankAccount.BankAccountNumber = "12-3456-7890123-01";
+
+            Client.ClientFinancial.SaveGLAccount(account);
+
+            var change = Server.Store.Table<DOAuditChange>().Single(c => c.Entity == InfusionEntity.FinancialAccount);
+            Assert.Equal(new[] { "Bank Account Number", "12-3456-7890123-00", "12-3456-7890123-01" }, new[] { change.AuditDesc, change.OldValue, change.NewValue });
         }
     }
 
