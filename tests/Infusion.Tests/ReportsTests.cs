@@ -312,12 +312,8 @@ namespace Infusion.Tests
         [Fact]
         public void CustomerLabels_PrintNeedsALabelLayout()
         {
-            Server.Store.Table<DOLookupExternal>().Add(new DOLookupExternal
-            {
-                Collection = LookupExternal.LabelLayout, LookupID = 4, Code = "L7160", CustomField1 = "Customer.Label", IsActive = true
-            });
             var vm = new CustomerLabelViewModel();
-            Assert.Equal("L7160", vm.SelectedLabelLayout.Code);
+            Assert.Equal("Customer.Label", vm.SelectedLabelLayout.CustomField1);
             Assert.True(vm.PrintCommand.CanExecute(null));
 
             vm.SelectedLabelLayout = null;
@@ -367,6 +363,99 @@ namespace Infusion.Tests
             Run(vm, vm.PreviewReportCommand);
 
             Assert.Equal(new[] { "P1\tBolt\t2" }, LastPage().Skip(2));
+        }
+
+        /// <summary>What the label screens' Schedule does (run again by their Preview and Print Labels): add each row's
+        /// number to add to its quantity, unless on hold, save the rows and reload them.</summary>
+        private static void Schedule<T>(System.Func<List<T>> load, System.Func<T, DOLabelQuantity> labels, System.Func<T, int> toAdd, System.Action<List<T>> save)
+        {
+            List<T> rows = load();
+            foreach (T row in rows.Where(r => !labels(r).OnHold))
+                labels(row).Quantity += toAdd(row);
+            save(rows);
+        }
+
+        [Fact]
+        public void CustomerLabels_ScheduledThenPreviewed_AddTheQuantityOnce_ThePageListsTheLabelledCustomers()
+        {
+            var customers = Server.Store.Table<Infusion.DataObjects.Customers.DOCustomer>();
+            customers.Add(new Infusion.DataObjects.Customers.DOCustomer { CustomerID = 1, CustomerCode = "ACME", CustomerDisplayName = "Acme Ltd" });
+            customers.Add(new Infusion.DataObjects.Customers.DOCustomer { CustomerID = 2, CustomerCode = "BOLT", CustomerDisplayName = "Bolt Co", LabelQuantity = new DOLabelQuantity { Quantity = 1, OnHold = true } });
+            var client = Session.CurrentClientHelper.ClientCustomers;
+            var shown = client.GetCustomerLabels(new List<DOReportParameter>());
+            shown.ForEach(c => c.LabelQuantityToAdd = 3);
+
+            Schedule(() => shown, c => c.LabelQuantity, c => c.LabelQuantityToAdd, client.SaveCustomerLabels);
+            Schedule(() => client.GetCustomerLabels(new List<DOReportParameter>()), c => c.LabelQuantity, c => c.LabelQuantityToAdd, client.SaveCustomerLabels);
+
+            var vm = new ReportParameterViewModel { CurrentReport = Common.GetReport("Customer.AddressLabels", 1, 1, ReportParameterDisplayType.Label) };
+            Run(vm, vm.PreviewReportCommand);
+            Assert.Equal(new[] { "ACME\tAcme Ltd\t3" }, LastPage().Skip(2));
+        }
+
+        [Fact]
+        public void ProductLabels_ScheduledThenPreviewed_AddTheQuantityOnce()
+        {
+            var products = Server.Store.Table<Infusion.DataObjects.Products.DOProduct>();
+            products.Add(new Infusion.DataObjects.Products.DOProduct { ProductID = 1, ProductCode = "P1", Description = "Bolt" });
+            products.Add(new Infusion.DataObjects.Products.DOProduct { ProductID = 2, ProductCode = "P2", Description = "Nut", LabelQuantity = new DOLabelQuantity { Quantity = 1, OnHold = true } });
+            var client = Session.CurrentClientHelper.ClientProducts;
+            var shown = client.GetProductLabels(new List<DOReportParameter>());
+            shown.ForEach(p => p.LabelQuantityToAdd = 2);
+
+            Schedule(() => shown, p => p.LabelQuantity, p => p.LabelQuantityToAdd, client.SaveProductLabels);
+            Schedule(() => client.GetProductLabels(new List<DOReportParameter>()), p => p.LabelQuantity, p => p.LabelQuantityToAdd, client.SaveProductLabels);
+
+            var vm = new ReportParameterViewModel { CurrentReport = Common.GetReport("Product.Labels", 1, 1, ReportParameterDisplayType.Label) };
+            Run(vm, vm.PreviewReportCommand);
+            Assert.Equal(new[] { "P1\tBolt\t2" }, LastPage().Skip(2));
+        }
+
+        [Fact]
+        public void FixedAssetLabels_AQuantityReachesTheStoreWhenScheduled()
+        {
+            Server.Store.Table<DOFixedAsset>().Add(new DOFixedAsset { AssetID = 1, AssetCode = "A1", Description = "Van" });
+            Server.Store.Table<DOFixedAsset>().Add(new DOFixedAsset { AssetID = 2, AssetCode = "A2", Description = "Lathe" });
+            var client = Session.CurrentClientHelper.ClientFixedAsset;
+            var shown = client.GetFixedAssetLabels(new List<DOReportParameter>());
+            shown[1].LabelQuantity.Quantity = 4;
+            Assert.All(client.GetFixedAssetLabels(new List<DOReportParameter>()), a => Assert.Equal(0, a.LabelQuantity.Quantity));
+
+            client.SaveFixedAssetLabels(shown);
+
+            var vm = new ReportParameterViewModel { CurrentReport = Common.GetReport("FixedAsset.Labels", 1, 1, ReportParameterDisplayType.Label) };
+            Run(vm, vm.PreviewReportCommand);
+            Assert.Equal(new[] { "A2\tLathe\t4" }, LastPage().Skip(2));
+        }
+
+        /// <summary>Previews the report with the parameter values a screen sets (the screens' ReportViewModel is WPF's).</summary>
+        private string[] Preview(string fileName, params DOReportParameter[] values)
+        {
+            var vm = new ReportParameterViewModel { CurrentReport = Common.GetReport(fileName, 1, 1, ReportParameterDisplayType.Default) };
+            foreach (var value in values)
+                vm.Parameters.Single(p => p.Code == value.Code).Value = value.Value;
+            Run(vm, vm.PreviewReportCommand);
+            return LastPage().Skip(1 + vm.Parameters.Count).ToArray();
+        }
+
+        [Fact]
+        public void JournalBatchReport_ListsTheBatchTheScreenNames()
+        {
+            Server.Store.Table<DOFinJournalBatch>().Add(new DOFinJournalBatch { FinJournalBatchID = 1, BatchCode = "B1", Debit = 5, Credit = 5 });
+            Server.Store.Table<DOFinJournalBatch>().Add(new DOFinJournalBatch { FinJournalBatchID = 2, BatchCode = "B2", Debit = 8, Credit = 8 });
+
+            Assert.Equal(new[] { "B2\t8.00\t8.00" }, Preview("Financial.JournalBatch", Parameter("EntityCode", "B2")));
+        }
+
+        [Fact]
+        public void DailyBankingReport_ListsTheBankingsOfTheBankAccountAndPaymentGroupChosen()
+        {
+            var bankings = Server.Store.Table<DOFinDailyBanking>();
+            bankings.Add(new DOFinDailyBanking { DailyBankingID = 1, GLBankAccountID = 5, PaymentGroupID = 2, TransactionDate = new System.DateTime(2026, 7, 1), AuditNumber = 11, Credit = 40 });
+            bankings.Add(new DOFinDailyBanking { DailyBankingID = 2, GLBankAccountID = 6, PaymentGroupID = 2, TransactionDate = new System.DateTime(2026, 7, 1), AuditNumber = 12, Credit = 60 });
+
+            Assert.Equal(new[] { "2026-07-01\t11\t5\t40.00" }, Preview("Financial.DailyBanking", Parameter("ReprintReportID", 0), Parameter("PaymentGroupID", 2),
+                Parameter("BankAccountID", 5), Parameter("PreviewDate", new System.DateTime(2026, 7, 2))));
         }
     }
 
