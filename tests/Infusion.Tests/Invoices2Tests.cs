@@ -94,22 +94,16 @@ namespace Infusion.Tests
             Server.Store.Table<DOProductTransactionLine>().Add(new DOProductTransactionLine { ProductTransactionLineID = tranID, ProductTransactionID = tranID, ProductIDReference = productID, Quantity = 2, Cost = cost });
         }
 
-        private DOLookupExternal AddQuoteStatus(int id, string description)
-        {
-            var status = new DOLookupExternal { Collection = LookupExternal.QuoteStatus, LookupID = id, Description = description, IsSystem = true, IsActive = true };
-            Server.Store.Table<DOLookupExternal>().Add(status);
-            return status;
-        }
+        // The start data's quote statuses.
+        private const int Pending = 351, Invoiced = 352;
 
         [Fact]
         public void PendingQuotes_ListsTheCustomersPendingQuotes_AndDuplicateOpensOnTheChosenOne()
         {
-            AddQuoteStatus(1, "Pending");
-            AddQuoteStatus(2, "Invoiced");
             var smith = AddCustomer(1, "SMITH", "1");
             AddSale(1, 5, 1);
-            Server.Store.Table<DOCustomerQuote>().Add(new DOCustomerQuote { QuoteID = 1, QuoteNumber = "Q7", CustomerID = 1, ProductTransactionID = 1, QuoteStatusID = 1 });
-            Server.Store.Table<DOCustomerQuote>().Add(new DOCustomerQuote { QuoteID = 2, QuoteNumber = "Q8", CustomerID = 1, ProductTransactionID = 1, QuoteStatusID = 2 });
+            Server.Store.Table<DOCustomerQuote>().Add(new DOCustomerQuote { QuoteID = 1, QuoteNumber = "Q7", CustomerID = 1, ProductTransactionID = 1, QuoteStatusID = Pending });
+            Server.Store.Table<DOCustomerQuote>().Add(new DOCustomerQuote { QuoteID = 2, QuoteNumber = "Q8", CustomerID = 1, ProductTransactionID = 1, QuoteStatusID = Invoiced });
             var vm = new CustomerPendingQuotesViewModel { SelectedCustomer = smith };
             Assert.Equal(new[] { "Q7" }, vm.PendingQuotes.Select(q => q.QuoteNumber));
             vm.SelectedQuote = vm.PendingQuotes.Single();
@@ -123,7 +117,6 @@ namespace Infusion.Tests
         [Fact]
         public void DuplicateQuote_GivesTheOtherCustomerANewPendingQuoteWithTheLines_AtTodaysCosts()
         {
-            AddQuoteStatus(1, "Pending");
             AddCustomer(1, "SMITH", "1");
             var jones = AddCustomer(2, "JONES", "2");
             Server.Store.Table<DOProduct>().Add(new DOProduct { ProductID = 5, LatestLandedCost = 3 });
@@ -141,7 +134,7 @@ namespace Infusion.Tests
 
             var copy = Server.Store.Table<DOCustomerQuote>().Single(q => q.QuoteID != 1);
             Assert.Equal(2, copy.CustomerID);
-            Assert.Equal(1, copy.QuoteStatusID);
+            Assert.Equal(Pending, copy.QuoteStatusID);
             Assert.Equal(3, Server.Store.Table<DOProductTransactionLine>().Single(l => l.ProductTransactionID == copy.ProductTransactionID).Cost);
             Assert.Contains("New Quote # " + copy.QuoteNumber, MessageBox.Shown.Last());
         }
@@ -149,11 +142,9 @@ namespace Infusion.Tests
         [Fact]
         public void ManagePendingQuotes_GenerateInvoice_InvoicesTheQuoteAndListsItNoLonger()
         {
-            AddQuoteStatus(1, "Pending");
-            AddQuoteStatus(2, "Invoiced");
             AddCustomer(1, "SMITH", "1");
             AddSale(1, 5, 1);
-            Server.Store.Table<DOCustomerQuote>().Add(new DOCustomerQuote { QuoteID = 1, QuoteNumber = "Q7", CustomerID = 1, ProductTransactionID = 1, QuoteStatusID = 1, QuoteDate = System.DateTime.Today, ExpiryDate = System.DateTime.Today.AddDays(30), Total = 50 });
+            Server.Store.Table<DOCustomerQuote>().Add(new DOCustomerQuote { QuoteID = 1, QuoteNumber = "Q7", CustomerID = 1, ProductTransactionID = 1, QuoteStatusID = Pending, QuoteDate = System.DateTime.Today, ExpiryDate = System.DateTime.Today.AddDays(30), Total = 50 });
             ManagePendingQuotesViewModel vm = null;
             AwaitBackground(() => vm = new ManagePendingQuotesViewModel());
             Assert.Equal("Q7", vm.SelectedQuote.QuoteNumber);
@@ -238,12 +229,11 @@ namespace Infusion.Tests
         [Fact]
         public void PendingQuotes_Delete_DeletesTheSelectedQuoteAndItsLines_AfterAYes()
         {
-            AddQuoteStatus(1, "Pending");
             var smith = AddCustomer(1, "SMITH", "1");
             AddSale(1, 5, 1);
             AddSale(2, 5, 1);
-            Server.Store.Table<DOCustomerQuote>().Add(new DOCustomerQuote { QuoteID = 1, QuoteNumber = "Q7", CustomerID = 1, ProductTransactionID = 1, QuoteStatusID = 1 });
-            Server.Store.Table<DOCustomerQuote>().Add(new DOCustomerQuote { QuoteID = 2, QuoteNumber = "Q8", CustomerID = 1, ProductTransactionID = 2, QuoteStatusID = 1 });
+            Server.Store.Table<DOCustomerQuote>().Add(new DOCustomerQuote { QuoteID = 1, QuoteNumber = "Q7", CustomerID = 1, ProductTransactionID = 1, QuoteStatusID = Pending });
+            Server.Store.Table<DOCustomerQuote>().Add(new DOCustomerQuote { QuoteID = 2, QuoteNumber = "Q8", CustomerID = 1, ProductTransactionID = 2, QuoteStatusID = Pending });
             var vm = new CustomerPendingQuotesViewModel { SelectedCustomer = smith };
             MessageBox.Answers.Enqueue(CustomDialogResults.No);
             Run(vm, vm.DeleteQuoteCommand);
