@@ -386,7 +386,7 @@ namespace Infusion.Tests
         }
 
         [Fact]
-        public void ManageCustomField_TheNameBoxRefusesTheNameOfAnotherField_TheScreenAnEmptyName()
+        public void ManageCustomField_TheNameBoxAndOKRefuseTheNameOfAnotherField_TheScreenAnEmptyName()
         {
             var other = new DOCustomField { CustomFieldID = 1, FieldDisplayName = "Colour" };
             var field = new DOCustomField { CustomFieldID = 2, FieldDisplayName = "" };
@@ -396,6 +396,8 @@ namespace Infusion.Tests
             vm.FieldDisplayName.DataValue = "Colour";
             Assert.Equal(new[] { "Field name must be unique." }, vm.FieldDisplayName.GetBrokenRules().Select(r => r.Description));
             Assert.Empty(vm.GetBrokenRules());
+            // OK stays shut, so the setup screen, which saves what OK closes with, never saves the duplicate.
+            Assert.False(vm.OKCommand.CanExecute(null));
         }
     }
 

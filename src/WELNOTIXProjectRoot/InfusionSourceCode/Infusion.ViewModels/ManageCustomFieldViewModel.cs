@@ -120,7 +120,7 @@ namespace Infusion.ViewModels
         {
             get
             {
-                bool ok = !_fieldNameRule.ValidateRule(this);
+                bool ok = !_fieldNameRule.ValidateRule(this) && FieldDisplayName.IsValid;
                 return ok;
             }
         }
