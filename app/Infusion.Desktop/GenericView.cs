@@ -27,7 +27,7 @@ namespace Infusion.Desktop
         /// <summary>How deep a data object's own data objects are shown.</summary>
         private const int ObjectDepth = 2;
 
-        private ViewAwareStatus _status;
+        private object _viewModel;
         private Window _window;
 
         // The item last selected in one of this screen's lists, and the buttons that hand a parameter.
@@ -39,30 +39,40 @@ namespace Infusion.Desktop
             DataContextChanged += (s, e) =>
             {
                 // A view that shows one view model after another (a tab's content) tells each of its coming and going.
-                if (_status != null && IsLoaded)
-                    _status.OnViewUnloaded();
-                _status = ViewAwareJoin.StatusOf(e.NewValue);
+                if (IsLoaded)
+                    Tell(_viewModel, (status, vm) => status.OnViewUnloaded(vm));
+                ViewAwareJoin.StatusOf(e.NewValue);
+                _viewModel = e.NewValue;
                 _selected = null;
                 _parameterButtons.Clear();
                 Content = e.NewValue == null ? null : Build(e.NewValue);
-                if (_status != null && IsLoaded)
-                    _status.OnViewLoaded();
+                if (IsLoaded)
+                    Tell(_viewModel, (status, vm) => status.OnViewLoaded(vm));
             };
             Loaded += (s, e) =>
             {
                 if (_window == null && (_window = Window.GetWindow(this)) != null)
                 {
-                    _window.Activated += (ws, we) => { if (_status != null) _status.OnViewActivated(); };
-                    _window.Deactivated += (ws, we) => { if (_status != null) _status.OnViewDeactivated(); };
+                    _window.Activated += (ws, we) => Tell(_viewModel, (status, vm) => status.OnViewActivated(vm));
+                    _window.Deactivated += (ws, we) => Tell(_viewModel, (status, vm) => status.OnViewDeactivated(vm));
                 }
-                if (_status != null)
-                    _status.OnViewLoaded();
+                Tell(_viewModel, (status, vm) => status.OnViewLoaded(vm));
             };
-            Unloaded += (s, e) =>
-            {
-                if (_status != null)
-                    _status.OnViewUnloaded();
-            };
+            Unloaded += (s, e) => Tell(_viewModel, (status, vm) => status.OnViewUnloaded(vm));
+        }
+
+        /// <summary>
+        /// Tells the view model shown of its view: through its own view-aware service, else through the container's
+        /// one it took from its base, where only its own handlers hear (a main or startup window tells its own view
+        /// model itself).
+        /// </summary>
+        private void Tell(object viewModel, Action<ViewAwareStatus, object> news)
+        {
+            ViewAwareStatus own = ViewAwareJoin.StatusOf(viewModel);
+            if (own != null)
+                news(own, null);
+            else if (viewModel != null && !(_window != null && _window.DataContext == viewModel && !(_window is GenericWindow)))
+                news(ViewAwareJoin.Shared, viewModel);
         }
 
         private UIElement Build(object viewModel)

@@ -4,6 +4,7 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using Cinch;
 using Infusion.CommonUtilities.Exceptions;
+using MEFedMVVM.ViewModelLocator;
 
 namespace Infusion.Desktop
 {
@@ -48,6 +49,12 @@ namespace Infusion.Desktop
     public static class ViewAwareJoin
     {
         private static readonly ConditionalWeakTable<object, ViewAwareStatus> Statuses = new ConditionalWeakTable<object, ViewAwareStatus>();
+
+        /// <summary>The container's view-aware service, which a view model takes from its base (InfViewModelBase._viewAwareStatusService).</summary>
+        public static ViewAwareStatus Shared
+        {
+            get { return ViewModelRepository.Instance.Resolver.Container.GetExportedValue<IViewAwareStatus>() as ViewAwareStatus ?? new ViewAwareStatus(); }
+        }
 
         public static ViewAwareStatus StatusOf(object viewModel)
         {

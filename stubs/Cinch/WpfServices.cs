@@ -170,7 +170,8 @@ namespace Cinch
 
     /// <summary>
     /// Tells a view model when its view is loaded, unloaded, activated or deactivated: a window handed to InjectView
-    /// reports its own; a view that shows one view model after another reports through the On* methods.
+    /// reports its own; a view that shows one view model after another reports through the On* methods. When several
+    /// view models took the one status (the container's), a view's news reach only the view model it shows.
     /// </summary>
     public class ViewAwareStatus : IViewAwareStatus
     {
@@ -189,9 +190,9 @@ namespace Cinch
             {
                 if (window == null)
                     FollowWindow(window = Window.GetWindow(view));
-                OnViewLoaded();
+                OnViewLoaded(view.DataContext);
             };
-            view.Unloaded += (s, e) => OnViewUnloaded();
+            view.Unloaded += (s, e) => OnViewUnloaded(view.DataContext);
         }
 
         // A window is activated before it is loaded, so it is followed from the moment it is handed over.
@@ -199,14 +200,22 @@ namespace Cinch
         {
             if (window == null)
                 return;
-            window.Activated += (s, e) => OnViewActivated();
-            window.Deactivated += (s, e) => OnViewDeactivated();
+            window.Activated += (s, e) => OnViewActivated(window.DataContext);
+            window.Deactivated += (s, e) => OnViewDeactivated(window.DataContext);
         }
 
-        public void OnViewLoaded() { ViewLoaded(); }
-        public void OnViewUnloaded() { ViewUnloaded(); }
-        public void OnViewActivated() { ViewActivated(); }
-        public void OnViewDeactivated() { ViewDeactivated(); }
+        /// <summary>The view's news: to the handlers of the view model given (null: to every handler).</summary>
+        public void OnViewLoaded(object viewModel = null) { Raise(ViewLoaded, viewModel); }
+        public void OnViewUnloaded(object viewModel = null) { Raise(ViewUnloaded, viewModel); }
+        public void OnViewActivated(object viewModel = null) { Raise(ViewActivated, viewModel); }
+        public void OnViewDeactivated(object viewModel = null) { Raise(ViewDeactivated, viewModel); }
+
+        private static void Raise(Action handlers, object viewModel)
+        {
+            foreach (Action handler in handlers.GetInvocationList())
+                if (viewModel == null || handler.Target == viewModel)
+                    handler();
+        }
     }
 
     /// <summary>Shows a file dialog of Windows and keeps the file chosen.</summary>
