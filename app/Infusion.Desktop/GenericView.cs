@@ -219,8 +219,11 @@ namespace Infusion.Desktop
             return null;
         }
 
-        /// <summary>A data object's own public values as fields (its data objects in turn, to a depth), bound through the property.</summary>
-        private static UIElement ObjectEditor(Type type, string path, bool writable, int depth)
+        /// <summary>
+        /// A data object's own public values as fields (its data objects in turn, to a depth), bound through the
+        /// property; where none is held yet (a currency's gain/loss account), a button makes a new one to fill.
+        /// </summary>
+        private UIElement ObjectEditor(Type type, string path, bool writable, int depth)
         {
             if (depth == 0 || !type.IsClass || type.Namespace == null || !type.Namespace.StartsWith("Infusion.DataObjects"))
                 return null;
@@ -237,6 +240,20 @@ namespace Infusion.Desktop
             }
             if (fields.Children.Count == 0)
                 return null;
+            if (writable)
+            {
+                var create = new Button { Content = "New", HorizontalAlignment = HorizontalAlignment.Left, Margin = new Thickness(2), ToolTip = "A new " + Words(type.Name) + " to fill" };
+                create.SetBinding(VisibilityProperty, new Binding(path) { Mode = BindingMode.OneWay, Converter = new NoneHeld() });
+                create.Click += (s, e) =>
+                {
+                    if (DataObjectPath.CreateIfNone(DataContext, path))
+                    {
+                        _parameterButtons.Clear();
+                        Content = Build(DataContext);
+                    }
+                };
+                AddField(fields, string.Empty, create);
+            }
             return new Border { BorderBrush = SystemColors.ActiveBorderBrush, BorderThickness = new Thickness(1), Child = fields };
         }
 
@@ -284,6 +301,20 @@ namespace Infusion.Desktop
                 var text = new FrameworkElementFactory(typeof(TextBlock));
                 text.SetBinding(TextBlock.TextProperty, new Binding { Converter = new DisplayTextConverter() });
                 return new DataTemplate { VisualTree = text };
+            }
+        }
+
+        /// <summary>Shows what only matters while no value is held.</summary>
+        private sealed class NoneHeld : IValueConverter
+        {
+            public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+            {
+                return value == null ? Visibility.Visible : Visibility.Collapsed;
+            }
+
+            public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+            {
+                return Binding.DoNothing;
             }
         }
 

@@ -42,6 +42,24 @@ namespace Infusion.Desktop
         }
     }
 
+    /// <summary>A data object reached by a binding's path from a view model (SelectedCurrency.RealisedGainLossAccount).</summary>
+    public static class DataObjectPath
+    {
+        /// <summary>Makes a new data object at the path when its holder holds none; true when one was made.</summary>
+        public static bool CreateIfNone(object viewModel, string path)
+        {
+            string[] names = path.Split('.');
+            object holder = viewModel;
+            for (int i = 0; i < names.Length - 1 && holder != null; i++)
+                holder = holder.GetType().GetProperty(names[i]).GetValue(holder, null);
+            PropertyInfo held = holder == null ? null : holder.GetType().GetProperty(names[names.Length - 1]);
+            if (held == null || held.GetValue(holder, null) != null)
+                return false;
+            held.SetValue(holder, Activator.CreateInstance(held.PropertyType), null);
+            return true;
+        }
+    }
+
     /// <summary>
     /// The view-aware service of each view model that asks its view for one (IViewStatusAwareInjectionAware): made
     /// and handed to the view model once, then told of the load, unload and activation of every view showing it.

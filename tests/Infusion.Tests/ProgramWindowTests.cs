@@ -4,6 +4,8 @@ using System.Linq;
 using Cinch;
 using Infusion.CommonUtilities;
 using Infusion.CommonUtilities.Exceptions;
+using Infusion.DataObjects.Common;
+using Infusion.DataObjects.Financials;
 using Infusion.DataObjects.Reporting;
 using Infusion.DataObjects.Transient;
 using Infusion.Desktop;
@@ -87,6 +89,29 @@ namespace Infusion.Tests
 
             Assert.Equal(new[] { "Security.ReLoginMessage", "Admin.LogUnhandledException", "Common.CheckLockedCompanyOnClosing", "Admin.OnExit" }, heard.Messages);
             Assert.Equal(new object[] { true, other, true, true }, heard.Payloads);
+        }
+
+        [Fact]
+        public void DataObjectNoneHeld_IsMadeNewToFill_AsACurrencysGainLossAccount()
+        {
+            Server.Store.Table<DOApplicationSettingContext>().Single().System_BaseCurrency = 1;
+            Server.Store.Table<DOCurrency>().Add(new DOCurrency { CurrencyID = 1, ShortCode = "NZD", IsMajor = true });
+            Server.Store.Table<DOCurrency>().Add(new DOCurrency { CurrencyID = 2, ShortCode = "USD", IsMajor = true });
+            var vm = new AddEditCurrencyViewModel();
+            AwaitBackground(() => vm.SelectedCurrency = vm.Currencies.Single(c => c.ShortCode == "USD"));
+            Run(vm, vm.IsManualRateCommand);
+            vm.ExchangeRate = 0.61;
+
+            Assert.True(DataObjectPath.CreateIfNone(vm, "SelectedCurrency.RealisedGainLossAccount"));
+            DOFinAccountGL account = vm.SelectedCurrency.RealisedGainLossAccount;
+            // One held is kept; a holder that is not there makes nothing.
+            Assert.False(DataObjectPath.CreateIfNone(vm, "SelectedCurrency.RealisedGainLossAccount"));
+            Assert.False(DataObjectPath.CreateIfNone(vm, "CurrencyRate.Currency"));
+            account.AccountID = 40;
+
+            Assert.Equal(true, Run(vm, vm.OKCommand));
+            Assert.Same(account, vm.SelectedCurrency.RealisedGainLossAccount);
+            Assert.Equal(40, Server.Store.Table<DOCurrency>().Single(c => c.CurrencyID == 2).RealisedGainLossAccountID);
         }
 
         private static SimpleCommand<object, object> Command(object viewModel, string name)
