@@ -221,7 +221,7 @@ namespace Infusion.Desktop
 
         /// <summary>
         /// A data object's own public values as fields (its data objects in turn, to a depth), bound through the
-        /// property; where none is held yet (a currency's gain/loss account), a button makes a new one to fill.
+        /// property; where a data object holds none yet (a currency's gain/loss account), a button makes a new one to fill.
         /// </summary>
         private UIElement ObjectEditor(Type type, string path, bool writable, int depth)
         {
@@ -240,7 +240,8 @@ namespace Infusion.Desktop
             }
             if (fields.Children.Count == 0)
                 return null;
-            if (writable)
+            // (Only a data object's own: one the screen holds itself is its pick or made by it.)
+            if (writable && depth < ObjectDepth)
             {
                 var create = new Button { Content = "New", HorizontalAlignment = HorizontalAlignment.Left, Margin = new Thickness(2), ToolTip = "A new " + Words(type.Name) + " to fill" };
                 create.SetBinding(VisibilityProperty, new Binding(path) { Mode = BindingMode.OneWay, Converter = new NoneHeld() });
