@@ -26,7 +26,7 @@ namespace Infusion.Desktop
         /// <summary>Whether the user can give the value as a word beside the button (not only by picking an item).</summary>
         public bool CanBeGiven
         {
-            get { return Type == typeof(string) || Type == typeof(bool) || Type == typeof(int) || Type.IsEnum; }
+            get { return Type == typeof(string) || Type == typeof(bool) || Type == typeof(int) || Type.IsEnum || Type == typeof(EventToCommandArgs); }
         }
     }
 
@@ -53,6 +53,8 @@ namespace Infusion.Desktop
             { "RibbonMenuViewModel.ManageCustomersCommand", new ParameterNeed(typeof(bool)) },
             { "RibbonMenuViewModel.ManageProductsCommand", new ParameterNeed(typeof(bool)) },
             { "RibbonMenuViewModel.StartProcessCommand", new ParameterNeed(typeof(string)) },
+            // The ribbon tab's header that the lost ribbon's tab change handed (Staff, Fixed Assets, Financials, Customers, Products).
+            { "RibbonMenuViewModel.LoadDefaultSearchCommand", new ParameterNeed(typeof(EventToCommandArgs)) },
             // Screens' own commands that read their parameter.
             { "AddEditProductLocationViewModel.SaveCommand", new ParameterNeed(typeof(bool)) },
             { "EntityLookupViewModel.OKCommand", new ParameterNeed(typeof(bool)) },
@@ -121,6 +123,8 @@ namespace Infusion.Desktop
                 bool.TryParse(word, out flag);
                 return flag;
             }
+            if (type == typeof(EventToCommandArgs))
+                return new EventToCommandArgs(null, word.Length == 0 ? null : word, EventArgs.Empty);
             if (word.Length == 0)
                 return null;
             if (type == typeof(string))

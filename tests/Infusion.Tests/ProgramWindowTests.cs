@@ -58,6 +58,10 @@ namespace Infusion.Tests
             Assert.Null(CommandParameters.Pick(reportType, null, "Nonsense"));
             Assert.Equal(ReportType.FixedAsset, CommandParameters.Pick(reportType, null, "fixedasset"));
             Assert.Null(CommandParameters.NeedOf(typeof(RibbonMenuViewModel), "AddStaffCommand"));
+            // The ribbon tab's default search takes the tab's header as its event's parameter (none given: no search).
+            ParameterNeed tab = CommandParameters.NeedOf(typeof(RibbonMenuViewModel), "LoadDefaultSearchCommand");
+            Assert.Equal("Fixed Assets", ((EventToCommandArgs)CommandParameters.Pick(tab, null, "Fixed Assets")).CommandParameter);
+            Assert.Null(((EventToCommandArgs)CommandParameters.Pick(tab, null, "")).CommandParameter);
         }
 
         [Fact]
