@@ -185,23 +185,23 @@ namespace Cinch
         {
             var window = view as Window;
             if (window != null)
-                FollowWindow(window);
+                FollowWindow(window, view);
             view.Loaded += (s, e) =>
             {
                 if (window == null)
-                    FollowWindow(window = Window.GetWindow(view));
+                    FollowWindow(window = Window.GetWindow(view), view);
                 OnViewLoaded(view.DataContext);
             };
             view.Unloaded += (s, e) => OnViewUnloaded(view.DataContext);
         }
 
         // A window is activated before it is loaded, so it is followed from the moment it is handed over.
-        private void FollowWindow(Window window)
+        private void FollowWindow(Window window, FrameworkElement view)
         {
             if (window == null)
                 return;
-            window.Activated += (s, e) => OnViewActivated(window.DataContext);
-            window.Deactivated += (s, e) => OnViewDeactivated(window.DataContext);
+            window.Activated += (s, e) => OnViewActivated(view.DataContext);
+            window.Deactivated += (s, e) => OnViewDeactivated(view.DataContext);
         }
 
         /// <summary>The view's news: to the handlers of the view model given (null: to every handler).</summary>
