@@ -27,7 +27,7 @@ namespace Infusion.Desktop
         /// <summary>How deep a data object's own data objects are shown.</summary>
         private const int ObjectDepth = 2;
 
-        private ViewAwareStatus _status;
+        private object _viewModel;
         private Window _window;
 
         // The item last selected in one of this screen's lists, and the buttons that hand a parameter.
@@ -39,30 +39,40 @@ namespace Infusion.Desktop
             DataContextChanged += (s, e) =>
             {
                 // A view that shows one view model after another (a tab's content) tells each of its coming and going.
-                if (_status != null && IsLoaded)
-                    _status.OnViewUnloaded();
-                _status = ViewAwareJoin.StatusOf(e.NewValue);
+                if (IsLoaded)
+                    Tell(_viewModel, (status, vm) => status.OnViewUnloaded(vm));
+                ViewAwareJoin.StatusOf(e.NewValue);
+                _viewModel = e.NewValue;
                 _selected = null;
                 _parameterButtons.Clear();
                 Content = e.NewValue == null ? null : Build(e.NewValue);
-                if (_status != null && IsLoaded)
-                    _status.OnViewLoaded();
+                if (IsLoaded)
+                    Tell(_viewModel, (status, vm) => status.OnViewLoaded(vm));
             };
             Loaded += (s, e) =>
             {
                 if (_window == null && (_window = Window.GetWindow(this)) != null)
                 {
-                    _window.Activated += (ws, we) => { if (_status != null) _status.OnViewActivated(); };
-                    _window.Deactivated += (ws, we) => { if (_status != null) _status.OnViewDeactivated(); };
+                    _window.Activated += (ws, we) => Tell(_viewModel, (status, vm) => status.OnViewActivated(vm));
+                    _window.Deactivated += (ws, we) => Tell(_viewModel, (status, vm) => status.OnViewDeactivated(vm));
                 }
-                if (_status != null)
-                    _status.OnViewLoaded();
+                Tell(_viewModel, (status, vm) => status.OnViewLoaded(vm));
             };
-            Unloaded += (s, e) =>
-            {
-                if (_status != null)
-                    _status.OnViewUnloaded();
-            };
+            Unloaded += (s, e) => Tell(_viewModel, (status, vm) => status.OnViewUnloaded(vm));
+        }
+
+        /// <summary>
+        /// Tells the view model shown of its view: through its own view-aware service, else through the container's
+        /// one it took from its base, where only its own handlers hear (a main or startup window tells its own view
+        /// model itself).
+        /// </summary>
+        private void Tell(object viewModel, Action<ViewAwareStatus, object> news)
+        {
+            ViewAwareStatus own = ViewAwareJoin.StatusOf(viewModel);
+            if (own != null)
+                news(own, null);
+            else if (viewModel != null && !(_window != null && _window.DataContext == viewModel && !(_window is GenericWindow)))
+                news(ViewAwareJoin.Shared, viewModel);
         }
 
         private UIElement Build(object viewModel)
@@ -209,8 +219,11 @@ namespace Infusion.Desktop
             return null;
         }
 
-        /// <summary>A data object's own public values as fields (its data objects in turn, to a depth), bound through the property.</summary>
-        private static UIElement ObjectEditor(Type type, string path, bool writable, int depth)
+        /// <summary>
+        /// A data object's own public values as fields (its data objects in turn, to a depth), bound through the
+        /// property; where a data object holds none yet (a currency's gain/loss account), a button makes a new one to fill.
+        /// </summary>
+        private UIElement ObjectEditor(Type type, string path, bool writable, int depth)
         {
             if (depth == 0 || !type.IsClass || type.Namespace == null || !type.Namespace.StartsWith("Infusion.DataObjects"))
                 return null;
@@ -227,6 +240,21 @@ namespace Infusion.Desktop
             }
             if (fields.Children.Count == 0)
                 return null;
+            // (Only a data object's own: one the screen holds itself is its pick or made by it.)
+            if (writable && depth < ObjectDepth)
+            {
+                var create = new Button { Content = "New", HorizontalAlignment = HorizontalAlignment.Left, Margin = new Thickness(2), ToolTip = "A new " + Words(type.Name) + " to fill" };
+                create.SetBinding(VisibilityProperty, new Binding(path) { Mode = BindingMode.OneWay, Converter = new NoneHeld() });
+                create.Click += (s, e) =>
+                {
+                    if (DataObjectPath.CreateIfNone(DataContext, path))
+                    {
+                        _parameterButtons.Clear();
+                        Content = Build(DataContext);
+                    }
+                };
+                AddField(fields, string.Empty, create);
+            }
             return new Border { BorderBrush = SystemColors.ActiveBorderBrush, BorderThickness = new Thickness(1), Child = fields };
         }
 
@@ -274,6 +302,20 @@ namespace Infusion.Desktop
                 var text = new FrameworkElementFactory(typeof(TextBlock));
                 text.SetBinding(TextBlock.TextProperty, new Binding { Converter = new DisplayTextConverter() });
                 return new DataTemplate { VisualTree = text };
+            }
+        }
+
+        /// <summary>Shows what only matters while no value is held.</summary>
+        private sealed class NoneHeld : IValueConverter
+        {
+            public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+            {
+                return value == null ? Visibility.Visible : Visibility.Collapsed;
+            }
+
+            public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+            {
+                return Binding.DoNothing;
             }
         }
 

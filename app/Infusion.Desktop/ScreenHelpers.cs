@@ -4,6 +4,7 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using Cinch;
 using Infusion.CommonUtilities.Exceptions;
+using MEFedMVVM.ViewModelLocator;
 
 namespace Infusion.Desktop
 {
@@ -41,6 +42,24 @@ namespace Infusion.Desktop
         }
     }
 
+    /// <summary>A data object reached by a binding's path from a view model (SelectedCurrency.RealisedGainLossAccount).</summary>
+    public static class DataObjectPath
+    {
+        /// <summary>Makes a new data object at the path when its holder holds none; true when one was made.</summary>
+        public static bool CreateIfNone(object viewModel, string path)
+        {
+            string[] names = path.Split('.');
+            object holder = viewModel;
+            for (int i = 0; i < names.Length - 1 && holder != null; i++)
+                holder = holder.GetType().GetProperty(names[i]).GetValue(holder, null);
+            PropertyInfo held = holder == null ? null : holder.GetType().GetProperty(names[names.Length - 1]);
+            if (held == null || held.GetValue(holder, null) != null)
+                return false;
+            held.SetValue(holder, Activator.CreateInstance(held.PropertyType), null);
+            return true;
+        }
+    }
+
     /// <summary>
     /// The view-aware service of each view model that asks its view for one (IViewStatusAwareInjectionAware): made
     /// and handed to the view model once, then told of the load, unload and activation of every view showing it.
@@ -48,6 +67,12 @@ namespace Infusion.Desktop
     public static class ViewAwareJoin
     {
         private static readonly ConditionalWeakTable<object, ViewAwareStatus> Statuses = new ConditionalWeakTable<object, ViewAwareStatus>();
+
+        /// <summary>The container's view-aware service, which a view model takes from its base (InfViewModelBase._viewAwareStatusService).</summary>
+        public static ViewAwareStatus Shared
+        {
+            get { return ViewModelRepository.Instance.Resolver.Container.GetExportedValue<IViewAwareStatus>() as ViewAwareStatus ?? new ViewAwareStatus(); }
+        }
 
         public static ViewAwareStatus StatusOf(object viewModel)
         {

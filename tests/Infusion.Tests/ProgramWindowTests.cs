@@ -4,6 +4,8 @@ using System.Linq;
 using Cinch;
 using Infusion.CommonUtilities;
 using Infusion.CommonUtilities.Exceptions;
+using Infusion.DataObjects.Common;
+using Infusion.DataObjects.Financials;
 using Infusion.DataObjects.Reporting;
 using Infusion.DataObjects.Transient;
 using Infusion.Desktop;
@@ -56,6 +58,10 @@ namespace Infusion.Tests
             Assert.Null(CommandParameters.Pick(reportType, null, "Nonsense"));
             Assert.Equal(ReportType.FixedAsset, CommandParameters.Pick(reportType, null, "fixedasset"));
             Assert.Null(CommandParameters.NeedOf(typeof(RibbonMenuViewModel), "AddStaffCommand"));
+            // The ribbon tab's default search takes the tab's header as its event's parameter (none given: no search).
+            ParameterNeed tab = CommandParameters.NeedOf(typeof(RibbonMenuViewModel), "LoadDefaultSearchCommand");
+            Assert.Equal("Fixed Assets", ((EventToCommandArgs)CommandParameters.Pick(tab, null, "Fixed Assets")).CommandParameter);
+            Assert.Null(((EventToCommandArgs)CommandParameters.Pick(tab, null, "")).CommandParameter);
         }
 
         [Fact]
@@ -87,6 +93,29 @@ namespace Infusion.Tests
 
             Assert.Equal(new[] { "Security.ReLoginMessage", "Admin.LogUnhandledException", "Common.CheckLockedCompanyOnClosing", "Admin.OnExit" }, heard.Messages);
             Assert.Equal(new object[] { true, other, true, true }, heard.Payloads);
+        }
+
+        [Fact]
+        public void DataObjectNoneHeld_IsMadeNewToFill_AsACurrencysGainLossAccount()
+        {
+            Server.Store.Table<DOApplicationSettingContext>().Single().System_BaseCurrency = 1;
+            Server.Store.Table<DOCurrency>().Add(new DOCurrency { CurrencyID = 1, ShortCode = "NZD", IsMajor = true });
+            Server.Store.Table<DOCurrency>().Add(new DOCurrency { CurrencyID = 2, ShortCode = "USD", IsMajor = true });
+            var vm = new AddEditCurrencyViewModel();
+            AwaitBackground(() => vm.SelectedCurrency = vm.Currencies.Single(c => c.ShortCode == "USD"));
+            Run(vm, vm.IsManualRateCommand);
+            vm.ExchangeRate = 0.61;
+
+            Assert.True(DataObjectPath.CreateIfNone(vm, "SelectedCurrency.RealisedGainLossAccount"));
+            DOFinAccountGL account = vm.SelectedCurrency.RealisedGainLossAccount;
+            // One held is kept; a holder that is not there makes nothing.
+            Assert.False(DataObjectPath.CreateIfNone(vm, "SelectedCurrency.RealisedGainLossAccount"));
+            Assert.False(DataObjectPath.CreateIfNone(vm, "CurrencyRate.Currency"));
+            account.AccountID = 40;
+
+            Assert.Equal(true, Run(vm, vm.OKCommand));
+            Assert.Same(account, vm.SelectedCurrency.RealisedGainLossAccount);
+            Assert.Equal(40, Server.Store.Table<DOCurrency>().Single(c => c.CurrencyID == 2).RealisedGainLossAccountID);
         }
 
         private static SimpleCommand<object, object> Command(object viewModel, string name)
