@@ -15,12 +15,16 @@ namespace InfusionServer
     {
         private static readonly MethodInfo _memberwiseClone = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
 
-        /// <summary>A copy of the record, member by member, as the service boundary makes: client and store never share it (nor a GL account's bank account, which the account screen edits in place).</summary>
+        /// <summary>A copy of the record, member by member, as the service boundary makes: client and store never share it (nor a GL account's bank account, which the account screen edits in place, nor a customer's or staff member's contact details, whose country the party details set in place).</summary>
         public static T Copy<T>(T record) where T : class
         {
             T copy = record == null ? null : (T)_memberwiseClone.Invoke(record, null);
             if (copy is Infusion.DataObjects.Financials.DOFinAccountGL account)
                 account.BankAccount = Copy(account.BankAccount);
+            if (copy is Infusion.DataObjects.Customers.DOCustomerBase customer)
+                customer.ContactDetail = Copy(customer.ContactDetail);
+            if (copy is Infusion.DataObjects.Staff.DOStaffMember staff)
+                staff.ContactDetail = Copy(staff.ContactDetail);
             return copy;
         }
 

@@ -468,6 +468,20 @@ namespace Infusion.Tests
             Assert.Equal("Detailed", vm.LayoutsVM.SelectedInvoiceLayoutType.Description);
             Assert.Equal("Detailed", vm.LayoutsVM.SelectedStatementsEmailLayoutType.Description);
         }
+
+        [Fact]
+        public void CustomerEdit_ACountryChosenButNotSaved_LeavesTheStoredCustomer()
+        {
+            AddCustomer(1, "SMITH");
+            Server.Store.Table<DOCountry>().Add(new DOCountry { CountryID = 13, Name = "Australia" });
+            var vm = OpenCustomer(1, ViewMode.EditView);
+
+            vm.ContactDetailVM.Country.DataValue = 13;
+            Run(vm, vm.CancelCommand);
+
+            Assert.Equal("Australia", vm.CurrentCustomer.ContactDetail.Country.Name);
+            Assert.Null(Server.Store.Table<DOCustomer>().Single().ContactDetail.Country);
+        }
     }
 
     /// <summary>Stands where the screens listen for changed lookup lists.</summary>
