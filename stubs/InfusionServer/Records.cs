@@ -15,7 +15,7 @@ namespace InfusionServer
     {
         private static readonly MethodInfo _memberwiseClone = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
 
-        /// <summary>A copy of the record, member by member, as the service boundary makes: client and store never share it (nor a GL account's bank account, which the account screen edits in place, nor a customer's or staff member's contact details, whose country the party details set in place).</summary>
+        /// <summary>A copy of the record, member by member, as the service boundary makes: client and store never share it (nor a GL account's bank account, which the account screen edits in place, nor a customer's or staff member's contact details, whose country the party details set in place, nor a staff member's emergency contacts, which the staff screen edits and adds to in place).</summary>
         public static T Copy<T>(T record) where T : class
         {
             T copy = record == null ? null : (T)_memberwiseClone.Invoke(record, null);
@@ -24,7 +24,12 @@ namespace InfusionServer
             if (copy is Infusion.DataObjects.Customers.DOCustomerBase customer)
                 customer.ContactDetail = Copy(customer.ContactDetail);
             if (copy is Infusion.DataObjects.Staff.DOStaffMember staff)
+            {
                 staff.ContactDetail = Copy(staff.ContactDetail);
+                staff.EmergencyContacts = staff.EmergencyContacts == null ? null : staff.EmergencyContacts.CopyAll();
+            }
+            if (copy is Infusion.DataObjects.Staff.DOStaffEmergencyContact contact)
+                contact.ContactDetail = Copy(contact.ContactDetail);
             return copy;
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Cinch;
 using Infusion.CommonUtilities;
@@ -67,6 +68,23 @@ namespace Infusion.Tests
             Assert.Equal(true, Run(vm, vm.OKCommand));
             vm.EndEdit();
             Assert.Equal(new[] { "Jo", "Sister" }, new[] { contact.ContactDetail.FirstName, contact.ContactDetail.Relationship });
+        }
+
+        [Fact]
+        public void EmergencyContacts_EditedAndAddedButTheMemberNotSaved_LeaveTheStoredMember()
+        {
+            Staff(1, "ANN", "Ann").EmergencyContacts = new List<DOStaffEmergencyContact> { new DOStaffEmergencyContact { ContactDetail = new DOContactDetail { FirstName = "Jo" } } };
+            // The staff screen (WPF, followed through the code) edits the fetched member's contacts in this dialog and adds new ones to its list.
+            var member = Session.CurrentClientHelper.ClientStaff.GetStaffMember(1);
+            var vm = new ManageStaffEmergencyContactViewModel { CurrentContactDetail = member.EmergencyContacts[0].ContactDetail };
+            vm.CurrentViewMode = ViewMode.Edit;
+            vm.PartyDetailVM.FirstName.DataValue = "Jill";
+            Assert.Equal(true, Run(vm, vm.OKCommand));
+            vm.EndEdit();
+            member.EmergencyContacts.Add(Session.CurrentClientHelper.ClientStaff.CreateStaffEmergencyContact(1));
+
+            Assert.Equal("Jill", member.EmergencyContacts[0].ContactDetail.FirstName);
+            Assert.Equal("Jo", Server.Store.Table<DOStaffMember>().Single().EmergencyContacts.Single().ContactDetail.FirstName);
         }
     }
 }
