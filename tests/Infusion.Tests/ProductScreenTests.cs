@@ -205,5 +205,21 @@ namespace Infusion.Tests
 
             Assert.Equal(ProductKitsetType.Assembled, vm.ProductKitsetsVM.KitsetType);
         }
+
+        [Fact]
+        public void PriceEnteredButTheProductNotSaved_LeavesTheStoredProduct()
+        {
+            Server.Store.Table<DOProductPricingMethod>().Add(new DOProductPricingMethod { ProductPricingMethodID = 1, Description = "Fixed" });
+            AddProduct(1, "KIT").PricingLevels.Add(new DOProductPricingLevel { PricingLevelID = 1, PricingMethodID = 1, PriceExclusive = 10 });
+            var screen = OpenProductScreen(Session.CurrentClientHelper.ClientProducts.GetProductByProductCode("KIT"));
+
+            // The pricing grid (WPF) writes the price into the level, then has the screen recalculate it.
+            var level = screen.PricingLevels.Single();
+            level.PriceExclusive = 20;
+            screen.RecalculatePricingLevel(level);
+
+            Assert.Equal(20m, level.PriceInclusive);
+            Assert.Equal(new[] { 10m, 0m }, Server.Store.Table<DOProduct>().Single().PricingLevels.Select(l => new[] { l.PriceExclusive, l.PriceInclusive }).Single());
+        }
     }
 }
