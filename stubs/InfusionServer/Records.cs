@@ -15,7 +15,7 @@ namespace InfusionServer
     {
         private static readonly MethodInfo _memberwiseClone = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
 
-        /// <summary>A copy of the record, member by member, as the service boundary makes: client and store never share it (nor a GL account's bank account, which the account screen edits in place, nor a customer's or staff member's contact details, whose country the party details set in place, nor a staff member's emergency contacts, which the staff screen edits and adds to in place, nor the images and documents that a screen's tabs add to a record's lists, nor a product's pricing levels, whose prices the product screen's grid sets in place).</summary>
+        /// <summary>A copy of the record, member by member, as the service boundary makes: client and store never share it (nor a GL account's bank account, which the account screen edits in place, nor a customer's or staff member's contact details, whose country the party details set in place, nor a staff member's emergency contacts, which the staff screen edits and adds to in place, nor the images and documents that a screen's tabs add to a record's lists, nor the pricing levels of a product, product type or group, whose prices and methods the screens' grids set in place).</summary>
         public static T Copy<T>(T record) where T : class
         {
             T copy = record == null ? null : (T)_memberwiseClone.Invoke(record, null);
@@ -24,16 +24,23 @@ namespace InfusionServer
             if (copy is Infusion.DataObjects.Customers.DOCustomerBase customer)
                 customer.ContactDetail = Copy(customer.ContactDetail);
             if (copy is Infusion.DataObjects.Staff.DOStaffMember staff)
-            {
                 staff.ContactDetail = Copy(staff.ContactDetail);
-                staff.EmergencyContacts = staff.EmergencyContacts == null ? null : staff.EmergencyContacts.CopyAll();
-            }
             if (copy is Infusion.DataObjects.Staff.DOStaffEmergencyContact contact)
                 contact.ContactDetail = Copy(contact.ContactDetail);
-            if (copy is Infusion.DataObjects.Products.DOProduct product && product.PricingLevels != null)
-                product.PricingLevels = product.PricingLevels.CopyAll();
-            foreach (PropertyInfo resources in copy == null ? new PropertyInfo[0] : copy.GetType().GetProperties().Where(p => p.PropertyType == typeof(List<Infusion.DataObjects.DOResource>) && p.CanWrite))
-                resources.SetValue(copy, ((List<Infusion.DataObjects.DOResource>)resources.GetValue(copy, null))?.CopyAll(), null);
+            foreach (PropertyInfo list in copy == null ? new PropertyInfo[0] : copy.GetType().GetProperties().Where(p => p.CanWrite
+                && p.PropertyType.IsGenericType && new[] { typeof(Infusion.DataObjects.DOResource), typeof(Infusion.DataObjects.Products.DOProductPricingLevel), typeof(Infusion.DataObjects.Staff.DOStaffEmergencyContact) }.Contains(p.PropertyType.GetGenericArguments()[0])))
+                list.SetValue(copy, CopyList((System.Collections.IList)list.GetValue(copy, null)), null);
+            return copy;
+        }
+
+        /// <summary>A list of the same kind holding a copy of each record of the list.</summary>
+        private static System.Collections.IList CopyList(System.Collections.IList list)
+        {
+            if (list == null)
+                return null;
+            var copy = (System.Collections.IList)Activator.CreateInstance(list.GetType());
+            foreach (object record in list)
+                copy.Add(Copy(record));
             return copy;
         }
 
