@@ -2,6 +2,9 @@ using System.Collections.Generic;
 using Infusion.BFProxy;
 using Infusion.CommonUtilities;
 using Infusion.DataObjects;
+using Infusion.DataObjects.ImportExport;
+using System;
+using Infusion.DataObjects.Reporting;
 
 namespace Infusion.BFClient
 {
@@ -51,5 +54,16 @@ namespace Infusion.BFClient
         {
             Channel.SaveAssociatedContact(contact, saveContactDetail);
         }
+
+        public List<DOEmailLink> GetEmailLinksByEntityIDAndEmailLinkType(int entityID, AssociatedContactType type, EmailLinkTypes emailLinkType)
+        {
+            return Channel.GetEmailLinksByEntityIDAndEmailLinkType(entityID, type, emailLinkType);
+        }
+
+        public void SaveQueuedEmail(DOEmail email) { Channel.SaveQueuedEmail(email); }
+
+        public void SendQueuedEmail(DOEmail email) { Channel.SendQueuedEmail(email); }
+
+        public int PurgeSentEmails(DateTime beforeDate) { return Channel.PurgeSentEmails(beforeDate); }
     }
 }

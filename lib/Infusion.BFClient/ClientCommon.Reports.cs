@@ -5,6 +5,7 @@ using System.IO;
 using Infusion.CommonUtilities;
 using Infusion.DataObjects;
 using Infusion.DataObjects.Reporting;
+using Infusion.DataObjects.ImportExport;
 
 namespace Infusion.BFClient
 {
@@ -84,5 +85,9 @@ namespace Infusion.BFClient
         {
             Channel.DeleteReportEditable(customReport);
         }
+
+        public void UpdateReportTaxName(string taxName) { Channel.UpdateReportTaxName(taxName); }
+
+        public DOUserReportDetail CreateUserReportDetail(DOReport report) { return Channel.CreateUserReportDetail(report); }
     }
 }

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using Infusion.DataObjects.Abstract;
 using Infusion.DataObjects.Customers;
 using Infusion.DataObjects.Reporting;
+using Infusion.DataObjects;
+using Infusion.DataObjects.Products;
 
 namespace Infusion.BFClient
 {
@@ -71,6 +73,26 @@ namespace Infusion.BFClient
         public void PostCustomerFinanceChargesAtomic(DateTime transactionDate, Dictionary<int, decimal> financeCharges, string statementMessage)
         {
             Channel.PostCustomerFinanceChargesAtomic(transactionDate, financeCharges, statementMessage);
+        }
+
+        public DOCustomerOpen GetCustomerPaymentOutstandingByAuditNumber(int customerID, int auditNumber)
+        {
+            return Channel.GetCustomerPaymentOutstandingByAuditNumber(customerID, auditNumber);
+        }
+
+        public void SaveCustomerPayments(List<DOCustomerOpen> payments)
+        {
+            Channel.SaveCustomerPayments(payments);
+        }
+
+        public void ReceiveCustomerPayments(List<DOCustomerOpen> payments, decimal unallocatedAmount, DOCustomer customer, int paymentMethodID, DateTime paymentDate, int bankAccountID, int auditNumber, string payer, string reference)
+        {
+            Channel.ReceiveCustomerPayments(payments, unallocatedAmount, customer, paymentMethodID, paymentDate, bankAccountID, auditNumber, payer, reference);
+        }
+
+        public string EmailCustomerReceipt(DOReport receipt, DOCustomerOpen payment)
+        {
+            return Channel.EmailCustomerReceipt(receipt, payment);
         }
     }
 }

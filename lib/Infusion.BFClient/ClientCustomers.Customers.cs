@@ -2,6 +2,9 @@ using System.Collections.Generic;
 using Infusion.CommonUtilities;
 using Infusion.DataObjects;
 using Infusion.DataObjects.Customers;
+using System;
+using Infusion.DataObjects.Products;
+using Infusion.DataObjects.Reporting;
 
 namespace Infusion.BFClient
 {
@@ -70,6 +73,35 @@ namespace Infusion.BFClient
         public void DeleteCustomerContractRate(int customerContractRateID)
         {
             Channel.DeleteCustomerContractRate(customerContractRateID);
+        }
+
+        public bool IsCustomerCodeUnique(string customerCode, int customerID)
+        {
+            return Channel.IsCustomerCodeUnique(customerCode, customerID);
+        }
+
+        public bool IsCustomerIDNaturalUnique(string customerIDNatural, int customerID)
+        {
+            return Channel.IsCustomerIDNaturalUnique(customerIDNatural, customerID);
+        }
+
+        public void PurgeCustomer(DOCustomer customer)
+        {
+            Channel.PurgeCustomer(customer);
+        }
+
+        public void SaveCustomerBudget(DOCustomerBudget budget)
+        {
+            Channel.SaveCustomerBudget(budget);
+        }
+
+        public DOCustomer GetCustomerByCustomerCode(string customerCode) { return Channel.GetCustomerByCustomerCode(customerCode); }
+
+        public DOCustomer GetCustomerByCustomerIDLite(int customerID) { return Channel.GetCustomerByCustomerIDLite(customerID); }
+
+        public DOCustomer CreateCustomer(bool withDetails)
+        {
+            return Channel.CreateCustomer(withDetails);
         }
     }
 }

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using Infusion.DataObjects.Customers;
 using Infusion.DataObjects.Products;
+using Infusion.DataObjects;
+using Infusion.DataObjects.Reporting;
 
 namespace Infusion.BFClient
 {
@@ -50,6 +52,51 @@ namespace Infusion.BFClient
         public void GenerateInvoicesFromFilledBackorders(List<DOCustomerBackorder> backorders, DateTime invoiceDate)
         {
             Channel.GenerateInvoicesFromFilledBackorders(backorders, invoiceDate);
+        }
+
+        public DOCustomerQuote CreateCustomerQuote()
+        {
+            return Channel.CreateCustomerQuote();
+        }
+
+        public DOCustomerQuote GetCustomerQuoteByQuoteID(int quoteID)
+        {
+            return Channel.GetCustomerQuoteByQuoteID(quoteID);
+        }
+
+        public DOCustomerQuote GetCustomerQuoteByQuoteNumber(string quoteNumber)
+        {
+            return Channel.GetCustomerQuoteByQuoteNumber(quoteNumber);
+        }
+
+        public List<DOCustomerQuote> GetPendingQuotesByCustomerID(int customerID)
+        {
+            return Channel.GetPendingQuotesByCustomerID(customerID);
+        }
+
+        public bool IsQuoteNumberUnique(string quoteNumber, int quoteID)
+        {
+            return Channel.IsQuoteNumberUnique(quoteNumber, quoteID);
+        }
+
+        public void SaveCustomerQuoteAtomic(DOCustomerQuote quote, DOProductTransaction transaction, DOContactDetail chargeTo, DOContactDetail delivery)
+        {
+            Channel.SaveCustomerQuoteAtomic(quote, transaction, chargeTo, delivery);
+        }
+
+        public void DeleteCustomerQuote(DOCustomerQuote quote)
+        {
+            Channel.DeleteCustomerQuote(quote);
+        }
+
+        public void CreateInvoiceFromQuote(DOCustomerQuote quote)
+        {
+            Channel.CreateInvoiceFromQuote(quote);
+        }
+
+        public DOCustomerQuote DuplicateCustomerQuote(int quoteID, int customerID, bool updateCosts)
+        {
+            return Channel.DuplicateCustomerQuote(quoteID, customerID, updateCosts);
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Infusion.DataObjects.Common;
 using Infusion.DataObjects.Financials;
+using Infusion.DataObjects;
 
 namespace Infusion.BFClient
 {
@@ -121,5 +122,7 @@ namespace Infusion.BFClient
         {
             Channel.PerformForeignCurrencyRevaluations(revaluationDate);
         }
+
+        public DOLookupExternal GetDefaultBranch() { return Channel.GetDefaultBranch(); }
     }
 }

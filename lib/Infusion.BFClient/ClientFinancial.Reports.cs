@@ -9,5 +9,10 @@ namespace Infusion.BFClient
         {
             return Channel.GetReprintReports();
         }
+
+        public List<DOFinReprintReportTransactionAudit> GetReprintReportTransactionsByReprintReportID(int reprintReportID)
+        {
+            return Channel.GetReprintReportTransactionsByReprintReportID(reprintReportID);
+        }
     }
 }

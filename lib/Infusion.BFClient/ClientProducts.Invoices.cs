@@ -1,4 +1,5 @@
 using Infusion.DataObjects.Products;
+using System.Collections.Generic;
 
 namespace Infusion.BFClient
 {
@@ -12,6 +13,16 @@ namespace Infusion.BFClient
         public void DeleteQuantityBuildup(DOProductQuantityBuildup quantityBuildup)
         {
             Channel.DeleteQuantityBuildup(quantityBuildup);
+        }
+
+        public List<DOProductQuantityBuildup> GetQuantityBuildups(int productTransactionLineID)
+        {
+            return Channel.GetQuantityBuildups(productTransactionLineID);
+        }
+
+        public DOProduct GetSystemBuildupProduct()
+        {
+            return Channel.GetSystemBuildupProduct();
         }
     }
 }

@@ -242,5 +242,25 @@ namespace Infusion.BFClient
         {
             return Channel.CalculateMarginPercentage(sellingPrice, cost);
         }
+
+        public DOProduct GetProductByProductCode(string productCode) { return Channel.GetProductByProductCode(productCode); }
+
+        public DOProduct GetProductByProductIDLite(int productID) { return Channel.GetProductByProductIDLite(productID); }
+
+        public DOProductType GetProductTypeByCode(string code) { return Channel.GetProductTypeByCode(code); }
+
+        public DOProductGroup GetProductGroupByCode(string code) { return Channel.GetProductGroupByCode(code); }
+
+        public DOProductSubGroup GetProductSubGroupByCode(string code) { return Channel.GetProductSubGroupByCode(code); }
+
+        public DOProduct DuplicateProductByProductCode(string productCode, bool clearCode)
+        {
+            return Channel.DuplicateProductByProductCode(productCode, clearCode);
+        }
+
+        public DOProduct CreateProduct(bool withDetails)
+        {
+            return Channel.CreateProduct(withDetails);
+        }
     }
 }

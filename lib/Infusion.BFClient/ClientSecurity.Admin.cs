@@ -9,5 +9,7 @@ namespace Infusion.BFClient
         {
             return Channel.GetCurrentDatabaseUsers(database);
         }
+
+        public void UpdateApplicationSettingValue(string settingName, string value) { Channel.UpdateApplicationSettingValue(settingName, value); }
     }
 }

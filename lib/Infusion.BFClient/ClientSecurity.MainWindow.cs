@@ -1,3 +1,5 @@
+using Infusion.DataObjects.Transient;
+
 namespace Infusion.BFClient
 {
     public partial class ClientSecurity
@@ -5,6 +7,26 @@ namespace Infusion.BFClient
         public void CheckSessionValid()
         {
             Channel.CheckSessionValid();
+        }
+
+        public void Logout(DOUserSession session)
+        {
+            Channel.Logout(session);
+        }
+
+        public void LockDatabase(DODatabase database)
+        {
+            Channel.LockDatabase(database);
+        }
+
+        public void UnlockDatabase(DODatabase database)
+        {
+            Channel.UnlockDatabase(database);
+        }
+
+        public bool IsLockedDatabase(DODatabase database)
+        {
+            return Channel.IsLockedDatabase(database);
         }
     }
 }

@@ -1,6 +1,9 @@
 using System.Collections.Generic;
 using Infusion.CommonUtilities;
 using Infusion.DataObjects;
+using Infusion.DataObjects.ImportExport;
+using System;
+using Infusion.DataObjects.Reporting;
 
 namespace Infusion.BFProxy
 {
@@ -27,5 +30,14 @@ namespace Infusion.BFProxy
         DOAssociatedContact CreateAssociatedContact(AssociatedContactType type);
 
         void SaveAssociatedContact(DOAssociatedContact contact, bool saveContactDetail);
+
+        /// <summary>The record's e-mail links of the kind of document.</summary>
+        List<DOEmailLink> GetEmailLinksByEntityIDAndEmailLinkType(int entityID, AssociatedContactType type, EmailLinkTypes emailLinkType);
+
+        void SaveQueuedEmail(DOEmail email);
+
+        void SendQueuedEmail(DOEmail email);
+
+        int PurgeSentEmails(DateTime beforeDate);
     }
 }

@@ -4,6 +4,8 @@ using System.IO;
 using Infusion.CommonUtilities;
 using Infusion.DataObjects;
 using Infusion.DataObjects.Reporting;
+using Infusion.DataObjects.ImportExport;
+using System;
 
 namespace Infusion.BFProxy
 {
@@ -48,5 +50,10 @@ namespace Infusion.BFProxy
         MemoryStream GetReportToEditFromStream(DOCustomReport customReport, int length, long offset);
 
         void DeleteReportEditable(DOCustomReport customReport);
+
+        /// <summary>The reports' TaxName parameters take the company's name of its tax.</summary>
+        void UpdateReportTaxName(string taxName);
+
+        DOUserReportDetail CreateUserReportDetail(DOReport report);
     }
 }

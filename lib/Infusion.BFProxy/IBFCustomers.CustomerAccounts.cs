@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using Infusion.DataObjects.Abstract;
 using Infusion.DataObjects.Customers;
 using Infusion.DataObjects.Reporting;
+using Infusion.DataObjects;
+using Infusion.DataObjects.Products;
 
 namespace Infusion.BFProxy
 {
@@ -42,5 +44,17 @@ namespace Infusion.BFProxy
 
         /// <summary>Charges each customer (by ID) its finance charge, with the statement message as its details.</summary>
         void PostCustomerFinanceChargesAtomic(DateTime transactionDate, Dictionary<int, decimal> financeCharges, string statementMessage);
+
+        /// <summary>The customer's outstanding item of the audit number.</summary>
+        DOCustomerOpen GetCustomerPaymentOutstandingByAuditNumber(int customerID, int auditNumber);
+
+        /// <summary>Keeps the amounts put against the outstanding items, unposted.</summary>
+        void SaveCustomerPayments(List<DOCustomerOpen> payments);
+
+        /// <summary>Posts the payment of the amounts put against the outstanding items (and the unallocated rest) to the customer's account.</summary>
+        void ReceiveCustomerPayments(List<DOCustomerOpen> payments, decimal unallocatedAmount, DOCustomer customer, int paymentMethodID, DateTime paymentDate, int bankAccountID, int auditNumber, string payer, string reference);
+
+        /// <summary>E-mails the receipt to the customer of the payment; an empty answer when it is sent, else why not.</summary>
+        string EmailCustomerReceipt(DOReport receipt, DOCustomerOpen payment);
     }
 }

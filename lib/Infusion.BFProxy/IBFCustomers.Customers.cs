@@ -2,6 +2,9 @@ using System.Collections.Generic;
 using Infusion.CommonUtilities;
 using Infusion.DataObjects;
 using Infusion.DataObjects.Customers;
+using System;
+using Infusion.DataObjects.Products;
+using Infusion.DataObjects.Reporting;
 
 namespace Infusion.BFProxy
 {
@@ -37,5 +40,23 @@ namespace Infusion.BFProxy
         DOCustomerContractRate SaveCustomerContractRate(DOCustomerContractRate contractRate);
 
         void DeleteCustomerContractRate(int customerContractRateID);
+
+        bool IsCustomerCodeUnique(string customerCode, int customerID);
+
+        bool IsCustomerIDNaturalUnique(string customerIDNatural, int customerID);
+
+        /// <summary>Deletes the customer for good.</summary>
+        void PurgeCustomer(DOCustomer customer);
+
+        void SaveCustomerBudget(DOCustomerBudget budget);
+
+        /// <summary>The customer of the code, or null.</summary>
+        DOCustomer GetCustomerByCustomerCode(string customerCode);
+
+        /// <summary>The customer of the ID, or null.</summary>
+        DOCustomer GetCustomerByCustomerIDLite(int customerID);
+
+        /// <summary>A new customer, not saved yet; with its contact detail and lists (images, documents, custom fields) new rather than missing when asked.</summary>
+        DOCustomer CreateCustomer(bool withDetails);
     }
 }

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using Infusion.DataObjects.Customers;
 using Infusion.DataObjects.Products;
+using Infusion.DataObjects;
+using Infusion.DataObjects.Reporting;
 
 namespace Infusion.BFProxy
 {
@@ -32,5 +34,27 @@ namespace Infusion.BFProxy
 
         /// <summary>Invoices each customer, at the date, what stock now fills of their backorders; the backorders are then filled.</summary>
         void GenerateInvoicesFromFilledBackorders(List<DOCustomerBackorder> backorders, DateTime invoiceDate);
+
+        /// <summary>A new pending quote, with the next quote number and a new transaction; not saved.</summary>
+        DOCustomerQuote CreateCustomerQuote();
+
+        DOCustomerQuote GetCustomerQuoteByQuoteID(int quoteID);
+
+        DOCustomerQuote GetCustomerQuoteByQuoteNumber(string quoteNumber);
+
+        List<DOCustomerQuote> GetPendingQuotesByCustomerID(int customerID);
+
+        bool IsQuoteNumberUnique(string quoteNumber, int quoteID);
+
+        /// <summary>Saves the quote with its transaction, lines and charge-to and delivery addresses.</summary>
+        void SaveCustomerQuoteAtomic(DOCustomerQuote quote, DOProductTransaction transaction, DOContactDetail chargeTo, DOContactDetail delivery);
+
+        void DeleteCustomerQuote(DOCustomerQuote quote);
+
+        /// <summary>A pending invoice of the quote's customer with the quote's lines; the quote is then invoiced.</summary>
+        void CreateInvoiceFromQuote(DOCustomerQuote quote);
+
+        /// <summary>A new pending quote of the customer with the lines of the quote (their costs brought up to date if asked).</summary>
+        DOCustomerQuote DuplicateCustomerQuote(int quoteID, int customerID, bool updateCosts);
     }
 }

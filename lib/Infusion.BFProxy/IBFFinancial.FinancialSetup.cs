@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Infusion.DataObjects.Common;
 using Infusion.DataObjects.Financials;
+using Infusion.DataObjects;
 
 namespace Infusion.BFProxy
 {
@@ -65,5 +66,8 @@ namespace Infusion.BFProxy
         /// what its foreign balance is worth, against the bank revaluation control account.
         /// </summary>
         void PerformForeignCurrencyRevaluations(DateTime revaluationDate);
+
+        /// <summary>The first active branch, or null.</summary>
+        DOLookupExternal GetDefaultBranch();
     }
 }

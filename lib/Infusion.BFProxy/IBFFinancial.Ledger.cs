@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Infusion.CommonUtilities;
 using Infusion.DataObjects.Financials;
+using Infusion.DataObjects;
 
 namespace Infusion.BFProxy
 {
@@ -72,5 +73,42 @@ namespace Infusion.BFProxy
         /// as their transaction date and the batch stays, any other batch goes once posted.
         /// </summary>
         void PostJournalBatch(int finJournalBatchID, DateTime postDate);
+
+        /// <summary>The years (of their financial year start) that account budgets were saved for.</summary>
+        List<int> GetAllAccountBudgetYears();
+
+        /// <summary>The saved account budgets of the financial year, budget type and branch (a branch without an ID: every branch).</summary>
+        List<DOFinAccountBudget> GetAllAccountBudgets(DateTime financialYear, DOLookupExternal budgetType, DOLookupExternal branch);
+
+        /// <summary>A new, empty budget of the financial year, budget type and branch for each active general-ledger account.</summary>
+        List<DOFinAccountBudget> GetEmptyAccountBudgets(DateTime financialYear, DOLookupExternal budgetType, DOLookupExternal branch);
+
+        void SaveAllAccountBudgets(List<DOFinAccountBudget> budgets);
+
+        /// <summary>No other account has the account's code.</summary>
+        bool IsGLAccountCodeUnique(DOFinAccountGL account);
+
+        DOFinAccountGL SaveGLAccount(DOFinAccountGL account);
+
+        DOFinBankAccount CreateBankAccount();
+
+        /// <summary>The account of the code as an account the consolidation account adds up; refused for an unknown code or one it has.</summary>
+        DOFinAccountConsolidation CreateAndValidateConsolidationItem(string accountCode, DOFinAccountGL consolidationAccount);
+
+        void SaveAccountBudget(DOFinAccountBudget budget);
+
+        /// <summary>The account's saved budget of the financial year, budget type and branch, or null.</summary>
+        DOFinAccountBudget GetAccountBudget(DateTime financialYear, DOLookupExternal budgetType, DOLookupExternal branch, int accountID);
+
+        DOFinAccountBudget CreateAccountBudget(DateTime financialYear, DOLookupExternal budgetType, DOLookupExternal branch, DOFinAccountGL account);
+
+        /// <summary>The account's balance of the financial year at the branch, or null.</summary>
+        DOFinAccountBalance GetAccountBalanceByYear(int accountID, int branchID, DateTime financialYear);
+
+        /// <summary>The sort number half way between the two accounts': an account put between them sorts there.</summary>
+        double GetNewSortNumber(int accountID, int nearestAccountID);
+
+        /// <summary>A new journal batch, not saved yet.</summary>
+        DOFinJournalBatch CreateJournalBatch();
     }
 }

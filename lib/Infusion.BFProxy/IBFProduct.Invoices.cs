@@ -1,4 +1,5 @@
 using Infusion.DataObjects.Products;
+using System.Collections.Generic;
 
 namespace Infusion.BFProxy
 {
@@ -7,5 +8,11 @@ namespace Infusion.BFProxy
         DOProductQuantityBuildup CreateQuantityBuildup();
 
         void DeleteQuantityBuildup(DOProductQuantityBuildup quantityBuildup);
+
+        /// <summary>The quantity build-up of the transaction line.</summary>
+        List<DOProductQuantityBuildup> GetQuantityBuildups(int productTransactionLineID);
+
+        /// <summary>The product that a build-up line (code /B) sells.</summary>
+        DOProduct GetSystemBuildupProduct();
     }
 }

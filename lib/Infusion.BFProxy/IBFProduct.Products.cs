@@ -84,5 +84,23 @@ namespace Infusion.BFProxy
         decimal CalculateSellingPriceExclusiveFromMarkup(decimal markup, decimal cost);
         double CalculateMarkupPercentage(double sellingPrice, double cost);
         double CalculateMarginPercentage(double sellingPrice, double cost);
+
+        /// <summary>The product of the code, or null.</summary>
+        DOProduct GetProductByProductCode(string productCode);
+
+        /// <summary>The product of the ID, or null.</summary>
+        DOProduct GetProductByProductIDLite(int productID);
+
+        DOProductType GetProductTypeByCode(string code);
+
+        DOProductGroup GetProductGroupByCode(string code);
+
+        DOProductSubGroup GetProductSubGroupByCode(string code);
+
+        /// <summary>A copy of the product to be saved as a new one (its code blank when asked); null when there is none.</summary>
+        DOProduct DuplicateProductByProductCode(string productCode, bool clearCode);
+
+        /// <summary>A new product, not saved yet; with its lists (balances, pricing levels, barcodes, images, documents, custom fields) empty rather than missing when asked.</summary>
+        DOProduct CreateProduct(bool withDetails);
     }
 }

@@ -7,5 +7,8 @@ namespace Infusion.BFProxy
     {
         /// <summary>The user names of the sessions open on the database.</summary>
         List<string> GetCurrentDatabaseUsers(DODatabase database);
+
+        /// <summary>Sets one company setting (named "FixedAsset.JournalExportPath" for FixedAsset_JournalExportPath) on the server.</summary>
+        void UpdateApplicationSettingValue(string settingName, string value);
     }
 }

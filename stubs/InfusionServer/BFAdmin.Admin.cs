@@ -8,6 +8,12 @@ using Infusion.CommonUtilities;
 using Infusion.CommonUtilities.Helpers;
 using Infusion.DataObjects;
 using Infusion.DataObjects.Financials;
+using Infusion.DataObjects.Products;
+using Infusion.DataObjects.ImportExport;
+using System.Text;
+using System.Reflection;
+using System.Globalization;
+using Infusion.DataObjects.Transient;
 
 namespace InfusionServer
 {
@@ -180,6 +186,185 @@ namespace InfusionServer
         private string InBackupFolder(string backupFile)
         {
             return Path.Combine(_defaultBackupFolder, backupFile);
+        }
+
+        /// <summary>The latest rate of the company's tax region that took effect by the day (0 when none has).</summary>
+        public double GetCurrentTaxRate(DateTime date, DOCountry country)
+        {
+            int region = _server.Store.Table<DOApplicationSettingContext>().Single().Financials_TaxRegion;
+            DOFinTaxRate rate = _server.Store.Table<DOFinTaxRate>()
+                .Where(r => !r.IsDeleted && r.TaxRegionID == region && r.EffectiveDate <= date)
+                .OrderByDescending(r => r.EffectiveDate).FirstOrDefault();
+            return rate == null ? 0 : rate.Rate;
+        }
+
+        private List<DOImportExportRoutine> Routines
+        {
+            get { return _server.Store.Table<DOImportExportRoutine>(); }
+        }
+
+        public List<DOImportExportRoutine> GetImportExportRoutines(ImportExportType routineType)
+        {
+            return Routines.Where(r => r.RoutineType == routineType).Select(WithFields).ToList();
+        }
+
+        public DOImportExportRoutine GetImportExportRoutineByID(int importExportRoutineID)
+        {
+            DOImportExportRoutine routine = Routines.FirstOrDefault(r => r.ImportExportRoutineID == importExportRoutineID);
+            return routine == null ? null : WithFields(routine);
+        }
+
+        /// <summary>A copy of the routine whose fields carry their definitions.</summary>
+        private DOImportExportRoutine WithFields(DOImportExportRoutine routine)
+        {
+            DOImportExportRoutine copy = routine.DeepClone();
+            var fields = _server.Store.Table<DOImportExportField>();
+            foreach (DOImportExportRoutineField field in copy.ActualFields ?? new List<DOImportExportRoutineField>())
+                field.ImportExportField = fields.First(f => f.ImportExportFieldID == field.ImportExportFieldID).DeepClone();
+            return copy;
+        }
+
+        public DOImportExportRoutine CreateNewImportExportRoutine(ImportExportType routineType, ImportExportFileType fileType, int routineDataType, string name)
+        {
+            return new DOImportExportRoutine
+            {
+                RoutineType = routineType, RoutineFileType = fileType, RoutineDataType = routineDataType, Name = name,
+                ActualFields = new List<DOImportExportRoutineField>(), ActualParameters = new List<DOImportExportParameter>()
+            };
+        }
+
+        public void SaveImportExportRoutine(DOImportExportRoutine routine)
+        {
+            DOImportExportRoutine saved = routine.DeepClone();
+            saved.AvailableFields = null;
+            Routines.Save(saved, r => r.ImportExportRoutineID, (r, id) => r.ImportExportRoutineID = id);
+            routine.ImportExportRoutineID = saved.ImportExportRoutineID;
+            foreach (DOImportExportRoutineField field in saved.ActualFields ?? new List<DOImportExportRoutineField>())
+                field.ImportExportRoutineID = saved.ImportExportRoutineID;
+        }
+
+        public void DeleteImportExportRoutine(DOImportExportRoutine routine)
+        {
+            Routines.RemoveAll(r => r.ImportExportRoutineID == routine.ImportExportRoutineID);
+            _server.Store.Table<DOImportExportMapping>().RemoveAll(m => m.ImportExportRoutineID == routine.ImportExportRoutineID);
+        }
+
+        public List<DOLookupInternal> GetImportExportDataTypes(ImportExportType routineType)
+        {
+            return _server.ImportExportDataTypes.Where(t => t.Key == routineType).Select(t => Records.Copy(t.Value)).ToList();
+        }
+
+        public List<DOImportExportField> GetImportExportAvailableFields(ImportExportType routineType, int routineDataType)
+        {
+            return _server.Store.Table<DOImportExportField>().Where(f => f.RoutineDataTypeID == routineDataType).Select(f => f.DeepClone()).ToList();
+        }
+
+        public List<DOImportExportParameter> GetImportExportAvailableParameters(int routineDataType, List<DOImportExportField> selectedFields)
+        {
+            return _server.Store.Table<DOImportExportParameter>().Where(p => p.RoutineDataTypeID == routineDataType).CopyAll();
+        }
+
+        public List<DOImportExportParameter> GetImportExportRoutineParameters(int importExportRoutineID)
+        {
+            DOImportExportRoutine routine = GetImportExportRoutineByID(importExportRoutineID);
+            return routine == null || routine.ActualParameters == null ? new List<DOImportExportParameter>() : routine.ActualParameters;
+        }
+
+        /// <summary>
+        /// Imports each line of the file as a record; a line with a value that does not fit its field or a required
+        /// field left empty is not imported, and is named.
+        /// </summary>
+        public string ImportData(DOImportExportRoutine routine, MemoryStream file)
+        {
+            List<DOImportExportField> fields = RoutineFields(routine);
+            string[] lines = Encoding.UTF8.GetString(file.ToArray()).Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
+            int imported = 0;
+            var rejected = new List<string>();
+            for (int lineNumber = routine.HasColumnHeaders ? 2 : 1; lineNumber <= lines.Length; lineNumber++)
+            {
+                if (string.IsNullOrWhiteSpace(lines[lineNumber - 1]))
+                    continue;
+                string[] values = lines[lineNumber - 1].Split(',');
+                object record = Activator.CreateInstance(RecordType(routine.RoutineDataType));
+                string fault = null;
+                for (int i = 0; i < fields.Count && fault == null; i++)
+                {
+                    string value = i < values.Length ? values[i].Trim() : string.Empty;
+                    PropertyInfo property = record.GetType().GetProperty(fields[i].ObjectPropertyName);
+                    if (value.Length == 0)
+                        fault = fields[i].IsRequired ? fields[i].FieldDisplayName + " is required." : null;
+                    else if (property != null)
+                        fault = SetValue(record, property, value, fields[i]);
+                }
+                if (fault != null)
+                {
+                    rejected.Add(string.Format("Line {0} was not imported: {1}", lineNumber, fault));
+                    continue;
+                }
+                if (record is DOProduct)
+                    _server.Store.Table<DOProduct>().Save((DOProduct)record, p => p.ProductID, (p, id) => p.ProductID = id);
+                else
+                    _server.Store.Table<DOFinAccountGL>().Save((DOFinAccountGL)record, a => a.AccountID, (a, id) => a.AccountID = id);
+                imported++;
+            }
+            rejected.Insert(0, string.Format("{0} record(s) imported.", imported));
+            return string.Join(Environment.NewLine, rejected);
+        }
+
+        /// <summary>Sets the field's value on the record; names the fault when the value does not fit.</summary>
+        private string SetValue(object record, PropertyInfo property, string value, DOImportExportField field)
+        {
+            try
+            {
+                property.SetValue(record, Convert.ChangeType(value, property.PropertyType, CultureInfo.InvariantCulture), null);
+            }
+            catch (FormatException)
+            {
+                return string.Format("'{0}' is not a valid {1}.", value, field.FieldDisplayName);
+            }
+            catch (OverflowException)
+            {
+                return string.Format("'{0}' is not a valid {1}.", value, field.FieldDisplayName);
+            }
+            return null;
+        }
+
+        public string ExportData(DOImportExportRoutine routine)
+        {
+            List<string> properties = RoutineProperties(routine);
+            IEnumerable<object> records = routine.RoutineDataType == (int)ImportRoutineDataTypes.Products
+                ? _server.Store.Table<DOProduct>().Cast<object>()
+                : _server.Store.Table<DOFinAccountGL>().Cast<object>();
+            if (!records.Any())
+                return null;
+            var csv = new StringBuilder();
+            if (routine.HasColumnHeaders)
+                csv.AppendLine(string.Join(",", properties));
+            foreach (object record in records)
+                csv.AppendLine(string.Join(",", properties.Select(p => record.GetType().GetProperty(p))
+                    .Select(p => p == null ? string.Empty : Convert.ToString(p.GetValue(record, null), CultureInfo.InvariantCulture))));
+            string fileName = Path.GetTempFileName();
+            File.WriteAllText(fileName, csv.ToString());
+            return fileName;
+        }
+
+        /// <summary>The record properties of the routine's fields, in its order.</summary>
+        private List<string> RoutineProperties(DOImportExportRoutine routine)
+        {
+            return RoutineFields(routine).Select(f => f.ObjectPropertyName).ToList();
+        }
+
+        /// <summary>The definitions of the routine's fields, in its order.</summary>
+        private List<DOImportExportField> RoutineFields(DOImportExportRoutine routine)
+        {
+            var fields = _server.Store.Table<DOImportExportField>();
+            return (routine.ActualFields ?? new List<DOImportExportRoutineField>())
+                .Select(f => fields.First(d => d.ImportExportFieldID == f.ImportExportFieldID)).ToList();
+        }
+
+        private static Type RecordType(int routineDataType)
+        {
+            return routineDataType == (int)ImportRoutineDataTypes.Products ? typeof(DOProduct) : typeof(DOFinAccountGL);
         }
     }
 }

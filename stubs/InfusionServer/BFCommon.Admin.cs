@@ -4,6 +4,9 @@ using System.IO;
 using System.Linq;
 using Infusion.CommonUtilities;
 using Infusion.DataObjects;
+using Infusion.DataObjects.ImportExport;
+using System;
+using Infusion.DataObjects.Reporting;
 
 namespace InfusionServer
 {
@@ -22,6 +25,31 @@ namespace InfusionServer
         public List<DOEmail> GetQueuedEmails()
         {
             return _server.Store.Table<DOEmail>().Where(e => !e.IsDeleted && !e.SentDate.HasValue).CopyAll();
+        }
+
+        private List<DOImportExportMapping> Mappings
+        {
+            get { return _server.Store.Table<DOImportExportMapping>(); }
+        }
+
+        public List<DOImportExportMapping> GetImportExportMappings(int importExportFieldID, int importExportRoutineID)
+        {
+            return Mappings.Where(m => m.ImportExportFieldID == importExportFieldID && m.ImportExportRoutineID == importExportRoutineID).CopyAll();
+        }
+
+        public void DeleteImportExportMappings(int importExportFieldID, int importExportRoutineID)
+        {
+            Mappings.RemoveAll(m => m.ImportExportFieldID == importExportFieldID && m.ImportExportRoutineID == importExportRoutineID);
+        }
+
+        public DOImportExportMapping CreateImportExportMapping()
+        {
+            return new DOImportExportMapping();
+        }
+
+        public void SaveImportExportMapping(DOImportExportMapping mapping)
+        {
+            Mappings.Save(mapping, m => m.ImportExportMappingID, (m, id) => m.ImportExportMappingID = id);
         }
     }
 }

@@ -6,6 +6,8 @@ using System.Linq;
 using System.Runtime.Serialization;
 using Infusion.CommonUtilities;
 using Infusion.DataObjects;
+using Infusion.DataObjects.ImportExport;
+using Infusion.DataObjects.Reporting;
 
 namespace InfusionServer
 {
@@ -74,6 +76,21 @@ namespace InfusionServer
         public void SaveAssociatedContact(DOAssociatedContact contact, bool saveContactDetail)
         {
             Records.Save(_server.Store.Table<DOAssociatedContact>(), contact, c => c.AssociatedContactID, (c, id) => c.AssociatedContactID = id);
+        }
+
+        public List<DOEmailLink> GetEmailLinksByEntityIDAndEmailLinkType(int entityID, AssociatedContactType type, EmailLinkTypes emailLinkType)
+        {
+            return GetEmailLinksByEntityID(entityID, type).Where(l => l.EmailLinkType == emailLinkType).ToList();
+        }
+
+        public void SaveQueuedEmail(DOEmail email)
+        {
+            _server.Store.Table<DOEmail>().Save(email, e => e.EmailID, (e, id) => e.EmailID = id);
+        }
+
+        public int PurgeSentEmails(DateTime beforeDate)
+        {
+            return _server.Store.Table<DOEmail>().RemoveAll(e => e.SentDate.HasValue && e.SentDate.Value < beforeDate);
         }
     }
 }

@@ -10,6 +10,7 @@ using DataDynamics.ActiveReports.Document;
 using Infusion.CommonUtilities;
 using Infusion.DataObjects;
 using Infusion.DataObjects.Reporting;
+using Infusion.DataObjects.ImportExport;
 
 namespace InfusionServer
 {
@@ -232,6 +233,18 @@ namespace InfusionServer
                 stream.Position = 0;
                 return (T)serializer.ReadObject(stream);
             }
+        }
+
+        public void UpdateReportTaxName(string taxName)
+        {
+            foreach (DOReport report in _server.Store.Table<DOReport>())
+                foreach (DOReportParameter parameter in (report.Parameters ?? new List<DOReportParameter>()).Where(p => p.Code == "TaxName"))
+                    parameter.Value = taxName;
+        }
+
+        public DOUserReportDetail CreateUserReportDetail(DOReport report)
+        {
+            return new DOUserReportDetail();
         }
     }
 }

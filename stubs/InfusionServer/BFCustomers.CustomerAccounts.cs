@@ -8,6 +8,8 @@ using Infusion.DataObjects.Abstract;
 using Infusion.DataObjects.Customers;
 using Infusion.DataObjects.Reporting;
 using Infusion.DataObjects.Transient;
+using Infusion.BFProxy;
+using Infusion.DataObjects.Products;
 
 namespace InfusionServer
 {
@@ -162,6 +164,48 @@ namespace InfusionServer
         private DOCustomer StoredCustomer(int customerID)
         {
             return _server.Store.Table<DOCustomer>().Single(c => c.CustomerID == customerID);
+        }
+
+        public DOCustomerOpen GetCustomerPaymentOutstandingByAuditNumber(int customerID, int auditNumber)
+        {
+            return Records.Copy(_server.Store.Table<DOCustomerOpen>().FirstOrDefault(o => o.CustomerID == customerID && o.AuditNumber == auditNumber));
+        }
+
+        public void SaveCustomerPayments(List<DOCustomerOpen> payments)
+        {
+            foreach (DOCustomerOpen payment in payments)
+            {
+                DOCustomerOpen stored = Open(payment.AuditNumber);
+                stored.PostedAmount = payment.PostedAmount;
+                stored.Discount = payment.Discount;
+                stored.Reference = payment.Reference;
+            }
+        }
+
+        public void ReceiveCustomerPayments(List<DOCustomerOpen> payments, decimal unallocatedAmount, DOCustomer customer, int paymentMethodID, DateTime paymentDate, int bankAccountID, int auditNumber, string payer, string reference)
+        {
+            decimal received = unallocatedAmount, discount = 0;
+            foreach (DOCustomerOpen payment in payments.Where(p => p.PostedAmount != 0 || p.Discount != 0))
+            {
+                DOCustomerOpen stored = Open(payment.AuditNumber);
+                stored.PaidAmount += payment.PostedAmount;
+                stored.PostedAmount = 0;
+                stored.Discount = 0;
+                received += payment.PostedAmount;
+                discount += payment.Discount;
+            }
+            int auditNum = auditNumber == 0 ? NextAuditNum() : auditNumber;
+            Post(customer.CustomerID, auditNum, paymentDate, -received, reference, "Payment");
+            // What is settled (the amounts posted, each with its discount) leaves customer control: the discounts go to customer
+            // discounts and the rest (the payment screen's nett) into the bank account.
+            Journal(bankAccountID, paymentDate, received - discount, auditNum);
+            Journal(CompanySettings.Financials_CtlLnkCustomerDiscounts, paymentDate, discount, auditNum);
+            Journal(CompanySettings.Financials_CtlLnkCustomerControl, paymentDate, -received, auditNum);
+        }
+
+        public string EmailCustomerReceipt(DOReport receipt, DOCustomerOpen payment)
+        {
+            return QueueEmail(payment == null ? null : GetCustomerByCustomerIDFull(payment.CustomerID), EmailLinkTypes.RECEIPT, payment == null ? 0 : payment.AuditNumber, false);
         }
     }
 }

@@ -6,6 +6,8 @@ using Infusion.CommonUtilities;
 using Infusion.DataObjects;
 using Infusion.DataObjects.Customers;
 using Infusion.DataObjects.Products;
+using Infusion.BFProxy;
+using Infusion.DataObjects.Reporting;
 
 namespace InfusionServer
 {
@@ -131,6 +133,56 @@ namespace InfusionServer
                     break;
             }
             return rate;
+        }
+
+        public bool IsCustomerCodeUnique(string customerCode, int customerID)
+        {
+            return !_server.Store.Table<DOCustomer>().Any(c => c.CustomerID != customerID && string.Equals(c.CustomerCode, customerCode, StringComparison.OrdinalIgnoreCase));
+        }
+
+        public bool IsCustomerIDNaturalUnique(string customerIDNatural, int customerID)
+        {
+            return !_server.Store.Table<DOCustomer>().Any(c => c.CustomerID != customerID && c.CustomerIDNatural == customerIDNatural);
+        }
+
+        public void PurgeCustomer(DOCustomer customer)
+        {
+            _server.Store.Table<DOCustomer>().RemoveAll(c => c.CustomerID == customer.CustomerID);
+        }
+
+        public void SaveCustomerBudget(DOCustomerBudget budget)
+        {
+            var budgets = _server.Store.Table<DOCustomerBudget>();
+            budgets.RemoveAll(b => b.CustomerID == budget.CustomerID && b.FinancialYear.Date == budget.FinancialYear.Date);
+            budgets.Add(Records.Copy(budget));
+        }
+
+        public DOCustomer GetCustomerByCustomerCode(string customerCode)
+        {
+            return Records.Copy(_server.Store.Table<DOCustomer>().FirstOrDefault(c => string.Equals(c.CustomerCode, customerCode, StringComparison.OrdinalIgnoreCase)));
+        }
+
+        public DOCustomer GetCustomerByCustomerIDLite(int customerID)
+        {
+            return Records.Copy(_server.Store.Table<DOCustomer>().FirstOrDefault(c => c.CustomerID == customerID));
+        }
+
+        /// <summary>A new customer; it takes the next account number when the company numbers its customers.</summary>
+        public DOCustomer CreateCustomer(bool withDetails)
+        {
+            var customer = new DOCustomer
+            {
+                PromptNotes = string.Empty,
+                CustomerIDNatural = CompanySettings.Customers_AutoNumberCustomerAccountID ? NextNumber(AuditNumType.Customer).ToString() : string.Empty
+            };
+            if (withDetails)
+            {
+                customer.ContactDetail = new DOContactDetail();
+                customer.Thumbnails = new List<DOResource>();
+                customer.Documents = new List<DOResource>();
+                customer.CustomFields = new List<DOCustomFieldValue>();
+            }
+            return customer;
         }
     }
 }

@@ -5,6 +5,9 @@ using System.Linq;
 using Infusion.CommonUtilities;
 using Infusion.DataObjects.Customers;
 using Infusion.DataObjects.Products;
+using Infusion.BFProxy;
+using Infusion.DataObjects;
+using Infusion.DataObjects.Reporting;
 
 namespace InfusionServer
 {
@@ -145,6 +148,108 @@ namespace InfusionServer
         private DOProductBalance Balance(DOProductTransactionLine line, int locationID)
         {
             return _server.Store.Table<DOProductBalance>().FirstOrDefault(b => b.ProductID == line.ProductIDReference && b.ProductLocationID == locationID);
+        }
+
+        private List<DOCustomerQuote> Quotes
+        {
+            get { return _server.Store.Table<DOCustomerQuote>(); }
+        }
+
+        /// <summary>The lookup of the quote status of the description that the program keeps (Pending, Invoiced).</summary>
+        private int QuoteStatusID(string description)
+        {
+            DOLookupExternal status = _server.Store.Table<DOLookupExternal>()
+                .FirstOrDefault(l => l.Collection == LookupExternal.QuoteStatus && l.IsSystem && l.Description == description);
+            return status == null ? 0 : status.LookupID;
+        }
+
+        /// <summary>The days a new quote stands before it expires.</summary>
+        private const int QuoteValidDays = 30;
+
+        public DOCustomerQuote CreateCustomerQuote()
+        {
+            return new DOCustomerQuote
+            {
+                QuoteNumber = NextNumber(AuditNumType.QuoteNum).ToString(),
+                QuoteDate = DateTime.Today,
+                DeliveryDate = DateTime.Today,
+                ExpiryDate = DateTime.Today.AddDays(QuoteValidDays),
+                QuoteStatusID = QuoteStatusID("Pending"),
+                ProductTransactionObject = NewSale()
+            };
+        }
+
+        public DOCustomerQuote GetCustomerQuoteByQuoteID(int quoteID)
+        {
+            return Full(Quotes.FirstOrDefault(q => q.QuoteID == quoteID));
+        }
+
+        public DOCustomerQuote GetCustomerQuoteByQuoteNumber(string quoteNumber)
+        {
+            return Full(Quotes.FirstOrDefault(q => q.QuoteNumber == quoteNumber));
+        }
+
+        public List<DOCustomerQuote> GetPendingQuotesByCustomerID(int customerID)
+        {
+            int pending = QuoteStatusID("Pending");
+            return Quotes.Where(q => q.CustomerID == customerID && q.QuoteStatusID == pending).Select(Full).ToList();
+        }
+
+        public bool IsQuoteNumberUnique(string quoteNumber, int quoteID)
+        {
+            return !Quotes.Any(q => q.QuoteID != quoteID && q.QuoteNumber == quoteNumber);
+        }
+
+        public void SaveCustomerQuoteAtomic(DOCustomerQuote quote, DOProductTransaction transaction, DOContactDetail chargeTo, DOContactDetail delivery)
+        {
+            SaveSale(quote, transaction, chargeTo, delivery, (tranID, chargeToID, deliveryID) =>
+            {
+                quote.ProductTransactionID = tranID;
+                quote.ChargeToContactDetailID = chargeToID;
+                quote.DeliveryContactDetailID = deliveryID;
+            });
+            Quotes.Save(quote, q => q.QuoteID, (q, id) => q.QuoteID = id);
+        }
+
+        public void DeleteCustomerQuote(DOCustomerQuote quote)
+        {
+            Quotes.RemoveAll(q => q.QuoteID == quote.QuoteID);
+            _server.Store.Table<DOProductTransaction>().RemoveAll(t => t.ProductTransactionID == quote.ProductTransactionID);
+            _server.Store.Table<DOProductTransactionLine>().RemoveAll(l => l.ProductTransactionID == quote.ProductTransactionID);
+        }
+
+        public void CreateInvoiceFromQuote(DOCustomerQuote quote)
+        {
+            DOCustomerQuote stored = Quotes.Single(q => q.QuoteID == quote.QuoteID);
+            DOCustomerInvoice invoice = CreateCustomerInvoice();
+            invoice.ProductTransactionObject = null;
+            invoice.CustomerID = stored.CustomerID;
+            invoice.Name = quote.Name;
+            invoice.Total = stored.Total;
+            invoice.Freight = stored.Freight;
+            invoice.Rounding = stored.Rounding;
+            invoice.ChargeToContactDetailID = stored.ChargeToContactDetailID;
+            invoice.DeliveryContactDetailID = stored.DeliveryContactDetailID;
+            invoice.ProductTransactionID = CopySale(stored.ProductTransactionID, false);
+            SaveCustomerInvoice(invoice);
+            stored.InvoiceNumber = invoice.InvoiceNumber;
+            stored.QuoteStatusID = QuoteStatusID("Invoiced");
+        }
+
+        public DOCustomerQuote DuplicateCustomerQuote(int quoteID, int customerID, bool updateCosts)
+        {
+            DOCustomerQuote source = Quotes.Single(q => q.QuoteID == quoteID);
+            DOCustomerQuote quote = CreateCustomerQuote();
+            quote.ProductTransactionObject = null;
+            quote.CustomerID = customerID;
+            quote.Name = source.Name;
+            quote.ExpiryDate = source.ExpiryDate;
+            quote.Total = source.Total;
+            quote.Freight = source.Freight;
+            quote.Rounding = source.Rounding;
+            quote.ProductTransactionID = CopySale(source.ProductTransactionID, updateCosts);
+            Quotes.Save(quote, q => q.QuoteID, (q, id) => q.QuoteID = id);
+            return GetCustomerQuoteByQuoteID(quote.QuoteID);
         }
     }
 }

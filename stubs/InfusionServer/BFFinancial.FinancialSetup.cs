@@ -5,6 +5,9 @@ using System.Linq;
 using Infusion.DataObjects.Common;
 using Infusion.DataObjects.Financials;
 using Infusion.DataObjects.Transient;
+using Infusion.CommonUtilities;
+using Infusion.CommonUtilities.Exceptions;
+using Infusion.DataObjects;
 
 namespace InfusionServer
 {
@@ -179,6 +182,12 @@ namespace InfusionServer
                 journals.Add(new DOFinJournal { JournalID = journalID + 1, AccountID = account.AccountID, JournalDate = revaluationDate, Amount = difference });
                 journals.Add(new DOFinJournal { JournalID = journalID + 2, AccountID = settings.Financials_CtlLnkBankRevaluation, JournalDate = revaluationDate, Amount = -difference });
             }
+        }
+
+        public DOLookupExternal GetDefaultBranch()
+        {
+            return Records.Copy(_server.Store.Table<DOLookupExternal>().Where(l => l.Collection == LookupExternal.Branches && l.IsActive && !l.IsDeleted)
+                .OrderBy(l => l.Sequence).FirstOrDefault());
         }
     }
 }

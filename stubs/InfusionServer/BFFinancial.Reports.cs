@@ -11,5 +11,10 @@ namespace InfusionServer
         {
             return _server.Store.Table<DOFinReprintReport>().CopyAll();
         }
+
+        public List<DOFinReprintReportTransactionAudit> GetReprintReportTransactionsByReprintReportID(int reprintReportID)
+        {
+            return Records.CopyAll(_server.Store.Table<DOFinReprintReportTransactionAudit>().Where(t => t.ReprintReportID == reprintReportID));
+        }
     }
 }

@@ -7,6 +7,7 @@ using Infusion.CommonUtilities.Exceptions;
 using Infusion.DataObjects;
 using Infusion.DataObjects.Products;
 using Infusion.DataObjects.Transient;
+using Infusion.CommonUtilities.Helpers;
 
 namespace InfusionServer
 {
@@ -407,5 +408,58 @@ namespace InfusionServer
         }
 
         #endregion
+
+        public DOProduct GetProductByProductCode(string productCode)
+        {
+            return Handed(Table<DOProduct>().FirstOrDefault(p => SameCode(p.ProductCode, productCode)));
+        }
+
+        public DOProduct GetProductByProductIDLite(int productID)
+        {
+            return Handed(Table<DOProduct>().FirstOrDefault(p => p.ProductID == productID));
+        }
+
+        public DOProductType GetProductTypeByCode(string code)
+        {
+            return Records.Copy(Table<DOProductType>().FirstOrDefault(t => SameCode(t.Code, code)));
+        }
+
+        public DOProductGroup GetProductGroupByCode(string code)
+        {
+            return Records.Copy(Table<DOProductGroup>().FirstOrDefault(g => SameCode(g.Code, code)));
+        }
+
+        public DOProductSubGroup GetProductSubGroupByCode(string code)
+        {
+            return Records.Copy(Table<DOProductSubGroup>().FirstOrDefault(g => SameCode(g.Code, code)));
+        }
+
+        public DOProduct DuplicateProductByProductCode(string productCode, bool clearCode)
+        {
+            DOProduct product = Table<DOProduct>().FirstOrDefault(p => SameCode(p.ProductCode, productCode));
+            if (product == null)
+                return null;
+            DOProduct copy = product.DeepClone();
+            copy.ProductID = 0;
+            copy.ProductInfoObject = new DOProductInfo();
+            if (clearCode)
+                copy.ProductCode = string.Empty;
+            return copy;
+        }
+
+        public DOProduct CreateProduct(bool withDetails)
+        {
+            var product = new DOProduct { PromptNotes = string.Empty, ProductInfoObject = new DOProductInfo() };
+            if (withDetails)
+            {
+                product.Balances = new List<DOProductBalance>();
+                product.PricingLevels = NewPricingLevels();
+                product.Barcodes = new List<DOProductBarcode>();
+                product.Thumbnails = new List<DOResource>();
+                product.Documents = new List<DOResource>();
+                product.CustomFields = new List<DOCustomFieldValue>();
+            }
+            return product;
+        }
     }
 }

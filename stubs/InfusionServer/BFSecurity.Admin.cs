@@ -17,5 +17,10 @@ namespace InfusionServer
                 .Where(s => s.CurrentDatabase != null && s.CurrentDatabase.PhysicalDatabaseName == database.PhysicalDatabaseName)
                 .Select(s => s.User.Username).ToList();
         }
+
+        public void UpdateApplicationSettingValue(string settingName, string value)
+        {
+            _server.Store.Table<DOApplicationSettingContext>().Single().SetApplicationSettingValue(settingName, value);
+        }
     }
 }

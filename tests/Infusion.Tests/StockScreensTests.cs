@@ -355,7 +355,7 @@ namespace Infusion.Tests
             Assert.Equal(new[] { 4m, 2m, 0m }, new[] { InStock(11), InStock(12), InStock(20) });
         }
 
-        // Data conversion (issue 7)
+        // Data conversion
 
         [Fact]
         public void DataConverter_NeedsAFolderHoldingTheData_TheServerRefusesWhatItCannotRead()

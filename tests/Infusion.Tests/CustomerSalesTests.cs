@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Infusion.Tests
 {
-    public class Invoices2Tests : TestSession
+    public class CustomerSalesTests : TestSession
     {
         private DOApplicationSettingContext Settings
         {
