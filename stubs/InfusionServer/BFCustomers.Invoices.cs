@@ -241,16 +241,5 @@ namespace InfusionServer
             SaveCustomerInvoice(invoice);
             return GetCustomerInvoiceByInvoiceID(invoice.InvoiceID);
         }
-
-        private DOCustomerQuote Full(DOCustomerQuote stored)
-        {
-            var quote = Records.Copy(stored);
-            if (quote != null)
-            {
-                quote.CustomerObject = GetCustomerByCustomerIDFull(quote.CustomerID);
-                quote.ProductTransactionObject = Transaction(quote.ProductTransactionID);
-            }
-            return quote;
-        }
     }
 }

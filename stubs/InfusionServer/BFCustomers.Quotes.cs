@@ -251,5 +251,16 @@ namespace InfusionServer
             Quotes.Save(quote, q => q.QuoteID, (q, id) => q.QuoteID = id);
             return GetCustomerQuoteByQuoteID(quote.QuoteID);
         }
+
+        private DOCustomerQuote Full(DOCustomerQuote stored)
+        {
+            var quote = Records.Copy(stored);
+            if (quote != null)
+            {
+                quote.CustomerObject = GetCustomerByCustomerIDFull(quote.CustomerID);
+                quote.ProductTransactionObject = Transaction(quote.ProductTransactionID);
+            }
+            return quote;
+        }
     }
 }
