@@ -36,8 +36,7 @@ namespace Infusion.Desktop
 
             var startup = new StartupWindow();
             startup.ShowDialog();
-            var startupViewModel = startup.DataContext as StartupViewModel;
-            if (startupViewModel == null || !startupViewModel.LoginSuccess)
+            if (!startup.Outcome.Passed)
             {
                 Shutdown();
                 return;

@@ -12,11 +12,15 @@ namespace Infusion.Desktop
     /// <summary>What a command reads from its parameter: a value of a type, or one property of the item picked.</summary>
     public sealed class ParameterNeed
     {
-        public ParameterNeed(Type type, string property = null)
+        public ParameterNeed(Type type, string property = null, bool page = false)
         {
             Type = type;
             Property = property;
+            Page = page;
         }
+
+        /// <summary>Whether the value given is a page number (from 1), handed as the lost pager did: the page's index (from 0).</summary>
+        public bool Page { get; private set; }
 
         public Type Type { get; private set; }
 
@@ -66,7 +70,26 @@ namespace Infusion.Desktop
             { "AddEditFixedAssetViewModel.SetAsDefaultEnquiryCommand", new ParameterNeed(typeof(int)) },
             { "AddEditCustomerViewModel.SetAsDefaultEnquiryCommand", new ParameterNeed(typeof(int)) },
             { "FinAccountViewModel.SetAsDefaultEnquiryCommand", new ParameterNeed(typeof(int)) },
+            // The paged lists' pager: the page the user asks for.
+            { "ManageCustomersViewModel.PageChangedCommand", new ParameterNeed(typeof(EventToCommandArgs), page: true) },
+            { "ManageProductsViewModel.PageChangedCommand", new ParameterNeed(typeof(EventToCommandArgs), page: true) },
+            { "SearchProductBarcodesViewModel.PageChangedCommand", new ParameterNeed(typeof(EventToCommandArgs), page: true) },
+            { "SerialHistoryProductsViewModel.PageChangedCommand", new ParameterNeed(typeof(EventToCommandArgs), page: true) },
+            { "ManagePendingQuotesViewModel.PageChangedCommand", new ParameterNeed(typeof(EventToCommandArgs), page: true) },
         };
+
+        /// <summary>A screen's own accept command, in the order a popup's OK looks for it; Add only on a screen that adds one thing.</summary>
+        private static readonly string[] AcceptCommands = { "OKCommand", "SaveCommand", "AddCommand" };
+
+        /// <summary>
+        /// The command a popup's OK runs for the view model's type: its own OK, Save or (on an Add... screen) Add, which
+        /// keep the screen's checks and close it themselves; null where it has none, and OK closes it with true.
+        /// </summary>
+        public static string AcceptCommandOf(Type viewModelType)
+        {
+            return AcceptCommands.FirstOrDefault(name => typeof(System.Windows.Input.ICommand).IsAssignableFrom(viewModelType.GetProperty(name)?.PropertyType ?? typeof(object))
+                && (name != "AddCommand" || viewModelType.Name.StartsWith("Add")));
+        }
 
         /// <summary>What the named command of the view model's type reads from its parameter; null when it reads none.</summary>
         public static ParameterNeed NeedOf(Type viewModelType, string commandName)
@@ -88,6 +111,11 @@ namespace Infusion.Desktop
         {
             if (need == null)
                 return null;
+            if (need.Page)
+            {
+                int page;
+                return int.TryParse(given, out page) && page > 0 ? new EventToCommandArgs(null, page - 1, EventArgs.Empty) : null;
+            }
             object fromSelected = FromItem(need, selected);
             if (fromSelected != null)
                 return fromSelected;

@@ -11,6 +11,9 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Input;
 using Cinch;
+using Infusion.DataObjects.ImportExport;
+using Infusion.ViewModels;
+using MEFedMVVM.ViewModelLocator;
 
 namespace Infusion.Desktop
 {
@@ -92,7 +95,11 @@ namespace Infusion.Desktop
                 if (editor != null)
                     AddField(fields, Words(property.Name), editor);
             }
-            return new StackPanel { Children = { fields, buttons } };
+            var screen = new StackPanel { Children = { fields, buttons } };
+            // The relogin screen's lost view held the login form: the container's login screen, as the startup window shows it.
+            if (viewModel is ReloginViewModel)
+                screen.Children.Insert(0, new ContentControl { Content = ViewModelRepository.Instance.Resolver.Container.GetExportedValue<object>("LoginViewModel") });
+            return screen;
         }
 
         /// <summary>A button for the command; one that reads a parameter hands the selected item or the value given beside it.</summary>
@@ -172,9 +179,8 @@ namespace Infusion.Desktop
             {
                 var list = new ListBox { MaxHeight = 200, IsSynchronizedWithCurrentItem = true, ItemTemplateSelector = new ItemText() };
                 list.SetBinding(ItemsControl.ItemsSourceProperty, new Binding(path) { Mode = BindingMode.OneWay });
-                // The list's choice goes to the view model's property of the item type (Databases -> SelectedItem).
-                Type itemType = type.IsGenericType ? type.GetGenericArguments()[0] : null;
-                PropertyInfo selected = properties.FirstOrDefault(p => p.PropertyType == itemType && p.CanWrite);
+                // The list's choice goes to the view model's property that belongs to it (AccountTypes -> SelectedAccountType).
+                PropertyInfo selected = ListSelection.PropertyFor(property, properties);
                 if (selected != null)
                     list.SetBinding(Selector.SelectedItemProperty, new Binding(selected.Name) { Mode = BindingMode.TwoWay });
                 // The import/export screen's data-type list writes the type chosen into its routine before its fields are fetched, as the lost view's binding did.
@@ -182,6 +188,17 @@ namespace Infusion.Desktop
                 {
                     list.SelectedValuePath = "Member";
                     list.SetBinding(Selector.SelectedValueProperty, new Binding("CurrentRoutine.RoutineDataType") { Mode = BindingMode.TwoWay });
+                }
+                // The count import's field mapping: the source column picked goes into the field's made-up-of list, as the lost view's drag did.
+                if (property.ReflectedType.Name == "CSVImportViewModel" && path == "MadeUpOfItems")
+                {
+                    var add = new Button { Content = "Add the column picked", HorizontalAlignment = HorizontalAlignment.Left, Margin = new Thickness(2) };
+                    add.Click += (s, e) =>
+                    {
+                        if (_selected is DOImportExportMapping column && list.ItemsSource is IList madeUpOf && !madeUpOf.Contains(column))
+                            madeUpOf.Add(column);
+                    };
+                    return new StackPanel { Children = { list, add } };
                 }
                 // ...and is what the screen's buttons hand a command that takes the item picked.
                 // (Only the user's own pick: a list also selects its current item by itself when it shows.)

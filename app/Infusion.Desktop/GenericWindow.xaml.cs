@@ -6,14 +6,21 @@ namespace Infusion.Desktop
 {
     /// <summary>
     /// The popup the screens open by key: its content is the view model it is handed, shown through the generic
-    /// view, with OK and Cancel that close it through the view model's close command; the visualizer closes it with
-    /// the dialog result the view model asks for.
+    /// view, with OK and Cancel that close it through the view model's close command (OK runs the screen's own accept
+    /// command instead where it has one, so that its checks hold); the visualizer closes it with the dialog result the
+    /// view model asks for.
     /// </summary>
     public partial class GenericWindow
     {
         public GenericWindow()
         {
             InitializeComponent();
+            DataContextChanged += (s, e) =>
+            {
+                string accept = e.NewValue == null ? null : CommandParameters.AcceptCommandOf(e.NewValue.GetType());
+                if (accept != null)
+                    OkButton.SetBinding(System.Windows.Controls.Primitives.ButtonBase.CommandProperty, accept);
+            };
         }
     }
 

@@ -1,7 +1,10 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Text.RegularExpressions;
 using Cinch;
 using Infusion.CommonUtilities.Exceptions;
 using MEFedMVVM.ViewModelLocator;
@@ -39,6 +42,35 @@ namespace Infusion.Desktop
             if (string.IsNullOrEmpty(codeText) || codeText == nameText)
                 return nameText;
             return string.IsNullOrEmpty(nameText) ? codeText : codeText + " - " + nameText;
+        }
+    }
+
+    /// <summary>The view model's property that a list's pick goes to, as the lost views bound each list.</summary>
+    public static class ListSelection
+    {
+        /// <summary>
+        /// The writable property of a type the list's items fit that is named for one of them (the list's last plural
+        /// word), the one sharing most words with the list (AccountTypes -> SelectedAccountType, CustomersPaged ->
+        /// SelectedCustomerResult); where none is, the only property the items fit (Databases -> SelectedItem); else none.
+        /// </summary>
+        public static PropertyInfo PropertyFor(PropertyInfo list, IEnumerable<PropertyInfo> properties)
+        {
+            Type itemType = list.PropertyType.IsGenericType ? list.PropertyType.GetGenericArguments()[0] : null;
+            var fitting = properties.Where(p => itemType != null && p.CanWrite && p.GetSetMethod() != null && p.PropertyType != typeof(object)
+                && p.PropertyType.IsAssignableFrom(itemType) && (p.PropertyType == typeof(string) || !typeof(IEnumerable).IsAssignableFrom(p.PropertyType))).ToList();
+            var listWords = Words(list.Name);
+            string item = Words(Regex.Matches(list.Name, "[A-Z][a-z0-9]*s(?![a-z])").Cast<Match>().Select(m => m.Value).LastOrDefault() ?? list.Name).Last();
+            var best = fitting.Select(p => new { Property = p, Words = Words(p.Name) }).Where(p => p.Words.Contains(item))
+                .OrderByDescending(p => p.Words.Count(listWords.Contains)).FirstOrDefault();
+            return best != null ? best.Property : fitting.Count == 1 ? fitting[0] : null;
+        }
+
+        /// <summary>The words of a name, each in the singular ("ActiveCurrencies" -> Active, Currency), "Selected" left out.</summary>
+        private static List<string> Words(string name)
+        {
+            return Regex.Matches(name, "[A-Z][a-z0-9]*").Cast<Match>().Select(m => m.Value)
+                .Select(w => w.EndsWith("ies") ? w.Substring(0, w.Length - 3) + "y" : w.EndsWith("s") && !w.EndsWith("ss") ? w.Substring(0, w.Length - 1) : w)
+                .Where(w => w != "Selected").ToList();
         }
     }
 
@@ -88,6 +120,21 @@ namespace Infusion.Desktop
             }
             return status;
         }
+    }
+
+    /// <summary>
+    /// Whether the start goes on to the main window: only once the startup view model itself asked to close with true,
+    /// which it does when a user has logged in and the licence check has held. Closing the window is no pass.
+    /// </summary>
+    public sealed class StartupOutcome
+    {
+        public StartupOutcome(ViewModelBase startup)
+        {
+            if (startup != null)
+                startup.CloseRequest += (s, e) => Passed = e.Result == true;
+        }
+
+        public bool Passed { get; private set; }
     }
 
     /// <summary>The messages the program sends of itself, which MainWindowViewModel sinks.</summary>

@@ -123,6 +123,72 @@ namespace Infusion.Tests
             return (SimpleCommand<object, object>)viewModel.GetType().GetProperty(name).GetValue(viewModel);
         }
 
+        [Fact]
+        public void Start_GoesOnToTheMainWindowOnlyOnTheStartupScreensOwnTrue()
+        {
+            var startup = (StartupViewModel)MEFedMVVM.ViewModelLocator.ViewModelRepository.Instance.Resolver.Container.GetExportedValue<object>("StartupViewModel");
+            var outcome = new StartupOutcome(startup);
+
+            // The window closed by the user, or a screen's false, is no pass (the refused licence never gives true).
+            startup.RaiseCloseRequest(null);
+            startup.RaiseCloseRequest(false);
+            Assert.False(outcome.Passed);
+            startup.RaiseCloseRequest(true);
+            Assert.True(outcome.Passed);
+        }
+
+        [Fact]
+        public void PopupOK_RunsTheScreensOwnAcceptCommand_SoItsChecksHold()
+        {
+            var vm = new AddServerDefinitionViewModel();
+            var ok = (SimpleCommand<object, object>)typeof(AddServerDefinitionViewModel).GetProperty(CommandParameters.AcceptCommandOf(vm.GetType())).GetValue(vm, null);
+            vm.Server.Text2 = "http://web";
+            Assert.Null(Run(vm, ok, true));
+            Assert.Contains("Server name cannot contain http://", MessageBox.Shown);
+
+            vm.Server.Text = "This machine";
+            vm.Server.Text2 = "localhost";
+            Assert.Equal(true, Run(vm, ok, true));
+            Assert.Equal("SaveCommand", CommandParameters.AcceptCommandOf(typeof(ManageServersViewModel)));
+            // A list's Add opens a new item: no accept; a screen without one closes with true.
+            Assert.Null(CommandParameters.AcceptCommandOf(typeof(ManageCustomerGroupsViewModel)));
+            Assert.Null(CommandParameters.AcceptCommandOf(typeof(LicenceExpiredViewModel)));
+        }
+
+        [Fact]
+        public void PagedList_PageChangedHandsThePageGivenBesideTheButton()
+        {
+            var customer = new Infusion.DataObjects.Customers.DOCustomer { CustomerID = 1, CustomerCode = "SMITH" };
+            Server.Store.Table<Infusion.DataObjects.Customers.DOCustomer>().Add(customer);
+            for (int i = 1; i <= 101; i++)
+                Server.Store.Table<Infusion.DataObjects.Customers.DOCustomerQuote>().Add(new Infusion.DataObjects.Customers.DOCustomerQuote { QuoteID = i, QuoteNumber = "Q" + i, CustomerID = 1, QuoteStatusID = 351, QuoteDate = DateTime.Today, ExpiryDate = DateTime.Today.AddDays(30) });
+            ManagePendingQuotesViewModel vm = null;
+            AwaitBackground(() => vm = new ManagePendingQuotesViewModel());
+            ParameterNeed page = CommandParameters.NeedOf(typeof(ManagePendingQuotesViewModel), "PageChangedCommand");
+
+            AwaitBackground(() => vm.PageChangedCommand.Execute((EventToCommandArgs)CommandParameters.Pick(page, null, "2")));
+
+            Assert.Equal(new[] { "Q101" }, vm.PendingQuotes.Select(q => q.QuoteNumber));
+            Assert.Null(CommandParameters.Pick(page, null, "two"));
+        }
+
+        [Fact]
+        public void ListPick_GoesToTheSelectedPropertyThatBelongsToTheList()
+        {
+            Func<Type, string, string> boundTo = (type, list) =>
+            {
+                var properties = type.GetProperties().ToList();
+                return ListSelection.PropertyFor(properties.Single(p => p.Name == list), properties)?.Name;
+            };
+
+            Assert.Equal("SelectedCustomerResult", boundTo(typeof(ManageCustomersViewModel), "CustomersPaged"));
+            Assert.Equal("FinObjectTypeActual", boundTo(typeof(FinAccountViewModel), "FinObjectTypes"));
+            Assert.Equal("SelectedAccountType", boundTo(typeof(FinAccountViewModel), "AccountTypes"));
+            Assert.Equal("SelectedBankCountry", boundTo(typeof(FinAccountViewModel), "Countries"));
+            Assert.Null(boundTo(typeof(FinAccountViewModel), "AccountFunctions"));
+            Assert.Equal("SelectedItem", boundTo(typeof(LoginViewModel), "Databases"));
+        }
+
         /// <summary>Hears the messages of these jobs with the argument types that MainWindowViewModel's sinks take.</summary>
         public class HeardMessages
         {
