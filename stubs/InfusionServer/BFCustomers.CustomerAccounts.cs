@@ -104,7 +104,7 @@ namespace InfusionServer
         public void PostCustomerAdjustmentAtomic(int taxGroupID, int accountID, DateTime date, decimal totalAmount, decimal taxAmount, DOCustomer customer, string details, string reference)
         {
             int auditNum = NextAuditNum();
-            Post(customer.CustomerID, auditNum, date, totalAmount, reference, details);
+            PostOpen(customer.CustomerID, auditNum, date, date, totalAmount, reference, details);
             // The total goes to customer control, against the account chosen and the tax to tax income.
             Journal(CompanySettings.Financials_CtlLnkCustomerControl, date, totalAmount, auditNum);
             Journal(accountID, date, -(totalAmount - taxAmount), auditNum);
@@ -127,10 +127,25 @@ namespace InfusionServer
             foreach (KeyValuePair<int, decimal> charge in financeCharges)
             {
                 int auditNum = NextAuditNum();
-                Post(charge.Key, auditNum, transactionDate, charge.Value, string.Empty, statementMessage);
+                PostOpen(charge.Key, auditNum, transactionDate, transactionDate, charge.Value, string.Empty, statementMessage);
                 Journal(CompanySettings.Financials_CtlLnkCustomerControl, transactionDate, charge.Value, auditNum);
                 Journal(CompanySettings.Financials_CtlLnkFinanceCharges, transactionDate, -charge.Value, auditNum);
             }
+        }
+
+        /// <summary>Records the amount as an item open on the customer's account (owed when positive, a credit else) and posts it.</summary>
+        private void PostOpen(int customerID, int auditNum, DateTime date, DateTime dueDate, decimal amount, string reference, string details)
+        {
+            _server.Store.Table<DOCustomerOpen>().Add(new DOCustomerOpen
+            {
+                CustomerID = customerID,
+                AuditNumber = auditNum,
+                TransactionType = CustomTransaction.Invoice,
+                TransactionDate = date,
+                DueDate = dueDate,
+                Credit = amount
+            });
+            Post(customerID, auditNum, date, amount, reference, details);
         }
 
         /// <summary>Posts the amount (a debit when positive, else a credit) to the customer's account and balances.</summary>

@@ -174,16 +174,7 @@ namespace InfusionServer
                 sale.PostedDate = DateTime.Today;
                 PostSale(invoice, sale);
             }
-            _server.Store.Table<DOCustomerOpen>().Add(new DOCustomerOpen
-            {
-                CustomerID = invoice.CustomerID,
-                AuditNumber = invoice.AuditNumber,
-                TransactionType = CustomTransaction.Invoice,
-                TransactionDate = DateTime.Today,
-                DueDate = invoice.DueDate,
-                Credit = invoice.Total
-            });
-            Post(invoice.CustomerID, invoice.AuditNumber, DateTime.Today, invoice.Total, invoice.InvoiceNumber, "Invoice");
+            PostOpen(invoice.CustomerID, invoice.AuditNumber, DateTime.Today, invoice.DueDate, invoice.Total, invoice.InvoiceNumber, "Invoice");
         }
 
         public void DeleteCustomerPendingInvoice(int invoiceID)

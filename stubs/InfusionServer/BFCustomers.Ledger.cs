@@ -20,14 +20,28 @@ namespace InfusionServer
                 .OrderBy(c => c.CustomerID));
         }
 
-        /// <summary>The balances last kept for the customer on or before the date.</summary>
+        /// <summary>
+        /// The balances last kept for the customer on or before the date, aged to the date's month: each amount moves on by the
+        /// months since the month it was kept for (what is three months old or more stays in the last period).
+        /// </summary>
         public DOCustomerBalances GetCustomerBalances(int customerID, DateTime balancesDate)
         {
-            DOCustomerBalances balances = _server.Store.Table<DOCustomerBalances>()
+            DOCustomerBalances balances = Records.Copy(_server.Store.Table<DOCustomerBalances>()
                 .Where(b => b.CustomerID == customerID && b.BalanceDate.Date <= balancesDate.Date)
                 .OrderBy(b => b.BalanceDate)
-                .LastOrDefault();
-            return Records.Copy(balances) ?? new DOCustomerBalances { CustomerID = customerID, BalanceDate = balancesDate };
+                .LastOrDefault());
+            if (balances == null)
+                return new DOCustomerBalances { CustomerID = customerID, BalanceDate = balancesDate };
+            int months = (balancesDate.Year - balances.BalanceDate.Year) * 12 + balancesDate.Month - balances.BalanceDate.Month;
+            decimal[] kept = { balances.BalanceCurrent, balances.BalancePeriod1, balances.BalancePeriod2, balances.BalancePeriod3 };
+            var aged = new decimal[4];
+            for (int period = 0; period < kept.Length; period++)
+                aged[Math.Min(period + months, 3)] += kept[period];
+            balances.BalanceCurrent = aged[0];
+            balances.BalancePeriod1 = aged[1];
+            balances.BalancePeriod2 = aged[2];
+            balances.BalancePeriod3 = aged[3];
+            return balances;
         }
     }
 }

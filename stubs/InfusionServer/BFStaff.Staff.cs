@@ -93,6 +93,12 @@ namespace InfusionServer
                 staffMember.User = _server.Store.Table<DOUser>().Save(staffMember.User, u => u.UserID, (u, id) => u.UserID = id);
                 staffMember.UserID = staffMember.User.UserID;
             }
+            // The screen saves its images apart and sends no thumbnails: the member keeps those it has (a new one none).
+            if (staffMember.Thumbnails == null)
+            {
+                DOStaffMember stored = _server.Store.Table<DOStaffMember>().FirstOrDefault(s => s.StaffMemberID == staffMember.StaffMemberID);
+                staffMember.Thumbnails = stored == null || stored.Thumbnails == null ? new List<DOResource>() : stored.Thumbnails;
+            }
             return _server.Store.Table<DOStaffMember>().Save(staffMember, s => s.StaffMemberID, (s, id) => s.StaffMemberID = id);
         }
 
@@ -129,6 +135,7 @@ namespace InfusionServer
             return new DOStaffMember
             {
                 IsActive = true,
+                User = new DOUser(),
                 ContactDetail = new DOContactDetail(),
                 Notes = new ObservableCollection<DONoteValue>(),
                 CustomFields = new List<DOCustomFieldValue>(),

@@ -112,7 +112,7 @@ namespace InfusionServer
             }
         }
 
-        /// <summary>Reads the lists the screens start from: internal lookups in their order, depreciation groups, tax groups, external lookups.</summary>
+        /// <summary>Reads the lists the screens start from: internal lookups in their order, depreciation groups, tax groups, countries, external lookups.</summary>
         private void LoadStartLists(XElement data)
         {
             var lookups = Store.Table<DOLookupInternal>();
@@ -139,6 +139,8 @@ namespace InfusionServer
                     TaxGroupID = (int)group.Attribute("id"), TaxGroup = (string)group.Attribute("name"), IsSystem = (bool)group.Attribute("system"), IsActive = true,
                     TaxRates = new List<DOFinTaxGroupRate>()
                 });
+            foreach (XElement country in data.Elements("country"))
+                Store.Table<DOCountry>().Add(new DOCountry { CountryID = (int)country.Attribute("id"), Name = (string)country.Attribute("name") });
             foreach (XElement collection in data.Elements("lookupExternal"))
             {
                 foreach (XElement member in collection.Elements("member"))

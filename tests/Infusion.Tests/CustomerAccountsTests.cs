@@ -57,7 +57,7 @@ namespace Infusion.Tests
         // Balances, sales budget and history (tabs of the customer screen)
 
         [Fact]
-        public void Balances_ByMonth_AreTheOnesKeptAsAtTheDate_AndTheTotalLeavesOutWhatIsForward()
+        public void Balances_ByMonth_AreTheOnesLastKept_AgedToTheDatesMonth_AndTheTotalLeavesOutWhatIsForward()
         {
             var kept = Server.Store.Table<DOCustomerBalances>();
             kept.Add(new DOCustomerBalances { CustomerID = 5, BalanceDate = new DateTime(2026, 5, 31), BalanceCurrent = 1 });
@@ -67,7 +67,7 @@ namespace Infusion.Tests
 
             vm.CurrentCustomer = new DOCustomer { CustomerID = 5, CurrentBalance = 450 };
 
-            Assert.Equal(new[] { 50m, 200m, 100m, 75m, 25m }, new[] { vm.BalanceForward, vm.BalanceCurrent, vm.BalancePeriod1, vm.BalancePeriod2, vm.BalancePeriod3 });
+            Assert.Equal(new[] { 50m, 0m, 200m, 100m, 100m }, new[] { vm.BalanceForward, vm.BalanceCurrent, vm.BalancePeriod1, vm.BalancePeriod2, vm.BalancePeriod3 });
             Assert.Equal(new[] { 450m, 400m }, new[] { vm.Total, vm.TotalExcludingForward });
             Assert.Equal(new[] { "Current Month", "1 Month", "2 Months", "3 Months (and over)" }, new[] { vm.PeriodCurrentDisplay, vm.Period1Display, vm.Period2Display, vm.Period3Display });
         }
@@ -183,6 +183,9 @@ namespace Infusion.Tests
             Assert.Equal(215m, customer.CurrentBalance);
             Assert.Equal("Pays late. Adjusted.", customer.InternalNotes);
             Assert.Equal(new[] { "610 115", "410 -100", "820 -15" }, Server.Store.Table<DOFinJournal>().Select(j => j.AccountID + " " + j.Amount));
+            // Outstanding on the account: the match screen (as the payment screen) lists it.
+            var match = new MatchInvoicesToCreditNotesDetailsViewModel { CurrentCustomer = customer };
+            Assert.Equal(new[] { 115m }, match.Transactions.Select(t => t.Credit));
         }
 
         // Outstanding transactions and transactions (tabs of the customer screen)
@@ -495,10 +498,13 @@ namespace Infusion.Tests
             AddCustomer(5).FinanceChargesEnum = CustomerFinanceCharges.System;
             AddCustomer(6).FinanceChargeRate = 5;
             AddCustomer(7).FinanceChargesEnum = CustomerFinanceCharges.System;
+            AddCustomer(8).FinanceChargesEnum = CustomerFinanceCharges.System;
             var balances = Server.Store.Table<DOCustomerBalances>();
             balances.Add(new DOCustomerBalances { CustomerID = 5, BalanceDate = July31, BalanceCurrent = 100, BalancePeriod1 = 50, BalancePeriod2 = 200 });
             balances.Add(new DOCustomerBalances { CustomerID = 6, BalanceDate = July31, BalancePeriod2 = 100, BalancePeriod3 = 100 });
             balances.Add(new DOCustomerBalances { CustomerID = 7, BalanceDate = July31, BalancePeriod1 = 80 });
+            // Kept in June, a month old then: two months old at the end of July.
+            balances.Add(new DOCustomerBalances { CustomerID = 8, BalanceDate = new DateTime(2026, 6, 1), BalancePeriod1 = 100 });
             var vm = new CustomerFinanceChargesViewModel { BalanceDate = July31, TransactionDate = new DateTime(2026, 8, 1) };
             vm.TwoMonths = true;
 
@@ -506,8 +512,8 @@ namespace Infusion.Tests
             var preview = Assert.IsType<CustomerFinanceChargesPreviewViewModel>(Visualizer.Opened.Single().Value);
             FinanceChargesDetailsViewModel details = null;
             AwaitBackground(() => details = preview.FinanceChargesDetailsVM);
-            Assert.Equal(new[] { 5, 6 }, details.Customers.Select(c => c.CustomerID));
-            Assert.Equal(new[] { 5m, 10m }, details.Customers.Select(c => c.FinanceChargeDue));
+            Assert.Equal(new[] { 5, 6, 8 }, details.Customers.Select(c => c.CustomerID));
+            Assert.Equal(new[] { 5m, 10m, 2m }, details.Customers.Select(c => c.FinanceChargeDue));
         }
 
         [Fact]
@@ -547,6 +553,7 @@ namespace Infusion.Tests
             Assert.Equal(new object[] { 5, new DateTime(2026, 8, 1), 30m, "Finance Charges - GST Exempt" },
                 new object[] { posted.CustomerID, posted.TransactionDate, posted.Debit, posted.Details });
             Assert.Equal(30m, charged.CurrentBalance);
+            Assert.Equal(new[] { 30m }, Session.CurrentClientHelper.ClientCustomers.GetCustomerPaymentsOutstanding(5).Select(o => o.Credit));
         }
 
         // Payments: the payment screen (CustomerPaymentViewModel) makes a CollectionViewSource (WPF), so the server calls of its Receive Now are run.

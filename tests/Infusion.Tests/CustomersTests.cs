@@ -425,7 +425,6 @@ namespace Infusion.Tests
 
         private void AddCustomer(int id, string code)
         {
-            Server.Store.Table<DOCountry>().Add(new DOCountry { CountryID = 149, Name = "New Zealand" });
             Server.Store.Table<DOCustomer>().Add(new DOCustomer { CustomerID = id, CustomerCode = code, CustomerIDNatural = id.ToString(), ContactDetail = new DOContactDetail(), PromptNotes = string.Empty });
         }
 
@@ -473,7 +472,6 @@ namespace Infusion.Tests
         public void CustomerEdit_ACountryChosenButNotSaved_LeavesTheStoredCustomer()
         {
             AddCustomer(1, "SMITH");
-            Server.Store.Table<DOCountry>().Add(new DOCountry { CountryID = 13, Name = "Australia" });
             var vm = OpenCustomer(1, ViewMode.EditView);
 
             vm.ContactDetailVM.Country.DataValue = 13;

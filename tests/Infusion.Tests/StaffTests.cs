@@ -186,14 +186,12 @@ namespace Infusion.Tests
         [Fact]
         public void PartyDetails_ChoosingACountry_SetsTheDetailsCountryAndPhoneMasks_AndTellsTheScreen()
         {
-            Server.Store.Table<DOCountry>().Add(new DOCountry { CountryID = 1, Name = "Australia" });
-            Server.Store.Table<DOCountry>().Add(new DOCountry { CountryID = 149, Name = "New Zealand" });
             var detail = new DOContactDetail();
             var vm = new PartyDetailsViewModel { CurrentPartyDetail = detail };
             Assert.Equal("New Zealand", vm.SelectedCountry.Name);
             var listener = new CountryListener();
 
-            vm.Country.DataValue = 1;
+            vm.Country.DataValue = 13;
 
             Assert.Equal("Australia", detail.Country.Name);
             Assert.Equal("Australia", listener.Country);

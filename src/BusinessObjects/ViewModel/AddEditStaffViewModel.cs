@@ -1436,6 +1436,7 @@ namespace Infusion.ViewModels
                                 // check budget
                                 if (StaffMemberBudgetVM != null && StaffMemberBudgetVM.Budget != null)
                                 {
+                                    StaffMemberBudgetVM.Budget.StaffMemberID = _currentStaff.StaffMemberID;
                                     CurrentClientHelper.ClientStaff.SaveStaffMemberBudget(StaffMemberBudgetVM.Budget);
                                 }
 

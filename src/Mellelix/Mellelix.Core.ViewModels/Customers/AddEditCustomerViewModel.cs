@@ -345,6 +345,7 @@ namespace Infusion.ViewModels
 
                             if (this.CustomerSalesBudgetVM != null && this.CustomerSalesBudgetVM.Budget != null)
                             {
+                                this.CustomerSalesBudgetVM.Budget.CustomerID = this.CurrentCustomer.CustomerID;
                                 CurrentClientHelper.ClientCustomers.SaveCustomerBudget(this.CustomerSalesBudgetVM.Budget);
                             }
 
