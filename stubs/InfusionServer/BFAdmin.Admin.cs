@@ -271,13 +271,16 @@ namespace InfusionServer
         }
 
         /// <summary>
-        /// Imports each line of the file as a record; a line with a value that does not fit its field or a required
+        /// Imports each line of the file as a record: it updates the record of its code (a GL account's account code),
+        /// or adds one started as the screens start it; a line with a value that does not fit its field or a required
         /// field left empty is not imported, and is named.
         /// </summary>
         public string ImportData(DOImportExportRoutine routine, MemoryStream file)
         {
             List<DOImportExportField> fields = RoutineFields(routine);
             string[] lines = Encoding.UTF8.GetString(file.ToArray()).Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
+            bool products = routine.RoutineDataType == (int)ImportRoutineDataTypes.Products;
+            int codeField = fields.FindIndex(f => f.ObjectPropertyName == (products ? "ProductCode" : "AccountCode"));
             int imported = 0;
             var rejected = new List<string>();
             for (int lineNumber = routine.HasColumnHeaders ? 2 : 1; lineNumber <= lines.Length; lineNumber++)
@@ -285,7 +288,7 @@ namespace InfusionServer
                 if (string.IsNullOrWhiteSpace(lines[lineNumber - 1]))
                     continue;
                 string[] values = lines[lineNumber - 1].Split(',');
-                object record = Activator.CreateInstance(RecordType(routine.RoutineDataType));
+                object record = StartRecord(products, codeField >= 0 && codeField < values.Length ? values[codeField].Trim() : string.Empty);
                 string fault = null;
                 for (int i = 0; i < fields.Count && fault == null; i++)
                 {
@@ -362,9 +365,14 @@ namespace InfusionServer
                 .Select(f => fields.First(d => d.ImportExportFieldID == f.ImportExportFieldID)).ToList();
         }
 
-        private static Type RecordType(int routineDataType)
+        /// <summary>A copy of the stored record of the code, or a new one (a product as CreateProduct starts it).</summary>
+        private object StartRecord(bool products, string code)
         {
-            return routineDataType == (int)ImportRoutineDataTypes.Products ? typeof(DOProduct) : typeof(DOFinAccountGL);
+            var product = (IBFProduct)_server.GetService(typeof(IBFProduct));
+            if (products)
+                return product.GetProductByProductCode(code) ?? product.CreateProduct(true);
+            return Records.Copy(_server.Store.Table<DOFinAccountGL>().FirstOrDefault(a => string.Equals(a.AccountCode, code, StringComparison.OrdinalIgnoreCase)))
+                ?? new DOFinAccountGL();
         }
     }
 }

@@ -23,6 +23,9 @@ namespace InfusionServer
             if (product.ProductSubGroupObject != null) product.ProductSubGroupID = product.ProductSubGroupObject.ProductSubGroupID;
             ChangeLog.Record(_server.Store, product);
             Table<DOProduct>().Save(product, p => p.ProductID, (p, id) => p.ProductID = id);
+            // The screen points each pricing level back at its product; the stored levels hold no such loop, which no copy could serialize.
+            foreach (DOProductPricingLevel level in Table<DOProduct>().Single(p => p.ProductID == product.ProductID).PricingLevels ?? new List<DOProductPricingLevel>())
+                level.ProductObject = null;
         }
 
         public bool IsProductCodeUnique(string productCode, int productID)

@@ -66,7 +66,10 @@ namespace InfusionServer
             { ProductTransactionType.SaleOrInvoice, AuditNumType.TRISales }
         };
 
-        /// <summary>A transaction saved with the next number of its sequence takes it, as the manual sale takes its own on saving.</summary>
+        /// <summary>
+        /// A transaction saved with the next number of its sequence takes it, as the manual sale takes its own on saving;
+        /// a new one whose number is already taken (another screen saved it first) takes the next free one.
+        /// </summary>
         private void TakeOrderNumber(DOProductTransaction transaction)
         {
             AuditNumType numberType;
@@ -74,7 +77,10 @@ namespace InfusionServer
             if (!_numberedBy.TryGetValue(transaction.TransactionType, out numberType) || !int.TryParse(transaction.OrderNumber, out number))
                 return;
             var admin = (IBFAdmin)_server.GetService(typeof(IBFAdmin));
-            if (number == admin.GetCurrentAuditNum(numberType) + 1)
+            int current = admin.GetCurrentAuditNum(numberType);
+            if (transaction.ProductTransactionID == 0 && number <= current)
+                transaction.OrderNumber = (number = current + 1).ToString();
+            if (number == current + 1)
                 admin.UpdateAuditNum(numberType, number, false);
         }
 
@@ -171,15 +177,16 @@ namespace InfusionServer
             return Table<DOProductStocktake>().Where(s => includeClosedOff || s.ClosedOffDate <= GlobalConstants.MinimumDate).CopyAll();
         }
 
-        /// <summary>Saves the stocktake; closing it off moves the balance of each product its batches counted, at the stocktake's location, by its count less its snapshot.</summary>
+        /// <summary>Saves the stocktake; closing it off moves the balance of each product its batches counted, at the stocktake's location, once: by its counts over the batches less its snapshot.</summary>
         public DOProductStocktake SaveProductStocktakeLocation(DOProductStocktake stocktake)
         {
             DOProductStocktake stored = Table<DOProductStocktake>().FirstOrDefault(s => s.ProductStocktakeID == stocktake.ProductStocktakeID);
             if (stored != null && stored.ClosedOffDate <= GlobalConstants.MinimumDate && stocktake.ClosedOffDate > GlobalConstants.MinimumDate)
             {
                 var batchIDs = Table<DOProductStocktakeBatch>().Where(b => b.ProductStocktakeID == stocktake.ProductStocktakeID).Select(b => b.ProductStocktakeBatchID).ToList();
-                foreach (DOProductStocktakeProduct counted in Table<DOProductStocktakeProduct>().Where(p => batchIDs.Contains(p.ProductStocktakeBatchID) && p.ProductStocktakeSnapshotObject != null))
-                    StockBalance(counted.ProductStocktakeSnapshotObject.ProductID, stored.ProductLocationID).InStockQuantity += counted.ProductCount - counted.ProductStocktakeSnapshotObject.InStockQuantity;
+                foreach (var counted in Table<DOProductStocktakeProduct>().Where(p => batchIDs.Contains(p.ProductStocktakeBatchID) && p.ProductStocktakeSnapshotObject != null)
+                    .GroupBy(p => p.ProductStocktakeSnapshotObject.ProductID))
+                    StockBalance(counted.Key, stored.ProductLocationID).InStockQuantity += counted.Sum(p => p.ProductCount) - counted.First().ProductStocktakeSnapshotObject.InStockQuantity;
             }
             return Table<DOProductStocktake>().Save(stocktake, s => s.ProductStocktakeID, (s, id) => s.ProductStocktakeID = id);
         }

@@ -416,22 +416,40 @@ namespace Infusion.Tests
     // ImportExportViewModel runs over collection views (WPF): its routine is built here as its save builds it.
     public class ImportExportTests : AdminSession
     {
+        /// <summary>Imports the file (its first line the headers) by a routine of the first product fields.</summary>
+        private string ImportProducts(int fieldCount, string csv)
+        {
+            var admin = Client.ClientAdmin;
+            var routine = admin.CreateNewImportExportRoutine(ImportExportType.Import, ImportExportFileType.CSV, (int)ImportRoutineDataTypes.Products, "Products");
+            routine.HasColumnHeaders = true;
+            foreach (DOImportExportField field in admin.GetImportExportAvailableFields(ImportExportType.Import, routine.RoutineDataType).Take(fieldCount))
+                routine.ActualFields.Add(new DOImportExportRoutineField { ImportExportFieldID = field.ImportExportFieldID });
+            admin.SaveImportExportRoutine(routine);
+            return admin.ImportData(admin.GetImportExportRoutineByID(routine.ImportExportRoutineID), new MemoryStream(System.Text.Encoding.UTF8.GetBytes(csv)));
+        }
+
         [Fact]
         public void Import_TakesTheGoodLines_AndNamesTheBadOne()
         {
-            var admin = Client.ClientAdmin;
-            Assert.Equal(new[] { "Products", "GL Chart of Accounts" }, admin.GetImportExportDataTypes(ImportExportType.Import).Select(t => t.Description));
-            var routine = admin.CreateNewImportExportRoutine(ImportExportType.Import, ImportExportFileType.CSV, (int)ImportRoutineDataTypes.Products, "Products");
-            routine.HasColumnHeaders = true;
-            foreach (DOImportExportField field in admin.GetImportExportAvailableFields(ImportExportType.Import, routine.RoutineDataType).Take(4))
-                routine.ActualFields.Add(new DOImportExportRoutineField { ImportExportFieldID = field.ImportExportFieldID });
-            admin.SaveImportExportRoutine(routine);
-            string csv = "Code,Description,Active,Cost\nP1,Bolt,true,1.50\nP2,Nut,false,0.20\nP3,Washer,true,cheap\n";
+            Assert.Equal(new[] { "Products", "GL Chart of Accounts" }, Client.ClientAdmin.GetImportExportDataTypes(ImportExportType.Import).Select(t => t.Description));
 
-            string result = admin.ImportData(admin.GetImportExportRoutineByID(routine.ImportExportRoutineID), new MemoryStream(System.Text.Encoding.UTF8.GetBytes(csv)));
+            string result = ImportProducts(4, "Code,Description,Active,Cost\nP1,Bolt,true,1.50\nP2,Nut,false,0.20\nP3,Washer,true,cheap\n");
 
             Assert.Equal("2 record(s) imported." + Environment.NewLine + "Line 4 was not imported: 'cheap' is not a valid Latest Landed Cost.", result);
             Assert.Equal(new[] { 1.50m, 0.20m }, Server.Store.Table<DOProduct>().Select(p => p.LatestLandedCost));
+        }
+
+        [Fact]
+        public void Import_UpdatesTheProductOfAnExistingCode_AndAnImportedProductOpens()
+        {
+            Server.Store.Table<DOProduct>().Add(new DOProduct { ProductID = 1, ProductCode = "WIDGET1", Description = "Old", PromptNotes = string.Empty, PricingLevels = new List<DOProductPricingLevel>() });
+
+            Assert.Equal("2 record(s) imported.", ImportProducts(2, "Code,Description\nWIDGET1,Widget\nWIDGET2,Gadget\n"));
+
+            Assert.Equal(new[] { "Widget", "Gadget" }, Server.Store.Table<DOProduct>().Select(p => p.Description));
+            var screen = new AddEditProductViewModel { CurrentProduct = Client.ClientProducts.GetProductByProductCode("WIDGET2") };
+            Assert.Empty(screen.PricingLevels);
+            Assert.Equal(string.Empty, screen.CurrentProduct.PromptNotes);
         }
 
         [Fact]

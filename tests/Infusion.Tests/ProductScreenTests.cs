@@ -221,5 +221,21 @@ namespace Infusion.Tests
             Assert.Equal(20m, level.PriceInclusive);
             Assert.Equal(new[] { 10m, 0m }, Server.Store.Table<DOProduct>().Single().PricingLevels.Select(l => new[] { l.PriceExclusive, l.PriceInclusive }).Single());
         }
+
+        [Fact]
+        public void SavedProduct_OpensAndDuplicatesAgain()
+        {
+            Server.Store.Table<DOProductPricingMethod>().Add(new DOProductPricingMethod { ProductPricingMethodID = 1, Description = "Fixed" });
+            Server.Store.Table<DOLookupExternal>().Add(new DOLookupExternal { LookupID = 1, Collection = LookupExternal.ProductPricingLevel, Description = "Retail", IsActive = true });
+            var screen = OpenProductScreen(Session.CurrentClientHelper.ClientProducts.CreateProduct(true));
+            screen.CurrentProduct.ProductCode = "BOLT";
+
+            // The screen's save holds a WaitCursor (WPF, followed through the code): it saves its product as here.
+            Session.CurrentClientHelper.ClientProducts.SaveProduct(screen.CurrentProduct);
+
+            var reopened = OpenProductScreen(Session.CurrentClientHelper.ClientProducts.GetProductByProductCode("BOLT"));
+            Assert.Equal("Retail", reopened.PricingLevels.Single().LookupExternalObject.Description);
+            Assert.Single(Session.CurrentClientHelper.ClientProducts.DuplicateProductByProductCode("BOLT", true).PricingLevels);
+        }
     }
 }

@@ -102,19 +102,30 @@ namespace Infusion.Tests
 
         // Editing a saved transaction, the same-location check of a transfer, cancelling a new sale
 
+        private void AddSavedTransaction(int id, ProductTransactionType type, string number = null)
+        {
+            Server.Store.Table<DOProductTransaction>().Add(new DOProductTransaction { ProductTransactionID = id, TransactionType = type, LocationFromID = 2, LocationToID = 1, OrderNumber = number,
+                PostedDate = GlobalConstants.MinimumDate, SoldByStaffMemberObject = new DOStaffMember { StaffCode = "STAFF", ContactDetail = new DOContactDetail() } });
+        }
+
+        /// <summary>The user picks the one saved transaction in the list that the screen opens, and Edit.</summary>
+        private static void EditTheSavedOne()
+        {
+            Visualizer.Actions.Enqueue(list =>
+            {
+                Type type = list.GetType();
+                type.GetProperty("SelectedTransaction").SetValue(list, ((IEnumerable<DOProductTransaction>)type.GetProperty("Transactions").GetValue(list)).Single());
+                ((SimpleCommand<object, object>)type.GetProperty("EditCommand").GetValue(list)).Execute(null);
+            });
+        }
+
         [Fact]
         public void OrderProducts_EditingASavedOrder_LoadsItsLinesAtTheirCost_AndTotalsThem()
         {
-            Server.Store.Table<DOProductTransaction>().Add(new DOProductTransaction { ProductTransactionID = 4, TransactionType = ProductTransactionType.Order, LocationFromID = 2, LocationToID = 1,
-                PostedDate = GlobalConstants.MinimumDate, SoldByStaffMemberObject = new DOStaffMember { StaffCode = "STAFF", ContactDetail = new DOContactDetail() } });
+            AddSavedTransaction(4, ProductTransactionType.Order);
             Server.Store.Table<DOProductTransactionLine>().Add(new DOProductTransactionLine { ProductTransactionLineID = 1, ProductTransactionID = 4, ProductIDReference = 7,
                 Quantity = 2, Cost = 3, Rate = 9, TaxRateObject = new DOFinTaxRate { Rate = 15 } });
-            Visualizer.Actions.Enqueue(list =>
-            {
-                var saved = (ManageOrderProductsTransactionsViewModel)list;
-                saved.SelectedTransaction = saved.Transactions.Single();
-                saved.EditCommand.Execute(null);
-            });
+            EditTheSavedOne();
             var vm = new OrderProductsViewModel();
 
             vm.ShowAllSavedTransactionsCommand.Execute(null);
@@ -125,6 +136,26 @@ namespace Infusion.Tests
             Assert.Equal(3, vm.TransactionLines[0].Rate);
             Assert.Equal(6m, vm.TotalTaxExclusive);
             Assert.Equal(0.9m, vm.TotalTax);
+        }
+
+        [Fact]
+        public void WriteOffAndOrderProducts_EditingASavedOne_KeepsItsNumber()
+        {
+            Server.Store.Table<DOAuditNum>().Add(new DOAuditNum { AuditNumType = AuditNumType.InventoryTransfer, AuditNum = 2 });
+            Server.Store.Table<DOAuditNum>().Add(new DOAuditNum { AuditNumType = AuditNumType.ProductOrder, AuditNum = 3 });
+            AddSavedTransaction(4, ProductTransactionType.WriteOff, "1");
+            AddSavedTransaction(5, ProductTransactionType.Order, "2");
+            var writeOff = new WriteOffProductsViewModel();
+            var order = new OrderProductsViewModel();
+
+            EditTheSavedOne();
+            writeOff.ShowAllSavedTransactionsCommand.Execute(null);
+            EditTheSavedOne();
+            order.ShowAllSavedTransactionsCommand.Execute(null);
+
+            // The save (followed through the code: it holds a WaitCursor) saves the transaction with the number shown.
+            Assert.Equal(new[] { "1", "2" }, new[] { writeOff.OrderNumberVM.NextAutoNumber, order.OrderNumberVM.NextAutoNumber });
+            Assert.Empty(MessageBox.Shown);
         }
 
         [Fact]
@@ -269,6 +300,24 @@ namespace Infusion.Tests
         }
 
         [Fact]
+        public void Stocktake_CloseOff_MovesEachProductOnceByItsCountsOverTheBatches()
+        {
+            AddProduct(11, "BOLT", 5);
+            AddProduct(12, "NUT", 7);
+            var vm = NewStocktakeManager();
+            vm.CurrentStocktakes.Add(vm.SelectedStocktake = AddStocktake(1, multiUser: true));
+            Server.Store.Table<DOProductStocktakeBatch>().Add(new DOProductStocktakeBatch { ProductStocktakeBatchID = 11, ProductStocktakeID = 1, Description = "Second" });
+            AddCount(1, 10, 11, 5, 4);
+            AddCount(2, 10, 12, 7, 0);
+            AddCount(3, 11, 11, 5, 2);
+            AddCount(4, 11, 12, 7, 3);
+
+            vm.CloseOffStocktakeCommand.Execute(null);
+
+            Assert.Equal(new[] { 6m, 3m }, new[] { InStock(11), InStock(12) });
+        }
+
+        [Fact]
         public void StocktakeEntry_OpensTheBatchsCounts_CopiesTheSnapshot_AndSavesThem_ZeroingNeedsTwoYeses()
         {
             var vm = NewStocktakeManager();
@@ -404,6 +453,30 @@ namespace Infusion.Tests
         /// Saving an order, write-off, transfer or receipt is followed through the code (it holds a WaitCursor, WPF): the
         /// screen saves its new transaction with the number it shows, as the client call here does (twice: saved again).
         /// </summary>
+        [Fact]
+        public void OrderProducts_TwoNewOrdersShowingOneNumber_TheLaterSavedTakesTheNextFreeOne()
+        {
+            Server.Store.Table<DOAuditNum>().Add(new DOAuditNum { AuditNumType = AuditNumType.ProductOrder, AuditNum = 2 });
+            var first = new OrderProductsViewModel();
+            var second = new OrderProductsViewModel();
+            foreach (var order in new[] { first, second })
+            {
+                Choose("AddCommand");
+                order.ShowAllSavedTransactionsCommand.Execute(null);
+                Assert.Equal("3", order.OrderNumberVM.NextAutoNumber);
+            }
+
+            // Each screen's save (followed through the code, as below) saves its order with the number it shows.
+            foreach (var order in new[] { first, second })
+            {
+                order.CurrentTransaction.OrderNumber = order.OrderNumberVM.NextAutoNumber;
+                order.CurrentTransaction = Session.CurrentClientHelper.ClientProducts.SaveProductTransactionAndLinesAtomic(order.CurrentTransaction);
+            }
+
+            Assert.Equal(new[] { "3", "4" }, new[] { first, second }.Select(o => o.CurrentTransaction.OrderNumber));
+            Assert.Equal(4, Server.Store.Table<DOAuditNum>().Single().AuditNum);
+        }
+
         [Fact]
         public void OrderProducts_ANewOrderTakesTheNumberAfterTheLastSaved_TransfersFollowWriteOffs()
         {

@@ -1363,6 +1363,7 @@ namespace Infusion.ViewModels
                                 FromVM.ContactDetail = CurrentClientHelper.ClientSecurity.CreateContactDetail();
                             }
 
+                            OrderNumberVM.NextAutoNumber = CurrentTransaction.OrderNumber;
                             TransactionLinesIsEnabled = true;
                             FromLocationIsEnabled = true;
                         }

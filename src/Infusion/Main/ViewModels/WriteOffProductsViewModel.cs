@@ -1271,6 +1271,7 @@ namespace Infusion.ViewModels
 
                         }
 
+                        OrderNumberVM.NextAutoNumber = CurrentTransaction.OrderNumber;
                         // Enable transaction lines
                         TransactionLinesIsEnabled = true;
                         ToLocationIsEnabled = true;
