@@ -116,8 +116,9 @@ namespace InfusionServer
         }
 
         /// <summary>
-        /// Marks the line posted and journals its amount to the bank account against its account, or against its
-        /// children's accounts when it is split (a child without an amount, the payment screen's blank line, posts nothing); the tax part of a GST-inclusive line goes to the tax control account.
+        /// Marks the line posted and journals each of its lines (itself, or its children with an amount when it is split: the
+        /// payment screen's blank line posts nothing) at the line's own date: its amount on its account against the bank account;
+        /// the tax part of a GST-inclusive line goes to the tax control account.
         /// </summary>
         private void PostJournals(DOFinBankStatementTran tran, int auditNum)
         {
@@ -125,38 +126,48 @@ namespace InfusionServer
                 tran.GLBankAccountID = tran.GLBankAccount.AccountID;
             tran.IsPosted = true;
             tran.TranAuditNum = auditNum;
-            AddJournal(tran.GLBankAccountID, tran.TransactionDate, tran.Credit - tran.Debit, auditNum);
-            if (tran.Children != null && tran.Children.Count > 0)
+            tran.HasChildren |= tran.Children != null && tran.Children.Count > 0;
+            List<DOFinBankStatementTran> lines = LinesOf(tran);
+            foreach (var day in lines.GroupBy(l => l.TransactionDate.Date))
+                AddJournal(tran.GLBankAccountID, day.First().TransactionDate, day.Sum(l => l.Credit - l.Debit), auditNum);
+            foreach (DOFinBankStatementTran line in lines)
             {
-                tran.HasChildren = true;
-                foreach (DOFinBankStatementTran child in tran.Children.Where(c => c.Credit + c.Debit != 0))
-                {
-                    child.IsPosted = true;
-                    child.TranAuditNum = auditNum;
-                    AddLineJournals(child, tran.TransactionDate, auditNum);
-                }
+                line.IsPosted = true;
+                line.TranAuditNum = auditNum;
+                AddLineJournals(line, auditNum);
             }
-            else
-                AddLineJournals(tran, tran.TransactionDate, auditNum);
+        }
+
+        /// <summary>The lines a bank line posts: its children with an amount when it is split, else itself.</summary>
+        private static List<DOFinBankStatementTran> LinesOf(DOFinBankStatementTran tran)
+        {
+            return tran.Children != null && tran.Children.Count > 0 ? tran.Children.Where(c => c.Credit + c.Debit != 0).ToList() : new List<DOFinBankStatementTran> { tran };
         }
 
         /// <summary>The line's amount on its account; of a GST-inclusive line, the tax part on the tax control account.</summary>
-        private void AddLineJournals(DOFinBankStatementTran line, DateTime date, int auditNum)
+        private void AddLineJournals(DOFinBankStatementTran line, int auditNum)
         {
             double amount = line.Debit - line.Credit;
-            double rate = line.TaxMode == TaxModeType.INCLUSIVE ? TaxRateOf(line.TaxGroupID, date) : 0;
             int taxAccountID = amount > 0 ? Settings.Financials_CtlLnkTaxExpense : Settings.Financials_CtlLnkTaxIncome;
-            double tax = rate == 0 || taxAccountID == 0 ? 0 : Math.Round(amount * rate / (100 + rate), 2);
-            AddJournal(AccountOf(line), date, amount - tax, auditNum);
+            double tax = taxAccountID == 0 ? 0 : TaxOf(_server.Store, line);
+            AddJournal(AccountOf(line), line.TransactionDate, amount - tax, auditNum);
             if (tax != 0)
-                AddJournal(taxAccountID, date, tax, auditNum);
+                AddJournal(taxAccountID, line.TransactionDate, tax, auditNum);
+        }
+
+        /// <summary>The tax part of a bank line (of its lines when it is split; positive on a payment): of a GST-inclusive line, at its tax group's rate on its date.</summary>
+        internal static double TaxOf(InfusionStore store, DOFinBankStatementTran tran)
+        {
+            return LinesOf(tran).Where(l => l.TaxMode == TaxModeType.INCLUSIVE)
+                .Select(l => new { Amount = l.Debit - l.Credit, Rate = TaxRateOf(store, l.TaxGroupID, l.TransactionDate) })
+                .Sum(l => Math.Round(l.Amount * l.Rate / (100 + l.Rate), 2));
         }
 
         /// <summary>The sum of the tax group's rates (not the system's own) in force on the date.</summary>
-        private double TaxRateOf(int taxGroupID, DateTime date)
+        private static double TaxRateOf(InfusionStore store, int taxGroupID, DateTime date)
         {
-            var rateIDs = GetTaxGroupRates(taxGroupID).Select(r => r.TaxRateID).ToList();
-            return _server.Store.Table<DOFinTaxRate>()
+            var rateIDs = GroupRates(store, taxGroupID).Select(r => r.TaxRateID).ToList();
+            return store.Table<DOFinTaxRate>()
                 .Where(r => rateIDs.Contains(r.FinTaxRateID) && !r.IsDeleted && !r.IsSystem && r.DateFrom.Date <= date.Date && date.Date <= r.DateTo.Date)
                 .Sum(r => r.Rate);
         }
@@ -246,8 +257,13 @@ namespace InfusionServer
 
         public List<DOFinTaxGroupRate> GetTaxGroupRates(int taxGroupID)
         {
-            DOFinTaxGroup group = _server.Store.Table<DOFinTaxGroup>().FirstOrDefault(g => g.TaxGroupID == taxGroupID);
-            return group == null || group.TaxRates == null ? new List<DOFinTaxGroupRate>() : Records.CopyAll(group.TaxRates);
+            return Records.CopyAll(GroupRates(_server.Store, taxGroupID));
+        }
+
+        private static List<DOFinTaxGroupRate> GroupRates(InfusionStore store, int taxGroupID)
+        {
+            DOFinTaxGroup group = store.Table<DOFinTaxGroup>().FirstOrDefault(g => g.TaxGroupID == taxGroupID);
+            return group == null || group.TaxRates == null ? new List<DOFinTaxGroupRate>() : group.TaxRates;
         }
 
         public bool IsTaxRegionContainedWithin(int taxRegionID, DOFinTaxRegion taxRegion)
@@ -278,9 +294,12 @@ namespace InfusionServer
 
         #region Payments and receipts
 
+        /// <summary>A blank payee of no bank account first (the one the screens start a new payment or receipt from), then the saved payees asked for.</summary>
         public List<DOFinPaymentReceiptPayee> GetPaymentReceiptPayees(bool includePayments, bool includeReceipts)
         {
-            return Records.CopyAll(_server.Store.Table<DOFinPaymentReceiptPayee>().Where(p => p.IsPayment ? includePayments : includeReceipts));
+            var payees = Records.CopyAll(_server.Store.Table<DOFinPaymentReceiptPayee>().Where(p => p.IsPayment ? includePayments : includeReceipts));
+            payees.Insert(0, CreatePaymentReceiptPayee(includePayments, 0));
+            return payees;
         }
 
         public DOFinPaymentReceiptPayee CreatePaymentReceiptPayee(bool isPayment, int glBankAccountID)
@@ -319,7 +338,7 @@ namespace InfusionServer
                 GLBankAccountID = payee.GLBankAccountID,
                 PaymentMethod = payee.PaymentMethodLookupID,
                 PaymentGroupID = method == null ? 0 : method.ParentID,
-                TransactionDate = lines.Select(t => t.TransactionDate).DefaultIfEmpty(DateTime.Today).First(),
+                TransactionDate = lines.SelectMany(LinesOf).Select(t => t.TransactionDate).DefaultIfEmpty(DateTime.Today).First(),
                 Credit = (decimal)lines.Sum(t => t.Credit - t.Debit),
                 AuditNumber = auditNum
             }, d => d.DailyBankingID, (d, id) => d.DailyBankingID = id);

@@ -200,6 +200,11 @@ namespace InfusionServer
             return Refuse(suppressExceptions, "Please ensure the Gain and Loss on Sale accounts of this Asset's type have been set up.");
         }
 
+        /// <summary>
+        /// Records the sale on the asset's depreciations and journals it by the type's GL codes: the proceeds on the adjustment
+        /// account, the accumulated depreciation (cost less the accounting book value) off its account, the cost off the asset
+        /// account, and the gain or loss on sale.
+        /// </summary>
         public void SellFixedAsset(int assetID, DOFixedAssetSaleValue saleValue, string note)
         {
             DOFixedAsset asset = Asset(assetID);
@@ -208,8 +213,12 @@ namespace InfusionServer
             asset.SoldDate = saleValue.SaleDate;
             string detail = string.Format("Sold for {0:0.00}, book value {1:0.00}: {2} {3:0.00}{4}", saleValue.SaleValue, bookValue,
                 gain < 0 ? "loss on sale" : "gain on sale", Math.Abs(gain), string.IsNullOrWhiteSpace(note) ? string.Empty : " - " + note);
-            Record(asset, DepreciationIDs(asset), AssetTransactionType.Sale, saleValue.SaleDate, saleValue.SaleValue, detail,
-                t => t.AssetGLID, gain < 0 ? t => t.LossGLID : (Func<DOFixedAssetGLCode, string>)(t => t.GainGLID), gain);
+            long auditNum = Record(asset, DepreciationIDs(asset), AssetTransactionType.Sale, saleValue.SaleDate, saleValue.SaleValue, detail, null, null);
+            Action<Func<DOFixedAssetGLCode, string>, double> journal = (code, amount) => Journal(AccountOfCode(asset.AssetTypeID, code), saleValue.SaleDate, amount, auditNum);
+            journal(t => t.AdjustGLID, saleValue.SaleValue);
+            journal(t => t.AccumDepGLID, Math.Round(asset.PurchaseValue - bookValue, 2));
+            journal(t => t.AssetGLID, -asset.PurchaseValue);
+            journal(gain < 0 ? t => t.LossGLID : (Func<DOFixedAssetGLCode, string>)(t => t.GainGLID), -gain);
         }
 
         public bool ValidateAdjustFixedAsset(DOFixedAssetGLCode glCodes, bool suppressExceptions, DOFixedAsset asset)

@@ -20,8 +20,8 @@ namespace InfusionServer
     {
         private const string CurrentYearDepreciation = "Current Year Depreciation";
 
-        /// <summary>Records the transaction on each depreciation of the asset named, and journals its amount (or the journal amount) from the credit code's account to the debit code's.</summary>
-        private void Record(DOFixedAsset asset, int[] depreciationIDs, AssetTransactionType type, DateTime date, double amount, string detail,
+        /// <summary>Records the transaction on each depreciation of the asset named, and journals its amount (or the journal amount) from the credit code's account to the debit code's (none without a debit code); hands back their audit number.</summary>
+        private long Record(DOFixedAsset asset, int[] depreciationIDs, AssetTransactionType type, DateTime date, double amount, string detail,
                             Func<DOFixedAssetGLCode, string> debitCode, Func<DOFixedAssetGLCode, string> creditCode, double? journalAmount = null)
         {
             long auditNum = _server.Store.Table<DOFinJournal>().Select(j => j.AuditNum)
@@ -41,7 +41,7 @@ namespace InfusionServer
                 }, t => t.FixedAssetTransactionID, (t, id) => t.FixedAssetTransactionID = id);
             }
             if (debitCode == null)
-                return;
+                return auditNum;
             amount = journalAmount ?? amount;
             if (amount < 0)
             {
@@ -52,6 +52,7 @@ namespace InfusionServer
             }
             Journal(AccountOfCode(asset.AssetTypeID, debitCode), date, amount, auditNum);
             Journal(AccountOfCode(asset.AssetTypeID, creditCode), date, -amount, auditNum);
+            return auditNum;
         }
 
         /// <summary>The depreciations of the asset.</summary>

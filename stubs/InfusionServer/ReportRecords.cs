@@ -31,6 +31,8 @@ namespace InfusionServer
             public Func<object, bool> Where = record => true;
             /// <summary>The field a parameter selects on where the program names it otherwise.</summary>
             public Dictionary<string, string> Fields = new Dictionary<string, string>();
+            /// <summary>The columns a line shows that the record does not hold but the store gives.</summary>
+            public Dictionary<string, Func<InfusionStore, object, object>> Computed = new Dictionary<string, Func<InfusionStore, object, object>>();
         }
 
         private static Source Of<T>(params string[] columns)
@@ -49,10 +51,20 @@ namespace InfusionServer
             return source;
         }
 
+        /// <summary>The bank lines with the GST of each (BFFinancial.TaxOf).</summary>
+        private static Source BankLinesWithGst()
+        {
+            Source source = Of<DOFinBankStatementTran>("TransactionDate", "Reference", "Payee", "Debit", "Credit", "GST");
+            source.Computed["GST"] = (store, record) => BFFinancial.TaxOf(store, (DOFinBankStatementTran)record);
+            return source;
+        }
+
         private static readonly Dictionary<string, Source> ByFileName = new Dictionary<string, Source>
         {
             { "Admin.TransactionHistory", Of<DOFinJournal>("AuditNum", "JournalDate", "AccountID", "Debit", "Credit") },
             { "Admin.EmailAuditTrail", Of<DOEmail>("EmailID", "RecipientEmail", "DocAuditNumber", "CreatedDate", "SentDate") },
+            { "Cashbook.GSTSummary", BankLinesWithGst() },
+            { "Cashbook.GSTDetail", BankLinesWithGst() },
             { "Customer.TaxInvoice", Of<DOCustomerInvoice>("InvoiceNumber", "AuditNumber", "CustomerID", "TransactionDate", "Total") },
             { "Customer.PaymentReceipt", Of<DOCustomerOpen>("AuditNumber", "CustomerID", "TransactionDate", "Credit", "Reference") }
         };
@@ -110,7 +122,8 @@ namespace InfusionServer
             string[] columns = Columns(source, layout);
             return table.Cast<object>()
                 .Where(record => source.Where(record) && ReportParameterFilter.Selects(record, parameters))
-                .Select(record => string.Join("\t", columns.Select(column => Text(source.RecordType.GetProperty(column).GetValue(record, null)))))
+                .Select(record => string.Join("\t", columns.Select(column => Text(source.Computed.ContainsKey(column) ? source.Computed[column](store, record)
+                    : source.RecordType.GetProperty(column).GetValue(record, null)))))
                 .ToList();
         }
 

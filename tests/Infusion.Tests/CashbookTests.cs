@@ -223,6 +223,26 @@ namespace Infusion.Tests
             Assert.Equal(2, Session.CurrentClientHelper.ClientFinancial.GetAccountTransactionsByDatePosted(Cheque, DateTime.Today, DateTime.Today, false).Count);
         }
 
+        /// <summary>The receipt and payment screens (their constructors use a Dispatcher overload Mono lacks: followed through the code) post
+        /// a line of today's date split into lines of the date entered, through this command or, for a receipt to be banked, this call.</summary>
+        [Fact]
+        public void PostedSplitLines_JournalEachLineAtItsDate_AndTheReceiptIsBankedAtIt()
+        {
+            var vm = NewBankRec();
+            DOFinBankStatementTran dec5 = Line(vm, Sales, 300, 0, "Smith"), dec7 = Line(vm, Power, 200, 0, "Smith");
+            dec5.TransactionDate = new DateTime(2025, 12, 5);
+            dec7.TransactionDate = new DateTime(2025, 12, 7);
+            Split(vm, dec5, dec7);
+
+            Run(vm, vm.PostStatementCommand);
+            Assert.Equal(new[] { 5, 7, 5, 7 }, Server.Store.Table<DOFinJournal>().OrderBy(j => j.AccountID).Select(j => j.JournalDate.Day));
+
+            DOFinBankStatementTran banked = Line(vm, Sales, 90, 0, "Jones");
+            banked.TransactionDate = dec5.TransactionDate;
+            Session.CurrentClientHelper.ClientFinancial.PostCashbookPaymentReceipt(new List<DOFinBankStatementTran> { Split(vm, banked) }, new DOFinPaymentReceiptPayee { GLBankAccountID = Cheque });
+            Assert.Equal(dec5.TransactionDate, Server.Store.Table<DOFinDailyBanking>().Single().TransactionDate);
+        }
+
         /// <summary>The funds-transfer screen posts under a wait cursor (followed through the code): this is its call, the amount to left 0 between accounts of one currency.</summary>
         [Fact]
         public void PostFundsTransfer_DepositsTheAmountSent()

@@ -266,8 +266,12 @@ namespace Infusion.Tests
         {
             _usd.IsActive = true;
             DOCurrencyRate todays = Session.CurrentClientHelper.ClientFinancial.GetCurrenciesWithRates(DateTime.Today, DateTime.Today).Single().CurrencyRate;
+            Settings.System_BaseCurrency = 1;
             var vm = new EditCurrencyRateViewModel { CurrencyRate = todays };
             vm.ExchangeRate = 0.62;
+            AwaitBackground(() => Run(vm, vm.GetLatestRateCommand));
+            Assert.Equal("The exchange-rate service could not be reached for NZD to USD.", MessageBox.Shown.Last());
+            Assert.Equal(new object[] { 0.62, true, false }, new object[] { vm.ExchangeRate, vm.IsManual, vm.ShowIndicator });
 
             Assert.Null(Run(vm, vm.OKCommand));
             Assert.Equal("A realised gain/loss account must be selected.", MessageBox.Shown.Last());

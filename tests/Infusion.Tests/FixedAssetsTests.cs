@@ -114,7 +114,7 @@ namespace Infusion.Tests
             DOFixedAssetTransaction sale = Server.Store.Table<DOFixedAssetTransaction>().Single(t => t.TransactionType == AssetTransactionType.Sale && t.DepreciationID == 1);
             Assert.Equal("Sold for 1000.00, book value 1020.00: loss on sale 20.00", sale.Detail);
             var journals = Server.Store.Table<Infusion.DataObjects.Financials.DOFinJournal>().Where(j => j.AuditNum == sale.AuditNum);
-            Assert.Equal(new[] { 20d, -20d }, new[] { 420, 150 }.Select(a => journals.Single(j => j.AccountID == a).Amount));
+            Assert.Equal(new[] { 1000d, 180d, -1200d, 20d }, new[] { 430, 160, 150, 420 }.Select(a => journals.Single(j => j.AccountID == a).Amount));
         }
 
         [Fact]
@@ -280,7 +280,7 @@ namespace Infusion.Tests
             Run(vm, vm.SellAssetCommand);
 
             var journals = Server.Store.Table<Infusion.DataObjects.Financials.DOFinJournal>().Where(j => j.AuditNum == Server.Store.Table<DOFixedAssetTransaction>().Last().AuditNum);
-            Assert.Equal(new[] { 80d, -80d }, new[] { 150, 7 }.Select(a => journals.Single(j => j.AccountID == a).Amount));
+            Assert.Equal(new[] { -1200d, -80d }, new[] { 150, 7 }.Select(a => journals.Single(j => j.AccountID == a).Amount));
         }
     }
 

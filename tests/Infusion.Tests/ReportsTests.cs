@@ -448,6 +448,20 @@ namespace Infusion.Tests
         }
 
         [Fact]
+        public void GstReports_ShowEachBankLinesGst()
+        {
+            Server.Store.Table<DOFinTaxRate>().Add(new DOFinTaxRate { FinTaxRateID = 1, Rate = 15, DateFrom = new System.DateTime(2000, 1, 1), DateTo = new System.DateTime(2099, 1, 1) });
+            Server.Store.Table<DOFinTaxGroup>().Add(new DOFinTaxGroup { TaxGroupID = 3, TaxGroup = "GST", TaxRates = new List<DOFinTaxGroupRate> { new DOFinTaxGroupRate { TaxRateID = 1 } } });
+            Server.Store.Table<DOFinBankStatementTran>().Add(new DOFinBankStatementTran
+            {
+                TransactionDate = new System.DateTime(2026, 7, 1), Reference = "INV 42", Payee = "Meridian", Debit = 115, TaxGroupID = 3, TaxMode = TaxModeType.INCLUSIVE
+            });
+
+            foreach (string report in new[] { "Cashbook.GSTSummary", "Cashbook.GSTDetail" })
+                Assert.Equal(new[] { "2026-07-01\tINV 42\tMeridian\t115.00\t0.00\t15.00" }, Preview(report));
+        }
+
+        [Fact]
         public void DailyBankingReport_ListsTheBankingsOfTheBankAccountAndPaymentGroupChosen()
         {
             var bankings = Server.Store.Table<DOFinDailyBanking>();

@@ -33,6 +33,7 @@ namespace Infusion.ViewModels
         private BackgroundTaskManager<double, double> _bgWorker;
         private Timer _timer;
         private bool _sufficientTimeElapsed;
+        private string _refusal;
 
         #endregion
 
@@ -299,7 +300,18 @@ namespace Infusion.ViewModels
                 // Retrieval in progress so show the indicator, start the timer and retrieve the rate
                 ShowIndicator = true;
                 _timer.Start();
-                double result = GlobalFunctions.GetLatestYahooExchangeRate(BaseCurrency.ShortCode, CurrencyRate.Currency.ShortCode);
+                double result;
+                try
+                {
+                    result = GlobalFunctions.GetLatestYahooExchangeRate(BaseCurrency.ShortCode, CurrencyRate.Currency.ShortCode);
+                }
+                catch (Exception ex)
+                {
+                    // Refused: keep the reason to show, and the rate as it is
+                    _timer.Stop();
+                    _refusal = ex.Message;
+                    return double.NaN;
+                }
                 // sleep if the timer interval has not yet elapsed
                 if (!_sufficientTimeElapsed)
                 {
@@ -313,6 +325,12 @@ namespace Infusion.ViewModels
             },
              (result) =>
              {
+                 if (double.IsNaN(result))
+                 {
+                     ShowIndicator = false;
+                     _messageBoxService.ShowError(_refusal);
+                     return;
+                 }
                  // Retrieval complete so update exchange rate, clear the manual flag
                  // and cancel the indicator
                  ExchangeRate = result;
