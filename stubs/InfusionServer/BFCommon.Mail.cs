@@ -24,7 +24,8 @@ namespace InfusionServer
             { "Document", "Invoice", "Account statement", "Quote", "Receipt", "Packing slip", "Remittance advice", "Purchase order", "Letter" };
 
         /// <summary>
-        /// Sends the queued e-mail from the outgoing mail settings' sender into the mail folder and marks it sent. A held
+        /// Sends the queued e-mail from its document type's default sender, when one is set (BCC'd to it when the defaults say
+        /// so), else from the outgoing mail settings' sender, into the mail folder and marks it sent. A held
         /// e-mail (or one already sent) stays as it is; with no outgoing mail settings the send is refused and the e-mail stays queued.
         /// </summary>
         public void SendQueuedEmail(DOEmail email)
@@ -40,7 +41,8 @@ namespace InfusionServer
 
             Directory.CreateDirectory(MailFolder);
             string document = stored.DocumentType > 0 && stored.DocumentType < Documents.Length ? Documents[stored.DocumentType] : Documents[0];
-            using (var message = new MailMessage(settings.Email_OutgoingMailFrom, stored.RecipientEmail))
+            DOEmailMessage defaults = _server.Store.Table<DOEmailMessage>().FirstOrDefault(m => m.DocumentType == stored.DocumentType && !string.IsNullOrWhiteSpace(m.SendersEmail));
+            using (var message = new MailMessage(defaults == null ? settings.Email_OutgoingMailFrom : defaults.SendersEmail, stored.RecipientEmail))
             using (var client = new SmtpClient { DeliveryMethod = SmtpDeliveryMethod.SpecifiedPickupDirectory, PickupDirectoryLocation = MailFolder })
             {
                 message.Subject = string.Format("{0} {1}", document, stored.DocAuditNumber);
@@ -49,6 +51,11 @@ namespace InfusionServer
                     message.CC.Add(settings.Email_OutgoingMailCC);
                 if (!string.IsNullOrWhiteSpace(settings.Email_OutgoingMailBCC))
                     message.Bcc.Add(settings.Email_OutgoingMailBCC);
+                if (defaults != null && defaults.IsSendBCC)
+                    message.Bcc.Add(defaults.SendersEmail);
+                // Mono's pickup file names no envelope recipient: the BCC is written as a header for the file to show it.
+                if (message.Bcc.Count > 0)
+                    message.Headers.Add("Bcc", message.Bcc.ToString());
                 client.Send(message);
             }
             stored.SentDate = DateTime.Now;

@@ -272,7 +272,7 @@ namespace Infusion.Tests
         /// sends each tagged e-mail the queue lists through the client call their Email command and timer make.
         /// </remarks>
         [Fact]
-        public void QueuedEmails_AreRefusedWithoutMailSettings_ThenSentIntoTheMailFolderUnderTheirID_AHeldOneStaysQueued()
+        public void QueuedEmails_AreRefusedWithoutMailSettings_ThenSentIntoTheMailFolderFromTheDefaultSenderOfTheirDocument_AHeldOneStaysQueued()
         {
             var queue = Server.Store.Table<DOEmail>();
             queue.Add(new DOEmail { EmailID = 1, RecipientEmail = Guid.NewGuid().ToString("N") + "@example.com", DocAuditNumber = 11, DocumentType = 1, IsTagged = true });
@@ -284,12 +284,18 @@ namespace Infusion.Tests
             var settings = Server.Store.Table<DOApplicationSettingContext>().Single();
             settings.Email_OutgoingMailHost = "mail.example.com";
             settings.Email_OutgoingMailFrom = "accounts@example.com";
+            var defaults = new EmailDefaultsViewModel { EmailLinkType = (EmailLinkTypes)1, IsBccChecked = true };
+            defaults.SendersEmail.DataValue = "invoices@firm.example";
+            Run(defaults, defaults.OKCommand);
+            defaults.SaveMessage();
             foreach (DOEmail email in common.GetQueuedEmails().Where(e => e.IsTagged))
                 common.SendQueuedEmail(email);
 
             Assert.Equal(new[] { 2 }, common.GetQueuedEmails().Select(e => e.EmailID));
             Assert.Equal(new[] { 1, 2 }, queue.Select(e => e.EmailID));
-            Assert.Single(System.IO.Directory.GetFiles(InfusionServer.BFCommon.MailFolder), f => System.IO.File.ReadAllText(f).Contains(queue[0].RecipientEmail));
+            string sent = System.IO.Directory.GetFiles(InfusionServer.BFCommon.MailFolder).Select(System.IO.File.ReadAllText).Single(f => f.Contains(queue[0].RecipientEmail));
+            Assert.Contains("From: invoices@firm.example", sent);
+            Assert.Contains("Bcc: invoices@firm.example", sent);
         }
     }
 
