@@ -408,6 +408,7 @@ namespace InfusionServer
                 Value = total
             };
             SaveReprintReport(reprintReport);
+            banked.ForEach(d => d.ReprintReportID = reprintReport.ReprintReportID);
             return Records.Copy(reprintReport);
         }
 

@@ -447,15 +447,23 @@ namespace Infusion.Tests
             Assert.Equal(new[] { "B2\t8.00\t8.00" }, Preview("Financial.JournalBatch", Parameter("EntityCode", "B2")));
         }
 
+        /// <remarks>The bank deposit screen cannot be built under Mono (Dispatcher.BeginInvoke): this closes off through the
+        /// client call its Close Off makes, and previews the page as its Preview and the main window's reprint set it.</remarks>
         [Fact]
-        public void DailyBankingReport_ListsTheBankingsOfTheBankAccountAndPaymentGroupChosen()
+        public void DailyBankingReport_PreviewListsTheUnbankedBankingsOfTheBankAccountAndGroup_AReprintThoseItsCloseOffBanked()
         {
             var bankings = Server.Store.Table<DOFinDailyBanking>();
             bankings.Add(new DOFinDailyBanking { DailyBankingID = 1, GLBankAccountID = 5, PaymentGroupID = 2, TransactionDate = new System.DateTime(2026, 7, 1), AuditNumber = 11, Credit = 40 });
             bankings.Add(new DOFinDailyBanking { DailyBankingID = 2, GLBankAccountID = 6, PaymentGroupID = 2, TransactionDate = new System.DateTime(2026, 7, 1), AuditNumber = 12, Credit = 60 });
+            bankings.Add(new DOFinDailyBanking { DailyBankingID = 3, GLBankAccountID = 5, PaymentGroupID = 2, TransactionDate = new System.DateTime(2026, 6, 1), AuditNumber = 9, Credit = 20, IsBanked = true, ReprintReportID = 7 });
+            var banking = new[] { "2026-07-01\t11\t5\t40.00" };
 
-            Assert.Equal(new[] { "2026-07-01\t11\t5\t40.00" }, Preview("Financial.DailyBanking", Parameter("ReprintReportID", 0), Parameter("PaymentGroupID", 2),
+            Assert.Equal(banking, Preview("Financial.DailyBanking", Parameter("ReprintReportID", 0), Parameter("PaymentGroupID", 2),
                 Parameter("BankAccountID", 5), Parameter("PreviewDate", new System.DateTime(2026, 7, 2))));
+
+            var financial = Session.CurrentClientHelper.ClientFinancial;
+            var reprint = financial.CloseDailyBankings(new System.DateTime(2026, 7, 2), "DEP1", financial.GetDailyBankings(5, 2), new DOFinAccountGL { AccountID = 5 });
+            Assert.Equal(banking, Preview("Financial.DailyBanking", Parameter("ReprintReportID", reprint.ReprintReportID)));
         }
     }
 

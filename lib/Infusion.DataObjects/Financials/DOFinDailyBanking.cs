@@ -16,5 +16,7 @@ namespace Infusion.DataObjects.Financials
         [DataMember] public long AuditNumber { get; set; }
         [DataMember] public bool IsTagged { get; set; }
         [DataMember] public bool IsBanked { get; set; }
+        /// <summary>The daily banking report of the close-off that banked it (0 until banked).</summary>
+        [DataMember] public int ReprintReportID { get; set; }
     }
 }
