@@ -9,7 +9,8 @@ namespace InfusionServer
 {
     /// <summary>
     /// Whether an entity falls under a label report's parameters. A parameter whose Code names a property of the entity
-    /// selects on it: its Value, or its range from and to; the other parameters (quantity, layout...) select nothing.
+    /// selects on it: its Value, or its range from and to (as dates or numbers where the field is one); the other parameters
+    /// (quantity, layout...) select nothing.
     /// </summary>
     internal static class ReportParameterFilter
     {
@@ -24,12 +25,26 @@ namespace InfusionServer
                 string wanted = Convert.ToString(parameter.Value, CultureInfo.InvariantCulture);
                 if (!string.IsNullOrEmpty(wanted) && value != wanted)
                     return false;
-                if (!string.IsNullOrEmpty(parameter.RangeValueFrom) && string.CompareOrdinal(value, parameter.RangeValueFrom) < 0)
+                object field = property.GetValue(entity, null);
+                if (!string.IsNullOrEmpty(parameter.RangeValueFrom) && Compare(field, value, parameter.RangeValueFrom) < 0)
                     return false;
-                if (!string.IsNullOrEmpty(parameter.RangeValueTo) && string.CompareOrdinal(value, parameter.RangeValueTo) > 0)
+                if (!string.IsNullOrEmpty(parameter.RangeValueTo) && Compare(field, value, parameter.RangeValueTo) > 0)
                     return false;
             }
             return true;
+        }
+
+        /// <summary>A field (and its text) against a bound given as text: as dates or numbers where the field is one, else as text.</summary>
+        private static int Compare(object field, string value, string bound)
+        {
+            DateTime date;
+            decimal number, boundNumber;
+            if (field is DateTime && DateTime.TryParse(bound, CultureInfo.InvariantCulture, DateTimeStyles.None, out date))
+                return ((DateTime)field).CompareTo(date);
+            if (!(field is string) && decimal.TryParse(value, NumberStyles.Any, CultureInfo.InvariantCulture, out number)
+                && decimal.TryParse(bound, NumberStyles.Any, CultureInfo.InvariantCulture, out boundNumber))
+                return number.CompareTo(boundNumber);
+            return string.CompareOrdinal(value, bound);
         }
     }
 }

@@ -19,8 +19,8 @@ namespace InfusionServer
 {
     /// <summary>
     /// The store records a report is about and the fields a line of its page shows: by its file name where the report
-    /// reads other records than the rest of its type, else by its report type. Label reports list the records with labels
-    /// to print (a label quantity, not on hold); a quick print names its record by its parameters.
+    /// reads other records than the rest of its type or selects them otherwise, else by its report type. Label reports list
+    /// the records with labels to print (a label quantity, not on hold); a quick print names its record by its parameters.
     /// </summary>
     internal static class ReportRecords
     {
@@ -29,8 +29,10 @@ namespace InfusionServer
             public Type RecordType;
             public string[] Columns;
             public Func<object, bool> Where = record => true;
-            /// <summary>The field a parameter selects on where the program names it otherwise.</summary>
+            /// <summary>The field a parameter selects on where the program names it otherwise (given 0, the screens' "** All **", it selects all).</summary>
             public Dictionary<string, string> Fields = new Dictionary<string, string>();
+            /// <summary>What a parameter selects where its value names a field's value otherwise (a bank account by its "code : name").</summary>
+            public Func<InfusionStore, DOReportParameter, DOReportParameter> Selecting;
         }
 
         private static Source Of<T>(params string[] columns)
@@ -49,21 +51,29 @@ namespace InfusionServer
             return source;
         }
 
+        /// <summary>The customer type, marketing type and group the customer and label screens select on, by their names there.</summary>
+        private static Source ByCustomerFields(Source source)
+        {
+            source.Fields = new Dictionary<string, string> { { "CustomerType", "CustomerTypeID" }, { "MarketingType", "MarketingTypeID" }, { "CustomerGroup", "CustomerGroupID" } };
+            return source;
+        }
+
         private static readonly Dictionary<string, Source> ByFileName = new Dictionary<string, Source>
         {
             { "Admin.TransactionHistory", Of<DOFinJournal>("AuditNum", "JournalDate", "AccountID", "Debit", "Credit") },
             { "Admin.EmailAuditTrail", Of<DOEmail>("EmailID", "RecipientEmail", "DocAuditNumber", "CreatedDate", "SentDate") },
             { "Customer.TaxInvoice", Of<DOCustomerInvoice>("InvoiceNumber", "AuditNumber", "CustomerID", "TransactionDate", "Total") },
-            { "Customer.PaymentReceipt", Of<DOCustomerOpen>("AuditNumber", "CustomerID", "TransactionDate", "Credit", "Reference") }
+            { "Customer.PaymentReceipt", Of<DOCustomerOpen>("AuditNumber", "CustomerID", "TransactionDate", "Credit", "Reference") },
+            { "Cashbook.BankRec", new Source { RecordType = typeof(DOFinBankStatementTran), Columns = new[] { "TransactionDate", "Reference", "Payee", "Debit", "Credit" }, Selecting = BankRecParameter } }
         };
 
         private static readonly Dictionary<ReportType, Source> ByType = new Dictionary<ReportType, Source>();
 
         static ReportRecords()
         {
-            Add(Of<DOCustomer>("CustomerCode", "CustomerDisplayName", "CurrentBalance"), ReportType.CustomerStandard, ReportType.CustomerStatementRecord,
+            Add(ByCustomerFields(Of<DOCustomer>("CustomerCode", "CustomerDisplayName", "CurrentBalance")), ReportType.CustomerStandard, ReportType.CustomerStatementRecord,
                 ReportType.CustomerCreditManagement, ReportType.CustomerFinanceChargeReport, ReportType.CustomerLabel, ReportType.Customer);
-            Add(Labelled<DOCustomer>(c => c.LabelQuantity, "CustomerCode", "CustomerDisplayName", "LabelQuantity"), ReportType.CustomerLabels, ReportType.AddressLabels);
+            Add(ByCustomerFields(Labelled<DOCustomer>(c => c.LabelQuantity, "CustomerCode", "CustomerDisplayName", "LabelQuantity")), ReportType.CustomerLabels, ReportType.AddressLabels);
             Add(Of<DOCustomerInvoice>("InvoiceNumber", "CustomerID", "TransactionDate", "Total"), ReportType.CustomerSalesAnalysis, ReportType.Sale,
                 ReportType.CustomerTaxInvoice, ReportType.SalesPurchaseReport);
             Add(Of<DOCustomerAudit>("AuditNum", "CustomerID", "TransactionDate", "Debit", "Credit", "Reference"), ReportType.CustomerAudit);
@@ -105,13 +115,43 @@ namespace InfusionServer
             if (!ByFileName.TryGetValue(report.FileName ?? string.Empty, out source) && !ByType.TryGetValue(report.ReportType, out source))
                 return null;
             var table = (IEnumerable)typeof(InfusionStore).GetMethod("Table", Type.EmptyTypes).MakeGenericMethod(source.RecordType).Invoke(store, null);
-            var parameters = (report.Parameters ?? new List<DOReportParameter>()).Where(p => p.Code != "Quantity").Select(p => !source.Fields.ContainsKey(p.Code ?? string.Empty) ? p
-                : new DOReportParameter { Code = source.Fields[p.Code], Value = p.Value, RangeValueFrom = p.RangeValueFrom, RangeValueTo = p.RangeValueTo }).ToList();
+            var parameters = (report.Parameters ?? new List<DOReportParameter>()).Where(p => p.Code != "Quantity").Select(p => Selecting(store, source, p)).ToList();
             string[] columns = Columns(source, layout);
             return table.Cast<object>()
                 .Where(record => source.Where(record) && ReportParameterFilter.Selects(record, parameters))
                 .Select(record => string.Join("\t", columns.Select(column => Text(source.RecordType.GetProperty(column).GetValue(record, null)))))
                 .ToList();
+        }
+
+        /// <summary>The parameter as the record's field takes it.</summary>
+        private static DOReportParameter Selecting(InfusionStore store, Source source, DOReportParameter given)
+        {
+            string field;
+            if (source.Selecting != null)
+                return source.Selecting(store, given);
+            if (!source.Fields.TryGetValue(given.Code ?? string.Empty, out field))
+                return given;
+            object value = Convert.ToString(given.Value, CultureInfo.InvariantCulture) == "0" ? null : given.Value;
+            return new DOReportParameter { Code = field, Value = value, RangeValueFrom = given.RangeValueFrom, RangeValueTo = given.RangeValueTo };
+        }
+
+        /// <summary>The bank reconciliation page's bank account ("code : name", as the screen names it) and its start and end dates.</summary>
+        private static DOReportParameter BankRecParameter(InfusionStore store, DOReportParameter given)
+        {
+            string value = Convert.ToString(given.Value, CultureInfo.InvariantCulture);
+            if (string.IsNullOrEmpty(value))
+                return given;
+            switch (given.Code)
+            {
+                case "BankAccount":
+                    DOFinAccountGL account = store.Table<DOFinAccountGL>().FirstOrDefault(a => string.Format("{0} : {1}", a.AccountCode, a.Name) == value);
+                    return new DOReportParameter { Code = "GLBankAccountID", Value = account == null ? -1 : account.AccountID };
+                case "StartDate":
+                    return new DOReportParameter { Code = "TransactionDate", RangeValueFrom = value };
+                case "EndDate":
+                    return new DOReportParameter { Code = "TransactionDate", RangeValueTo = value };
+            }
+            return given;
         }
 
         /// <summary>The fields an edited layout names (any word of it that is a field of the record), else the report's own.</summary>

@@ -433,7 +433,12 @@ namespace Infusion.Tests
         {
             var vm = new ReportParameterViewModel { CurrentReport = Common.GetReport(fileName, 1, 1, ReportParameterDisplayType.Default) };
             foreach (var value in values)
-                vm.Parameters.Single(p => p.Code == value.Code).Value = value.Value;
+            {
+                var parameter = vm.Parameters.Single(p => p.Code == value.Code);
+                parameter.Value = value.Value;
+                parameter.RangeValueFrom = value.RangeValueFrom;
+                parameter.RangeValueTo = value.RangeValueTo;
+            }
             Run(vm, vm.PreviewReportCommand);
             return LastPage().Skip(1 + vm.Parameters.Count).ToArray();
         }
@@ -445,6 +450,33 @@ namespace Infusion.Tests
             Server.Store.Table<DOFinJournalBatch>().Add(new DOFinJournalBatch { FinJournalBatchID = 2, BatchCode = "B2", Debit = 8, Credit = 8 });
 
             Assert.Equal(new[] { "B2\t8.00\t8.00" }, Preview("Financial.JournalBatch", Parameter("EntityCode", "B2")));
+        }
+
+        [Fact]
+        public void CustomerLabelReport_ListsTheCustomersOfTheCustomerTypeMarketingTypeAndGroupsChosen_TypeAllListsEveryType()
+        {
+            var customers = Server.Store.Table<Infusion.DataObjects.Customers.DOCustomer>();
+            customers.Add(new Infusion.DataObjects.Customers.DOCustomer { CustomerID = 1, CustomerCode = "ACME", CustomerTypeID = 900, MarketingTypeID = 321, CustomerGroupID = 3 });
+            customers.Add(new Infusion.DataObjects.Customers.DOCustomer { CustomerID = 2, CustomerCode = "BOLT", CustomerTypeID = 901, MarketingTypeID = 321, CustomerGroupID = 3 });
+            customers.Add(new Infusion.DataObjects.Customers.DOCustomer { CustomerID = 3, CustomerCode = "COG", CustomerTypeID = 900, MarketingTypeID = 322, CustomerGroupID = 3 });
+            customers.Add(new Infusion.DataObjects.Customers.DOCustomer { CustomerID = 4, CustomerCode = "DOT", CustomerTypeID = 900, MarketingTypeID = 321, CustomerGroupID = 12 });
+            var groups = new DOReportParameter { Code = "CustomerGroup", RangeValueFrom = "2", RangeValueTo = "10" };
+
+            Assert.Equal(new[] { "ACME\t\t0.00" }, Preview("Customer.Label", Parameter("CustomerType", "900"), Parameter("MarketingType", "321"), groups));
+            Assert.Equal(new[] { "ACME\t\t0.00", "BOLT\t\t0.00" }, Preview("Customer.Label", Parameter("CustomerType", "0"), Parameter("MarketingType", "321"), groups));
+        }
+
+        [Fact]
+        public void BankRecReport_ListsTheLinesOfTheBankAccountBetweenTheDates()
+        {
+            Server.Store.Table<DOFinAccountGL>().Add(new DOFinAccountGL { AccountID = 41, AccountCode = "1-1100", Name = "Cheque" });
+            var lines = Server.Store.Table<DOFinBankStatementTran>();
+            lines.Add(new DOFinBankStatementTran { BankStatementTranID = 1, GLBankAccountID = 41, TransactionDate = new System.DateTime(2026, 7, 31), Reference = "R1", Credit = 10 });
+            lines.Add(new DOFinBankStatementTran { BankStatementTranID = 2, GLBankAccountID = 42, TransactionDate = new System.DateTime(2026, 7, 10), Reference = "R2", Credit = 20 });
+            lines.Add(new DOFinBankStatementTran { BankStatementTranID = 3, GLBankAccountID = 41, TransactionDate = new System.DateTime(2025, 7, 10), Reference = "R3", Credit = 30 });
+
+            Assert.Equal(new[] { "2026-07-31\tR1\t\t0.00\t10.00" }, Preview("Cashbook.BankRec", Parameter("BankAccount", "1-1100 : Cheque"),
+                Parameter("StartDate", "2026-07-01 00:00:00.000"), Parameter("EndDate", "2026-07-31 00:00:00.000")));
         }
 
         /// <remarks>The bank deposit screen cannot be built under Mono (Dispatcher.BeginInvoke): this closes off through the
