@@ -1018,7 +1018,9 @@ namespace Infusion.CommonUtilities
 
     /// <summary>
     /// The kinds of general-ledger account: the Members of the DOFinAccountGLfinObjectType lookup. Kept as numbers,
-    /// as the screens compare them with lookup members and account type IDs.
+    /// as the screens compare them with lookup members and account type IDs. The screens name the account that
+    /// journals are posted to (a bank account among them) GLAccount, FinancialAccount, Checking or ManagedBank, and
+    /// the group of accounts (whose total is kept in an Account Total under it) GLGroup or Account.
     /// </summary>
     public struct FinancialObjectType
     {
@@ -1040,13 +1042,12 @@ namespace Infusion.CommonUtilities
         public const int IBExpense = 6;
         public const int IBCost = 7;
         public const int IBOH = 8;
-        public const int FinancialAccount = 9;
+        public const int FinancialAccount = GLAccount;
         public const int ReconciliationsAllocations = 10;
         public const int InventoryNominal = 11;
-        /// <summary>A bank (cheque) account.</summary>
-        public const int Checking = 12;
-        public const int Account = GLAccount;
-        public const int ManagedBank = Checking;
+        public const int Checking = GLAccount;
+        public const int Account = GLGroup;
+        public const int ManagedBank = GLAccount;
         public const int Bank = 13;
         public const int Consolidation = 14;
         public const int InventoryAsset = 15;

@@ -37,9 +37,10 @@ namespace InfusionServer
             get { return _server.Store.Table<DOApplicationSettingContext>().First(); }
         }
 
+        /// <summary>A new account is active.</summary>
         public DOFinAccountGL CreateGLAccount()
         {
-            return new DOFinAccountGL { Children = new List<DOFinAccountGL>() };
+            return new DOFinAccountGL { IsActive = true, Children = new List<DOFinAccountGL>() };
         }
 
         public DOFinAccountGL GetGLAccountLite(int accountID)
@@ -110,9 +111,16 @@ namespace InfusionServer
                 .OrderBy(j => j.JournalDate).ThenBy(j => j.JournalID));
         }
 
+        /// <summary>The account types both opening-balance screens list (each throws for a type it has no case for).</summary>
+        private static readonly int[] OpeningBalanceTypes =
+        {
+            FinancialAccountType.Asset, FinancialAccountType.Liability, FinancialAccountType.Capital, FinancialAccountType.Income, FinancialAccountType.Expense
+        };
+
+        /// <summary>The active accounts of the types the opening-balance screens list, with their balance before the date.</summary>
         public List<DOFinAccountGLResult> GetOpeningBalanceFinancialAccounts(DateTime date, int branchID)
         {
-            var accounts = Accounts.Where(a => a.IsActive).OrderBy(a => a.SortNumber).Select(ToResult).ToList();
+            var accounts = Accounts.Where(a => a.IsActive && OpeningBalanceTypes.Contains(a.AccountTypeID)).OrderBy(a => a.SortNumber).Select(ToResult).ToList();
             foreach (DOFinAccountGLResult account in accounts)
             {
                 account.OpeningBalance = Math.Round(Ledger

@@ -19,8 +19,8 @@ namespace Infusion.Tests
             var rent = new DOFinAccountGL { AccountID = 2, AccountCode = "6000", Name = "Rent", IsActive = true, SortNumber = 1 };
             Server.Store.Table<DOFinAccountGL>().AddRange(new[] { sales, rent });
             var forecast = new DOLookupExternal { LookupID = 1, Collection = LookupExternal.BudgetLookupType, Description = "Forecast", IsActive = true };
-            var branch = new DOLookupExternal { LookupID = 2, Collection = LookupExternal.Branches, Description = "Head Office", IsActive = true };
-            Server.Store.Table<DOLookupExternal>().AddRange(new[] { forecast, branch });
+            var branch = Server.Store.Table<DOLookupExternal>().Single(l => l.Collection == LookupExternal.Branches);
+            Server.Store.Table<DOLookupExternal>().Add(forecast);
             Server.Store.Table<DOFinAccountBudget>().Add(new DOFinAccountBudget
             {
                 AccountBudgetID = 1, AccountID = 1, Account = sales, FinancialYear = new DateTime(2025, 4, 1), BudgetType = forecast, Branch = branch,
@@ -56,7 +56,7 @@ namespace Infusion.Tests
                 new DOFinAccountBalance { AccountID = 2, FinancialYear = new DateTime(2026, 4, 1) }
             });
             var vm = new FinAccountBalancesViewModel(new DOFinAccountGL { AccountID = 1 });
-            Assert.Equal("** All **", vm.Branches.Single().Description);
+            Assert.Equal(new[] { "** All **", "Head Office" }, vm.Branches.Select(b => b.Description));
 
             Assert.Equal(2024, vm.AccountBalancePreviousYear.FinancialYear.Year);
             Assert.Equal(2025, vm.AccountBalanceCurrentYear.FinancialYear.Year);
@@ -68,7 +68,8 @@ namespace Infusion.Tests
         {
             var forecast = new DOLookupExternal { LookupID = 1, Collection = LookupExternal.BudgetLookupType, Description = "Forecast", IsActive = true };
             Server.Store.Table<DOLookupExternal>().Add(forecast);
-            Server.Store.Table<DOFinAccountBudget>().Add(new DOFinAccountBudget { AccountBudgetID = 1, AccountID = 1, Account = new DOFinAccountGL { AccountID = 1 }, FinancialYear = new DateTime(2025, 4, 1), BudgetType = forecast, Total = 1200 });
+            Server.Store.Table<DOFinAccountBudget>().Add(new DOFinAccountBudget { AccountBudgetID = 1, AccountID = 1, Account = new DOFinAccountGL { AccountID = 1 }, FinancialYear = new DateTime(2025, 4, 1), BudgetType = forecast,
+                Branch = Server.Store.Table<DOLookupExternal>().Single(l => l.Collection == LookupExternal.Branches), Total = 1200 });
             var vm = new FinSingleAccountBudgetViewModel { SelectedBudgetType = forecast };
 
             vm.AccountGL = new DOFinAccountGL { AccountID = 1 };
@@ -91,7 +92,7 @@ namespace Infusion.Tests
                 new DOFinJournal { JournalID = 4, AccountID = 2, JournalDate = year.AddDays(3), Amount = 99 }
             });
             var vm = new FinAccountBalancesViewModel(new DOFinAccountGL { AccountID = 1 });
-            Assert.Single(vm.Branches);
+            Assert.Equal("** All **", vm.Branches[0].Description);
 
             DOFinAccountBalance current = vm.AccountBalanceCurrentYear;
             Assert.Equal(new[] { 100d, 40, 0, -15, 25, 125 }, new[] { current.OpeningBalance, current.Period1, current.Period2, current.Period3, current.Total, current.ClosingBalance });

@@ -91,24 +91,71 @@ namespace Infusion.Tests
         }
 
         /// <summary>
+        /// The account screen's add (its mode and view type) builds its notes panel with PresentationFramework and uses a
+        /// Dispatcher overload Mono lacks: this is what it does for a new account (the kind FinObjectTypes[6]) and its save;
+        /// then the account opened as the main window's edit opens it, and the list the opening-year screen starts from.
+        /// </summary>
+        [Fact]
+        public void NewAccount_IsActiveAndPostable_WithItsTransactionsAndBalances()
+        {
+            var financial = Session.CurrentClientHelper.ClientFinancial;
+            var vm = new FinAccountViewModel();
+            DOFinAccountGL account = financial.CreateGLAccount();
+            account.AccountCode = "6100";
+            account.FinObjectType = vm.FinObjectTypes[6];
+            account.AccountType = vm.AccountTypes.Single(t => t.Member == FinancialAccountType.Expense);
+            account = financial.SaveGLAccount(account);
+
+            vm.AccountGL = financial.GetGLAccount(account.AccountID);
+            Assert.True(vm.TransactionsVisible && vm.BalancesVisible);
+            Assert.Equal("6100", financial.GetOpeningBalanceFinancialAccounts(new DateTime(2026, 4, 1), 0).Single().AccountCode);
+        }
+
+        /// <summary>A group as the main window's edit opens it (its save, where the group gets its hidden total, builds the notes panel: followed through the code).</summary>
+        [Fact]
+        public void AccountScreen_TakesAGLGroupForItsGroup()
+        {
+            DOLookupInternal kind = Session.CurrentClientHelper.ClientLookup.GetLookupInternalsCached(LookupInternal.DOFinAccountGLfinObjectType).Single(k => k.Description == "GL Group");
+            var vm = new FinAccountViewModel { AccountGL = new DOFinAccountGL { FinObjectType = kind, Children = new List<DOFinAccountGL> { new DOFinAccountGL(), new DOFinAccountGL() } } };
+
+            Assert.False(vm.CanControlTotalingAccount);
+        }
+
+        /// <summary>
         /// The opening-balance screens start their account list through a Dispatcher overload Mono lacks: this is what the
-        /// program's balance grid does there once a balance is edited (CreateOpenBalanceJournal's call), then the screen's save.
+        /// program's balance grid does there once a balance is edited (CreateOpenBalanceJournal's call) at the branch the
+        /// screen selects first, then the screen's save.
         /// </summary>
         [Fact]
         public void OpeningBalance_EditedOnAnAccount_IsPostedTheDayBeforeTheYear()
         {
-            Server.Store.Table<DOFinAccountGL>().Add(new DOFinAccountGL { AccountID = 7, AccountCode = "3000", Name = "Capital", IsActive = true });
+            Server.Store.Table<DOFinAccountGL>().Add(new DOFinAccountGL { AccountID = 7, AccountCode = "3000", Name = "Capital", IsActive = true, AccountTypeID = FinancialAccountType.Capital });
             var financial = Session.CurrentClientHelper.ClientFinancial;
-            DOFinAccountGLResult row = financial.GetOpeningBalanceFinancialAccounts(new DateTime(2026, 4, 1), 0).Single();
+            int branchID = Session.CurrentClientHelper.ClientLookup.GetLookupExternalsCached(LookupExternal.BranchList, false)[0].LookupID;
+            DOFinAccountGLResult row = financial.GetOpeningBalanceFinancialAccounts(new DateTime(2026, 4, 1), branchID).Single();
             row.AdjustedOpeningBalance = -5000;
             bool needDefaultControl;
 
-            List<DOFinJournal> journals = financial.CreateOpenBalanceJournal(row, new DateTime(2026, 4, 1), new DateTime(2027, 3, 31), new List<DOFinJournal>(), out needDefaultControl, 0);
+            List<DOFinJournal> journals = financial.CreateOpenBalanceJournal(row, new DateTime(2026, 4, 1), new DateTime(2027, 3, 31), new List<DOFinJournal>(), out needDefaultControl, branchID);
             financial.SaveFinJournalsWithValidate(journals);
 
             DOFinJournal posted = Server.Store.Table<DOFinJournal>().Single();
-            Assert.Equal(new object[] { 7, -5000d, 5000d, new DateTime(2026, 3, 31) }, new object[] { posted.AccountID, posted.Amount, posted.Credit, posted.JournalDate });
-            Assert.Equal(-5000, financial.GetOpeningBalanceFinancialAccounts(new DateTime(2026, 4, 1), 0).Single().OpeningBalance);
+            Assert.Equal(new object[] { 7, -5000d, 5000d, new DateTime(2026, 3, 31), 371 }, new object[] { posted.AccountID, posted.Amount, posted.Credit, posted.JournalDate, posted.BranchID });
+            Assert.Equal(-5000, financial.GetOpeningBalanceFinancialAccounts(new DateTime(2026, 4, 1), branchID).Single().OpeningBalance);
+        }
+
+        /// <summary>Both opening-balance screens start from this list (see above) and throw for a type their switches have no case for.</summary>
+        [Fact]
+        public void OpeningBalances_ListTheAccountsOfTheTypesBothScreensList()
+        {
+            Server.Store.Table<DOFinAccountGL>().AddRange(new[]
+            {
+                new DOFinAccountGL { AccountID = 1, AccountCode = "3000", IsActive = true, AccountTypeID = FinancialAccountType.Capital },
+                new DOFinAccountGL { AccountID = 2, AccountCode = "5000", IsActive = true, AccountTypeID = FinancialAccountType.COGS },
+                new DOFinAccountGL { AccountID = 3, AccountCode = "2300", IsActive = true, AccountTypeID = FinancialAccountType.Tax }
+            });
+
+            Assert.Equal(new[] { "3000" }, Session.CurrentClientHelper.ClientFinancial.GetOpeningBalanceFinancialAccounts(new DateTime(2026, 4, 1), 0).Select(a => a.AccountCode));
         }
     }
 

@@ -44,7 +44,7 @@ namespace Infusion.Tests
         [Fact]
         public void Branches_ListTheBranches_TwoOrMoreTurnBranchesOn()
         {
-            AddLookups(LookupExternal.Branches, "Head Office", "Auckland");
+            AddLookups(LookupExternal.Branches, "Auckland");
             var vm = new FinManageBranchesViewModel();
 
             Assert.Equal(new[] { "Head Office", "Auckland" }, vm.ManageBranchesVM.Lookups.Select(l => l.Description));

@@ -4,12 +4,13 @@ namespace Infusion.ViewModels.Enums
 {
     /// <summary>
     /// The kinds of general-ledger account that the conversion balances screen tells apart, by the names it gives
-    /// them: more Members of the DOFinAccountGLfinObjectType lookup, beside those of FinancialObjectType.
+    /// them: Members of the DOFinAccountGLfinObjectType lookup, as the opening year screen lists the same kinds
+    /// (an account posted to, a reconciliations and allocations account) and the closing-stock inventory nominal.
     /// </summary>
     public static class FinObjectType
     {
-        public const int ProfitLoss = FinancialObjectType.InventoryNominal + 1;
-        public const int BalanceSheet = FinancialObjectType.InventoryNominal + 2;
-        public const int User1 = FinancialObjectType.InventoryNominal + 3;
+        public const int ProfitLoss = FinancialObjectType.InventoryNominal;
+        public const int BalanceSheet = FinancialObjectType.GLAccount;
+        public const int User1 = FinancialObjectType.ReconciliationsAllocations;
     }
 }
