@@ -49,27 +49,46 @@ namespace Infusion.Desktop
     public static class ListSelection
     {
         /// <summary>
-        /// The writable property of a type the list's items fit that is named for one of them (the list's last plural
-        /// word), the one sharing most words with the list (AccountTypes -> SelectedAccountType, CustomersPaged ->
-        /// SelectedCustomerResult); where none is, the only property the items fit (Databases -> SelectedItem); else none.
+        /// The writable property of a type the list's items fit that is paired with the list by name: the screen's lists
+        /// and such properties sharing a word are paired once each, the nearest names first (AccountTypes ->
+        /// SelectedAccountType before BankAccountTypes; CustomersPaged -> SelectedCustomerResult); an unpaired list takes
+        /// the only property its items fit (Databases -> SelectedItem), else the one unpaired Selected... of them, else none.
         /// </summary>
         public static PropertyInfo PropertyFor(PropertyInfo list, IEnumerable<PropertyInfo> properties)
         {
-            Type itemType = list.PropertyType.IsGenericType ? list.PropertyType.GetGenericArguments()[0] : null;
-            var fitting = properties.Where(p => itemType != null && p.CanWrite && p.GetSetMethod() != null && p.PropertyType != typeof(object)
-                && p.PropertyType.IsAssignableFrom(itemType) && (p.PropertyType == typeof(string) || !typeof(IEnumerable).IsAssignableFrom(p.PropertyType))).ToList();
-            var listWords = Words(list.Name);
-            string item = Words(Regex.Matches(list.Name, "[A-Z][a-z0-9]*s(?![a-z])").Cast<Match>().Select(m => m.Value).LastOrDefault() ?? list.Name).Last();
-            var best = fitting.Select(p => new { Property = p, Words = Words(p.Name) }).Where(p => p.Words.Contains(item))
-                .OrderByDescending(p => p.Words.Count(listWords.Contains)).FirstOrDefault();
-            return best != null ? best.Property : fitting.Count == 1 ? fitting[0] : null;
+            var picks = properties.Where(p => p.CanWrite && p.GetSetMethod() != null && p.PropertyType != typeof(object)
+                && (p.PropertyType == typeof(string) || !typeof(IEnumerable).IsAssignableFrom(p.PropertyType))).ToList();
+            var lists = properties.Where(p => p.PropertyType != typeof(string) && typeof(IEnumerable).IsAssignableFrom(p.PropertyType));
+            // Nearest: most words shared, fewest words of either not in the other; on a tie a Selected... property first.
+            var pairs = from l in lists
+                        from p in picks
+                        let shared = Words(l.Name).Intersect(Words(p.Name)).Count()
+                        where shared > 0 && Fits(l, p.PropertyType)
+                        orderby shared * 2 - Words(l.Name).Union(Words(p.Name)).Count() descending, p.Name.StartsWith("Selected") descending
+                        select new { List = l, Pick = p };
+            var paired = new Dictionary<string, PropertyInfo>();
+            foreach (var pair in pairs)
+                if (!paired.ContainsKey(pair.List.Name) && !paired.ContainsValue(pair.Pick))
+                    paired[pair.List.Name] = pair.Pick;
+            PropertyInfo named;
+            if (paired.TryGetValue(list.Name, out named))
+                return named;
+            var free = picks.Where(p => Fits(list, p.PropertyType)).ToList();
+            if (free.Count > 1)
+                free = free.Where(p => p.Name.StartsWith("Selected") && !paired.ContainsValue(p)).ToList();
+            return free.Count == 1 ? free[0] : null;
+        }
+
+        private static bool Fits(PropertyInfo list, Type type)
+        {
+            return list.PropertyType.IsGenericType && type.IsAssignableFrom(list.PropertyType.GetGenericArguments()[0]);
         }
 
         /// <summary>The words of a name, each in the singular ("ActiveCurrencies" -> Active, Currency), "Selected" left out.</summary>
         private static List<string> Words(string name)
         {
             return Regex.Matches(name, "[A-Z][a-z0-9]*").Cast<Match>().Select(m => m.Value)
-                .Select(w => w.EndsWith("ies") ? w.Substring(0, w.Length - 3) + "y" : w.EndsWith("s") && !w.EndsWith("ss") ? w.Substring(0, w.Length - 1) : w)
+                .Select(w => Regex.Replace(Regex.Replace(w, "ies$", "y"), "(ch|sh|x|ss)es$|(?<!s)s$", "$1"))
                 .Where(w => w != "Selected").ToList();
         }
     }

@@ -186,6 +186,8 @@ namespace Infusion.Tests
             Assert.Equal("SelectedAccountType", boundTo(typeof(FinAccountViewModel), "AccountTypes"));
             Assert.Equal("SelectedBankCountry", boundTo(typeof(FinAccountViewModel), "Countries"));
             Assert.Null(boundTo(typeof(FinAccountViewModel), "AccountFunctions"));
+            Assert.Null(boundTo(typeof(FinAccountViewModel), "BankAccountTypes"));
+            Assert.Equal("SelectedCurrency", boundTo(typeof(FinAccountViewModel), "ActiveCurrencies"));
             Assert.Equal("SelectedItem", boundTo(typeof(LoginViewModel), "Databases"));
         }
 
