@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Reflection.Emit;
 using Cinch;
 using Infusion.CommonUtilities;
 using Infusion.DataObjects;
@@ -78,17 +79,25 @@ namespace Infusion.Desktop
             { "ManagePendingQuotesViewModel.PageChangedCommand", new ParameterNeed(typeof(EventToCommandArgs), page: true) },
         };
 
-        /// <summary>A screen's own accept command, in the order a popup's OK looks for it; Add only on a screen that adds one thing.</summary>
+        /// <summary>The accept commands a popup's OK looks at first, in this order, among those that close the screen.</summary>
         private static readonly string[] AcceptCommands = { "OKCommand", "SaveCommand", "AddCommand" };
 
         /// <summary>
-        /// The command a popup's OK runs for the view model's type: its own OK, Save or (on an Add... screen) Add, which
-        /// keep the screen's checks and close it themselves; null where it has none, and OK closes it with true.
+        /// The command a popup's OK runs for the view model's type: the one whose body closes the screen, with true or
+        /// its own result (its OK, Save or Add first, else another such as Change Password), so that its checks hold;
+        /// null where none does (a Save that leaves the screen open), and OK closes it with true.
         /// </summary>
         public static string AcceptCommandOf(Type viewModelType)
         {
-            return AcceptCommands.FirstOrDefault(name => typeof(System.Windows.Input.ICommand).IsAssignableFrom(viewModelType.GetProperty(name)?.PropertyType ?? typeof(object))
-                && (name != "AddCommand" || viewModelType.Name.StartsWith("Add")));
+            Dictionary<string, MethodBase> bodies = CommandBodies.Of(viewModelType);
+            return bodies.Keys.OrderBy(name => Array.IndexOf(AcceptCommands, name) & int.MaxValue)
+                .FirstOrDefault(name => CommandBodies.ClosesWithTrue(bodies[name], viewModelType, new HashSet<MethodBase>(), 4));
+        }
+
+        /// <summary>Whether the button may run with the parameter picked: a paged list's Page Changed only with a page number.</summary>
+        public static bool CanHand(ParameterNeed need, object parameter)
+        {
+            return need == null || !need.Page || parameter != null;
         }
 
         /// <summary>What the named command of the view model's type reads from its parameter; null when it reads none.</summary>
@@ -168,6 +177,141 @@ namespace Infusion.Desktop
                 return name == null ? null : Enum.Parse(type, name);
             }
             return null;
+        }
+    }
+}
+
+namespace Infusion.Desktop
+{
+    /// <summary>What a view model's commands run, read from its code (IL): the method each command is made with, and what it calls.</summary>
+    public static class CommandBodies
+    {
+        private static readonly Dictionary<short, OpCode> Codes = typeof(OpCodes).GetFields(BindingFlags.Public | BindingFlags.Static)
+            .Select(f => (OpCode)f.GetValue(null)).ToDictionary(code => code.Value);
+
+        /// <summary>Each command property of the type, with the method its command is made to run (the last delegate made before the command is set).</summary>
+        public static Dictionary<string, MethodBase> Of(Type viewModelType)
+        {
+            var commands = viewModelType.GetProperties().Where(p => typeof(System.Windows.Input.ICommand).IsAssignableFrom(p.PropertyType)).Select(p => p.Name).ToList();
+            var bodies = new Dictionary<string, MethodBase>();
+            const BindingFlags declared = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static | BindingFlags.DeclaredOnly;
+            for (Type type = viewModelType; type != null && type.Module == viewModelType.Module; type = type.BaseType)
+            {
+                foreach (MethodBase method in type.GetConstructors(declared).Cast<MethodBase>().Concat(type.GetMethods(declared)))
+                {
+                    MethodBase delegated = null, made = null;
+                    foreach (Step step in Steps(method))
+                    {
+                        if (step.Code == OpCodes.Ldftn || step.Code == OpCodes.Ldvirtftn)
+                            delegated = step.Target as MethodBase;
+                        else if (step.Code == OpCodes.Newobj)
+                            made = delegated ?? made;
+                        else if (step.Code == OpCodes.Stfld || step.Code == OpCodes.Call || step.Code == OpCodes.Callvirt)
+                        {
+                            string name = commands.FirstOrDefault(c => step.Target.Name == "set_" + c || string.Equals(step.Target.Name.TrimStart('_'), c, StringComparison.OrdinalIgnoreCase));
+                            if (made != null && name != null && !bodies.ContainsKey(name))
+                                bodies[name] = made;
+                            made = delegated = null;
+                        }
+                    }
+                }
+            }
+            return bodies;
+        }
+
+        /// <summary>
+        /// Whether the method, or one of the view model's own it calls or makes a delegate of (to a depth), closes the
+        /// screen with true or the result it worked out: CloseActivePopUpCommand.Execute(true) or RaiseCloseRequest(true), not (false).
+        /// </summary>
+        public static bool ClosesWithTrue(MethodBase method, Type viewModelType, HashSet<MethodBase> seen, int depth)
+        {
+            bool closing = false;
+            foreach (Step step in Steps(method))
+            {
+                var called = step.Target as MethodBase;
+                if (called == null)
+                    continue;
+                if (called.Name == "get_CloseActivePopUpCommand")
+                    closing = step.OnThis;
+                else if (called.Name == "RaiseCloseRequest" && step.OnThis || closing && called.Name == "Execute")
+                {
+                    if (step.Constant != 0)
+                        return true;
+                    closing = false;
+                }
+                else if (depth > 0 && Owns(viewModelType, called.DeclaringType) && seen.Add(called) && ClosesWithTrue(called, viewModelType, seen, depth - 1))
+                    return true;
+            }
+            return false;
+        }
+
+        /// <summary>Whether the type is the view model's or one of its bases (or a class the compiler made inside one, for a lambda).</summary>
+        private static bool Owns(Type viewModelType, Type type)
+        {
+            for (; type != null; type = type.DeclaringType)
+                for (Type own = viewModelType; own != null && own.Module == viewModelType.Module; own = own.BaseType)
+                    if (own == type)
+                        return true;
+            return false;
+        }
+
+        /// <summary>An instruction that names a method or field, with the number loaded just before it (kept across a box or a new bool?) and whether the view model itself was loaded before that.</summary>
+        private sealed class Step
+        {
+            public OpCode Code;
+            public MemberInfo Target;
+            public int? Constant;
+            public bool OnThis;
+        }
+
+        private static IEnumerable<Step> Steps(MethodBase method)
+        {
+            byte[] il = method.GetMethodBody()?.GetILAsByteArray() ?? new byte[0];
+            Type[] typeArguments = method.DeclaringType != null && method.DeclaringType.IsGenericType ? method.DeclaringType.GetGenericArguments() : null;
+            Type[] methodArguments = method.IsGenericMethod ? method.GetGenericArguments() : null;
+            int? constant = null;
+            bool onThis = false;
+            for (int i = 0; i < il.Length;)
+            {
+                OpCode code = Codes[il[i] == 0xFE ? (short)(0xFE00 | il[i + 1]) : il[i]];
+                i += code.Size;
+                int operand = OperandSize(code.OperandType, il, i);
+                int token = operand == 4 ? BitConverter.ToInt32(il, i) : 0;
+                i += operand;
+                MemberInfo target = null;
+                if (code.OperandType == OperandType.InlineMethod || code.OperandType == OperandType.InlineField)
+                {
+                    try { target = method.Module.ResolveMember(token, typeArguments, methodArguments); }
+                    catch (ArgumentException) { }
+                    if (target != null)
+                        yield return new Step { Code = code, Target = target, Constant = constant, OnThis = onThis };
+                    if (code == OpCodes.Newobj && target?.DeclaringType == typeof(bool?))
+                        continue;
+                }
+                else if (code.Name.StartsWith("ldc.i4"))
+                {
+                    constant = code == OpCodes.Ldc_I4_S ? (sbyte)il[i - 1] : code == OpCodes.Ldc_I4 ? token : code.Value - OpCodes.Ldc_I4_0.Value;
+                    continue;
+                }
+                else if (code == OpCodes.Box)
+                    continue;
+                constant = null;
+                // The view model itself: its own this, or the one a lambda's class holds.
+                onThis = code == OpCodes.Ldarg_0 && !method.IsStatic || code == OpCodes.Ldfld && target.Name.EndsWith("__this");
+            }
+        }
+
+        private static int OperandSize(OperandType type, byte[] il, int at)
+        {
+            switch (type)
+            {
+                case OperandType.InlineNone: return 0;
+                case OperandType.ShortInlineBrTarget: case OperandType.ShortInlineI: case OperandType.ShortInlineVar: return 1;
+                case OperandType.InlineVar: return 2;
+                case OperandType.InlineI8: case OperandType.InlineR: return 8;
+                case OperandType.InlineSwitch: return 4 + 4 * BitConverter.ToInt32(il, at);
+                default: return 4;
+            }
         }
     }
 }

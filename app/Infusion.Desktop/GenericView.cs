@@ -25,8 +25,6 @@ namespace Infusion.Desktop
     /// </summary>
     public class GenericView : UserControl
     {
-        private static readonly string[] Hidden = { "DisplayName", "CloseActivePopUpCommand", "CloseWorkSpaceCommand" };
-
         /// <summary>How deep a data object's own data objects are shown.</summary>
         private const int ObjectDepth = 2;
 
@@ -82,8 +80,7 @@ namespace Infusion.Desktop
         {
             var fields = NewFieldGrid();
             var buttons = new WrapPanel { Margin = new Thickness(4) };
-            var properties = viewModel.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance)
-                .Where(p => p.GetIndexParameters().Length == 0 && !Hidden.Contains(p.Name) && !p.Name.StartsWith("_")).ToList();
+            List<PropertyInfo> properties = ListSelection.Shown(viewModel.GetType());
             foreach (PropertyInfo property in properties)
             {
                 if (typeof(ICommand).IsAssignableFrom(property.PropertyType))
@@ -133,8 +130,10 @@ namespace Infusion.Desktop
                     panel.Children.Add(text);
                 }
             }
-            _parameterButtons.Add(() => button.CommandParameter = CommandParameters.Pick(need, _selected, given()));
-            button.CommandParameter = CommandParameters.Pick(need, null, given());
+            // A paged list's page button stays shut while its word is no page number.
+            Action<object> hand = selected => button.IsEnabled = CommandParameters.CanHand(need, button.CommandParameter = CommandParameters.Pick(need, selected, given()));
+            _parameterButtons.Add(() => hand(_selected));
+            hand(null);
             return panel;
         }
 
@@ -181,6 +180,8 @@ namespace Infusion.Desktop
                 list.SetBinding(ItemsControl.ItemsSourceProperty, new Binding(path) { Mode = BindingMode.OneWay });
                 // The list's choice goes to the view model's property that belongs to it (AccountTypes -> SelectedAccountType).
                 PropertyInfo selected = ListSelection.PropertyFor(property, properties);
+                // ...and starts at the value the screen holds where it holds no pick yet (an account opened for edit at its type).
+                ListSelection.Start(_viewModel, property, properties);
                 if (selected != null)
                     list.SetBinding(Selector.SelectedItemProperty, new Binding(selected.Name) { Mode = BindingMode.TwoWay });
                 // The import/export screen's data-type list writes the type chosen into its routine before its fields are fetched, as the lost view's binding did.
@@ -208,7 +209,14 @@ namespace Infusion.Desktop
                         _selected = list.SelectedItem;
                     RefreshParameters();
                 };
-                list.SelectionChanged += (s, e) => { if (list.IsKeyboardFocusWithin) picked(); };
+                // The user's pick also goes to the value the screen saves (FinObjectTypes -> FinObjectType, Countries -> Country).
+                list.SelectionChanged += (s, e) =>
+                {
+                    if (!list.IsKeyboardFocusWithin)
+                        return;
+                    ListSelection.Picked(_viewModel, property, properties, list.SelectedItem);
+                    picked();
+                };
                 list.GotKeyboardFocus += (s, e) => picked();
                 return list;
             }

@@ -49,34 +49,121 @@ namespace Infusion.Desktop
     public static class ListSelection
     {
         /// <summary>
+        /// Lists whose pick the screen reads where their names alone do not lead: the bank deposit's groups go to its
+        /// SelectedPaymentMethod, read as the group; the backorder lists' to SelectedBackorder, not SelectedBackorders' (the rows ticked).
+        /// </summary>
+        private static readonly Dictionary<string, string> Named = new Dictionary<string, string>
+        {
+            { "CbDailyBankingViewModel.PaymentGroups", "SelectedPaymentMethod" },
+            { "ManageBackordersViewModel.PendingBackorders", "SelectedBackorder" },
+            { "CustomerPendingBackorderInvoiceViewModel.PendingBackorders", "SelectedBackorder" },
+        };
+
+        private static readonly string[] Hidden = { "DisplayName", "CloseActivePopUpCommand", "CloseWorkSpaceCommand" };
+
+        /// <summary>The properties the generic view shows of a view model: all but the window's title and close commands.</summary>
+        public static List<PropertyInfo> Shown(Type viewModelType)
+        {
+            return viewModelType.GetProperties(BindingFlags.Public | BindingFlags.Instance)
+                .Where(p => p.GetIndexParameters().Length == 0 && !Hidden.Contains(p.Name) && !p.Name.StartsWith("_")).ToList();
+        }
+
+        /// <summary>
         /// The writable property of a type the list's items fit that is paired with the list by name: the screen's lists
         /// and such properties sharing a word are paired once each, the nearest names first (AccountTypes ->
-        /// SelectedAccountType before BankAccountTypes; CustomersPaged -> SelectedCustomerResult); an unpaired list takes
-        /// the only property its items fit (Databases -> SelectedItem), else the one unpaired Selected... of them, else none.
+        /// SelectedAccountType before BankAccountTypes; CustomersPaged -> SelectedCustomerResult), a property only with a
+        /// list no other is nearer to (CurrentBankAccount is BankAccounts', not Accounts'), and one that is no Selected...
+        /// or Current... one only when its name begins with a word of the list's (BankAccountsFrom -> AccountFrom, not
+        /// Accounts -> TaxAccount). An unpaired list takes the only property its items fit (Databases -> SelectedItem),
+        /// else the one Selected... of them, else none; but not a property paired with another list (PaymentMethods is
+        /// not SelectedBankingMethod's), nor a text or a date that is no Selected... one and that no word of its name
+        /// joins to the list.
         /// </summary>
         public static PropertyInfo PropertyFor(PropertyInfo list, IEnumerable<PropertyInfo> properties)
         {
             var picks = properties.Where(p => p.CanWrite && p.GetSetMethod() != null && p.PropertyType != typeof(object)
                 && (p.PropertyType == typeof(string) || !typeof(IEnumerable).IsAssignableFrom(p.PropertyType))).ToList();
-            var lists = properties.Where(p => p.PropertyType != typeof(string) && typeof(IEnumerable).IsAssignableFrom(p.PropertyType));
+            var lists = properties.Where(p => p.PropertyType != typeof(string) && typeof(IEnumerable).IsAssignableFrom(p.PropertyType)).ToList();
             // Nearest: most words shared, fewest words of either not in the other; on a tie a Selected... property first.
+            Func<PropertyInfo, PropertyInfo, int> nearness = (l, p) => Words(l.Name).Intersect(Words(p.Name)).Count() * 2 - Words(l.Name).Union(Words(p.Name)).Count();
             var pairs = from l in lists
                         from p in picks
-                        let shared = Words(l.Name).Intersect(Words(p.Name)).Count()
-                        where shared > 0 && Fits(l, p.PropertyType)
-                        orderby shared * 2 - Words(l.Name).Union(Words(p.Name)).Count() descending, p.Name.StartsWith("Selected") descending
+                        where Words(l.Name).Intersect(Words(p.Name)).Any() && Fits(l, p.PropertyType)
+                            && (Regex.IsMatch(p.Name, "^(Selected|Current)") || Words(l.Name).Contains(Words(p.Name)[0]))
+                            && !lists.Any(other => Fits(other, p.PropertyType) && nearness(other, p) > nearness(l, p))
+                        orderby nearness(l, p) descending, p.Name.StartsWith("Selected") descending
                         select new { List = l, Pick = p };
-            var paired = new Dictionary<string, PropertyInfo>();
+            var paired = Named.Where(n => n.Key.StartsWith(list.ReflectedType.Name + "."))
+                .ToDictionary(n => n.Key.Substring(n.Key.IndexOf('.') + 1), n => picks.FirstOrDefault(p => p.Name == n.Value));
             foreach (var pair in pairs)
                 if (!paired.ContainsKey(pair.List.Name) && !paired.ContainsValue(pair.Pick))
                     paired[pair.List.Name] = pair.Pick;
             PropertyInfo named;
             if (paired.TryGetValue(list.Name, out named))
                 return named;
-            var free = picks.Where(p => Fits(list, p.PropertyType)).ToList();
+            var free = picks.Where(p => Fits(list, p.PropertyType)
+                && !paired.ContainsValue(p)
+                && (p.PropertyType != typeof(string) && p.PropertyType != typeof(DateTime) || p.Name.StartsWith("Selected") || Words(list.Name).Intersect(Words(p.Name)).Any())).ToList();
             if (free.Count > 1)
-                free = free.Where(p => p.Name.StartsWith("Selected") && !paired.ContainsValue(p)).ToList();
+                free = free.Where(p => p.Name.StartsWith("Selected")).ToList();
             return free.Count == 1 ? free[0] : null;
+        }
+
+        /// <summary>
+        /// The screen's value named for the list's item (FinObjectTypes -> FinObjectType, Countries -> Country), a number
+        /// (or a kind kept as one, or a DataWrapper of one) that the screen saves, and the item's Member or ID that goes there.
+        /// </summary>
+        private static KeyValuePair<PropertyInfo, string> ValueFor(PropertyInfo list, IEnumerable<PropertyInfo> properties)
+        {
+            PropertyInfo value = properties.FirstOrDefault(p => p.Name != list.Name && Words(p.Name).SequenceEqual(Words(list.Name))
+                && (ValueType(p) == typeof(int) || ValueType(p).GetMethod("op_Implicit", new[] { typeof(int) }) != null)
+                && (p.CanWrite || typeof(DataWrapperBase).IsAssignableFrom(p.PropertyType)));
+            Type item = list.PropertyType.IsGenericType ? list.PropertyType.GetGenericArguments()[0] : typeof(object);
+            string held = value == null ? null : new[] { "Member", value.Name + "ID" }.FirstOrDefault(name => item.GetProperty(name) != null);
+            return new KeyValuePair<PropertyInfo, string>(held == null ? null : value, held);
+        }
+
+        private static Type ValueType(PropertyInfo property)
+        {
+            Type type = property.PropertyType;
+            return typeof(DataWrapperBase).IsAssignableFrom(type) && type.IsGenericType ? type.GetGenericArguments()[0] : type;
+        }
+
+        /// <summary>A number as the value's type: itself, or the kind it makes (FinancialObjectType); a kind as its number.</summary>
+        private static object AsType(object value, Type type)
+        {
+            return value.GetType() == type ? value : type.GetMethods().Concat(value.GetType().GetMethods())
+                .First(m => m.Name == "op_Implicit" && m.ReturnType == type && m.GetParameters()[0].ParameterType == value.GetType()).Invoke(null, new[] { value });
+        }
+
+        /// <summary>The user's pick of an item also writes its Member or ID to the screen's value named for it, which the screen saves.</summary>
+        public static void Picked(object viewModel, PropertyInfo list, IEnumerable<PropertyInfo> properties, object item)
+        {
+            KeyValuePair<PropertyInfo, string> value = ValueFor(list, properties);
+            if (value.Key == null || item == null)
+                return;
+            object held = AsType(item.GetType().GetProperty(value.Value).GetValue(item, null), ValueType(value.Key));
+            if (typeof(DataWrapperBase).IsAssignableFrom(value.Key.PropertyType))
+                value.Key.PropertyType.GetProperty("DataValue").SetValue(value.Key.GetValue(viewModel, null), held, null);
+            else
+                value.Key.SetValue(viewModel, held, null);
+        }
+
+        /// <summary>A list whose pick holds nothing starts at the item of the screen's value (an account opened for edit at its stored type).</summary>
+        public static void Start(object viewModel, PropertyInfo list, IEnumerable<PropertyInfo> properties)
+        {
+            PropertyInfo pick = PropertyFor(list, properties);
+            KeyValuePair<PropertyInfo, string> value = ValueFor(list, properties);
+            if (pick == null || value.Key == null || pick.GetValue(viewModel, null) != null)
+                return;
+            object held = value.Key.GetValue(viewModel, null);
+            if (held is DataWrapperBase)
+                held = held.GetType().GetProperty("DataValue").GetValue(held, null);
+            held = AsType(held, typeof(int));
+            var items = list.GetValue(viewModel, null) as IEnumerable;
+            object start = items?.Cast<object>().FirstOrDefault(item => held.Equals(item.GetType().GetProperty(value.Value).GetValue(item, null)));
+            if (start != null)
+                pick.SetValue(viewModel, start, null);
         }
 
         private static bool Fits(PropertyInfo list, Type type)

@@ -156,6 +156,24 @@ namespace Infusion.Tests
         }
 
         [Fact]
+        public void PopupOK_RunsTheCommandThatClosesTheScreen_ElseClosesWithTrue()
+        {
+            var vm = new PasswordChangeViewModel { User = Session.CurrentClientHelper.ClientSecurity.GetUser(Session.CurrentUserSession.User.UserID) };
+            var ok = Command(vm, CommandParameters.AcceptCommandOf(vm.GetType()));
+            vm.Password = "abc";
+            vm.PasswordConfirm.DataValue = "abd";
+            Assert.False(ok.CanExecute(null));
+            vm.Password = vm.PasswordConfirm.DataValue = " ";
+            Assert.Null(Run(vm, ok));
+            Assert.Contains("Blank passwords are NOT allowed", MessageBox.Shown);
+
+            vm.Password = vm.PasswordConfirm.DataValue = "abc";
+            Assert.Equal(true, Run(vm, ok));
+            // The barcodes' Save leaves the screen open: OK closes it with true.
+            Assert.Null(CommandParameters.AcceptCommandOf(typeof(ProductBarcodesViewModel)));
+        }
+
+        [Fact]
         public void PagedList_PageChangedHandsThePageGivenBesideTheButton()
         {
             var customer = new Infusion.DataObjects.Customers.DOCustomer { CustomerID = 1, CustomerCode = "SMITH" };
@@ -169,7 +187,10 @@ namespace Infusion.Tests
             AwaitBackground(() => vm.PageChangedCommand.Execute((EventToCommandArgs)CommandParameters.Pick(page, null, "2")));
 
             Assert.Equal(new[] { "Q101" }, vm.PendingQuotes.Select(q => q.QuoteNumber));
-            Assert.Null(CommandParameters.Pick(page, null, "two"));
+            // A word that is no page number hands nothing, and the button stays shut.
+            foreach (string word in new[] { "two", "0" })
+                Assert.False(CommandParameters.CanHand(page, CommandParameters.Pick(page, null, word)));
+            Assert.True(CommandParameters.CanHand(page, CommandParameters.Pick(page, null, "2")));
         }
 
         [Fact]
@@ -177,7 +198,7 @@ namespace Infusion.Tests
         {
             Func<Type, string, string> boundTo = (type, list) =>
             {
-                var properties = type.GetProperties().ToList();
+                var properties = ListSelection.Shown(type);
                 return ListSelection.PropertyFor(properties.Single(p => p.Name == list), properties)?.Name;
             };
 
@@ -189,6 +210,54 @@ namespace Infusion.Tests
             Assert.Null(boundTo(typeof(FinAccountViewModel), "BankAccountTypes"));
             Assert.Equal("SelectedCurrency", boundTo(typeof(FinAccountViewModel), "ActiveCurrencies"));
             Assert.Equal("SelectedItem", boundTo(typeof(LoginViewModel), "Databases"));
+            // A property another list has, or a text or date no word joins to the list, is no list's pick.
+            Assert.Equal("SelectedBankingMethod", boundTo(typeof(CbBankRecReceiptViewModel), "BankingMethods"));
+            foreach (string list in new[] { "Branches", "PaymentMethods", "Accounts" })
+                Assert.Null(boundTo(typeof(CbBankRecReceiptViewModel), list));
+            Assert.Null(boundTo(typeof(CbBankRecPaymentViewModel), "Accounts"));
+            Assert.Null(boundTo(typeof(SearchStaffViewModel), "AvailableViews"));
+            Assert.Null(boundTo(typeof(ConnectedUsersViewModel), "ConnectedUsers"));
+            Assert.Null(boundTo(typeof(AssetDepreciationViewModel), "Months"));
+            // The bank deposit reads its group pick as SelectedPaymentMethod; a backorder list's pick is SelectedBackorder.
+            Assert.Equal("SelectedPaymentMethod", boundTo(typeof(CbDailyBankingViewModel), "PaymentGroups"));
+            Assert.Null(boundTo(typeof(CbDailyBankingViewModel), "PaymentMethods"));
+            Assert.Equal("SelectedBackorder", boundTo(typeof(ManageBackordersViewModel), "PendingBackorders"));
+        }
+
+        [Fact]
+        public void ListPick_ReachesTheValueItsScreenSaves()
+        {
+            // A country picked on a staff member's emergency contact is saved as its ID.
+            var contact = Session.CurrentClientHelper.ClientStaff.CreateStaffEmergencyContact(1);
+            var dialog = new ManageStaffEmergencyContactViewModel { CurrentContactDetail = contact.ContactDetail };
+            dialog.CurrentViewMode = ViewMode.Add;
+            var shown = ListSelection.Shown(typeof(PartyDetailsViewModel));
+            ListSelection.Picked(dialog.PartyDetailVM, shown.Single(p => p.Name == "Countries"), shown, dialog.PartyDetailVM.Countries.Single(c => c.Name == "Australia"));
+            Run(dialog, dialog.OKCommand);
+            dialog.EndEdit();
+            Assert.Equal(13, contact.ContactDetail.CountryID);
+
+            // An account opened for edit starts at its stored type; the kind picked is the one saved.
+            var financial = Session.CurrentClientHelper.ClientFinancial;
+            var vm = new FinAccountViewModel();
+            DOFinAccountGL account = financial.CreateGLAccount();
+            account.AccountCode = "6000";
+            account.FinObjectType = vm.FinObjectTypes[6];
+            account.AccountType = vm.AccountTypes.Single(t => t.Member == FinancialAccountType.Expense);
+            account = financial.SaveGLAccount(account);
+            vm.AccountID = account.AccountID;
+            vm.AccountGL = financial.GetGLAccount(account.AccountID);
+            shown = ListSelection.Shown(typeof(FinAccountViewModel));
+            foreach (var list in shown.Where(p => p.Name == "AccountTypes" || p.Name == "FinObjectTypes"))
+                ListSelection.Start(vm, list, shown);
+            ListSelection.Picked(vm, shown.Single(p => p.Name == "FinObjectTypes"), shown, vm.FinObjectTypes.Single(k => k.Description == "GL Group"));
+            vm.AccountGL.Name = "Wages";
+
+            vm.SaveCommand.Execute(null);
+
+            Assert.Equal(FinancialAccountType.Expense, vm.SelectedAccountType.Member);
+            Assert.Equal((int)FinancialObjectType.GLGroup, (int)vm.AccountGL.FinObjectTypeID);
+            Assert.DoesNotContain(MessageBox.Shown, m => m.Contains("Object reference"));
         }
 
         /// <summary>Hears the messages of these jobs with the argument types that MainWindowViewModel's sinks take.</summary>
