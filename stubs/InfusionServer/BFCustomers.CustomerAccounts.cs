@@ -35,17 +35,29 @@ namespace InfusionServer
 
         public List<DOCustomerOpen> GetCustomerPaymentsOutstanding(int customerID)
         {
-            return Records.CopyAll(Outstanding(customerID));
+            return StillOwing(Outstanding(customerID));
         }
 
         public List<DOCustomerOpen> GetCustomerOutstandingByCustomerIDTransactionDate(int customerID, DateTime dateFrom, DateTime dateTo)
         {
-            return Records.CopyAll(Outstanding(customerID).Where(o => o.TransactionDate.Date >= dateFrom.Date && o.TransactionDate.Date <= dateTo.Date));
+            return StillOwing(Outstanding(customerID).Where(o => o.TransactionDate.Date >= dateFrom.Date && o.TransactionDate.Date <= dateTo.Date));
         }
 
         private IEnumerable<DOCustomerOpen> Outstanding(int customerID)
         {
             return _server.Store.Table<DOCustomerOpen>().Where(o => o.CustomerID == customerID && o.PaidAmount != o.Credit).OrderBy(o => o.TransactionDate);
+        }
+
+        /// <summary>Copies of the open items, each with what is still owing on it as its Credit (so none of that is paid yet).</summary>
+        private static List<DOCustomerOpen> StillOwing(IEnumerable<DOCustomerOpen> items)
+        {
+            List<DOCustomerOpen> copies = Records.CopyAll(items);
+            foreach (DOCustomerOpen copy in copies)
+            {
+                copy.Credit -= copy.PaidAmount;
+                copy.PaidAmount = 0;
+            }
+            return copies;
         }
 
         /// <summary>The latest purchases come first.</summary>
@@ -133,8 +145,15 @@ namespace InfusionServer
             }
         }
 
-        /// <summary>Records the amount as an item open on the customer's account (owed when positive, a credit else) and posts it.</summary>
+        /// <summary>Records the amount as an item open on the customer's account and posts it.</summary>
         private void PostOpen(int customerID, int auditNum, DateTime date, DateTime dueDate, decimal amount, string reference, string details)
+        {
+            AddOpen(customerID, auditNum, date, dueDate, amount);
+            Post(customerID, auditNum, date, amount, reference, details);
+        }
+
+        /// <summary>Records the amount as an item open on the customer's account (owed when positive, a credit else).</summary>
+        private void AddOpen(int customerID, int auditNum, DateTime date, DateTime dueDate, decimal amount)
         {
             _server.Store.Table<DOCustomerOpen>().Add(new DOCustomerOpen
             {
@@ -145,7 +164,6 @@ namespace InfusionServer
                 DueDate = dueDate,
                 Credit = amount
             });
-            Post(customerID, auditNum, date, amount, reference, details);
         }
 
         /// <summary>Posts the amount (a debit when positive, else a credit) to the customer's account and balances.</summary>
@@ -210,6 +228,9 @@ namespace InfusionServer
                 discount += payment.Discount;
             }
             int auditNum = auditNumber == 0 ? NextAuditNum() : auditNumber;
+            // What is left unallocated stays open as a credit, to be allocated later.
+            if (unallocatedAmount != 0)
+                AddOpen(customer.CustomerID, auditNum, paymentDate, paymentDate, -unallocatedAmount);
             Post(customer.CustomerID, auditNum, paymentDate, -received, reference, "Payment");
             // What is settled (the amounts posted, each with its discount) leaves customer control: the discounts go to customer
             // discounts and the rest (the payment screen's nett) into the bank account.

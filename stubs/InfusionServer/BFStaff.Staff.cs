@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Infusion.CommonUtilities;
 using Infusion.DataObjects;
 using Infusion.DataObjects.Staff;
 using System.Collections.ObjectModel;
@@ -78,7 +79,12 @@ namespace InfusionServer
 
         public DOStaffMember GetStaffMember(int staffMemberID)
         {
-            return Records.Copy(StaffNotDeleted.FirstOrDefault(s => s.StaffMemberID == staffMemberID));
+            DOStaffMember staffMember = Records.Copy(StaffNotDeleted.FirstOrDefault(s => s.StaffMemberID == staffMemberID));
+            // The member's images are those the screen stored for it (apart from the member).
+            if (staffMember != null)
+                staffMember.Thumbnails = Records.CopyAll(_server.Store.Table<DOResource>()
+                    .Where(r => r.Entity == InfusionEntity.Staff && r.EntityID == staffMemberID && r.ResourceType == ResourceType.Image));
+            return staffMember;
         }
 
         public DOStaffMember GetStaffMemberByCode(string staffCode)

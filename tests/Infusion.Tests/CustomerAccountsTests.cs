@@ -369,6 +369,28 @@ namespace Infusion.Tests
             Assert.DoesNotContain(Server.Store.Table<DOCustomerOpen>(), o => o.Matched);
         }
 
+        [Fact]
+        public void Match_SettlesAnInvoiceWithAPaymentLeftUnallocated()
+        {
+            var customer = AddCustomer(5);
+            customer.CurrentBalance = 23;
+            AddOpen(5, 31, July31, 23);
+            var customers = Session.CurrentClientHelper.ClientCustomers;
+            // The payment screen's Unallocated (WPF; its server call is run): 23 received, none of it allocated.
+            customers.ReceiveCustomerPayments(customers.GetCustomerPaymentsOutstanding(5), 23, customers.GetCustomerByCustomerIDFull(5), 1, July31, 110,
+                Session.CurrentClientHelper.ClientAdmin.GetNextAuditNum(AuditNumType.CustomerPayment), string.Empty, "CHQ1");
+            var vm = new MatchInvoicesToCreditNotesViewModel();
+            AwaitBackground(() => vm.SelectedCustomer = customer);
+            var details = vm.MatchInvoicesToCreditNotesDetailsVM;
+
+            Assert.Equal(new[] { 23m, -23m }, details.Transactions.Select(t => t.Credit));
+            details.Transactions[0].Matched = details.Transactions[1].Matched = true;
+            details.SetTaggedTotalForSelectedTransactions();
+            Assert.Equal(true, Run(vm, vm.MatchCommand));
+            Assert.Empty(customers.GetCustomerPaymentsOutstanding(5));
+            Assert.Equal(0m, customer.CurrentBalance);
+        }
+
         // Credit management and stop credit
 
         [Fact]
@@ -581,10 +603,27 @@ namespace Infusion.Tests
             Assert.Equal(3, auditNumber);
             Assert.Equal(new[] { "110 125", "450 5", "610 -130" }, Server.Store.Table<DOFinJournal>().Where(j => j.AuditNum == auditNumber).Select(j => j.AccountID + " " + j.Amount));
             Assert.Equal(21.75m, Server.Store.Table<DOCustomer>().Single().CurrentBalance);
-            Assert.Equal(new[] { 31.75m }, customers.GetCustomerPaymentsOutstanding(5).Select(o => o.Credit - o.PaidAmount));
+            Assert.Equal(new[] { 31.75m, -10m }, customers.GetCustomerPaymentsOutstanding(5).Select(o => o.Credit - o.PaidAmount));
             // July's balances as kept: the invoices current, the August payment forward.
             DOCustomerBalances july = customers.GetCustomerBalances(5, July31);
             Assert.Equal(new[] { 151.75m, -130m }, new[] { july.BalanceCurrent, july.BalanceForward });
+        }
+
+        [Fact]
+        public void ReceivePayment_PayAllAfterAPartPayment_PaysWhatIsStillOwing()
+        {
+            AddCustomer(5).CurrentBalance = 55;
+            AddOpen(5, 1, July31, 115, 50);
+            AddOpen(5, 2, July31, -15, -5);
+            var customers = Session.CurrentClientHelper.ClientCustomers;
+            // Pay All posts each outstanding item's Credit.
+            List<DOCustomerOpen> payments = customers.GetCustomerPaymentsOutstanding(5);
+            payments.ForEach(p => p.PostedAmount = p.Credit);
+
+            customers.ReceiveCustomerPayments(payments, 0, customers.GetCustomerByCustomerIDFull(5), 1, July31, 110, 3, string.Empty, "CHQ2");
+
+            Assert.Equal(0m, Server.Store.Table<DOCustomer>().Single().CurrentBalance);
+            Assert.Empty(customers.GetCustomerPaymentsOutstanding(5));
         }
     }
 }

@@ -6,6 +6,7 @@ using Infusion.CommonUtilities;
 using Infusion.DataObjects;
 using Infusion.DataObjects.Staff;
 using Infusion.ViewModels;
+using Infusion.ViewModels.Helpers;
 using Xunit;
 
 namespace Infusion.Tests
@@ -85,6 +86,23 @@ namespace Infusion.Tests
 
             Assert.Equal("Jill", member.EmergencyContacts[0].ContactDetail.FirstName);
             Assert.Equal("Jo", Server.Store.Table<DOStaffMember>().Single().EmergencyContacts.Single().ContactDetail.FirstName);
+        }
+
+        [Fact]
+        public void Image_AddedAndSaved_ComesBackWhenTheMemberIsReopened()
+        {
+            Staff(1, "DEE", "Dee");
+            var staff = Session.CurrentClientHelper.ClientStaff;
+            // The staff screen (WPF, followed through the code): Add Image makes the resource; Save saves the member without
+            // its thumbnails, then its new images.
+            DOResource image = staff.CreateResource(ResourceType.Image, InfusionEntity.Staff);
+            image.FileName = "dee.png";
+            DOStaffMember member = staff.GetStaffMember(1);
+            member.Thumbnails = null;
+            staff.SaveStaffMember(member);
+            CommonFunctions.SaveResources(new List<DOResource> { image }, 1, Session.CurrentClientHelper, false);
+
+            Assert.Equal(new[] { "dee.png" }, staff.GetStaffMember(1).Thumbnails.Select(t => t.FileName));
         }
     }
 }
