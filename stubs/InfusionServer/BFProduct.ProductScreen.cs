@@ -85,8 +85,12 @@ namespace InfusionServer
 
         public DOProductComponent SaveProductComponent(DOProductComponent productComponent)
         {
+            // The kitset tab gives the component its screen's product, whose pricing levels point back at it: the stored
+            // component holds no such loop, which no copy could serialize (the tab's reads hand the product back).
+            DOProductComponent stored = Records.Copy(productComponent);
+            stored.ProductObject = null;
             Table<DOProductComponent>().RemoveAll(c => c.ParentID == productComponent.ParentID && c.ComponentID == productComponent.ComponentID);
-            Table<DOProductComponent>().Add(Records.Copy(productComponent));
+            Table<DOProductComponent>().Add(stored);
             return Records.Copy(productComponent);
         }
 

@@ -55,20 +55,22 @@ namespace InfusionServer
         }
 
         /// <summary>
-        /// The number sequence of each stock screen that shows its next number and leaves taking it to the save: orders,
-        /// receipts, and write-offs and transfers (saved as sales), which share one. The manual sale takes its own.
+        /// The number sequence of each stock screen that shows its next number: orders, receipts, and write-offs and
+        /// transfers (saved as sales), which share one, leave taking it to the save; the manual sale takes its own.
         /// </summary>
         private static readonly Dictionary<ProductTransactionType, AuditNumType> _numberedBy = new Dictionary<ProductTransactionType, AuditNumType>
         {
             { ProductTransactionType.Order, AuditNumType.ProductOrder },
             { ProductTransactionType.ReceiveInventory, AuditNumType.ReceiveInventory },
             { ProductTransactionType.WriteOff, AuditNumType.InventoryTransfer },
-            { ProductTransactionType.SaleOrInvoice, AuditNumType.TRISales }
+            { ProductTransactionType.SaleOrInvoice, AuditNumType.TRISales },
+            { ProductTransactionType.ManualSale, AuditNumType.OrderManualSaleProduct }
         };
 
         /// <summary>
-        /// A transaction saved with the next number of its sequence takes it, as the manual sale takes its own on saving;
-        /// a new one whose number is already taken (another screen saved it first) takes the next free one.
+        /// A transaction saved with the next number of its sequence takes it; a new one whose number is already taken
+        /// (another screen saved it first) takes the next free one. The manual sale takes its number itself before it
+        /// saves: its number is taken when a stored manual sale holds it.
         /// </summary>
         private void TakeOrderNumber(DOProductTransaction transaction)
         {
@@ -78,7 +80,10 @@ namespace InfusionServer
                 return;
             var admin = (IBFAdmin)_server.GetService(typeof(IBFAdmin));
             int current = admin.GetCurrentAuditNum(numberType);
-            if (transaction.ProductTransactionID == 0 && number <= current)
+            bool taken = transaction.TransactionType == ProductTransactionType.ManualSale
+                ? Table<DOProductTransaction>().Any(t => t.TransactionType == ProductTransactionType.ManualSale && t.OrderNumber == transaction.OrderNumber)
+                : number <= current;
+            if (transaction.ProductTransactionID == 0 && taken)
                 transaction.OrderNumber = (number = current + 1).ToString();
             if (number == current + 1)
                 admin.UpdateAuditNum(numberType, number, false);

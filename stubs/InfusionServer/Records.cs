@@ -33,12 +33,13 @@ namespace InfusionServer
             return copy;
         }
 
-        /// <summary>A list of the same kind holding a copy of each record of the list.</summary>
+        /// <summary>A list of the same kind holding a copy of each record of the list (a List of an array, which a restore reads back for an IList).</summary>
         private static System.Collections.IList CopyList(System.Collections.IList list)
         {
             if (list == null)
                 return null;
-            var copy = (System.Collections.IList)Activator.CreateInstance(list.GetType());
+            Type type = list.GetType();
+            var copy = (System.Collections.IList)Activator.CreateInstance(type.IsArray ? typeof(List<>).MakeGenericType(type.GetElementType()) : type);
             foreach (object record in list)
                 copy.Add(Copy(record));
             return copy;

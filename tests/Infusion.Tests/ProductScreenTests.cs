@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.IO;
 using System.Linq;
 using Cinch;
 using Infusion.CommonUtilities;
@@ -35,6 +36,13 @@ namespace Infusion.Tests
             var screen = OpenProductScreen(Session.CurrentClientHelper.ClientProducts.GetProductByProductCode(productCode));
             screen.ProductSettingTab = AddEditProductViewModel.ProductSettingTabs.Kitsets;
             return screen.ProductKitsetsVM;
+        }
+
+        /// <summary>Backs the store up (the backup screen's job) into a new folder; returns the backup's name.</summary>
+        private string BackUp()
+        {
+            Session.CurrentClientHelper.ClientAdmin.SetDefaultBackupFolder(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName);
+            return Session.CurrentClientHelper.ClientAdmin.DatabaseBackup();
         }
 
         private List<DOProductComponent> Components
@@ -81,6 +89,25 @@ namespace Infusion.Tests
             Assert.Equal(new[] { "The kitset must have a quantity of zero to modify it's components." }, MessageBox.Shown);
             Assert.Single(Components);
             Assert.Empty(Visualizer.Opened);
+        }
+
+        [Fact]
+        public void KitsetTab_AComponentAdded_LeavesTheStoreToBackUp()
+        {
+            Server.Store.Table<DOProductPricingMethod>().Add(new DOProductPricingMethod { ProductPricingMethodID = 1, Description = "Fixed" });
+            AddProduct(1, "SANDER").PricingLevels.Add(new DOProductPricingLevel { PricingLevelID = 1, PricingMethodID = 1 });
+            AddProduct(2, "JIGSAW");
+            // The screen recalculates the pricing levels of the product it opens, pointing each back at the product.
+            var vm = OpenKitsetTab("SANDER");
+            // The tab's Add saves behind a WaitCursor (WPF, followed through the code): the component it makes, given the screen's product.
+            DOProductComponent component = Session.CurrentClientHelper.ClientProducts.CreateProductComponent(1, 2);
+            component.ProductObject = vm.CurrentProduct;
+            component.Quantity = 2;
+            Session.CurrentClientHelper.ClientProducts.SaveProductComponent(component);
+
+            BackUp();
+
+            Assert.Equal("JIGSAW", OpenKitsetTab("SANDER").KitsetItems.Single().ComponentObject.ProductCode);
         }
 
         // The make-up of a kitset on a transaction line
@@ -236,6 +263,18 @@ namespace Infusion.Tests
             var reopened = OpenProductScreen(Session.CurrentClientHelper.ClientProducts.GetProductByProductCode("BOLT"));
             Assert.Equal("Retail", reopened.PricingLevels.Single().LookupExternalObject.Description);
             Assert.Single(Session.CurrentClientHelper.ClientProducts.DuplicateProductByProductCode("BOLT", true).PricingLevels);
+        }
+
+        [Fact]
+        public void RestoredProduct_WithItsPricingLevels_Opens()
+        {
+            Server.Store.Table<DOProductPricingMethod>().Add(new DOProductPricingMethod { ProductPricingMethodID = 1, Description = "Fixed" });
+            AddProduct(1, "PLANE").PricingLevels.Add(new DOProductPricingLevel { PricingLevelID = 1, PricingMethodID = 1, PriceExclusive = 10 });
+            Session.CurrentClientHelper.ClientAdmin.DatabaseRestore(BackUp());
+
+            var screen = OpenProductScreen(Session.CurrentClientHelper.ClientProducts.GetProductByProductCode("PLANE"));
+
+            Assert.Equal(10, screen.PricingLevels.Single().PriceExclusive);
         }
     }
 }

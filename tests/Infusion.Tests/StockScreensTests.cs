@@ -189,6 +189,35 @@ namespace Infusion.Tests
             Assert.Equal(6, Server.Store.Table<DOAuditNum>().Single().AuditNum);
         }
 
+        /// <summary>
+        /// Saving a manual sale is followed through the code (it holds a WaitCursor, WPF): the screen takes the number it
+        /// shows while that is the next one, then saves its new sale with it, as the client calls here do.
+        /// </summary>
+        [Fact]
+        public void ManualSaleProducts_TwoNewSalesShowingOneNumber_TheLaterSavedTakesTheNextFreeOne()
+        {
+            Server.Store.Table<DOAuditNum>().Add(new DOAuditNum { AuditNumType = AuditNumType.OrderManualSaleProduct, AuditNum = 70 });
+            var first = new ManualSaleProductsViewModel();
+            var second = new ManualSaleProductsViewModel();
+            foreach (var sale in new[] { first, second })
+            {
+                Choose("AddCommand");
+                sale.ShowAllSavedTransactionsCommand.Execute(null);
+                Assert.Equal("71", sale.CurrentTransaction.OrderNumber);
+            }
+
+            var admin = Session.CurrentClientHelper.ClientAdmin;
+            foreach (var sale in new[] { first, second })
+            {
+                if (sale.CurrentTransaction.OrderNumber == (admin.GetCurrentAuditNum(AuditNumType.OrderManualSaleProduct) + 1).ToString())
+                    admin.UpdateAuditNum(AuditNumType.OrderManualSaleProduct, Convert.ToInt32(sale.CurrentTransaction.OrderNumber), false);
+                sale.CurrentTransaction = Session.CurrentClientHelper.ClientProducts.SaveProductTransactionAndLinesAtomic(sale.CurrentTransaction);
+            }
+
+            Assert.Equal(new[] { "71", "72" }, new[] { first, second }.Select(s => s.CurrentTransaction.OrderNumber));
+            Assert.Equal(72, Server.Store.Table<DOAuditNum>().Single().AuditNum);
+        }
+
         // The stocktake manager (its list of open stocktakes loads through the dispatcher: the tests set it as loaded)
 
         private DOProduct AddProduct(int id, string code, decimal inStock, bool isKitset = false, bool tracksSerials = false)
