@@ -974,7 +974,8 @@ namespace Infusion.CommonUtilities
         GeneralAccount,
         Grouping,
         Bank,
-        BankAccount,
+        /// <summary>The main window's name for a bank account: the same kind as Bank.</summary>
+        BankAccount = Bank,
         Inventory
     }
 

@@ -116,9 +116,9 @@ namespace InfusionServer
         }
 
         /// <summary>
-        /// Marks the line posted and journals each of its lines (itself, or its children with an amount when it is split: the
-        /// payment screen's blank line posts nothing) at the line's own date: its amount on its account against the bank account;
-        /// the tax part of a GST-inclusive line goes to the tax control account.
+        /// Marks the line posted (a split line at its first line's date) and journals each of its lines (itself, or its children
+        /// with an amount when it is split: the payment screen's blank line posts nothing) at the line's own date: its amount on
+        /// its account against the bank account; the tax part of a GST-inclusive line goes to the tax control account.
         /// </summary>
         private void PostJournals(DOFinBankStatementTran tran, int auditNum)
         {
@@ -128,6 +128,7 @@ namespace InfusionServer
             tran.TranAuditNum = auditNum;
             tran.HasChildren |= tran.Children != null && tran.Children.Count > 0;
             List<DOFinBankStatementTran> lines = LinesOf(tran);
+            tran.TransactionDate = lines.Select(l => l.TransactionDate).DefaultIfEmpty(tran.TransactionDate).First();
             foreach (var day in lines.GroupBy(l => l.TransactionDate.Date))
                 AddJournal(tran.GLBankAccountID, day.First().TransactionDate, day.Sum(l => l.Credit - l.Debit), auditNum);
             foreach (DOFinBankStatementTran line in lines)
@@ -163,6 +164,19 @@ namespace InfusionServer
                 .Sum(l => Math.Round(l.Amount * l.Rate / (100 + l.Rate), 2));
         }
 
+        /// <summary>
+        /// The GST of a daily-banking deposit line: what the cash receipts its close-off banked (the rows stamped with the
+        /// close-off's report) journaled on the tax control accounts, as those receipts keep no line of their own.
+        /// </summary>
+        internal static double BankedTaxOf(InfusionStore store, DOFinBankStatementTran deposit)
+        {
+            var reports = store.Table<DOFinReprintReport>().Where(r => r.Source == "Daily Banking" && r.Audit == deposit.TranAuditNum).Select(r => r.ReprintReportID).ToList();
+            var receipts = store.Table<DOFinDailyBanking>().Where(d => reports.Contains(d.ReprintReportID)).Select(d => d.AuditNumber).ToList();
+            DOApplicationSettingContext settings = store.Table<DOApplicationSettingContext>().First();
+            return store.Table<DOFinJournal>().Where(j => receipts.Contains(j.AuditNum) && j.AccountID != 0
+                && (j.AccountID == settings.Financials_CtlLnkTaxIncome || j.AccountID == settings.Financials_CtlLnkTaxExpense)).Sum(j => j.Amount);
+        }
+
         /// <summary>The sum of the tax group's rates (not the system's own) in force on the date.</summary>
         private static double TaxRateOf(InfusionStore store, int taxGroupID, DateTime date)
         {
@@ -183,14 +197,19 @@ namespace InfusionServer
             AddJournal(accountID, date, amount, NextAuditNumber());
         }
 
-        /// <summary>Journals the amount (debit when positive, credit when negative) to the account, posted now under the audit number.</summary>
+        /// <summary>
+        /// Journals the amount (debit when positive, credit when negative) to the account, posted now under the audit number, at
+        /// the company's default branch (the posting names none).
+        /// </summary>
         internal void AddJournal(int accountID, DateTime date, double amount, long auditNum)
         {
             var journals = _server.Store.Table<DOFinJournal>();
+            DOLookupExternal branch = GetDefaultBranch();
             journals.Add(new DOFinJournal
             {
                 JournalID = journals.Select(j => j.JournalID).DefaultIfEmpty().Max() + 1,
                 AccountID = accountID,
+                BranchID = branch == null ? 0 : branch.LookupID,
                 JournalDate = date,
                 TransactionDate = date,
                 Amount = amount,

@@ -111,16 +111,38 @@ namespace InfusionServer
                 .OrderBy(j => j.JournalDate).ThenBy(j => j.JournalID));
         }
 
-        /// <summary>The account types both opening-balance screens list (each throws for a type it has no case for).</summary>
-        private static readonly int[] OpeningBalanceTypes =
+        /// <summary>The account types the opening-year screen's switch handles (it throws for a type it has no case for).</summary>
+        private static readonly int[] OpeningYearTypes =
         {
-            FinancialAccountType.Asset, FinancialAccountType.Liability, FinancialAccountType.Capital, FinancialAccountType.Income, FinancialAccountType.Expense
+            FinancialAccountType.Journal, FinancialAccountType.Summary, FinancialAccountType.Title, FinancialAccountType.Asset, FinancialAccountType.Liability,
+            FinancialAccountType.Capital, FinancialAccountType.Income, FinancialAccountType.Cost, FinancialAccountType.Expense
         };
 
-        /// <summary>The active accounts of the types the opening-balance screens list, with their balance before the date.</summary>
+        /// <summary>The account types the conversion screen's switch handles (it throws for a type it has no case for).</summary>
+        private static readonly int[] ConversionTypes =
+        {
+            FinancialAccountType.None, FinancialAccountType.Asset, FinancialAccountType.Liability, FinancialAccountType.Capital, FinancialAccountType.Income,
+            FinancialAccountType.COGS, FinancialAccountType.Expense, FinancialAccountType.UndistributedCapital, FinancialAccountType.Tax, FinancialAccountType.Memo
+        };
+
+        /// <summary>
+        /// The account types of the screen that asks with the date: the year screen asks with a financial year's start, the
+        /// conversion screen with its conversion date; a conversion date that starts a year, which either may ask with, gets the
+        /// types both handle.
+        /// </summary>
+        private int[] OpeningBalanceTypes(DateTime date)
+        {
+            DateTime yearStart = Settings.System_FinancialYear;
+            if (date.Month != yearStart.Month || date.Day != yearStart.Day)
+                return ConversionTypes;
+            return date.Date == Settings.System_ConversionDate.Date ? OpeningYearTypes.Intersect(ConversionTypes).ToArray() : OpeningYearTypes;
+        }
+
+        /// <summary>The active accounts of the types the opening-balance screen asking with the date lists, with their balance before the date.</summary>
         public List<DOFinAccountGLResult> GetOpeningBalanceFinancialAccounts(DateTime date, int branchID)
         {
-            var accounts = Accounts.Where(a => a.IsActive && OpeningBalanceTypes.Contains(a.AccountTypeID)).OrderBy(a => a.SortNumber).Select(ToResult).ToList();
+            int[] types = OpeningBalanceTypes(date);
+            var accounts = Accounts.Where(a => a.IsActive && types.Contains(a.AccountTypeID)).OrderBy(a => a.SortNumber).Select(ToResult).ToList();
             foreach (DOFinAccountGLResult account in accounts)
             {
                 account.OpeningBalance = Math.Round(Ledger

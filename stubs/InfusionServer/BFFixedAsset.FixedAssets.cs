@@ -193,11 +193,14 @@ namespace InfusionServer
             return new DOFixedAssetSaleValue { SaleDate = saleDate, SaleValue = saleValue, BookValue = bookValue, IsLossOnSale = saleValue < bookValue };
         }
 
+        /// <summary>A sale needs the gain and loss codes of the asset's type, and an account of the chart for each other code it posts to.</summary>
         public bool ValidateAssetSaleAccountCodes(bool suppressExceptions, DOFixedAsset asset)
         {
-            if (TypeCode(asset.AssetTypeID, t => t.GainGLID) != null && TypeCode(asset.AssetTypeID, t => t.LossGLID) != null)
-                return true;
-            return Refuse(suppressExceptions, "Please ensure the Gain and Loss on Sale accounts of this Asset's type have been set up.");
+            if (TypeCode(asset.AssetTypeID, t => t.GainGLID) == null || TypeCode(asset.AssetTypeID, t => t.LossGLID) == null)
+                return Refuse(suppressExceptions, "Please ensure the Gain and Loss on Sale accounts of this Asset's type have been set up.");
+            if (new Func<DOFixedAssetGLCode, string>[] { t => t.AdjustGLID, t => t.AccumDepGLID, t => t.AssetGLID }.Any(code => AccountOfCode(asset.AssetTypeID, code) == null))
+                return Refuse(suppressExceptions, "Please ensure the Asset, Accumulated Depreciation and Adjustment accounts of this Asset's type have been set up.");
+            return true;
         }
 
         /// <summary>

@@ -53,11 +53,11 @@ namespace InfusionServer
             return source;
         }
 
-        /// <summary>The bank lines with the GST of each (BFFinancial.TaxOf).</summary>
+        /// <summary>The bank lines with the GST of each (BFFinancial.TaxOf; of a daily-banking deposit, its cash receipts', BankedTaxOf).</summary>
         private static Source BankLinesWithGst()
         {
             Source source = Of<DOFinBankStatementTran>("TransactionDate", "Reference", "Payee", "Debit", "Credit", "GST");
-            source.Computed["GST"] = (store, record) => BFFinancial.TaxOf(store, (DOFinBankStatementTran)record);
+            source.Computed["GST"] = (store, record) => BFFinancial.TaxOf(store, (DOFinBankStatementTran)record) + BFFinancial.BankedTaxOf(store, (DOFinBankStatementTran)record);
             return source;
         }
 

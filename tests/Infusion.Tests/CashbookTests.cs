@@ -243,6 +243,38 @@ namespace Infusion.Tests
             Assert.Equal(dec5.TransactionDate, Server.Store.Table<DOFinDailyBanking>().Single().TransactionDate);
         }
 
+        /// <summary>A split line as the receipt and payment screens post it (see above) is listed by the bank reconciliation up to its
+        /// lines' date: GetStatementLinesSynchronous's call (the screen's constructor uses a Dispatcher overload Mono lacks).</summary>
+        [Fact]
+        public void PostedSplitLine_TakesItsLinesDate_OnTheBankReconciliation()
+        {
+            var vm = NewBankRec();
+            DOFinBankStatementTran sales = Line(vm, Sales, 300, 0, "Smith"), power = Line(vm, Power, 200, 0, "Smith");
+            sales.TransactionDate = power.TransactionDate = new DateTime(2025, 12, 5);
+            Split(vm, sales, power);
+
+            Run(vm, vm.PostStatementCommand);
+
+            var listed = Session.CurrentClientHelper.ClientFinancial.GetBankStatementCurrentByTransactionDateTo(vm.CurrentBankAccount, new DateTime(2025, 12, 7));
+            Assert.Equal(new DateTime(2025, 12, 5), listed.Single().TransactionDate);
+        }
+
+        /// <summary>A receipt posted before the year, read as the opening-year screen reads it, at the branch it selects first (see LedgerTests).</summary>
+        [Fact]
+        public void PostedLines_BelongToTheDefaultBranch_WhereTheYearScreenReadsThem()
+        {
+            DOFinAccountGL cheque = Server.Store.Table<DOFinAccountGL>().Single(a => a.AccountID == Cheque);
+            cheque.IsActive = true;
+            cheque.AccountTypeID = FinancialAccountType.Asset;
+            var vm = NewBankRec();
+            Line(vm, Sales, 2460, 0, "Smith").TransactionDate = new DateTime(2026, 3, 15);
+
+            Run(vm, vm.PostStatementCommand);
+
+            int branchID = Session.CurrentClientHelper.ClientLookup.GetLookupExternalsCached(LookupExternal.BranchList, false)[0].LookupID;
+            Assert.Equal(2460, Session.CurrentClientHelper.ClientFinancial.GetOpeningBalanceFinancialAccounts(Settings.System_FinancialYear, branchID).Single().OpeningBalance);
+        }
+
         /// <summary>The funds-transfer screen posts under a wait cursor (followed through the code): this is its call, the amount to left 0 between accounts of one currency.</summary>
         [Fact]
         public void PostFundsTransfer_DepositsTheAmountSent()

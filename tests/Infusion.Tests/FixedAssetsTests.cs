@@ -139,6 +139,16 @@ namespace Infusion.Tests
         }
 
         [Fact]
+        public void SellAsset_NeedsAnAccountForEachCodeItPostsTo()
+        {
+            Server.Store.Table<DOFixedAssetType>().Add(new DOFixedAssetType { FixedAssetTypeID = 4, Description = "Tools", GainGLID = "410", LossGLID = "420", AdjustGLID = "430", AccumDepGLID = "160" });
+            AddAsset("TOOL01", 4, 1000, StraightLine, 0.1, 550);
+
+            Assert.Null(new SellAssetViewModel { EntityCode = "TOOL01" }.CurrentAsset);
+            Assert.Equal("Please ensure the Asset, Accumulated Depreciation and Adjustment accounts of this Asset's type have been set up.", MessageBox.Shown.Single());
+        }
+
+        [Fact]
         public void ProcessingDepreciation_MovesEachUnsoldAssetByItsOwnMethodAndRate_InActiveGroupsOnly()
         {
             AddAsset("DV", 1, 1000, DiminishingValue, 0.24, 1000);

@@ -144,7 +144,7 @@ namespace Infusion.Tests
             Assert.Equal(-5000, financial.GetOpeningBalanceFinancialAccounts(new DateTime(2026, 4, 1), branchID).Single().OpeningBalance);
         }
 
-        /// <summary>Both opening-balance screens start from this list (see above) and throw for a type their switches have no case for.</summary>
+        /// <summary>The year screen starts from this list (see above), asking with a financial year's start, and throws for a type its switch has no case for.</summary>
         [Fact]
         public void OpeningBalances_ListTheAccountsOfTheTypesBothScreensList()
         {
@@ -156,6 +156,26 @@ namespace Infusion.Tests
             });
 
             Assert.Equal(new[] { "3000" }, Session.CurrentClientHelper.ClientFinancial.GetOpeningBalanceFinancialAccounts(new DateTime(2026, 4, 1), 0).Select(a => a.AccountCode));
+        }
+
+        /// <summary>
+        /// The year screen asks with a financial year's start and lists a cost account and the closing-stock (summary, inventory
+        /// nominal) account; the conversion screen asks with its conversion date and lists cost of goods sold (see above).
+        /// </summary>
+        [Fact]
+        public void OpeningBalances_ListTheAccountsOfTheTypesTheAskingScreenHandles()
+        {
+            Server.Store.Table<DOFinAccountGL>().AddRange(new[]
+            {
+                new DOFinAccountGL { AccountID = 1, AccountCode = "1300", IsActive = true, AccountTypeID = FinancialAccountType.Summary, FinObjectTypeID = FinancialObjectType.InventoryNominal },
+                new DOFinAccountGL { AccountID = 2, AccountCode = "5100", IsActive = true, AccountTypeID = FinancialAccountType.Cost },
+                new DOFinAccountGL { AccountID = 3, AccountCode = "5000", IsActive = true, AccountTypeID = FinancialAccountType.COGS }
+            });
+            Server.Store.Table<DOApplicationSettingContext>().Single().System_ConversionDate = new DateTime(2025, 10, 15);
+            var financial = Session.CurrentClientHelper.ClientFinancial;
+
+            Assert.Equal(new[] { "1300", "5100" }, financial.GetOpeningBalanceFinancialAccounts(new DateTime(2025, 4, 1), 371).Select(a => a.AccountCode));
+            Assert.Equal(new[] { "5000" }, financial.GetOpeningBalanceFinancialAccounts(new DateTime(2025, 10, 15), 371).Select(a => a.AccountCode));
         }
     }
 

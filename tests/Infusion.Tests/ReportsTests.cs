@@ -466,6 +466,22 @@ namespace Infusion.Tests
                 Assert.Equal(new[] { "2026-07-01\tINV 42\tMeridian\t115.00\t0.00\t15.00" }, Preview(report));
         }
 
+        /// <remarks>The receipt and bank deposit screens cannot be built under Mono (Dispatcher.BeginInvoke): this posts a cash
+        /// receipt through the receipt screen's call and banks it through the call the deposit's Close Off makes.</remarks>
+        [Fact]
+        public void GstReports_ShowTheGstOfTheCashReceiptsADepositBanked()
+        {
+            Server.Store.Table<DOFinTaxRate>().Add(new DOFinTaxRate { FinTaxRateID = 1, Rate = 15, DateFrom = new System.DateTime(2000, 1, 1), DateTo = new System.DateTime(2099, 1, 1) });
+            Server.Store.Table<DOFinTaxGroup>().Add(new DOFinTaxGroup { TaxGroupID = 3, TaxGroup = "GST", TaxRates = new List<DOFinTaxGroupRate> { new DOFinTaxGroupRate { TaxRateID = 1 } } });
+            Server.Store.Table<Infusion.DataObjects.Transient.DOApplicationSettingContext>().Single().Financials_CtlLnkTaxIncome = 50;
+            var financial = Session.CurrentClientHelper.ClientFinancial;
+            var receipt = new DOFinBankStatementTran { GLBankAccountID = 5, TransactionGLAccountID = 40, TransactionDate = new System.DateTime(2026, 7, 1), Credit = 115, TaxGroupID = 3, TaxMode = TaxModeType.INCLUSIVE };
+            financial.PostCashbookPaymentReceipt(new List<DOFinBankStatementTran> { receipt }, new DOFinPaymentReceiptPayee { GLBankAccountID = 5 });
+            financial.CloseDailyBankings(new System.DateTime(2026, 7, 2), "DEP1", financial.GetDailyBankings(5, 0), new DOFinAccountGL { AccountID = 5 });
+
+            Assert.Equal(new[] { "2026-07-02\tDEP1\tBank Deposit\t0.00\t115.00\t-15.00" }, Preview("Cashbook.GSTSummary"));
+        }
+
         [Fact]
         public void CustomerLabelReport_ListsTheCustomersOfTheCustomerTypeMarketingTypeAndGroupsChosen_TypeAllListsEveryType()
         {
