@@ -9,8 +9,8 @@ namespace InfusionServer
 {
     /// <summary>
     /// Whether an entity falls under a label report's parameters. A parameter whose Code names a property of the entity
-    /// selects on it: its Value, or its range from and to (as dates or numbers where the field is one); the other parameters
-    /// (quantity, layout...) select nothing.
+    /// selects on it: its Value (DBNull: no value), or its range from and to (as dates or numbers where the field is one); the
+    /// other parameters (quantity, layout...) select nothing.
     /// </summary>
     internal static class ReportParameterFilter
     {
@@ -24,6 +24,8 @@ namespace InfusionServer
                 string value = Convert.ToString(property.GetValue(entity, null), CultureInfo.InvariantCulture) ?? string.Empty;
                 string wanted = Convert.ToString(parameter.Value, CultureInfo.InvariantCulture);
                 if (!string.IsNullOrEmpty(wanted) && value != wanted)
+                    return false;
+                if (parameter.Value is DBNull && property.GetValue(entity, null) != null)
                     return false;
                 object field = property.GetValue(entity, null);
                 if (!string.IsNullOrEmpty(parameter.RangeValueFrom) && Compare(field, value, parameter.RangeValueFrom) < 0)

@@ -29,7 +29,8 @@ namespace InfusionServer
             public Type RecordType;
             public string[] Columns;
             public Func<object, bool> Where = record => true;
-            /// <summary>The field a parameter selects on where the program names it otherwise (given 0, the screens' "** All **", it selects all).</summary>
+            /// <summary>The field a parameter selects on where the program names it otherwise (given 0, the screens' "** All **", it selects all;
+            /// a range bound of 0 leaves the range open).</summary>
             public Dictionary<string, string> Fields = new Dictionary<string, string>();
             /// <summary>The columns a line shows that the record does not hold but the store gives.</summary>
             public Dictionary<string, Func<InfusionStore, object, object>> Computed = new Dictionary<string, Func<InfusionStore, object, object>>();
@@ -103,8 +104,8 @@ namespace InfusionServer
             Add(Of<DOFinJournal>("AuditNum", "JournalDate", "AccountID", "Debit", "Credit"), ReportType.Company);
             Add(Of<DOFinBankStatementTran>("TransactionDate", "Reference", "Payee", "Debit", "Credit"), ReportType.Money, ReportType.MoneyCashBook,
                 ReportType.BankRec, ReportType.DailyBankingReport);
-            Add(new Source { RecordType = typeof(DOFinDailyBanking), Columns = new[] { "TransactionDate", "AuditNumber", "GLBankAccountID", "Credit" }, Fields = { { "BankAccountID", "GLBankAccountID" } } },
-                ReportType.CashbookCloseOff);
+            Add(new Source { RecordType = typeof(DOFinDailyBanking), Columns = new[] { "TransactionDate", "AuditNumber", "GLBankAccountID", "Credit" },
+                Where = record => ((DOFinDailyBanking)record).IsTagged || ((DOFinDailyBanking)record).IsBanked, Selecting = DailyBankingParameter }, ReportType.CashbookCloseOff);
             Add(Of<DOAuditChange>("CreatedDate", "Entity", "EntityID", "AuditDesc", "OldValue", "NewValue"), ReportType.AdminAudit, ReportType.AuditEventReport);
             Add(Of<DOFinBankStatementImportRule>("DisplayName", "Memo", "OtherParty"), ReportType.FinancialMyob2Import);
             Add(Of<DOEmail>("EmailID", "RecipientEmail", "DocAuditNumber", "CreatedDate", "SentDate"), ReportType.CueReport);
@@ -145,12 +146,23 @@ namespace InfusionServer
             if (!source.Fields.TryGetValue(given.Code ?? string.Empty, out field))
                 return given;
             object value = Convert.ToString(given.Value, CultureInfo.InvariantCulture) == "0" ? null : given.Value;
-            return new DOReportParameter { Code = field, Value = value, RangeValueFrom = given.RangeValueFrom, RangeValueTo = given.RangeValueTo };
+            return new DOReportParameter { Code = field, Value = value, RangeValueFrom = Open(given.RangeValueFrom), RangeValueTo = Open(given.RangeValueTo) };
         }
 
-        /// <summary>The bank reconciliation page's bank account ("code : name", as the screen names it) and its start and end dates.</summary>
+        /// <summary>A range bound as the field takes it: 0 (the screens' new lookup) leaves the range open.</summary>
+        private static string Open(string bound)
+        {
+            return bound == "0" ? null : bound;
+        }
+
+        /// <summary>
+        /// The bank reconciliation page's bank account ("code : name", as the screen names it), its start and end dates, and its
+        /// closed date: none (the screen's preview) selects the lines not closed off, a reprint's the lines closed off at it.
+        /// </summary>
         private static DOReportParameter BankRecParameter(InfusionStore store, DOReportParameter given)
         {
+            if (given.Code == "ClosedDate")
+                return new DOReportParameter { Code = "ClosedDate", Value = given.DateTimeValue == default(DateTime) ? (object)DBNull.Value : given.DateTimeValue };
             string value = Convert.ToString(given.Value, CultureInfo.InvariantCulture);
             if (string.IsNullOrEmpty(value))
                 return given;
@@ -165,6 +177,17 @@ namespace InfusionServer
                     return new DOReportParameter { Code = "TransactionDate", RangeValueTo = value };
             }
             return given;
+        }
+
+        /// <summary>The daily banking page's bank account, and its preview date: the rows dated before it (its rows are those
+        /// banked or tagged to bank).</summary>
+        private static DOReportParameter DailyBankingParameter(InfusionStore store, DOReportParameter given)
+        {
+            if (given.Code == "BankAccountID")
+                return new DOReportParameter { Code = "GLBankAccountID", Value = given.Value };
+            if (given.Code != "PreviewDate" || string.IsNullOrEmpty(Convert.ToString(given.Value, CultureInfo.InvariantCulture)))
+                return given;
+            return new DOReportParameter { Code = "TransactionDate", RangeValueTo = Convert.ToDateTime(given.Value, CultureInfo.InvariantCulture).AddTicks(-1).ToString("o") };
         }
 
         /// <summary>The fields an edited layout names (any word of it that is a field of the record), else the report's own.</summary>

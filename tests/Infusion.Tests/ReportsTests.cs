@@ -438,6 +438,7 @@ namespace Infusion.Tests
                 parameter.Value = value.Value;
                 parameter.RangeValueFrom = value.RangeValueFrom;
                 parameter.RangeValueTo = value.RangeValueTo;
+                parameter.DateTimeValue = value.DateTimeValue;
             }
             Run(vm, vm.PreviewReportCommand);
             return LastPage().Skip(1 + vm.Parameters.Count).ToArray();
@@ -481,6 +482,19 @@ namespace Infusion.Tests
         }
 
         [Fact]
+        public void CustomerLabelAndStatementReports_WithTheScreensDefaults_ListEveryCustomer_GroupedOrNot()
+        {
+            var customers = Server.Store.Table<Infusion.DataObjects.Customers.DOCustomer>();
+            customers.Add(new Infusion.DataObjects.Customers.DOCustomer { CustomerID = 1, CustomerCode = "ACME", MarketingTypeID = 321, CustomerGroupID = 3 });
+            customers.Add(new Infusion.DataObjects.Customers.DOCustomer { CustomerID = 2, CustomerCode = "BOLT", MarketingTypeID = 321 });
+            var groupTo = new DOReportParameter { Code = "CustomerGroup", RangeValueTo = "0" };
+            var all = new[] { "ACME\t\t0.00", "BOLT\t\t0.00" };
+
+            Assert.Equal(all, Preview("Customer.Label", Parameter("CustomerType", "0"), Parameter("MarketingType", "321"), groupTo));
+            Assert.Equal(all, Preview("CustomerStatement.BalFwdStdRemittance", Parameter("CustomerType", "0"), groupTo));
+        }
+
+        [Fact]
         public void BankRecReport_ListsTheLinesOfTheBankAccountBetweenTheDates()
         {
             Server.Store.Table<DOFinAccountGL>().Add(new DOFinAccountGL { AccountID = 41, AccountCode = "1-1100", Name = "Cheque" });
@@ -493,13 +507,49 @@ namespace Infusion.Tests
                 Parameter("StartDate", "2026-07-01 00:00:00.000"), Parameter("EndDate", "2026-07-31 00:00:00.000")));
         }
 
+        /// <summary>Lines R1 (reconciled), R2 and R3 of the bank account "1-1100 : Cheque", closed off at 04-30 as the bank
+        /// reconciliation screen's Close Off does (its progress window is WPF's); the close-off's audit number.</summary>
+        private int CloseOffBankRec()
+        {
+            Server.Store.Table<DOFinAccountGL>().Add(new DOFinAccountGL { AccountID = 41, AccountCode = "1-1100", Name = "Cheque" });
+            var lines = Server.Store.Table<DOFinBankStatementTran>();
+            lines.Add(new DOFinBankStatementTran { BankStatementTranID = 1, GLBankAccountID = 41, TransactionDate = new System.DateTime(2026, 4, 10), Reference = "R1", Credit = 10, IsReconciled = true, IsPosted = true });
+            lines.Add(new DOFinBankStatementTran { BankStatementTranID = 2, GLBankAccountID = 41, TransactionDate = new System.DateTime(2026, 4, 20), Reference = "R2", Credit = 20, IsPosted = true });
+            lines.Add(new DOFinBankStatementTran { BankStatementTranID = 3, GLBankAccountID = 41, TransactionDate = new System.DateTime(2026, 7, 10), Reference = "R3", Credit = 30, IsPosted = true });
+            var financial = Session.CurrentClientHelper.ClientFinancial;
+            int recAuditNum;
+            financial.CloseOffBankRec(financial.GetBankStatementCurrentByTransactionDateTo(new DOFinAccountGL { AccountID = 41 }, new System.DateTime(2026, 4, 30)),
+                new System.DateTime(2026, 4, 30), out recAuditNum, "ST1");
+            return recAuditNum;
+        }
+
+        /// <remarks>The screen's Preview sends no closed date "to stop archived records being displayed".</remarks>
+        [Fact]
+        public void BankRecReport_Preview_LeavesOutTheLinesClosedOff()
+        {
+            CloseOffBankRec();
+
+            Assert.Equal(new[] { "2026-04-20\tR2\t\t0.00\t20.00", "2026-07-10\tR3\t\t0.00\t30.00" }, Preview("Cashbook.BankRec", Parameter("BankAccount", "1-1100 : Cheque"),
+                Parameter("ClosedDate", null), Parameter("StartDate", "2026-04-01 00:00:00.000"), Parameter("EndDate", "2026-07-31 00:00:00.000")));
+        }
+
+        /// <remarks>The main window's reprint (WPF's CollectionViewSource) sets the closed date and the audit number of the close-off.</remarks>
+        [Fact]
+        public void BankRecReport_Reprint_ListsTheLinesClosedOffAtItsDate()
+        {
+            int recAuditNum = CloseOffBankRec();
+
+            Assert.Equal(new[] { "2026-04-10\tR1\t\t0.00\t10.00" }, Preview("Cashbook.BankRec", Parameter("BankAccount", "1-1100 : Cheque"),
+                new DOReportParameter { Code = "ClosedDate", DateTimeValue = new System.DateTime(2026, 4, 30) }, Parameter("RecAuditNumber", recAuditNum)));
+        }
+
         /// <remarks>The bank deposit screen cannot be built under Mono (Dispatcher.BeginInvoke): this closes off through the
         /// client call its Close Off makes, and previews the page as its Preview and the main window's reprint set it.</remarks>
         [Fact]
         public void DailyBankingReport_PreviewListsTheUnbankedBankingsOfTheBankAccountAndGroup_AReprintThoseItsCloseOffBanked()
         {
             var bankings = Server.Store.Table<DOFinDailyBanking>();
-            bankings.Add(new DOFinDailyBanking { DailyBankingID = 1, GLBankAccountID = 5, PaymentGroupID = 2, TransactionDate = new System.DateTime(2026, 7, 1), AuditNumber = 11, Credit = 40 });
+            bankings.Add(new DOFinDailyBanking { DailyBankingID = 1, GLBankAccountID = 5, PaymentGroupID = 2, TransactionDate = new System.DateTime(2026, 7, 1), AuditNumber = 11, Credit = 40, IsTagged = true });
             bankings.Add(new DOFinDailyBanking { DailyBankingID = 2, GLBankAccountID = 6, PaymentGroupID = 2, TransactionDate = new System.DateTime(2026, 7, 1), AuditNumber = 12, Credit = 60 });
             bankings.Add(new DOFinDailyBanking { DailyBankingID = 3, GLBankAccountID = 5, PaymentGroupID = 2, TransactionDate = new System.DateTime(2026, 6, 1), AuditNumber = 9, Credit = 20, IsBanked = true, ReprintReportID = 7 });
             var banking = new[] { "2026-07-01\t11\t5\t40.00" };
@@ -510,6 +560,19 @@ namespace Infusion.Tests
             var financial = Session.CurrentClientHelper.ClientFinancial;
             var reprint = financial.CloseDailyBankings(new System.DateTime(2026, 7, 2), "DEP1", financial.GetDailyBankings(5, 2), new DOFinAccountGL { AccountID = 5 });
             Assert.Equal(banking, Preview("Financial.DailyBanking", Parameter("ReprintReportID", reprint.ReprintReportID)));
+        }
+
+        /// <remarks>The screen's Preview saves its tags and sends the close-off date (07-08) + 1; its Close Off banks the tagged rows before that.</remarks>
+        [Fact]
+        public void DailyBankingReport_PreviewListsWhatTheCloseOffBanks_TheTaggedRowsBeforeThePreviewDate()
+        {
+            var bankings = Server.Store.Table<DOFinDailyBanking>();
+            bankings.Add(new DOFinDailyBanking { DailyBankingID = 1, GLBankAccountID = 5, PaymentGroupID = 2, TransactionDate = new System.DateTime(2026, 7, 8), AuditNumber = 11, Credit = 65, IsTagged = true });
+            bankings.Add(new DOFinDailyBanking { DailyBankingID = 2, GLBankAccountID = 5, PaymentGroupID = 2, TransactionDate = new System.DateTime(2026, 7, 8), AuditNumber = 12, Credit = 9 });
+            bankings.Add(new DOFinDailyBanking { DailyBankingID = 3, GLBankAccountID = 5, PaymentGroupID = 2, TransactionDate = new System.DateTime(2026, 7, 9), AuditNumber = 13, Credit = 300, IsTagged = true });
+
+            Assert.Equal(new[] { "2026-07-08\t11\t5\t65.00" }, Preview("Financial.DailyBanking", Parameter("ReprintReportID", 0), Parameter("PaymentGroupID", 2),
+                Parameter("BankAccountID", 5), Parameter("PreviewDate", new System.DateTime(2026, 7, 9))));
         }
     }
 
