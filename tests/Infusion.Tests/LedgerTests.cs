@@ -100,11 +100,7 @@ namespace Infusion.Tests
         {
             var financial = Session.CurrentClientHelper.ClientFinancial;
             var vm = new FinAccountViewModel();
-            DOFinAccountGL account = financial.CreateGLAccount();
-            account.AccountCode = "6100";
-            account.FinObjectType = vm.FinObjectTypes[6];
-            account.AccountType = vm.AccountTypes.Single(t => t.Member == FinancialAccountType.Expense);
-            account = financial.SaveGLAccount(account);
+            DOFinAccountGL account = SaveNewExpenseAccount(vm, "6100");
 
             vm.AccountGL = financial.GetGLAccount(account.AccountID);
             Assert.True(vm.TransactionsVisible && vm.BalancesVisible);

@@ -240,11 +240,7 @@ namespace Infusion.Tests
             // An account opened for edit starts at its stored type; the kind picked is the one saved.
             var financial = Session.CurrentClientHelper.ClientFinancial;
             var vm = new FinAccountViewModel();
-            DOFinAccountGL account = financial.CreateGLAccount();
-            account.AccountCode = "6000";
-            account.FinObjectType = vm.FinObjectTypes[6];
-            account.AccountType = vm.AccountTypes.Single(t => t.Member == FinancialAccountType.Expense);
-            account = financial.SaveGLAccount(account);
+            DOFinAccountGL account = SaveNewExpenseAccount(vm, "6000");
             vm.AccountID = account.AccountID;
             vm.AccountGL = financial.GetGLAccount(account.AccountID);
             shown = ListSelection.Shown(typeof(FinAccountViewModel));

@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
+using System.Linq;
 using Infusion.CommonUtilities.ConfigSections;
 using Infusion.CommonUtilities.Helpers;
 using System.Threading;
@@ -12,6 +13,7 @@ using Cinch;
 using Infusion.BFClient;
 using Infusion.BusinessUtilities;
 using Infusion.DataObjects;
+using Infusion.DataObjects.Financials;
 using Infusion.DataObjects.Transient;
 using Xunit;
 
@@ -89,6 +91,17 @@ namespace Infusion.Tests
                     throw new TimeoutException("No background task finished.");
                 next();
             }
+        }
+
+        /// <summary>A new expense account of the kind journals are posted to (FinObjectTypes[6]), saved as the account screen's save sends it.</summary>
+        protected DOFinAccountGL SaveNewExpenseAccount(Infusion.ViewModels.FinAccountViewModel screen, string code)
+        {
+            var financial = Session.CurrentClientHelper.ClientFinancial;
+            DOFinAccountGL account = financial.CreateGLAccount();
+            account.AccountCode = code;
+            account.FinObjectType = screen.FinObjectTypes[6];
+            account.AccountType = screen.AccountTypes.Single(t => t.Member == FinancialAccountType.Expense);
+            return financial.SaveGLAccount(account);
         }
 
         /// <summary>Runs a command as a button would and returns the dialog result the view model asked to close with, if any.</summary>
