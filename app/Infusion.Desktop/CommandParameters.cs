@@ -179,10 +179,7 @@ namespace Infusion.Desktop
             return null;
         }
     }
-}
 
-namespace Infusion.Desktop
-{
     /// <summary>What a view model's commands run, read from its code (IL): the method each command is made with, and what it calls.</summary>
     public static class CommandBodies
     {
@@ -297,7 +294,7 @@ namespace Infusion.Desktop
                     continue;
                 constant = null;
                 // The view model itself: its own this, or the one a lambda's class holds.
-                onThis = code == OpCodes.Ldarg_0 && !method.IsStatic || code == OpCodes.Ldfld && target.Name.EndsWith("__this");
+                onThis = code == OpCodes.Ldarg_0 && !method.IsStatic || code == OpCodes.Ldfld && target != null && target.Name.EndsWith("__this");
             }
         }
 
