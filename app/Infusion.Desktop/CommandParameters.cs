@@ -79,18 +79,19 @@ namespace Infusion.Desktop
             { "ManagePendingQuotesViewModel.PageChangedCommand", new ParameterNeed(typeof(EventToCommandArgs), page: true) },
         };
 
-        /// <summary>The accept commands a popup's OK looks at first, in this order, among those that close the screen.</summary>
+        /// <summary>The accept commands a popup's OK looks at first, in this order, among those that close the screen; Add only on a screen that adds one thing.</summary>
         private static readonly string[] AcceptCommands = { "OKCommand", "SaveCommand", "AddCommand" };
 
         /// <summary>
         /// The command a popup's OK runs for the view model's type: the one whose body closes the screen, with true or
-        /// its own result (its OK, Save or Add first, else another such as Change Password), so that its checks hold;
-        /// null where none does (a Save that leaves the screen open), and OK closes it with true.
+        /// its own result (its OK, Save or, on an Add... screen, Add first, else another such as Change Password, or a
+        /// saved-transaction list's Edit), so that its checks hold; null where none does (a Save that leaves the screen
+        /// open), and OK closes it with true. A list's Add, which starts a new item, stays a button.
         /// </summary>
         public static string AcceptCommandOf(Type viewModelType)
         {
             Dictionary<string, MethodBase> bodies = CommandBodies.Of(viewModelType);
-            return bodies.Keys.OrderBy(name => Array.IndexOf(AcceptCommands, name) & int.MaxValue)
+            return bodies.Keys.Where(name => name != "AddCommand" || viewModelType.Name.StartsWith("Add")).OrderBy(name => Array.IndexOf(AcceptCommands, name) & int.MaxValue)
                 .FirstOrDefault(name => CommandBodies.ClosesWithTrue(bodies[name], viewModelType, new HashSet<MethodBase>(), 4));
         }
 

@@ -220,9 +220,18 @@ namespace Infusion.Desktop
                 list.GotKeyboardFocus += (s, e) => picked();
                 return list;
             }
+            // A product that no list serves is found through the product lookup.
+            if (ProductFind.Serves(property, properties))
+            {
+                var found = new TextBlock { VerticalAlignment = VerticalAlignment.Center, MinWidth = 120 };
+                found.SetBinding(TextBlock.TextProperty, new Binding(path) { Mode = BindingMode.OneWay, Converter = new DisplayTextConverter() });
+                var find = new Button { Content = "Find...", Margin = new Thickness(4, 2, 2, 2) };
+                find.Click += (s, e) => ProductFind.Find(_viewModel, property);
+                return new StackPanel { Orientation = Orientation.Horizontal, Children = { found, find } };
+            }
             UIElement value = ValueEditor(type, binding, writable);
             if (value == null && !carried)
-                value = ObjectEditor(type, path, writable, ObjectDepth);
+                value = ObjectEditor(DataObjectPath.ShownAs(type, property, _viewModel), path, writable, ObjectDepth);
             return value;
         }
 

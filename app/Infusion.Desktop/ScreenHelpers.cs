@@ -6,7 +6,10 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using Cinch;
+using Infusion.CommonUtilities;
 using Infusion.CommonUtilities.Exceptions;
+using Infusion.DataObjects.Products;
+using Infusion.ViewModels;
 using MEFedMVVM.ViewModelLocator;
 
 namespace Infusion.Desktop
@@ -195,6 +198,37 @@ namespace Infusion.Desktop
                 return false;
             held.SetValue(holder, Activator.CreateInstance(held.PropertyType), null);
             return true;
+        }
+
+        /// <summary>The type a data object is shown as: one held under an interface (a kitset item's IDOProductComponent) as the class it holds.</summary>
+        public static Type ShownAs(Type type, PropertyInfo property, object viewModel)
+        {
+            object held = property.PropertyType.IsInterface ? property.GetValue(viewModel, null) : null;
+            return held == null ? type : held.GetType();
+        }
+    }
+
+    /// <summary>
+    /// A product the screen picks (Selected...) that neither its lists nor a Select... command of its own serve (the kitset
+    /// item's SelectedComponent): the user finds it through the product lookup, as the assemble screen's Select Product
+    /// finds its kitset, and the product found goes to the property.
+    /// </summary>
+    public static class ProductFind
+    {
+        public static bool Serves(PropertyInfo property, IEnumerable<PropertyInfo> properties)
+        {
+            return property.PropertyType == typeof(DOProduct) && property.Name.StartsWith("Selected") && property.CanWrite && property.GetSetMethod() != null
+                && !properties.Any(p => p.Name.StartsWith("Select") && p.Name.EndsWith("Command"))
+                && !properties.Any(list => list.PropertyType != typeof(string) && typeof(IEnumerable).IsAssignableFrom(list.PropertyType) && ListSelection.PropertyFor(list, properties) == property);
+        }
+
+        /// <summary>Opens the product lookup's search ("Common.EntityLookupSearchView"); the product found there goes to the property.</summary>
+        public static void Find(object viewModel, PropertyInfo property)
+        {
+            var lookup = new EntityLookupViewModel { EntityLookupType = LookupGridType.Product };
+            lookup.LookupEntityCommand.Execute(null);
+            if (lookup.Entity != null)
+                property.SetValue(viewModel, lookup.Entity, null);
         }
     }
 

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
@@ -5,6 +6,7 @@ using System.Linq;
 using Cinch;
 using Infusion.CommonUtilities;
 using Infusion.DataObjects;
+using Infusion.DataObjects.Interfaces;
 using Infusion.DataObjects.Products;
 using Infusion.ViewModels;
 using Xunit;
@@ -92,22 +94,38 @@ namespace Infusion.Tests
         }
 
         [Fact]
-        public void KitsetTab_AComponentAdded_LeavesTheStoreToBackUp()
+        public void KitsetTab_AComponentFoundInItsDialog_IsStoredWithItsQuantity_AndLeavesTheStoreToBackUp()
         {
             Server.Store.Table<DOProductPricingMethod>().Add(new DOProductPricingMethod { ProductPricingMethodID = 1, Description = "Fixed" });
             AddProduct(1, "SANDER").PricingLevels.Add(new DOProductPricingLevel { PricingLevelID = 1, PricingMethodID = 1 });
             AddProduct(2, "JIGSAW");
             // The screen recalculates the pricing levels of the product it opens, pointing each back at the product.
             var vm = OpenKitsetTab("SANDER");
-            // The tab's Add saves behind a WaitCursor (WPF, followed through the code): the component it makes, given the screen's product.
-            DOProductComponent component = Session.CurrentClientHelper.ClientProducts.CreateProductComponent(1, 2);
+            // The tab's Add (behind a WaitCursor, WPF, so followed through the code) hands its dialog a new component of the screen's product.
+            DOProductComponent component = Session.CurrentClientHelper.ClientProducts.CreateProductComponent(vm.CurrentProduct.ProductID, 0);
             component.ProductObject = vm.CurrentProduct;
-            component.Quantity = 2;
+            AddEditKitsetItemViewModel dialog = vm.AddEditKitsetItemVM;
+            dialog.CurrentProductComponent = component;
+            // The window shows the component as the class it holds, so its quantity is entered, and finds the product through
+            // the product lookup (its list fetches through Dispatcher.BeginInvoke, which Mono lacks: the product of the code found).
+            var shown = Desktop.ListSelection.Shown(dialog.GetType());
+            Type shownAs = Desktop.DataObjectPath.ShownAs(typeof(IDOProductComponent), shown.Single(p => p.Name == "CurrentProductComponent"), dialog);
+            Assert.Equal(typeof(DOProductComponent), shownAs);
+            shownAs.GetProperty("Quantity").SetValue(component, 2m);
+            Assert.True(Desktop.ProductFind.Serves(shown.Single(p => p.Name == "SelectedComponent"), shown));
+            // (The assemble screen's kitset is found by its own Select Product, which checks it is a kitset.)
+            var assemble = Desktop.ListSelection.Shown(typeof(AssembleKitsetViewModel));
+            Assert.False(Desktop.ProductFind.Serves(assemble.Single(p => p.Name == "SelectedKitset"), assemble));
+            dialog.SelectedComponent = Session.CurrentClientHelper.ClientProducts.GetProductByProductCode("JIGSAW");
+            // The dialog's OK and the tab's save, behind WaitCursors too: their calls.
+            component.ComponentObject = dialog.SelectedComponent;
+            component.ComponentID = dialog.SelectedComponent.ProductID;
             Session.CurrentClientHelper.ClientProducts.SaveProductComponent(component);
 
             BackUp();
 
-            Assert.Equal("JIGSAW", OpenKitsetTab("SANDER").KitsetItems.Single().ComponentObject.ProductCode);
+            DOProductComponent stored = OpenKitsetTab("SANDER").KitsetItems.Single();
+            Assert.Equal(new object[] { "JIGSAW", 2m }, new object[] { stored.ComponentObject.ProductCode, stored.Quantity });
         }
 
         // The make-up of a kitset on a transaction line

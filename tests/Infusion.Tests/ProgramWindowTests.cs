@@ -150,8 +150,11 @@ namespace Infusion.Tests
             vm.Server.Text2 = "localhost";
             Assert.Equal(true, Run(vm, ok, true));
             Assert.Equal("SaveCommand", CommandParameters.AcceptCommandOf(typeof(ManageServersViewModel)));
-            // A list's Add opens a new item: no accept; a screen without one closes with true.
+            // A list's Add opens a new item: no accept; a saved-transaction list's OK opens the one picked; a screen without one closes with true.
             Assert.Null(CommandParameters.AcceptCommandOf(typeof(ManageCustomerGroupsViewModel)));
+            foreach (Type list in new[] { typeof(ManageWriteOffProductsTransactionsViewModel), typeof(ManageOrderProductsTransactionsViewModel),
+                typeof(ManageManualSaleTransactionsViewModel), typeof(ManageTransferProductsTransactionsViewModel), typeof(ManageReceiveProductsTransactionsViewModel) })
+                Assert.Equal("EditCommand", CommandParameters.AcceptCommandOf(list));
             Assert.Null(CommandParameters.AcceptCommandOf(typeof(LicenceExpiredViewModel)));
         }
 

@@ -108,14 +108,14 @@ namespace Infusion.Tests
                 PostedDate = GlobalConstants.MinimumDate, SoldByStaffMemberObject = new DOStaffMember { StaffCode = "STAFF", ContactDetail = new DOContactDetail() } });
         }
 
-        /// <summary>The user picks the one saved transaction in the list that the screen opens, and Edit.</summary>
+        /// <summary>The user picks the one saved transaction in the list that the screen opens, and OK (the popup's accept: the list's Edit).</summary>
         private static void EditTheSavedOne()
         {
             Visualizer.Actions.Enqueue(list =>
             {
                 Type type = list.GetType();
                 type.GetProperty("SelectedTransaction").SetValue(list, ((IEnumerable<DOProductTransaction>)type.GetProperty("Transactions").GetValue(list)).Single());
-                ((SimpleCommand<object, object>)type.GetProperty("EditCommand").GetValue(list)).Execute(null);
+                ((SimpleCommand<object, object>)type.GetProperty(Infusion.Desktop.CommandParameters.AcceptCommandOf(type)).GetValue(list)).Execute(null);
             });
         }
 
