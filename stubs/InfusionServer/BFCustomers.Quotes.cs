@@ -189,10 +189,19 @@ namespace InfusionServer
             return Full(Quotes.FirstOrDefault(q => q.QuoteNumber == quoteNumber));
         }
 
+        /// <summary>The quotes of the Pending status (not yet invoiced).</summary>
+        private IEnumerable<DOCustomerQuote> PendingQuotes
+        {
+            get
+            {
+                int pending = QuoteStatusID("Pending");
+                return Quotes.Where(q => q.QuoteStatusID == pending);
+            }
+        }
+
         public List<DOCustomerQuote> GetPendingQuotesByCustomerID(int customerID)
         {
-            int pending = QuoteStatusID("Pending");
-            return Quotes.Where(q => q.CustomerID == customerID && q.QuoteStatusID == pending).Select(Full).ToList();
+            return PendingQuotes.Where(q => q.CustomerID == customerID).Select(Full).ToList();
         }
 
         public bool IsQuoteNumberUnique(string quoteNumber, int quoteID)

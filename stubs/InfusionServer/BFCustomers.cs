@@ -1,5 +1,7 @@
 // Stand-in for the Infusion business-facade server (not available here): in-process, in-memory.
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using Infusion.BFProxy;
 using Infusion.DataObjects.Customers;
 
@@ -16,7 +18,9 @@ namespace InfusionServer
 
         public int DeleteExpiredCustomerQuotes(DateTime expiryDate)
         {
-            return _server.Store.Table<DOCustomerQuote>().RemoveAll(q => q.ExpiryDate.Date <= expiryDate.Date);
+            List<DOCustomerQuote> expired = PendingQuotes.Where(q => q.ExpiryDate.Date <= expiryDate.Date).ToList();
+            expired.ForEach(DeleteCustomerQuote);
+            return expired.Count;
         }
     }
 }

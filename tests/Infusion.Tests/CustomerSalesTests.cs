@@ -246,5 +246,23 @@ namespace Infusion.Tests
             Assert.Equal("Q8", vm.PendingQuotes.Single().QuoteNumber);
             Assert.Equal("Q8", vm.SelectedQuote.QuoteNumber);
         }
+
+        [Fact]
+        public void DeleteExpiredQuotes_KeepsAnInvoicedQuote_AndRemovesAPendingOneOfTheSameExpiryWithItsSale()
+        {
+            var expiry = System.DateTime.Today.AddDays(30);
+            AddSale(1, 5, 1);
+            AddSale(2, 5, 1);
+            Server.Store.Table<DOCustomerQuote>().Add(new DOCustomerQuote { QuoteID = 1, QuoteNumber = "Q7", CustomerID = 1, ProductTransactionID = 1, QuoteStatusID = Pending, ExpiryDate = expiry });
+            Server.Store.Table<DOCustomerQuote>().Add(new DOCustomerQuote { QuoteID = 2, QuoteNumber = "Q8", CustomerID = 1, ProductTransactionID = 2, QuoteStatusID = Invoiced, ExpiryDate = expiry });
+            var vm = new DeleteExpiredQuotesViewModel { ExpiryDate = expiry };
+
+            Assert.Equal(true, Run(vm, vm.OKCommand));
+
+            Assert.Equal("There was 1 expired quote deleted.", MessageBox.Shown.Last());
+            Assert.Equal(new[] { "Q8" }, Server.Store.Table<DOCustomerQuote>().Select(q => q.QuoteNumber));
+            Assert.Equal(new[] { 2 }, Server.Store.Table<DOProductTransaction>().Select(t => t.ProductTransactionID));
+            Assert.Equal(new[] { 2 }, Server.Store.Table<DOProductTransactionLine>().Select(l => l.ProductTransactionID));
+        }
     }
 }

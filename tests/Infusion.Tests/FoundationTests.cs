@@ -15,9 +15,10 @@ namespace Infusion.Tests
         {
             var day = new DateTime(2026, 3, 31);
             var quotes = Server.Store.Table<DOCustomerQuote>();
-            quotes.Add(new DOCustomerQuote { QuoteID = 1, ExpiryDate = day.AddDays(-1) });
-            quotes.Add(new DOCustomerQuote { QuoteID = 2, ExpiryDate = day });
-            quotes.Add(new DOCustomerQuote { QuoteID = 3, ExpiryDate = day.AddDays(1) });
+            // Pending quotes (the start data's status 351).
+            quotes.Add(new DOCustomerQuote { QuoteID = 1, ExpiryDate = day.AddDays(-1), QuoteStatusID = 351 });
+            quotes.Add(new DOCustomerQuote { QuoteID = 2, ExpiryDate = day, QuoteStatusID = 351 });
+            quotes.Add(new DOCustomerQuote { QuoteID = 3, ExpiryDate = day.AddDays(1), QuoteStatusID = 351 });
             var vm = new DeleteExpiredQuotesViewModel { ExpiryDate = day };
             var pendingQuotes = new RefreshSink();
 

@@ -577,6 +577,7 @@ namespace Infusion.ViewModels
             CustomerCode = string.Empty;
             SelectedBankAccount.DataValue = null;
             CustomerPayments = null;
+            UnAllocatedValue = 0;
             UnAllocatedSelected = false;
             AutoPaySelected = false;
             Reference = string.Empty;
