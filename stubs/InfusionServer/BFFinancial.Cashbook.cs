@@ -252,7 +252,7 @@ namespace InfusionServer
                 {
                     if (!tran.IsPosted)
                         PostJournals(tran, recAuditNum);
-                    tran.ClosedDate = closeOffDate;
+                    tran.ClosedDate = closeOffDate.Date;
                     closed = true;
                 }
                 SaveTran(tran);

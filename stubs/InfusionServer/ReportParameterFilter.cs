@@ -3,14 +3,15 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using Infusion.DataObjects.Reporting;
 
 namespace InfusionServer
 {
     /// <summary>
     /// Whether an entity falls under a label report's parameters. A parameter whose Code names a property of the entity
-    /// selects on it: its Value (DBNull: no value), or its range from and to (as dates or numbers where the field is one); the
-    /// other parameters (quantity, layout...) select nothing.
+    /// selects on it: its Value (DBNull: no value), or its range from and to (as dates, or numbers where the field and bound
+    /// are); the other parameters (quantity, layout...) select nothing. Entities are put in a field's order the same way.
     /// </summary>
     internal static class ReportParameterFilter
     {
@@ -21,7 +22,7 @@ namespace InfusionServer
                 var property = parameter.Code == null ? null : entity.GetType().GetProperty(parameter.Code);
                 if (property == null)
                     continue;
-                string value = Convert.ToString(property.GetValue(entity, null), CultureInfo.InvariantCulture) ?? string.Empty;
+                string value = Text(property.GetValue(entity, null));
                 string wanted = Convert.ToString(parameter.Value, CultureInfo.InvariantCulture);
                 if (!string.IsNullOrEmpty(wanted) && value != wanted)
                     return false;
@@ -36,14 +37,25 @@ namespace InfusionServer
             return true;
         }
 
-        /// <summary>A field (and its text) against a bound given as text: as dates or numbers where the field is one, else as text.</summary>
+        /// <summary>The entities in the order of the property's values, compared as a range bound is.</summary>
+        public static IEnumerable<object> InOrderOf(IEnumerable<object> entities, PropertyInfo property)
+        {
+            return entities.OrderBy(entity => property.GetValue(entity, null), Comparer<object>.Create((field, other) => Compare(field, Text(field), Text(other))));
+        }
+
+        private static string Text(object field)
+        {
+            return Convert.ToString(field, CultureInfo.InvariantCulture) ?? string.Empty;
+        }
+
+        /// <summary>A field (and its text) against a bound given as text: as dates where the field is one, as numbers where both are, else as text.</summary>
         private static int Compare(object field, string value, string bound)
         {
             DateTime date;
             decimal number, boundNumber;
             if (field is DateTime && DateTime.TryParse(bound, CultureInfo.InvariantCulture, DateTimeStyles.None, out date))
                 return ((DateTime)field).CompareTo(date);
-            if (!(field is string) && decimal.TryParse(value, NumberStyles.Any, CultureInfo.InvariantCulture, out number)
+            if (decimal.TryParse(value, NumberStyles.Any, CultureInfo.InvariantCulture, out number)
                 && decimal.TryParse(bound, NumberStyles.Any, CultureInfo.InvariantCulture, out boundNumber))
                 return number.CompareTo(boundNumber);
             return string.CompareOrdinal(value, bound);

@@ -29,8 +29,8 @@ namespace InfusionServer
             public Type RecordType;
             public string[] Columns;
             public Func<object, bool> Where = record => true;
-            /// <summary>The field a parameter selects on where the program names it otherwise (given 0, the screens' "** All **", it selects all;
-            /// a range bound of 0 leaves the range open).</summary>
+            /// <summary>The field a parameter selects on, or a print order (SortBy) puts the lines in, where the program names it otherwise (given 0,
+            /// the screens' "** All **", a parameter selects all; a range bound of 0 leaves the range open).</summary>
             public Dictionary<string, string> Fields = new Dictionary<string, string>();
             /// <summary>The columns a line shows that the record does not hold but the store gives.</summary>
             public Dictionary<string, Func<InfusionStore, object, object>> Computed = new Dictionary<string, Func<InfusionStore, object, object>>();
@@ -62,10 +62,12 @@ namespace InfusionServer
             return source;
         }
 
-        /// <summary>The customer type, marketing type and group the customer and label screens select on, by their names there.</summary>
+        /// <summary>The customer type, marketing type, group and account number the customer and label screens select on, and the name
+        /// they order by, by their names there.</summary>
         private static Source ByCustomerFields(Source source)
         {
-            source.Fields = new Dictionary<string, string> { { "CustomerType", "CustomerTypeID" }, { "MarketingType", "MarketingTypeID" }, { "CustomerGroup", "CustomerGroupID" } };
+            source.Fields = new Dictionary<string, string> { { "CustomerType", "CustomerTypeID" }, { "MarketingType", "MarketingTypeID" }, { "CustomerGroup", "CustomerGroupID" },
+                { "CustomerAccountNumber", "CustomerIDNatural" }, { "FullName", "CustomerDisplayName" } };
             return source;
         }
 
@@ -119,8 +121,8 @@ namespace InfusionServer
 
         /// <summary>
         /// A line per record the report is about that its parameters select (a parameter named after a field, or the field its report names for it, selects on it;
-        /// Quantity is the number of labels), showing the fields the layout names (an edited layout) or else the report's own.
-        /// Null when the report reads no records of the store.
+        /// Quantity is the number of labels), in the order of the field SortBy names, showing the fields the layout names (an edited layout) or else
+        /// the report's own. Null when the report reads no records of the store.
         /// </summary>
         public static List<string> Lines(InfusionStore store, DOReport report, string layout)
         {
@@ -130,8 +132,11 @@ namespace InfusionServer
             var table = (IEnumerable)typeof(InfusionStore).GetMethod("Table", Type.EmptyTypes).MakeGenericMethod(source.RecordType).Invoke(store, null);
             var parameters = (report.Parameters ?? new List<DOReportParameter>()).Where(p => p.Code != "Quantity").Select(p => Selecting(store, source, p)).ToList();
             string[] columns = Columns(source, layout);
-            return table.Cast<object>()
-                .Where(record => source.Where(record) && ReportParameterFilter.Selects(record, parameters))
+            var records = table.Cast<object>().Where(record => source.Where(record) && ReportParameterFilter.Selects(record, parameters));
+            DOReportParameter sortBy = parameters.FirstOrDefault(p => p.Code == "SortBy");
+            string sortField = sortBy == null ? null : Convert.ToString(sortBy.Value, CultureInfo.InvariantCulture);
+            PropertyInfo order = string.IsNullOrEmpty(sortField) ? null : source.RecordType.GetProperty(source.Fields.ContainsKey(sortField) ? source.Fields[sortField] : sortField);
+            return (order == null ? records : ReportParameterFilter.InOrderOf(records, order))
                 .Select(record => string.Join("\t", columns.Select(column => Text(source.Computed.ContainsKey(column) ? source.Computed[column](store, record)
                     : source.RecordType.GetProperty(column).GetValue(record, null)))))
                 .ToList();
@@ -157,7 +162,7 @@ namespace InfusionServer
 
         /// <summary>
         /// The bank reconciliation page's bank account ("code : name", as the screen names it), its start and end dates, and its
-        /// closed date: none (the screen's preview) selects the lines not closed off, a reprint's the lines closed off at it.
+        /// closed date: none (the screen's preview) selects the lines not closed off, a first print's or reprint's the lines closed off on that day.
         /// </summary>
         private static DOReportParameter BankRecParameter(InfusionStore store, DOReportParameter given)
         {

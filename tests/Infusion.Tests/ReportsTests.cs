@@ -511,6 +511,30 @@ namespace Infusion.Tests
         }
 
         [Fact]
+        public void CustomerLabelAndStatementReports_ListTheAccountRange_ComparedAsNumbers()
+        {
+            var customers = Server.Store.Table<Infusion.DataObjects.Customers.DOCustomer>();
+            foreach (string account in new[] { "999", "1002", "1003", "10020" })
+                customers.Add(new Infusion.DataObjects.Customers.DOCustomer { CustomerIDNatural = account, CustomerCode = "C" + account });
+            var range = new DOReportParameter { Code = "CustomerAccountNumber", RangeValueFrom = "1002", RangeValueTo = "1003" };
+
+            foreach (string report in new[] { "Customer.Label", "CustomerStatement.BalFwdStdRemittance" })
+                Assert.Equal(new[] { "C1002\t\t0.00", "C1003\t\t0.00" }, Preview(report, Parameter("CustomerType", "0"), range));
+        }
+
+        /// <remarks>The screens' print order "Name" sends SortBy "FullName".</remarks>
+        [Fact]
+        public void CustomerLabelAndStatementReports_ListInThePrintOrder_Name()
+        {
+            var customers = Server.Store.Table<Infusion.DataObjects.Customers.DOCustomer>();
+            customers.Add(new Infusion.DataObjects.Customers.DOCustomer { CustomerCode = "BOLT", CustomerDisplayName = "Bolt Co" });
+            customers.Add(new Infusion.DataObjects.Customers.DOCustomer { CustomerCode = "ZED", CustomerDisplayName = "Aardvark Zed" });
+
+            foreach (string report in new[] { "Customer.Label", "CustomerStatement.BalFwdStdRemittance" })
+                Assert.Equal(new[] { "ZED\tAardvark Zed\t0.00", "BOLT\tBolt Co\t0.00" }, Preview(report, Parameter("CustomerType", "0"), Parameter("SortBy", "FullName")));
+        }
+
+        [Fact]
         public void BankRecReport_ListsTheLinesOfTheBankAccountBetweenTheDates()
         {
             Server.Store.Table<DOFinAccountGL>().Add(new DOFinAccountGL { AccountID = 41, AccountCode = "1-1100", Name = "Cheque" });
@@ -523,8 +547,8 @@ namespace Infusion.Tests
                 Parameter("StartDate", "2026-07-01 00:00:00.000"), Parameter("EndDate", "2026-07-31 00:00:00.000")));
         }
 
-        /// <summary>Lines R1 (reconciled), R2 and R3 of the bank account "1-1100 : Cheque", closed off at 04-30 as the bank
-        /// reconciliation screen's Close Off does (its progress window is WPF's); the close-off's audit number.</summary>
+        /// <summary>Lines R1 (reconciled), R2 and R3 of the bank account "1-1100 : Cheque", closed off on 04-30 at 00:05:31 as the bank
+        /// reconciliation screen's Close Off does with the dialog's date, which keeps the time (its progress window is WPF's); the close-off's audit number.</summary>
         private int CloseOffBankRec()
         {
             Server.Store.Table<DOFinAccountGL>().Add(new DOFinAccountGL { AccountID = 41, AccountCode = "1-1100", Name = "Cheque" });
@@ -535,7 +559,7 @@ namespace Infusion.Tests
             var financial = Session.CurrentClientHelper.ClientFinancial;
             int recAuditNum;
             financial.CloseOffBankRec(financial.GetBankStatementCurrentByTransactionDateTo(new DOFinAccountGL { AccountID = 41 }, new System.DateTime(2026, 4, 30)),
-                new System.DateTime(2026, 4, 30), out recAuditNum, "ST1");
+                new System.DateTime(2026, 4, 30, 0, 5, 31), out recAuditNum, "ST1");
             return recAuditNum;
         }
 
@@ -549,9 +573,9 @@ namespace Infusion.Tests
                 Parameter("ClosedDate", null), Parameter("StartDate", "2026-04-01 00:00:00.000"), Parameter("EndDate", "2026-07-31 00:00:00.000")));
         }
 
-        /// <remarks>The main window's reprint (WPF's CollectionViewSource) sets the closed date and the audit number of the close-off.</remarks>
+        /// <remarks>The main window's first print and reprint (WPF's CollectionViewSource) set the close-off's date, its day as the screen keeps it, and its audit number.</remarks>
         [Fact]
-        public void BankRecReport_Reprint_ListsTheLinesClosedOffAtItsDate()
+        public void BankRecReport_Reprint_ListsTheLinesClosedOffOnItsDay_ACloseOffMadeAtATimeOfDay()
         {
             int recAuditNum = CloseOffBankRec();
 
