@@ -178,9 +178,9 @@ namespace InfusionServer
                 double difference = Math.Round(posted.Sum(j => j.ForeignAmount) / rate.UnitPerBase - posted.Sum(j => j.Amount), 2);
                 if (difference == 0)
                     continue;
-                int journalID = journals.Select(j => j.JournalID).DefaultIfEmpty().Max();
-                journals.Add(new DOFinJournal { JournalID = journalID + 1, AccountID = account.AccountID, JournalDate = revaluationDate, Amount = difference });
-                journals.Add(new DOFinJournal { JournalID = journalID + 2, AccountID = settings.Financials_CtlLnkBankRevaluation, JournalDate = revaluationDate, Amount = -difference });
+                long auditNum = NextAuditNumber();
+                AddJournal(account.AccountID, revaluationDate, difference, auditNum);
+                AddJournal(settings.Financials_CtlLnkBankRevaluation, revaluationDate, -difference, auditNum);
             }
         }
 

@@ -156,7 +156,8 @@ namespace InfusionServer
         public List<DOFinJournal> CreateOpenBalanceJournal(DOFinAccountGLResult account, DateTime financialYearStart, DateTime financialYearEnd, List<DOFinJournal> journals, out bool needDefaultControl, int branchID)
         {
             needDefaultControl = account.FinObjectTypeID == FinancialObjectType.InventoryNominal && Settings.Financials_CtlLnkDefaultPurchases == 0;
-            return needDefaultControl ? journals : Adjust(journals, account, financialYearStart.AddDays(-1), branchID);
+            return needDefaultControl ? journals : Adjust(journals, account, financialYearStart.AddDays(-1), branchID,
+                account.FinObjectTypeID == FinancialObjectType.InventoryNominal ? Settings.Financials_CtlLnkDefaultPurchases : 0);
         }
 
         public List<DOFinJournal> CreateOpenConversionJournals(DOFinAccountGLResult account, DateTime date, List<DOFinJournal> journals, out bool needClosingStockLink, int branchID)
@@ -165,23 +166,32 @@ namespace InfusionServer
             return needClosingStockLink ? journals : Adjust(journals, account, date, branchID);
         }
 
-        /// <summary>The journals, the account's own replaced by one that moves its balance from OpeningBalance to AdjustedOpeningBalance.</summary>
-        private static List<DOFinJournal> Adjust(List<DOFinJournal> journals, DOFinAccountGLResult account, DateTime date, int branchID)
+        /// <summary>
+        /// The journals, the account's own replaced by one that moves its balance from OpeningBalance to AdjustedOpeningBalance;
+        /// the contra account, when given, takes the change from the replaced one the other way.
+        /// </summary>
+        private static List<DOFinJournal> Adjust(List<DOFinJournal> journals, DOFinAccountGLResult account, DateTime date, int branchID, int contraAccountID = 0)
         {
             var adjusted = journals.Where(j => j.AccountID != account.AccountID).ToList();
             double difference = Math.Round(account.AdjustedOpeningBalance - account.OpeningBalance, 2);
-            if (difference != 0)
+            double change = Math.Round(difference - journals.Where(j => j.AccountID == account.AccountID).Sum(j => j.Debit - j.Credit), 2);
+            Action<int, double> journal = (accountID, amount) =>
             {
-                adjusted.Add(new DOFinJournal
+                if (accountID != 0 && amount != 0)
                 {
-                    AccountID = account.AccountID,
-                    Source = FinJournalSource.OpeningBalance,
-                    TransactionDate = date,
-                    BranchID = branchID,
-                    Debit = difference > 0 ? difference : 0,
-                    Credit = difference < 0 ? -difference : 0
-                });
-            }
+                    adjusted.Add(new DOFinJournal
+                    {
+                        AccountID = accountID,
+                        Source = FinJournalSource.OpeningBalance,
+                        TransactionDate = date,
+                        BranchID = branchID,
+                        Debit = amount > 0 ? amount : 0,
+                        Credit = amount < 0 ? -amount : 0
+                    });
+                }
+            };
+            journal(account.AccountID, difference);
+            journal(contraAccountID, -change);
             return adjusted;
         }
 
@@ -396,9 +406,12 @@ namespace InfusionServer
             return balance;
         }
 
+        /// <summary>Between the account and the nearest one; after the account when the nearest is none of the chart (the chart sends a new account after its last).</summary>
         public double GetNewSortNumber(int accountID, int nearestAccountID)
         {
-            return (Accounts.First(a => a.AccountID == accountID).SortNumber + Accounts.First(a => a.AccountID == nearestAccountID).SortNumber) / 2;
+            double sortNumber = Accounts.First(a => a.AccountID == accountID).SortNumber;
+            DOFinAccountGL nearest = Accounts.FirstOrDefault(a => a.AccountID == nearestAccountID);
+            return nearest == null ? sortNumber + 1 : (sortNumber + nearest.SortNumber) / 2;
         }
 
         public DOFinJournalBatch CreateJournalBatch()

@@ -145,10 +145,10 @@ namespace InfusionServer
         public void IncreaseAssetValue(int assetID, double value, DateTime date, string note, string assetCode)
         {
             DOFixedAsset asset = Asset(assetID);
+            Record(asset, DepreciationIDs(asset), AssetTransactionType.Addition, date, value, string.IsNullOrWhiteSpace(note) ? "Increase in value" : note, t => t.AssetGLID, t => t.AdjustGLID);
             asset.PurchaseValue += value;
             foreach (DOAssetDepreciation assetDep in asset.AssetDepreciations)
                 assetDep.CurrentBookValue += value;
-            Record(asset, DepreciationIDs(asset), AssetTransactionType.Addition, date, value, string.IsNullOrWhiteSpace(note) ? "Increase in value" : note, t => t.AssetGLID, t => t.AdjustGLID);
         }
 
         public void ProcessDepreciation(DateTime processTo)
@@ -165,12 +165,12 @@ namespace InfusionServer
                     {
                         double basis = assetDep.DepreciationType == StraightLine ? asset.PurchaseValue : assetDep.CurrentBookValue;
                         double amount = Math.Min(Math.Round(basis * assetDep.DepreciationRate / 12, 2), assetDep.CurrentBookValue);
-                        assetDep.CurrentYearDepreciation += amount;
-                        assetDep.CurrentBookValue -= amount;
-                        assetDep.DepLastProcessed = month;
                         if (amount != 0)
                             Record(asset, new[] { assetDep.Depreciation.LookupID }, AssetTransactionType.Depreciation, month, amount, CurrentYearDepreciation,
                                 assetDep.Depreciation.IsSystem ? t => t.ExpenseDepGLID : (Func<DOFixedAssetGLCode, string>)null, t => t.AccumDepGLID);
+                        assetDep.CurrentYearDepreciation += amount;
+                        assetDep.CurrentBookValue -= amount;
+                        assetDep.DepLastProcessed = month;
                     }
                 }
             }
@@ -193,12 +193,18 @@ namespace InfusionServer
             return new DOFixedAssetSaleValue { SaleDate = saleDate, SaleValue = saleValue, BookValue = bookValue, IsLossOnSale = saleValue < bookValue };
         }
 
-        /// <summary>A sale needs the gain and loss codes of the asset's type, and an account of the chart for each other code it posts to.</summary>
+        /// <summary>A sale needs the gain and loss codes of the asset's type, and an account of the chart for each code it posts to.</summary>
         public bool ValidateAssetSaleAccountCodes(bool suppressExceptions, DOFixedAsset asset)
         {
             if (TypeCode(asset.AssetTypeID, t => t.GainGLID) == null || TypeCode(asset.AssetTypeID, t => t.LossGLID) == null)
                 return Refuse(suppressExceptions, "Please ensure the Gain and Loss on Sale accounts of this Asset's type have been set up.");
-            if (new Func<DOFixedAssetGLCode, string>[] { t => t.AdjustGLID, t => t.AccumDepGLID, t => t.AssetGLID }.Any(code => AccountOfCode(asset.AssetTypeID, code) == null))
+            return HasAccounts(suppressExceptions, asset, t => t.AdjustGLID, t => t.AccumDepGLID, t => t.AssetGLID, t => t.GainGLID, t => t.LossGLID);
+        }
+
+        /// <summary>A posting needs an account of the chart for each code it posts to.</summary>
+        private bool HasAccounts(bool suppressExceptions, DOFixedAsset asset, params Func<DOFixedAssetGLCode, string>[] codes)
+        {
+            if (codes.Any(code => AccountOfCode(asset.AssetTypeID, code) == null))
                 return Refuse(suppressExceptions, "Please ensure the Asset, Accumulated Depreciation and Adjustment accounts of this Asset's type have been set up.");
             return true;
         }
@@ -236,12 +242,12 @@ namespace InfusionServer
         {
             DOFixedAsset saved = Asset(asset.AssetID);
             double difference = Math.Round(asset.PurchaseValue - saved.PurchaseValue, 2);
+            if (difference != 0)
+                Record(saved, DepreciationIDs(asset), AssetTransactionType.Revaluation, DateTime.Today, difference, "Adjustment", t => t.AssetGLID, t => t.AdjustGLID);
             saved.PurchaseValue = asset.PurchaseValue;
             saved.AssetDepreciations = asset.AssetDepreciations.Select(Copy).ToList();
             foreach (DOAssetDepreciation assetDep in saved.AssetDepreciations)
                 assetDep.CurrentBookValue = saved.PurchaseValue - assetDep.AccumulatedDepreciation - assetDep.CurrentYearDepreciation;
-            if (difference != 0)
-                Record(saved, DepreciationIDs(saved), AssetTransactionType.Revaluation, DateTime.Today, difference, "Adjustment", t => t.AssetGLID, t => t.AdjustGLID);
         }
 
         public DOFixedAssetBookValue CalculateBookValue(int assetID, int depreciationID)

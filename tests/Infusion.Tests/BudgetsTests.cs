@@ -29,7 +29,8 @@ namespace Infusion.Tests
             var sink = new BudgetResultSink();
             var vm = new FinCopyBudgetViewModel
             {
-                CurrentBudget = new DOFinAccountBudget { FinancialYear = new DateTime(2026, 4, 1), BudgetType = forecast, Branch = branch }
+                CurrentBudget = new DOFinAccountBudget { FinancialYear = new DateTime(2026, 4, 1), BudgetType = forecast, Branch = branch },
+                SelectedBudgetType = forecast
             };
             Assert.Equal(2025, vm.SelectedYear);
 

@@ -429,8 +429,8 @@ namespace Infusion.Tests
 
             Assert.Equal("Common.ProgressDialog", Visualizer.Opened.Single().Key);
             Assert.Equal("Foreign Currency Revaluation complete.", MessageBox.Shown.Last());
-            var posted = Server.Store.Table<DOFinJournal>().Skip(1).Select(j => Tuple.Create(j.AccountID, j.Amount));
-            Assert.Equal(new[] { Tuple.Create(10, 50.0), Tuple.Create(99, -50.0) }, posted);
+            var posted = Server.Store.Table<DOFinJournal>().Skip(1).Select(j => Tuple.Create(j.AccountID, j.Amount, j.Debit, j.Credit, j.BranchID, j.AuditNum));
+            Assert.Equal(new[] { Tuple.Create(10, 50.0, 50.0, 0.0, 371, 1L), Tuple.Create(99, -50.0, 0.0, 50.0, 371, 1L) }, posted);
         }
     }
 }

@@ -148,6 +148,23 @@ namespace Infusion.Tests
             Assert.Equal("Please ensure the Asset, Accumulated Depreciation and Adjustment accounts of this Asset's type have been set up.", MessageBox.Shown.Single());
         }
 
+        /// <summary>The process-depreciation screen builds its months with CollectionViewSource (PresentationFramework): this is its job's call, whose error the screen logs (followed through the code).</summary>
+        [Fact]
+        public void AssetPostings_ToACodeWhoseAccountIsGone_AreRefused_AndJournalNothing()
+        {
+            var accounts = Server.Store.Table<Infusion.DataObjects.Financials.DOFinAccountGL>();
+            const string missing = "Please ensure the Asset, Accumulated Depreciation and Adjustment accounts of this Asset's type have been set up.";
+            accounts.RemoveAll(a => a.AccountID == 410);
+            Assert.Null(new SellAssetViewModel { EntityCode = "A1" }.CurrentAsset);
+            Assert.Equal(missing, MessageBox.Shown.Single());
+
+            accounts.RemoveAll(a => a.AccountID == 160);
+            var refused = Assert.Throws<Infusion.CommonUtilities.Exceptions.ValidationException>(() => new EnterDateViewModel().CurrentClientHelper.ClientFixedAsset.ProcessDepreciation(new DateTime(2026, 4, 30)));
+            Assert.Equal(missing, refused.Message);
+            Assert.Equal(1056, Stored("A1").AssetDepreciations[0].CurrentBookValue);
+            Assert.Empty(Server.Store.Table<Infusion.DataObjects.Financials.DOFinJournal>());
+        }
+
         [Fact]
         public void ProcessingDepreciation_MovesEachUnsoldAssetByItsOwnMethodAndRate_InActiveGroupsOnly()
         {

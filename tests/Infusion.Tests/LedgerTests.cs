@@ -107,6 +107,37 @@ namespace Infusion.Tests
             Assert.Equal("6100", financial.GetOpeningBalanceFinancialAccounts(new DateTime(2026, 4, 1), 0).Single().AccountCode);
         }
 
+        /// <summary>The account opened as above, on its Budget tab over the start data's budget types.</summary>
+        [Fact]
+        public void BudgetTab_ShowsTheAccountsMainBudget()
+        {
+            var vm = new FinAccountViewModel();
+            DOFinAccountGL account = SaveNewExpenseAccount(vm, "6100");
+            Server.Store.Table<DOFinAccountBudget>().Add(new DOFinAccountBudget { AccountBudgetID = 1, AccountID = account.AccountID, Account = account, FinancialYear = new DateTime(2026, 4, 1),
+                BudgetType = Server.Store.Table<DOLookupExternal>().FirstOrDefault(l => l.Collection == LookupExternal.BudgetTypes),
+                Branch = Server.Store.Table<DOLookupExternal>().Single(l => l.Collection == LookupExternal.Branches), Total = 1200 });
+            vm.AccountGL = Session.CurrentClientHelper.ClientFinancial.GetGLAccount(account.AccountID);
+
+            vm.CurrentTab = FinAccountViewModel.AccountTabs.Budget;
+            Assert.Equal(new object[] { "Main", 1200d }, new object[] { vm.FinBudgetsVM.Budget.BudgetType.Description, vm.FinBudgetsVM.Budget.Total });
+        }
+
+        /// <summary>
+        /// The chart builds its list through a Dispatcher overload Mono lacks: New or Duplicate on its last account sends a new
+        /// account with ID -1 as the nearest, and the main window's add or duplicate asks for the new sort number with the two
+        /// (followed through the code).
+        /// </summary>
+        [Fact]
+        public void NewAccount_OnTheChartsLastAccount_SortsAfterIt()
+        {
+            Server.Store.Table<DOFinAccountGL>().Add(new DOFinAccountGL { AccountID = 7, AccountCode = "6000", IsActive = true, SortNumber = 4 });
+            var financial = Session.CurrentClientHelper.ClientFinancial;
+            DOFinAccountGL nearest = financial.CreateGLAccount();
+            nearest.AccountID = -1;
+
+            Assert.True(financial.GetNewSortNumber(7, nearest.AccountID) > 4);
+        }
+
         /// <summary>A group as the main window's edit opens it (its save, where the group gets its hidden total, builds the notes panel: followed through the code).</summary>
         [Fact]
         public void AccountScreen_TakesAGLGroupForItsGroup()
@@ -138,6 +169,31 @@ namespace Infusion.Tests
             DOFinJournal posted = Server.Store.Table<DOFinJournal>().Single();
             Assert.Equal(new object[] { 7, -5000d, 5000d, new DateTime(2026, 3, 31), 371 }, new object[] { posted.AccountID, posted.Amount, posted.Credit, posted.JournalDate, posted.BranchID });
             Assert.Equal(-5000, financial.GetOpeningBalanceFinancialAccounts(new DateTime(2026, 4, 1), branchID).Single().OpeningBalance);
+        }
+
+        /// <summary>The same path as above for the closing-stock account, edited twice before the save, with the default purchases link set.</summary>
+        [Fact]
+        public void OpeningBalance_OfAClosingStockAccount_IsJournaledAgainstTheDefaultPurchasesAccount()
+        {
+            Server.Store.Table<DOFinAccountGL>().AddRange(new[]
+            {
+                new DOFinAccountGL { AccountID = 1, AccountCode = "1300", IsActive = true, AccountTypeID = FinancialAccountType.Summary, FinObjectTypeID = FinancialObjectType.InventoryNominal },
+                new DOFinAccountGL { AccountID = 2, AccountCode = "5100", AccountTypeID = FinancialAccountType.Cost }
+            });
+            Server.Store.Table<DOApplicationSettingContext>().Single().Financials_CtlLnkDefaultPurchases = 2;
+            var financial = Session.CurrentClientHelper.ClientFinancial;
+            DOFinAccountGLResult row = financial.GetOpeningBalanceFinancialAccounts(new DateTime(2026, 4, 1), 371).Single();
+            var journals = new List<DOFinJournal>();
+            bool needDefaultControl;
+
+            foreach (double balance in new[] { 900d, 950d })
+            {
+                row.AdjustedOpeningBalance = balance;
+                journals = financial.CreateOpenBalanceJournal(row, new DateTime(2026, 4, 1), new DateTime(2027, 3, 31), journals, out needDefaultControl, 371);
+            }
+            financial.SaveFinJournalsWithValidate(journals);
+
+            Assert.Equal(new[] { 950d, -950d }, new[] { 1, 2 }.Select(a => Server.Store.Table<DOFinJournal>().Where(j => j.AccountID == a).Sum(j => j.Amount)));
         }
 
         /// <summary>The year screen starts from this list (see above), asking with a financial year's start, and throws for a type its switch has no case for.</summary>

@@ -58,7 +58,7 @@ namespace Infusion.Tests
             AddLookups(LookupExternal.BudgetLookupType, "Forecast");
             var vm = new FinManageBudgetTypesViewModel();
 
-            Assert.Equal("Forecast", vm.ManageBudgetTypesVM.Lookups.Single().Description);
+            Assert.Equal(new[] { "Main", "Forecast" }, vm.ManageBudgetTypesVM.Lookups.Select(l => l.Description));
             Assert.Equal(LookupExternal.BudgetLookupType, vm.ManageBudgetTypesVM.LookupCollectionType);
         }
 
