@@ -14,7 +14,8 @@ namespace InfusionServer
     /// What each fixed-asset operation leaves behind: a DOFixedAssetTransaction of the asset and depreciation, and the
     /// ledger journals of the same audit number on the accounts of the asset type's GL codes (of the nearest parent type
     /// that has the code; gain and loss on sale also of the company's fixed-asset setup). A posting to a code with no account
-    /// of the chart is refused with the sale's message before anything is recorded (a sale's codes when its asset is chosen).
+    /// of the chart is refused with the sale's message before anything is recorded (a sale's codes when its asset is chosen),
+    /// unless the type names none of its codes (no ledger).
     /// </summary>
     public partial class BFFixedAsset
     {
@@ -24,7 +25,8 @@ namespace InfusionServer
         private long Record(DOFixedAsset asset, int[] depreciationIDs, AssetTransactionType type, DateTime date, double amount, string detail,
                             Func<DOFixedAssetGLCode, string> debitCode, Func<DOFixedAssetGLCode, string> creditCode, double? journalAmount = null)
         {
-            if (debitCode != null)
+            // A type that names neither code keeps the posting out of the ledger; one that names either needs both accounts.
+            if (debitCode != null && (TypeCode(asset.AssetTypeID, t => debitCode(t)) ?? TypeCode(asset.AssetTypeID, t => creditCode(t))) != null)
                 HasAccounts(false, asset, debitCode, creditCode);
             long auditNum = _server.Store.Table<DOFinJournal>().Select(j => j.AuditNum)
                 .Concat(Transactions.Select(t => (long)t.AuditNum)).DefaultIfEmpty().Max() + 1;

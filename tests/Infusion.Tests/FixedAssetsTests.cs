@@ -163,6 +163,12 @@ namespace Infusion.Tests
             Assert.Equal(missing, refused.Message);
             Assert.Equal(1056, Stored("A1").AssetDepreciations[0].CurrentBookValue);
             Assert.Empty(Server.Store.Table<Infusion.DataObjects.Financials.DOFinJournal>());
+
+            // A type that names none of its codes keeps its assets out of the ledger: they depreciate, journaling nothing.
+            Server.Store.Table<DOFixedAsset>().Single().AssetTypeID = 3;
+            new EnterDateViewModel().CurrentClientHelper.ClientFixedAsset.ProcessDepreciation(new DateTime(2026, 4, 30));
+            Assert.Equal(1044, Stored("A1").AssetDepreciations[0].CurrentBookValue);
+            Assert.Empty(Server.Store.Table<Infusion.DataObjects.Financials.DOFinJournal>());
         }
 
         [Fact]
