@@ -86,7 +86,7 @@ namespace Infusion.Desktop
         {
             var picks = properties.Where(p => p.CanWrite && p.GetSetMethod() != null && p.PropertyType != typeof(object)
                 && (p.PropertyType == typeof(string) || !typeof(IEnumerable).IsAssignableFrom(p.PropertyType))).ToList();
-            var lists = properties.Where(p => p.PropertyType != typeof(string) && typeof(IEnumerable).IsAssignableFrom(p.PropertyType)).ToList();
+            var lists = properties.Where(IsList).ToList();
             // Nearest: most words shared, fewest words of either not in the other; on a tie a Selected... property first.
             Func<PropertyInfo, PropertyInfo, int> nearness = (l, p) => Words(l.Name).Intersect(Words(p.Name)).Count() * 2 - Words(l.Name).Union(Words(p.Name)).Count();
             var pairs = from l in lists
@@ -169,6 +169,12 @@ namespace Infusion.Desktop
                 pick.SetValue(viewModel, start, null);
         }
 
+        /// <summary>Whether the property is a list the screen shows (any collection but a text).</summary>
+        public static bool IsList(PropertyInfo property)
+        {
+            return property.PropertyType != typeof(string) && typeof(IEnumerable).IsAssignableFrom(property.PropertyType);
+        }
+
         private static bool Fits(PropertyInfo list, Type type)
         {
             return list.PropertyType.IsGenericType && type.IsAssignableFrom(list.PropertyType.GetGenericArguments()[0]);
@@ -219,7 +225,7 @@ namespace Infusion.Desktop
         {
             return property.PropertyType == typeof(DOProduct) && property.Name.StartsWith("Selected") && property.CanWrite && property.GetSetMethod() != null
                 && !properties.Any(p => p.Name.StartsWith("Select") && p.Name.EndsWith("Command"))
-                && !properties.Any(list => list.PropertyType != typeof(string) && typeof(IEnumerable).IsAssignableFrom(list.PropertyType) && ListSelection.PropertyFor(list, properties) == property);
+                && !properties.Where(ListSelection.IsList).Any(list => ListSelection.PropertyFor(list, properties) == property);
         }
 
         /// <summary>Opens the product lookup's search ("Common.EntityLookupSearchView"); the product found there goes to the property.</summary>
