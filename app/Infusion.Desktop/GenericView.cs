@@ -184,6 +184,8 @@ namespace Infusion.Desktop
                 ListSelection.Start(_viewModel, property, properties);
                 if (selected != null)
                     list.SetBinding(Selector.SelectedItemProperty, new Binding(selected.Name) { Mode = BindingMode.TwoWay });
+                else
+                    list.Loaded += (s, e) => list.SelectedItem = ListSelection.Start(_viewModel, property, properties) ?? list.SelectedItem;
                 // The import/export screen's data-type list writes the type chosen into its routine before its fields are fetched, as the lost view's binding did.
                 if (property.ReflectedType.Name == "ImportExportViewModel" && path == "RoutineDataTypes")
                 {
@@ -231,7 +233,7 @@ namespace Infusion.Desktop
             }
             UIElement value = ValueEditor(type, binding, writable);
             if (value == null && !carried)
-                value = ObjectEditor(DataObjectPath.ShownAs(type, property, _viewModel), path, writable, ObjectDepth);
+                value = ObjectEditor(DataObjectPath.ShownAs(type, property, _viewModel), path, writable, DataObjectPath.DepthOf(property, ObjectDepth));
             return value;
         }
 

@@ -114,16 +114,32 @@ namespace Infusion.Desktop
 
         /// <summary>
         /// The screen's value named for the list's item (FinObjectTypes -> FinObjectType, Countries -> Country), a number
-        /// (or a kind kept as one, or a DataWrapper of one) that the screen saves, and the item's Member or ID that goes there.
+        /// (or a kind kept as one, or a DataWrapper of one) that the screen saves, else the ID named for it on the data object the
+        /// screen edits (CustomerTypes -> CurrentCustomer.CustomerTypeID), and the item's Member, ID or a lookup's LookupID that goes there.
         /// </summary>
-        private static KeyValuePair<PropertyInfo, string> ValueFor(PropertyInfo list, IEnumerable<PropertyInfo> properties)
+        private static ListValue ValueFor(PropertyInfo list, IEnumerable<PropertyInfo> properties)
         {
             PropertyInfo value = properties.FirstOrDefault(p => p.Name != list.Name && Words(p.Name).SequenceEqual(Words(list.Name))
                 && (ValueType(p) == typeof(int) || ValueType(p).GetMethod("op_Implicit", new[] { typeof(int) }) != null)
                 && (p.CanWrite || typeof(DataWrapperBase).IsAssignableFrom(p.PropertyType)));
+            string id = string.Concat(Words(list.Name)) + "ID";
+            PropertyInfo holder = value != null ? null : properties.FirstOrDefault(p => p.Name.StartsWith("Current") && p.PropertyType.GetProperty(id)?.PropertyType == typeof(int));
+            value = value ?? holder?.PropertyType.GetProperty(id);
             Type item = list.PropertyType.IsGenericType ? list.PropertyType.GetGenericArguments()[0] : typeof(object);
-            string held = value == null ? null : new[] { "Member", value.Name + "ID" }.FirstOrDefault(name => item.GetProperty(name) != null);
-            return new KeyValuePair<PropertyInfo, string>(held == null ? null : value, held);
+            string held = value == null ? null : new[] { "Member", value.Name + "ID", "LookupID" }.FirstOrDefault(name => item.GetProperty(name) != null);
+            return held == null ? null : new ListValue { Holder = holder, Property = value, Member = held };
+        }
+
+        /// <summary>Where a list's pick is saved: the value, on the screen or on the data object it holds, and the item's member that goes there.</summary>
+        private sealed class ListValue
+        {
+            public PropertyInfo Holder, Property;
+            public string Member;
+
+            public object HolderIn(object viewModel)
+            {
+                return Holder == null ? viewModel : Holder.GetValue(viewModel, null);
+            }
         }
 
         private static Type ValueType(PropertyInfo property)
@@ -142,31 +158,37 @@ namespace Infusion.Desktop
         /// <summary>The user's pick of an item also writes its Member or ID to the screen's value named for it, which the screen saves.</summary>
         public static void Picked(object viewModel, PropertyInfo list, IEnumerable<PropertyInfo> properties, object item)
         {
-            KeyValuePair<PropertyInfo, string> value = ValueFor(list, properties);
-            if (value.Key == null || item == null)
+            ListValue value = ValueFor(list, properties);
+            object holder = value?.HolderIn(viewModel);
+            if (holder == null || item == null)
                 return;
-            object held = AsType(item.GetType().GetProperty(value.Value).GetValue(item, null), ValueType(value.Key));
-            if (typeof(DataWrapperBase).IsAssignableFrom(value.Key.PropertyType))
-                value.Key.PropertyType.GetProperty("DataValue").SetValue(value.Key.GetValue(viewModel, null), held, null);
+            object held = AsType(item.GetType().GetProperty(value.Member).GetValue(item, null), ValueType(value.Property));
+            if (typeof(DataWrapperBase).IsAssignableFrom(value.Property.PropertyType))
+                value.Property.PropertyType.GetProperty("DataValue").SetValue(value.Property.GetValue(holder, null), held, null);
             else
-                value.Key.SetValue(viewModel, held, null);
+                value.Property.SetValue(holder, held, null);
         }
 
-        /// <summary>A list whose pick holds nothing starts at the item of the screen's value (an account opened for edit at its stored type).</summary>
-        public static void Start(object viewModel, PropertyInfo list, IEnumerable<PropertyInfo> properties)
+        /// <summary>
+        /// A list whose pick holds nothing starts at the item of the screen's value (an account opened for edit at its stored
+        /// type, a customer at its customer type): the item, also put in the list's pick where it has one.
+        /// </summary>
+        public static object Start(object viewModel, PropertyInfo list, IEnumerable<PropertyInfo> properties)
         {
             PropertyInfo pick = PropertyFor(list, properties);
-            KeyValuePair<PropertyInfo, string> value = ValueFor(list, properties);
-            if (pick == null || value.Key == null || pick.GetValue(viewModel, null) != null)
-                return;
-            object held = value.Key.GetValue(viewModel, null);
+            ListValue value = ValueFor(list, properties);
+            object holder = value?.HolderIn(viewModel);
+            if (holder == null || pick != null && pick.GetValue(viewModel, null) != null)
+                return null;
+            object held = value.Property.GetValue(holder, null);
             if (held is DataWrapperBase)
                 held = held.GetType().GetProperty("DataValue").GetValue(held, null);
             held = AsType(held, typeof(int));
             var items = list.GetValue(viewModel, null) as IEnumerable;
-            object start = items?.Cast<object>().FirstOrDefault(item => held.Equals(item.GetType().GetProperty(value.Value).GetValue(item, null)));
-            if (start != null)
+            object start = items?.Cast<object>().FirstOrDefault(item => held.Equals(item.GetType().GetProperty(value.Member).GetValue(item, null)));
+            if (start != null && pick != null)
                 pick.SetValue(viewModel, start, null);
+            return start;
         }
 
         /// <summary>Whether the property is a list the screen shows (any collection but a text).</summary>
@@ -206,11 +228,25 @@ namespace Infusion.Desktop
             return true;
         }
 
-        /// <summary>The type a data object is shown as: one held under an interface (a kitset item's IDOProductComponent) as the class it holds.</summary>
+        /// <summary>
+        /// The type a data object is shown as: one held under a data object's interface (a kitset item's IDOProductComponent)
+        /// as the class it holds; no other property is read as the view is built (a lookup's EntityLookup builds its search).
+        /// </summary>
         public static Type ShownAs(Type type, PropertyInfo property, object viewModel)
         {
-            object held = property.PropertyType.IsInterface ? property.GetValue(viewModel, null) : null;
+            object held = HeldUnderInterface(property) ? property.GetValue(viewModel, null) : null;
             return held == null ? type : held.GetType();
+        }
+
+        /// <summary>How deep a data object's own data objects are shown: one held under an interface only its own values (not the kitset item's product).</summary>
+        public static int DepthOf(PropertyInfo property, int depth)
+        {
+            return HeldUnderInterface(property) ? 1 : depth;
+        }
+
+        private static bool HeldUnderInterface(PropertyInfo property)
+        {
+            return property.PropertyType.IsInterface && property.PropertyType.Namespace?.StartsWith("Infusion.DataObjects") == true;
         }
     }
 

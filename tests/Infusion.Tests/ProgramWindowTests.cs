@@ -1,11 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Cinch;
 using Infusion.CommonUtilities;
 using Infusion.CommonUtilities.Exceptions;
+using Infusion.DataObjects;
 using Infusion.DataObjects.Common;
+using Infusion.DataObjects.Customers;
 using Infusion.DataObjects.Financials;
+using Infusion.DataObjects.Products;
 using Infusion.DataObjects.Reporting;
 using Infusion.DataObjects.Transient;
 using Infusion.Desktop;
@@ -257,6 +261,46 @@ namespace Infusion.Tests
             Assert.Equal(FinancialAccountType.Expense, vm.SelectedAccountType.Member);
             Assert.Equal((int)FinancialObjectType.GLGroup, (int)vm.AccountGL.FinObjectTypeID);
             Assert.DoesNotContain(MessageBox.Shown, m => m.Contains("Object reference"));
+        }
+
+        [Fact]
+        public void AView_ReadsOnlyADataObjectHeldUnderAnInterface_AndShowsItOneLevelDeep()
+        {
+            // The invoice and quote screens' note lookup, as CustomerInvBaseViewModel.StandardNoteLookupVM makes it: its view
+            // builds without building the lookup (the StandardNote type has none).
+            var lookup = new EntityLookupViewModel { EntityLookupType = LookupGridType.StandardNote };
+            foreach (var property in ListSelection.Shown(typeof(EntityLookupViewModel)))
+                Assert.Equal(property.PropertyType, DataObjectPath.ShownAs(property.PropertyType, property, lookup));
+
+            // The kitset item's component shows as the class it holds, with its own values only: not the product screen's product it holds.
+            var dialog = new AddEditKitsetItemViewModel { CurrentProductComponent = new DOProductComponent { ProductObject = new DOProduct() } };
+            var component = ListSelection.Shown(dialog.GetType()).Single(p => p.Name == "CurrentProductComponent");
+            Assert.Equal(typeof(DOProductComponent), DataObjectPath.ShownAs(component.PropertyType, component, dialog));
+            Assert.Equal(1, DataObjectPath.DepthOf(component, 2));
+        }
+
+        [Fact]
+        public void CustomerScreen_TypesPicked_AreSavedAsTheirLookups_AndTheListsStartAtThemWhenReopened()
+        {
+            var lookups = Server.Store.Table<DOLookupExternal>();
+            lookups.Add(new DOLookupExternal { LookupID = 312, Collection = LookupExternal.CustomerCustomerType, Code = "TRADE", Description = "Trade", IsActive = true });
+            lookups.Add(new DOLookupExternal { LookupID = 322, Collection = LookupExternal.CustomerMarketingType, Code = "RADIO", Description = "Radio", IsActive = true });
+            Server.Store.Table<DOCustomer>().Add(new DOCustomer { CustomerID = 1, CustomerCode = "ACME", CustomerIDNatural = "1", ContactDetail = new DOContactDetail(), PromptNotes = string.Empty });
+            Func<AddEditCustomerViewModel> open = () => new AddEditCustomerViewModel { CanEdit = true, CurrentCustomer = Session.CurrentClientHelper.ClientCustomers.GetCustomerByCustomerIDFull(1), CurrentViewMode = ViewMode.Edit };
+            var vm = open();
+            var shown = ListSelection.Shown(typeof(AddEditCustomerViewModel));
+            Func<string, PropertyInfo> list = name => shown.Single(p => p.Name == name);
+            Assert.Null(ListSelection.Start(vm, list("CustomerTypes"), shown));
+
+            ListSelection.Picked(vm, list("CustomerTypes"), shown, vm.CustomerTypes.Single(t => t.Code == "TRADE"));
+            ListSelection.Picked(vm, list("MarketingTypes"), shown, vm.MarketingTypes.Single(t => t.Code == "RADIO"));
+            // The save (behind a WaitCursor, WPF, so followed through the code) stores the customer.
+            Session.CurrentClientHelper.ClientCustomers.SaveCustomer(vm.CurrentCustomer);
+
+            DOCustomer stored = Server.Store.Table<DOCustomer>().Single();
+            Assert.Equal(new[] { 312, 322 }, new[] { stored.CustomerTypeID, stored.MarketingTypeID });
+            vm = open();
+            Assert.Equal(new[] { "TRADE", "RADIO" }, new[] { "CustomerTypes", "MarketingTypes" }.Select(name => ((DOLookupExternal)ListSelection.Start(vm, list(name), shown)).Code));
         }
 
         /// <summary>Hears the messages of these jobs with the argument types that MainWindowViewModel's sinks take.</summary>
