@@ -15,8 +15,14 @@ namespace InfusionServer
 {
     public partial class BFCustomers
     {
+        /// <summary>Stores the customer named as the customer screen names it (SetDisplayName): the full name is the first and last
+        /// name, the company name the trading name, and the display name the company name for a business, the full name for a person.</summary>
         public void SaveCustomer(DOCustomer customer)
         {
+            DOContactDetail contact = customer.ContactDetail;
+            contact.FullName = string.Join(" ", new[] { contact.FirstName, contact.LastName }.Where(n => !string.IsNullOrWhiteSpace(n)));
+            contact.CompanyName = customer.TradingName;
+            customer.CustomerDisplayName = customer.CustomerAccountType == CustomerAccountType.Business ? contact.CompanyName : contact.FullName;
             Records.Save(_server.Store.Table<DOCustomer>(), customer, c => c.CustomerID, (c, id) => c.CustomerID = id);
         }
 

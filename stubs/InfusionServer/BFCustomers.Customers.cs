@@ -23,6 +23,7 @@ namespace InfusionServer
                 CustomerID = c.CustomerID,
                 CustomerIDNatural = c.CustomerIDNatural,
                 CustomerCode = c.CustomerCode,
+                CustomerDisplayName = c.CustomerDisplayName,
                 CustomerAccountType = c.CustomerAccountType,
                 ContactDetailID = c.ContactDetailID,
                 ContactDetail = Records.Copy(c.ContactDetail),

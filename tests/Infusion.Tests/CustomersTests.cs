@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Cinch;
 using Infusion.CommonUtilities;
 using Infusion.DataObjects;
@@ -479,6 +480,52 @@ namespace Infusion.Tests
 
             Assert.Equal("Australia", vm.CurrentCustomer.ContactDetail.Country.Name);
             Assert.Null(Server.Store.Table<DOCustomer>().Single().ContactDetail.Country);
+        }
+
+        /// <summary>The save's own calls (it runs under a wait cursor, WPF: followed through the code): the screen into its customer, then SaveCustomer.</summary>
+        private void Save(AddEditCustomerViewModel vm)
+        {
+            typeof(AddEditCustomerViewModel).GetMethod("ConvertViewModelToDataModel", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(vm, null);
+            Session.CurrentClientHelper.ClientCustomers.SaveCustomer(vm.CurrentCustomer);
+        }
+
+        [Fact]
+        public void NewCustomers_AreNamedByTradingNameOrFullName_OnTheCustomerListAndTheGrid()
+        {
+            // As the main window's add opens the screen: a new customer from the server.
+            var business = new AddEditCustomerViewModel { CurrentCustomer = Session.CurrentClientHelper.ClientCustomers.CreateCustomer(true), CurrentViewMode = ViewMode.AddNew };
+            business.CustomerCode.DataValue = "KAURI";
+            business.TradingName.DataValue = "Kauri Joinery";
+            Save(business);
+            var person = new AddEditCustomerViewModel { CurrentCustomer = Session.CurrentClientHelper.ClientCustomers.CreateCustomer(true), CurrentViewMode = ViewMode.AddNew };
+            person.CustomerCode.DataValue = "TANE";
+            person.CustomerAccountType = CustomerAccountType.Person;
+            person.FirstName.DataValue = "Mere";
+            person.LastName.DataValue = "Tane";
+            Save(person);
+
+            var list = new ReportParameterViewModel { CurrentReport = Session.CurrentClientHelper.ClientCommon.GetReport("Customer.List", 1, 1, ReportParameterDisplayType.Default) };
+            Run(list, list.PreviewReportCommand);
+            string page = ((ReportViewerViewModel)Visualizer.Opened.Last().Value).ReportDocument.Pages.Single();
+            Assert.EndsWith("KAURI\tKauri Joinery\t0.00" + Environment.NewLine + "TANE\tMere Tane\t0.00", page);
+            // The customers grid's page (its background worker's call: the grid itself is a CollectionViewSource, WPF).
+            long count;
+            var grid = Session.CurrentClientHelper.ClientCustomers.GetCustomersPaged(true, true, string.Empty, 0, 100, out count);
+            Assert.Equal(new[] { "Kauri Joinery", "Mere Tane" }, grid.Select(c => c.CustomerDisplayName));
+        }
+
+        [Fact]
+        public void CustomerEdit_APhoneTypedOnTheDetailsTab_IsSavedWithTheCustomer()
+        {
+            AddCustomer(1, "BROWN");
+            var vm = OpenCustomer(1, ViewMode.EditView);
+            vm.ContactDetailVM.PhoneBusiness.DataValue = "03 548 1234";
+            vm.ContactDetailVM.EmailBusiness.DataValue = "bob@brown.co.nz";
+
+            Save(vm);
+
+            vm = OpenCustomer(1, ViewMode.EnquireView);
+            Assert.Equal(new[] { "03 548 1234", "bob@brown.co.nz" }, new[] { vm.ContactDetailVM.PhoneBusiness.DataValue, vm.ContactDetailVM.EmailBusiness.DataValue });
         }
     }
 

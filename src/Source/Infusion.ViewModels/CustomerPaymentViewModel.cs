@@ -581,6 +581,7 @@ namespace Infusion.ViewModels
             UnAllocatedSelected = false;
             AutoPaySelected = false;
             Reference = string.Empty;
+            DeliveryAddressesVM = null;
         }
 
         private void ConvertViewModelToDataModel()

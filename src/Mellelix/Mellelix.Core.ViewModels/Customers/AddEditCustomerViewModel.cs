@@ -1956,6 +1956,11 @@ namespace Infusion.ViewModels
 
         private void ConvertViewModelToDataModel()
         {
+            if (this._contactDetailVM != null)
+            {
+                this._contactDetailVM.TranslateViewModelToDOPartyDetail();
+            }
+
             this.CurrentCustomer.CustomerCode = this.CustomerCode.DataValue;
             this.CurrentCustomer.CustomerIDNatural = this.CustomerIDNatural.DataValue;
             this.CurrentCustomer.ContactDetail.FirstName = this.FirstName.DataValue;
