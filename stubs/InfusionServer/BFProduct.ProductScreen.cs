@@ -85,18 +85,19 @@ namespace InfusionServer
 
         public DOProductComponent SaveProductComponent(DOProductComponent productComponent)
         {
+            ValidateProductComponent(productComponent, false);
             // The kitset tab gives the component its screen's product, whose pricing levels point back at it: the stored
             // component holds no such loop, which no copy could serialize (the tab's reads hand the product back).
             DOProductComponent stored = Records.Copy(productComponent);
             stored.ProductObject = null;
-            Table<DOProductComponent>().RemoveAll(c => c.ParentID == productComponent.ParentID && c.ComponentID == productComponent.ComponentID);
-            Table<DOProductComponent>().Add(stored);
-            return Records.Copy(productComponent);
+            DOProductComponent saved = Records.Copy(productComponent);
+            saved.ProductComponentID = Table<DOProductComponent>().Save(stored, c => c.ProductComponentID, (c, id) => c.ProductComponentID = id).ProductComponentID;
+            return saved;
         }
 
         public void DeleteProductComponent(DOProductComponent productComponent)
         {
-            Table<DOProductComponent>().RemoveAll(c => c.ParentID == productComponent.ParentID && c.ComponentID == productComponent.ComponentID);
+            Table<DOProductComponent>().RemoveAll(c => c.ProductComponentID == productComponent.ProductComponentID);
         }
 
         public List<IDOProductComponent> GetProductComponentsByProductID(bool includeDeleted, int productID)

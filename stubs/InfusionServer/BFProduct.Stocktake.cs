@@ -53,10 +53,19 @@ namespace InfusionServer
 
         public bool ValidateProductComponent(IDOProductComponent component, bool suppressExceptions)
         {
-            bool valid = _server.Store.Table<DOProduct>().Any(p => p.ProductID == component.ComponentID);
-            if (!valid && !suppressExceptions)
-                throw new ValidationException("The component must be a product.");
-            return valid;
+            string refusal = !_server.Store.Table<DOProduct>().Any(p => p.ProductID == component.ComponentID) ? "The component must be a product."
+                : HoldsProduct(component.ComponentID, component.ParentID, new HashSet<int>()) ? "A kitset cannot be one of its own components."
+                : null;
+            if (refusal != null && !suppressExceptions)
+                throw new ValidationException(refusal);
+            return refusal == null;
+        }
+
+        /// <summary>Whether the product is the one sought or holds it among its components, at any depth.</summary>
+        private bool HoldsProduct(int productID, int soughtID, HashSet<int> seen)
+        {
+            return productID == soughtID || (seen.Add(productID) && _server.Store.Table<DOProductComponent>()
+                .Where(c => c.ParentID == productID).Any(c => HoldsProduct(c.ComponentID, soughtID, seen)));
         }
     }
 }

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using Cinch;
 using Infusion.CommonUtilities;
+using Infusion.CommonUtilities.Exceptions;
 using Infusion.DataObjects;
 using Infusion.DataObjects.Interfaces;
 using Infusion.DataObjects.Products;
@@ -59,7 +60,7 @@ namespace Infusion.Tests
         {
             AddProduct(1, "KIT");
             AddProduct(2, "PART");
-            Components.Add(new DOProductComponent { ParentID = 1, ComponentID = 2, Quantity = 1 });
+            Components.Add(new DOProductComponent { ProductComponentID = 1, ParentID = 1, ComponentID = 2, Quantity = 1 });
             var vm = OpenKitsetTab("KIT");
             Assert.Equal("PART", vm.KitsetItems.Single().ComponentObject.ProductCode);
 
@@ -126,6 +127,62 @@ namespace Infusion.Tests
 
             DOProductComponent stored = OpenKitsetTab("SANDER").KitsetItems.Single();
             Assert.Equal(new object[] { "JIGSAW", 2m }, new object[] { stored.ComponentObject.ProductCode, stored.Quantity });
+        }
+
+        [Fact]
+        public void KitsetTab_EditingAComponentToAnotherProduct_ReplacesItsProduct()
+        {
+            AddProduct(1, "SANDER");
+            AddProduct(2, "JIGSAW");
+            AddProduct(3, "ROUTER");
+            DOProduct blade = AddProduct(4, "BLADE");
+            Components.Add(new DOProductComponent { ProductComponentID = 1, ParentID = 1, ComponentID = 2, Quantity = 2 });
+            Components.Add(new DOProductComponent { ProductComponentID = 2, ParentID = 1, ComponentID = 3, Quantity = 1 });
+            var vm = OpenKitsetTab("SANDER");
+            vm.SelectedComponent = vm.KitsetItems[0];
+            // The dialog's OK (behind a WaitCursor, WPF, so followed through the code) puts the product found on the component.
+            Visualizer.Actions.Enqueue(item =>
+            {
+                IDOProductComponent component = ((AddEditKitsetItemViewModel)item).CurrentProductComponent;
+                component.ComponentID = blade.ProductID;
+                component.Quantity = 4;
+            });
+            Run(vm, vm.EditCommand);
+
+            Assert.Equal(new[] { "BLADE 4", "ROUTER 1" }, OpenKitsetTab("SANDER").KitsetItems.Select(c => c.ComponentObject.ProductCode + " " + c.Quantity));
+        }
+
+        [Fact]
+        public void KitsetDialog_RefusesAKitsetAsItsOwnComponent()
+        {
+            AddProduct(1, "DRILL");
+            AddProduct(2, "SANDER");
+            Components.Add(new DOProductComponent { ProductComponentID = 1, ParentID = 2, ComponentID = 1, Quantity = 1 });
+            var vm = OpenKitsetTab("DRILL");
+            // The tab's Add and its dialog's OK (behind WaitCursors, WPF, so followed through the code): the product found is validated.
+            foreach (string found in new[] { "DRILL", "SANDER" })
+            {
+                DOProductComponent component = Session.CurrentClientHelper.ClientProducts.CreateProductComponent(vm.CurrentProduct.ProductID, 0);
+                component.ComponentID = Session.CurrentClientHelper.ClientProducts.GetProductByProductCode(found).ProductID;
+                var refused = Assert.Throws<ValidationException>(() => Session.CurrentClientHelper.ClientProducts.ValidateProductComponent(component, false));
+                Assert.Equal("A kitset cannot be one of its own components.", refused.Message);
+            }
+        }
+
+        [Fact]
+        public void KitsetTab_AComponentOfNoProduct_IsRefused()
+        {
+            AddProduct(1, "SANDER");
+            var vm = OpenKitsetTab("SANDER");
+            // The tab's Add with the lookup cancelled (behind WaitCursors, WPF, so followed through the code): the dialog's OK
+            // validates nothing, and the tab saves the new component; its catch shows the refusal.
+            DOProductComponent component = Session.CurrentClientHelper.ClientProducts.CreateProductComponent(vm.CurrentProduct.ProductID, 0);
+            component.ProductObject = vm.CurrentProduct;
+            component.Quantity = 3;
+            var refused = Assert.Throws<ValidationException>(() => Session.CurrentClientHelper.ClientProducts.SaveProductComponent(component));
+
+            Assert.Equal("The component must be a product.", refused.Message);
+            Assert.Empty(Components);
         }
 
         // The make-up of a kitset on a transaction line

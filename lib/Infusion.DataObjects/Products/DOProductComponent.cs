@@ -7,6 +7,8 @@ namespace Infusion.DataObjects.Products
     [DataContract]
     public class DOProductComponent : IDOProductComponent
     {
+        /// <summary>The component's own number, which the store gives it on its first save.</summary>
+        [DataMember] public int ProductComponentID { get; set; }
         [DataMember] public int ParentID { get; set; }
         [DataMember] public int ComponentID { get; set; }
         [DataMember] public decimal Quantity { get; set; }
