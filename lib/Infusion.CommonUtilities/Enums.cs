@@ -733,7 +733,8 @@ namespace Infusion.CommonUtilities
     public enum FinJournalSource
     {
         JournalBatch,
-        OpeningBalance
+        OpeningBalance,
+        OpeningBalanceContra
     }
 
     /// <summary>How old a balance is: the month before the current one, and so on.</summary>

@@ -164,6 +164,8 @@ namespace InfusionServer
         public void PerformForeignCurrencyRevaluations(DateTime revaluationDate)
         {
             DOApplicationSettingContext settings = _server.Store.Table<DOApplicationSettingContext>().First();
+            if (!_server.Store.Table<DOFinAccountGL>().Any(a => a.AccountID == settings.Financials_CtlLnkBankRevaluation))
+                throw new ValidationException("The bank revaluation control link has not been set up.");
             var journals = _server.Store.Table<DOFinJournal>();
             var foreignAccounts = _server.Store.Table<DOFinAccountGL>()
                 .Where(a => a.CurrencyID != 0 && a.CurrencyID != settings.System_BaseCurrency).ToList();

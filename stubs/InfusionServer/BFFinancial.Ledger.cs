@@ -162,27 +162,29 @@ namespace InfusionServer
 
         public List<DOFinJournal> CreateOpenConversionJournals(DOFinAccountGLResult account, DateTime date, List<DOFinJournal> journals, out bool needClosingStockLink, int branchID)
         {
-            needClosingStockLink = account.FinObjectTypeID == FinancialObjectType.InventoryNominal && Settings.Financials_CtlLnkClosingStock == 0;
+            needClosingStockLink = account.FinObjectTypeID == FinancialObjectType.InventoryNominal && Settings.Financials_CtlLnkDefaultClosingStock == 0;
             return needClosingStockLink ? journals : Adjust(journals, account, date, branchID);
         }
 
         /// <summary>
-        /// The journals, the account's own replaced by one that moves its balance from OpeningBalance to AdjustedOpeningBalance;
-        /// the contra account, when given, takes the change from the replaced one the other way.
+        /// The journals, the account's own opening journal replaced by one that moves its balance from OpeningBalance to
+        /// AdjustedOpeningBalance; the contra account, when given, takes the change from the replaced one the other way in a
+        /// contra journal, which stays when its account is edited.
         /// </summary>
         private static List<DOFinJournal> Adjust(List<DOFinJournal> journals, DOFinAccountGLResult account, DateTime date, int branchID, int contraAccountID = 0)
         {
-            var adjusted = journals.Where(j => j.AccountID != account.AccountID).ToList();
+            Func<DOFinJournal, bool> own = j => j.AccountID == account.AccountID && j.Source == FinJournalSource.OpeningBalance;
+            var adjusted = journals.Where(j => !own(j)).ToList();
             double difference = Math.Round(account.AdjustedOpeningBalance - account.OpeningBalance, 2);
-            double change = Math.Round(difference - journals.Where(j => j.AccountID == account.AccountID).Sum(j => j.Debit - j.Credit), 2);
-            Action<int, double> journal = (accountID, amount) =>
+            double change = Math.Round(difference - journals.Where(own).Sum(j => j.Debit - j.Credit), 2);
+            Action<int, double, FinJournalSource> journal = (accountID, amount, source) =>
             {
                 if (accountID != 0 && amount != 0)
                 {
                     adjusted.Add(new DOFinJournal
                     {
                         AccountID = accountID,
-                        Source = FinJournalSource.OpeningBalance,
+                        Source = source,
                         TransactionDate = date,
                         BranchID = branchID,
                         Debit = amount > 0 ? amount : 0,
@@ -190,8 +192,8 @@ namespace InfusionServer
                     });
                 }
             };
-            journal(account.AccountID, difference);
-            journal(contraAccountID, -change);
+            journal(account.AccountID, difference, FinJournalSource.OpeningBalance);
+            journal(contraAccountID, -change, FinJournalSource.OpeningBalanceContra);
             return adjusted;
         }
 
@@ -322,7 +324,7 @@ namespace InfusionServer
         public void SaveAllAccountBudgets(List<DOFinAccountBudget> budgets)
         {
             foreach (DOFinAccountBudget budget in budgets)
-                AccountBudgets.Save(budget, b => b.AccountBudgetID, (b, id) => b.AccountBudgetID = id);
+                SaveAccountBudget(budget);
         }
 
         private static int LookupID(DOLookupExternal lookup)
@@ -347,6 +349,7 @@ namespace InfusionServer
             if (account.AccountType != null)
                 account.AccountTypeID = (FinancialAccountType)account.AccountType.Member;
             ChangeLog.Record(_server.Store, account);
+            account.Version++;
             DOFinAccountGL saved = GLAccounts.Save(account, a => a.AccountID, (a, id) => a.AccountID = id);
             saved.Children = GLAccounts.Where(a => a.ParentID == saved.AccountID && a.AccountID != saved.AccountID).Select(Records.Copy).ToList();
             return saved;
@@ -368,8 +371,10 @@ namespace InfusionServer
             return new DOFinAccountConsolidation { ConsolidationAccountID = consolidationAccount.AccountID, Account = Records.Copy(account) };
         }
 
+        /// <summary>The budget is stored with the total of its periods.</summary>
         public void SaveAccountBudget(DOFinAccountBudget budget)
         {
+            budget.UpdateTotal();
             AccountBudgets.Save(budget, b => b.AccountBudgetID, (b, id) => b.AccountBudgetID = id);
         }
 

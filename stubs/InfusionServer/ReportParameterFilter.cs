@@ -11,7 +11,8 @@ namespace InfusionServer
     /// <summary>
     /// Whether an entity falls under a label report's parameters. A parameter whose Code names a property of the entity
     /// selects on it: its Value (DBNull: no value), or its range from and to (as dates, or numbers where the field and bound
-    /// are); the other parameters (quantity, layout...) select nothing. Entities are put in a field's order the same way.
+    /// are all digits); the other parameters (quantity, layout...) select nothing. Entities are put in a field's order the
+    /// same way, the numbers first.
     /// </summary>
     internal static class ReportParameterFilter
     {
@@ -37,10 +38,17 @@ namespace InfusionServer
             return true;
         }
 
-        /// <summary>The entities in the order of the property's values, compared as a range bound is.</summary>
+        /// <summary>The entities in the order of the property's values, compared as a range bound is, the numbers before the other texts.</summary>
         public static IEnumerable<object> InOrderOf(IEnumerable<object> entities, PropertyInfo property)
         {
-            return entities.OrderBy(entity => property.GetValue(entity, null), Comparer<object>.Create((field, other) => Compare(field, Text(field), Text(other))));
+            return entities.OrderBy(entity => property.GetValue(entity, null), Comparer<object>.Create((field, other) =>
+                IsNumber(Text(field)) != IsNumber(Text(other)) ? (IsNumber(Text(field)) ? -1 : 1) : Compare(field, Text(field), Text(other))));
+        }
+
+        /// <summary>A text is a number only when it is all digits.</summary>
+        private static bool IsNumber(string text)
+        {
+            return text.Length > 0 && text.All(c => c >= '0' && c <= '9');
         }
 
         private static string Text(object field)
@@ -48,17 +56,19 @@ namespace InfusionServer
             return Convert.ToString(field, CultureInfo.InvariantCulture) ?? string.Empty;
         }
 
-        /// <summary>A field (and its text) against a bound given as text: as dates where the field is one, as numbers where both are, else as text.</summary>
+        /// <summary>
+        /// A field (and its text) against a bound given as text: as dates where the field is one, as numbers where both are all
+        /// digits (the longer without its leading zeros the greater; equal numbers then by their text), else as text.
+        /// </summary>
         private static int Compare(object field, string value, string bound)
         {
             DateTime date;
-            decimal number, boundNumber;
             if (field is DateTime && DateTime.TryParse(bound, CultureInfo.InvariantCulture, DateTimeStyles.None, out date))
                 return ((DateTime)field).CompareTo(date);
-            if (decimal.TryParse(value, NumberStyles.Any, CultureInfo.InvariantCulture, out number)
-                && decimal.TryParse(bound, NumberStyles.Any, CultureInfo.InvariantCulture, out boundNumber))
-                return number.CompareTo(boundNumber);
-            return string.CompareOrdinal(value, bound);
+            string number = value.TrimStart('0'), boundNumber = bound.TrimStart('0');
+            int byNumber = !IsNumber(value) || !IsNumber(bound) ? 0
+                : number.Length != boundNumber.Length ? number.Length.CompareTo(boundNumber.Length) : string.CompareOrdinal(number, boundNumber);
+            return byNumber != 0 ? byNumber : string.CompareOrdinal(value, bound);
         }
     }
 }

@@ -382,7 +382,7 @@ namespace Infusion.Tests
             Assert.NotEqual(vm.ConversionDate, vm.ApplicationSettingContext.System_ConversionDate);
 
             Assert.Equal(true, Run(vm, vm.ChangeConversionDateCommand));
-            Assert.Equal(vm.ConversionDate, vm.ApplicationSettingContext.System_ConversionDate);
+            Assert.Equal(vm.ConversionDate, Settings.System_ConversionDate);
             Assert.Equal("The Conversion Date has been updated.", MessageBox.Shown.Last());
         }
 
@@ -418,7 +418,7 @@ namespace Infusion.Tests
         {
             Settings.System_BaseCurrency = 1;
             Settings.Financials_CtlLnkBankRevaluation = 99;
-            Server.Store.Table<DOFinAccountGL>().Add(new DOFinAccountGL { AccountID = 10, CurrencyID = 2 });
+            Server.Store.Table<DOFinAccountGL>().AddRange(new[] { new DOFinAccountGL { AccountID = 10, CurrencyID = 2 }, new DOFinAccountGL { AccountID = 99 } });
             Server.Store.Table<DOFinJournal>().Add(new DOFinJournal { JournalID = 1, AccountID = 10, JournalDate = new DateTime(2025, 5, 1), Amount = 150, ForeignAmount = 100 });
             Server.Store.Table<DOCurrencyRate>().Add(new DOCurrencyRate { CurrencyRateID = 1, CurrencyID = 2, RateDate = new DateTime(2026, 3, 1), UnitPerBase = 0.5 });
             var vm = new FinForeignCurrencyRevaluationViewModel { RevaluationDate = new DateTime(2026, 4, 2) };
@@ -431,6 +431,22 @@ namespace Infusion.Tests
             Assert.Equal("Foreign Currency Revaluation complete.", MessageBox.Shown.Last());
             var posted = Server.Store.Table<DOFinJournal>().Skip(1).Select(j => Tuple.Create(j.AccountID, j.Amount, j.Debit, j.Credit, j.BranchID, j.AuditNum));
             Assert.Equal(new[] { Tuple.Create(10, 50.0, 50.0, 0.0, 371, 1L), Tuple.Create(99, -50.0, 0.0, 50.0, 371, 1L) }, posted);
+        }
+
+        /// <summary>As above, with the revaluation link cleared.</summary>
+        [Fact]
+        public void ForeignCurrencyRevaluation_WithNoRevaluationAccount_IsRefusedBeforeAnythingIsJournaled()
+        {
+            Settings.System_BaseCurrency = 1;
+            Server.Store.Table<DOFinAccountGL>().Add(new DOFinAccountGL { AccountID = 10, CurrencyID = 2 });
+            Server.Store.Table<DOFinJournal>().Add(new DOFinJournal { JournalID = 1, AccountID = 10, JournalDate = new DateTime(2025, 5, 1), Amount = 150, ForeignAmount = 100 });
+            Server.Store.Table<DOCurrencyRate>().Add(new DOCurrencyRate { CurrencyRateID = 1, CurrencyID = 2, RateDate = new DateTime(2026, 3, 1), UnitPerBase = 0.5 });
+            var vm = new FinForeignCurrencyRevaluationViewModel { RevaluationDate = new DateTime(2026, 3, 31) };
+
+            Run(vm, vm.PerformRevaluationCommand);
+
+            Assert.Equal("There was a problem revaluating foreign currency.", MessageBox.Shown.Last());
+            Assert.Single(Server.Store.Table<DOFinJournal>());
         }
     }
 }

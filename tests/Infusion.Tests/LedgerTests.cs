@@ -196,6 +196,89 @@ namespace Infusion.Tests
             Assert.Equal(new[] { 950d, -950d }, new[] { 1, 2 }.Select(a => Server.Store.Table<DOFinJournal>().Where(j => j.AccountID == a).Sum(j => j.Amount)));
         }
 
+        /// <summary>The same path: the closing stock's balance, then that of the default purchases account, its contra's account.</summary>
+        [Fact]
+        public void OpeningBalance_OfThePurchasesAccount_EditedAfterTheClosingStock_KeepsTheStocksContra()
+        {
+            Server.Store.Table<DOFinAccountGL>().AddRange(new[]
+            {
+                new DOFinAccountGL { AccountID = 1, AccountCode = "1300", IsActive = true, AccountTypeID = FinancialAccountType.Summary, FinObjectTypeID = FinancialObjectType.InventoryNominal },
+                new DOFinAccountGL { AccountID = 2, AccountCode = "5100", IsActive = true, AccountTypeID = FinancialAccountType.Cost }
+            });
+            Server.Store.Table<DOApplicationSettingContext>().Single().Financials_CtlLnkDefaultPurchases = 2;
+            var financial = Session.CurrentClientHelper.ClientFinancial;
+            var journals = new List<DOFinJournal>();
+            bool needDefaultControl;
+
+            foreach (DOFinAccountGLResult row in financial.GetOpeningBalanceFinancialAccounts(new DateTime(2026, 4, 1), 371))
+            {
+                row.AdjustedOpeningBalance = row.AccountID == 1 ? 950 : 50;
+                journals = financial.CreateOpenBalanceJournal(row, new DateTime(2026, 4, 1), new DateTime(2027, 3, 31), journals, out needDefaultControl, 371);
+            }
+            financial.SaveFinJournalsWithValidate(journals);
+
+            Assert.Equal(new[] { 950d, -900d }, new[] { 1, 2 }.Select(a => Server.Store.Table<DOFinJournal>().Where(j => j.AccountID == a).Sum(j => j.Amount)));
+        }
+
+        /// <summary>
+        /// The closing stock link chosen on the financial setup's control links and saved; then the conversion screen's call for an
+        /// edited closing-stock balance (its list starts as the year screen's does, see above).
+        /// </summary>
+        [Fact]
+        public void ConversionBalance_OfAClosingStockAccount_NeedsOnlyTheClosingStockLinkTheControlLinksSet()
+        {
+            Server.Store.Table<DOFinAccountGL>().AddRange(new[]
+            {
+                new DOFinAccountGL { AccountID = 1, AccountCode = "1300", IsActive = true, AccountTypeID = FinancialAccountType.Asset, FinObjectTypeID = FinancialObjectType.InventoryNominal },
+                new DOFinAccountGL { AccountID = 2, AccountCode = "5200", AccountTypeID = FinancialAccountType.COGS }
+            });
+            var setup = new FinSetupViewModel { FinSettingTab = FinSetupViewModel.FinSettingTabs.ControlLinks };
+            setup.FinControlLinksVM.DefaultClosingStockAccountObject = setup.FinControlLinksVM.GLAccounts.Single(a => a.AccountID == 2);
+            Run(setup, setup.SaveCommand);
+            var financial = Session.CurrentClientHelper.ClientFinancial;
+            DOFinAccountGLResult row = financial.GetOpeningBalanceFinancialAccounts(new DateTime(2025, 10, 15), 371).Single();
+            row.AdjustedOpeningBalance = 950;
+            bool needClosingStockLink;
+
+            financial.CreateOpenConversionJournals(row, new DateTime(2025, 10, 14), new List<DOFinJournal>(), out needClosingStockLink, 371);
+
+            Assert.False(needClosingStockLink);
+        }
+
+        /// <summary>
+        /// The account screen's save (followed through the code, see above) hands the chart the saved account; the chart lists one
+        /// of Version 1 anew and takes another as an edit of its listed row (it builds its list through a Dispatcher overload Mono
+        /// lacks: followed through the code).
+        /// </summary>
+        [Fact]
+        public void SavedAccount_ComesBackToTheChartAsNewOnlyFromItsFirstSave()
+        {
+            DOFinAccountGL account = SaveNewExpenseAccount(new FinAccountViewModel(), "6100");
+
+            Assert.Equal(1, account.Version);
+            Assert.Equal(2, Session.CurrentClientHelper.ClientFinancial.SaveGLAccount(account).Version);
+        }
+
+        /// <summary>The account opened as above, on its Budget tab, its periods entered, then the budget calls of its save for a year with no budgets yet.</summary>
+        [Fact]
+        public void BudgetTab_Save_StoresTheBudgetWithTheTotalOfItsPeriods()
+        {
+            var financial = Session.CurrentClientHelper.ClientFinancial;
+            var vm = new FinAccountViewModel();
+            vm.AccountGL = financial.GetGLAccount(SaveNewExpenseAccount(vm, "6000").AccountID);
+            vm.CurrentTab = FinAccountViewModel.AccountTabs.Budget;
+            DOFinAccountBudget budget = vm.FinBudgetsVM.Budget;
+            budget.Period1 = 1000;
+            budget.Period2 = 1100;
+            budget.Period3 = 1250;
+
+            List<DOFinAccountBudget> budgets = financial.GetEmptyAccountBudgets(budget.FinancialYear, budget.BudgetType, budget.Branch);
+            budgets[budgets.FindIndex(b => b.AccountID == budget.AccountID)] = budget;
+            financial.SaveAllAccountBudgets(budgets);
+
+            Assert.Equal(3350, Server.Store.Table<DOFinAccountBudget>().Single(b => b.AccountID == budget.AccountID).Total);
+        }
+
         /// <summary>The year screen starts from this list (see above), asking with a financial year's start, and throws for a type its switch has no case for.</summary>
         [Fact]
         public void OpeningBalances_ListTheAccountsOfTheTypesBothScreensList()

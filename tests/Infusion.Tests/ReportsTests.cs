@@ -522,6 +522,19 @@ namespace Infusion.Tests
                 Assert.Equal(new[] { "C1002\t\t0.00", "C1003\t\t0.00" }, Preview(report, Parameter("CustomerType", "0"), range));
         }
 
+        /// <remarks>The label screen's Sort Key range and print order "Sort Key" (CustomerCode).</remarks>
+        [Fact]
+        public void CustomerLabelReport_ComparesACodeAsANumberOnlyWhenAllDigits_NumbersFirst()
+        {
+            var customers = Server.Store.Table<Infusion.DataObjects.Customers.DOCustomer>();
+            foreach (string code in new[] { "1A", "150", "9", "175-", "B", "0150", "12E3", "10" })
+                customers.Add(new Infusion.DataObjects.Customers.DOCustomer { CustomerCode = code });
+            var range = new DOReportParameter { Code = "CustomerCode", RangeValueFrom = "100", RangeValueTo = "200" };
+
+            Assert.Equal(new[] { "0150\t\t0.00", "150\t\t0.00", "12E3\t\t0.00", "175-\t\t0.00", "1A\t\t0.00" },
+                Preview("Customer.Label", Parameter("CustomerType", "0"), Parameter("SortBy", "CustomerCode"), range));
+        }
+
         /// <remarks>The screens' print order "Name" sends SortBy "FullName".</remarks>
         [Fact]
         public void CustomerLabelAndStatementReports_ListInThePrintOrder_Name()

@@ -108,6 +108,7 @@ namespace Infusion.ViewModels
                     if (_messageBoxService.ShowYesNo("Are you sure you want to change the Conversion Date?" + Environment.NewLine + "This cannot be undone without a backup.", CustomDialogIcons.Exclamation) == CustomDialogResults.Yes)
                     {
                         SetConversionDate();
+                        CurrentClientHelper.ClientSecurity.SaveApplicationSettings(ApplicationSettingContext);
                         _messageBoxService.ShowInformation("The Conversion Date has been updated.");
                         this.CloseActivePopUpCommand.Execute(true);
                     }
