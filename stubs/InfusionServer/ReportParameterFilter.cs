@@ -10,9 +10,9 @@ namespace InfusionServer
 {
     /// <summary>
     /// Whether an entity falls under a label report's parameters. A parameter whose Code names a property of the entity
-    /// selects on it: its Value (DBNull: no value), or its range from and to (as dates, or numbers where the field and bound
-    /// are all digits); the other parameters (quantity, layout...) select nothing. Entities are put in a field's order the
-    /// same way, the numbers first.
+    /// selects on it: its Value (DBNull: no value), or its range from and to (as dates, or numbers where the field is one or
+    /// the field and bound are all digits); the other parameters (quantity, layout...) select nothing. Entities are put in a
+    /// field's order the same way, a text of digits before other texts.
     /// </summary>
     internal static class ReportParameterFilter
     {
@@ -42,7 +42,7 @@ namespace InfusionServer
         public static IEnumerable<object> InOrderOf(IEnumerable<object> entities, PropertyInfo property)
         {
             return entities.OrderBy(entity => property.GetValue(entity, null), Comparer<object>.Create((field, other) =>
-                IsNumber(Text(field)) != IsNumber(Text(other)) ? (IsNumber(Text(field)) ? -1 : 1) : Compare(field, Text(field), Text(other))));
+                field is string && IsNumber(Text(field)) != IsNumber(Text(other)) ? (IsNumber(Text(field)) ? -1 : 1) : Compare(field, Text(field), Text(other))));
         }
 
         /// <summary>A text is a number only when it is all digits.</summary>
@@ -57,17 +57,22 @@ namespace InfusionServer
         }
 
         /// <summary>
-        /// A field (and its text) against a bound given as text: as dates where the field is one, as numbers where both are all
-        /// digits (the longer without its leading zeros the greater; equal numbers then by their text), else as text.
+        /// A field (and its text) against a bound given as text: as dates where the field is one, as numbers where the field is
+        /// one or a text and the bound are all digits (the longer without its leading zeros the greater; equal numbers then by
+        /// their text), else as text.
         /// </summary>
         private static int Compare(object field, string value, string bound)
         {
             DateTime date;
             if (field is DateTime && DateTime.TryParse(bound, CultureInfo.InvariantCulture, DateTimeStyles.None, out date))
                 return ((DateTime)field).CompareTo(date);
-            string number = value.TrimStart('0'), boundNumber = bound.TrimStart('0');
+            decimal number, boundNumber;
+            if (!(field is string) && decimal.TryParse(value, NumberStyles.Any, CultureInfo.InvariantCulture, out number)
+                && decimal.TryParse(bound, NumberStyles.Any, CultureInfo.InvariantCulture, out boundNumber))
+                return number.CompareTo(boundNumber);
+            string digits = value.TrimStart('0'), boundDigits = bound.TrimStart('0');
             int byNumber = !IsNumber(value) || !IsNumber(bound) ? 0
-                : number.Length != boundNumber.Length ? number.Length.CompareTo(boundNumber.Length) : string.CompareOrdinal(number, boundNumber);
+                : digits.Length != boundDigits.Length ? digits.Length.CompareTo(boundDigits.Length) : string.CompareOrdinal(digits, boundDigits);
             return byNumber != 0 ? byNumber : string.CompareOrdinal(value, bound);
         }
     }
