@@ -264,15 +264,18 @@ namespace Infusion.Tests
         }
 
         [Fact]
-        public void AView_ReadsOnlyADataObjectHeldUnderAnInterface_AndShowsItOneLevelDeep()
+        public void InvoiceScreensNoteLookup_ItsViewBuildsWithoutReadingTheLookup()
         {
-            // The invoice and quote screens' note lookup, as CustomerInvBaseViewModel.StandardNoteLookupVM makes it: its view
-            // builds without building the lookup (the StandardNote type has none).
+            // As CustomerInvBaseViewModel.StandardNoteLookupVM makes it: the StandardNote type builds no lookup.
             var lookup = new EntityLookupViewModel { EntityLookupType = LookupGridType.StandardNote };
             foreach (var property in ListSelection.Shown(typeof(EntityLookupViewModel)))
                 Assert.Equal(property.PropertyType, DataObjectPath.ShownAs(property.PropertyType, property, lookup));
+        }
 
-            // The kitset item's component shows as the class it holds, with its own values only: not the product screen's product it holds.
+        [Fact]
+        public void KitsetItemDialog_ShowsTheComponentAsItsClass_WithItsOwnValuesOnly()
+        {
+            // Not the product screen's product it holds.
             var dialog = new AddEditKitsetItemViewModel { CurrentProductComponent = new DOProductComponent { ProductObject = new DOProduct() } };
             var component = ListSelection.Shown(dialog.GetType()).Single(p => p.Name == "CurrentProductComponent");
             Assert.Equal(typeof(DOProductComponent), DataObjectPath.ShownAs(component.PropertyType, component, dialog));
