@@ -180,10 +180,13 @@ namespace Infusion.Desktop
                 list.SetBinding(ItemsControl.ItemsSourceProperty, new Binding(path) { Mode = BindingMode.OneWay });
                 // The list's choice goes to the view model's property that belongs to it (AccountTypes -> SelectedAccountType).
                 PropertyInfo selected = ListSelection.PropertyFor(property, properties);
-                // ...and starts at the value the screen holds where it holds no pick yet (an account opened for edit at its type).
-                ListSelection.Start(_viewModel, property, properties);
+                // ...and starts at the value the screen holds where it holds no pick yet (an account opened for edit at its type),
+                // a list with no pick as it shows (a customer at its customer type).
                 if (selected != null)
+                {
+                    ListSelection.Start(_viewModel, property, properties);
                     list.SetBinding(Selector.SelectedItemProperty, new Binding(selected.Name) { Mode = BindingMode.TwoWay });
+                }
                 else
                     list.Loaded += (s, e) => list.SelectedItem = ListSelection.Start(_viewModel, property, properties) ?? list.SelectedItem;
                 // The import/export screen's data-type list writes the type chosen into its routine before its fields are fetched, as the lost view's binding did.

@@ -171,16 +171,22 @@ namespace Infusion.Tests
             Assert.Equal(-5000, financial.GetOpeningBalanceFinancialAccounts(new DateTime(2026, 4, 1), branchID).Single().OpeningBalance);
         }
 
-        /// <summary>The same path as above for the closing-stock account, edited twice before the save, with the default purchases link set.</summary>
-        [Fact]
-        public void OpeningBalance_OfAClosingStockAccount_IsJournaledAgainstTheDefaultPurchasesAccount()
+        /// <summary>The closing-stock account 1300 and the default purchases account 5100, listed on the opening-balance screen or not.</summary>
+        private void AddClosingStockAndPurchasesAccounts(bool purchasesListed)
         {
             Server.Store.Table<DOFinAccountGL>().AddRange(new[]
             {
                 new DOFinAccountGL { AccountID = 1, AccountCode = "1300", IsActive = true, AccountTypeID = FinancialAccountType.Summary, FinObjectTypeID = FinancialObjectType.InventoryNominal },
-                new DOFinAccountGL { AccountID = 2, AccountCode = "5100", AccountTypeID = FinancialAccountType.Cost }
+                new DOFinAccountGL { AccountID = 2, AccountCode = "5100", IsActive = purchasesListed, AccountTypeID = FinancialAccountType.Cost }
             });
             Server.Store.Table<DOApplicationSettingContext>().Single().Financials_CtlLnkDefaultPurchases = 2;
+        }
+
+        /// <summary>The same path as above for the closing-stock account, edited twice before the save, with the default purchases link set.</summary>
+        [Fact]
+        public void OpeningBalance_OfAClosingStockAccount_IsJournaledAgainstTheDefaultPurchasesAccount()
+        {
+            AddClosingStockAndPurchasesAccounts(purchasesListed: false);
             var financial = Session.CurrentClientHelper.ClientFinancial;
             DOFinAccountGLResult row = financial.GetOpeningBalanceFinancialAccounts(new DateTime(2026, 4, 1), 371).Single();
             var journals = new List<DOFinJournal>();
@@ -200,12 +206,7 @@ namespace Infusion.Tests
         [Fact]
         public void OpeningBalance_OfThePurchasesAccount_EditedAfterTheClosingStock_KeepsTheStocksContra()
         {
-            Server.Store.Table<DOFinAccountGL>().AddRange(new[]
-            {
-                new DOFinAccountGL { AccountID = 1, AccountCode = "1300", IsActive = true, AccountTypeID = FinancialAccountType.Summary, FinObjectTypeID = FinancialObjectType.InventoryNominal },
-                new DOFinAccountGL { AccountID = 2, AccountCode = "5100", IsActive = true, AccountTypeID = FinancialAccountType.Cost }
-            });
-            Server.Store.Table<DOApplicationSettingContext>().Single().Financials_CtlLnkDefaultPurchases = 2;
+            AddClosingStockAndPurchasesAccounts(purchasesListed: true);
             var financial = Session.CurrentClientHelper.ClientFinancial;
             var journals = new List<DOFinJournal>();
             bool needDefaultControl;
