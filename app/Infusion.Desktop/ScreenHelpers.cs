@@ -29,7 +29,9 @@ namespace Infusion.Desktop
                 return item.ToString();
             var texts = type.GetProperties(BindingFlags.Public | BindingFlags.Instance)
                 .Where(p => p.PropertyType == typeof(string) && p.GetIndexParameters().Length == 0).ToList();
-            PropertyInfo name = NameEndings.Select(ending => texts.FirstOrDefault(p => p.Name.EndsWith(ending))).FirstOrDefault(p => p != null);
+            // A data object's display name named for its own class (DOCustomerBase.CustomerDisplayName) goes before the others.
+            PropertyInfo name = texts.FirstOrDefault(p => p.Name.EndsWith("DisplayName") && p.Name != "DisplayName" && p.DeclaringType.Name.StartsWith("DO" + p.Name.Replace("DisplayName", "")))
+                ?? NameEndings.Select(ending => texts.FirstOrDefault(p => p.Name.EndsWith(ending))).FirstOrDefault(p => p != null);
             PropertyInfo code = texts.FirstOrDefault(p => p.Name.EndsWith("Code"));
             string nameText = name == null ? null : (string)name.GetValue(item, null);
             string codeText = code == null ? null : (string)code.GetValue(item, null);

@@ -138,7 +138,10 @@ namespace InfusionServer
             return date.Date == Settings.System_ConversionDate.Date ? OpeningYearTypes.Intersect(ConversionTypes).ToArray() : OpeningYearTypes;
         }
 
-        /// <summary>The active accounts of the types the opening-balance screen asking with the date lists, with their balance before the date.</summary>
+        /// <summary>
+        /// The active accounts of the types the opening-balance screen asking with the date lists, with their balance before the
+        /// date; the year screen's is the balance entered for the account, without the contras of the closing stock's entries.
+        /// </summary>
         public List<DOFinAccountGLResult> GetOpeningBalanceFinancialAccounts(DateTime date, int branchID)
         {
             int[] types = OpeningBalanceTypes(date);
@@ -147,6 +150,7 @@ namespace InfusionServer
             {
                 account.OpeningBalance = Math.Round(Ledger
                     .Where(j => j.AccountID == account.AccountID && j.JournalDate.Date < date.Date && (branchID == 0 || j.BranchID == branchID))
+                    .Where(j => types == ConversionTypes || j.Source != FinJournalSource.OpeningBalanceContra)
                     .Sum(j => j.Amount), 2);
                 account.AdjustedOpeningBalance = account.OpeningBalance;
             }

@@ -38,11 +38,14 @@ namespace InfusionServer
             return true;
         }
 
-        /// <summary>The entities in the order of the property's values, compared as a range bound is, the numbers before the other texts.</summary>
+        /// <summary>
+        /// The entities in the order of the property's values, compared as a range bound is; of a text property the numbers
+        /// before the other texts, no value as an empty text.
+        /// </summary>
         public static IEnumerable<object> InOrderOf(IEnumerable<object> entities, PropertyInfo property)
         {
             return entities.OrderBy(entity => property.GetValue(entity, null), Comparer<object>.Create((field, other) =>
-                field is string && IsNumber(Text(field)) != IsNumber(Text(other)) ? (IsNumber(Text(field)) ? -1 : 1) : Compare(field, Text(field), Text(other))));
+                property.PropertyType == typeof(string) && IsNumber(Text(field)) != IsNumber(Text(other)) ? (IsNumber(Text(field)) ? -1 : 1) : Compare(field, Text(field), Text(other))));
         }
 
         /// <summary>A text is a number only when it is all digits.</summary>

@@ -8,6 +8,7 @@ using Infusion.DataObjects;
 using Infusion.DataObjects.Customers;
 using Infusion.DataObjects.Financials;
 using Infusion.DataObjects.Products;
+using Infusion.Desktop;
 using Infusion.ViewModels;
 using Xunit;
 
@@ -512,6 +513,8 @@ namespace Infusion.Tests
             long count;
             var grid = Session.CurrentClientHelper.ClientCustomers.GetCustomersPaged(true, true, string.Empty, 0, 100, out count);
             Assert.Equal(new[] { "Kauri Joinery", "Mere Tane" }, grid.Select(c => c.CustomerDisplayName));
+            // The rows as the program's window shows them.
+            Assert.Equal(new[] { "KAURI - Kauri Joinery", "TANE - Mere Tane" }, grid.Select(DisplayText.Of));
         }
 
         [Fact]

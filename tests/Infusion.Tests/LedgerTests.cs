@@ -222,6 +222,36 @@ namespace Infusion.Tests
         }
 
         /// <summary>
+        /// The same path, saved, with capital 3000 balancing what the screen totals (the stock's contra goes to purchases); then
+        /// the screen reopened: its listing read again, purchases and capital edited and saved.
+        /// </summary>
+        [Fact]
+        public void OpeningBalances_Reopened_ListWhatWasEntered_SoAnEditKeepsTheLedgerBalanced()
+        {
+            AddClosingStockAndPurchasesAccounts(purchasesListed: true);
+            Server.Store.Table<DOFinAccountGL>().Add(new DOFinAccountGL { AccountID = 3, AccountCode = "3000", IsActive = true, AccountTypeID = FinancialAccountType.Capital });
+            var financial = Session.CurrentClientHelper.ClientFinancial;
+            Func<double[], double[]> enter = balances =>
+            {
+                var journals = new List<DOFinJournal>();
+                bool needDefaultControl;
+                List<DOFinAccountGLResult> rows = financial.GetOpeningBalanceFinancialAccounts(new DateTime(2026, 4, 1), 371);
+                foreach (DOFinAccountGLResult row in rows)
+                {
+                    row.AdjustedOpeningBalance = balances[row.AccountID - 1];
+                    journals = financial.CreateOpenBalanceJournal(row, new DateTime(2026, 4, 1), new DateTime(2027, 3, 31), journals, out needDefaultControl, 371);
+                }
+                financial.SaveFinJournalsWithValidate(journals);
+                return rows.Select(r => r.OpeningBalance).ToArray();
+            };
+
+            enter(new[] { 950d, 750d, -750d });
+            Assert.Equal(new[] { 950d, 750d, -750d }, enter(new[] { 950d, 700d, -700d }));
+
+            Assert.Equal(new[] { 950d, -250d, -700d }, new[] { 1, 2, 3 }.Select(a => Server.Store.Table<DOFinJournal>().Where(j => j.AccountID == a).Sum(j => j.Amount)));
+        }
+
+        /// <summary>
         /// The closing stock link chosen on the financial setup's control links and saved; then the conversion screen's call for an
         /// edited closing-stock balance (its list starts as the year screen's does, see above).
         /// </summary>

@@ -522,17 +522,23 @@ namespace Infusion.Tests
                 Assert.Equal(new[] { "C1002\t\t0.00", "C1003\t\t0.00" }, Preview(report, Parameter("CustomerType", "0"), range));
         }
 
-        /// <remarks>The label screen's Sort Key range and print order "Sort Key" (CustomerCode).</remarks>
+        /// <remarks>The label screen's Sort Key range and print order "Sort Key" (CustomerCode), the customers stored in two orders.</remarks>
         [Fact]
         public void CustomerLabelReport_ComparesACodeAsANumberOnlyWhenAllDigits_NumbersFirst()
         {
             var customers = Server.Store.Table<Infusion.DataObjects.Customers.DOCustomer>();
-            foreach (string code in new[] { "1A", "150", "9", "175-", "B", "0150", "12E3", "10" })
-                customers.Add(new Infusion.DataObjects.Customers.DOCustomer { CustomerCode = code });
-            var range = new DOReportParameter { Code = "CustomerCode", RangeValueFrom = "100", RangeValueTo = "200" };
+            var codes = new[] { "1A", "150", "9", "175-", null, "B", "0150", "12E3", "10", "" };
+            foreach (string[] stored in new[] { codes, codes.Reverse().ToArray() })
+            {
+                customers.Clear();
+                customers.AddRange(stored.Select(code => new Infusion.DataObjects.Customers.DOCustomer { CustomerCode = code }));
+                var range = new DOReportParameter { Code = "CustomerCode", RangeValueFrom = "100", RangeValueTo = "200" };
 
-            Assert.Equal(new[] { "0150\t\t0.00", "150\t\t0.00", "12E3\t\t0.00", "175-\t\t0.00", "1A\t\t0.00" },
-                Preview("Customer.Label", Parameter("CustomerType", "0"), Parameter("SortBy", "CustomerCode"), range));
+                Assert.Equal(new[] { "0150\t\t0.00", "150\t\t0.00", "12E3\t\t0.00", "175-\t\t0.00", "1A\t\t0.00" },
+                    Preview("Customer.Label", Parameter("CustomerType", "0"), Parameter("SortBy", "CustomerCode"), range));
+                Assert.Equal(new[] { "9", "10", "0150", "150", "", "", "12E3", "175-", "1A", "B" },
+                    Preview("Customer.Label", Parameter("CustomerType", "0"), Parameter("SortBy", "CustomerCode")).Select(line => line.Split('\t')[0]));
+            }
         }
 
         /// <remarks>The screens' print order "Name" sends SortBy "FullName".</remarks>
