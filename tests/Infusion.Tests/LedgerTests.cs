@@ -182,6 +182,31 @@ namespace Infusion.Tests
             Server.Store.Table<DOApplicationSettingContext>().Single().Financials_CtlLnkDefaultPurchases = 2;
         }
 
+        /// <summary>
+        /// The year screen's listing read, each row given its balance through the grid's CreateOpenBalanceJournal call, then the
+        /// screen's save; the balances the listing showed.
+        /// </summary>
+        private double[] EnterOpeningBalances(Func<DOFinAccountGLResult, double> balance)
+        {
+            var financial = Session.CurrentClientHelper.ClientFinancial;
+            var journals = new List<DOFinJournal>();
+            bool needDefaultControl;
+            List<DOFinAccountGLResult> rows = financial.GetOpeningBalanceFinancialAccounts(new DateTime(2026, 4, 1), 371);
+            foreach (DOFinAccountGLResult row in rows)
+            {
+                row.AdjustedOpeningBalance = balance(row);
+                journals = financial.CreateOpenBalanceJournal(row, new DateTime(2026, 4, 1), new DateTime(2027, 3, 31), journals, out needDefaultControl, 371);
+            }
+            financial.SaveFinJournalsWithValidate(journals);
+            return rows.Select(r => r.OpeningBalance).ToArray();
+        }
+
+        /// <summary>The ledger's balance of each account.</summary>
+        private double[] LedgerBalances(params int[] accountIDs)
+        {
+            return accountIDs.Select(a => Server.Store.Table<DOFinJournal>().Where(j => j.AccountID == a).Sum(j => j.Amount)).ToArray();
+        }
+
         /// <summary>The same path as above for the closing-stock account, edited twice before the save, with the default purchases link set.</summary>
         [Fact]
         public void OpeningBalance_OfAClosingStockAccount_IsJournaledAgainstTheDefaultPurchasesAccount()
@@ -199,7 +224,7 @@ namespace Infusion.Tests
             }
             financial.SaveFinJournalsWithValidate(journals);
 
-            Assert.Equal(new[] { 950d, -950d }, new[] { 1, 2 }.Select(a => Server.Store.Table<DOFinJournal>().Where(j => j.AccountID == a).Sum(j => j.Amount)));
+            Assert.Equal(new[] { 950d, -950d }, LedgerBalances(1, 2));
         }
 
         /// <summary>The same path: the closing stock's balance, then that of the default purchases account, its contra's account.</summary>
@@ -207,18 +232,10 @@ namespace Infusion.Tests
         public void OpeningBalance_OfThePurchasesAccount_EditedAfterTheClosingStock_KeepsTheStocksContra()
         {
             AddClosingStockAndPurchasesAccounts(purchasesListed: true);
-            var financial = Session.CurrentClientHelper.ClientFinancial;
-            var journals = new List<DOFinJournal>();
-            bool needDefaultControl;
 
-            foreach (DOFinAccountGLResult row in financial.GetOpeningBalanceFinancialAccounts(new DateTime(2026, 4, 1), 371))
-            {
-                row.AdjustedOpeningBalance = row.AccountID == 1 ? 950 : 50;
-                journals = financial.CreateOpenBalanceJournal(row, new DateTime(2026, 4, 1), new DateTime(2027, 3, 31), journals, out needDefaultControl, 371);
-            }
-            financial.SaveFinJournalsWithValidate(journals);
+            EnterOpeningBalances(row => row.AccountID == 1 ? 950 : 50);
 
-            Assert.Equal(new[] { 950d, -900d }, new[] { 1, 2 }.Select(a => Server.Store.Table<DOFinJournal>().Where(j => j.AccountID == a).Sum(j => j.Amount)));
+            Assert.Equal(new[] { 950d, -900d }, LedgerBalances(1, 2));
         }
 
         /// <summary>
@@ -230,25 +247,13 @@ namespace Infusion.Tests
         {
             AddClosingStockAndPurchasesAccounts(purchasesListed: true);
             Server.Store.Table<DOFinAccountGL>().Add(new DOFinAccountGL { AccountID = 3, AccountCode = "3000", IsActive = true, AccountTypeID = FinancialAccountType.Capital });
-            var financial = Session.CurrentClientHelper.ClientFinancial;
-            Func<double[], double[]> enter = balances =>
-            {
-                var journals = new List<DOFinJournal>();
-                bool needDefaultControl;
-                List<DOFinAccountGLResult> rows = financial.GetOpeningBalanceFinancialAccounts(new DateTime(2026, 4, 1), 371);
-                foreach (DOFinAccountGLResult row in rows)
-                {
-                    row.AdjustedOpeningBalance = balances[row.AccountID - 1];
-                    journals = financial.CreateOpenBalanceJournal(row, new DateTime(2026, 4, 1), new DateTime(2027, 3, 31), journals, out needDefaultControl, 371);
-                }
-                financial.SaveFinJournalsWithValidate(journals);
-                return rows.Select(r => r.OpeningBalance).ToArray();
-            };
+            var entered = new[] { 950d, 750d, -750d };
+            var edited = new[] { 950d, 700d, -700d };
 
-            enter(new[] { 950d, 750d, -750d });
-            Assert.Equal(new[] { 950d, 750d, -750d }, enter(new[] { 950d, 700d, -700d }));
+            EnterOpeningBalances(row => entered[row.AccountID - 1]);
+            Assert.Equal(entered, EnterOpeningBalances(row => edited[row.AccountID - 1]));
 
-            Assert.Equal(new[] { 950d, -250d, -700d }, new[] { 1, 2, 3 }.Select(a => Server.Store.Table<DOFinJournal>().Where(j => j.AccountID == a).Sum(j => j.Amount)));
+            Assert.Equal(new[] { 950d, -250d, -700d }, LedgerBalances(1, 2, 3));
         }
 
         /// <summary>
