@@ -54,12 +54,31 @@ namespace Infusion.Desktop
             {
                 if (_window == null && (_window = Window.GetWindow(this)) != null)
                 {
-                    _window.Activated += (ws, we) => Tell(_viewModel, (status, vm) => status.OnViewActivated(vm));
-                    _window.Deactivated += (ws, we) => Tell(_viewModel, (status, vm) => status.OnViewDeactivated(vm));
+                    _window.Activated += WindowActivated;
+                    _window.Deactivated += WindowDeactivated;
                 }
                 Tell(_viewModel, (status, vm) => status.OnViewLoaded(vm));
             };
-            Unloaded += (s, e) => Tell(_viewModel, (status, vm) => status.OnViewUnloaded(vm));
+            Unloaded += (s, e) =>
+            {
+                Tell(_viewModel, (status, vm) => status.OnViewUnloaded(vm));
+                if (_window != null)
+                {
+                    _window.Activated -= WindowActivated;
+                    _window.Deactivated -= WindowDeactivated;
+                    _window = null;
+                }
+            };
+        }
+
+        private void WindowActivated(object sender, EventArgs e)
+        {
+            Tell(_viewModel, (status, vm) => status.OnViewActivated(vm));
+        }
+
+        private void WindowDeactivated(object sender, EventArgs e)
+        {
+            Tell(_viewModel, (status, vm) => status.OnViewDeactivated(vm));
         }
 
         /// <summary>
