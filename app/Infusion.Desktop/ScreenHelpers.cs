@@ -128,7 +128,7 @@ namespace Infusion.Desktop
             PropertyInfo holder = value != null ? null : properties.FirstOrDefault(p => p.Name.StartsWith("Current") && p.PropertyType.GetProperty(id)?.PropertyType == typeof(int));
             value = value ?? holder?.PropertyType.GetProperty(id);
             Type item = list.PropertyType.IsGenericType ? list.PropertyType.GetGenericArguments()[0] : typeof(object);
-            string held = value == null ? null : new[] { "Member", value.Name + "ID", "LookupID" }.FirstOrDefault(name => item.GetProperty(name) != null);
+            string held = value == null ? null : new[] { "Member", holder == null ? value.Name + "ID" : item.IsAssignableFrom(holder.PropertyType) ? "Member" : id, "LookupID" }.FirstOrDefault(name => item.GetProperty(name) != null);
             return held == null ? null : new ListValue { Holder = holder, Property = value, Member = held };
         }
 
