@@ -246,7 +246,7 @@ namespace Infusion.DataObjects.Transient
         public void SetApplicationSettingValue(string settingName, string value)
         {
             var property = GetType().GetProperty(settingName.Replace('.', '_'));
-            property.SetValue(this, Convert.ChangeType(value, property.PropertyType), null);
+            property.SetValue(this, property.PropertyType.IsEnum ? Enum.Parse(property.PropertyType, value) : Convert.ChangeType(value, property.PropertyType), null);
         }
 
         private DOApplicationSettingContext _beforeEdit;
