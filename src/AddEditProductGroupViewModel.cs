@@ -98,7 +98,7 @@ namespace Infusion.ViewModels
 
         private bool CanExecuteSaveCommand
         {
-            get { return true; }
+            get { return DataWrapperHelper.AllValid(_cachedListOfDataWrappers); }
         }
         private void ExecuteSaveCommand()
         {
