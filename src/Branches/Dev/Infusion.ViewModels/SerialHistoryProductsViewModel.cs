@@ -537,10 +537,16 @@ namespace Infusion.ViewModels
                     {
                         _currentDispatcher.Invoke(new Action(() =>
                         {
-                            SerialsPaged.Clear();
-                            SerialsPaged.AddRange(result);
-                            SelectedSerial = SerialsPaged.FirstOrDefault();
-                            IsBusy = false;
+                            try
+                            {
+                                SerialsPaged.Clear();
+                                SerialsPaged.AddRange(result);
+                                SelectedSerial = SerialsPaged.FirstOrDefault();
+                            }
+                            finally
+                            {
+                                IsBusy = false;
+                            }
                         }), DispatcherPriority.Normal, null);
                     }
                     );
