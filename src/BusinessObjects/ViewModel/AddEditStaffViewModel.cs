@@ -1442,14 +1442,25 @@ namespace Infusion.ViewModels
 
                                 // create a backgroundworker to save the logo, this opens up the staff members window immediately.
                                 BackgroundWorker resourceUpdaterWorker = new BackgroundWorker();
+                                var thumbnailsToSave = ImagesVM.Thumbnails.ToList();
+                                var savedStaffMemberID = _currentStaff.StaffMemberID;
+                                var unsavedSignatures = SignaturesVM.Signatures.Where(s => s.OriginalData != null).ToList();
+                                var signaturesToPurge = SignaturesVM.SignaturesToDelete.ToList();
                                 resourceUpdaterWorker.DoWork += ((sender, e) =>
                                 {
-                                    CommonFunctions.SaveResources(ImagesVM.Thumbnails.ToList(), _currentStaff.StaffMemberID, CurrentClientHelper, false);
-                                    var unsavedSignatures = SignaturesVM.Signatures.Where(s => s.OriginalData != null);
-                                    CommonFunctions.SaveResources(unsavedSignatures.ToList(), _currentStaff.StaffMemberID, CurrentClientHelper, true);
-                                    foreach (var resource in SignaturesVM.SignaturesToDelete)
+                                    CommonFunctions.SaveResources(thumbnailsToSave, savedStaffMemberID, CurrentClientHelper, false);
+                                    CommonFunctions.SaveResources(unsavedSignatures, savedStaffMemberID, CurrentClientHelper, true);
+                                    foreach (var resource in signaturesToPurge)
                                     {
                                         CurrentClientHelper.ClientStaff.PurgeResource(resource);
+                                    }
+                                });
+                                resourceUpdaterWorker.RunWorkerCompleted += ((sender, e) =>
+                                {
+                                    if (e.Error != null)
+                                    {
+                                        CurrentClientHelper.ClientAudit.LogException(e.Error, EventCategory.UnhandledException);
+                                        _messageBoxService.ShowError(e.Error.Message);
                                     }
                                 });
                                 resourceUpdaterWorker.RunWorkerAsync();
