@@ -150,6 +150,8 @@ namespace Infusion.ViewModels
                     //First check if a location has been saved yet
                     if (CurrentLocation.ProductLocationID == 0)
                         SaveCommand.Execute(false);
+                    if (CurrentLocation.ProductLocationID == 0)
+                        return;
                     
                     var newBin = CurrentClientHelper.ClientProducts.CreateProductLocationBin(CurrentLocation);
                     newBin.Description = desc.Description.DataValue;
