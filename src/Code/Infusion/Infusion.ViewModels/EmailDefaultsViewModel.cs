@@ -17,7 +17,7 @@ namespace Infusion.ViewModels
     {
         #region Variables
 
-        private static RegexRule emailValidRule = new RegexRule("DataValue", "The entered email address is invalid.", "^([0-9a-zA-Z]([-.\\w]*[0-9a-zA-Z])*@([0-9a-zA-Z][-\\w]*[0-9a-zA-Z]\\.)+[a-zA-Z]{2,3})$");
+        private static RegexRule emailValidRule = new RegexRule("DataValue", "The entered email address is invalid.", "^([0-9a-zA-Z]([-.\\w]*[0-9a-zA-Z])?@([0-9a-zA-Z][-\\w]*[0-9a-zA-Z]\\.)+[a-zA-Z]{2,})$");
 
         #endregion
 
@@ -137,6 +137,7 @@ namespace Infusion.ViewModels
 					SelectedMessage = new DOEmailMessage();
 					SelectedMessage.DocumentType = (int)this._emailLinkType;
 					SelectedMessage.SendersEmail = String.Empty;
+					this.SendersEmail.DataValue = null;
 				}
 			}
 		}
