@@ -812,7 +812,7 @@ namespace Infusion.ViewModels
                     if (lastIndex > currIndex)
                     {
                         double nextSeq = TransactionLines[currIndex + 1].Sequence;
-                        double nextNextSeq = Convert.ToDouble("0.0");
+                        double nextNextSeq = nextSeq + 1;
                         if (currIndex < lastIndex - 1)
                         {
                             nextNextSeq = TransactionLines[currIndex + 2].Sequence;
@@ -1156,7 +1156,7 @@ namespace Infusion.ViewModels
                                 tranLine.Rate = Convert.ToDouble(((100 + vm.Markup) / 100) * Convert.ToDecimal(tranLine.Cost));
                             }
                         }
-                        else
+                        else if (tranLine.ProductIDReference != 0)
                         {
                             tranLine.ProductObject = CurrentClientHelper.ClientProducts.GetProductByProductIDFull(tranLine.ProductIDReference);
                             if (vm.UpdateSellPrices && tranLine.ProductIDReference != 0)
@@ -1255,7 +1255,11 @@ namespace Infusion.ViewModels
             try
             {
                 ProductPricesLookupViewModel vm = new ProductPricesLookupViewModel();
-                vm.Prices = new ObservableCollection<DOProductPricingLevel>(SelectedTransactionLine.ProductObject.PricingLevels);
+                if (SelectedTransactionLine.ProductObject.PricingLevels == null)
+                {
+                    SelectedTransactionLine.ProductObject.PricingLevels = CurrentClientHelper.ClientProducts.GetProductPricingLevelsByProductID(SelectedTransactionLine.ProductIDReference);
+                }
+                vm.Prices = new ObservableCollection<DOProductPricingLevel>(SelectedTransactionLine.ProductObject.PricingLevels ?? Enumerable.Empty<DOProductPricingLevel>());
                 vm.CurrentProduct = SelectedTransactionLine.ProductObject;
                 vm.OtherExclusive = (decimal)SelectedTransactionLine.Rate; ;
 
@@ -1300,8 +1304,8 @@ namespace Infusion.ViewModels
                 {
                     if (tranLine.ProductIDReference != 0)
                     {
-                        vm.TotalSellPrice += (decimal)tranLine.Rate;
-                        vm.TotalCostPrice += (decimal)tranLine.Cost;
+                        vm.TotalSellPrice += (decimal)(tranLine.Rate * tranLine.Quantity);
+                        vm.TotalCostPrice += (decimal)(tranLine.Cost * tranLine.Quantity);
                     }
                 }
                 vm.Markup = Math.Round((decimal)CurrentClientHelper.ClientProducts.CalculateMarkupPercentage((double)vm.TotalSellPrice, (double)vm.TotalCostPrice), 2);
@@ -2625,7 +2629,7 @@ namespace Infusion.ViewModels
                 prodComponents = CurrentClientHelper.ClientProducts.GetProductComponentsByProductID(false, productID);
             }
 
-            if (prodComponents != null || prodComponents.Count > 0)
+            if (prodComponents != null && prodComponents.Count > 0)
             {
                 List<IDOProductComponent> childComponents = new List<IDOProductComponent>();
                 foreach (IDOProductComponent prodComp in prodComponents)
@@ -2636,7 +2640,7 @@ namespace Infusion.ViewModels
                 prodComponents.AddRange(childComponents);
             }
 
-            return prodComponents;
+            return prodComponents ?? new List<IDOProductComponent>();
         }
 
         private List<IDOProductComponent> RemoveNonSerialNumberComponents(List<IDOProductComponent> prodComponents)
