@@ -148,9 +148,9 @@ namespace Infusion.ViewModels
 				{
 					if (CurrentRoutine != null)
 					{
+						CurrentRoutine = CurrentClientHelper.ClientAdmin.GetImportExportRoutineByID(CurrentRoutine.ImportExportRoutineID);
 						if (CurrentClientHelper.ClientAudit.AcquireLockByType2(typeof(DOImportExportRoutine).FullName, CurrentRoutine.ImportExportRoutineID, false, true))
 						{
-							CurrentRoutine = CurrentClientHelper.ClientAdmin.GetImportExportRoutineByID(CurrentRoutine.ImportExportRoutineID);
 							CurrentViewMode = ViewMode.View;
 						}
 					}
@@ -462,7 +462,13 @@ namespace Infusion.ViewModels
 								item.MadeUpOfItems = new List<DOImportExportMapping>();
 								item.MadeUpOfItems.AddRange(mappings);
 							}
+							else
+							{
+								item.MadeUpOfItems = null;
+							}
 						}
+						MadeUpOfItems = _selectedDestinationItem == null || _selectedDestinationItem.MadeUpOfItems == null ? null :
+							new ObservableCollection<DOImportExportMapping>(_selectedDestinationItem.MadeUpOfItems);
 					}
 				}
 
@@ -645,7 +651,7 @@ namespace Infusion.ViewModels
 			List<DOImportExportMapping> sources = new List<DOImportExportMapping>();
 			StreamReader sr = new StreamReader(this.SourceFilename);
 			string line = sr.ReadLine();
-			string[] lineItems = line.Split(',');
+			string[] lineItems = line == null ? new string[0] : line.Split(',');
 
 			string s = string.Empty;
 			for (int i = 0; i <= lineItems.GetUpperBound(0); i++)
