@@ -29,6 +29,7 @@ namespace Infusion.ViewModels
                     foreach (DOFinTaxRegion taxRegion in _taxRegions)
                     {
                         taxRegion.IsDefault = taxRegion.TaxRegionID == CurrentTaxRegionID;
+                        if (taxRegion.Children != null) MarkDefaultTaxRegionRecursive(taxRegion.Children);
                     }
                 }
                 return _taxRegions;
@@ -294,6 +295,16 @@ namespace Infusion.ViewModels
                 {
                     taxRegion.IsDefault = false;
                 }
+            }
+        }
+
+        //Recursively marks the current default tax region among sub-regions
+        private void MarkDefaultTaxRegionRecursive(List<DOFinTaxRegion> taxRegions)
+        {
+            foreach (DOFinTaxRegion taxRegion in taxRegions)
+            {
+                taxRegion.IsDefault = taxRegion.TaxRegionID == CurrentTaxRegionID;
+                if (taxRegion.Children != null) MarkDefaultTaxRegionRecursive(taxRegion.Children);
             }
         }
 
