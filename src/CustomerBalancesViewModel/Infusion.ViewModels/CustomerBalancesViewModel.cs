@@ -295,6 +295,11 @@ namespace Infusion.ViewModels
 
         private void LoadBalances()
         {
+            if (CurrentCustomer == null)
+            {
+                return;
+            }
+
             Total = CurrentCustomer.CurrentBalance;
             if (CurrentApplicationSettingContext.Customers_AgingMethod == EnumCustomerAgingMethod.Monthly)
             {
