@@ -537,7 +537,10 @@ namespace Infusion.ViewModels
                 BatchCode.DataValue = CurrentJournalBatch.BatchCode;
                 JournalsCollectionView = CollectionViewSource.GetDefaultView(CurrentJournalBatch.Journals);
 
-                CurrentJournalBatch.Branch = this.Branches[0];
+                if (CurrentJournalBatch.Branch == null)
+                {
+                    CurrentJournalBatch.Branch = this.Branches[0];
+                }
 
                 NewJournalCommand.Execute(true);
             }
@@ -1209,7 +1212,8 @@ namespace Infusion.ViewModels
                 editable.CommitEdit();
             }
 
-            JournalsCollectionView = CollectionViewSource.GetDefaultView(new ObservableCollection<DOFinJournal>(CurrentJournalBatch.Journals.OrderBy(x => x.Sequence)));
+            JournalsCollectionView = CollectionViewSource.GetDefaultView(new ObservableCollection<DOFinJournal>(CurrentJournalBatch.Journals.OrderBy(x => x.Sequence)
+                .Where(x => x.IsDeleted == false)));
             JournalsCollectionView.MoveCurrentTo(seqObject);
 
             SelectedJournal = seqObject as DOFinJournal;
