@@ -115,7 +115,7 @@ namespace Infusion.ViewModels
                 }
                 else
                 {
-                    SetFinDate();
+                    SetConversionDate();
                     this.CloseActivePopUpCommand.Execute(true);
                 }
 
@@ -153,7 +153,7 @@ namespace Infusion.ViewModels
                 }
                 else
                 {
-                    if (SetFinDate())
+                    if (SetFinDate() && ConversionDate > GlobalConstants.MinimumDate)
                     {
                         SetConversionDate();
                     }
@@ -204,6 +204,8 @@ namespace Infusion.ViewModels
             {
                 if (_isInitialSetup == value) return;
                 _isInitialSetup = value;
+                if (value)
+                    _selectedYear.AddRule(_validFinYearConversionComparison);
                 NotifyPropertyChanged(_isInitialSetupEventArgs);
             }
         }
