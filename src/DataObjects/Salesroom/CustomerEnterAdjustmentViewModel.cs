@@ -625,7 +625,7 @@ namespace Infusion.ViewModels
 							var rate = taxRates.SingleOrDefault(x => x.FinTaxRateID == taxRate.TaxRateID);
 
 							var region = CurrentClientHelper.ClientFinancial.GetTaxRegions()
-								.SingleOrDefault(x => x.TaxRegionID == rate.TaxRegionID);
+								.SingleOrDefault(x => rate != null && x.TaxRegionID == rate.TaxRegionID);
 
 							if(region != null && region.TaxRegionID == CurrentApplicationSettingContext.Financials_TaxRegion)
 							{
