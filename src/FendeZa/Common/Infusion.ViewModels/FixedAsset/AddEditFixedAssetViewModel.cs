@@ -3051,7 +3051,7 @@ namespace Infusion.ViewModels
                 var assetFullList = CurrentClientHelper.ClientFixedAsset.SearchFixedAssets(FixedAssetGridViewDef.All, true, true, true);
                 foreach (var asset in assetFullList)
                 {
-                    if (asset.Barcode == CurrentAsset.Barcode)
+                    if (asset.Barcode == CurrentAsset.Barcode && asset.AssetCode != CurrentAsset.AssetCode)
                     {
                         _messageBoxService.ShowInformation("The barcode is already assigned to: (" + asset.AssetCode + ") " + asset.Description);
                         noErrors = false;
