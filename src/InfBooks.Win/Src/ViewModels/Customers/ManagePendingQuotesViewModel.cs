@@ -710,6 +710,8 @@ namespace Infusion.ViewModels
                                             true, false, this.CurrentFilterText, this.PageIndex, 100, out totalQuotes,
                                             this.SelectedQuoteStatusID, this.StartDate, this.EndDate);
 
+                                    QuotesPagedCount = (int)totalQuotes;
+
                                     return result;
                                 },
                     /* The result returned form the task that will be marshalled back to the UI thread */
