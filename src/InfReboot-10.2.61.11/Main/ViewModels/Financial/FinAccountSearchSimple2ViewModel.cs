@@ -158,14 +158,27 @@ namespace Infusion.ViewModels
                         if (((DOFinAccountGL)GLAccounts[GLAccounts.IndexOf(SelectedAccount) + 1]).ForeignCurrencyParentID != 0
                                                 || ((DOFinAccountGL)SelectedAccount).ForeignCurrencyParentID != 0)
                         {
-                            SelectedAccount = GLAccounts.FirstOrDefault(x => ((DOFinAccountGL)x).SortNumber
+                            DOFinAccountGLResult nextAccount = GLAccounts.FirstOrDefault(x => ((DOFinAccountGL)x).SortNumber
                                                 > ((DOFinAccountGL)SelectedAccount).SortNumber
                                                 && ((DOFinAccountGL)x).ForeignCurrencyParentID == 0);
 
-                            message[1] = SelectedAccount;
+                            if (nextAccount != null)
+                            {
+                                SelectedAccount = nextAccount;
+                                message[1] = SelectedAccount;
+                            }
+                            else
+                            {
+                                DOFinAccountGL newAcc = CurrentClientHelper.ClientFinancial.CreateGLAccount();
+                                newAcc.AccountID = -1;
+                                message[2] = newAcc;
+                            }
                         }
 
-                        message[2] = GLAccounts[GLAccounts.IndexOf(SelectedAccount) + 1];
+                        if (message[2] == null)
+                        {
+                            message[2] = GLAccounts[GLAccounts.IndexOf(SelectedAccount) + 1];
+                        }
                     }
                 }
                 else
@@ -769,10 +782,10 @@ namespace Infusion.ViewModels
                             //this is to filter out the inapropriate accounts for the assets tree.
                             if (GridDef == FinancialGridViewDef.AssetsGridDef)
                             {
-                                GridDef = FinancialGridViewDef.ChartOfAccountsGridDef;  
+                                FinancialGridViewDef assetGridDef = FinancialGridViewDef.ChartOfAccountsGridDef;  
                                 
                                 List<DOFinAccountGLResult> assetResult = CurrentClientHelper.ClientFinancial
-                                                    .GetGLChartAccountsResultWithForeignAccToggle((int)GridDef, true, _includeInactive, false)
+                                                    .GetGLChartAccountsResultWithForeignAccToggle((int)assetGridDef, true, _includeInactive, false)
                                                     .FindAll(x => x.AccountTypeID == FinancialAccountType.Asset);
                                 result = new AddRangeObservableCollection<DOFinAccountGLResult>(assetResult);
                             }
