@@ -57,7 +57,7 @@ namespace Infusion.ViewModels
             {
                 AddEditPeriodicChargeViewModel vm = new AddEditPeriodicChargeViewModel();
                 vm.CurrentViewMode = ViewMode.Add;
-                vm.CurrentCharge = CurrentClientHelper.ClientCustomers.CreatePeriodicCharge(PeriodicChargeEntityType.Customer, _entityID);
+                vm.CurrentCharge = CurrentClientHelper.ClientCustomers.CreatePeriodicCharge(_type, _entityID);
                 vm.DisplayName = "Add Periodic Charge";
 
                 if (_uiVisualizerService.ShowDialog("Common.GenericWindow", vm) == true)
