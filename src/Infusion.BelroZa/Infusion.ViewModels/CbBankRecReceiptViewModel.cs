@@ -1070,7 +1070,7 @@ namespace Infusion.ViewModels
                 line.GLBankAccountID = paymentReceipt.GLBankAccountID;
                 line.Notes = SelectedPayee.Notes;
                 line.Particulars = paymentReceipt.Particulars;
-                paymentReceipt.Quantity = (decimal)line.Quantity;
+                line.Quantity = (double)paymentReceipt.Quantity;
                 line.Reference = SelectedPayee.Reference;
                 line.TaxGroupID = paymentReceipt.TaxGroupID;
                 line.TaxRegionID = paymentReceipt.TaxRegionID;
