@@ -262,7 +262,14 @@ namespace Infusion.ViewModels
 				progressContext.StartJob(
 					() =>
 					{
-						ms = CurrentClientHelper.ClientCommon.RunReport(CurrentReport, out userData);
+						if (_selectedDataSource != null)
+						{
+							ms = CurrentClientHelper.ClientCommon.LoadAndRunReport(CurrentReport, _selectedDataSource, out userData);
+						}
+						else
+						{
+							ms = CurrentClientHelper.ClientCommon.RunReport(CurrentReport, out userData);
+						}
 						if (CurrentReport.IsFavourite)
 						{
 							Mediator.Instance.NotifyColleagues<ReportType>("Report.RefreshFavouriteReportsMessage", CurrentReport.ReportType);
