@@ -105,20 +105,26 @@ namespace Infusion.ViewModels
                 {
                     if (SelectedLocation != null  && CurrentClientHelper.ClientAudit.AcquireLockByObject1(SelectedLocation, SelectedLocation.ProductLocationID, true) == true)
                     {
-                        //Create the viewModel
-                        AddEditProductLocationVM = new AddEditProductLocationViewModel();
+                        Boolean? showOK = null;
+                        try
+                        {
+                            //Create the viewModel
+                            AddEditProductLocationVM = new AddEditProductLocationViewModel();
 
-                        AddEditProductLocationVM.CurrentViewMode = ViewMode.EditExistingItem;
+                            AddEditProductLocationVM.CurrentViewMode = ViewMode.EditExistingItem;
 
-                        AddEditProductLocationVM.CurrentLocation =
-                            CurrentClientHelper.ClientProducts.GetProductLocationByProductLocationID(SelectedLocation.ProductLocationID);
-                        AddEditProductLocationVM.CurrentStaffResult =
-                            CurrentClientHelper.ClientStaff.GetAllStaffResult().FirstOrDefault(x=>x.StaffMemberID == SelectedLocation.StaffMemberID);
+                            AddEditProductLocationVM.CurrentLocation =
+                                CurrentClientHelper.ClientProducts.GetProductLocationByProductLocationID(SelectedLocation.ProductLocationID);
+                            AddEditProductLocationVM.CurrentStaffResult =
+                                CurrentClientHelper.ClientStaff.GetAllStaffResult().FirstOrDefault(x=>x.StaffMemberID == SelectedLocation.StaffMemberID);
 
-                        //Show the view window in a modal state               
-                        Boolean? showOK = _uiVisualizerService.ShowDialog("Common.GenericWindow", AddEditProductLocationVM);
-
-                        CurrentClientHelper.ClientAudit.ReleaseLockByObject1(SelectedLocation, SelectedLocation.ProductLocationID);
+                            //Show the view window in a modal state               
+                            showOK = _uiVisualizerService.ShowDialog("Common.GenericWindow", AddEditProductLocationVM);
+                        }
+                        finally
+                        {
+                            CurrentClientHelper.ClientAudit.ReleaseLockByObject1(SelectedLocation, SelectedLocation.ProductLocationID);
+                        }
 
                         //If the window was displayed and OK was pressed then refresh the locations list
                         if ((showOK.HasValue) && (showOK.Value))
