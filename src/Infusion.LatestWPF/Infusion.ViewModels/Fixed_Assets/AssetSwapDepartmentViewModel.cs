@@ -525,14 +525,19 @@ namespace Infusion.ViewModels
 
                 if (this._isBusy)
                 {
-                    this.Assets =
-                        new ObservableCollection<DOFixedAsset>(
-                            CurrentClientHelper.ClientFixedAsset.GetFixedAssets(
-                                this.SelectedSourceDepartmentID, this.AssetCodeFrom,
-                                this.AssetCodeTo, this.SelectedAssetTypeID,
-                                this.SelectedAssetLocationID));
-
-                    this.IsBusy = false;
+                    try
+                    {
+                        this.Assets =
+                            new ObservableCollection<DOFixedAsset>(
+                                CurrentClientHelper.ClientFixedAsset.GetFixedAssets(
+                                    this.SelectedSourceDepartmentID, this.AssetCodeFrom,
+                                    this.AssetCodeTo, this.SelectedAssetTypeID,
+                                    this.SelectedAssetLocationID));
+                    }
+                    finally
+                    {
+                        this.IsBusy = false;
+                    }
                 }
 
                 this.NotifyPropertyChanged(_isBusyEventArgs);
