@@ -88,7 +88,7 @@ namespace Infusion.ViewModels {
 			}
 			try {
 				ManageCustomFieldViewModel viewModel = new ManageCustomFieldViewModel();
-				viewModel.CustomFields = (CustomFields.SourceCollection as IList<DOCustomField>);
+				viewModel.CustomFields = (CustomFields != null ? CustomFields.SourceCollection as IList<DOCustomField> : null);
 				//Model dependant
 				if (_entity != InfusionEntity.FixedAsset) {
 					viewModel.CustomField = CurrentClientHelper.ClientCustomField.CreateCustomField(_entity, 0);
