@@ -439,9 +439,14 @@ namespace Infusion.ViewModels
            if (CurrentClientHelper.ClientAudit.AcquireLockByType1("EMAILSCHEDULETIMER", "EMAILSCHEDULETIMER", true))
            {
 
-                this.ExecuteEmailSchedule();
-
-                CurrentClientHelper.ClientAudit.ReleaseLockByType1("EMAILSCHEDULETIMER", "EMAILSCHEDULETIMER");
+                try
+                {
+                    this.ExecuteEmailSchedule();
+                }
+                finally
+                {
+                    CurrentClientHelper.ClientAudit.ReleaseLockByType1("EMAILSCHEDULETIMER", "EMAILSCHEDULETIMER");
+                }
 
            }      
         }
@@ -820,7 +825,7 @@ namespace Infusion.ViewModels
                      }
 
                      if (!openNewView)
-                         AutoOpenedWorkSpaces.Add(vm.GetType().Name, vm);
+                         AutoOpenedWorkSpaces[vm.GetType().Name] = vm;
 
                      SetActiveWorkspace(vm);
                  }
@@ -1688,7 +1693,7 @@ namespace Infusion.ViewModels
                  }
 
                  if (!openNewView)
-                     AutoOpenedWorkSpaces.Add(vm.GetType().Name, vm);
+                     AutoOpenedWorkSpaces[vm.GetType().Name] = vm;
 
                  SetActiveWorkspace(vm);
              }
@@ -2485,7 +2490,7 @@ namespace Infusion.ViewModels
                  }
 
                  if (!openNewView)
-                     AutoOpenedWorkSpaces.Add(vm.GetType().Name, vm); 
+                     AutoOpenedWorkSpaces[vm.GetType().Name] = vm; 
                 
                  SetActiveWorkspace(vm);
              }
@@ -2981,7 +2986,7 @@ namespace Infusion.ViewModels
                  }
 
                  if (!openNewView)
-                     AutoOpenedWorkSpaces.Add(vm.GetType().Name, vm);
+                     AutoOpenedWorkSpaces[vm.GetType().Name] = vm;
 
                  SetActiveWorkspace(vm);
              }
@@ -4027,7 +4032,7 @@ namespace Infusion.ViewModels
                  }
 
                  if (!openNewView)
-                     AutoOpenedWorkSpaces.Add(vm.GetType().Name, vm);
+                     AutoOpenedWorkSpaces[vm.GetType().Name] = vm;
 
                  SetActiveWorkspace(vm);
              }
