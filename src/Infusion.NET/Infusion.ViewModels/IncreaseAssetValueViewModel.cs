@@ -11,6 +11,7 @@ using System.Windows;
 using Infusion.BFClient;
 using Infusion.BFProxy;
 using Infusion.DataObjects.FixedAsset;
+using Infusion.DataObjects.Transient;
 using Infusion.CommonUtilities.Helpers;
 using Infusion.CommonUtilities.Exceptions;
 using Infusion.CommonUtilities;
@@ -130,13 +131,29 @@ namespace Infusion.ViewModels
                 //Try to get a lock on the current record.
                 if (_fixedAsset != null)
                 {
-                    if (CurrentClientHelper.ClientAudit.AcquireLockByType2(typeof(DOFixedAsset).FullName, _fixedAsset.AssetCode, false, true))
+                    bool isLocked = false;
+                    try
+                    {
+                        isLocked = CurrentClientHelper.ClientAudit.AcquireLockByType2(typeof(DOFixedAsset).FullName, _fixedAsset.AssetCode, false, true);
+                    }
+                    catch (RecordLockException lockException)
+                    {
+                        Mediator.Instance.NotifyColleagues<DORecordLockInfo>("Common.RecordLocked",
+                            new DORecordLockInfo(lockException, RecordLockingType.FixedAsset));
+                    }
+
+                    if (isLocked)
                     {
                         DataWrapperHelper.SetMode(_cachedListOfDataWrappers, ViewMode.Edit);
                         Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() =>
                         {
                             this.RaiseFocusEvent("Value");
                         }));
+                    }
+                    else
+                    {
+                        _fixedAsset = null;
+                        DataWrapperHelper.SetMode(_cachedListOfDataWrappers, ViewMode.View);
                     }
                 }
                 else
