@@ -656,7 +656,14 @@ namespace Infusion.ViewModels
 
                 foreach (DOProductStocktakeSerial dpss in serialsToAdd)
                 {
-                    SelectedProduct.StocktakeSerials.Add(dpss);
+                    if (SelectedProduct.StocktakeSerials.Contains(dpss))
+                    {
+                        dpss.IsDeleted = false;
+                    }
+                    else
+                    {
+                        SelectedProduct.StocktakeSerials.Add(dpss);
+                    }
                 }
 
                 SetBackgroundColour();
