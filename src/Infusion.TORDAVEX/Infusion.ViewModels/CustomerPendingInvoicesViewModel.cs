@@ -522,6 +522,10 @@ namespace Infusion.ViewModels
                     {
                         this.SelectedTransaction = tempTran;
                     }
+                    else
+                    {
+                        this.SelectedTransaction = null;
+                    }
                 }
 
                 if (SelectedTransaction == null)
