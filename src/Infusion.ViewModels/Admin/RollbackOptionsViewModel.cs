@@ -192,6 +192,11 @@ namespace Infusion.ViewModels
                 bgw.RunWorkerCompleted += new RunWorkerCompletedEventHandler(
                     delegate(object s, RunWorkerCompletedEventArgs e)
                     {
+                        if (e.Error != null)
+                        {
+                            _messageBoxService.ShowError(e.Error.Message);
+                            CurrentClientHelper.ClientAudit.LogException(e.Error, EventCategory.Uncategorized);
+                        }
                         this.CanSavePref = true; 
                     }
                 );
