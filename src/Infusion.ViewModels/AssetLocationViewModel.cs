@@ -77,7 +77,7 @@ namespace Infusion.ViewModels
 
                     if (lastLoc != null)
                     {
-                        _fixedAssetGLCodeViewModel.CurrentAssetLocation.Sequence = lastLoc.Sequence = (lastLoc.Sequence + 2);
+                        _fixedAssetGLCodeViewModel.CurrentAssetLocation.Sequence = (lastLoc.Sequence + 2);
                     }
                     else
                     {
