@@ -510,7 +510,7 @@ namespace Infusion.ViewModels
             {
                 try
                 {
-                    lockAcquired = CurrentClientHelper.ClientAudit.AcquireLockByType2( typeof( DOFinBankStatementImportRule ).FullName, SelectedRule.AccountID, false, true );
+                    lockAcquired = CurrentClientHelper.ClientAudit.AcquireLockByType2( typeof( DOFinBankStatementImportRule ).FullName, SelectedRule.RuleID, false, true );
 
                     if ( lockAcquired )
                     {
