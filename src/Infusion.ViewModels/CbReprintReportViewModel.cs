@@ -12,7 +12,7 @@ using MEFedMVVM.ViewModelLocator;
 
 namespace Infusion.ViewModels
 {
-    [ExportViewModel("CbImportGeneralViewModel", true)]
+    [ExportViewModel("CbReprintReportViewModel", true)]
     public class CbReprintReportViewModel : InfValidatingViewModelBase
     {
         #region CONSTRUCTORS
