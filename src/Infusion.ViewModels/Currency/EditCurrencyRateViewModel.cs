@@ -243,6 +243,7 @@ namespace Infusion.ViewModels
                 NotifyPropertyChanged(_currencyRateEventArgs);
 
                 ExchangeRate = CurrencyRate.UnitPerBase;
+                IsManual = CurrencyRate.IsManual;
                 SetupBackgroundWorker();
             }
         }
@@ -319,6 +320,8 @@ namespace Infusion.ViewModels
                 }
                 _timer.Stop();
                 _timer.Close();
+                _timer = new Timer(1000);
+                _timer.Elapsed += new ElapsedEventHandler(_timer_Elapsed);
                 _sufficientTimeElapsed = false;
                 return result;
 
