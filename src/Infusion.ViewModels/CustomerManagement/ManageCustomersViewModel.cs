@@ -20,6 +20,7 @@ namespace Infusion.ViewModels
     public class ManageCustomersViewModel : InfViewModelBase
     {
         BackgroundTaskManager<List<DOCustomerResult>, List<DOCustomerResult>> bgWorker = null;
+        private bool _fetchPending = false;
         private Dispatcher _currentDispatcher;
        
 
@@ -550,7 +551,10 @@ namespace Infusion.ViewModels
         private void LazyFetchCustomers()
         {
             if (IsBusy)
+            {
+                _fetchPending = true;
                 return;
+            }
 
             if (_currentDispatcher == null)
             {
@@ -587,6 +591,11 @@ namespace Infusion.ViewModels
                            CustomersPaged.Clear(); //clear this otherwise our ObservableCollection will keep adding and we will have massive list
                            CustomersPaged.AddRange(result);
                            IsBusy = false;
+                           if (_fetchPending)
+                           {
+                               _fetchPending = false;
+                               LazyFetchCustomers();
+                           }
                        }
                    );
             }
