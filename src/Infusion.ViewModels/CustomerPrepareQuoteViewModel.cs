@@ -374,10 +374,7 @@ namespace Infusion.ViewModels
                         return;
                     }
 
-                    CurrentQuote.DeliveryDate.AddHours(CurrentQuote.DeliveryDate.Hour);
-                    CurrentQuote.DeliveryDate.AddHours(hour);
-                    CurrentQuote.DeliveryDate.AddMinutes(CurrentQuote.DeliveryDate.Minute);
-                    CurrentQuote.DeliveryDate.AddMinutes(min);
+                    CurrentQuote.DeliveryDate = CurrentQuote.DeliveryDate.Date.AddHours(hour).AddMinutes(min);
                     NotifyPropertyChanged(_deliveryTimeEventArgs);
                 }
             }
