@@ -231,6 +231,7 @@ namespace Infusion.ViewModels
 
                 _selectedConverter = value;
                 NotifyPropertyChanged(_selectedConverterEventArgs);
+                NotifyPropertyChanged(_showDataPathEventArgs);
             }
         }
 
