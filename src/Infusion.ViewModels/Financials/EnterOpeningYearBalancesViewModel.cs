@@ -376,7 +376,7 @@ namespace Infusion.ViewModels
 
                         if (selectedOption == CustomDialogResults.Yes )
                         {
-                            ExecuteSaveCommand();
+                            SaveOpeningBalances();
                             ChangeYear(value);
                         }
                         else if (selectedOption == CustomDialogResults.No)
@@ -745,6 +745,7 @@ namespace Infusion.ViewModels
                 }
                 else if (selectedOption == CustomDialogResults.No)
                 {
+                    _journals.Clear();
                     SaveEnabled = false;
                 }
                 else
