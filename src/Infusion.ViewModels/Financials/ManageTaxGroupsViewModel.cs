@@ -224,7 +224,7 @@ namespace Infusion.ViewModels
 
                 string name = SelectedTaxGroup.TaxGroup;
                 CurrentClientHelper.ClientFinancial.DeleteTaxGroup(SelectedTaxGroup);
-                TaxGroups = CurrentClientHelper.ClientFinancial.GetTaxGroups(false);
+                TaxGroups = CurrentClientHelper.ClientFinancial.GetTaxGroups(false).Where(x => !x.IsDeleted).ToList();
 
                 _messageBoxService.ShowInformation(string.Format("The tax group {0} was deleted.", name));
             }
