@@ -718,6 +718,8 @@ namespace Infusion.ViewModels
     private void SetRecLocationMessageSink(DOFixedAssetLocation loc)
     {
       filterLocation = loc;
+      if (IsLookupGrid)
+        CollectionViewAssets.Filter = filterLocation != null ? FilterLocation : (Predicate<object>)null;
     }
 
     private bool FilterLocation(object value)
@@ -740,9 +742,10 @@ namespace Infusion.ViewModels
     {
       try
       {
-        IsBusy = true;
+        _isBusy = true;
+        NotifyPropertyChanged(_isBusyEventArgs);
         MatchedFixedAssets.Clear();
-        MatchedFixedAssets.AddRange(CurrentClientHelper.ClientFixedAsset.SearchFixedAssets(GridDefView, true, true, _includeSold));
+        MatchedFixedAssets.AddRange(CurrentClientHelper.ClientFixedAsset.SearchFixedAssets(GridDefView, true, _includeInactive, _includeSold));
       }
       finally
       {
