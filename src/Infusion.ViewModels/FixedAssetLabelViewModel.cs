@@ -126,10 +126,12 @@ namespace Infusion.ViewModels
             get { return (EntityResults != null && EntityResults.Count > 0); }
         }
         public SimpleCommand<Object, Object> ScheduleLabelsCommand { get; private set; }
+        private bool _labelsSaved;
         private void ExecuteScheduleLabelsCommand(Object silent)
         {
             try
             {
+                _labelsSaved = false;
                 using (new WaitCursor())
                 {
                     int pageSize = 1000;
@@ -138,6 +140,7 @@ namespace Infusion.ViewModels
                         CurrentClientHelper.ClientFixedAsset.SaveFixedAssetLabels(
                             EntityResults.Skip(i).Take(pageSize).ToList());
                     }
+                    _labelsSaved = true;
                     LoadEntitiesCommand.Execute(true);
                 }
                 if (silent != null && !bool.Parse(silent.ToString()))
@@ -163,7 +166,8 @@ namespace Infusion.ViewModels
             try
             {
                 ExecuteScheduleLabelsCommand(true);
-                ReportParameterVM.PrintCommand.Execute(true);
+                if (_labelsSaved)
+                    ReportParameterVM.PrintCommand.Execute(true);
             }
             catch (Exception exc)
             {
