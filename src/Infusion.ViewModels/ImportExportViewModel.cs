@@ -487,7 +487,7 @@ namespace Infusion.ViewModels
                 _selectedFields = value;
                 NotifyPropertyChanged(_selectedFieldsEventArgs);
 
-                if (_availableFields != null)
+                if (_availableFields != null && _selectedFields != null)
                 {
                     foreach (DOImportExportField availField in AvailableFields)
                     {
@@ -830,7 +830,7 @@ namespace Infusion.ViewModels
             {
                 DOImportExportRoutine routine = CurrentClientHelper.ClientAdmin.CreateNewImportExportRoutine(_routineType, ImportExportFileType.CSV, 0, "New Routine");
                 ImportExportRoutines.Add(routine);
-                cvRoutines.MoveCurrentTo(routine);
+                CollectionViewSource.GetDefaultView(_importExportRoutines).MoveCurrentTo(routine);
                 CurrentViewMode = ViewMode.AddingNew;
             }
             catch (Exception ex)
@@ -964,7 +964,9 @@ namespace Infusion.ViewModels
                 {
                     if (CurrentRoutine != null && CurrentClientHelper.ClientAudit.AcquireLockByType2(typeof(DOImportExportRoutine).FullName, CurrentRoutine.ImportExportRoutineID, false, true))
                     {
-                        CurrentRoutine = CurrentClientHelper.ClientAdmin.GetImportExportRoutineByID(CurrentRoutine.ImportExportRoutineID);
+                        DOImportExportRoutine lockedRoutine = CurrentClientHelper.ClientAdmin.GetImportExportRoutineByID(CurrentRoutine.ImportExportRoutineID);
+                        _currentRoutine = null;
+                        CurrentRoutine = lockedRoutine;
                         CurrentViewMode = ViewMode.Editing;
                     }
                 }
