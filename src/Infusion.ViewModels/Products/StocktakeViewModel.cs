@@ -229,6 +229,15 @@ public class StocktakeViewModel : InfViewModelBase
 								CurrentClientHelper.ClientProducts.CreateAndSaveProductStocktakeProducts(
 								   SelectStocktakeItemsVM.CurrentBatchPrefs);
 							};
+					bgWorkerProductFiltering.RunWorkerCompleted +=
+						(param0, param1) =>
+							{
+								if (param1.Error != null)
+								{
+									_messageBoxService.ShowError(param1.Error.Message);
+									CurrentClientHelper.ClientAudit.LogException(param1.Error, EventCategory.ClientServices);
+								}
+							};
 					bgWorkerProductFiltering.RunWorkerAsync();
 
 					CurrentBatches.Add(batch);
