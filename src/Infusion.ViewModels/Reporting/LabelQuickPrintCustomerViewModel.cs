@@ -231,7 +231,7 @@ namespace Infusion.ViewModels
                 param = this._reportParameterVM.Parameters.FirstOrDefault(x => x.Code == "AssociatedContact");
                 DataObjects.Reporting.DOReportParameter customerAddressParam = this._reportParameterVM.Parameters.FirstOrDefault(x => x.Code == "CustomerAddress");
 
-                if (customerAddressParam != null)
+                if (customerAddressParam != null && customerAddressParam.Value is int)
                 {
                     var addressLookups = CurrentClientHelper.ClientLookup.GetLookupExternalsCached(Infusion.CommonUtilities.LookupExternal.CustomerAddress, false);
                     var address = addressLookups.FirstOrDefault(x => x.LookupID == (int)customerAddressParam.Value);
