@@ -259,6 +259,11 @@ namespace Infusion.ViewModels
         private void GetTransactions()
         {
             this.Transactions.Clear();
+            if (this.CurrentCustomer == null)
+            {
+                return;
+            }
+
             var customerOpens = CurrentClientHelper.ClientCustomers.GetCustomerPaymentsOutstanding(this.CurrentCustomer.CustomerID);
 
             foreach (var customerOpen in customerOpens)
