@@ -76,6 +76,7 @@ namespace Infusion.ViewModels
 
         void _viewAwareStatusService_ViewLoaded()
         {
+           _loginSuccess = false;
            Mediator.Instance.NotifyColleagues<bool>("Security.LoginTimeout", true);
         }
 
