@@ -297,7 +297,7 @@ namespace Infusion.ViewModels
                         key = false;
                     }
                 }
-                UseHardwareAcceleration = Convert.ToBoolean(key);
+                _useHardwareAcceleration = Convert.ToBoolean(key);
                 return _useHardwareAcceleration;
             }
             set
