@@ -213,6 +213,7 @@ namespace Infusion.ViewModels
                     return;
                 _currentFilterText = value;
                 NotifyPropertyChanged(_currentFilterTextEventArgs);
+                GetTransactions();
             }
         }
 
