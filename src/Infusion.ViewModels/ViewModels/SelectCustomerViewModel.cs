@@ -81,7 +81,7 @@ namespace Infusion.ViewModels
                 if (_selectedCustomerResult != value)
                 {
                     _selectedCustomerResult = value;
-                    SelectedCustomer = ConvertToDOCustomer(value);
+                    SelectedCustomer = value != null ? ConvertToDOCustomer(value) : null;
                     NotifyPropertyChanged(_selectedCustomerResultEventArgs);
                 }
             }
