@@ -126,8 +126,11 @@ namespace Infusion.ViewModels
                     _timer.Start();
 
                     #region get rate from Yahoo
-                    double result = GlobalFunctions.GetLatestYahooExchangeRate(BaseCurrency.ShortCode, _selectedCurrency.ShortCode);
-                    CurrencyRate = CurrentClientHelper.ClientFinancial.CreateCurrencyRate(_selectedCurrency, DateTime.Now, result);
+                    DOCurrency currency = _selectedCurrency;
+                    double result = GlobalFunctions.GetLatestYahooExchangeRate(BaseCurrency.ShortCode, currency.ShortCode);
+                    DOCurrencyRate rate = CurrentClientHelper.ClientFinancial.CreateCurrencyRate(currency, DateTime.Now, result);
+                    if (currency == _selectedCurrency)
+                        CurrencyRate = rate;
                     #endregion
                     _timer.Stop();
                     _sufficientTimeElapsed = false;
@@ -135,8 +138,11 @@ namespace Infusion.ViewModels
                 },
               result => // On process complete
               {
-                  ExchangeRate = result;
                   ShowIndicator = false;
+                  if (CurrencyRate != null && CurrencyRate.CurrencyID == _selectedCurrency.CurrencyID)
+                      ExchangeRate = CurrencyRate.UnitPerBase;
+                  else
+                      CurrencyRate = null;
               });
         }
 
@@ -309,6 +315,7 @@ namespace Infusion.ViewModels
                 {
                     IsManualRate = false;
                     ExchangeRate = 0;
+                    CurrencyRate = null;
 
                     if (_selectedCurrency.CurrencyID != 0)
                     {
