@@ -156,6 +156,7 @@ namespace Infusion.ViewModels
                 if (SelectedTransactionLine != null)
                 {
                     TransactionLines.Remove(SelectedTransactionLine);
+                    CalculateTaxTotals();
                 }
             }
             catch (System.Exception ex)
@@ -626,7 +627,7 @@ namespace Infusion.ViewModels
                 if (_selectedToLocation == value)
                     return;
 
-                if (value.ProductLocationID == SelectedFromLocation.ProductLocationID)
+                if (SelectedFromLocation != null && value.ProductLocationID == SelectedFromLocation.ProductLocationID)
                 {
                     _messageBoxService.ShowInformation("Please select a different location to transfer to");
                     return;
@@ -1353,8 +1354,11 @@ namespace Infusion.ViewModels
             CurrentTransaction.TransactionTotal = Convert.ToDouble(TotalTaxExclusive);
             CurrentTransaction.TaxAmount = Convert.ToDouble(TotalTax);
 
-            CurrentTransaction.LocationFromID = SelectedFromLocation.ProductLocationID;
-            CurrentTransaction.LocationFromAddressID = SelectedFromLocation.AddressDetail.ContactDetailID;
+            if (SelectedFromLocation != null)
+            {
+                CurrentTransaction.LocationFromID = SelectedFromLocation.ProductLocationID;
+                CurrentTransaction.LocationFromAddressID = SelectedFromLocation.AddressDetail.ContactDetailID;
+            }
 
             CurrentTransaction.PublicNotes = string.IsNullOrEmpty(PublicNotes.DataValue) ? "-" : PublicNotes.DataValue;
 
@@ -1375,25 +1379,37 @@ namespace Infusion.ViewModels
         {
             bool saveResult = false;
 
+            if (SelectedFromLocation == null && CurrentTransaction.LocationFromID == 0)
+            {
+                _messageBoxService.ShowInformation("Please select a location to write off from");
+                return saveResult;
+            }
+
             using (WaitCursor wait = new WaitCursor())
             {
                 if (CurrentTransaction.ProductTransactionID > 0)
                 {
                     if (CurrentTransaction != null && CurrentClientHelper.ClientAudit.AcquireLockByObject1(CurrentTransaction, CurrentTransaction.ProductTransactionID, true))
                     {
-                        DOProductTransaction originalTransaction = CurrentClientHelper.ClientProducts.GetProductTransactionByID(CurrentTransaction.ProductTransactionID);
+                        try
+                        {
+                            DOProductTransaction originalTransaction = CurrentClientHelper.ClientProducts.GetProductTransactionByID(CurrentTransaction.ProductTransactionID);
 
-                        if (originalTransaction.Version > CurrentTransaction.Version)
-                        {
-                            // Data is therefore stale ///////////////////////////////////////////////
-                            _messageBoxService.ShowInformation("The product transaction is stale");
+                            if (originalTransaction.Version > CurrentTransaction.Version)
+                            {
+                                // Data is therefore stale ///////////////////////////////////////////////
+                                _messageBoxService.ShowInformation("The product transaction is stale");
+                            }
+                            else
+                            {
+                                SaveTransactionsAndLines();
+                                saveResult = true;
+                            }
                         }
-                        else
+                        finally
                         {
-                            SaveTransactionsAndLines();
-                            saveResult = true;
+                            CurrentClientHelper.ClientAudit.ReleaseLockByObject1(CurrentTransaction, CurrentTransaction.ProductTransactionID);
                         }
-                        CurrentClientHelper.ClientAudit.ReleaseLockByObject1(CurrentTransaction, CurrentTransaction.ProductTransactionID);
                     }
 
                 }
