@@ -704,7 +704,7 @@ namespace Infusion.ViewModels
                     var result = _messageBoxService.ShowYesNo(ex.Message, Cinch.CustomDialogIcons.Question);
                     if (result == Cinch.CustomDialogResults.Yes)
                     {
-                        CurrentRecUser = CurrentClientHelper.ClientFixedAsset.ReconciliationEnrolUser(SelectedLocation, CurrentReconciliation, staffMember, true);
+                        CurrentRecUser = CurrentClientHelper.ClientFixedAsset.ReconciliationEnrolUser(SelectedLocation, CurrentReconciliation, staffMember, false);
                     }
                 }
                 catch (Exception ex)
