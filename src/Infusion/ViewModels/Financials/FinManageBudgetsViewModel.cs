@@ -167,11 +167,20 @@ namespace Infusion.ViewModels
                 Dispatcher.CurrentDispatcher.BeginInvoke(
                     new Action(() =>
                     {
-                        this.IsChanged = false;
-                        using (new WaitCursor())
+                        try
                         {
-                            this.CurrentClientHelper.ClientFinancial.SaveAllAccountBudgets(this.AccountBudgets.ToList());
-                            this.LoadAccountBudgets();
+                            using (new WaitCursor())
+                            {
+                                this.CurrentClientHelper.ClientFinancial.SaveAllAccountBudgets(this.AccountBudgets.ToList());
+                                this.IsChanged = false;
+                                this.LoadAccountBudgets();
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            ExceptionHelper.CheckExceptionType(ex, typeof(GlobalException));
+                            _messageBoxService.ShowError(ex.Message);
+                            this.CurrentClientHelper.ClientAudit.LogException(ex, EventCategory.Frontend);
                         }
                     }),
                     System.Windows.Threading.DispatcherPriority.Background,
@@ -224,6 +233,7 @@ namespace Infusion.ViewModels
             try
             {
                 CopyBudgetAcrossRow(SelectedBudget);
+                this.IsChanged = true;
             }
             catch (Exception e)
             {
@@ -248,6 +258,7 @@ namespace Infusion.ViewModels
                 budget.Period1 = (budget.Period1 / 12);
                 budget.Period1 = Convert.ToDouble(budget.Period1.ToString("N2"));
                 CopyBudgetAcrossRow(budget);
+                this.IsChanged = true;
             }
             catch (Exception e)
             {
@@ -874,6 +885,14 @@ namespace Infusion.ViewModels
 
             _bgWorker.RunWorkerCompleted += (object o, RunWorkerCompletedEventArgs e) =>
             {
+                if (e.Error != null)
+                {
+                    this.IsBusy = false;
+                    _messageBoxService.ShowError(e.Error.Message);
+                    this.CurrentClientHelper.ClientAudit.LogException(e.Error, EventCategory.Financial);
+                    return;
+                }
+
                 this.AccountBudgets.AddRange(e.Result as List<DOFinAccountBudget>);
                 //Check that I can lock all the budgets, if I cant then someone else is already editing thus inform user and clear list
 
@@ -909,6 +928,7 @@ namespace Infusion.ViewModels
         {
             this.AccountBudgets.Clear();
             this.AccountBudgets.AddRange(budgets);
+            this.IsChanged = true;
         }
 
         [MediatorMessageSink("Financial.AddPercentageResult")]
@@ -929,6 +949,8 @@ namespace Infusion.ViewModels
                     AddPercentageAcrossRow(budget, newValue);
                 }
             }
+
+            this.IsChanged = true;
         }
 
         [MediatorMessageSink("Financial.BudgetsModified")]
