@@ -38,7 +38,7 @@ namespace Infusion.ViewModels.Helpers
                 {
                     if (tmp.AccountID != BankAccounts[i].AccountID)
                     {
-                        newBankAccount = SetBankAccountWithLock(tmp, newBankAccount, currentClientHelper, currentUserSession, typeName, supressExceptions);
+                        newBankAccount = SetBankAccountWithLock(tmp, previousBankAccount, currentClientHelper, currentUserSession, typeName, supressExceptions);
                         if (newBankAccount != null)
                         { break; }
                     }
@@ -224,6 +224,7 @@ namespace Infusion.ViewModels.Helpers
         public static object GetDataObjectFromFileOnServer(Type type, string fileToStream, IClientHelper currentClientHelper)
         {
             MemoryStream stream = null;
+            MemoryStream data = new MemoryStream();
             var dcSerializer = new DataContractSerializer(type);
             long totalLength = ((IBFCommon)currentClientHelper.ClientCommon).GetFileLength(fileToStream);
             long remainingLength = totalLength;
@@ -238,14 +239,15 @@ namespace Infusion.ViewModels.Helpers
                     if (remainingLength < buffer)
                     {
                         buffer = (int)remainingLength;
-                        stream.SetLength(buffer);
                     }
                     stream = ((IBFAdmin)currentClientHelper.ClientAdmin).GetFileFromStream(string.Empty, fileToStream, buffer, (totalLength - remainingLength));
                     stream.Flush();
+                    stream.WriteTo(data);
                     remainingLength -= buffer;
                 }
             }
-            return dcSerializer.ReadObject(stream);
+            data.Position = 0;
+            return dcSerializer.ReadObject(data);
         }
 
         public static string SaveDataObjectToFileOnServer<T>(T obj, IClientHelper currentClientHelper)
