@@ -389,7 +389,7 @@ namespace Infusion.ViewModels
                     System.Collections.Generic.IEnumerable<System.Xml.Linq.XNode> nodes = services.Nodes();
 
                     // Loop through all Saved Services
-                    foreach (System.Xml.Linq.XElement node in nodes)
+                    foreach (System.Xml.Linq.XElement node in nodes.OfType<System.Xml.Linq.XElement>())
                     {
                         if (node.HasAttributes)
                         {
