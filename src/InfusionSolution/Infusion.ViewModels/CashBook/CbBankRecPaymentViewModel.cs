@@ -688,7 +688,7 @@ namespace Infusion.ViewModels
                             {
                                 if (_messageBoxService.ShowYesNo(String.Format("A transaction is using Control Account {0}.\nAre you sure you want to post this?", tran.TransactionGLAccount.AccountCode), CustomDialogIcons.Warning) != CustomDialogResults.Yes)
                                     return false;
-                                break;
+                                continue;
                             }
                         }
                         else if (tran.TransactionGLAccount.BankAccount != null)
@@ -855,7 +855,7 @@ namespace Infusion.ViewModels
                 line.GLBankAccountID = pr.GLBankAccountID;
                 line.Notes = SelectedPayee.Notes;
                 line.Particulars = pr.Particulars;
-                pr.Quantity = (decimal)line.Quantity;
+                line.Quantity = (double)pr.Quantity;
                 line.Reference = SelectedPayee.Reference;
                 line.TaxGroupID = pr.TaxGroupID;
                 line.TaxRegionID = pr.TaxRegionID;
