@@ -731,7 +731,7 @@ namespace Infusion.ViewModels
         }
 
         //used propertyname to enable changing &observablename generically
-        public static readonly PropertyChangedEventArgs _paymentGroupsEventArgs = InfObservableHelper.CreateArgs<CbDailyBankingViewModel>(x => x.PaymentMethods);
+        public static readonly PropertyChangedEventArgs _paymentGroupsEventArgs = InfObservableHelper.CreateArgs<CbDailyBankingViewModel>(x => x.PaymentGroups);
         private ObservableCollection<DOLookupExternal> _paymentGroups;
 
 
