@@ -5,6 +5,7 @@ using Infusion.CommonUtilities.Exceptions;
 using Infusion.CommonUtilities.Helpers;
 using Infusion.DataObjects;
 using Infusion.DataObjects.FixedAsset;
+using Infusion.DataObjects.Transient;
 using MEFedMVVM.ViewModelLocator;
 using System;
 using System.Collections.Generic;
@@ -274,6 +275,8 @@ namespace Infusion.ViewModels
                     {
                         _messageBoxService.ShowInformation("The selected Asset has already been sold.");
                         _entityCode = string.Empty;
+                        _entityResult = null;
+                        CurrentAsset = null;
                     }
 
                 }
@@ -443,9 +446,27 @@ namespace Infusion.ViewModels
 
                 if (_currentAsset != null)
                 {
-                    if (CurrentClientHelper.ClientAudit.AcquireLockByType2(typeof(DOFixedAsset).FullName, _currentAsset.AssetCode, false, true))
+                    bool isLocked = false;
+                    try
+                    {
+                        isLocked = CurrentClientHelper.ClientAudit.AcquireLockByType2(typeof(DOFixedAsset).FullName, _currentAsset.AssetCode, false, true);
+                    }
+                    catch (RecordLockException lockException)
+                    {
+                        Mediator.Instance.NotifyColleagues<DORecordLockInfo>("Common.RecordLocked",
+                            new DORecordLockInfo(lockException, RecordLockingType.FixedAsset));
+                    }
+
+                    if (isLocked)
                     {
                         DataWrapperHelper.SetMode(_cachedListOfDataWrappers, ViewMode.AddNew);
+                    }
+                    else
+                    {
+                        _currentAsset = null;
+                        _entityCode = string.Empty;
+                        _entityResult = null;
+                        DataWrapperHelper.SetMode(_cachedListOfDataWrappers, ViewMode.View);
                     }
                 }
                 else
@@ -564,7 +585,7 @@ namespace Infusion.ViewModels
         {
             get
             {
-                return _isValid && CurrentAsset != null && DateOfSale.IsValid;
+                return _isValid && IsValid && CurrentAsset != null && DateOfSale.IsValid;
             }
         }
 
