@@ -30,6 +30,7 @@ namespace Infusion.ViewModels
 
         private BackgroundTaskManager<List<DOProduct>, IList<DOProduct>> bgWorker;
         private Dispatcher _currentDispatcher;
+        private bool _fetchPending;
 
         #endregion
 
@@ -754,6 +755,10 @@ namespace Infusion.ViewModels
             {
                 _currentDispatcher.BeginInvoke(new Action(() => IsBusy = true), DispatcherPriority.ContextIdle);
             }
+            else
+            {
+                _fetchPending = true;
+            }
         }
 
         #endregion
@@ -874,6 +879,11 @@ namespace Infusion.ViewModels
                         IsBusy = false;
                         ProductsPaged.Clear();
                         ProductsPaged.AddRange(result);
+                        if (_fetchPending)
+                        {
+                            _fetchPending = false;
+                            LazyFetchProducts();
+                        }
                     });
             }
             catch (Exception ex)
