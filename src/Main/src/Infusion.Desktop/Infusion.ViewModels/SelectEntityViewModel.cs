@@ -106,6 +106,7 @@ namespace Infusion.ViewModels
                 if (_entityType == value)
                     return;
                 _entityType = value;
+                _entityFactory = null;
                 NotifyPropertyChanged(_entityLookupTypeEventArgs);
             }
         }
@@ -132,6 +133,7 @@ namespace Infusion.ViewModels
                 if (_parameters == value)
                     return;
                 _parameters = value;
+                _entityFactory = null;
                 NotifyPropertyChanged(_parametersEventArgs);
             }
         }
