@@ -172,7 +172,6 @@ namespace Infusion.ViewModels
                     {
                         String msg = String.Format("Payment details will not be saved.");
                         _messageBoxService.ShowInformation(msg);
-                        return;
                     }
 
                     ConvertViewModelToDataModel();
@@ -229,6 +228,13 @@ namespace Infusion.ViewModels
                         return;
                     }
 
+
+                    if (Amount > 0 && (SelectedBankingMethod == null || SelectedBankAccount == null))
+                    {
+                        String msg = String.Format("Please select a bank account and payment method in the Payment tab before processing ");
+                        _messageBoxService.ShowInformation(msg);
+                        return;
+                    }
 
                     // calls the backend method to post the invoice
                     DOCustomerInvoice aCustomerInvoice = CurrentClientHelper.ClientCustomers.PostCustomerInvoiceAtomic(CurrentInvoice, CurrentTransaction, ChargeToVM.ContactDetail, DeliveryVM.ContactDetail);
