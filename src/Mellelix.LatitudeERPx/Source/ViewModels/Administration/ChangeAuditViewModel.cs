@@ -127,12 +127,12 @@ namespace Infusion.ViewModels
                     {
                         if (audit.AuditKey == AuditChangeEntityKey.eFinanceInterestRate && audit.AuditDesc == "Finance Interest Rate")
                         {
-                            if (!string.IsNullOrEmpty(audit.OldValue))
+                            if (!string.IsNullOrEmpty(audit.OldValue) && !audit.OldValue.EndsWith("%"))
                             {
                                 decimal value = Convert.ToDecimal(audit.OldValue);
                                 audit.OldValue = string.Format("{0}%", (value*100));
                             }
-                            if (!string.IsNullOrEmpty(audit.NewValue))
+                            if (!string.IsNullOrEmpty(audit.NewValue) && !audit.NewValue.EndsWith("%"))
                             {
                                 decimal value = Convert.ToDecimal(audit.NewValue);
                                 audit.NewValue = string.Format("{0}%", (value*100));
