@@ -350,8 +350,8 @@ namespace Infusion.ViewModels
 
                 _canExecute = true;
 
-                if (!_unHold)
-                    Hold = true;
+                if (_unHold)
+                    Hold = false;
             }
         }
 
