@@ -181,7 +181,7 @@ namespace Infusion.ViewModels
 
                 var taggedList = this.MatchInvoicesToCreditNotesDetailsVM.Transactions.Where(x => x.Matched == true).ToList();
                 var firstFromTaggedList = taggedList.First();
-                var differentDate = taggedList.FirstOrDefault(x => x.TransactionDate != firstFromTaggedList.TransactionDate);
+                var differentDate = taggedList.FirstOrDefault(x => x.TransactionDate.Date != firstFromTaggedList.TransactionDate.Date);
 
                 if (differentDate != null && firstFromTaggedList.TransactionDate.Date != differentDate.TransactionDate.Date)
                 {
