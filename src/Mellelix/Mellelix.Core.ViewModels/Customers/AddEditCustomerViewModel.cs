@@ -349,17 +349,21 @@ namespace Infusion.ViewModels
                                 CurrentClientHelper.ClientCustomers.SaveCustomerBudget(this.CustomerSalesBudgetVM.Budget);
                             }
 
+                            var savedCustomerID = this._currentCustomer.CustomerID;
+                            var clientHelper = this.CurrentClientHelper;
+                            var thumbnails = this._imagesVm != null ? this._imagesVm.Thumbnails.ToList() : null;
+                            var documents = this._documentsVM != null ? this._documentsVM.Documents.ToList() : null;
                             var backgroundWorker = new BackgroundWorker();
                             backgroundWorker.DoWork += (sender, e) =>
                                 {
-                                    if (this._imagesVm != null)
+                                    if (thumbnails != null)
                                     {
-                                        CommonFunctions.SaveResources(this.ImagesVM.Thumbnails.ToList(), this._currentCustomer.CustomerID, this.CurrentClientHelper, false);
+                                        CommonFunctions.SaveResources(thumbnails, savedCustomerID, clientHelper, false);
                                     }
 
-                                    if (this._documentsVM != null)
+                                    if (documents != null)
                                     {
-                                        CommonFunctions.SaveResources(this.DocumentsVM.Documents.ToList(), this._currentCustomer.CustomerID, this.CurrentClientHelper, false);
+                                        CommonFunctions.SaveResources(documents, savedCustomerID, clientHelper, false);
                                     }
                                 };
 
@@ -2022,7 +2026,8 @@ namespace Infusion.ViewModels
 
                 if (this.CurrentCustomer.CustomerTypeID != 0)
                 {
-                    this.CustomerType.DataValue = this.CustomerTypes.FirstOrDefault(x => x.LookupID == this.CurrentCustomer.CustomerTypeID).Code;
+                    DOLookupExternal currentCustomerType = this.CustomerTypes.FirstOrDefault(x => x.LookupID == this.CurrentCustomer.CustomerTypeID);
+                    this.CustomerType.DataValue = currentCustomerType != null ? currentCustomerType.Code : null;
                 }
 
                 this.CurrentTabIndex = this._currentTabIndex;
@@ -2105,6 +2110,7 @@ namespace Infusion.ViewModels
                         do
                         {
                             CommonFunctions.MoveEntity(direction, manageCustomersViewModel.CollectionViewCustomers);
+                            direction = direction == EntityNavigation.First ? EntityNavigation.Next : direction == EntityNavigation.Last ? EntityNavigation.Previous : direction;
                             selectedCustomer = manageCustomersViewModel.CollectionViewCustomers.CurrentItem as DOCustomerBase;
                             manageCustomersViewModel.SelectedCustomerResult = selectedCustomer;
                         }
