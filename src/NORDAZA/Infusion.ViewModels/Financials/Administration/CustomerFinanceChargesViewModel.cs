@@ -310,7 +310,7 @@ namespace Infusion.ViewModels
             {
                 if (_oneMonth == value) return;
                 _oneMonth = value;
-                SelectedMiniumBalanceAge = Month.One;
+                if (value) SelectedMiniumBalanceAge = Month.One;
                 NotifyPropertyChanged(_oneMonthEventArgs);
             }
         }
@@ -321,7 +321,7 @@ namespace Infusion.ViewModels
             {
                 if (_twoMonths == value) return;
                 _twoMonths = value;
-                SelectedMiniumBalanceAge = Month.Two;
+                if (value) SelectedMiniumBalanceAge = Month.Two;
                 NotifyPropertyChanged(_twoMonthsEventArgs);
             }
         }
@@ -333,7 +333,7 @@ namespace Infusion.ViewModels
             {
                 if (_threeMonths == value) return;
                 _threeMonths = value;
-                SelectedMiniumBalanceAge = Month.Three;
+                if (value) SelectedMiniumBalanceAge = Month.Three;
                 NotifyPropertyChanged(_threeMonthsEventArgs);
             }
         }
