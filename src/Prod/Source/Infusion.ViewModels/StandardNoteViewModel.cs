@@ -269,10 +269,10 @@ namespace Infusion.ViewModels
         {
             try
             {
+                ContinueWithDelete = false;
                 var result = _uiVisualizerService.ShowDialog("Common.GenericWindow", SelectModuleVM);
                 if (result.HasValue && result.Value)
                 {
-                    ContinueWithDelete = true;
                     switch (((InfusionModules)Enum.Parse(typeof(InfusionModules), SelectModuleVM.SelectedModule)))
                     {
                         case InfusionModules.Dispensary:
@@ -280,12 +280,14 @@ namespace Infusion.ViewModels
                             DuplicateNote(note);
                             //Save note
                             CurrentClientHelper.ClientLookup.SaveStandardNote(note);
+                            ContinueWithDelete = true;
                             break;
                          case InfusionModules.Store:
                             DONoteValue newNote = CurrentClientHelper.ClientLookup.CreateStandardNote(InfusionEntity.Store);
                             DuplicateNote(newNote);
                             //Save note
                             CurrentClientHelper.ClientLookup.SaveStandardNote(newNote);
+                            ContinueWithDelete = true;
                             break;
                     }
                 }
