@@ -90,6 +90,22 @@ namespace Infusion.ViewModels
 
 
         #endregion
+        private void LoadAssociatedContacts()
+        {
+            AssociatedContacts = new ObservableCollection<DOAssociatedContact>(CurrentClientHelper.ClientCommon.GetAssociatedContactsByTypeAndEntityID(AssociatedContactType, EntityID, _includeInactive));
+
+            // removing the contact adress from the list to prevent deleting 
+            if (_customer.ContactDetail != null)
+            {
+                var contactToRemove = _associatedContacts.FirstOrDefault(x => x.ContactDetailID == _customer.ContactDetail.ContactDetailID);
+
+                if (contactToRemove != null)
+                {
+                    AssociatedContacts.Remove(contactToRemove);
+                }
+            }
+        }
+
         #region Command private/public
 
         #region Add
@@ -117,11 +133,11 @@ namespace Infusion.ViewModels
                 if (dialogResult.HasValue && dialogResult.Value)
                 {
                     CurrentClientHelper.ClientCommon.SaveAssociatedContact(vm.CurrentAssociatedContact, true);
+                    LoadAssociatedContacts();
                     if (AssociatedContacts != null && AssociatedContacts.Count > 0)
                     {
                         SelectedAssociatedContact = AssociatedContacts[AssociatedContacts.Count - 1];
                     }
-                    AssociatedContacts = new ObservableCollection<DOAssociatedContact>(CurrentClientHelper.ClientCommon.GetAssociatedContactsByTypeAndEntityID(AssociatedContactType, EntityID, _includeInactive));
                 }
             }
             catch (Exception ex)
@@ -161,7 +177,7 @@ namespace Infusion.ViewModels
                        
                         CurrentClientHelper.ClientCommon.SaveAssociatedContact(vm.CurrentAssociatedContact, true);
                         int SelectedAssociatedContactIndex = AssociatedContacts.IndexOf(SelectedAssociatedContact);
-                        AssociatedContacts = new ObservableCollection<DOAssociatedContact>(CurrentClientHelper.ClientCommon.GetAssociatedContactsByTypeAndEntityID(AssociatedContactType, EntityID, _includeInactive));
+                        LoadAssociatedContacts();
                         if (SelectedAssociatedContactIndex < AssociatedContacts.Count && AssociatedContacts.Count != 0)
                         {
                             SelectedAssociatedContact = AssociatedContacts[SelectedAssociatedContactIndex];
@@ -191,7 +207,7 @@ namespace Infusion.ViewModels
 
                 _includeInactive = value;
 
-                AssociatedContacts = null;
+                LoadAssociatedContacts();
 
                 NotifyPropertyChanged(_includeInactiveEventArgs);
             }
@@ -222,7 +238,8 @@ namespace Infusion.ViewModels
 
                     CurrentClientHelper.ClientCommon.SaveAssociatedContact(SelectedAssociatedContact, true);
 
-                    AssociatedContacts = null;
+                    LoadAssociatedContacts();
+                    SelectedAssociatedContact = _associatedContacts.FirstOrDefault();
 
                 }
             }
