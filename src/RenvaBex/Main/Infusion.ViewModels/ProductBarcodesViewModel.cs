@@ -23,7 +23,7 @@ namespace Infusion.ViewModels
         #region Data
 
         //True unique rule
-        static SimpleRule _uniqueEditRule;
+        SimpleRule _uniqueEditRule;
 
         static SimpleRule _uniqueAddRule;
 
@@ -173,12 +173,13 @@ namespace Infusion.ViewModels
                 {
                     SelectedBarcode.IsPrimary = false;
                     PrimaryBarcode = null;
-                    newPrimaryIndex = ProductBarcodes.IndexOf(SelectedBarcode) - 1;
+                    int deletedIndex = ProductBarcodes.IndexOf(SelectedBarcode);
+                    newPrimaryIndex = deletedIndex == 0 ? 1 : deletedIndex - 1;
                 }
 
                 CurrentClientHelper.ClientProducts.SaveBarcode(SelectedBarcode);
 
-                if (newPrimaryIndex >= 0)
+                if (newPrimaryIndex >= 0 && newPrimaryIndex < ProductBarcodes.Count)
                 {
                     ProductBarcodes[newPrimaryIndex].IsPrimary = true;
                     CurrentClientHelper.ClientProducts.SaveBarcode(ProductBarcodes[newPrimaryIndex]);
