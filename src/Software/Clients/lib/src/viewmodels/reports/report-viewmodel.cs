@@ -188,8 +188,15 @@ namespace Infusion.ViewModels
 
                 _selectedReport = value;
 
+                if (_selectedReport == null)
+                {
+                    NotifyPropertyChanged(ReportViewModel._selectedReportEventArgs);
+                    return;
+                }
+
                 //always move the parameter set collection along with the report object.
                 _parameterSets = new ObservableCollectionWrapper<DOParameterSet>(_selectedReport.ParameterSets);
+                NotifyPropertyChanged(ReportViewModel._parameterSetsEventArgs);
                 
                 if (collectionViewSets != null)
                 {
