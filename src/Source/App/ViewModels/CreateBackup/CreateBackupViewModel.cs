@@ -320,7 +320,7 @@ namespace Infusion.ViewModels
                     }
                     else
                     {
-                        _messageBoxService.ShowError("Problem getting backup file length.");
+                        throw new InfusionException("Problem getting backup file length.");
                     }
 
                 }
