@@ -96,7 +96,8 @@ namespace Infusion.ViewModels
             try
             {
                 SaveCommand.Execute(true);
-                CloseActivePopUpCommand.Execute(true);
+                if (CustomerPayments == null)
+                    CloseActivePopUpCommand.Execute(true);
             }
             catch (Exception err)
             {
@@ -146,6 +147,7 @@ namespace Infusion.ViewModels
                     {
                         var message = string.Format("Email cannot be sent. Please see the Audit log for further details.");
                         _messageBoxService.ShowInformation(message);
+                        ResetVM();
                         return;
                     }
                     if (string.IsNullOrEmpty(response))
@@ -340,8 +342,8 @@ namespace Infusion.ViewModels
                         if (remainingValue - customerValue >= 0)
                         {
                             item.Discount = 0;
-                            item.PostedAmount = customerValue;
-                            remainingValue -= customerValue;
+                            item.PostedAmount = item.Credit;
+                            remainingValue -= item.Credit;
                         }
                         else
                         {
@@ -523,7 +525,7 @@ namespace Infusion.ViewModels
                 switch (_paymentTab)
                 {
                     case PaymentTabs.Balances:
-                        if (BalancesVM == null)
+                        if (BalancesVM == null || BalancesVM.CurrentCustomer != SelectedCustomer)
                         {
                             BalancesVM = new CustomerBalancesViewModel();
                             BalancesVM.CurrentCustomer = SelectedCustomer;
