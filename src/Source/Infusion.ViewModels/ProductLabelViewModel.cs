@@ -360,7 +360,7 @@ namespace Infusion.ViewModels
 
                             if (!product.LabelQuantity.OnHold && pb != null && pb.InStockQuantity > 0)
                             {
-                                product.LabelQuantityToAdd = Convert.ToInt32(product.ProductInfoObject.InStockQuantity);
+                                product.LabelQuantityToAdd = Convert.ToInt32(pb.InStockQuantity);
                             }
 
 
