@@ -102,6 +102,11 @@ namespace Infusion.ViewModels
                 if (_isFullPrintMode == value) return;
                 _isFullPrintMode = value;
 
+                if (ReportParameterVM != null)
+                {
+                    ReportParameterVM.ParameterDisplayType = value ? ReportParameterDisplayType.Full : ReportParameterDisplayType.Condensed;
+                }
+
                 NotifyPropertyChanged(_isFullPrintModeEventArgs);
             }
         }
