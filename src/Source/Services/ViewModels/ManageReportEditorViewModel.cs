@@ -294,14 +294,18 @@ namespace Infusion.ViewModels
                         if (bytesto < _chunkSize)
                         {
                             _chunkSize = (int)bytesto;
-                            ms.SetLength(_chunkSize);
+                            ms.SetLength(length);
                         }
 
-                        ms = CurrentClientHelper.ClientCommon.GetReportToEditFromStream(SelectedEditedReport, _chunkSize, length - bytesto);
+                        using (MemoryStream chunk = CurrentClientHelper.ClientCommon.GetReportToEditFromStream(SelectedEditedReport, _chunkSize, length - bytesto))
+                        {
+                            chunk.WriteTo(ms);
+                        }
 
                         ms.Flush();
                         bytesto -= _chunkSize;
                     }
+                    ms.Position = 0;
                 }
                 #endregion
 
