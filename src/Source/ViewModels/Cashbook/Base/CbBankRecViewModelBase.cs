@@ -256,8 +256,6 @@ namespace Infusion.ViewModels
                                 SelectedStatementLine.Debit = Math.Round(amount, 2);
                             }
                             
-                            CalculateStatementClosingBalanceAsync(CurrentBankAccount.BankAccount.OpeningBankRecBal);
-
                             if ((SelectedStatementLine == StatementLinesSource.Last()) &&
                                 (SelectedStatementLine.Debit + SelectedStatementLine.Credit > 0))
                             {
@@ -274,6 +272,8 @@ namespace Infusion.ViewModels
                                 _lastSelectedStatementLine.IsReconciled = true;
                                 AddNewLineCommand.Execute(true);
                             }
+
+                            CalculateStatementClosingBalanceAsync(CurrentBankAccount.BankAccount.OpeningBankRecBal);
                         }
                     }
                     catch (Exception ex)
@@ -858,9 +858,9 @@ namespace Infusion.ViewModels
 
                 {
                     DateTime fromDate = tran.TransactionDate;
-                    if (fromDate.CompareTo(singleRate.DateFrom) > 0)
+                    if (fromDate.CompareTo(singleRate.DateFrom) >= 0)
                     {
-                        if (tran.TransactionDate.CompareTo(singleRate.DateTo) < 0)
+                        if (tran.TransactionDate.CompareTo(singleRate.DateTo) <= 0)
                         {
                             if (singleRate.TaxRegion == null && singleRate.TaxRegionID != 0)
                             {
@@ -995,7 +995,8 @@ namespace Infusion.ViewModels
         void ConvertTaxExclusive(DOFinBankStatementTran statementLine)
         {
             var isCredit = statementLine.Credit > statementLine.Debit;
-            if (statementLine.TaxGroupID == TaxGroups.FirstOrDefault(x => x.TaxGroup.Contains("Custom")).TaxGroupID)
+            var customTaxGroup = TaxGroups.FirstOrDefault(x => x.TaxGroup.Contains("Custom"));
+            if (customTaxGroup != null && statementLine.TaxGroupID == customTaxGroup.TaxGroupID)
             {
                 statementLine.TaxMode = TaxModeType.INCLUSIVE;
                 return;
@@ -1034,8 +1035,13 @@ namespace Infusion.ViewModels
 
         public virtual void CalculateStatementClosingBalanceAsync(double balance)
         {
+            SelectableDateStart = GlobalConstants.MinimumDate;
+            var reconciledLines = StatementLinesSource
+                .Where(l => l.IsReconciled)
+                .Select(l => new { l.Debit, l.Credit })
+                .ToList();
             new BackgroundTaskManager<double, double>(
-                x => CalculateStatementClosingBalance(balance),
+                x => reconciledLines.Aggregate(balance, (b, l) => b - l.Debit + l.Credit),
                 result =>
                 {
                     ClosingBalance = Math.Round(result, 2);
