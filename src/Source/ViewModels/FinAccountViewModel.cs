@@ -702,6 +702,7 @@ namespace Infusion.ViewModels
                     return;
                 }
                 _accountGL = value;
+                NotesVM = null;
 
                 ConvertDataModelToViewModel();
 
@@ -1576,7 +1577,7 @@ namespace Infusion.ViewModels
                 {
                     if (AccountGL != null)
                     {
-                        _notesViewModel = new NoteViewModel(AccountID, InfusionEntity.FinancialAccount);
+                        _notesViewModel = new NoteViewModel(AccountGL.AccountID, InfusionEntity.FinancialAccount);
                         _notesViewModel.CurrentViewMode = _currentViewMode;
                         _notesViewModel.StandardNoteVM.CurrentViewMode = _currentViewMode;
                         _notesViewModel.Notes = new ObservableCollection<DONoteValue>(AccountGL.Notes);
@@ -2280,7 +2281,7 @@ namespace Infusion.ViewModels
             {
                 if (CurrentViewMode == ViewMode.View)
                 {
-                    return CurrentUserSession.UserPreferenceContext.Financial_DefaultSelectedTabEnquiry;
+                    return _currentTabIndex;
                 }
 
                 return _currentTabIndex;
