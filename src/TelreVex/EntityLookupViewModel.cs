@@ -577,7 +577,7 @@ namespace Infusion.ViewModels
                             else
                             {
                                 var result = _messageBoxService.ShowYesNo("This is a control account. Are you sure you want to use this?", CustomDialogIcons.Warning);
-                                validate = (result == CustomDialogResults.Yes);
+                                validate = validate && (result == CustomDialogResults.Yes);
                             }
                         }
 
