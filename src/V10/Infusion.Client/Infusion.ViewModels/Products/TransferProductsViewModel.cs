@@ -1205,18 +1205,23 @@ namespace Infusion.ViewModels
                 {
                     if (CurrentTransaction != null && CurrentClientHelper.ClientAudit.AcquireLockByObject1(CurrentTransaction, CurrentTransaction.ProductTransactionID, true))
                     {
-                        DOProductTransaction dbTransaction = CurrentClientHelper.ClientProducts.GetProductTransactionByID(CurrentTransaction.ProductTransactionID);
-                        if (dbTransaction.Version > CurrentTransaction.Version)
+                        try
                         {
-                            MessageBoxService.ShowInformation("The product transaction is stale");
+                            DOProductTransaction dbTransaction = CurrentClientHelper.ClientProducts.GetProductTransactionByID(CurrentTransaction.ProductTransactionID);
+                            if (dbTransaction.Version > CurrentTransaction.Version)
+                            {
+                                MessageBoxService.ShowInformation("The product transaction is stale");
+                            }
+                            else
+                            {
+                                SaveTransactionsAndLines();
+                                result = true;
+                            }
                         }
-                        else
+                        finally
                         {
-                            SaveTransactionsAndLines();
-                            result = true;
+                            CurrentClientHelper.ClientAudit.ReleaseLockByObject1(CurrentTransaction, CurrentTransaction.ProductTransactionID);
                         }
-
-                        CurrentClientHelper.ClientAudit.ReleaseLockByObject1(CurrentTransaction, CurrentTransaction.ProductTransactionID);
                     }
                 }
                 else
