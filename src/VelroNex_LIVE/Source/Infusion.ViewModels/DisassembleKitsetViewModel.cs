@@ -147,7 +147,7 @@ namespace Infusion.ViewModels
                 // Fill selected list
                 if (SelectedTransactionLine.StockSerials != null)
                 {
-                    var selectedList = SelectedTransactionLine.StockSerials.Where(x => x.KitsetComponentProductID == this.SelectedKitset.ProductID).ToList();
+                    var selectedList = SelectedTransactionLine.StockSerials.Where(x => x.KitsetComponentProductID == this.SelectedComponent.ComponentID).ToList();
                     if (selectedList != null)
                     {
                         addEditSerialNumbersVM.SelectedSerialNumbers = 
@@ -158,7 +158,7 @@ namespace Infusion.ViewModels
                 // Get in stock list
                 addEditSerialNumbersVM.OriginalInStockSerialNumbers = 
                     CurrentClientHelper.ClientProducts.GetProductStockSerialByLocationAndProductID
-                     (SelectedFromLocation.ProductLocationID, SelectedKitset.ProductID);
+                     (SelectedFromLocation.ProductLocationID, SelectedComponent.ComponentID);
 
                 addEditSerialNumbersVM.RefreshInStockSerialNumbers();
 
@@ -509,7 +509,7 @@ namespace Infusion.ViewModels
         private List<IDOProductComponent> GetComponentsRecursive(int productID)
         {
             var components = CurrentClientHelper.ClientProducts.GetProductComponentsByProductID(false, productID);
-            if (components != null || components.Count > 0)
+            if (components != null && components.Count > 0)
             {
                 // Stores the deep components and all the merged will be added to components variable later on
                 List<IDOProductComponent> totalDeepComponents = new List<IDOProductComponent>();
@@ -524,7 +524,7 @@ namespace Infusion.ViewModels
                 // Add it to the main set of components
                 components.AddRange(totalDeepComponents);
             }
-            return components;
+            return components ?? new List<IDOProductComponent>();
         }
         // ----------------------------------------------------------------------------------------
         private List<IDOProductComponent> MergeSameProductComponents(List<IDOProductComponent> prodComponents)
