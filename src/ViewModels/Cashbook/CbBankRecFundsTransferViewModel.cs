@@ -695,6 +695,7 @@ namespace Infusion.ViewModels
 
         private void InitializeViewModel()
         {
+            SetupBackgroundWorker();
             _bankAccountsAll = CurrentClientHelper.ClientFinancial.GetAllBankAccounts();
 
             // Assign Default ObservedCollections
@@ -724,7 +725,6 @@ namespace Infusion.ViewModels
             }
 
             _isLoading = false;
-            SetupBackgroundWorker();
         }
 
         private void SetExchangeRateLabelFrom()
@@ -830,7 +830,7 @@ namespace Infusion.ViewModels
 
         private void ConvertViewModelToDataModel()
         {
-            TransactionLine.ExchangeRateUser = (double)(AmountFrom.DataValue / AmountTo.DataValue);
+            TransactionLine.ExchangeRateUser = AmountTo.DataValue != 0 ? (double)(AmountFrom.DataValue / AmountTo.DataValue) : 1d;
             TransactionLine.Debit = (double)AmountFrom.DataValue;
         }
 
