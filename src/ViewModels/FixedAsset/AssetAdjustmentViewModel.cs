@@ -278,6 +278,12 @@ namespace Infusion.ViewModels
         /// <param name="asset">DOFixedAsset</param>
         private void SetupDepreciation(DOFixedAsset asset, DOAssetDepreciation assetDep)
         {
+            if (assetDep == null)
+            {
+                DepreciationVM = null;
+                return;
+            }
+
             var currentValues = CurrentClientHelper.ClientFixedAsset.CalculateBookValue(asset.AssetID, assetDep.Depreciation.LookupID);
             asset.PurchaseValue = currentValues.OriginalPurchaseValue;
             assetDep.AccumulatedDepreciation = currentValues.AccumDep;
