@@ -193,15 +193,7 @@ namespace Infusion.ViewModels
                 {
                     if (_messageBoxService.ShowYesNo(
                         "The selected Asset Type contains children Types. Continuing will automatically reassign these." +
-                            Environment.NewLine + "Would you like to continue?", CustomDialogIcons.Question) == CustomDialogResults.Yes)
-                    {
-                        foreach (DOFixedAssetType type in SelectedAssetType.Children)
-                        {
-                            type.ParentID = SelectedAssetType.ParentID;
-                            CurrentClientHelper.ClientFixedAsset.SaveFixedAssetType(type, true);
-                        }
-                    }
-                    else
+                            Environment.NewLine + "Would you like to continue?", CustomDialogIcons.Question) != CustomDialogResults.Yes)
                     {
                         doPurge = false;
                     }
@@ -213,6 +205,14 @@ namespace Infusion.ViewModels
 
                 if (doPurge)
                 {
+                    if (SelectedAssetType.HasChildren)
+                    {
+                        foreach (DOFixedAssetType type in SelectedAssetType.Children)
+                        {
+                            type.ParentID = SelectedAssetType.ParentID;
+                            CurrentClientHelper.ClientFixedAsset.SaveFixedAssetType(type, true);
+                        }
+                    }
                     CurrentClientHelper.ClientFixedAsset.PurgeFixedAssetType(SelectedAssetType);
                     AssetTypes = null;
                     Mediator.Instance.NotifyColleagues("FixedAsset.TypesChangedMessage", SelectedAssetType);
