@@ -382,6 +382,7 @@ namespace Infusion.ViewModels
 				
 				if (canProceed)
 				{
+					Dispatcher dispatcher = Dispatcher.CurrentDispatcher;
 					var progressWindow = _uiVisualizerService.CreateProgressWindow("Common.ProgressDialog", this);
 
 					// no need for a progress update, just let the user know
@@ -391,7 +392,7 @@ namespace Infusion.ViewModels
 						string.Format("Purge in progress.{0}Please wait ...", Environment.NewLine));
 
 					// this does the work
-					progressWindow.StartJob(() => PurgeData(), true);
+					progressWindow.StartJob(() => PurgeData(dispatcher), true);
 
 					// show the dialog and wait
 					progressWindow.ShowDialog();
@@ -436,7 +437,7 @@ namespace Infusion.ViewModels
 		/// <summary>
 		/// Purges the data.
 		/// </summary>
-		private void PurgeData()
+		private void PurgeData(Dispatcher dispatcher)
 		{
 			bool refreshForm = false;
 
@@ -461,7 +462,7 @@ namespace Infusion.ViewModels
 				else
 				{
 					DispatcherExtensions.InvokeIfRequired(
-						Dispatcher.CurrentDispatcher,
+						dispatcher,
 						() => _messageBoxService.ShowInformation("Problem purging Fixed Assets."), DispatcherPriority.Normal);
 				}
 			}
@@ -472,7 +473,7 @@ namespace Infusion.ViewModels
 				else
 				{
 					DispatcherExtensions.InvokeIfRequired(
-						Dispatcher.CurrentDispatcher,
+						dispatcher,
 						() => _messageBoxService.ShowInformation("Problem purging Fixed Asset values."), DispatcherPriority.Normal);
 				}
 			}
@@ -522,7 +523,7 @@ namespace Infusion.ViewModels
 			if (refreshForm)
 			{
 				DispatcherExtensions.InvokeIfRequired(
-				Dispatcher.CurrentDispatcher,
+				dispatcher,
 						() => _messageBoxService.ShowInformation("Database purged."), DispatcherPriority.Normal);
 			}
 		}
