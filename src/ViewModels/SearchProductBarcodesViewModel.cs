@@ -788,11 +788,19 @@ namespace Infusion.ViewModels
                     {
                         IsBusy = true;
 
-                        long t = 0;
-                        var result = CurrentClientHelper.ClientProducts.SearchProductBarcodesPaged(true, true, CurrentFilterText, PageIndex, 100, out t);
-                        BarcodesPagedCount = t;
+                        try
+                        {
+                            long t = 0;
+                            var result = CurrentClientHelper.ClientProducts.SearchProductBarcodesPaged(true, true, CurrentFilterText, PageIndex, 100, out t);
+                            BarcodesPagedCount = t;
 
-                        return result;
+                            return result;
+                        }
+                        catch
+                        {
+                            IsBusy = false;
+                            throw;
+                        }
                     },
                     // What to do after the work complete ie per iteration
                     result =>
