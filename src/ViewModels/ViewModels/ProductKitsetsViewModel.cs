@@ -537,7 +537,7 @@ namespace Infusion.ViewModels
 
         public void CopyToCache()
         {
-            List<DOProductComponentCustom> customComponentInList = CustomComponents.Where(x => x.ParentID == CurrentProductID).ToList();
+            List<DOProductComponentCustom> customComponentInList = CustomComponents.Where(x => x.ParentID == CurrentProductID || (Components != null && Components.Any(c => c.ParentID == x.ParentID))).ToList();
             if (customComponentInList != null && customComponentInList.Count > 0)
             {
                 foreach (DOProductComponentCustom customComponent in customComponentInList)
