@@ -391,6 +391,7 @@ namespace Infusion.ViewModels
             get { return _isEnabled; }
             set
             {
+                _isEnabled = value;
                 NotifyPropertyChanged(_isEnabledEventArgs);
             }
         }
