@@ -125,7 +125,7 @@ namespace Infusion.ViewModels
 
         public decimal AverageLandedCostTaxInc
         {
-            get { return Math.Round(CurrentProduct.AverageLandedCost / (Convert.ToDecimal(DefaultTaxRate.Rate + 100) / 100), 2); }
+            get { return Math.Round(CurrentProduct.AverageLandedCost * (Convert.ToDecimal(DefaultTaxRate.Rate + 100) / 100), 2); }
             set
             {
                 if (_averageLandedCostTaxInc == value)
@@ -139,7 +139,7 @@ namespace Infusion.ViewModels
 
         public decimal LatestLandedCostTaxInc
         {
-            get { return Math.Round( CurrentProduct.LatestLandedCost/ (Convert.ToDecimal(DefaultTaxRate.Rate + 100) / 100), 2); }
+            get { return Math.Round( CurrentProduct.LatestLandedCost* (Convert.ToDecimal(DefaultTaxRate.Rate + 100) / 100), 2); }
             set
             {
                 if (_latestLandedCostTaxInc == value)
@@ -272,8 +272,8 @@ namespace Infusion.ViewModels
                     _otherInclusive = Math.Round(OtherInclusive, 2);
                     break;
             }
-            _otherMarkup = Math.Round((decimal) CurrentClientHelper.ClientProducts.CalculateMarkupPercentage((double) OtherExclusive, (double)CurrentProduct.AverageLandedCost), 2);
-            _otherMargin = Math.Round((decimal)CurrentClientHelper.ClientProducts.CalculateMarginPercentage((double)OtherExclusive, (double)CurrentProduct.AverageLandedCost),2);
+            _otherMarkup = Math.Round((decimal) CurrentClientHelper.ClientProducts.CalculateMarkupPercentage((double) OtherExclusive, (double)CurrentProduct.LatestLandedCost), 2);
+            _otherMargin = Math.Round((decimal)CurrentClientHelper.ClientProducts.CalculateMarginPercentage((double)OtherExclusive, (double)CurrentProduct.LatestLandedCost),2);
             NotifyPropertyChanged(_otherMarginEventArgs);
             NotifyPropertyChanged(_otherMarkupEventArgs);
             NotifyPropertyChanged(_otherExclusiveEventArgs);
