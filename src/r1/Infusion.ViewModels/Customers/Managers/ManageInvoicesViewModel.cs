@@ -907,6 +907,7 @@ namespace Infusion.ViewModels
                     long invoicesPagedCount = 0;
                     List<DOCustomerInvoice> invoices = CurrentClientHelper.ClientCustomers.GetCustomerInvoicesPaged(0, true, false, CurrentFilterText, PageIndex, 100,
                         out invoicesPagedCount, StartDate, EndDate, SelectedInvoiceStatusEnum);
+                    InvoicesPagedCount = (int)invoicesPagedCount;
                     return invoices;
                 }, delegate(List<DOCustomerInvoice> result)
                 {//OnBackgroundTaskFinishedEventHandler OnSuccess
