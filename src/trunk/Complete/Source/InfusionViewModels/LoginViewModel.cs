@@ -360,15 +360,15 @@ namespace Infusion.ViewModels
                     _sessionObject.AuthToken = _sessionObject.CurrentUserSession.SessionID;
                     _sessionObject.CurrentUserSession.CurrentDatabase = SelectedItem;
                     ResetDatabaseVersionNumber();
+
+                    // Cache the last values recorded when a successful logon is made.
+                    Settings.Default.LastDatabase = SelectedItem.PhysicalDatabaseName;
+                    Settings.Default.LastUsername = Username;
+                    Settings.Default.LastService = SelectedItem.ServiceName;
+                    Settings.Default.Save();
+
+                    loginResult = true;
                 }
-
-                // Cache the last values recorded when a successful logon is made.
-                Settings.Default.LastDatabase = SelectedItem.PhysicalDatabaseName;
-                Settings.Default.LastUsername = Username;
-                Settings.Default.LastService = SelectedItem.ServiceName;
-                Settings.Default.Save();
-
-                loginResult = true;
             }
             catch (DatabaseUpgradeException ex)
             {
@@ -392,6 +392,7 @@ namespace Infusion.ViewModels
                 {
                     dispatcher.InvokeIfRequired(() => Mediator.Instance.NotifyColleagues("Security.LoginDisplayStatus", "Upgrading database..."), DispatcherPriority.Send);
                     dispatcher.InvokeIfRequired(UpgradeDatabase, DispatcherPriority.Send);
+                    loginResult = PerformLoginInternal(dispatcher);
                 }
             }
             catch (SecurityException ex)
@@ -477,7 +478,6 @@ namespace Infusion.ViewModels
             progressContext.ShowDialog();
             if (progressContext.Error != null)
                 throw progressContext.Error;
-            LoginUserCommand.Execute(true);
         }
 
         #endregion
