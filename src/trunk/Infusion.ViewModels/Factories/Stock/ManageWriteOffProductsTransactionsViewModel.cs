@@ -285,7 +285,7 @@ namespace Infusion.ViewModels
                 if (trans.LocationToObject == null)
                 {
                     trans.LocationToObject = CurrentClientHelper.ClientProducts.GetProductLocationByProductLocationID(trans.LocationToID);
-                    trans.LocationToAddressObject = trans.LocationToObject.AddressDetail;
+                    trans.LocationToAddressObject = trans.LocationToObject?.AddressDetail;
                 }
             }
         }
