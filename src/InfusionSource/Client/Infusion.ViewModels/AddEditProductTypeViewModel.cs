@@ -99,7 +99,7 @@ namespace Infusion.ViewModels
         public SimpleCommand<object, object> SaveCommand { get; private set; }
         private bool CanExecuteSaveCommand
         {
-            get { return true; }
+            get { return DataWrapperHelper.AllValid(_cachedListOfDataWrappers); }
         }
 
         private void ExecuteSaveCommand()

@@ -113,9 +113,7 @@ namespace Infusion.ViewModels
         {
             get
             {
-
-                
-                return true;
+                return DataWrapperHelper.AllValid(_cachedListOfDataWrappers);
             }
         }
 
