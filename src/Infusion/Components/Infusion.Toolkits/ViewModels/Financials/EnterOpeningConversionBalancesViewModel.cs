@@ -233,7 +233,7 @@ namespace Infusion.ViewModels
 
                         if (dr == CustomDialogResults.Yes)
                         {
-                            ExecuteSaveCommand();
+                            SaveConversionBalances();
                             ChangeConversionDate(value);
                         }
                         else if (dr == CustomDialogResults.No)
@@ -633,6 +633,7 @@ namespace Infusion.ViewModels
                 }
                 else if (dr == CustomDialogResults.No)
                 {
+                    _journals.Clear();
                     SaveEnabled = false;
                 }
                 else
