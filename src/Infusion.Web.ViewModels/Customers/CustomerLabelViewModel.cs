@@ -891,7 +891,8 @@ namespace Infusion.ViewModels
             try
             {
                 ExecuteScheduleLabelsCommand(true);
-                ReportParameterVM.PrintCommand.Execute(true);
+                if (_labelsSaved)
+                    ReportParameterVM.PrintCommand.Execute(true);
             }
             catch (Exception ex)
             {
@@ -940,10 +941,12 @@ namespace Infusion.ViewModels
             get { return EntityResults != null && EntityResults.Count > 0; }
         }
 
+        private bool _labelsSaved;
         private void ExecuteScheduleLabelsCommand(object silent)
         {
             try
             {
+                _labelsSaved = false;
                 using (new WaitCursor())
                 {
                     foreach (var row in EntityResults)
@@ -957,6 +960,7 @@ namespace Infusion.ViewModels
                     {
                         CurrentClientHelper.ClientCustomers.SaveCustomerLabels(EntityResults.Skip(i).Take(pageSize).ToList());
                     }
+                    _labelsSaved = true;
                     LoadEntitiesCommand.Execute(true);
                 }
                 if (silent != null && !bool.Parse(silent.ToString()))

@@ -223,10 +223,12 @@ namespace Infusion.ViewModels
 
         public SimpleCommand<object, object> ScheduleLabelsCommand { get; private set; }
 
+        private bool _labelsSaved;
         private void ExecuteScheduleLabelsCommand(object silent)
         {
             try
             {
+                _labelsSaved = false;
 
                 using (WaitCursor cursor = new WaitCursor())
                 {
@@ -247,6 +249,7 @@ namespace Infusion.ViewModels
                                                                                 .Take(pageSize).ToList());
                     }
 
+                    _labelsSaved = true;
                     LoadEntitiesCommand.Execute(true);
                 }
 
@@ -282,7 +285,8 @@ namespace Infusion.ViewModels
             {
                 ExecuteScheduleLabelsCommand(true);
 
-                ReportParameterVM.PrintCommand.Execute(true);
+                if (_labelsSaved)
+                    ReportParameterVM.PrintCommand.Execute(true);
             }
             catch (Exception ex)
             {
