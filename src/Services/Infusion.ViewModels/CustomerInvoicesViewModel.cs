@@ -277,6 +277,7 @@ namespace Infusion.ViewModels
                 }
                 _currentFilterText = value;
                 NotifyPropertyChanged(_currentFilterTextEventArgs);
+                GetTransactions();
             }
         }
 
