@@ -140,6 +140,7 @@ namespace Infusion.ViewModels
                 if (SelectedTransactionLine != null)
                 {
                     TransactionLines.Remove(SelectedTransactionLine);
+                    CalculateTaxTotals();
                 }
             }
             catch (Exception ex)

@@ -182,6 +182,7 @@ namespace Infusion.ViewModels
                 if (this.SelectedTransactionLine != null)
                 {
                     TransactionLines.Remove(SelectedTransactionLine);
+                    CalculateTaxTotals();
                 }
             }
             catch (Exception ex)

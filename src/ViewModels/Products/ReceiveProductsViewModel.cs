@@ -853,6 +853,7 @@ namespace Infusion.ViewModels
                     }
 
                     TransactionLines.Remove(SelectedTransactionLine);
+                    CalculateTaxTotals();
                 }
             }
             catch (Exception ex)

@@ -137,6 +137,7 @@ namespace Infusion.ViewModels
                 if (SelectedTransactionLine != null)
                 {
                     TransactionLines.Remove(SelectedTransactionLine);
+                    CalculateTaxTotals();
                 }
             }
             catch (Exception ex)
