@@ -1462,20 +1462,25 @@ namespace Infusion.ViewModels
                 {
                     if (CurrentTransaction != null && CurrentClientHelper.ClientAudit.AcquireLockByObject1(CurrentTransaction, CurrentTransaction.ProductTransactionID, true))
                     {
-                        var tempTrans =
-                            CurrentClientHelper.ClientProducts.GetProductTransactionByID(CurrentTransaction.ProductTransactionID);
-
-                        if (tempTrans.Version > CurrentTransaction.Version)
+                        try
                         {
-                            _messageBoxService.ShowInformation("The product transaction is stale");
-                        }
-                        else
-                        {
-                            SaveTransactionsAndLines();
-                            result = true;
-                        }
+                            var tempTrans =
+                                CurrentClientHelper.ClientProducts.GetProductTransactionByID(CurrentTransaction.ProductTransactionID);
 
-                        CurrentClientHelper.ClientAudit.ReleaseLockByObject1(CurrentTransaction, CurrentTransaction.ProductTransactionID);
+                            if (tempTrans.Version > CurrentTransaction.Version)
+                            {
+                                _messageBoxService.ShowInformation("The product transaction is stale");
+                            }
+                            else
+                            {
+                                SaveTransactionsAndLines();
+                                result = true;
+                            }
+                        }
+                        finally
+                        {
+                            CurrentClientHelper.ClientAudit.ReleaseLockByObject1(CurrentTransaction, CurrentTransaction.ProductTransactionID);
+                        }
                     }
                 }
                 else

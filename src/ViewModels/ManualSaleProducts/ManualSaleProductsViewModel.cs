@@ -1415,17 +1415,23 @@ namespace Infusion.ViewModels
                     if (CurrentTransaction != null &&
                         CurrentClientHelper.ClientAudit.AcquireLockByObject1(CurrentTransaction, CurrentTransaction.ProductTransactionID, true))
                     {
-                        freshTransaction = CurrentClientHelper.ClientProducts.GetProductTransactionByID(CurrentTransaction.ProductTransactionID);
-                        if (freshTransaction.Version > CurrentTransaction.Version)
+                        try
                         {
-                            _messageBoxService.ShowInformation("The product transaction is stale");
+                            freshTransaction = CurrentClientHelper.ClientProducts.GetProductTransactionByID(CurrentTransaction.ProductTransactionID);
+                            if (freshTransaction.Version > CurrentTransaction.Version)
+                            {
+                                _messageBoxService.ShowInformation("The product transaction is stale");
+                            }
+                            else
+                            {
+                                SaveTransactionsAndLines();
+                                transactionSaved = true;
+                            }
                         }
-                        else
+                        finally
                         {
-                            SaveTransactionsAndLines();
-                            transactionSaved = true;
+                            CurrentClientHelper.ClientAudit.ReleaseLockByObject1(CurrentTransaction, CurrentTransaction.ProductTransactionID);
                         }
-                        CurrentClientHelper.ClientAudit.ReleaseLockByObject1(CurrentTransaction, CurrentTransaction.ProductTransactionID);
                     }
                 }
                 else
