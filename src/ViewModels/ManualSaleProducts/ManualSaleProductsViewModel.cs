@@ -717,7 +717,7 @@ namespace Infusion.ViewModels
                 if (_selectedToLocation == value)
                     return;
 
-                if (value.ProductLocationID == this.SelectedFromLocation.ProductLocationID)
+                if (this.SelectedFromLocation != null && value.ProductLocationID == this.SelectedFromLocation.ProductLocationID)
                 {
                     _messageBoxService.ShowInformation("Please select a different location to transfer to");
                     return;

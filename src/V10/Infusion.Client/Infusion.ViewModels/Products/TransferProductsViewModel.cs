@@ -559,7 +559,7 @@ namespace Infusion.ViewModels
                 if (_selectedToLocation == value)
                     return;
 
-                if (value.ProductLocationID == SelectedFromLocation.ProductLocationID)
+                if (SelectedFromLocation != null && value.ProductLocationID == SelectedFromLocation.ProductLocationID)
                 {
                     MessageBoxService.ShowInformation("Please select a different location to transfer to");
                     return;
