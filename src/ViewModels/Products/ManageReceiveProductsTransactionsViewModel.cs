@@ -306,7 +306,7 @@ namespace Infusion.ViewModels
                 if (transaction.LocationToObject == null)
                 {
                     transaction.LocationToObject = CurrentClientHelper.ClientProducts.GetProductLocationByProductLocationID(transaction.LocationToID);
-                    transaction.LocationToAddressObject = transaction.LocationToObject.AddressDetail;
+                    transaction.LocationToAddressObject = transaction.LocationToObject?.AddressDetail;
                 }
             }
         }

@@ -301,7 +301,7 @@ namespace Infusion.ViewModels
                 if (transaction.LocationFromObject == null)
                 {
                     transaction.LocationFromObject = CurrentClientHelper.ClientProducts.GetProductLocationByProductLocationID(transaction.LocationFromID);
-                    transaction.LocationFromAddressObject = transaction.LocationFromObject.AddressDetail;
+                    transaction.LocationFromAddressObject = transaction.LocationFromObject?.AddressDetail;
                 }
             }
         }

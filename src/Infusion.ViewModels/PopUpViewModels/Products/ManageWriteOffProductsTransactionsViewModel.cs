@@ -245,7 +245,7 @@ namespace Infusion.ViewModels
                 if (trans.LocationFromObject == null)
                 {
                     trans.LocationFromObject = CurrentClientHelper.ClientProducts.GetProductLocationByProductLocationID(trans.LocationFromID);
-                    trans.LocationFromAddressObject = trans.LocationFromObject.AddressDetail;
+                    trans.LocationFromAddressObject = trans.LocationFromObject?.AddressDetail;
                 }
             }
         }
