@@ -713,9 +713,9 @@ namespace Infusion.ViewModels
 
                             if (taxRate != null && !taxRate.IsSystem)
                             {
-                                if (SelectedStatementLine.TransactionDate.CompareTo(taxRate.DateFrom) > 0)
+                                if (SelectedStatementLine.TransactionDate.CompareTo(taxRate.DateFrom) >= 0)
                                 {
-                                    if (SelectedStatementLine.TransactionDate.CompareTo(taxRate.DateTo) < 0)
+                                    if (SelectedStatementLine.TransactionDate.CompareTo(taxRate.DateTo) <= 0)
                                     {
                                         if (taxRate.TaxRegion != null && taxRate.TaxRegionID != 0)
                                         {
