@@ -231,6 +231,7 @@ namespace Infusion.ViewModels
                 _selectedReport = value;
                 //wrap the collection in an ObservableWrapper to be able to monitor when items are added/removed
                 _parameterSets = new ObservableCollectionWrapper<DOParameterSet>(_selectedReport.ParameterSets);
+                NotifyPropertyChanged(_parameterSetsEventArgs);
                 ICollectionView collectionViewSets = CollectionViewSource.GetDefaultView(_parameterSets);
                 var weakdelSets = new WeakEventProxy<EventArgs>(collectionViewSets_CurrentChanged);
                 collectionViewSets.CurrentChanged += weakdelSets.Handler;

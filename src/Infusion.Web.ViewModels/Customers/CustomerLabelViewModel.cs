@@ -138,6 +138,7 @@ namespace Infusion.ViewModels
                     _selectedReport = value;
                     _parameterSets =
                         new ObservableCollectionWrapper<DOParameterSet>(_selectedReport.ParameterSets);
+                    NotifyPropertyChanged(_parameterSetsEventArgs);
                     ICollectionView collectionViewSets = CollectionViewSource.GetDefaultView(_parameterSets);
                     collectionViewSets.CurrentChanged +=
                         new WeakEventProxy<EventArgs>(collectionViewSets_CurrentChanged).Handler;

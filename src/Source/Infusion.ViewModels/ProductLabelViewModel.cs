@@ -516,6 +516,7 @@ namespace Infusion.ViewModels
                 _selectedReport = value;
 
                 _parameterSets = new ObservableCollectionWrapper<DOParameterSet>(_selectedReport.ParameterSets);
+                NotifyPropertyChanged(_parameterSetsEventArgs);
 
                 var paramSetCV = CollectionViewSource.GetDefaultView(_parameterSets);
                 paramSetCV.CurrentChanged += new WeakEventProxy<EventArgs>(collectionViewSets_CurrentChanged).Handler;
