@@ -871,7 +871,7 @@ namespace Infusion.ViewModels
                             {
                                 return false;
                             }
-                            break;
+                            continue;
                         }
 
                         if (tran.TransactionGLAccount.BankAccount != null)
