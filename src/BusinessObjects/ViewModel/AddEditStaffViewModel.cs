@@ -1354,6 +1354,7 @@ namespace Infusion.ViewModels
                     do
                     {
                         CommonFunctions.MoveEntity(direction, searchStaffVM.CollectionViewStaff);
+                        direction = direction == EntityNavigation.First ? EntityNavigation.Next : direction == EntityNavigation.Last ? EntityNavigation.Previous : direction;
                         staffMember = searchStaffVM.CollectionViewStaff.CurrentItem as DOStaffResult;
                     } while (staffMember != checkpointStaffMember
                              &&

@@ -1593,6 +1593,7 @@ namespace Infusion.ViewModels
                             do
                             {
                                 CommonFunctions.MoveEntity(direction, manageProductsVM.CollectionViewProducts);
+                                direction = direction == EntityNavigation.First ? EntityNavigation.Next : direction == EntityNavigation.Last ? EntityNavigation.Previous : direction;
                                 currentProduct = manageProductsVM.CollectionViewProducts.CurrentItem as DOProduct;
                                 manageProductsVM.SelectedProductResult = currentProduct;
                             } while (currentProduct != originalProduct && !this.CurrentClientHelper.ClientAudit.AcquireLockByType2(typeof(DOProduct).FullName, currentProduct.ProductCode, true));

@@ -3146,6 +3146,7 @@ namespace Infusion.ViewModels
                         do
                         {
                             CommonFunctions.MoveEntity(direction, vm.CollectionViewAssets);
+                            direction = direction == EntityNavigation.First ? EntityNavigation.Next : direction == EntityNavigation.Last ? EntityNavigation.Previous : direction;
                             asset = vm.CollectionViewAssets.CurrentItem as DOFixedAssetResult;
                         } while (originalAsset != asset && !CurrentClientHelper.ClientAudit.AcquireLockByType2(typeof(DOFixedAsset).FullName, asset.AssetCode, true, true));
 
