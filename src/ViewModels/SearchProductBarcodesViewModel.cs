@@ -765,6 +765,8 @@ namespace Infusion.ViewModels
 
         #region Methods...
 
+        private bool _fetchPending;
+
         /// <summary>
         /// Runs the query for getting the records from the database in a background task if we are
         /// not currently querying.
@@ -774,6 +776,10 @@ namespace Infusion.ViewModels
             if (!IsBusy)
             {
                 bgWorker.RunBackgroundTask();
+            }
+            else
+            {
+                _fetchPending = true;
             }
         }
 
@@ -812,6 +818,11 @@ namespace Infusion.ViewModels
                             BarcodesPaged.AddRange(result);
                             SelectedBarcode = BarcodesPaged.FirstOrDefault();
                             IsBusy = false;
+                            if (_fetchPending)
+                            {
+                                _fetchPending = false;
+                                LazyFetchBarcodes();
+                            }
                         }),
                         DispatcherPriority.Normal, null);
                     });
