@@ -366,6 +366,14 @@ namespace Infusion.ViewModels
                                         CommonFunctions.SaveResources(documents, savedCustomerID, clientHelper, false);
                                     }
                                 };
+                            backgroundWorker.RunWorkerCompleted += (sender, e) =>
+                                {
+                                    if (e.Error != null)
+                                    {
+                                        clientHelper.ClientAudit.LogException(e.Error, EventCategory.ERR1000_General);
+                                        _messageBoxService.ShowError(e.Error.Message);
+                                    }
+                                };
 
                             backgroundWorker.RunWorkerAsync();
 
