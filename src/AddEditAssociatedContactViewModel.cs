@@ -119,7 +119,7 @@ namespace Infusion.ViewModels
         /// </summary>
         static AddEditAssociatedContactViewModel()
         {
-            emailValidRule = new RegexRule("DataValue", "The entered email address is invalid.", @"^([0-9a-zA-Z]([-.\w]*[0-9a-zA-Z])*@([0-9a-zA-Z][-\w]*[0-9a-zA-Z]\.)+[a-zA-Z]{2,})$");
+            emailValidRule = new RegexRule("DataValue", "The entered email address is invalid.", @"^([0-9a-zA-Z]([-.\w]*[0-9a-zA-Z])?@([0-9a-zA-Z][-\w]*[0-9a-zA-Z]\.)+[a-zA-Z]{2,})$");
         }
 
         /// <summary>

@@ -43,7 +43,7 @@ namespace Infusion.ViewModels
                                                                      });
 
         private static RegexRule emailValidRule = new RegexRule("DataValue", "The entered email address is invalid.",
-                                                                  @"^([0-9a-zA-Z]([-.\w]*[0-9a-zA-Z])*@([0-9a-zA-Z][-\w]*[0-9a-zA-Z]\.)+[a-zA-Z]{2,})$");
+                                                                  @"^([0-9a-zA-Z]([-.\w]*[0-9a-zA-Z])?@([0-9a-zA-Z][-\w]*[0-9a-zA-Z]\.)+[a-zA-Z]{2,})$");
 
         #endregion
 

@@ -15,7 +15,7 @@ namespace Infusion.ViewModels
     public class EmailEditDetailViewModel : InfViewModelBase
     {
         private static RegexRule emailValidRule = new RegexRule("DataValue", "The entered email address is invalid.",
-            "^([0-9a-zA-Z]([-.\\w]*[0-9a-zA-Z])*@([0-9a-zA-Z][-\\w]*[0-9a-zA-Z]\\.)+[a-zA-Z]{2,})$");
+            "^([0-9a-zA-Z]([-.\\w]*[0-9a-zA-Z])?@([0-9a-zA-Z][-\\w]*[0-9a-zA-Z]\\.)+[a-zA-Z]{2,})$");
         private DOEmail _selectedEmail;
         public static readonly PropertyChangedEventArgs _selectedEmailEventArgs = ObservableHelper.CreateArgs<EmailEditDetailViewModel>(x => x.SelectedEmail);
         private static readonly PropertyChangedEventArgs _recipientEmailChangeArgs = ObservableHelper.CreateArgs<EmailEditDetailViewModel>(x => x.RecipientEmail);
