@@ -140,6 +140,20 @@ namespace Infusion.Tests
         }
 
         [Fact]
+        public void SavedLines_TakeTheTaxOfARateStartingOnTheirDate()
+        {
+            var vm = NewBankRec();
+            DOFinBankStatementTran power = Line(vm, Power, 0, 100, "Meridian");
+            power.TaxGroupID = GstGroup;
+            power.TaxMode = TaxModeType.EXLUSIVE;
+            power.TransactionDate = new DateTime(2000, 1, 1);
+
+            Run(vm, vm.SaveStatementCommand);
+
+            Assert.Equal(115, StatementTrans[0].Debit);
+        }
+
+        [Fact]
         public void PostStatement_PostsTheLinesToTheLedger()
         {
             var vm = NewBankRec();

@@ -32,6 +32,20 @@ namespace Infusion.Tests
         }
 
         [Fact]
+        public void AnObjectLongerThanAChunk_ComesBackWhole()
+        {
+            var data = new byte[1500000];
+            for (int i = 0; i < data.Length; i++)
+                data[i] = (byte)(i % 251);
+            string file = CommonFunctions.SaveDataObjectToFileOnServer(new DOResource { Description = "big", OriginalData = data }, Client);
+
+            var back = (DOResource)CommonFunctions.GetDataObjectFromFileOnServer(typeof(DOResource), file, Client);
+
+            Assert.Equal("big", back.Description);
+            Assert.Equal(data, back.OriginalData);
+        }
+
+        [Fact]
         public void SaveResources_StoresNewOnesForTheEntity_AndNeedsAnEntity()
         {
             var resources = new List<DOResource> { new DOResource(), new DOResource { ResourceID = 7 } };

@@ -53,6 +53,30 @@ namespace Infusion.Tests
         }
 
         [Fact]
+        public void ManageContact_IncludeInactive_ListsTheContactsAgain()
+        {
+            Server.Store.Table<DOAssociatedContact>().Add(new DOAssociatedContact { AssociatedContactID = 1, AssociatedContactType = AssociatedContactType.Supplier, EntityID = 7, ContactDetailObject = new DOContactDetail() });
+            var vm = new ManageContactViewModel(AssociatedContactType.Supplier, Customer);
+
+            vm.IncludeInactive = true;
+
+            Assert.Equal(1, vm.AssociatedContacts.Single().AssociatedContactID);
+        }
+
+        [Fact]
+        public void ManageContact_Delete_LeavesTheListWithoutTheContact()
+        {
+            Server.Store.Table<DOAssociatedContact>().Add(new DOAssociatedContact { AssociatedContactID = 1, AssociatedContactType = AssociatedContactType.Supplier, EntityID = 7, ContactDetailObject = new DOContactDetail() });
+            var vm = new ManageContactViewModel(AssociatedContactType.Supplier, Customer);
+            MessageBox.Answers.Enqueue(CustomDialogResults.Yes);
+
+            Run(vm, vm.DeleteAssociatedContactCommand);
+
+            Assert.Empty(vm.AssociatedContacts);
+            Assert.Null(vm.SelectedAssociatedContact);
+        }
+
+        [Fact]
         public void DeliveryAddresses_Add_SavesTheAddress_TheFirstIsTheDefault()
         {
             var vm = new ManageAssociatedContactViewModel(AssociatedContactType.CustomerDeliveryAddress, Customer);

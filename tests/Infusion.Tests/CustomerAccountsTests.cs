@@ -370,6 +370,25 @@ namespace Infusion.Tests
         }
 
         [Fact]
+        public void Match_RefusesADifferentDay_BehindASameDayOfAnotherTime()
+        {
+            var customer = AddCustomer(5);
+            AddOpen(5, 31, new DateTime(2026, 7, 1), 100);
+            AddOpen(5, 32, new DateTime(2026, 7, 1, 15, 0, 0), -40);
+            AddOpen(5, 33, new DateTime(2026, 7, 9), -60);
+            var vm = new MatchInvoicesToCreditNotesViewModel();
+            AwaitBackground(() => vm.SelectedCustomer = customer);
+            var details = vm.MatchInvoicesToCreditNotesDetailsVM;
+            foreach (var transaction in details.Transactions)
+                transaction.Matched = true;
+            details.SetTaggedTotalForSelectedTransactions();
+
+            Assert.Null(Run(vm, vm.MatchCommand));
+            Assert.Equal("Please make sure all transactions to be matched have the same date", MessageBox.Shown.Single());
+            Assert.DoesNotContain(Server.Store.Table<DOCustomerOpen>(), o => o.Matched);
+        }
+
+        [Fact]
         public void Match_SettlesAnInvoiceWithAPaymentLeftUnallocated()
         {
             var customer = AddCustomer(5);
@@ -529,6 +548,7 @@ namespace Infusion.Tests
             balances.Add(new DOCustomerBalances { CustomerID = 8, BalanceDate = new DateTime(2026, 6, 1), BalancePeriod1 = 100 });
             var vm = new CustomerFinanceChargesViewModel { BalanceDate = July31, TransactionDate = new DateTime(2026, 8, 1) };
             vm.TwoMonths = true;
+            vm.OneMonth = false;
 
             Assert.Equal(true, Run(vm, vm.PrepareCommand));
             var preview = Assert.IsType<CustomerFinanceChargesPreviewViewModel>(Visualizer.Opened.Single().Value);

@@ -140,6 +140,18 @@ namespace Infusion.Tests
         }
 
         [Fact]
+        public void ManagePendingQuotes_OfMoreThanAPage_CountsThemAll()
+        {
+            for (int i = 1; i <= 101; i++)
+                Server.Store.Table<DOCustomerQuote>().Add(new DOCustomerQuote { QuoteID = i, QuoteNumber = "Q" + i, QuoteStatusID = Pending, QuoteDate = System.DateTime.Today, ExpiryDate = System.DateTime.Today.AddDays(30) });
+            ManagePendingQuotesViewModel vm = null;
+            AwaitBackground(() => vm = new ManagePendingQuotesViewModel());
+
+            Assert.Equal(100, vm.PendingQuotes.Count);
+            Assert.Equal(101, vm.QuotesPagedCount);
+        }
+
+        [Fact]
         public void ManagePendingQuotes_GenerateInvoice_InvoicesTheQuoteAndListsItNoLonger()
         {
             AddCustomer(1, "SMITH", "1");
@@ -174,6 +186,8 @@ namespace Infusion.Tests
             Assert.Equal(2, Server.Store.Table<DOCustomerInvoice>().Single().InvoiceID);
             Assert.Empty(Server.Store.Table<DOProductTransactionLine>().Where(l => l.ProductTransactionID == 1));
             Assert.Empty(vm.Transactions);
+            Assert.Null(vm.SelectedTransaction);
+            Assert.False(vm.DeleteCommand.CanExecute(null));
         }
 
         /// <summary>A line of sale 1: the product at the rate, with 15% GST.</summary>

@@ -4,6 +4,7 @@ using Cinch;
 using Infusion.DataObjects.Common;
 using Infusion.DataObjects.Financials;
 using Infusion.DataObjects.Transient;
+using Infusion.Desktop;
 using Infusion.ViewModels;
 using Xunit;
 
@@ -77,6 +78,19 @@ namespace Infusion.Tests
             Assert.Equal("Are you sure you want to delete tax region Wellington?", MessageBox.Shown.Last());
             Assert.DoesNotContain(Server.Store.Table<DOFinTaxRegion>(), r => r.TaxRegionID == 2);
             Assert.Equal(new[] { "Auckland" }, vm.TaxRegions.Select(r => r.TaxRegion));
+        }
+
+        [Fact]
+        public void ManageTaxRegions_ADefaultSubRegion_IsNotDeleted()
+        {
+            Settings.Financials_TaxRegion = 3;
+            var vm = new ManageTaxRegionsViewModel();
+            vm.SelectedTaxRegion = vm.TaxRegions.Single(r => r.TaxRegionID == 2).Children.Single();
+
+            Run(vm, vm.DeleteCommand);
+
+            Assert.Equal("Lower Hutt is the default tax region and cannot be deleted.", MessageBox.Shown.Last());
+            Assert.Contains(Server.Store.Table<DOFinTaxRegion>(), r => r.TaxRegionID == 3);
         }
 
         [Fact]
@@ -173,6 +187,24 @@ namespace Infusion.Tests
             Assert.Equal("Select Tax Region", LastOpened<ManageTaxRegionsViewModel>().DisplayName);
             Assert.Equal(2, vm.DefaultTaxRegion.TaxRegionID);
             Assert.Equal(2, ClientSettings.Financials_TaxRegion);
+        }
+
+        /// <summary>The window's list pick goes to the ID on the record the screen edits, never into a record of the list itself.</summary>
+        [Fact]
+        public void ListPick_SavesTheTaxRatesRegion_ButNeverRenumbersTheDefaultRegion()
+        {
+            var rate = new AddEditTaxRateViewModel();
+            var shown = ListSelection.Shown(typeof(AddEditTaxRateViewModel));
+            ListSelection.Picked(rate, shown.Single(p => p.Name == "TaxRegions"), shown, rate.TaxRegions.Single(r => r.TaxRegionID == 2));
+            Assert.Equal(2, rate.CurrentTaxRate.TaxRegionID);
+
+            var regions = new ManageTaxRegionsViewModel();
+            regions.SelectedTaxRegion = regions.TaxRegions.Single(r => r.TaxRegionID == 2);
+            Run(regions, regions.SetDefaultCommand);
+            shown = ListSelection.Shown(typeof(ManageTaxRegionsViewModel));
+            regions.SelectedTaxRegion = regions.TaxRegions.Single(r => r.TaxRegionID == 1);
+            ListSelection.Picked(regions, shown.Single(p => p.Name == "TaxRegions"), shown, regions.SelectedTaxRegion);
+            Assert.Equal(2, regions.CurrentDefaultTaxRegion.TaxRegionID);
         }
 
         [Fact]
@@ -283,6 +315,24 @@ namespace Infusion.Tests
             Assert.Equal(0.62, saved.UnitPerBase);
             Assert.True(saved.IsManual && saved.IsConfirmed);
             Assert.Equal(40, Server.Store.Table<DOCurrency>().Single(c => c.CurrencyID == 2).RealisedGainLossAccountID);
+        }
+
+        [Fact]
+        public void EditCurrencyRate_ConfirmingAFetchedRateUnchanged_KeepsItNotManual()
+        {
+            Settings.System_BaseCurrency = 1;
+            AddCurrency(1, "NZD", true, false);
+            AddCurrency(2, "USD", true, true);
+            Server.Store.Table<DOCurrencyRate>().Add(new DOCurrencyRate { CurrencyRateID = 1, CurrencyID = 2, RateDate = DateTime.Today, UnitPerBase = 0.6, IsManual = false });
+            DOCurrencyRate rate = Session.CurrentClientHelper.ClientFinancial.GetCurrenciesWithRates(DateTime.Today, DateTime.Today).Single(c => c.CurrencyID == 2).CurrencyRate;
+            var vm = new EditCurrencyRateViewModel { CurrencyRate = rate };
+            vm.CurrencyRate.Currency.RealisedGainLossAccount = new DOFinAccountGL { AccountID = 40 };
+
+            Assert.Equal(true, Run(vm, vm.OKCommand));
+
+            DOCurrencyRate saved = Server.Store.Table<DOCurrencyRate>().Single();
+            Assert.Equal(0.6, saved.UnitPerBase);
+            Assert.False(saved.IsManual);
         }
 
         [Fact]
@@ -399,6 +449,39 @@ namespace Infusion.Tests
             Assert.Equal(vm.SelectedYear.DataValue, Settings.System_FinancialYear);
             Assert.Equal(vm.SelectedYear.DataValue, context.System_ConversionDate);
             Assert.Empty(MessageBox.Shown);
+        }
+
+        [Fact]
+        public void FinancialYear_InInitialSetup_ChangeConversionDate_StoresTheDateEntered()
+        {
+            var context = new DOApplicationSettingContext();
+            var vm = new FinancialYearViewModel { ApplicationSettingContext = context, IsInitialSetup = true };
+            vm.ConversionDate = new DateTime(2024, 4, 1);
+
+            Assert.Equal(true, Run(vm, vm.ChangeConversionDateCommand));
+
+            Assert.Equal(new DateTime(2024, 4, 1), context.System_ConversionDate);
+        }
+
+        [Fact]
+        public void FinancialYear_InInitialSetup_WithNoConversionDate_TakesTheYearAsIt()
+        {
+            var context = new DOApplicationSettingContext();
+            var vm = new FinancialYearViewModel { ApplicationSettingContext = context, IsInitialSetup = true };
+
+            Assert.Equal(true, Run(vm, vm.OKCommand));
+
+            Assert.Equal(vm.SelectedYear.DataValue, context.System_ConversionDate);
+        }
+
+        [Fact]
+        public void FinancialYear_InInitialSetup_BeforeTheConversionDate_IsNotValid()
+        {
+            var vm = new FinancialYearViewModel { ApplicationSettingContext = new DOApplicationSettingContext(), IsInitialSetup = true };
+            vm.ConversionDate = vm.SelectedYear.DataValue.AddYears(1);
+            Assert.False(vm.IsValid);
+            vm.ConversionDate = vm.SelectedYear.DataValue;
+            Assert.True(vm.IsValid);
         }
 
         [Fact]

@@ -128,6 +128,59 @@ namespace Infusion.Tests
         }
 
         [Fact]
+        public void SellAsset_AnAssetThenASoldOne_LeavesNothingToSell()
+        {
+            AddAsset("SOLD", 1, 1200, StraightLine, 0.12, 1056).SoldDate = new DateTime(2026, 5, 1);
+            var vm = new SellAssetViewModel { EntityCode = "A1" };
+            vm.DateOfSale.DataValue = new DateTime(2026, 6, 15);
+            vm.Value.DataValue = 1000;
+
+            vm.EntityResult = Session.CurrentClientHelper.ClientFixedAsset.GetFixedAssetByAssetCode("SOLD");
+
+            Assert.Equal("The selected Asset has already been sold.", MessageBox.Shown.Last());
+            Assert.Null(vm.CurrentAsset);
+            Assert.False(vm.SellAssetCommand.CanExecute(null));
+        }
+
+        [Fact]
+        public void SellAsset_LockedByAnotherUser_IsNotTaken()
+        {
+            HoldLockAsAnotherUser(typeof(DOFixedAsset).FullName, "A1");
+            AddAsset("B2", 1, 1200, StraightLine, 0.12, 1056);
+            var vm = new SellAssetViewModel { EntityResult = Session.CurrentClientHelper.ClientFixedAsset.GetFixedAssetByAssetCode("B2") };
+            vm.DateOfSale.DataValue = new DateTime(2026, 6, 15);
+            vm.Value.DataValue = 1000;
+
+            vm.EntityResult = Session.CurrentClientHelper.ClientFixedAsset.GetFixedAssetByAssetCode("A1");
+
+            Assert.Null(vm.CurrentAsset);
+            Assert.False(vm.SellAssetCommand.CanExecute(null));
+        }
+
+        [Fact]
+        public void SellAsset_ANegativeValue_CannotBeSold()
+        {
+            var vm = new SellAssetViewModel { EntityCode = "A1" };
+            vm.DateOfSale.DataValue = new DateTime(2026, 6, 15);
+            vm.Value.DataValue = 1000;
+            vm.Value.DataValue = -5;
+
+            Assert.False(vm.SellAssetCommand.CanExecute(null));
+        }
+
+        [Fact]
+        public void IncreaseAssetValue_OfAnAssetLockedByAnother_DropsTheAsset()
+        {
+            HoldLockAsAnotherUser(typeof(DOFixedAsset).FullName, "A1");
+            var vm = new IncreaseAssetValueViewModel();
+
+            vm.EntityCode = "A1";
+
+            Assert.Null(vm.CurrentAsset);
+            Assert.False(vm.Value.IsEditable);
+        }
+
+        [Fact]
         public void SellAsset_NeedsTheGainAndLossAccountsOfTheAssetsTypeOrAParentType()
         {
             AddAsset("CAR", 2, 800, StraightLine, 0.1, 800);

@@ -64,6 +64,9 @@ namespace Infusion.Tests
 
             Assert.Equal("accounts@acme.example", Server.Store.Table<DOEmail>().Single().RecipientEmail);
             Assert.Equal(new[] { "This Invoice has not been enabled for Emailing.", "Email sent sucessfully." }, MessageBox.Shown);
+
+            vm.CurrentFilterText = "1";
+            Assert.Equal(new[] { 1 }, vm.Invoices.Select(i => i.AuditNumber));
         }
 
         [Fact]

@@ -229,6 +229,17 @@ namespace Infusion.Tests
         }
 
         [Fact]
+        public void EmailDefaults_SwitchingToAKindNeverSet_DropsTheOtherKindsSender()
+        {
+            Server.Store.Table<DOEmailMessage>().Add(new DOEmailMessage { DocumentType = 2, SendersEmail = "accounts@example.com" });
+            var vm = new EmailDefaultsViewModel { EmailLinkType = (EmailLinkTypes)2 };
+            vm.EmailLinkType = (EmailLinkTypes)3;
+
+            Assert.Null(vm.SendersEmail.DataValue);
+            Assert.False(vm.OKCommand.CanExecute(null));
+        }
+
+        [Fact]
         public void EmailEditDetail_TakesAValidAddress()
         {
             var email = new DOEmail { RecipientEmail = "old@example.com" };

@@ -215,6 +215,27 @@ namespace Infusion.Tests
         }
 
         [Fact]
+        public void ComponentMakeUp_OfANewLine_OpeningASubComponent_CachesTheKitsetOnce()
+        {
+            AddProduct(1, "KIT");
+            AddProduct(2, "PART");
+            AddProduct(3, "BOLT");
+            Components.Add(new DOProductComponent { ParentID = 1, ComponentID = 2, Quantity = 1 });
+            Components.Add(new DOProductComponent { ParentID = 2, ComponentID = 3, Quantity = 4 });
+            var vm = new ManageProductComponentViewModel { CurrentProductID = 1 };
+            vm.RefreshComponents();
+            vm.RefreshHierarchy();
+            vm.SelectedComponent = vm.Components.Single();
+            Visualizer.Actions.Enqueue(item => ((AddEditKitsetItemViewModel)item).CurrentProductComponent.Quantity = 2);
+            Run(vm, vm.EditCommand);
+
+            Run(vm, vm.CustomBuildCommand);
+
+            Assert.Equal(new[] { 3 }, vm.Components.Select(c => c.ComponentID));
+            Assert.Equal(new[] { "1>2 x2" }, vm.CustomComponents.Select(c => c.ParentID + ">" + c.ComponentID + " x" + c.Quantity));
+        }
+
+        [Fact]
         public void ComponentMakeUp_ALinesSavedMakeUpComesBeforeTheKitsets()
         {
             AddProduct(1, "KIT");

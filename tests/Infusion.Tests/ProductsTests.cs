@@ -71,8 +71,10 @@ namespace Infusion.Tests
 
             vm.GroupCode.DataValue = "tools";
             Assert.Equal("The product group code must be unique.", vm.GroupCode.GetBrokenRules().Single().Description);
+            Assert.False(vm.SaveCommand.CanExecute(null));
             vm.GroupCode.DataValue = "";
             Assert.Equal("The product group code cannot be empty.", vm.GroupCode.GetBrokenRules().Single().Description);
+            Assert.False(vm.SaveCommand.CanExecute(null));
         }
 
         [Fact]
@@ -459,6 +461,14 @@ namespace Infusion.Tests
             Assert.Equal("111", vm.ProductBarcodes.Single().Barcode);
             Assert.True(vm.ProductBarcodes.Single().IsPrimary);
             Assert.True(Server.Store.Table<DOProductBarcode>().Single(b => b.Barcode == "222").IsDeleted);
+
+            // The primary first in the list, deleted, hands its place to the next.
+            Visualizer.Actions.Enqueue(d => ((EnterDescriptionViewModel)d).Description.DataValue = "333");
+            Run(vm, vm.AddCommand);
+            vm.SelectedBarcode = vm.ProductBarcodes[0];
+            Run(vm, vm.DeleteCommand);
+            Assert.Equal("333", vm.ProductBarcodes.Single().Barcode);
+            Assert.True(Server.Store.Table<DOProductBarcode>().Single(b => b.Barcode == "333").IsPrimary);
         }
 
         [Fact]
@@ -566,6 +576,18 @@ namespace Infusion.Tests
             Assert.Equal(25m, vm.OtherExclusive);
             vm.CheckedPriceName = "Other Price";
             Assert.Equal(25m, vm.GetSelectedRate());
+        }
+
+        [Fact]
+        public void ProductPricesLookup_AddsTaxToTheCosts_AndKeepsTheMarginTyped()
+        {
+            _settings.Financials_DefaultTaxGroup = 3;
+            Server.Store.Table<DOFinTaxRate>().Add(new DOFinTaxRate { TaxGroupID = 3, EffectiveDate = new DateTime(2000, 1, 1), Rate = 15 });
+            var vm = new ProductPricesLookupViewModel { CurrentProduct = new DOProduct { AverageLandedCost = 10m, LatestLandedCost = 20m } };
+
+            Assert.Equal(new[] { 11.5m, 23m }, new[] { vm.AverageLandedCostTaxInc, vm.LatestLandedCostTaxInc });
+            vm.OtherMargin = 50m;
+            Assert.Equal(new[] { 40m, 50m, 100m }, new[] { vm.OtherExclusive, vm.OtherMargin, vm.OtherMarkup });
         }
 
         [Fact]

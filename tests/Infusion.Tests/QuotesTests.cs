@@ -193,7 +193,7 @@ namespace Infusion.Tests
             ShowJuly();
             var quotes = Server.Store.Table<DOCustomerQuote>();
             quotes.Add(new DOCustomerQuote { QuoteID = 1, CustomerID = 7, QuoteDate = July1, AuditNumber = 42 });
-            quotes.Add(new DOCustomerQuote { QuoteID = 2, CustomerID = 7, QuoteDate = July1.AddDays(2) });
+            quotes.Add(new DOCustomerQuote { QuoteID = 2, CustomerID = 7, QuoteDate = July1.AddDays(2), QuoteNumber = "Q2" });
             quotes.Add(new DOCustomerQuote { QuoteID = 3, CustomerID = 7, QuoteDate = July1.AddDays(-1) });
             quotes.Add(new DOCustomerQuote { QuoteID = 4, CustomerID = 8, QuoteDate = July1 });
             Server.Store.Table<DOCustomerInvoice>().Add(new DOCustomerInvoice { AuditNumber = 42, InvoiceNumber = "INV42" });
@@ -204,6 +204,9 @@ namespace Infusion.Tests
 
             vm.ShowAll = true;
             Assert.Equal(new[] { 3, 1, 2 }, vm.Quotes.Select(q => q.QuoteID));
+
+            vm.CurrentFilterText = "Q2";
+            Assert.Equal(new[] { 2 }, vm.Quotes.Select(q => q.QuoteID));
         }
 
         [Fact]

@@ -238,6 +238,20 @@ namespace Infusion.Tests
         }
 
         [Fact]
+        public void ManageReportEditor_Edit_HandsTheEditorTheWholeOfALayoutLongerThanAChunk()
+        {
+            string layout = "<layout>" + new string('x', 1500000) + "</layout>";
+            StoreCustomReport(StoreReport(5, "Customer.Statement", "Statement"), layout);
+            var vm = new ManageReportEditorViewModel();
+            vm.SelectedEditedReport = vm.EditedReports.Single();
+
+            Run(vm, vm.EditReportCommand);
+
+            var editor = (ReportEditorViewModel)Visualizer.Opened.Single().Value;
+            Assert.Equal(layout, Encoding.UTF8.GetString(editor.ReportMS.ToArray()));
+        }
+
+        [Fact]
         public void ManageReportEditor_Delete_RemovesTheCustomReport()
         {
             StoreCustomReport(StoreReport(5, "Customer.Statement", "Statement"), "<layout/>");

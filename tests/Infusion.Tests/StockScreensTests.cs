@@ -71,6 +71,22 @@ namespace Infusion.Tests
         }
 
         [Fact]
+        public void WriteOffProducts_DeletingAPricedLine_TakesItOutOfTheTotals()
+        {
+            var vm = new WriteOffProductsViewModel();
+            var line = NewLineByBarcode(() => vm.ShowAllSavedTransactionsCommand.Execute(null), () => vm.SelectedTransactionLine, vm.CodeCommand);
+            line.Quantity = 2;
+            line.Recalculate();
+            vm.CalculateTaxTotals();
+            Assert.Equal(10m, vm.TotalTaxExclusive);
+
+            vm.SelectedTransactionLine = line;
+            vm.DeleteLineCommand.Execute(null);
+            Assert.Equal(0m, vm.TotalTaxExclusive);
+            Assert.Equal(0m, vm.TotalTax);
+        }
+
+        [Fact]
         public void TransferProducts_ChoosingTheLocationItComesFrom_StartsANewTransfer_ThatTakesAProductByItsBarcode_WithItsStockThere()
         {
             Server.Store.Table<DOProductBalance>().Add(new DOProductBalance { ProductID = 7, ProductLocationID = 2, InStockQuantity = 3 });

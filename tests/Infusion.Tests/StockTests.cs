@@ -126,14 +126,6 @@ namespace Infusion.Tests
             Assert.Null(receive.SelectedTransaction);
         }
 
-        private void HoldLockAsAnotherUser(string typeName, int key)
-        {
-            var session = Server.CurrentSession;
-            Server.CurrentSession = new DOUserSession { User = new DOUser { UserID = 99 } };
-            ((IBFAudit)Server.GetService(typeof(IBFAudit))).AcquireLockByType1(typeName, key, false);
-            Server.CurrentSession = session;
-        }
-
         // The product screen's transactions tab
 
         private void AddAudit(long auditNumber, int productID, int locationID, DateTime date)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading;
 using Cinch;
@@ -182,6 +183,40 @@ namespace Infusion.Tests
             {
                 Finished.Set();
             }
+        }
+
+        [Fact]
+        public void StocktakeEntry_SerialNumbersWithQuantities_KeepsTheSerialsLeftInTheList()
+        {
+            Server.Store.Table<DOProduct>().Add(new DOProduct { ProductID = 7, AllowMultipleQtySerialNum = true, TrackPurchasedSerialNumbers = true });
+            var product = new DOProductStocktakeProduct
+            {
+                ProductStocktakeBatchID = 3,
+                ProductStocktakeSnapshotObject = new DOProductStocktakeSnapshot
+                {
+                    ProductID = 7,
+                    ProductObject = new DOProduct { ProductID = 7, TrackPurchasedSerialNumbers = true },
+                    ProductStocktakeObject = new DOProductStocktake { ProductLocationID = 1 }
+                },
+                StocktakeSerials = new List<DOProductStocktakeSerial>
+                {
+                    new DOProductStocktakeSerial { ProductStocktakeSerialID = 1, ProductID = 7, ProductStocktakeBatchID = 3, SerialNumber = "S1", Quantity = 2 },
+                    new DOProductStocktakeSerial { ProductStocktakeSerialID = 2, ProductID = 7, ProductStocktakeBatchID = 3, SerialNumber = "S2", Quantity = 1 }
+                }
+            };
+            var vm = new ProductStocktakeEntryViewModel { Products = new ObservableCollection<DOProductStocktakeProduct> { product } };
+            vm.SelectedProduct = product;
+            Visualizer.Actions.Enqueue(state =>
+            {
+                var dialog = (AddEditSerialNumbersQuantityViewModel)state;
+                dialog.SelectedSerialNumber = dialog.SelectedSerialNumbers.Single(s => s.SerialNumber == "S2");
+                dialog.RemoveCommand.Execute(null);
+            });
+
+            Run(vm, vm.SerialNumberCommand);
+
+            Assert.Empty(MessageBox.Shown);
+            Assert.Equal(new[] { "S1:False", "S2:True" }, product.StocktakeSerials.Select(s => s.SerialNumber + ":" + s.IsDeleted));
         }
 
         [Fact]

@@ -93,6 +93,15 @@ namespace Infusion.Tests
             }
         }
 
+        /// <summary>Another user (99) holds the record's lock, as while that user edits it.</summary>
+        protected void HoldLockAsAnotherUser(string typeName, object key)
+        {
+            var session = Server.CurrentSession;
+            Server.CurrentSession = new DOUserSession { User = new DOUser { UserID = 99 } };
+            ((Infusion.BFProxy.IBFAudit)Server.GetService(typeof(Infusion.BFProxy.IBFAudit))).AcquireLockByType1(typeName, key, false);
+            Server.CurrentSession = session;
+        }
+
         /// <summary>A new expense account of the kind journals are posted to (FinObjectTypes[6]), saved as the account screen's save sends it.</summary>
         protected DOFinAccountGL SaveNewExpenseAccount(Infusion.ViewModels.FinAccountViewModel screen, string code)
         {
