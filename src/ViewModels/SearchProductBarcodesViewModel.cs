@@ -765,6 +765,8 @@ namespace Infusion.ViewModels
 
         #region Methods...
 
+        private bool _fetchPending;
+
         /// <summary>
         /// Runs the query for getting the records from the database in a background task if we are
         /// not currently querying.
@@ -774,6 +776,10 @@ namespace Infusion.ViewModels
             if (!IsBusy)
             {
                 bgWorker.RunBackgroundTask();
+            }
+            else
+            {
+                _fetchPending = true;
             }
         }
 
@@ -788,11 +794,19 @@ namespace Infusion.ViewModels
                     {
                         IsBusy = true;
 
-                        long t = 0;
-                        var result = CurrentClientHelper.ClientProducts.SearchProductBarcodesPaged(true, true, CurrentFilterText, PageIndex, 100, out t);
-                        BarcodesPagedCount = t;
+                        try
+                        {
+                            long t = 0;
+                            var result = CurrentClientHelper.ClientProducts.SearchProductBarcodesPaged(true, true, CurrentFilterText, PageIndex, 100, out t);
+                            BarcodesPagedCount = t;
 
-                        return result;
+                            return result;
+                        }
+                        catch
+                        {
+                            IsBusy = false;
+                            throw;
+                        }
                     },
                     // What to do after the work complete ie per iteration
                     result =>
@@ -804,6 +818,11 @@ namespace Infusion.ViewModels
                             BarcodesPaged.AddRange(result);
                             SelectedBarcode = BarcodesPaged.FirstOrDefault();
                             IsBusy = false;
+                            if (_fetchPending)
+                            {
+                                _fetchPending = false;
+                                LazyFetchBarcodes();
+                            }
                         }),
                         DispatcherPriority.Normal, null);
                     });

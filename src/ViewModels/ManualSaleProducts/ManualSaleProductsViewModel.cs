@@ -182,6 +182,7 @@ namespace Infusion.ViewModels
                 if (this.SelectedTransactionLine != null)
                 {
                     TransactionLines.Remove(SelectedTransactionLine);
+                    CalculateTaxTotals();
                 }
             }
             catch (Exception ex)
@@ -716,7 +717,7 @@ namespace Infusion.ViewModels
                 if (_selectedToLocation == value)
                     return;
 
-                if (value.ProductLocationID == this.SelectedFromLocation.ProductLocationID)
+                if (this.SelectedFromLocation != null && value.ProductLocationID == this.SelectedFromLocation.ProductLocationID)
                 {
                     _messageBoxService.ShowInformation("Please select a different location to transfer to");
                     return;
@@ -1414,17 +1415,23 @@ namespace Infusion.ViewModels
                     if (CurrentTransaction != null &&
                         CurrentClientHelper.ClientAudit.AcquireLockByObject1(CurrentTransaction, CurrentTransaction.ProductTransactionID, true))
                     {
-                        freshTransaction = CurrentClientHelper.ClientProducts.GetProductTransactionByID(CurrentTransaction.ProductTransactionID);
-                        if (freshTransaction.Version > CurrentTransaction.Version)
+                        try
                         {
-                            _messageBoxService.ShowInformation("The product transaction is stale");
+                            freshTransaction = CurrentClientHelper.ClientProducts.GetProductTransactionByID(CurrentTransaction.ProductTransactionID);
+                            if (freshTransaction.Version > CurrentTransaction.Version)
+                            {
+                                _messageBoxService.ShowInformation("The product transaction is stale");
+                            }
+                            else
+                            {
+                                SaveTransactionsAndLines();
+                                transactionSaved = true;
+                            }
                         }
-                        else
+                        finally
                         {
-                            SaveTransactionsAndLines();
-                            transactionSaved = true;
+                            CurrentClientHelper.ClientAudit.ReleaseLockByObject1(CurrentTransaction, CurrentTransaction.ProductTransactionID);
                         }
-                        CurrentClientHelper.ClientAudit.ReleaseLockByObject1(CurrentTransaction, CurrentTransaction.ProductTransactionID);
                     }
                 }
                 else

@@ -3051,7 +3051,7 @@ namespace Infusion.ViewModels
                 var assetFullList = CurrentClientHelper.ClientFixedAsset.SearchFixedAssets(FixedAssetGridViewDef.All, true, true, true);
                 foreach (var asset in assetFullList)
                 {
-                    if (asset.Barcode == CurrentAsset.Barcode)
+                    if (asset.Barcode == CurrentAsset.Barcode && asset.AssetCode != CurrentAsset.AssetCode)
                     {
                         _messageBoxService.ShowInformation("The barcode is already assigned to: (" + asset.AssetCode + ") " + asset.Description);
                         noErrors = false;
@@ -3146,6 +3146,7 @@ namespace Infusion.ViewModels
                         do
                         {
                             CommonFunctions.MoveEntity(direction, vm.CollectionViewAssets);
+                            direction = direction == EntityNavigation.First ? EntityNavigation.Next : direction == EntityNavigation.Last ? EntityNavigation.Previous : direction;
                             asset = vm.CollectionViewAssets.CurrentItem as DOFixedAssetResult;
                         } while (originalAsset != asset && !CurrentClientHelper.ClientAudit.AcquireLockByType2(typeof(DOFixedAsset).FullName, asset.AssetCode, true, true));
 

@@ -137,6 +137,7 @@ namespace Infusion.ViewModels
                 if (SelectedTransactionLine != null)
                 {
                     TransactionLines.Remove(SelectedTransactionLine);
+                    CalculateTaxTotals();
                 }
             }
             catch (Exception ex)
@@ -558,7 +559,7 @@ namespace Infusion.ViewModels
                 if (_selectedToLocation == value)
                     return;
 
-                if (value.ProductLocationID == SelectedFromLocation.ProductLocationID)
+                if (SelectedFromLocation != null && value.ProductLocationID == SelectedFromLocation.ProductLocationID)
                 {
                     MessageBoxService.ShowInformation("Please select a different location to transfer to");
                     return;
@@ -1205,18 +1206,23 @@ namespace Infusion.ViewModels
                 {
                     if (CurrentTransaction != null && CurrentClientHelper.ClientAudit.AcquireLockByObject1(CurrentTransaction, CurrentTransaction.ProductTransactionID, true))
                     {
-                        DOProductTransaction dbTransaction = CurrentClientHelper.ClientProducts.GetProductTransactionByID(CurrentTransaction.ProductTransactionID);
-                        if (dbTransaction.Version > CurrentTransaction.Version)
+                        try
                         {
-                            MessageBoxService.ShowInformation("The product transaction is stale");
+                            DOProductTransaction dbTransaction = CurrentClientHelper.ClientProducts.GetProductTransactionByID(CurrentTransaction.ProductTransactionID);
+                            if (dbTransaction.Version > CurrentTransaction.Version)
+                            {
+                                MessageBoxService.ShowInformation("The product transaction is stale");
+                            }
+                            else
+                            {
+                                SaveTransactionsAndLines();
+                                result = true;
+                            }
                         }
-                        else
+                        finally
                         {
-                            SaveTransactionsAndLines();
-                            result = true;
+                            CurrentClientHelper.ClientAudit.ReleaseLockByObject1(CurrentTransaction, CurrentTransaction.ProductTransactionID);
                         }
-
-                        CurrentClientHelper.ClientAudit.ReleaseLockByObject1(CurrentTransaction, CurrentTransaction.ProductTransactionID);
                     }
                 }
                 else
