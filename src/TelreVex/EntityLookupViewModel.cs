@@ -1348,7 +1348,7 @@ namespace Infusion.ViewModels
 
             public static IEntityLookup CreateEntityLookupFactory(LookupGridType searchViewType, IClientHelper currentClientHelper, object[] contextParameters, EntityLookupViewModel lookupVm)
             {
-                // IPT-448 Workaround for WPF MemoryLeak
+                // Workaround for WPF MemoryLeak
                 GC.Collect();
 
                 switch (searchViewType)
@@ -1500,7 +1500,7 @@ namespace Infusion.ViewModels
                         var entityDisplayMemberPath = entityType.GetProperty(DisplayMemberPath).GetValue(Entity, null);
                         _returnedEntityCode = entityDisplayMemberPath.ToString();
                     }
-                    // IPT-1883 - ignore exception when display member path is not correct so editor still work
+                    // ignore exception when display member path is not correct so editor still work
                     catch (Exception)
                     {
                     }

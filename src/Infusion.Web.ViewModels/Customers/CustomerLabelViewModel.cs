@@ -955,7 +955,7 @@ namespace Infusion.ViewModels
                         if (!row.LabelQuantity.OnHold)
                             row.LabelQuantity.Quantity += row.LabelQuantityToAdd;
                     }
-                    // F2-789 - Added paging to avoid SQL errors when processing a large customer list
+                    // Added paging to avoid SQL errors when processing a large customer list
                     var pageSize = 1000;
                     for (var i = 0; i < EntityResults.Count; i += pageSize)
                     {

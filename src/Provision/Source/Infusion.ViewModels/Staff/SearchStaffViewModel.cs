@@ -428,7 +428,7 @@ namespace Infusion.ViewModels
                 if (_messageBoxService.ShowYesNo(string.Format("Are you sure you want to delete the staff member {0} - {1} {2}?", SelectedStaffResult.StaffCode
                     , SelectedStaffResult.FirstName, SelectedStaffResult.LastName), CustomDialogIcons.Question) == CustomDialogResults.Yes)
                 {
-                    //DQ2009-203: Since we are saving first name, last name entirely from the ContactDetail object
+                    //Since we are saving first name, last name entirely from the ContactDetail object
                     //across to the staffmember object, we can't just update the staffmember object similar to the add scenario
                     //we will fetch the complete staff member, update the deleted property and save the whole thing.
                     //which is the same as saving from the edit window, no biggie!
