@@ -169,9 +169,9 @@ namespace Infusion.BFClient
 
         public DOFixedAssetReconciliation SaveReconciliation(DOFixedAssetReconciliation reconciliation) { return Channel.SaveReconciliation(reconciliation); }
 
-        public DOFixedAssetRecUser ReconciliationEnrolUser(DOFixedAssetLocation location, DOFixedAssetReconciliation reconciliation, DOStaffMember staffMember, bool force)
+        public DOFixedAssetRecUser ReconciliationEnrolUser(DOFixedAssetLocation location, DOFixedAssetReconciliation reconciliation, DOStaffMember staffMember, bool validate)
         {
-            return Channel.ReconciliationEnrolUser(location, reconciliation, staffMember, force);
+            return Channel.ReconciliationEnrolUser(location, reconciliation, staffMember, validate);
         }
 
         public List<DOFixedAssetRecUser> GetEnrolledRecUsers(DOFixedAssetReconciliation reconciliation) { return Channel.GetEnrolledRecUsers(reconciliation); }

@@ -120,7 +120,7 @@ namespace Infusion.BFProxy
         DOFixedAssetReconciliation SaveReconciliation(DOFixedAssetReconciliation reconciliation);
 
         /// <summary>Enrols the staff member to count the assets at the location.</summary>
-        DOFixedAssetRecUser ReconciliationEnrolUser(DOFixedAssetLocation location, DOFixedAssetReconciliation reconciliation, DOStaffMember staffMember, bool force);
+        DOFixedAssetRecUser ReconciliationEnrolUser(DOFixedAssetLocation location, DOFixedAssetReconciliation reconciliation, DOStaffMember staffMember, bool validate);
 
         List<DOFixedAssetRecUser> GetEnrolledRecUsers(DOFixedAssetReconciliation reconciliation);
 

@@ -481,7 +481,7 @@ namespace InfusionServer
             return Copy(Reconciliations.Save(Copy(reconciliation), r => r.FixedAssetReconciliationID, (r, id) => r.FixedAssetReconciliationID = id));
         }
 
-        public DOFixedAssetRecUser ReconciliationEnrolUser(DOFixedAssetLocation location, DOFixedAssetReconciliation reconciliation, DOStaffMember staffMember, bool force)
+        public DOFixedAssetRecUser ReconciliationEnrolUser(DOFixedAssetLocation location, DOFixedAssetReconciliation reconciliation, DOStaffMember staffMember, bool validate)
         {
             var recUser = new DOFixedAssetRecUser
             {
