@@ -1337,21 +1337,26 @@ namespace Infusion.ViewModels
                         AcquireLockByObject1(CurrentTransaction,
                                                 CurrentTransaction.ProductTransactionID, true))
                     {
-                        DOProductTransaction existingTransaction = this.CurrentClientHelper.
-                            ClientProducts.GetProductTransactionByID(CurrentTransaction.ProductTransactionID);
-
-                        if (existingTransaction.Version > CurrentTransaction.Version)
+                        try
                         {
-                            if (!IsUnitTest) _messageBoxService.ShowInformation("The product transaction is stale");
-                        }
-                        else
-                        {
-                            SaveTransactionsAndLines(isProcess);
-                            procceedWithSave = true;
-                        }
+                            DOProductTransaction existingTransaction = this.CurrentClientHelper.
+                                ClientProducts.GetProductTransactionByID(CurrentTransaction.ProductTransactionID);
 
-                        this.CurrentClientHelper.ClientAudit.ReleaseLockByObject1(
-                            CurrentTransaction, CurrentTransaction.ProductTransactionID);
+                            if (existingTransaction.Version > CurrentTransaction.Version)
+                            {
+                                if (!IsUnitTest) _messageBoxService.ShowInformation("The product transaction is stale");
+                            }
+                            else
+                            {
+                                SaveTransactionsAndLines(isProcess);
+                                procceedWithSave = true;
+                            }
+                        }
+                        finally
+                        {
+                            this.CurrentClientHelper.ClientAudit.ReleaseLockByObject1(
+                                CurrentTransaction, CurrentTransaction.ProductTransactionID);
+                        }
                     }
                 }
                 else
