@@ -42,12 +42,13 @@ namespace Infusion.Tests
             return line();
         }
 
-        private static void AssertProductLine(DOProductTransactionLine line, DOProductTransaction transaction, ProductTransactionType type)
+        /// <summary>The line's rate: the product's price, or its cost on a receipt.</summary>
+        private static void AssertProductLine(DOProductTransactionLine line, DOProductTransaction transaction, ProductTransactionType type, double rate = 5)
         {
             Assert.Empty(MessageBox.Shown);
             Assert.Equal(type, transaction.TransactionType);
             Assert.Equal(7, line.ProductIDReference);
-            Assert.Equal(5, line.Rate);
+            Assert.Equal(rate, line.Rate);
             Assert.Equal(15, line.TaxRateObject.Rate);
         }
 
@@ -108,11 +109,11 @@ namespace Infusion.Tests
         }
 
         [Fact]
-        public void ReceiveProducts_ChoosingTheLocation_StartsANewReceipt_ThatTakesAProductByItsBarcode()
+        public void ReceiveProducts_ChoosingTheLocation_StartsANewReceipt_ThatTakesAProductByItsBarcode_AtItsCost()
         {
             var vm = new ReceiveProductsViewModel();
             var line = NewLineByBarcode(() => vm.SelectedToLocation = vm.Locations.First(l => l.ProductLocationID == 1), () => vm.SelectedTransactionLine, vm.CodeCommand);
-            AssertProductLine(line, vm.CurrentTransaction, ProductTransactionType.ReceiveInventory);
+            AssertProductLine(line, vm.CurrentTransaction, ProductTransactionType.ReceiveInventory, 2);
             Assert.Equal(2, line.Cost);
         }
 

@@ -1401,10 +1401,7 @@ namespace Infusion.ViewModels
             if (SelectedTransactionLine.ProductObject.PricingLevels != null &&
                     SelectedTransactionLine.ProductObject.PricingLevels.Count >= 1)
             {
-                SelectedTransactionLine.Rate =
-                    Convert.ToDouble(
-                        SelectedTransactionLine.ProductObject.PricingLevels.FirstOrDefault().
-                            PriceExclusive);
+                SelectedTransactionLine.Rate = SelectedTransactionLine.Cost;
             }
 
             if (SelectedTransactionLine.ProductObject.TrackPurchasedSerialNumbers)
