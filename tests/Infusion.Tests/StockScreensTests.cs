@@ -156,6 +156,28 @@ namespace Infusion.Tests
         }
 
         [Fact]
+        public void OrderAndWriteOffProducts_ANewOneAfterASavedOneWithNotes_StartsWithoutThem()
+        {
+            AddSavedTransaction(4, ProductTransactionType.Order);
+            AddSavedTransaction(5, ProductTransactionType.WriteOff);
+            foreach (var saved in Server.Store.Table<DOProductTransaction>())
+                saved.PublicNotes = "Deliver Monday";
+            var order = new OrderProductsViewModel();
+            var writeOff = new WriteOffProductsViewModel();
+
+            foreach (var screen in new[] { Tuple.Create(order.ShowAllSavedTransactionsCommand, order.PublicNotes), Tuple.Create(writeOff.ShowAllSavedTransactionsCommand, writeOff.PublicNotes) })
+            {
+                EditTheSavedOne();
+                screen.Item1.Execute(null);
+                Assert.Equal("Deliver Monday", screen.Item2.DataValue);
+
+                Choose("AddCommand");
+                screen.Item1.Execute(null);
+                Assert.True(string.IsNullOrEmpty(screen.Item2.DataValue));
+            }
+        }
+
+        [Fact]
         public void WriteOffAndOrderProducts_EditingASavedOne_KeepsItsNumber()
         {
             Server.Store.Table<DOAuditNum>().Add(new DOAuditNum { AuditNumType = AuditNumType.InventoryTransfer, AuditNum = 2 });

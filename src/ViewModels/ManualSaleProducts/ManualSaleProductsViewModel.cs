@@ -976,6 +976,10 @@ namespace Infusion.ViewModels
                 {
                     PublicNotes.DataValue = value.PublicNotes;
                 }
+                else
+                {
+                    PublicNotes.DataValue = string.Empty;
+                }
                 NotifyPropertyChanged(_currentTransactionEventArgs);
             }
         }
