@@ -1038,7 +1038,7 @@ namespace Infusion.ViewModels
 
             public override bool VerifyEntityCode(string entityCode)
             {
-                if (CurrentClientHelper.ClientProducts.GetProductSubGroupByCode(entityCode) != null)
+                if (CurrentClientHelper.ClientProducts.GetProductBarcodeByCode(entityCode) != null)
                     return true;
 
                 return false;
