@@ -74,10 +74,10 @@ namespace Infusion.ViewModels
         {
             try
             {
+                this.SetupParameters();
+
                 if (this.Validate())
                 {
-                    this.SetupParameters();
-                    
                     this.ReportParameterVM.PrintCommand.Execute(true);
                 }
             }
@@ -112,10 +112,10 @@ namespace Infusion.ViewModels
         {
             try
             {
+                this.SetupParameters();
+
                 if (this.Validate())
                 {
-                    this.SetupParameters();
-                    
                     this.ReportParameterVM.PreviewReportCommand.Execute(true);
                 }
             }

@@ -83,9 +83,9 @@ namespace Infusion.ViewModels
         {
             try
             {
+                this.SetupParameters();
                 if (Validate())
                 {
-                    this.SetupParameters();
                     ReportParameterVM.PreviewReportCommand.Execute(true);
                 }
             }
@@ -115,9 +115,9 @@ namespace Infusion.ViewModels
         {
             try
             {
+                this.SetupParameters();
                 if (Validate())
                 {
-                    this.SetupParameters();
                     ReportParameterVM.PrintCommand.Execute(true);
                 }
             }
