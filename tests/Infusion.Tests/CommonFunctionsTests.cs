@@ -58,6 +58,13 @@ namespace Infusion.Tests
         }
 
         [Fact]
+        public void TheUpdaterFetchesItsPublicManifestsOverHttps()
+        {
+            Assert.StartsWith("https://", CommonFunctions.GetAutoUpdaterUrl("Infusion.exe", true));
+            Assert.StartsWith("https://", CommonFunctions.GetAutoUpdaterUrl("Infusion.exe", false));
+        }
+
+        [Fact]
         public void CheckAllValid_ListsEachBrokenRule()
         {
             var vm = new EnterDateViewModel();

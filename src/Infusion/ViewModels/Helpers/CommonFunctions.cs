@@ -344,11 +344,11 @@ namespace Infusion.ViewModels.Helpers
             {
                 if (getClientAddress)
                 {
-                    updateURL = "http://updates.vendor.example/Updates/ClientUpdates.txt";
+                    updateURL = "https://updates.vendor.example/Updates/ClientUpdates.txt";
                 }
                 else
                 {
-                    updateURL = "http://updates.vendor.example/Updates/ServerUpdates.txt";
+                    updateURL = "https://updates.vendor.example/Updates/ServerUpdates.txt";
                 }
             }
             else
