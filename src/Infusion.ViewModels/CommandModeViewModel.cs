@@ -71,6 +71,9 @@ namespace Infusion.ViewModels
                 Status = string.Empty;
                 RowCountDisplay = string.Empty;
                 Results = new DataTable();
+
+                // override cursor so that it's wait for loading...
+                Mouse.OverrideCursor = Cursors.Wait;
                 _sqlResultBgWorker.RunBackgroundTask();
             }
             catch (Exception ex)
@@ -215,9 +218,6 @@ namespace Infusion.ViewModels
         {
             try
             {
-                // override cursor so that it's wait for loading...
-                Mouse.OverrideCursor = Cursors.Wait;
-
                 // Setup a BGTask to do the data retrieval
                 _sqlResultBgWorker =
                     new BackgroundTaskManager<object, object>(
