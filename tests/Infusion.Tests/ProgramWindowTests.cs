@@ -139,6 +139,7 @@ namespace Infusion.Tests
             Assert.False(outcome.Passed);
             startup.RaiseCloseRequest(true);
             Assert.True(outcome.Passed);
+            Mediator.Instance.Unregister(startup);
         }
 
         [Fact]

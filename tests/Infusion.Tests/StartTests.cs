@@ -21,6 +21,8 @@ namespace Infusion.Tests
 
             Assert.Equal("Common.GenericWindow", Visualizer.Opened.Single().Key);
             Assert.IsType<AboutStartupViewModel>(Visualizer.Opened.Single().Value);
+            // Left registered, it could outlive the collection and start its licence check on a later test's login.
+            Mediator.Instance.Unregister(vm);
         }
 
         [Fact]
